@@ -1,0 +1,58 @@
+using DrareRix;
+using UnityEngine;
+
+namespace Solvenex;
+
+/// <summary>
+/// Penetrating arrow that leaves explosions behind it at fixed distance steps while flying.
+/// </summary>
+public class Anim_EvilPenetratingArrow : Anim_PenetratingArrow
+{
+	public float cast_explosion_interval;
+
+	public GameObject explosion_prefab;
+
+	private Vector3 last_cast_pos;
+
+	protected override void Start()
+	{
+		base.Start();
+		// The first explosion happens one interval away from the spawn point, not at it.
+		last_cast_pos = base.transform.position;
+	}
+
+	protected override void Update()
+	{
+		base.Update();
+		if (animator.GetCurrentAnimatorStateInfo(0).fullPathHash == Animator.StringToHash("Base Layer.flying") && MyMath.DistanceYHalf(last_cast_pos, base.transform.position) > cast_explosion_interval)
+		{
+			last_cast_pos = base.transform.position;
+			castExplosion();
+		}
+	}
+
+	private void castExplosion()
+	{
+		GameObject effectByName = ddSystem.effectsMgr.getEffectByName(explosion_prefab.name);
+		effectByName.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+		effectByName.transform.position = base.transform.position;
+		DamageInfo component = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		DamageInfo component2 = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		// Deals 80% of the arrow's damage, truncated, e.g. 9 becomes 7.
+		component.damage = (int)((float)component2.damage * 0.8f);
+		component.tag = component2.tag;
+		component.attacker_team_type = team_type;
+	}
+
+	public override void SetSaveState(LudeoStateObject saveDict)
+	{
+		base.SetSaveState(saveDict);
+		saveDict.SetAttribute("last_cast_pos", last_cast_pos);
+	}
+
+	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	{
+		base.RestoreState(saveDict);
+		saveDict.TryGetAttribute("last_cast_pos", ref last_cast_pos);
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Solvenex
+{
+  /// <summary>
+  /// Empty component with no behaviour of its own.
+  /// </summary>
+  public class ClearOverAnim : MonoBehaviour
+  {
+  }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.Analytics;
+
+namespace Solvenex
+{
+	/// <summary>
+	/// Adds nothing to FlyingObj_Hotfix_Base; it behaves exactly like the base.
+	/// </summary>
+	public class FlyingObj_Hotfix_4 : FlyingObj_Hotfix_Base {}
+}

@@ -1,0 +1,7 @@
+namespace Solvenex
+{
+    public class HunterTrap : PropActive
+    {
+        public float control_time=4.0f;
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+namespace Solvenex
+{
+    public class HunterTrapInGround : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Solvenex
+{
+    public class MiguSensitiveWordFilterCtrl : SensitiveWordFilterCtrl
+    {
+
+    }
+}

@@ -1,0 +1,65 @@
+using System.Collections;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Collections.Generic;
+using UnityEngine;
+namespace Solvenex
+{
+	public class NetworkPortCheck
+	{
+		public static int GetFirstAvailablePort()
+		{
+			int startingPoint = 65535;
+			int ret = Random.Range(11111, 17777);
+			if (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.OSXEditor)
+			{
+				return ret;
+			}
+			for (int i = ret; i < startingPoint; i++)
+			{
+				if (PortIsAvailable(i))
+				{
+					return i;
+				}
+			}
+			return -1;
+		}
+		private static IList PortIsUsed()
+		{
+			IPGlobalProperties iPGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
+			IPEndPoint[] activeTcpListeners = iPGlobalProperties.GetActiveTcpListeners();
+			IPEndPoint[] activeUdpListeners = iPGlobalProperties.GetActiveUdpListeners();
+			TcpConnectionInformation[] activeTcpConnections = iPGlobalProperties.GetActiveTcpConnections();
+			IList list = new ArrayList();
+			IPEndPoint[] array = activeTcpListeners;
+			foreach (IPEndPoint iPEndPoint in array)
+			{
+				list.Add(iPEndPoint.Port);
+			}
+			array = activeUdpListeners;
+			foreach (IPEndPoint iPEndPoint2 in array)
+			{
+				list.Add(iPEndPoint2.Port);
+			}
+			TcpConnectionInformation[] array2 = activeTcpConnections;
+			foreach (TcpConnectionInformation tcpConnectionInformation in array2)
+			{
+				list.Add(tcpConnectionInformation.LocalEndPoint.Port);
+			}
+			return list;
+		}
+		private static bool PortIsAvailable(int port)
+		{
+			bool isAvailable = true;
+			foreach (int item in PortIsUsed())
+			{
+				if (item == port)
+				{
+					isAvailable = false;
+					break;
+				}
+			}
+			return isAvailable;
+		}
+	}
+}

@@ -1,0 +1,18 @@
+using System;
+namespace Solvenex
+{
+    /// <summary>
+    /// Sets, not adds, the hero's resistance to bad potions.
+    /// </summary>
+    public class PotionResistGenius : Genius
+    {
+        public int resist_percent;
+
+        [Obfuscator.Attribute.DoNotRename]
+        public override void TakeEffect(Hero h)
+        {
+            base.TakeEffect(h);
+            h.badPotionResistPercent = resist_percent;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Solvenex
+{
+    /// <summary>
+    /// Marker component with no members.
+    /// </summary>
+    public class RoomTips : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component.
+/// </summary>
+public class RoomTipsUI : MonoBehaviour
+{
+
+   
+    // Start is called before the first frame update
+    void Start()
+    {
+        
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,98 @@
+using System.Collections;
+using DrareRix;
+using UnityEngine;
+
+namespace Solvenex;
+
+public class Skill_Evil_Explosion : ExtraObjInNet
+{
+	public float damage_factor;
+
+	private int atk_damage;
+
+	public string explosion_effect_name;
+
+	protected override void Start()
+	{
+		base.Start();
+	}
+
+	protected override void InitExtraObj()
+	{
+		base.InitExtraObj();
+		Creature component = owner_net.GetComponent<Creature>();
+		if ((Object)component != (Object)null)
+		{
+			// Damage scales with the creature's attack. For example, a factor of 1.5 with attack
+			// 20 gives 30. Owners that are not creatures fall back to a flat 35.
+			atk_damage = (int)(damage_factor * (float)component.propertiesInspector.attack);
+		}
+		else
+		{
+			atk_damage = 35;
+		}
+		StartCoroutine(CastExplosion());
+		Transform transform = base.transform.Find("noumenon");
+		DamageInfo component2 = transform.Find("damageObject").GetComponent<DamageInfo>();
+		// The object's own collider hits for 10% more than each burst. For example, 30 becomes 33.
+		component2.damage = (int)((float)atk_damage * 1.1f);
+		component2.attacker_team_type = team_type;
+	}
+
+	private IEnumerator CastExplosion()
+	{
+		int dir = getDir();
+		// There are six points around the owner: 2 units ahead, two diagonals ahead at ±0.5 y, two
+		// diagonals behind, and 2 units behind. The first three face forward and the last three
+		// face back.
+		Vector3[] array = new Vector3[6];
+		array[0] = new Vector3(2 * dir, 0f) + owner_net.transform.position;
+		array[1] = new Vector3(0.8f * (float)dir, 0.5f) + owner_net.transform.position;
+		array[2] = new Vector3(0.8f * (float)dir, -0.5f) + owner_net.transform.position;
+		array[3] = new Vector3((float)(-dir) * 0.8f, 0.5f) + owner_net.transform.position;
+		array[4] = new Vector3((float)(-dir) * 0.8f, -0.5f) + owner_net.transform.position;
+		array[5] = new Vector3((float)(-2 * dir), 0f) + owner_net.transform.position;
+		for (int i = 0; i < 6; i++)
+		{
+			GameObject effectByName = ddSystem.effectsMgr.getEffectByName(explosion_effect_name);
+			effectByName.transform.position = array[i];
+			DamageInfo component = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			DamageInfo component2 = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			component.damage = atk_damage;
+			component.tag = component2.tag;
+			component.attacker_team_type = team_type;
+			if (i < 3)
+			{
+				effectByName.GetComponent<Entity>().changeDir(dir);
+			}
+			else
+			{
+				effectByName.GetComponent<Entity>().changeDir(-dir);
+			}
+			// The pauses after bursts 0, 2 and 4 release them in three waves of 0.2 s. The last
+			// wait comes before burst 5.
+			if (i == 0 || i == 2 || i == 4)
+			{
+				yield return new WaitForSeconds(0.2f);
+			}
+		}
+		destroy_timer = 1f;
+	}
+
+	public override void SetSaveState(LudeoStateObject saveDict)
+	{
+		base.SetSaveState(saveDict);
+		saveDict.SetAttribute("damage_factor", damage_factor);
+		saveDict.SetAttribute("explosion_effect_name", ND.Utility.ParseToLudeoNull(explosion_effect_name));
+		saveDict.SetAttribute("atk_damage", atk_damage);
+	}
+
+	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	{
+		base.RestoreState(saveDict);
+		saveDict.TryGetAttribute("damage_factor", out damage_factor);
+		saveDict.TryGetAttribute("explosion_effect_name", out string attributeTo);
+		explosion_effect_name = ND.Utility.ParseFromLudeoNull(attributeTo);
+		saveDict.TryGetAttribute("atk_damage", out atk_damage);
+	}
+}

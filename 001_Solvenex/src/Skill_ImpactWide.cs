@@ -1,0 +1,35 @@
+using UnityEngine;
+
+namespace Solvenex
+{
+    public class Skill_ImpactWide : FlyingObj
+    {
+        private DamageInfo damageInfo;
+
+        private BoxCollider2D shadow_boxCollider;
+
+        protected override void Start()
+        {
+            base.Start();
+            damageInfo = noumenon.GetComponentInChildren<DamageInfo>();
+            Transform transform = base.transform.Find("shadow");
+            if (transform != null)
+            {
+                shadow_boxCollider = transform.GetComponent<BoxCollider2D>();
+            }
+        }
+
+        /// <summary>
+        /// Each frame the hit depth follows the shadow collider's current height, so a resized
+        /// shadow widens or narrows the damage band.
+        /// </summary>
+        protected override void Update()
+        {
+            base.Update();
+            if (!(shadow_boxCollider == null))
+            {
+                damageInfo.damage_width = shadow_boxCollider.bounds.size.y;
+            }
+        }
+    }
+}

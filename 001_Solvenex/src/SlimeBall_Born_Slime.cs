@@ -1,0 +1,54 @@
+using System;
+using OPS.Obfuscator.Attribute;
+using Photon.Pun;
+using UnityEngine;
+
+namespace Solvenex
+{
+	public class SlimeBall_Born_Slime : MonoBehaviour
+	{
+		private void Start()
+		{
+			this.ddSystem = GameObject.Find("system").GetComponent<DDSystem>();
+			this.flyObj = base.GetComponent<FlyingObj>();
+		}
+
+		[DoNotRename]
+		private void EvtBornSlime()
+		{
+			// Only balls flagged to hatch spawn a slime, and only on the master's copy, because
+			// InstantiateMasterObject already creates it on every client.
+			if (!this.isBornSlime)
+			{
+				return;
+			}
+			if (!this.flyObj.isServerObj)
+			{
+				return;
+			}
+			GameObject gameObject = PunGameLobbyCtrl.InstantiateMasterObject(this.slime_prefab.name, base.transform.position, Quaternion.identity, 0, null);
+			gameObject.transform.position = base.transform.position;
+			gameObject.transform.parent = this.ddSystem.stageCtrl.cur_stage.monster_layer;
+			gameObject.GetComponent<Entity>().changeDir(base.GetComponent<Entity>().getDir());
+			MonsterAI component = gameObject.GetComponent<MonsterAI>();
+			component.IsDiscover = true;
+			// The new slime targets a random hero and already counts as having spotted them. It
+			// drops no souls or items, so hatching cannot be farmed.
+			int index = UnityEngine.Random.Range(0, this.ddSystem.heros.Count);
+			component.setAttackTarget(this.ddSystem.heros[index].transform);
+			Monster component2 = gameObject.GetComponent<Monster>();
+			component2.m_isDropThings = false;
+			component2.m_dropSoulNum = 0;
+			gameObject.AddComponent<FadeInObj>();
+			gameObject.GetComponent<FadeInObj>().fade_time = 0.3f;
+		}
+
+		public bool isBornSlime;
+
+		public GameObject slime_prefab;
+
+		private DDSystem ddSystem;
+
+		private FlyingObj flyObj;
+	}
+}

@@ -1,0 +1,75 @@
+using UnityEngine;
+using Photon.Pun;
+using Photon.Realtime;
+using InControl;
+using System;
+
+namespace Solvenex
+{
+    public class SoulOfSamurai : PropTreasure
+    {
+        public int addAttack;
+        public int addCritical;
+        private bool isBuffAdded = false;
+
+        protected override void PickUp()
+        {
+            base.PickUp();
+        }
+
+        void Update()
+        {
+            if (!props.isPickup)
+            {
+                return;
+            }
+            if (props.Owner == null)
+            {
+                return;
+            }
+            // Skips until the owner's bag exists, which happens just after pickup.
+            if (!ddSystem.bagMgr.IsHadBag(props.Owner.NetId))
+            {//刚拿到的时候
+                return;
+            }
+            // The buff is active only while one of these weapon categories is equipped. The
+            // isBuffAdded flag keeps the add and remove steps paired, so the stats never stack.
+            switch (props.Owner.Weapon.category)
+            {
+                case Equipment.EquipCategory.A_Brand:
+                case Equipment.EquipCategory.AA_Brand:
+                case Equipment.EquipCategory.Staff:
+                case Equipment.EquipCategory.Quarterstaff:
+                    {
+                        if (isBuffAdded == false)
+                        {
+                            ChangeBuffState(true);
+                        }
+                        break;
+                    }
+                default:
+                    {
+                        if (isBuffAdded == true)
+                        {
+                            ChangeBuffState(false);
+                        }
+                        break;
+                    }
+            }
+        }
+
+        /// <summary>
+        /// isAdd is +1 to apply the bonus and -1 to take it back, and the owner's derived
+        /// properties are recalculated afterwards.
+        /// </summary>
+        void ChangeBuffState(bool isAdd)
+        {
+            int v = isAdd ? 1 : -1;
+            props.Owner.Attribute.Attack += addAttack * v;
+            props.Owner.Attribute.Critical += addCritical * v;
+            isBuffAdded = isAdd;
+            props.Owner.PickUpRectfyProper();
+        }
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace DrareRix.Torritro.Internal.Launchers.Gameface
+{
+    internal class DummyGamefaceLauncher : IGamefaceExtern
+    {
+        public string GetCloudToken()
+        {
+            // Empty means "not under Gameface" to GamefaceLauncher.
+            return string.Empty;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace FendaRo
+{
+    /// <summary>
+    /// Upload state of a produced clip.
+    /// </summary>
+    public enum VideoUploadStatus
+    {
+        UPLOADING,
+        UPLOADED,
+        FAILED
+    }
+}
