@@ -33,7 +33,7 @@ namespace FendaRo
 
             var videoRecorder = new VideoRecorder(configuration, garbageCleaner, serviceLifecycle, recordingSessionManager);
             var messageHandler = new VideoProcessor(configuration, videoCreator, videoRecorder, garbageCleaner, recordingSessionManager);
-            var videoMessageBus = new VideoMessageBus(dataHandler: messageHandler, lifecycle: serviceLifecycle);
+            var videoMessageBus = new VideoMessageBus(videoProcessor: messageHandler, serviceLifecycle: serviceLifecycle);
             var videoService = new VideoService(videoMessageBus, serviceLifecycle, pipesManager, configuration);
 
             // Flushes the bootstrap logger before it is replaced. Otherwise queued async console

@@ -17,7 +17,10 @@ namespace FendaRo
         {
             // Named system semaphore with count 1, so every holder of the same name is limited to
             // one holder at a time.
-            Semaphore = new Semaphore(1, 1, configuration.Network.PipeConnectionSemaphore);
+            // Named semaphores exist only on Windows; elsewhere an unnamed one serves this process.
+            Semaphore = OperatingSystem.IsWindows()
+                ? new Semaphore(1, 1, configuration.Network.PipeConnectionSemaphore)
+                : new Semaphore(1, 1);
             CancellationTokenSource = new CancellationTokenSource();
         }
 

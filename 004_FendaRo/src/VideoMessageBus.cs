@@ -43,18 +43,18 @@ namespace FendaRo
             {
                 switch (videoMessage.MessageType)
                 {
-                    case VideoMessageType.START:
+                    case VideoMessageType.StartCapture:
                         this.IsBusActive = true;
                         // StartCapture only returns once recording ends, so it is tracked rather
                         // than awaited, otherwise every later message, STOP included, would wait
                         // behind it.
                         RunConcurrent(this.VideoProcessor.StartCapture());
                         return;
-                    case VideoMessageType.STOP:
+                    case VideoMessageType.StopCapture:
                         this.IsBusActive = false;
                         this.VideoProcessor.StopCapture();
                         return;
-                    case VideoMessageType.HIGHLIGHT:
+                    case VideoMessageType.CaptureHighlight:
                         // Highlights arriving while capture is stopped are dropped quietly, since
                         // no current segments exist to cut from.
                         if (!this.IsBusActive) return;
@@ -62,10 +62,10 @@ namespace FendaRo
                         var highlightPayload = videoMessage?.Payload as HighlightPayload;
                         RunConcurrent(this.VideoProcessor.MakeVideo(highlightPayload));
                         return;
-                    case VideoMessageType.SHUTDOWN:
+                    case VideoMessageType.Shutdown:
                         this.ServiceLifecycle.Stop();
                         return;
-                    case VideoMessageType.UPDATE_CONFIG:
+                    case VideoMessageType.UpdateConfig:
                         if (videoMessage?.Payload is VideoConfigUpdatePayload videoConfigUpdatePayload)
                             this.VideoProcessor.UpdateConfiguration(videoConfigUpdatePayload);
                         else
@@ -127,7 +127,7 @@ namespace FendaRo
         public void EmptyAndStop()
         {
             var reset = MessageQueueBlock.TryReceiveAll(out _);
-            _ = MessageQueueBlock.Post(new VideoMessage { MessageType = VideoMessageType.STOP });
+            _ = MessageQueueBlock.Post(new VideoMessage { MessageType = VideoMessageType.StopCapture });
         }
 
         /// <summary>

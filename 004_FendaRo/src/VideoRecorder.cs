@@ -84,11 +84,15 @@ namespace FendaRo
             // The suffix changes after each stop so the next run listens on a fresh pipe name.
             var pipeName = $"{Configuration.Network.ImagePipeName}_{ConnectionNumber}";
             var recordingFormat = GetRecordingFormat(RecordingSessionManager.RecordingSessionId);
+            // ffmpeg opens the client's pipe as a client: a Windows named pipe, or on other systems
+            // the Unix socket that .NET's NamedPipeServerStream creates in the temp folder.
+            var pipePath = OperatingSystem.IsWindows() ? $@"\\.\pipe\{pipeName}"
+                : $"unix:{Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName)}";
             // Reads raw rgb24 frames of Width x Height from the pipe and writes fixed-length
             // segments. Keyframes are forced every CapturingTime seconds so each segment starts on
             // one and can be cut alone.
             await FFMpegArguments
-                .FromPipeInput(pipeName, options => {
+                .FromFileInput(pipePath, false, options => {
                     options.WithCustomArgument($"-f rawvideo -pixel_format rgb24 -video_size " +
                         $"{Configuration.Video.Width}x{Configuration.Video.Height}")
                     .WithFramerate(Configuration.Video.FrameRate)

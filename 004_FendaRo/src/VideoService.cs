@@ -23,7 +23,7 @@ namespace FendaRo
 
         private void OnInactivityTimerElapsed(object? state)
         {
-            var message = new VideoMessage { MessageType = VideoMessageType.SHUTDOWN };
+            var message = new VideoMessage { MessageType = VideoMessageType.Shutdown };
             // Blocks the timer thread until the bus accepts SHUTDOWN.
             this.VideoMessageBus.Send(message).Wait();
             Serilog.Log.Information("No clients connected. Timeout message sent.");
@@ -99,8 +99,9 @@ namespace FendaRo
                     catch (Exception ex) when (ex is not OperationCanceledException)
                     {
                         // A read error on a broken pipe ends the session; on a live pipe it is
-                        // logged and reading goes on.
-                        if (!NamePipesHandler.MessagePipe.IsConnected) throw;
+                        // logged and reading goes on. The stream's end means the client left (on
+                        // Linux IsConnected stays true after the peer closes).
+                        if (!NamePipesHandler.MessagePipe.IsConnected || ex is VideoStream.IncompleteReadException) throw;
                         Serilog.Log.Error(ex.ToString());
                     }
                 }

@@ -75,7 +75,12 @@ namespace FendaRo
 
         private string FixPath(string path)
         {
-            // Expands %VAR% tokens and turns forward slashes into backslashes.
+            // Expands %VAR% tokens and turns forward slashes into backslashes. Elsewhere
+            // %localappdata% is the user's local data folder and backslashes become slashes.
+            if (!OperatingSystem.IsWindows())
+                return Environment.ExpandEnvironmentVariables(path.Replace("%localappdata%",
+                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                    StringComparison.OrdinalIgnoreCase)).Replace(@"\", "/");
             return Environment.ExpandEnvironmentVariables(path).Replace(@"/", @"\\");
         }
 
