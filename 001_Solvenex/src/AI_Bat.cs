@@ -30,8 +30,8 @@ namespace Solvenex
             yield return new WaitForSeconds(2);
 
             Monster monster = GetComponent<Monster>();
-            monster.propertiesInspector.attack += 6 * ddSystem.stageCtrl.level;
-            monster.propertiesInspector.maxHp += 25 * ddSystem.stageCtrl.level;
+            monster.propertiesInspector.attack += 6 * (int)ddSystem.stageCtrl.level;
+            monster.propertiesInspector.maxHp += 25 * (int)ddSystem.stageCtrl.level;
             monster.propertiesInspector.CurrentHp = monster.propertiesInspector.maxHp;
         }
 
@@ -168,7 +168,7 @@ namespace Solvenex
         /// isBorn and after_born_timer are saved so a restore neither replays the birth nor reopens
         /// the no-damage window.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("beAttacked_dir", beAttacked_dir);
@@ -177,7 +177,7 @@ namespace Solvenex
             saveDict.SetAttribute("after_born_timer", after_born_timer);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

@@ -226,7 +226,7 @@ namespace Solvenex
         /// <summary>
         /// The dash flag is saved so a restore neither resends nor skips the direction RPC.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("_attack0_timer", _attack0_timer);
@@ -234,7 +234,7 @@ namespace Solvenex
             saveDict.SetAttribute("_sync_dash_info_flag", _sync_dash_info_flag);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("_attack0_timer", out _attack0_timer);

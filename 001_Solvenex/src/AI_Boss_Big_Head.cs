@@ -540,7 +540,7 @@ public class AI_Boss_Big_Head : BossAI
         bramble_way_2.BossDie();
     }
 
-    public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+    public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         saveDict.SetAttribute("isBossDied", isBossDied);
@@ -550,7 +550,7 @@ public class AI_Boss_Big_Head : BossAI
         saveDict.SetAttribute("born_bullet_timer", born_bullet_timer);
     }
 
-    public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+    public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         saveDict.TryGetAttribute("isBossDied", out isBossDied);

@@ -939,7 +939,7 @@ namespace Solvenex
         /// <summary>
         /// The attribute keys written here must match the names read back in RestoreState.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("m_state", (int)m_state);
@@ -964,7 +964,7 @@ namespace Solvenex
             
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // Enums are saved as ints and cast back to their enum types. A key that is missing

@@ -850,7 +850,7 @@ namespace Solvenex
 		{
 			BornRock(born_p);
 		}
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("m_state", (int)m_state);
@@ -870,7 +870,7 @@ namespace Solvenex
 			saveDict.SetAttribute("reset_target_list_timer", reset_target_list_timer);
 		}
 
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			// Keys that are missing leave the out variables at their defaults, so the state and
@@ -886,7 +886,7 @@ namespace Solvenex
 			move_type = (MoveType)move_type_out;
 			saveDict.TryGetAttribute("move_type_timer", out move_type_timer);
 			Vector3 move_2_p_out = default;
-			saveDict.TryGetAttribute("move_2_p", ref move_2_p_out);
+			saveDict.TryGetAttribute("move_2_p", out move_2_p_out);
 			move_2_p = move_2_p_out;
 			saveDict.TryGetAttribute("move_block_timer", out move_block_timer);
 			saveDict.TryGetAttribute("cast_smash_timer", out cast_smash_timer);

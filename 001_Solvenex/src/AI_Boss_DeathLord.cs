@@ -1548,7 +1548,7 @@ namespace Solvenex
         /// Keys must match RestoreState exactly. Enums are stored as int, and blockMove_moveDiff is
         /// stored as a Vector3.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("m_state", (int)m_state);
@@ -1587,7 +1587,7 @@ namespace Solvenex
         /// Each field is read back under the key SetSaveState wrote. Enums are cast back from int,
         /// and blockMove_moveDiff is read as a Vector3 and narrowed to a Vector2.
         /// </summary>
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
@@ -1605,7 +1605,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("move_speed", out move_speed);
             saveDict.TryGetAttribute("blockMove_timer", out blockMove_timer);
             Vector3 ss = new Vector3();
-            saveDict.TryGetAttribute("blockMove_moveDiff", ref ss);
+            saveDict.TryGetAttribute("blockMove_moveDiff", out ss);
             blockMove_moveDiff = ss;
 
             int b = 0;
@@ -1631,7 +1631,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("choice_attack_timer", out choice_attack_timer);
             saveDict.TryGetAttribute("choice_attack_time", out choice_attack_time);
             saveDict.TryGetAttribute("attack0_timer", out attack0_timer);
-            saveDict.TryGetAttribute("speed_vec", ref speed_vec);
+            saveDict.TryGetAttribute("speed_vec", out speed_vec);
             saveDict.TryGetAttribute("isAttackMove", out isAttackMove);
             saveDict.TryGetAttribute("attackMoveSpeedDownTimer", out attackMoveSpeedDownTimer);
             saveDict.TryGetAttribute("attack1_timer", out attack1_timer);

@@ -765,7 +765,7 @@ namespace Solvenex
         /// <summary>
         /// Keys must match RestoreState exactly; m_state is stored as its int value.
         /// </summary>
-        public override void SetSaveState( DrareRix.LudeoStateObject saveDict )
+        public override void SetSaveState( DrareRix.TorritroStateObject saveDict )
         {
             base.SetSaveState( saveDict );
             saveDict.SetAttribute( "isBossDIe" , isBossDIe );
@@ -782,7 +782,7 @@ namespace Solvenex
             saveDict.SetAttribute( "tempCurHP" , tempCurHP );            
         }
 
-        public override void RestoreState( DrareRix.LudeoStateObjectRestore saveDict )
+        public override void RestoreState( DrareRix.TorritroStateObjectRestore saveDict )
         {            
             base.RestoreState( saveDict );
             saveDict.TryGetAttribute( "isBossDIe" , out isBossDIe );

@@ -80,7 +80,7 @@ namespace Solvenex
         {
             base.move();
             if( isThrowing ) { return; }
-            if( m_moveType == MoveType.Taunt )
+            if( m_moveType == MonsterMoveType.None )
             {
                 // rd 0 always rests first, even when the hero is within 1 unit; otherwise being
                 // close forces a retreat before the random moves are chosen.
@@ -132,7 +132,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState( DrareRix.LudeoStateObject saveDict )
+        public override void SetSaveState( DrareRix.TorritroStateObject saveDict )
         {
             base.SetSaveState( saveDict );
             saveDict.SetAttribute( "isThrowing" , isThrowing );
@@ -142,7 +142,7 @@ namespace Solvenex
             saveDict.SetAttribute( "rest_prob" , rest_prob );
         }
 
-        public override void RestoreState( DrareRix.LudeoStateObjectRestore saveDict )
+        public override void RestoreState( DrareRix.TorritroStateObjectRestore saveDict )
         {
             base.RestoreState( saveDict );
             saveDict.TryGetAttribute( "isThrowing" , out isThrowing );

@@ -329,7 +329,7 @@ public class AI_Boss_DeathLord_II_P2 : BossAI {
     /// Key strings must match those in RestoreState exactly. Targets and the target list are not
     /// saved; they are rebuilt after restore.
     /// </summary>
-    public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+    public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         saveDict.SetAttribute("isBossDIe",isBossDIe);
@@ -342,7 +342,7 @@ public class AI_Boss_DeathLord_II_P2 : BossAI {
         saveDict.SetAttribute("biteAtk_timer",biteAtk_timer);
         saveDict.SetAttribute("reset_target_list_timer",reset_target_list_timer);
     }
-    public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+    public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         saveDict.TryGetAttribute("isBossDIe",out isBossDIe);

@@ -101,7 +101,7 @@ public class AI_Boss_DeathSpiritFinal_BeAtked : MonoBehaviour, IStateSaveable
         }
     }
 
-    public void SetSaveState(LudeoStateObject saveDict)
+    public void SetSaveState(TorritroStateObject saveDict)
     {
         saveDict.SetAttribute("HP_lastFrame", this.HP_lastFrame);
         // Path and key identify which object this saved entry belongs to when it is restored.
@@ -109,11 +109,11 @@ public class AI_Boss_DeathSpiritFinal_BeAtked : MonoBehaviour, IStateSaveable
         saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
     }
 
-    public void PreRestoreState(LudeoStateObjectRestore saveDict)
+    public void PreRestoreState(TorritroStateObjectRestore saveDict)
     {
     }
 
-    public void RestoreState(LudeoStateObjectRestore saveDict)
+    public void RestoreState(TorritroStateObjectRestore saveDict)
     {
         saveDict.TryGetAttribute("HP_lastFrame", out this.HP_lastFrame);
     }

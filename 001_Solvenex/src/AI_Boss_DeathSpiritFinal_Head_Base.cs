@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using OPS.Obfuscator.Attribute;
 using ND;
+using DrareRix;
 using UnityEngine;
 
 namespace Solvenex
@@ -380,7 +381,7 @@ public class AI_Boss_DeathSpiritFinal_Head_Base : MonoBehaviour, IStateSaveable
         }
     }
 
-    public void SetSaveState(LudeoStateObject saveDict)
+    public void SetSaveState(TorritroStateObject saveDict)
     {
         saveDict.SetAttribute("isAtking", this.isAtking);
         saveDict.SetAttribute("checkAtking_timer", this.checkAtking_timer);
@@ -400,7 +401,7 @@ public class AI_Boss_DeathSpiritFinal_Head_Base : MonoBehaviour, IStateSaveable
         saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
     }
 
-    public void PreRestoreState(LudeoStateObjectRestore saveDict)
+    public void PreRestoreState(TorritroStateObjectRestore saveDict)
     {
     }
 
@@ -408,7 +409,7 @@ public class AI_Boss_DeathSpiritFinal_Head_Base : MonoBehaviour, IStateSaveable
     /// Missing keys give default values, so a save lacking the collider position would place it at
     /// the origin.
     /// </summary>
-    public void RestoreState(LudeoStateObjectRestore saveDict)
+    public void RestoreState(TorritroStateObjectRestore saveDict)
     {
         saveDict.TryGetAttribute("isAtking", out this.isAtking);
         saveDict.TryGetAttribute("checkAtking_timer", out this.checkAtking_timer);

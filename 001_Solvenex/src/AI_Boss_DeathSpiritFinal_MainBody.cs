@@ -391,7 +391,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute(nameof(this.isStartAI), isStartAI);
@@ -401,7 +401,7 @@ namespace Solvenex
             saveDict.SetAttribute(nameof(this.cast_lightning_timer), cast_lightning_timer);
             saveDict.SetAttribute(nameof(this.reset_target_list_timer), reset_target_list_timer);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

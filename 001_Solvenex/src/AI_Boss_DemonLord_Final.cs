@@ -990,7 +990,7 @@ namespace Solvenex
         #endregion
 
         #region 重连
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -1045,7 +1045,7 @@ namespace Solvenex
             }
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

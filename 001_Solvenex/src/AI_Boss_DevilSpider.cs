@@ -749,7 +749,7 @@ namespace Solvenex
 
 
         #region 存储和加载变量状态
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("stage_width_half", stage_width_half);
@@ -766,7 +766,7 @@ namespace Solvenex
             saveDict.SetAttribute("layEggs_timer", layEggs_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("stage_width_half", out stage_width_half);
@@ -780,7 +780,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
             // Passed by ref, so a missing key keeps the current rampageMove_p. The waypoint list
             // and move_target are not saved and get rebuilt after a restore.
-            saveDict.TryGetAttribute("rampageMove_p", ref rampageMove_p);
+            saveDict.TryGetAttribute("rampageMove_p", out rampageMove_p);
             saveDict.TryGetAttribute("is_reach_p", out is_reach_p);
             saveDict.TryGetAttribute("attack0_timer", out attack0_timer);
             saveDict.TryGetAttribute("attack1_timer", out attack1_timer);

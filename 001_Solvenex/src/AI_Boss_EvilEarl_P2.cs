@@ -1016,7 +1016,7 @@ namespace Solvenex
 		/// <summary>
 		/// Each key written here must match one read in RestoreState.
 		/// </summary>
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
 			base.SetSaveState(saveDict);
 
@@ -1046,7 +1046,7 @@ namespace Solvenex
 			saveDict.SetAttribute("reset_target_list_timer", reset_target_list_timer);
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 
@@ -1062,7 +1062,7 @@ namespace Solvenex
 			//行为变量：
 			saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
 			// Only x and y are kept when restoring.
-			Vector3 move_2_p_3 = Vector3.zero; saveDict.TryGetAttribute("move_2_p", ref move_2_p_3); move_2_p = move_2_p_3;
+			Vector3 move_2_p_3 = Vector3.zero; saveDict.TryGetAttribute("move_2_p", out move_2_p_3); move_2_p = move_2_p_3;
 			saveDict.TryGetAttribute("isNeedResetMoveP", out isNeedResetMoveP);
 			saveDict.TryGetAttribute("isMoveToP", out isMoveToP);
 			saveDict.TryGetAttribute("isMoveAway", out isMoveAway);

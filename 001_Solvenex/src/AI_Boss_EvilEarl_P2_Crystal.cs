@@ -264,7 +264,7 @@ namespace Solvenex
         /// The boss and ball are saved as scene paths and looked up again on restore, so they must
         /// keep the same path.
         /// </summary>
-        public void SetSaveState(DrareRix.LudeoStateObject saveDict) {
+        public void SetSaveState(DrareRix.TorritroStateObject saveDict) {
             saveDict.SetAttribute("bullet_damage", bullet_damage);
             saveDict.SetAttribute("m_boss", Utility.ParseToLudeoNull(Utility.GetGameObjectPath(m_boss.gameObject)));
             saveDict.SetAttribute("ball_t", Utility.ParseToLudeoNull(Utility.GetGameObjectPath(ball_t.gameObject)));
@@ -276,10 +276,10 @@ namespace Solvenex
             saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
 		}
 
-        public void PreRestoreState(DrareRix.LudeoStateObjectRestore saveDict) {
+        public void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict) {
 		}
 
-        public void RestoreState(DrareRix.LudeoStateObjectRestore saveDict) {
+        public void RestoreState(DrareRix.TorritroStateObjectRestore saveDict) {
             saveDict.TryGetAttribute("bullet_damage", out bullet_damage);
             saveDict.TryGetAttribute("m_boss", out string d_m_boss);
             // If the saved path no longer exists, Find returns null and GetComponent throws.

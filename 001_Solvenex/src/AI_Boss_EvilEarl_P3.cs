@@ -613,7 +613,7 @@ namespace Solvenex
             ddSystem.profileMgr.SaveProfile(true);
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict) {
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict) {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("m_state", (int)m_state);
             saveDict.SetAttribute("m_state_timer", m_state_timer);
@@ -643,14 +643,14 @@ namespace Solvenex
             saveDict.SetAttribute("isEvilEarlDieOver", isEvilEarlDieOver);
 		}
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict) {
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict) {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("m_state", out int d_m_state);
             m_state = (EvilEarl_P3_State)d_m_state;
             saveDict.TryGetAttribute("m_state_timer", out m_state_timer);
             saveDict.TryGetAttribute("isBossDied", out isBossDied);
             saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
-            saveDict.TryGetAttribute<Vector3>("move_2_p", out var d_move_2_p);
+            saveDict.TryGetAttribute("move_2_p", out Vector3 d_move_2_p);
             move_2_p = d_move_2_p;
             saveDict.TryGetAttribute("isNeedResetMoveP", out isNeedResetMoveP);
             saveDict.TryGetAttribute("isMoveToP", out isMoveToP);

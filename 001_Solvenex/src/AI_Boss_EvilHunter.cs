@@ -2527,7 +2527,7 @@ namespace Solvenex
                 ddSystem.inputCtrl.inputLayer = InputController.InputLayer.GAME;
             }
         }
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             if(left_wall_block)
@@ -2564,7 +2564,7 @@ namespace Solvenex
             saveDict.SetAttribute("m_class", (int)m_class);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             if(left_wall_block)

@@ -1364,7 +1364,7 @@ namespace Solvenex
         public GameObject attack2_obj_prefab;
         
         #region
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Enums are stored as ints and move_2_p as a Vector3, and RestoreState reads them back
@@ -1389,7 +1389,7 @@ namespace Solvenex
             saveDict.SetAttribute("reset_target_list_timer", reset_target_list_timer);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             int tempI;

@@ -868,7 +868,7 @@ namespace Solvenex
             return result;
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("_state", (int)this._state);
@@ -895,7 +895,7 @@ namespace Solvenex
         /// chosen again once the refresh timers run. When a key is missing, the out parameters
         /// leave zero values, so enums fall back to Ready and None.
         /// </summary>
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             int state;

@@ -1142,7 +1142,7 @@ namespace Solvenex
             return result;
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -1178,47 +1178,47 @@ namespace Solvenex
             saveDict.SetAttribute("_pet_do_attack_timer", _pet_do_attack_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             int int_temp;
 
             // A key that is missing leaves the out value at its default, so _state and _move_type
             // fall back to their first enum members, Ready and None.
-            saveDict.TryGetAttribute<int>("_state", out int_temp);
+            saveDict.TryGetAttribute("_state", out int_temp);
             _state = (FishPrincess_State)int_temp;
-            saveDict.TryGetAttribute<float>("_state_timer", out _state_timer);
-            saveDict.TryGetAttribute<float>("_reset_target_list_timer", out _reset_target_list_timer);
+            saveDict.TryGetAttribute("_state_timer", out _state_timer);
+            saveDict.TryGetAttribute("_reset_target_list_timer", out _reset_target_list_timer);
 
-            saveDict.TryGetAttribute<float>("_reset_move_target_timer", out _reset_move_target_timer);
-            saveDict.TryGetAttribute<int>("_move_type", out int_temp);
+            saveDict.TryGetAttribute("_reset_move_target_timer", out _reset_move_target_timer);
+            saveDict.TryGetAttribute("_move_type", out int_temp);
             _move_type = (MoveType)int_temp;
-            saveDict.TryGetAttribute<float>("_move_type_timer", out _move_type_timer);
+            saveDict.TryGetAttribute("_move_type_timer", out _move_type_timer);
             Vector3 v = Vector3.zero;
             // Target transforms are not saved. After a restore the move and attack targets are
             // found again through the normal timers.
-            saveDict.TryGetAttribute<Vector3>("_move_2_pos", ref v);
+            saveDict.TryGetAttribute("_move_2_pos", out v);
             _move_2_pos = v;
-            saveDict.TryGetAttribute<float>("_move_block_timer", out _move_block_timer);
+            saveDict.TryGetAttribute("_move_block_timer", out _move_block_timer);
 
-            saveDict.TryGetAttribute<bool>("_sync_dash_info_flag", out _sync_dash_info_flag);
+            saveDict.TryGetAttribute("_sync_dash_info_flag", out _sync_dash_info_flag);
 
-            saveDict.TryGetAttribute<Vector3>("_attack0_target_pos", ref _attack0_target_pos);
+            saveDict.TryGetAttribute("_attack0_target_pos", out _attack0_target_pos);
 
-            saveDict.TryGetAttribute<Vector3>("_dash_target_pos", ref _dash_target_pos);
+            saveDict.TryGetAttribute("_dash_target_pos", out _dash_target_pos);
 
-            saveDict.TryGetAttribute<float>("_front_dash_hit_timer", out _front_dash_hit_timer);
-            saveDict.TryGetAttribute<float>("_home_run_attack_timer", out _home_run_attack_timer);
-            saveDict.TryGetAttribute<float>("_step_back_timer", out _step_back_timer);
+            saveDict.TryGetAttribute("_front_dash_hit_timer", out _front_dash_hit_timer);
+            saveDict.TryGetAttribute("_home_run_attack_timer", out _home_run_attack_timer);
+            saveDict.TryGetAttribute("_step_back_timer", out _step_back_timer);
 
-            saveDict.TryGetAttribute<float>("_dash_attack_timer", out _dash_attack_timer);
+            saveDict.TryGetAttribute("_dash_attack_timer", out _dash_attack_timer);
 
-            saveDict.TryGetAttribute<int>("AnimEvtFallRock_seed", out AnimEvtFallRock_seed);
-            saveDict.TryGetAttribute<int>("AnimEvtFallRock_index", out AnimEvtFallRock_index);
+            saveDict.TryGetAttribute("AnimEvtFallRock_seed", out AnimEvtFallRock_seed);
+            saveDict.TryGetAttribute("AnimEvtFallRock_index", out AnimEvtFallRock_index);
 
 
-            saveDict.TryGetAttribute<float>("_pet_back_attack_timer", out _pet_back_attack_timer);
-            saveDict.TryGetAttribute<float>("_pet_do_attack_timer", out _pet_do_attack_timer);
+            saveDict.TryGetAttribute("_pet_back_attack_timer", out _pet_back_attack_timer);
+            saveDict.TryGetAttribute("_pet_do_attack_timer", out _pet_do_attack_timer);
         }
     }
 }

@@ -1138,7 +1138,7 @@ namespace Solvenex
         /// <summary>
         /// Each key here must match its key in RestoreState.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("moveSpeedPhase2", moveSpeedPhase2);
@@ -1172,7 +1172,7 @@ namespace Solvenex
         /// Fields whose key is missing are left at whatever TryGetAttribute writes through the out
         /// parameter.
         /// </summary>
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("moveSpeedPhase2", out moveSpeedPhase2);

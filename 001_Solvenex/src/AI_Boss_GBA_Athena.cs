@@ -1055,7 +1055,7 @@ namespace Solvenex
         /// Only the counters, timers and flags are written. Boosted attack_damage_factor values,
         /// running coroutines, move targets and the target list are not part of the saved state.
         /// </summary>
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -1096,7 +1096,7 @@ namespace Solvenex
             saveDict.SetAttribute("moveAway_timer", moveAway_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

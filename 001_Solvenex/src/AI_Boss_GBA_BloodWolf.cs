@@ -1181,7 +1181,7 @@ namespace Solvenex
         /// Attribute names come from the field names, so renaming a field changes its save key and
         /// breaks loading older saves.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute(nameof(_isStartAI), _isStartAI);
@@ -1209,7 +1209,7 @@ namespace Solvenex
             saveDict.SetAttribute(nameof(moveAway_timer), moveAway_timer);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute(nameof(_isStartAI), out _isStartAI);

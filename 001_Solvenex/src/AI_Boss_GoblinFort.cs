@@ -680,7 +680,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -722,7 +722,7 @@ namespace Solvenex
             saveDict.SetAttribute("_reset_target_list_timer", _reset_target_list_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // Restoring _isStartAI and _isBossDead decides whether Update runs the AI, the death
@@ -746,7 +746,7 @@ namespace Solvenex
             if (wall_left_collider)
             {
                 var offset=(Vector3)wall_left_collider.offset;
-                saveDict.TryGetAttribute("wall_left_collider.offset",ref offset);
+                saveDict.TryGetAttribute("wall_left_collider.offset",out offset);
 
                 wall_left_collider.offset = offset;
             }
@@ -758,7 +758,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("_attack1_timer", out _attack1_timer);
 
             saveDict.TryGetAttribute("_skill_timer", out _skill_timer);
-            saveDict.TryGetAttribute("_skill_pos",ref _skill_pos);
+            saveDict.TryGetAttribute("_skill_pos",out _skill_pos);
             saveDict.TryGetAttribute("_skill_index", out _skill_index);
 
             saveDict.TryGetAttribute("isReadyToDoSkill", out isReadyToDoSkill);

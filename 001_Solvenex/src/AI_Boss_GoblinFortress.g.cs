@@ -562,7 +562,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("m_state", (int)m_state);
@@ -598,7 +598,7 @@ namespace Solvenex
             }
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             int state;
@@ -641,7 +641,7 @@ namespace Solvenex
             if (wall_left_collider)
             {
                 Vector3 offset = wall_left_collider.offset;
-                saveDict.TryGetAttribute("wall_left_collider.offset", ref offset);
+                saveDict.TryGetAttribute("wall_left_collider.offset", out offset);
                 wall_left_collider.offset = offset;
             }
         }

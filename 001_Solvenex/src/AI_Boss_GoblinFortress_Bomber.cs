@@ -156,7 +156,7 @@ namespace Solvenex
             m_animator.SetInteger("isDead", 2);
         }
 
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             // Position is not saved, so after a restore the minion resumes its phase from wherever
             // it stands.
@@ -168,11 +168,11 @@ namespace Solvenex
             saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("isBossDied", out isBossDied);
             saveDict.TryGetAttribute("isToPickBomb", out isToPickBomb);

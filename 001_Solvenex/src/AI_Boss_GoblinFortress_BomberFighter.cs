@@ -69,7 +69,7 @@ namespace Solvenex
             }
         }
 
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
 			// Restoring this flag keeps an already dead fighter from dropping a second bomb.
 			saveDict.SetAttribute("isHadDropped", isHadDropped);
@@ -78,11 +78,11 @@ namespace Solvenex
             saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
 			saveDict.TryGetAttribute("isHadDropped", out isHadDropped);
         }

@@ -760,7 +760,7 @@ namespace Solvenex
 
 
 
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("m_state", (int)m_state);
@@ -799,7 +799,7 @@ namespace Solvenex
 		/// Fields and timers are read back under the same keys SetSaveState wrote. Armor and wall
 		/// visuals are set directly rather than replayed through the break coroutine.
 		/// </summary>
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 
@@ -843,7 +843,7 @@ namespace Solvenex
 
 			if (wall_left_collider) {
 				Vector3 offset = wall_left_collider.offset;
-				saveDict.TryGetAttribute("wall_left_collider.offset", ref offset); 
+				saveDict.TryGetAttribute("wall_left_collider.offset", out offset); 
 				wall_left_collider.offset = offset;
 			}
 		}

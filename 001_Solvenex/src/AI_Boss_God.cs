@@ -1217,7 +1217,7 @@ namespace Solvenex
         /// per-frame logic has to be written here and read in RestoreState under the same key, or a
         /// replay will diverge.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("_isStartAI", _isStartAI);
@@ -1250,7 +1250,7 @@ namespace Solvenex
         /// the target list are not restored: the list is rebuilt by the one-second refresh, and
         /// move_target is picked again when it is null.
         /// </summary>
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("_isStartAI", out _isStartAI);
@@ -1277,11 +1277,11 @@ namespace Solvenex
             // key leaves them at zero instead of keeping the previous value. Only x and y are kept
             // when the value is assigned back to the Vector2 field.
             Vector3 move_dir_tmp = default(Vector3);
-            saveDict.TryGetAttribute("_atk2_move_dir", ref move_dir_tmp);
+            saveDict.TryGetAttribute("_atk2_move_dir", out move_dir_tmp);
             _atk2_move_dir = move_dir_tmp;
             saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
             Vector3 move_p_tmp = default(Vector3);
-            saveDict.TryGetAttribute("move_2_p", ref move_p_tmp);
+            saveDict.TryGetAttribute("move_2_p", out move_p_tmp);
             move_2_p = move_p_tmp;
             saveDict.TryGetAttribute("isNeedResetMoveP", out isNeedResetMoveP);
             saveDict.TryGetAttribute("isMoveToP", out isMoveToP);

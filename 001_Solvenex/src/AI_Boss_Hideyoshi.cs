@@ -1205,7 +1205,7 @@ namespace Solvenex
         }
 
         // 存檔
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Enums are stored as ints and Vector2 fields as Vector3, so RestoreState must cast
@@ -1235,7 +1235,7 @@ namespace Solvenex
         /// Keys must match those written in SetSaveState. Targets, coroutines and the move-point
         /// grid are not saved; they are rebuilt or picked again after restore.
         /// </summary>
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             int stateValue;

@@ -1507,7 +1507,7 @@ namespace Solvenex
         /// <summary>
         /// Saves only plain values. Targets, transforms and coroutines are not part of the state.
         /// </summary>
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("_standerKnockDown", _standerKnockDown);
@@ -1549,7 +1549,7 @@ namespace Solvenex
             saveDict.SetAttribute("moveAway_timer", moveAway_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("_standerKnockDown", out _standerKnockDown);
@@ -1582,11 +1582,11 @@ namespace Solvenex
 
             saveDict.TryGetAttribute("_reset_target_list_timer", out _reset_target_list_timer);
             Vector3 savedAtkMoveDir = default;
-            saveDict.TryGetAttribute("_atk_move_dir", ref savedAtkMoveDir);
+            saveDict.TryGetAttribute("_atk_move_dir", out savedAtkMoveDir);
             _atk_move_dir = savedAtkMoveDir;
             saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
             Vector3 savedMoveP = default;
-            saveDict.TryGetAttribute("move_2_p", ref savedMoveP);
+            saveDict.TryGetAttribute("move_2_p", out savedMoveP);
             move_2_p = savedMoveP;
             saveDict.TryGetAttribute("isNeedResetMoveP", out isNeedResetMoveP);
             saveDict.TryGetAttribute("isMoveToP", out isMoveToP);

@@ -124,7 +124,7 @@ namespace Solvenex
         #endregion
 
         #region 產生中立系統
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -147,28 +147,28 @@ namespace Solvenex
             saveDict.SetAttribute("_atk2_move_dir", (Vector3)this._atk2_move_dir);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
             // A key that is missing leaves its field at the default value of its type. A missing
             // _state becomes 0, which is Ready.
-            saveDict.TryGetAttribute<bool>("_isStartAI", out this._isStartAI);
-            saveDict.TryGetAttribute<bool>("_isBossDead", out this._isBossDead);
-            saveDict.TryGetAttribute<int>("_state", out var _state);
+            saveDict.TryGetAttribute("_isStartAI", out this._isStartAI);
+            saveDict.TryGetAttribute("_isBossDead", out this._isBossDead);
+            saveDict.TryGetAttribute("_state", out int _state);
             this._state = (Lilith_State)_state;
-            saveDict.TryGetAttribute<float>("_state_timer", out this._state_timer);
-            saveDict.TryGetAttribute<bool>("_isHadStartAnim", out this._isHadStartAnim);
-            saveDict.TryGetAttribute<float>("_attack0_timer", out this._attack0_timer);
-            saveDict.TryGetAttribute<float>("_attack1_timer", out this._attack1_timer);
-            saveDict.TryGetAttribute<float>("_attack2_timer", out this._attack2_timer);
-            saveDict.TryGetAttribute<float>("_attack3_timer", out this._attack3_timer);
-            saveDict.TryGetAttribute<float>("_skill_timer", out this._skill_timer);
-            saveDict.TryGetAttribute<float>("_skillA_timer", out this._skillA_timer);
-            saveDict.TryGetAttribute<float>("_skillB_timer", out this._skillB_timer);
-            saveDict.TryGetAttribute<float>("_skillC_timer", out this._skillC_timer);
-            saveDict.TryGetAttribute<float>("_reset_target_list_timer", out this._reset_target_list_timer);
-            saveDict.TryGetAttribute<Vector3>("_atk2_move_dir", out var _atk2_move_dir);
+            saveDict.TryGetAttribute("_state_timer", out this._state_timer);
+            saveDict.TryGetAttribute("_isHadStartAnim", out this._isHadStartAnim);
+            saveDict.TryGetAttribute("_attack0_timer", out this._attack0_timer);
+            saveDict.TryGetAttribute("_attack1_timer", out this._attack1_timer);
+            saveDict.TryGetAttribute("_attack2_timer", out this._attack2_timer);
+            saveDict.TryGetAttribute("_attack3_timer", out this._attack3_timer);
+            saveDict.TryGetAttribute("_skill_timer", out this._skill_timer);
+            saveDict.TryGetAttribute("_skillA_timer", out this._skillA_timer);
+            saveDict.TryGetAttribute("_skillB_timer", out this._skillB_timer);
+            saveDict.TryGetAttribute("_skillC_timer", out this._skillC_timer);
+            saveDict.TryGetAttribute("_reset_target_list_timer", out this._reset_target_list_timer);
+            saveDict.TryGetAttribute("_atk2_move_dir", out Vector3 _atk2_move_dir);
             this._atk2_move_dir = _atk2_move_dir;
         }
         #endregion

@@ -1272,7 +1272,7 @@ namespace Solvenex
         /// Targets are Transforms and are not saved; move_target and the attack targets are picked
         /// again after a restore.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             if (_anger_halo) saveDict.SetAttribute("_anger_halo.activeSelf", _anger_halo.activeSelf);
@@ -1303,7 +1303,7 @@ namespace Solvenex
             saveDict.SetAttribute("moveAway_timer", moveAway_timer);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // Each restore reads back a key written by SetSaveState; the key strings must match

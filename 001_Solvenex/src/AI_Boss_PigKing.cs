@@ -986,7 +986,7 @@ namespace Solvenex {
         /// Target transforms and the target list are not saved, so they are rebuilt after a
         /// restore. Every key here must match the one read in RestoreState.
         /// </summary>
-        public override void SetSaveState (LudeoStateObject saveDict) {
+        public override void SetSaveState (TorritroStateObject saveDict) {
             base.SetSaveState (saveDict);
             saveDict.SetAttribute ("_isStartAI", this._isStartAI);
             saveDict.SetAttribute ("_isBossDead", this._isBossDead);
@@ -1013,7 +1013,7 @@ namespace Solvenex {
             saveDict.SetAttribute ("isMoveAway", this.isMoveAway);
             saveDict.SetAttribute ("moveAway_timer", this.moveAway_timer);
         }
-        public override void RestoreState (LudeoStateObjectRestore saveDict) {
+        public override void RestoreState (TorritroStateObjectRestore saveDict) {
             base.RestoreState (saveDict);
             saveDict.TryGetAttribute ("_isStartAI", out this._isStartAI);
             saveDict.TryGetAttribute ("_isBossDead", out this._isBossDead);

@@ -981,7 +981,7 @@ namespace Solvenex
             }
             return dv;
         }
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("_isStartAI", this._isStartAI);
@@ -1009,7 +1009,7 @@ namespace Solvenex
             saveDict.SetAttribute("moveAway_timer", this.moveAway_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("_isStartAI", out this._isStartAI);

@@ -853,7 +853,7 @@ public class AI_Boss_Rollingmon : BossAI {
 			_monster.moveHandler.needTurn = true;
 		}
 	}
-    public override void SetSaveState(LudeoStateObject saveDict)
+    public override void SetSaveState(TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         saveDict.SetAttribute("m_isInLevel3", m_isInLevel3);
@@ -886,7 +886,7 @@ public class AI_Boss_Rollingmon : BossAI {
     /// Vectors are read back as Vector3, matching how they were saved, and z is dropped. Missing
     /// keys leave whatever TryGetAttribute writes to its out values.
     /// </summary>
-    public override void RestoreState(LudeoStateObjectRestore saveDict)
+    public override void RestoreState(TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         saveDict.TryGetAttribute("m_isInLevel3", out m_isInLevel3);

@@ -1172,7 +1172,7 @@ namespace Solvenex{
 	    /// hero list refills on the next UpdateAttackTargetList. Vector2 fields are stored as
 	    /// Vector3.
 	    /// </summary>
-	    public override void SetSaveState(LudeoStateObject saveDict)
+	    public override void SetSaveState(TorritroStateObject saveDict)
 	    {
 		    base.SetSaveState(saveDict); 
 		    saveDict.SetAttribute("_isStartAI",_isStartAI);
@@ -1201,7 +1201,7 @@ namespace Solvenex{
 	    /// <summary>
 	    /// Keys must match SetSaveState exactly. A missing key leaves the out value at its default.
 	    /// </summary>
-	    public override void RestoreState(LudeoStateObjectRestore saveDict)
+	    public override void RestoreState(TorritroStateObjectRestore saveDict)
 	    {
 		    base.RestoreState(saveDict); 
 		    saveDict.TryGetAttribute("_isStartAI", out _isStartAI);

@@ -606,7 +606,7 @@ namespace Solvenex
 			gameObject.GetComponent<HugeAxeTrap>().triggerTrap();
 		}
 
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("isLevel2", this.isLevel2);
@@ -621,7 +621,7 @@ namespace Solvenex
 			saveDict.SetAttribute("slimeJump_timer", this.slimeJump_timer);
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			// A missing m_state key leaves state at 0, which is Ready.
@@ -634,7 +634,7 @@ namespace Solvenex
 			saveDict.TryGetAttribute("m_state_timer", out this.m_state_timer);
 			saveDict.TryGetAttribute("reset_target_timer", out this.reset_target_timer);
 			saveDict.TryGetAttribute("needMoveChoic", out this.needMoveChoic);
-			saveDict.TryGetAttribute("move_2_pos", ref this.move_2_pos);
+			saveDict.TryGetAttribute("move_2_pos", out this.move_2_pos);
 			saveDict.TryGetAttribute("throwSlimeBall_timer", out this.throwSlimeBall_timer);
 			saveDict.TryGetAttribute("slimeJump_timer", out this.slimeJump_timer);
 		}

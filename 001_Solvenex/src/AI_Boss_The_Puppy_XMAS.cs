@@ -707,7 +707,7 @@ namespace Solvenex
 			this.monster.changeDir(-1);
 		}
 
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("isBossDie", this.isBossDie);
@@ -731,7 +731,7 @@ namespace Solvenex
 			saveDict.SetAttribute("can_eat", this.can_eat);
 		}
 
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("isBossDie", out this.isBossDie);

@@ -847,7 +847,7 @@ namespace Solvenex
         /// Keys must match those in RestoreState. Targets, altars and cooldown intervals are not
         /// saved.
         /// </summary>
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("_isStartAI", _isStartAI);
@@ -869,7 +869,7 @@ namespace Solvenex
             saveDict.SetAttribute("isMoveAway", isMoveAway);
             saveDict.SetAttribute("moveAway_timer", moveAway_timer);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("_isStartAI", out _isStartAI);

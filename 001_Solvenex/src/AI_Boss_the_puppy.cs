@@ -781,7 +781,7 @@ namespace Solvenex
 
         //存档
 
-        override public void SetSaveState(LudeoStateObject saveDict)
+        override public void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("isBossDie", isBossDie);
@@ -806,7 +806,7 @@ namespace Solvenex
         /// Missing keys fall back to the out parameter's default. For m_state that is 0, which is
         /// Ready.
         /// </summary>
-        override public void RestoreState(LudeoStateObjectRestore saveDict)
+        override public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // attack_target and meat_transform are not saved, so they start null after a restore

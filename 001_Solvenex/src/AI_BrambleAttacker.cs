@@ -156,7 +156,7 @@ namespace Solvenex
 
 
         //==================Save && Restore================================
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {     
             base.SetSaveState(saveDict);
             // Saved as Vector3 because the state object is written with Vector3 values; restore
@@ -165,7 +165,7 @@ namespace Solvenex
            
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {          
             base.RestoreState(saveDict);         
             Vector3 vec; saveDict.TryGetAttribute("atk_dir", out vec);

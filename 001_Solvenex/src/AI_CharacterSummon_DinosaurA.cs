@@ -570,7 +570,7 @@ namespace Solvenex
             
             base.move();
 
-            if (m_moveType == MoveType.WALK)
+            if (m_moveType == MonsterMoveType.None)
             {
                 // r is drawn from 0 to 9: 0 also starts a rest, and 0 to 4 always approaches.
                 // Backing off happens only when close (0.7 or less), with a skill ready, and r is
@@ -637,7 +637,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -654,7 +654,7 @@ namespace Solvenex
             saveDict.SetAttribute("run_dir", (Vector3)run_dir);
             saveDict.SetAttribute("run_timer", run_timer);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
@@ -667,7 +667,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("isBossBattle", out isBossBattle);
             saveDict.TryGetAttribute("level", out level);
             Vector3 run_dir_v3 = default;
-            saveDict.TryGetAttribute("run_dir", ref run_dir_v3);
+            saveDict.TryGetAttribute("run_dir", out run_dir_v3);
             run_dir = run_dir_v3;
             saveDict.TryGetAttribute("run_timer", out run_timer);
         }

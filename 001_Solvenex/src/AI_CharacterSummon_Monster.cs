@@ -827,7 +827,7 @@ namespace Solvenex
         //--------------------------------------------------------------------------------------
         //存讀檔
 
-        public virtual void SetSaveState(LudeoStateObject saveDict)
+        public virtual void SetSaveState(TorritroStateObject saveDict)
         {
             // The master is stored as a scene path and only when one exists. PreRestoreState
             // resolves it again by GameObject.Find.
@@ -878,7 +878,7 @@ namespace Solvenex
         /// Runs before RestoreState, so that master is already set when RestoreState calls
         /// Instantiate.
         /// </summary>
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("master", out string master_path);
             // If no object exists at the saved path, master becomes null and the AI stays paused
@@ -886,7 +886,7 @@ namespace Solvenex
             master = GameObject.Find(ND.Utility.ParseFromLudeoNull(master_path))?.GetComponent<Creature>();
         }
 
-        public virtual void RestoreState(LudeoStateObjectRestore saveDict)
+        public virtual void RestoreState(TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("isNeedBorn", out isNeedBorn);
             saveDict.TryGetAttribute("reset_target_time", out reset_target_time);
@@ -916,7 +916,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("moveToTargetYPrefered_camber", out moveToTargetYPrefered_camber);
             saveDict.TryGetAttribute("moveToTargetYPrefered_stopDist", out moveToTargetYPrefered_stopDist);
             saveDict.TryGetAttribute("blockMove_timer", out blockMove_timer);
-            Vector3 v3 = default; saveDict.TryGetAttribute("blockMove_moveDiff", ref v3);blockMove_moveDiff = v3;
+            Vector3 v3 = default; saveDict.TryGetAttribute("blockMove_moveDiff", out v3);blockMove_moveDiff = v3;
             // DIR values are also stored as ints and depend on the order of the DIR enum.
             saveDict.TryGetAttribute("blockMove_target_dir_in_y", out int blockMove_target_dir_in_y);
             this.blockMove_target_dir_in_y = (DIR)blockMove_target_dir_in_y;
@@ -925,11 +925,11 @@ namespace Solvenex
             saveDict.TryGetAttribute("blockMove_moveDiffTimer", out blockMove_moveDiffTimer);
             saveDict.TryGetAttribute("MoveAwayTargetXAwayYNear_timer", out MoveAwayTargetXAwayYNear_timer);
             saveDict.TryGetAttribute("moveAway_timer", out moveAway_timer);
-            saveDict.TryGetAttribute("moveAway_to_pos", ref moveAway_to_pos);
+            saveDict.TryGetAttribute("moveAway_to_pos", out moveAway_to_pos);
             saveDict.TryGetAttribute("moveToTargetThreeWay_timer", out moveToTargetThreeWay_timer);
             saveDict.TryGetAttribute("moveToTargetThreeWay_EndPoint2Target_MaxDist", out moveToTargetThreeWay_EndPoint2Target_MaxDist);
             saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_timer", out MoveAroundForTargetOneSideAnotherWay_timer);
-            saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_toPos", ref MoveAroundForTargetOneSideAnotherWay_toPos);
+            saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_toPos", out MoveAroundForTargetOneSideAnotherWay_toPos);
             // Reapplies team, parenting and tags from the restored master. This also restarts
             // beginAiDelay, which sets isBegin_ai back to true after 0.3 s.
             Instantiate(); // re-init

@@ -66,7 +66,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (m_moveType == MonsterMoveType.is_moving)
+            if (m_moveType == MonsterMoveType.None)
             {
                 // About 30% of move decisions rest; otherwise it backs away inside 3 units or
                 // circles the target.

@@ -64,7 +64,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (m_moveType == MonsterMoveType.is_moving)
+            if (m_moveType == MonsterMoveType.None)
             {
                 // One roll decides every branch: below 2 it rests (20%); otherwise the 2 to 9
                 // range is split between backing off and approaching.

@@ -57,7 +57,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (m_moveType == MonsterMoveType.is_moving)
+            if (m_moveType == MonsterMoveType.None)
             {
                 if (UnityEngine.Random.Range(0, 10) < 2)
                 {

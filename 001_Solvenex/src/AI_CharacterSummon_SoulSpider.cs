@@ -66,7 +66,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (m_moveType == MonsterMoveType.is_moving)
+            if (m_moveType == MonsterMoveType.None)
             {
                 // The small 0.2 margin lets it close in until it is within the 0.2 attack range.
                 beginMoveToTargetYPrefered(2f, 4, 0.2f);

@@ -78,14 +78,14 @@ namespace Solvenex
             base.Update();
         }
         //======================================================
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {         
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("isStartAi", isStartAi);
             saveDict.SetAttribute("delayCheck_timer", delayCheck_timer);        
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {         
             base.RestoreState(saveDict);         
                   

@@ -40,7 +40,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (m_moveType == MoveType.Null)
+            if (m_moveType == MonsterMoveType.None)
             {
 
                 if (Random.Range(0, 10) == 0)
@@ -115,12 +115,12 @@ namespace Solvenex
             extra_damageObject.bornExtraDamageObj(Creature.CreatureType.Enemy);
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
         }

@@ -39,7 +39,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (m_moveType == MoveType.Null)
+            if (m_moveType == MonsterMoveType.None)
             {
                 int t = Random.Range(0, 10);
 

@@ -159,7 +159,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (m_moveType == MoveType.Null)
+            if (m_moveType == MonsterMoveType.None)
             {
                 // 10% rest. Otherwise it closes in beyond 6, backs away under 3, and circles
                 // between those.
@@ -277,7 +277,7 @@ namespace Solvenex
 
 
         //===============================================
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("rock.activeSelf", rock.gameObject.activeSelf);
@@ -291,7 +291,7 @@ namespace Solvenex
                      
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
            

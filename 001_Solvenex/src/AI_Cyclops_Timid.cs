@@ -276,7 +276,7 @@ namespace Solvenex
             // The roll direction locks only while the target is on the side the cyclops faces;
             // otherwise it keeps the previous direction.
             var diff = (Vector2)(attack_target.position - transform.position);
-            if (monster.isTargetOpposite(diff.x > 0 ? DIR.DIR_RIGHT : DIR.DIR_LEFT))
+            if (monster.isTargetOpposite(diff.x > 0 ? DIR.RIGHT : DIR.LEFT))
             {
                 rollingDir = diff.normalized;
             }
@@ -287,7 +287,7 @@ namespace Solvenex
             if (monsterAnim.otherAttack("run"))
             {
                 var diff = (Vector2)(attack_target.position - transform.position);
-                if (monster.isTargetOpposite(diff.x > 0 ? DIR.DIR_RIGHT : DIR.DIR_LEFT))
+                if (monster.isTargetOpposite(diff.x > 0 ? DIR.RIGHT : DIR.LEFT))
                 {
                     // Vertical steering is clamped to ±rollingAttackSteering; with 0.3, a target
                     // 1.2 units below gives y = -0.3, while 0.1 below gives y = -0.1.
@@ -415,7 +415,7 @@ namespace Solvenex
         }
 
 		//[WN-11] 保存状态
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
             saveDict.SetAttribute("lowHpPotential", this.lowHpPotential);
@@ -436,7 +436,7 @@ namespace Solvenex
 		}
 
 		//[WN-11] 恢复状态
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
             saveDict.TryGetAttribute("lowHpPotential", out this.lowHpPotential);

@@ -28,7 +28,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (m_moveType == MoveType.Null)
+            if (m_moveType == MonsterMoveType.None)
             {
                 // t = 0 gives a 10% chance to rest. Otherwise a close target (under 3) makes it
                 // back away, t from 1 to 5 approaches or circles, and anything else circles to one
@@ -120,13 +120,13 @@ namespace Solvenex
             }
         }
         //================================================
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("isScreenBullet", isScreenBullet);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("isScreenBullet", out isScreenBullet);

@@ -194,7 +194,7 @@ namespace Solvenex {
 		/// <summary>
 		/// 保存信息
 		/// </summary>
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("isBeginFlag", this.isBeginFlag);
@@ -203,7 +203,7 @@ namespace Solvenex {
 		/// <summary>
 		/// 恢复信息
 		/// </summary>
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("isBeginFlag", out this.isBeginFlag);

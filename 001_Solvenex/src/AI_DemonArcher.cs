@@ -139,7 +139,7 @@ namespace Solvenex
 		/// <summary>
 		/// 保存信息
 		/// </summary>
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("m_state", (int)this.m_state);
@@ -148,7 +148,7 @@ namespace Solvenex
 		/// <summary>
 		/// 恢复信息
 		/// </summary>
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			int _m_state;

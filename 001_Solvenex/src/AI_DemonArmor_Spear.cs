@@ -111,14 +111,14 @@ namespace Solvenex
 		/// <summary>
 		/// 保存信息
 		/// </summary>
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 		}
 		/// <summary>
 		/// 恢复信息
 		/// </summary>
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 		}

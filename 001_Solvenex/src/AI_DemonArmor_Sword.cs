@@ -43,7 +43,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (MonsterMoveType.NoAction == m_moveType)
+            if (MonsterMoveType.None == m_moveType)
             {
                 // Roll 0 rests (10%), roll 1 backs away only when within 3 units, rolls up to 4
                 // wander nearby, and the rest chase the target.
@@ -119,12 +119,12 @@ namespace Solvenex
 
         //--------------
         // 저장과 불러오기
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
         }

@@ -68,7 +68,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (MonsterMoveType.NoAction == m_moveType)
+            if (MonsterMoveType.None == m_moveType)
             {
                 // A blocked path is handled first and ends this tick's move choice.
                 if (monster.moveHandler.isBlock())
@@ -141,12 +141,12 @@ namespace Solvenex
 
         //--------------
         // 저장과 불러오기
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
         }

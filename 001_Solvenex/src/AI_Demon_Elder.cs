@@ -44,7 +44,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (MonsterMoveType.NoAction == m_moveType)
+            if (MonsterMoveType.None == m_moveType)
             {
                 int ran = UnityEngine.Random.Range(0, 10);
 
@@ -212,7 +212,7 @@ namespace Solvenex
 
         //--------------
         // 저장과 불러오기
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -220,11 +220,11 @@ namespace Solvenex
             saveDict.SetAttribute("summon_pos", this.summon_pos);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
-            saveDict.TryGetAttribute("summon_pos", ref this.summon_pos);
+            saveDict.TryGetAttribute("summon_pos", out this.summon_pos);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (MonsterMoveType.NoAction == m_moveType)
+            if (MonsterMoveType.None == m_moveType)
             {
                 int ran = Random.Range(0, 10);
 
@@ -101,12 +101,12 @@ namespace Solvenex
 
         //--------------
         // 저장과 불러오기
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
         }

@@ -40,7 +40,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (MonsterMoveType.NoAction == m_moveType)
+            if (MonsterMoveType.None == m_moveType)
             {
                 // attack_target is dereferenced here, so a NoAction tick assumes a target exists.
                 Creature target_creature = attack_target.GetComponent<Creature>();
@@ -222,12 +222,12 @@ namespace Solvenex
 
         //--------------
         // 저장과 불러오기
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
         }

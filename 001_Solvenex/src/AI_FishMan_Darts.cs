@@ -6,7 +6,7 @@ using ND;
 using NET_Solvenex;
 using Photon.Pun;
 using Solvenex;
-using Solvenex.Debuff;
+using static Solvenex.Debuff;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -507,7 +507,7 @@ public class AI_FishMan_Sherman : MonsterAI
         }
     }
 
-    public override void SetSaveState(LudeoStateObject saveDict)
+    public override void SetSaveState(TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         saveDict.SetAttribute("tacticalJumpCD", tacticalJumpCD);
@@ -524,17 +524,17 @@ public class AI_FishMan_Sherman : MonsterAI
         saveDict.SetAttribute("jumpBackTimes", jumpBackTimes);
     }
 
-    public override void RestoreState(LudeoStateObjectRestore saveDict)
+    public override void RestoreState(TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         saveDict.TryGetAttribute("tacticalJumpCD", out tacticalJumpCD);
         Vector3 savedJumpPoint = default(Vector3);
-        saveDict.TryGetAttribute("tacticalJumpPoint", ref savedJumpPoint);
+        saveDict.TryGetAttribute("tacticalJumpPoint", out savedJumpPoint);
         tacticalJumpPoint = savedJumpPoint;
         saveDict.TryGetAttribute("isForward", out isForward);
         saveDict.TryGetAttribute("jumpingTime", out jumpingTime);
         Vector3 savedJumpDis = default(Vector3);
-        saveDict.TryGetAttribute("jumpDis", ref savedJumpDis);
+        saveDict.TryGetAttribute("jumpDis", out savedJumpDis);
         jumpDis = savedJumpDis;
         saveDict.TryGetAttribute("smokerTimer", out smokerTimer);
         saveDict.TryGetAttribute("isRevenge", out isRevenge);

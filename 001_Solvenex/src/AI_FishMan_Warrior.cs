@@ -262,7 +262,7 @@ public class AI_FishMan_Warrior : MonsterAI
         }
     }
 
-    public override void SetSaveState(LudeoStateObject saveDict)
+    public override void SetSaveState(TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         saveDict.SetAttribute("totalHardValue", totalHardValue);
@@ -271,7 +271,7 @@ public class AI_FishMan_Warrior : MonsterAI
         saveDict.SetAttribute("isShield", isShield);
     }
 
-    public override void RestoreState(LudeoStateObjectRestore saveDict)
+    public override void RestoreState(TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         saveDict.TryGetAttribute("totalHardValue", out totalHardValue);

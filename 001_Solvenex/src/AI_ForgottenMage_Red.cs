@@ -253,7 +253,7 @@ namespace Solvenex {
         #endregion
 
         #region LudeoObject
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -261,7 +261,7 @@ namespace Solvenex {
             saveDict.SetAttribute("fireballTimer", fireballTimer);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

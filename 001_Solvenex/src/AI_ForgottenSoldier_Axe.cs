@@ -157,14 +157,14 @@ namespace Solvenex
         #endregion
 
         #region LudeoObject
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
             saveDict.SetAttribute("_sync_dash_info_flag", _sync_dash_info_flag);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

@@ -50,7 +50,7 @@ public class AI_Gargoyle : MonsterAI
     {
         base.move();
 
-        if (m_moveType == MoveType.NONE)
+        if (m_moveType == MonsterMoveType.None)
         {
             int rand = Random.Range(0, 10);
             if (rand == 0)
@@ -110,12 +110,12 @@ public class AI_Gargoyle : MonsterAI
     }
 
 
-    public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+    public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         saveDict.SetAttribute("isNeedBorn", this.isNeedBorn);
     }
-    public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+    public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         saveDict.TryGetAttribute("isNeedBorn", out this.isNeedBorn);

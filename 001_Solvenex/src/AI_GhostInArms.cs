@@ -56,7 +56,7 @@ namespace Solvenex
         protected override void move()
         {
             base.move();
-            if (m_moveType == MonsterAI.MonsterMoveType.Normal)
+            if (m_moveType == MonsterAI.MonsterMoveType.None)
             {
                 // A roll of 0 (one in ten) rests. Otherwise, when the target is more vertical than
                 // horizontal, the monster backs off in x while closing in y. Only after that do

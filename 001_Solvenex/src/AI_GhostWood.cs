@@ -68,7 +68,7 @@ namespace Solvenex
             }
             else if (m_state == GhostWoodState.Normal)
             {
-                if (m_moveType == MonsterAI.MonsterMoveType.Normal)
+                if (m_moveType == MonsterAI.MonsterMoveType.None)
                 {
                     // Beyond 3 units of horizontal distance it rests in place. Closer than that it
                     // backs away, which makes it a ranged kiter.
@@ -100,7 +100,7 @@ namespace Solvenex
             }
             else if (m_state == GhostWoodState.Escape)
             {
-                if (m_moveType == MonsterAI.MonsterMoveType.Normal)
+                if (m_moveType == MonsterAI.MonsterMoveType.None)
                 {
                     beginMoveAwayTargetXAwayYNear(2f);
                 }
@@ -142,14 +142,14 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("m_state", (int)m_state);
             saveDict.SetAttribute("m_state_timer", m_state_timer);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             int val;

@@ -43,7 +43,7 @@ namespace Solvenex
         protected override void move()
         {
             base.move();
-            if (m_moveType == MonsterAI.MonsterMoveType.Normal)
+            if (m_moveType == MonsterAI.MonsterMoveType.None)
             {
                 // When this frame's Normal state did not follow a Rest, it rests first, so every
                 // move choice comes after a short pause.
@@ -111,13 +111,13 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("lastFrame_type", (int)lastFrame_type);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             int val;

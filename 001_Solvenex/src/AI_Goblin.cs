@@ -29,7 +29,7 @@ namespace Solvenex
         protected override void move()
         {
             base.move();
-            if (m_moveType == MonsterAI.MonsterMoveType.Normal)
+            if (m_moveType == MonsterAI.MonsterMoveType.None)
             {
                 // Rests on one roll in ten. Otherwise it sprints only with soul erosion and a gap
                 // over 5 units.

@@ -36,7 +36,7 @@ namespace Solvenex
         protected override void move()
         {
             base.move();
-            if (m_moveType == MonsterAI.MonsterMoveType.Normal)
+            if (m_moveType == MonsterAI.MonsterMoveType.None)
             {
                 // A block is handled before the random choice, so a blocked berserker never rests
                 // or sprints on this frame.
@@ -139,16 +139,16 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("aigoblinberserker.dash_dir", dash_dir);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
-            saveDict.TryGetAttribute("aigoblinberserker.dash_dir", ref dash_dir);
+            saveDict.TryGetAttribute("aigoblinberserker.dash_dir", out dash_dir);
         }
     }
 }

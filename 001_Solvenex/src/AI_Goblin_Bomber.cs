@@ -260,7 +260,7 @@ namespace Solvenex
             base.GetComponent<Animator>().Play("pick");
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("bomb_damage", bomb_damage);
@@ -270,7 +270,7 @@ namespace Solvenex
             saveDict.SetAttribute("isBecomeBombAttackWay", isBecomeBombAttackWay);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("bomb_damage", out bomb_damage);

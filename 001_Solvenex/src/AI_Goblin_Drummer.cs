@@ -51,7 +51,7 @@ namespace Solvenex
 		protected override void move()
 		{
 			base.move();
-			if (m_moveType == MonsterMoveType.Normal)
+			if (m_moveType == MonsterMoveType.None)
 			{
 				beginMoveAroundForTargetOneSideAnotherWay(2f, UnityEngine.Random.Range(3, 9), 0.2f);
 			}
@@ -232,14 +232,14 @@ namespace Solvenex
 			}
 		}
 
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("move_timer", move_timer);
 			saveDict.SetAttribute("drumming_timer", drumming_timer);
 			if (inspired_goblins != null)
 			{
-				saveDict.CreateOrGetStateComponent("inspired_goblins", out LudeoStateComponent stateComponent);
+				saveDict.CreateOrGetStateComponent("inspired_goblins", out TorritroStateComponent stateComponent);
 				for (int i = 0; i < inspired_goblins.Count; i++)
 				{
 					Monster monster = inspired_goblins[i];
@@ -254,14 +254,14 @@ namespace Solvenex
 			saveDict.SetAttribute("m_goblinDrummerState", (int)m_goblinDrummerState);
 		}
 
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("move_timer", out move_timer);
 			saveDict.TryGetAttribute("drumming_timer", out drumming_timer);
 			saveDict.TryGetAttribute("m_goblinDrummerState", out int value);
 			m_goblinDrummerState = (GoblinDrummerState)value;
-			if (saveDict.CreateOrGetStateComponent("inspired_goblins", out LudeoStateComponentRestore stateComponent) == LudeoResult.Success)
+			if (saveDict.CreateOrGetStateComponent("inspired_goblins", out TorritroStateComponentRestore stateComponent) == TorritroResult.Success)
 			{
 				Dictionary<string, int> attributes;
 				stateComponent.GetAllAttributes(out attributes);

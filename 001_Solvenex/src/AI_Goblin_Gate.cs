@@ -214,7 +214,7 @@ namespace Solvenex
             // In Adventure mode the global Random is reseeded with the same seed on every spawn,
             // so each call repeats the same draws. The caller's state is put back at the end.
             UnityEngine.Random.State state = new UnityEngine.Random.State();
-            if (GameSettingMgr.singleton.gameType == GameType.Adventure)
+            if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
             {
                 state = UnityEngine.Random.state;
                 UnityEngine.Random.InitState(random_seed);
@@ -273,7 +273,7 @@ namespace Solvenex
             // OnEventAddNetId keeps the master's list free of duplicates.
             OnEventAddNetId(enemy_go.GetComponent<PhotonView>().ViewID);
             photonView.RPC("OnEventAddNetId", RpcTarget.All, enemy_go.GetComponent<PhotonView>().ViewID);
-            if(GameSettingMgr.singleton.gameType == GameType.Adventure)
+            if(GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
             {
                 UnityEngine.Random.state = state;
             }
@@ -353,7 +353,7 @@ namespace Solvenex
             isMonsterDropThing = false;
         }
 
-        public virtual void SetSaveState(LudeoStateObject saveDict){
+        public virtual void SetSaveState(TorritroStateObject saveDict){
             saveDict.SetAttribute("isDiscover", isDiscover);
             saveDict.SetAttribute("born_goblin_number", born_goblin_number);
             saveDict.SetAttribute("born_goblin_timer", born_goblin_timer);
@@ -364,12 +364,12 @@ namespace Solvenex
             saveDict.SetAttribute("key", ND.Utility.ParseToLudeoNull(this.GetKey()));
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict){}
+        public void PreRestoreState(TorritroStateObjectRestore saveDict){}
         /// <summary>
         /// Keys that are missing leave the fields as they were. Path and key are written on save
         /// but not read back here.
         /// </summary>
-        public virtual void RestoreState(LudeoStateObjectRestore saveDict){
+        public virtual void RestoreState(TorritroStateObjectRestore saveDict){
             saveDict.TryGetAttribute("isDiscover", out isDiscover);
             saveDict.TryGetAttribute("born_goblin_number", out born_goblin_number);
             saveDict.TryGetAttribute("born_goblin_timer", out born_goblin_timer);

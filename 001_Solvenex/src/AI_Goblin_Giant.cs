@@ -39,7 +39,7 @@ namespace Solvenex
 		protected override void move()
 		{
 			base.move();
-			if (m_moveType == MonsterMoveType.Normal)
+			if (m_moveType == MonsterMoveType.None)
 			{
 				// 10% rest, 40% approach or back away, 50% circle the target.
 				int num = Random.Range(0, 10);
@@ -118,13 +118,13 @@ namespace Solvenex
 			}
 		}
 
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("jump_atk_interval", jump_atk_interval);
 		}
 
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("jump_atk_interval", out jump_atk_interval);

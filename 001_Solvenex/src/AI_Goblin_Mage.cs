@@ -27,7 +27,7 @@ namespace Solvenex
 		protected override void move()
 		{
 			base.move();
-			if (m_moveType == MonsterMoveType.Normal)
+			if (m_moveType == MonsterMoveType.None)
 			{
 				// 10% rest, 10% circle to the far side, 80% circle on one side.
 				int num = Random.Range(0, 10);
@@ -77,13 +77,13 @@ namespace Solvenex
 			}
 		}
 
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("isScreenBullet", isScreenBullet);
 		}
 
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("isScreenBullet", out isScreenBullet);

@@ -46,7 +46,7 @@ namespace Solvenex
 		protected override void move()
 		{
 			base.move();
-			if (m_moveType == MonsterMoveType.Normal)
+			if (m_moveType == MonsterMoveType.None)
 			{
 				int num = Random.Range(0, 10);
 				if (num == 0)

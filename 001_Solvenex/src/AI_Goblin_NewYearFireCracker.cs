@@ -79,7 +79,7 @@ namespace Solvenex
 		protected override void move()
 		{
 			base.move();
-			if (m_moveType == MonsterMoveType.Normal)
+			if (m_moveType == MonsterMoveType.None)
 			{
 				if (monster.moveHandler.isBlock())
 				{
@@ -168,7 +168,7 @@ namespace Solvenex
 			monster.propertiesInspector.CurrentHp = 1;
 		}
 
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("isCanDrop", isCanDrop);
@@ -178,7 +178,7 @@ namespace Solvenex
 			saveDict.SetAttribute("_sync_dash_info_flag", _sync_dash_info_flag);
 		}
 
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("isCanDrop", out isCanDrop);

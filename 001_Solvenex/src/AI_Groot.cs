@@ -41,7 +41,7 @@ namespace Solvenex
 		protected override void move()
 		{
 			base.move();
-			if (m_moveType == MonsterMoveType.Normal)
+			if (m_moveType == MonsterMoveType.None)
 			{
 				if (diff_x_abs > 2.5f && diff_x_abs < 7f)
 				{
@@ -131,7 +131,7 @@ namespace Solvenex
 			summon_cd = 7f;
 		}
 
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("summon_cd", summon_cd);
@@ -139,7 +139,7 @@ namespace Solvenex
 			saveDict.SetAttribute("m_state_timer", m_state_timer);
 		}
 
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("summon_cd", out summon_cd);

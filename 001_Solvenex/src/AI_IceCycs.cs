@@ -38,7 +38,7 @@ namespace Solvenex
 		protected override void move()
 		{
 			base.move();
-			if (this.m_moveType == MonsterAI.MonsterMoveType.Aimlessness)
+			if (this.m_moveType == MonsterAI.MonsterMoveType.None)
 			{
 				if (UnityEngine.Random.Range(0, 10) == 0)
 				{

@@ -59,7 +59,7 @@ namespace Solvenex
         protected override void move ()
         {
             base.move ();
-            if(m_moveType==MonsterAI.MoveType.self_ctl)
+            if(m_moveType==MonsterAI.MonsterMoveType.None)
             {
                 // r in 0..9: 0 rests (10%), then being closer than 1 to the target always backs
                 // off, else 1-4 circle around (40%), 5-7 one-side approach (30%), 8-9 other side
@@ -185,13 +185,13 @@ namespace Solvenex
             damageComponent.tag = "eDamage_collider";
         }
 
-        public override void SetSaveState (DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState (DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState (saveDict);
             saveDict.SetAttribute("_sync_dash_info_flag", _sync_dash_info_flag);
         }
 
-        public override void RestoreState (DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState (DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState (saveDict);
             saveDict.TryGetAttribute("_sync_dash_info_flag", out _sync_dash_info_flag);

@@ -88,7 +88,7 @@ namespace Solvenex
 					this.monsterAnim.animator.Update(0f);
 				}
 			}
-			else if (this.m_moveType == MonsterAI.MonsterMoveType.Aimlessness)
+			else if (this.m_moveType == MonsterAI.MonsterMoveType.None)
 			{
 				if (UnityEngine.Random.Range(0, 10) == 0)
 				{
@@ -105,7 +105,7 @@ namespace Solvenex
 			}
 		}
 
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("canShrinking", this.canShrinking);
@@ -114,7 +114,7 @@ namespace Solvenex
 			saveDict.SetAttribute("shrinking_timer", this.shrinking_timer);
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			// Restored keys that are missing are left at whatever TryGetAttribute writes to the

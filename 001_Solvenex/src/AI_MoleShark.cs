@@ -80,7 +80,7 @@ namespace Solvenex
 			base.move();
 			if (!this.isMoveUnderground)
 			{
-				if (this.m_moveType == MonsterAI.MonsterMoveType.Aimlessness)
+				if (this.m_moveType == MonsterAI.MonsterMoveType.None)
 				{
 					if (UnityEngine.Random.Range(0, 10) == 0)
 					{
@@ -216,7 +216,7 @@ namespace Solvenex
 			this.monsterAnim.animator.Play(state, 0, normalized);
 		}
 
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("isMoveUnderground", this.isMoveUnderground);
@@ -224,7 +224,7 @@ namespace Solvenex
 			saveDict.SetAttribute("isCanDashAtk", this.isCanDashAtk);
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("isMoveUnderground", out this.isMoveUnderground);

@@ -78,7 +78,7 @@ namespace Solvenex
 			base.move();
 			if (this.isMoveable)
 			{
-				if (this.m_moveType == MonsterAI.MonsterMoveType.Aimlessness)
+				if (this.m_moveType == MonsterAI.MonsterMoveType.None)
 				{
 					if (UnityEngine.Random.Range(0, 10) < 2)
 					{
@@ -141,14 +141,14 @@ namespace Solvenex
 			this.needMove = true;
 		}
 
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("isMoveable", this.isMoveable);
 			saveDict.SetAttribute("needMove", this.needMove);
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("isMoveable", out this.isMoveable);

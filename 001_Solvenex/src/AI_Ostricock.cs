@@ -93,14 +93,14 @@ namespace Solvenex
 			}
 		}
 
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("move_ai_timer", this.move_ai_timer);
 			saveDict.SetAttribute("to_pos", this.to_pos);
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("move_ai_timer", out this.move_ai_timer);

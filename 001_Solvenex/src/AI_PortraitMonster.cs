@@ -25,7 +25,7 @@ namespace Solvenex
 			// In single-player the seed comes from name, sibling index, level and stage, so the
 			// choice repeats; the global random state is restored afterwards.
 			UnityEngine.Random.State state = UnityEngine.Random.state;
-			if (GameSettingMgr.singleton.gameType == GameSettingMgr.GameType.Single)
+			if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
 			{
 				string initStr = base.transform.name + "_" + base.transform.GetSiblingIndex().ToString() + "_" + this.ddSystem.stageCtrl.level.ToString() + "_" + this.ddSystem.stageCtrl.stageIndex.ToString();
 				UnityEngine.Random.InitState(this.ddSystem.GetSyncSeed(initStr));
@@ -43,7 +43,7 @@ namespace Solvenex
 			{
 				param
 			});
-			if (GameSettingMgr.singleton.gameType == GameSettingMgr.GameType.Single)
+			if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
 			{
 				UnityEngine.Random.state = state;
 			}
@@ -118,7 +118,7 @@ namespace Solvenex
 			{
 				return;
 			}
-			if (this.m_moveType == MonsterAI.MonsterMoveType.Aimlessness)
+			if (this.m_moveType == MonsterAI.MonsterMoveType.None)
 			{
 				this.beginMoveAroundForTargetOneSideAnotherWay(4f, 2.7f, 0.12f);
 			}
@@ -163,14 +163,14 @@ namespace Solvenex
 			}
 		}
 
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("afterBornTimer", this.afterBornTimer);
 			saveDict.SetAttribute("isBorn", this.isBorn);
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("afterBornTimer", out this.afterBornTimer);

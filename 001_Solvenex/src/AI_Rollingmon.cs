@@ -79,7 +79,7 @@ namespace Solvenex
             // branches drive the position directly.
             if (!isRolling && !isJumping)
             {
-                if (m_moveType == MonsterMoveType.Move)
+                if (m_moveType == MonsterMoveType.None)
                 {
                     if (Random.Range(0, 10) == 0)
                     {
@@ -304,7 +304,7 @@ namespace Solvenex
             m_noumenon.localPosition = pos1;
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // The body offset is saved because a hop may be captured mid-air.
@@ -318,22 +318,22 @@ namespace Solvenex
             saveDict.SetAttribute("jumping_times", jumping_times);
             saveDict.SetAttribute("jumping_once_timer", jumping_once_timer);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             Vector3 v3;
             // Current values are used as defaults, so missing keys leave the fields unchanged.
             v3 = m_noumenon.localPosition;
-            saveDict.TryGetAttribute<Vector3>("m_noumenon.localPosition", ref v3);
+            if (saveDict.TryGetAttribute("m_noumenon.localPosition", out Vector3 t)) v3 = t;
             m_noumenon.localPosition = v3;
             saveDict.TryGetAttribute("isRolling", out isRolling);
             v3 = (Vector3)rolling_dir;
-            saveDict.TryGetAttribute<Vector3>("rolling_dir", ref v3);
+            if (saveDict.TryGetAttribute("rolling_dir", out Vector3 t2)) v3 = t2;
             rolling_dir = v3;
             saveDict.TryGetAttribute("rolling_timer", out rolling_timer);
             saveDict.TryGetAttribute("isJumping", out isJumping);
             v3 = (Vector3)jumping_dir;
-            saveDict.TryGetAttribute<Vector3>("jumping_dir", ref v3);
+            if (saveDict.TryGetAttribute("jumping_dir", out Vector3 t3)) v3 = t3;
             jumping_dir = v3;
             saveDict.TryGetAttribute("jumping_times", out jumping_times);
             saveDict.TryGetAttribute("jumping_once_timer", out jumping_once_timer);

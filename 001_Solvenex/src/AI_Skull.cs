@@ -27,7 +27,7 @@ namespace Solvenex
         protected override void move()
         {
             base.move();
-            if (m_moveType == MonsterMoveType.Move)
+            if (m_moveType == MonsterMoveType.None)
             {
                 if (Random.Range(0, 10) == 0)
                 {

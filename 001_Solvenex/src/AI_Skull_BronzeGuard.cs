@@ -78,7 +78,7 @@ namespace Solvenex
         protected override void move()
         {
             base.move();
-            if (m_moveType == MonsterMoveType.Move)
+            if (m_moveType == MonsterMoveType.None)
             {
                 int rand_num = Random.Range(0, 10);
                 // One roll picks both rest and behaviour: 0 rests, then far away 1 to 5 approach
@@ -150,13 +150,13 @@ namespace Solvenex
             hardValue_total += hard_value;
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("isCastWarrior", isCastWarrior);
             saveDict.SetAttribute("hardValue_total", hardValue_total);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("isCastWarrior", out isCastWarrior);

@@ -25,7 +25,7 @@ namespace Solvenex
         protected override void move()
         {
             base.move();
-            if (m_moveType == MonsterMoveType.Move)
+            if (m_moveType == MonsterMoveType.None)
             {
                 int rand_num = Random.Range(0, 10);
                 if (rand_num == 0)

@@ -45,7 +45,7 @@ namespace Solvenex
         protected override void move()
         {
             base.move();
-            if( m_moveType == MonsterMoveType.Move )
+            if( m_moveType == MonsterMoveType.None )
             {
                 // Far off, or far on x while offset on y by more than 0.8 plus a fifth of x:
                 // approach. At x 5 that needs y of at least 1.8.
@@ -130,18 +130,18 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Only whether a charge target existed is saved; restore aims it at the first hero.
             if( cast_charge_target) saveDict.SetAttribute("cast_charge_target", true);
             saveDict.SetAttribute("charge_speed", charge_speed);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
-            LudeoDataType dataType = default;
-            if (saveDict.IsAttributeExists("cast_charge_target", ref dataType))
+            TorritroDataType dataType = default;
+            if (saveDict.IsAttributeExists("cast_charge_target", out dataType))
             {
                 cast_charge_target = ddSystem.heros[0].transform;
             }

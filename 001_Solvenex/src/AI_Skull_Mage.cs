@@ -28,7 +28,7 @@ namespace Solvenex
         protected override void move()
         {
             base.move();
-            if (m_moveType == MonsterMoveType.Move)
+            if (m_moveType == MonsterMoveType.None)
             {
                 int rand_num = Random.Range(0, 10);
                 // Rests 20% of the time, and when level with the target on another 40%.
@@ -88,12 +88,12 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("isScreenBullet", isScreenBullet);
         }
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("isScreenBullet", out isScreenBullet);

@@ -171,13 +171,13 @@ namespace Solvenex
         /// <summary>
         /// The key must match the one read in RestoreState.
         /// </summary>
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("isBornRider", isBornRider);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("isBornRider", out isBornRider);

@@ -392,7 +392,7 @@ namespace Solvenex
             _attack2_timer = _attack2_interval;
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("_sync_dash_info_flag", _sync_dash_info_flag);
@@ -403,7 +403,7 @@ namespace Solvenex
             saveDict.SetAttribute("move_dir", (Vector3)move_dir);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("_sync_dash_info_flag", out _sync_dash_info_flag);
@@ -412,7 +412,7 @@ namespace Solvenex
 
             // If the key is missing, move_dir stays zero.
             Vector3 modi_move_dir = default;
-            saveDict.TryGetAttribute("move_dir", ref modi_move_dir);
+            saveDict.TryGetAttribute("move_dir", out modi_move_dir);
             move_dir = modi_move_dir;
         }
     }

@@ -165,7 +165,7 @@ namespace Solvenex
             obj_dInfo.tag = "eDamage_collider";
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Only the presence of a recorded target is saved, not which hero it was.
@@ -176,13 +176,13 @@ namespace Solvenex
         }
 
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
-            LudeoDataType iter = default;
+            TorritroDataType iter = default;
             // On restore, a recorded target is bound to the first hero in the list, whichever hero
             // was recorded before.
-            if (saveDict.IsAttributeExists("dashAtk_target", ref iter))
+            if (saveDict.IsAttributeExists("dashAtk_target", out iter))
             {
                 dashAtk_target = ddSystem.heros[0].transform;
             }

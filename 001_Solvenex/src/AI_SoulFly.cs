@@ -3,7 +3,7 @@ using Spine;
 using DrareRix;
 using Event = Spine.Event;
 using OPS.Obfuscator.Attribute;
-using Solvenex.Monster;
+using static Solvenex.Monster;
 
 namespace Solvenex
 {
@@ -146,14 +146,14 @@ namespace Solvenex
              this.transform.Find("noumenon/body/RArm/Rhand/soulBall/soulBallRes").gameObject.SetActive(false);
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Saved so a restored replay resumes the same alternation of shot tolerance.
             saveDict.SetAttribute("isScreenBullet", isScreenBullet);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("isScreenBullet", out isScreenBullet);

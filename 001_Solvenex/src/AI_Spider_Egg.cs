@@ -1,6 +1,6 @@
 using UnityEngine;
 using PN = Photon.Pun.PhotonNetwork;
-using Solvenex.Monster;
+using static Solvenex.Monster;
 using System.Collections.Generic;
 using DrareRix;
 using OPS.Obfuscator.Attribute;
@@ -61,7 +61,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Only the presence of a target is saved, not which hero it was.
@@ -71,11 +71,11 @@ namespace Solvenex
             }
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
-            LudeoDataType t;
+            TorritroDataType t;
             if (saveDict.IsAttributeExists("atk_target", out t))
             {
                 // On restore the target is always the first hero, so the original target identity

@@ -1,6 +1,6 @@
 using Photon.Pun;
 using System.Collections.Generic;
-using Solvenex.Monster;
+using static Solvenex.Monster;
 using OPS.Obfuscator.Attribute;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Solvenex.Monster;
+using static Solvenex.Monster;
 using UnityEngine;
 
 namespace Solvenex

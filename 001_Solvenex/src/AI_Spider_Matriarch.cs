@@ -1,7 +1,7 @@
 using UnityEngine;
 using Spine;
 using PN = Photon.Pun.PhotonNetwork;
-using Solvenex.Monster;
+using static Solvenex.Monster;
 using DrareRix;
 using OPS.Obfuscator.Attribute;
 
@@ -104,7 +104,7 @@ namespace Solvenex
             obj.GetComponent<Animator>().Play("born", 0, 0);
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Both the retreat flag and the egg count are saved so a restore keeps the eight-egg
@@ -113,7 +113,7 @@ namespace Solvenex
             saveDict.SetAttribute("layEggNum", layEggNum);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("AfterLayEggMoveOnInit", out AfterLayEggMoveOnInit);

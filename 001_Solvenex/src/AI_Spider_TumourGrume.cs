@@ -1,6 +1,6 @@
 using UnityEngine;
 using Photon.Pun;
-using Solvenex.Monster;
+using static Solvenex.Monster;
 using DrareRix;
 
 namespace Solvenex
@@ -180,7 +180,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Timer and flag are saved so a restored countdown finishes at the same moment.
@@ -188,7 +188,7 @@ namespace Solvenex
             saveDict.SetAttribute("toExplode_timer", toExplode_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

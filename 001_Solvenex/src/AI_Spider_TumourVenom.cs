@@ -1,8 +1,8 @@
 using UnityEngine;
 using Photon.Pun;
-using Solvenex.Monster;
+using static Solvenex.Monster;
 using DrareRix;
-using Debuff;
+using static Solvenex.Debuff;
 
 namespace Solvenex
 {
@@ -165,7 +165,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Countdown state is saved so a restore resumes it.
@@ -173,7 +173,7 @@ namespace Solvenex
             saveDict.SetAttribute("toExplode_timer", toExplode_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

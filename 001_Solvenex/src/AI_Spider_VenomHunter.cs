@@ -129,7 +129,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // All four timers and flags are saved so a restore keeps the attack cadence.
@@ -139,7 +139,7 @@ namespace Solvenex
             saveDict.SetAttribute("soulErosionAtk", soulErosionAtk);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("venom_shoot_timer",out venom_shoot_timer);

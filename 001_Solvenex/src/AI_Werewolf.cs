@@ -190,13 +190,13 @@ namespace Solvenex
         /// <summary>
         /// can_eat_blood is saved so that a skill in progress can still heal after a restore.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("canEatBlood", can_eat_blood);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("canEatBlood", out can_eat_blood);

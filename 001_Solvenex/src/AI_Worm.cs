@@ -303,7 +303,7 @@ namespace Solvenex
 
         #region save system
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("isDied", isDied);
@@ -314,7 +314,7 @@ namespace Solvenex
             saveDict.SetAttribute("m_state_timer", m_state_timer);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("isDied", out isDied);

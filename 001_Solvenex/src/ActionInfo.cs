@@ -405,7 +405,7 @@ namespace Solvenex
         /// Path and key identify the object on restore. Configuration is not saved and comes from
         /// the prefab.
         /// </summary>
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("path", ND.Utility.ParseToLudeoNull(ND.Utility.GetGameObjectPath(this.gameObject, true, false)));
             saveDict.SetAttribute("key", ND.Utility.ParseToLudeoNull(GetKey()));
@@ -415,7 +415,7 @@ namespace Solvenex
         }
 
         //在RestoreState前执行，过滤不符合条件的
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
         }
 
@@ -423,7 +423,7 @@ namespace Solvenex
         /// Raw fields are written directly, bypassing the CurChargeValue clamp and usability
         /// update.
         /// </summary>
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("m_isCanUsed", out m_isCanUsed);
             saveDict.TryGetAttribute("charge_value_secret", out charge_value_secret);

@@ -128,7 +128,7 @@ namespace Solvenex
             isBeginCheck = true;
         }
 
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("isBeginCheck", isBeginCheck);
             saveDict.SetAttribute("isOpenWall", isOpenWall);
@@ -137,11 +137,11 @@ namespace Solvenex
             saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             // Only the two flags come back; a restore with isOpenWall already true never sends the
             // open RPC again.

@@ -156,7 +156,7 @@ public class Altar : SceneItem
 		}
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("cost_value", cost_value);
@@ -165,7 +165,7 @@ public class Altar : SceneItem
 		saveDict.SetAttribute("isCanUsed", isCanUsed);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("cost_value", out cost_value);

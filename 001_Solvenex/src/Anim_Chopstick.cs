@@ -205,14 +205,14 @@ public class Anim_Chopstick : FlyingObj
 		is_stewDumpling = false;
 	}
 
-	public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+	public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("fallGround_time", fallGround_time);
 		saveDict.SetAttribute("is_stewDumpling", is_stewDumpling);
 	}
 
-	public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+	public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("fallGround_time", out fallGround_time);

@@ -51,13 +51,13 @@ public class Anim_CrystalArrow : Anim_NormalArrow
 		component2.tag = component.tag;
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("isCrystalExplode", isCrystalExplode);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("isCrystalExplode", out isCrystalExplode);

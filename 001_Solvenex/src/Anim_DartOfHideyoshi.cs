@@ -1,4 +1,4 @@
-using Debuff;
+using static Solvenex.Debuff;
 using DrareRix;
 using UnityEngine;
 
@@ -135,13 +135,13 @@ public class Anim_DartOfHideyoshi : FlyingObj
 	{
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("duration", duration);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("duration", out duration);

@@ -131,7 +131,7 @@ public class Anim_EvilBall : FlyingObj
 		isFlyBack = true;
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("last_cast_pos", last_cast_pos);
@@ -139,10 +139,10 @@ public class Anim_EvilBall : FlyingObj
 		saveDict.SetAttribute("isOver", isOver);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
-		saveDict.TryGetAttribute("last_cast_pos", ref last_cast_pos);
+		saveDict.TryGetAttribute("last_cast_pos", out last_cast_pos);
 		saveDict.TryGetAttribute("isFlyBack", out isFlyBack);
 		saveDict.TryGetAttribute("isOver", out isOver);
 	}

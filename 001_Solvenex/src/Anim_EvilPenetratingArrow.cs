@@ -44,15 +44,15 @@ public class Anim_EvilPenetratingArrow : Anim_PenetratingArrow
 		component.attacker_team_type = team_type;
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("last_cast_pos", last_cast_pos);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
-		saveDict.TryGetAttribute("last_cast_pos", ref last_cast_pos);
+		saveDict.TryGetAttribute("last_cast_pos", out last_cast_pos);
 	}
 }

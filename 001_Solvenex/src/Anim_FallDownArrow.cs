@@ -78,13 +78,13 @@ public class Anim_FallDownArrow : Anim_NormalArrow
 		}
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("fallDownAngle", fallDownAngle);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("fallDownAngle", out fallDownAngle);

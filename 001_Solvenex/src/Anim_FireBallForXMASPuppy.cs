@@ -1,5 +1,5 @@
 using Photon.Pun;
-using Props;
+using static Solvenex.Props;
 using UnityEngine;
 
 namespace Solvenex;

@@ -136,7 +136,7 @@ namespace Solvenex
                 }
             }
         }
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("start_height", start_height);
@@ -152,7 +152,7 @@ namespace Solvenex
         /// <summary>
         /// Restores the arc constants as saved, so a resumed projectile continues the same curve.
         /// </summary>
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("start_height", out start_height);

@@ -91,7 +91,7 @@ namespace Solvenex
 
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("start_height", target_pos);
@@ -107,7 +107,7 @@ namespace Solvenex
                 saveDict.SetAttribute("creature", creature.gameObject.GetGameObjectPath(true, false).ParseToLudeoNull());
             }
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("start_height", out target_pos);
@@ -117,7 +117,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("isPlayer", out isPlayer);
             saveDict.TryGetAttribute("isBombed", out isBombed);
             saveDict.TryGetAttribute("discoverDis", out discoverDis);
-            saveDict.TryGetAttribute<string>("creature", out var creature_path);
+            saveDict.TryGetAttribute("creature", out string creature_path);
             // If the path no longer resolves, creature ends up null.
             creature = GameObject.Find(creature_path.ParseFromLudeoNull())?.GetComponent<Creature>();
         }

@@ -144,7 +144,7 @@ namespace Solvenex
                 Destroy(bomb_warning_obj);
             }
         }
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("start_height", start_height);
@@ -156,7 +156,7 @@ namespace Solvenex
             saveDict.SetAttribute("K", K);
             saveDict.SetAttribute("isInit", isInit);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("start_height", out start_height);

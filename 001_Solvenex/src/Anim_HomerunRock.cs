@@ -52,7 +52,7 @@ namespace Solvenex
                                     isRolling = true;
                                 }
                             }
-                            else if (weapon_type == Equipment.EquipCategory.DOUBLE_HANDED_MELEE)
+                            else if (weapon_type == Equipment.EquipCategory.TWO_HANDED_MELEE)
                             {
                                 if (pass_time > 0.75f / owner_anim.speed)
                                 {
@@ -87,12 +87,12 @@ namespace Solvenex
                 animator.Play("hit");
             }
         }
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("isRolling", isRolling);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("isRolling", out isRolling);

@@ -90,7 +90,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // The world position is saved under startPos. On restore only startPos is read from
@@ -101,7 +101,7 @@ namespace Solvenex
             saveDict.SetAttribute("explode_partivleSystem.time", explode_partivleSystem.time);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             Vector3 now_pos = transform.position;

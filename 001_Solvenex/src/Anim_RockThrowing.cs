@@ -78,7 +78,7 @@ namespace Solvenex
         /// Values derived in Start are saved so a restored rock does not recompute them from where
         /// it now is.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("y_speed", y_speed);
@@ -86,7 +86,7 @@ namespace Solvenex
             saveDict.SetAttribute("isFellDown", isFellDown);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("y_speed", out y_speed);

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Debuff;
+using static Solvenex.Debuff;
 using OPS.Obfuscator.Attribute;
 
 namespace Solvenex
@@ -149,7 +149,7 @@ namespace Solvenex
         /// to_pos and both speeds come from random rolls, so saving them keeps a restore from
         /// re-rolling.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("start_height", start_height);
@@ -158,7 +158,7 @@ namespace Solvenex
             saveDict.SetAttribute("move_speed", move_speed);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("start_height", out start_height);

@@ -113,7 +113,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Tuning fields are saved too, since spawners may override them per instance.
@@ -125,7 +125,7 @@ namespace Solvenex
             saveDict.SetAttribute("isHitGround", isHitGround);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("init_height", out init_height);

@@ -222,7 +222,7 @@ namespace Solvenex
         }
 
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // Vector2 is widened to Vector3 for storage and cast back on restore, so z is dropped.
@@ -231,7 +231,7 @@ namespace Solvenex
             saveDict.SetAttribute("isHitGround", isHitGround);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             Vector3 saved_move_dir = Vector3.zero;

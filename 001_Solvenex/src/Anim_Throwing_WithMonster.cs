@@ -54,14 +54,14 @@ namespace Solvenex
             ddSystem.CallRpcByViewID(RpcTarget.All, func, ddSystem.photonView.ViewID, new object[] { funcName });
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("monsterIndex", monsterIndex);
             saveDict.SetAttribute("hasMonster", hasMonster);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("monsterIndex", out monsterIndex);

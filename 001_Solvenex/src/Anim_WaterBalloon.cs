@@ -87,14 +87,14 @@ namespace Solvenex
             net_go.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("y_speed", y_speed);
             saveDict.SetAttribute("isExplode", isExplode);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("y_speed", out y_speed);

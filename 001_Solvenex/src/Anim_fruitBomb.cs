@@ -116,7 +116,7 @@ namespace Solvenex
                 }
             }
         }
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("start_height", start_height);
@@ -128,7 +128,7 @@ namespace Solvenex
             saveDict.SetAttribute("K", K);
             saveDict.SetAttribute("isInit", isInit);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("start_height", out start_height);

@@ -104,7 +104,7 @@ namespace Solvenex
                 owner = owner_view.GetComponent<Hero>();
                 // In single mode the bag registry is emptied before registering, so only this bag
                 // is kept.
-                if (GameSettingMgr.singleton.gameType == GameType.singleMode)
+                if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
                 {
                     ddSystem.bagMgr.ClearBagList();
                 }
@@ -1120,7 +1120,7 @@ namespace Solvenex
                     }
                     DailyTaskMgr.Instance.isEquip = true;
                 }
-                if (equip.type == Equipment.EquipmentType.Weapon)
+                if (equip.type == Equipment.EquipType.WEAPON)
                 {
                     // The bomber challenge forbids weapons, and the weapon challenge forbids
                     // replacing one already held.

@@ -1,6 +1,7 @@
 using System;
 using Photon.Pun;
 using UnityEngine;
+using Solvenex;
 
 public class BananaOnGround : MonoBehaviour
 {

@@ -315,7 +315,7 @@ namespace Solvenex
         /// Only the timers are saved, and RestoreState reads only those; creature links and
         /// animator state are not part of the save.
         /// </summary>
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("duration", duration);
             saveDict.SetAttribute("animal_timer", animal_timer);
@@ -324,13 +324,13 @@ namespace Solvenex
             saveDict.SetAttribute("key", GetKey().ParseToLudeoNull());
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
 
 
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("duration", out duration);
             saveDict.TryGetAttribute("animal_timer", out animal_timer);

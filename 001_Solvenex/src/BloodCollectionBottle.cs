@@ -68,7 +68,7 @@ public class BloodCollectionBottle : PropTreasure,Observer
             // Stops adding once the bonus reaches add_hp_max; at 0 the bottle never grows.
             if (add_hp_current >= add_hp_max)
                 return;
-            if (obEvent.type == ObEventType.EnemyKilled)
+            if (obEvent.type == ObEventType.MonsterKilled)
             {
 
                 if (obEvent.obj == null)

@@ -434,7 +434,7 @@ namespace Solvenex
 					else if (other.attachedRigidbody != null)
 					{
 						Hero component5 = other.attachedRigidbody.GetComponent<Hero>();
-						if (component5 != null && component5.Weapon != null && (component5.Weapon.category == Equipment.EquipCategory.SINGLE_HANDED_MELEE || component5.Weapon.category == Equipment.EquipCategory.DOUBLE_HANDED_MELEE || component5.Weapon.category == Equipment.EquipCategory.SPEAR))
+						if (component5 != null && component5.Weapon != null && (component5.Weapon.category == Equipment.EquipCategory.SINGLE_HANDED_MELEE || component5.Weapon.category == Equipment.EquipCategory.TWO_HANDED_MELEE || component5.Weapon.category == Equipment.EquipCategory.SPEAR))
 						{
 							int num7 = Random.Range(0, 100);
 							if (num7 < 15)

@@ -44,7 +44,7 @@ namespace Solvenex
             return animator.GetCurrentAnimatorStateInfo(0).fullPathHash == Animator.StringToHash("Base Layer.barrel_drop");
         }
         #region 保存与恢复
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             if (animator)
             {
@@ -60,12 +60,12 @@ namespace Solvenex
             saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
 
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             if (animator)
             {

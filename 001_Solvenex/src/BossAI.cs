@@ -148,7 +148,7 @@ namespace Solvenex
             return null;
         }
 
-        public virtual void SetSaveState(LudeoStateObject saveDict)
+        public virtual void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("delay_ai_timer", this.delay_ai_timer);
             // The path and key written here let the restore step match this record back to the
@@ -156,14 +156,14 @@ namespace Solvenex
             saveDict.SetAttribute("path", Utility.ParseToLudeoNull(Utility.GetGameObjectPath(this.gameObject)));
             saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
         }
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
         }
-        public virtual void RestoreState(LudeoStateObjectRestore saveDict)
+        public virtual void RestoreState(TorritroStateObjectRestore saveDict)
         {
             // If the attribute is missing, TryGetAttribute writes the default value, which clears
             // any pause.
-            saveDict.TryGetAttribute<float>("delay_ai_timer", out this.delay_ai_timer);
+            saveDict.TryGetAttribute("delay_ai_timer", out this.delay_ai_timer);
         }
 
         public GameObject GetRootObject()

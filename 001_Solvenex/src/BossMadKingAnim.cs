@@ -113,14 +113,14 @@ namespace Solvenex
             skill_loop_times = num;
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
 
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("skill_loop_times", skill_loop_times);
             saveDict.SetAttribute("pacification", pacification);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // Restored so a cast in progress resumes with the same loops left.

@@ -788,17 +788,17 @@ namespace Solvenex
 
             ClearSelfFromSub();
         }
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("path", Utility.ParseToLudeoNull(Utility.GetGameObjectPath(this.GetRootObject())));
             saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
 
         }
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             // On restoring a snapshot, the intro is treated as already skipped: the camera is not
             // moved and no skip prompt is shown.

@@ -71,7 +71,7 @@ namespace Solvenex
 
 
         #region 存储和加载变量状态
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("fire_db_timer", fire_db_timer);
             saveDict.SetAttribute("dontDamage", dontDamage);
@@ -96,11 +96,11 @@ namespace Solvenex
 
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("fire_db_timer", out fire_db_timer);
             saveDict.TryGetAttribute("dontDamage", out dontDamage);

@@ -1020,7 +1020,7 @@ namespace Solvenex
         /// Every key written here must match a key read in RestoreState. The render, transform and
         /// break-stage fields are what let a broken object come back in the same state.
         /// </summary>
-        public virtual void SetSaveState(LudeoStateObject saveDict)
+        public virtual void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("initName", initName.ParseToLudeoNull());
 
@@ -1073,10 +1073,10 @@ namespace Solvenex
 
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
         }
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("m_blood", out m_blood);
             saveDict.TryGetAttribute("shakingType", out int temp_shakingType);
@@ -1093,7 +1093,7 @@ namespace Solvenex
             if (m_NoumenonTransform)
             {
                 Vector3 noumenonTransformLocalPosition = default;
-                saveDict.TryGetAttribute("m_NoumenonTransform.localPosition", ref noumenonTransformLocalPosition);
+                saveDict.TryGetAttribute("m_NoumenonTransform.localPosition", out noumenonTransformLocalPosition);
                 m_NoumenonTransform.localPosition = noumenonTransformLocalPosition;
             }
 
@@ -1106,7 +1106,7 @@ namespace Solvenex
             if (m_shadowTransform)
             {
                 Vector3 shadowTransformLocalPosition = default;
-                saveDict.TryGetAttribute("m_shadowTransform.localPosition", ref shadowTransformLocalPosition);
+                saveDict.TryGetAttribute("m_shadowTransform.localPosition", out shadowTransformLocalPosition);
                 m_shadowTransform.localPosition = shadowTransformLocalPosition;
                 saveDict.TryGetAttribute("m_shadowTransform.setActive", out bool shadowTransformSetActive);
                 m_shadowTransform.gameObject.SetActive(shadowTransformSetActive);
@@ -1127,7 +1127,7 @@ namespace Solvenex
 
             saveDict.TryGetAttribute("start_height", out start_height);
             saveDict.TryGetAttribute("shakingTime", out shakingTime);
-            saveDict.TryGetAttribute("m_bodyPosition", ref m_bodyPosition);
+            saveDict.TryGetAttribute("m_bodyPosition", out m_bodyPosition);
             saveDict.TryGetAttribute("isUpdateLatePosition", out isUpdateLatePosition);
 
             // Resumes breaking at the saved stage. After items dropped it goes straight to destroy

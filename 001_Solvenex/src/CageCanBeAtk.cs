@@ -1,5 +1,6 @@
 using Photon.Pun;
 using UnityEngine;
+using Solvenex;
 
 using DrareRix;
 
@@ -158,7 +159,7 @@ public class CageCanBeAtk : MonoBehaviour, IStateSaveable
 
     #region State Save/Restore
 
-    public void SetSaveState(LudeoStateObject saveDict)
+    public void SetSaveState(TorritroStateObject saveDict)
     {  
         saveDict.SetAttribute("isBroken", isBroken);
 
@@ -166,12 +167,12 @@ public class CageCanBeAtk : MonoBehaviour, IStateSaveable
         saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
     }
 
-    public void PreRestoreState(LudeoStateObjectRestore saveDict)
+    public void PreRestoreState(TorritroStateObjectRestore saveDict)
     {
         
     }
 
-    public void RestoreState(LudeoStateObjectRestore saveDict)
+    public void RestoreState(TorritroStateObjectRestore saveDict)
     {
         // Only isBroken is restored; isReleaseNpc and the NPC components keep their current state.
         saveDict.TryGetAttribute("isBroken", out isBroken);

@@ -94,7 +94,7 @@ namespace Solvenex {
 			camEffectCtrl = GetComponent<CameraEffectCtrl>();
 
 			if(GameSettingMgr.singleton.gameMode == GameMode.PVE) {
-				if(GameSettingMgr.singleton.gameType == GameType.OnlineMutilPlayer || GameSettingMgr.singleton.gameType == GameType.LocalSingle) {
+				if(GameSettingMgr.singleton.gameType == GameType.OnlineMutilPlayer || GameSettingMgr.singleton.gameType == GameType.SingelPlayer) {
 					cameraFollowType = CameraFollowType.OnePlayerMode;
 				} else {
 					focus_hero_list = new List<Hero>();
@@ -491,7 +491,7 @@ namespace Solvenex {
 			if(cameraFollowType != CameraFollowType.MultiPlayerMode_PVE && cameraFollowType != CameraFollowType.MultiPlayerMode_PVP)
 				return;
 			float cur_cam_size = Camera.main.orthographicSize;
-			if(ddSystem.inputCtrl.inputLayer == InputLayer.LAYER_0) {
+			if(ddSystem.inputCtrl.inputLayer == InputController.InputLayer.GAME) {
 				float cur_cam_border_l;
 				float cur_cam_border_r;
 				if(GameSettingMgr.singleton.gameMode == GameMode.PVE) {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using Solvenex;
 using UnityEngine.UI;
 
 /// <summary>

@@ -104,7 +104,7 @@ namespace Solvenex
         {
             // Only the first kill counts, because the observer removes itself before starting the
             // next step, so later kills never restart the coroutine.
-            if(obEvent.type == ObEvent.E_TYPE.ENEMY_HAS_BEEN_KILL)
+            if(obEvent.type == ObEventType.MonsterKilled)
             {
                 EnemyKilledSub.getSingleton().removeObserver(this);
                 

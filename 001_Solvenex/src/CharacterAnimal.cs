@@ -378,7 +378,7 @@ namespace Solvenex
         #endregion
 
         #region loader
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             // The keys here must match those read in RestoreState one for one.
@@ -395,7 +395,7 @@ namespace Solvenex
             saveDict.SetAttribute("isJumpAnimCross", isJumpAnimCross);
 
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // If "animType" is missing, the local keeps its default value, so animType comes back

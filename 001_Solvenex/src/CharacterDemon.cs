@@ -1031,7 +1031,7 @@ namespace Solvenex
 		#endregion
 
 		#region save state
-		public override void SetSaveState (DrareRix.LudeoStateObject saveDict) {
+		public override void SetSaveState (DrareRix.TorritroStateObject saveDict) {
 			base.SetSaveState (saveDict);
 
 			// The Animator's position is saved as a state hash plus normalized time, so replays
@@ -1051,7 +1051,7 @@ namespace Solvenex
 			saveDict.SetAttribute ("attackIntervalTimer", attackIntervalTimer);
 		}
 
-		public override void RestoreState (DrareRix.LudeoStateObjectRestore saveDict) {
+		public override void RestoreState (DrareRix.TorritroStateObjectRestore saveDict) {
 			base.RestoreState (saveDict);
 
 			if (demon_animator) {

@@ -945,7 +945,7 @@ using UnityEngine; using System.Collections; using System.Collections.Generic; u
 		StageChangedSub.getSingleton().removeObserver(this);
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("duration", duration);
@@ -975,7 +975,7 @@ using UnityEngine; using System.Collections; using System.Collections.Generic; u
 	/// Restore reads the same keys that SetSaveState writes. A missing key leaves that field's
 	/// current value in place.
 	/// </summary>
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("duration", out duration);
@@ -987,7 +987,7 @@ using UnityEngine; using System.Collections; using System.Collections.Generic; u
 
 		saveDict.TryGetAttribute("isWolfStart", out isWolfStart);
 		saveDict.TryGetAttribute("isWolfOver", out isWolfOver);
-		saveDict.TryGetAttribute("lastFrame_pos", ref lastFrame_pos);
+		saveDict.TryGetAttribute("lastFrame_pos", out lastFrame_pos);
 		saveDict.TryGetAttribute("wolf_move_timer", out wolf_move_timer);
 		saveDict.TryGetAttribute("wolf_true_speed", out wolf_true_speed);
 		saveDict.TryGetAttribute("move_smoke_timer", out move_smoke_timer);

@@ -173,7 +173,7 @@ namespace Solvenex
 				coin_num += num * (DDSystem.GameDifficulty - 1);
 			}
 			// 如果是常规宝箱道具降低 3 个（且不掉落持续性装备）
-			if (chestType == ChestType.Normal || chestType == ChestType.Silver || chestType == ChestType.Golden)
+			if (chestType == ChestType.Wooden || chestType == ChestType.Silver || chestType == ChestType.Golden)
 			{
 				// Normal, Silver and Golden chests at d>=3 lose 3 supplies and coins and return
 				// early, so they skip the prop bonuses and the daily-task changes below. The
@@ -435,7 +435,7 @@ namespace Solvenex
 					Equipment equip = null;
 					if (!isPVPMode)
 					{
-						if (chestType == ChestType.Normal)
+						if (chestType == ChestType.Wooden)
                         {
 							if (UnityEngine.Random.Range(0,100) < 50)
                             {
@@ -524,7 +524,7 @@ namespace Solvenex
 				item_list.Add(supply2);
 			}
 
-			if (chestType == ChestType.Normal)
+			if (chestType == ChestType.Wooden)
 			{
 				// Nothing to do.
 			}

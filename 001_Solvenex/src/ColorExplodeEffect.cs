@@ -1,4 +1,5 @@
 using UnityEngine;
+using Solvenex;
 using DrareRix;
 
 public class ColorExplodeEffect : Effect
@@ -71,7 +72,7 @@ public class ColorExplodeEffect : Effect
         }
     }
 
-    public override void SetSaveState(LudeoStateObject saveDict)
+    public override void SetSaveState(TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         // Colours are stored as quaternions through ND.Utility, presumably so four components fit
@@ -85,7 +86,7 @@ public class ColorExplodeEffect : Effect
         saveDict.SetAttribute("stop_timer", stop_timer);
     }
 
-    public override void RestoreState(LudeoStateObjectRestore saveDict)
+    public override void RestoreState(TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         Quaternion partical_inner_color;

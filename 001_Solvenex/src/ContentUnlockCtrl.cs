@@ -1,3 +1,4 @@
+using Solvenex;
 /// <summary>
 /// Lazily created singleton. The first access reads the DLC flag from the lobby controller.
 /// </summary>
@@ -39,7 +40,7 @@ public class ContentUnlockCtrl
 		bool result = true;
 		if (type == StageType.DLC)
 		{
-			if (GameSettingMgr.singleton.gameType == GameType.single)
+			if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
 			{
 				result = isCanPlayDLC;
 			}

@@ -2642,7 +2642,7 @@ namespace Solvenex
 
             private ObscuredInt critical; // 暴击 废弃
 
-            public void SetSaveState(DrareRix.LudeoStateObject saveDict)
+            public void SetSaveState(DrareRix.TorritroStateObject saveDict)
             {
                 saveDict.SetAttribute("basicAttribute.hp", (int)hp);
                 saveDict.SetAttribute("basicAttribute.attack", (int)attack);
@@ -2650,27 +2650,27 @@ namespace Solvenex
                 saveDict.SetAttribute("basicAttribute.critical", (int)critical);
             }
 
-            public void PreRestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+            public void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
             {
 
             }
 
-            public void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+            public void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
             {
                 int hp = default(int);
-                saveDict.TryGetAttribute<int>("basicAttribute.hp", out hp);
+                saveDict.TryGetAttribute("basicAttribute.hp", out hp);
                 this.HP = hp;
 
                 int attack = default(int);
-                saveDict.TryGetAttribute<int>("basicAttribute.attack", out attack);
+                saveDict.TryGetAttribute("basicAttribute.attack", out attack);
                 this.Attack = attack;
 
                 int defence = default(int);
-                saveDict.TryGetAttribute<int>("basicAttribute.defence", out defence);
+                saveDict.TryGetAttribute("basicAttribute.defence", out defence);
                 this.Defence = defence;
 
                 int critical = default(int);
-                saveDict.TryGetAttribute<int>("basicAttribute.critical", out critical);
+                saveDict.TryGetAttribute("basicAttribute.critical", out critical);
                 this.Critical = critical;
             }
 
@@ -2826,7 +2826,7 @@ namespace Solvenex
                 WhiteHp = proper.WhiteHp;
             }
 
-            public void SetSaveState(DrareRix.LudeoStateObject saveDict)
+            public void SetSaveState(DrareRix.TorritroStateObject saveDict)
             {
                 saveDict.SetAttribute("propertiesInspector.maxHp", this.maxHp);
                 saveDict.SetAttribute("propertiesInspector.currentHp", this.CurrentHp);
@@ -2836,7 +2836,7 @@ namespace Solvenex
                 saveDict.SetAttribute("propertiesInspector.whiteHp", this.WhiteHp);
             }
 
-            public void SetSaveState(DrareRix.LudeoStateComponent saveDict)
+            public void SetSaveState(DrareRix.TorritroStateComponent saveDict)
             {
                 saveDict.SetAttribute("propertiesInspector.maxHp", this.maxHp);
                 saveDict.SetAttribute("propertiesInspector.currentHp", this.CurrentHp);
@@ -2846,62 +2846,62 @@ namespace Solvenex
                 saveDict.SetAttribute("propertiesInspector.whiteHp", this.WhiteHp);
             }
 
-            public void PreRestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+            public void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
             {
                 int maxHp = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.maxHp", out maxHp);
+                saveDict.TryGetAttribute("propertiesInspector.maxHp", out maxHp);
                 this.maxHp = maxHp;
 
                 int currentHp = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.currentHp", out currentHp);
+                saveDict.TryGetAttribute("propertiesInspector.currentHp", out currentHp);
                 this.currentHp = currentHp;
 
                 int attack = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.attack", out attack);
+                saveDict.TryGetAttribute("propertiesInspector.attack", out attack);
                 this.attack = attack;
 
                 int defence = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.defence", out defence);
+                saveDict.TryGetAttribute("propertiesInspector.defence", out defence);
                 this.defence = defence;
 
                 int critical = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.critical", out critical);
+                saveDict.TryGetAttribute("propertiesInspector.critical", out critical);
                 this.critical = critical;
 
                 int whiteHp = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.whiteHp", out whiteHp);
+                saveDict.TryGetAttribute("propertiesInspector.whiteHp", out whiteHp);
                 this.whiteHp = whiteHp;
             }
 
-            public void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+            public void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
             {
 
             }
 
-            public void RestoreState(DrareRix.LudeoStateComponentRestore saveDict)
+            public void RestoreState(DrareRix.TorritroStateComponentRestore saveDict)
             {
                 int maxHp = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.maxHp", ref maxHp);
+                saveDict.TryGetAttribute("propertiesInspector.maxHp", out maxHp);
                 this.maxHp = maxHp;
 
                 int currentHp = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.currentHp", ref currentHp);
+                saveDict.TryGetAttribute("propertiesInspector.currentHp", out currentHp);
                 this.currentHp = currentHp;
 
                 int attack = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.attack", ref attack);
+                saveDict.TryGetAttribute("propertiesInspector.attack", out attack);
                 this.attack = attack;
 
                 int defence = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.defence", ref defence);
+                saveDict.TryGetAttribute("propertiesInspector.defence", out defence);
                 this.defence = defence;
 
                 int critical = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.critical", ref critical);
+                saveDict.TryGetAttribute("propertiesInspector.critical", out critical);
                 this.critical = critical;
 
                 int whiteHp = default(int);
-                saveDict.TryGetAttribute<int>("propertiesInspector.whiteHp", ref whiteHp);
+                saveDict.TryGetAttribute("propertiesInspector.whiteHp", out whiteHp);
                 this.whiteHp = whiteHp;
 
             }
@@ -2918,7 +2918,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -3012,7 +3012,7 @@ namespace Solvenex
 
         }
 
-        public override void PreRestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.PreRestoreState(saveDict);
 
@@ -3023,7 +3023,7 @@ namespace Solvenex
             propertiesInspector.PreRestoreState(saveDict);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
@@ -3052,7 +3052,7 @@ namespace Solvenex
                 saveDict.TryGetAttribute("flyType", out valueInt);
                 flyType = (FlyType)valueInt;
             }
-            saveDict.TryGetAttribute("flyDir", ref this.flyDir);
+            saveDict.TryGetAttribute("flyDir", out this.flyDir);
             saveDict.TryGetAttribute("flyTime", out flyTime);
             saveDict.TryGetAttribute("m_flyDis", out m_flyDis);
             saveDict.TryGetAttribute("flyTimer", out flyTimer);
@@ -3146,7 +3146,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("dashFront_timer", out dashFront_timer);
             {
                 Vector3 v = Vector3.zero;
-                saveDict.TryGetAttribute("dash_dir", ref v);
+                saveDict.TryGetAttribute("dash_dir", out v);
                 dash_dir = new Vector2(v.x, v.y);
             }
 

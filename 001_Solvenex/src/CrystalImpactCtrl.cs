@@ -94,7 +94,7 @@ namespace Solvenex{
         /// 当前场景存档点
         /// </summary>
         /// <param name="saveDict">$.$creatureProperties.value.父物体.$saveDict.SetValue</param>
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("crystal_num",crystal_num);
@@ -109,12 +109,12 @@ namespace Solvenex{
         /// 回溯
         /// </summary>
         /// <param name="saveDict">$.$creatureProperties.value.父物体.$saveDict.value</param>
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("crystal_num",out crystal_num);
-            saveDict.TryGetAttribute("cast_start_offset",ref cast_start_offset);
-            saveDict.TryGetAttribute("cast_next_offset",ref cast_next_offset);
+            saveDict.TryGetAttribute("cast_start_offset",out cast_start_offset);
+            saveDict.TryGetAttribute("cast_next_offset",out cast_next_offset);
             saveDict.TryGetAttribute("cast_interval",out cast_interval);
             saveDict.TryGetAttribute("cast_timer",out cast_timer);
             saveDict.TryGetAttribute("isOver",out isOver);

@@ -506,7 +506,7 @@ namespace Solvenex
 
 			if (GameSettingMgr.singleton.player_num == heros.Count)
 			{
-				if (GameSettingMgr.singleton.gameType == GameType.SingleMode)
+				if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
 				{
 					heros[0].SetHeadTips(0);
 				}
@@ -829,7 +829,7 @@ namespace Solvenex
 				UIMgr.Instance.gameUI.RestartGame();
 			}
 
-			if (GameSettingMgr.singleton.gameType == GameType.SingleMode)
+			if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
 			{
 				GameSettingMgr.singleton.ResetSeed();
 			}

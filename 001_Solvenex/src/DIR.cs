@@ -8,6 +8,7 @@ public enum DIR
     LEFT,
     RIGHT,
     UP,
-    DOWN
+    DOWN,
+    NEUTRAL
 }
 }

@@ -14,7 +14,7 @@ namespace Solvenex {
         public string itemName;
         public string skillName;
 
-        public void SetSaveState(LudeoStateObject saveDict) {
+        public void SetSaveState(TorritroStateObject saveDict) {
             // The owner is stored as a scene path, so it can only be found again if an object with
             // the same path exists when restoring.
             saveDict.SetAttribute("owner", Utility.ParseToLudeoNull(Utility.GetGameObjectPath(owner.gameObject)));
@@ -24,10 +24,10 @@ namespace Solvenex {
             saveDict.SetAttribute("skillName", Utility.ParseToLudeoNull(skillName));
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict) {
+        public void PreRestoreState(TorritroStateObjectRestore saveDict) {
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict) {
+        public void RestoreState(TorritroStateObjectRestore saveDict) {
             string ownerStr;
             saveDict.TryGetAttribute("owner", out ownerStr);
             // If no object matches the saved path, owner becomes null.

@@ -34,7 +34,7 @@ public class DamageValue : MonoBehaviour, IStateSaveable
         initName = name.Replace("(Clone)", "");
     }
 
-    public void UpdateStateObject(LudeoStateObject stateObject)
+    public void UpdateStateObject(TorritroStateObject stateObject)
     {
     }
 
@@ -48,7 +48,7 @@ public class DamageValue : MonoBehaviour, IStateSaveable
         LudeoManager.Instance?.DeregisterStateSaveable(this);
     }
 
-    public void SetSaveState(LudeoStateObject saveDict)
+    public void SetSaveState(TorritroStateObject saveDict)
     {
         if (!target)
         {
@@ -75,13 +75,13 @@ public class DamageValue : MonoBehaviour, IStateSaveable
         }
     }
 
-    public void PreRestoreState(LudeoStateObjectRestore saveDict)
+    public void PreRestoreState(TorritroStateObjectRestore saveDict)
     {
         _damageValueInfo = new DamageValueInfo();
         _damageValueInfo.PreRestoreState(saveDict);
     }
     
-    public void RestoreState(LudeoStateObjectRestore saveDict)
+    public void RestoreState(TorritroStateObjectRestore saveDict)
     {
         saveDict.TryGetAttribute("initName", out string tempInitName);
         initName = Utility.ParseToLudeoNull(tempInitName);
@@ -245,20 +245,20 @@ public class DamageValue : MonoBehaviour, IStateSaveable
         public int dir;
         public bool isCritial=false;
         public Debuff.DebuffType debuffType = Debuff.DebuffType.None;
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("damagevalueinfo.offset",offset);
             saveDict.SetAttribute("damagevalueinfo.dir",dir);
             saveDict.SetAttribute("damagevalueinfo.isCritial",isCritial);
             saveDict.SetAttribute("damagevalueinfo.debuffType",(int)debuffType);
         }   
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
             
         }
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
-            saveDict.TryGetAttribute("damagevalueinfo.offset",ref offset);
+            saveDict.TryGetAttribute("damagevalueinfo.offset",out offset);
             saveDict.TryGetAttribute("damagevalueinfo.dir",out dir);
             saveDict.TryGetAttribute("damagevalueinfo.isCritial",out isCritial);
             saveDict.TryGetAttribute("damagevalueinfo.debuffType",out int temp);

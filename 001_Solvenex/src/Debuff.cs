@@ -219,7 +219,7 @@ namespace Solvenex
 				};
 			}
 
-			public void SetSaveState(LudeoStateObject saveDict)
+			public void SetSaveState(TorritroStateObject saveDict)
 			{
 				// The type is stored as its int value, so reordering DebuffType changes how saved
 				// states restore.
@@ -229,12 +229,12 @@ namespace Solvenex
 				saveDict.SetAttribute("damageinfo.interval", interval);
 			}
 
-			public void PreRestoreState(LudeoStateObjectRestore saveDict)
+			public void PreRestoreState(TorritroStateObjectRestore saveDict)
 			{
 				// nothing
 			}
 
-			public void RestoreState(LudeoStateObjectRestore saveDict)
+			public void RestoreState(TorritroStateObjectRestore saveDict)
 			{
 				int a;
 				// If a key is missing, the out value is the type default, so the type falls back

@@ -182,7 +182,7 @@ namespace Solvenex
             }
         }
 
-        public virtual void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public virtual void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("born_min_count", born_min_count);
             saveDict.SetAttribute("born_max_count", born_max_count);
@@ -193,9 +193,9 @@ namespace Solvenex
             saveDict.SetAttribute("path", ND.Utility.ParseToLudeoNull(ND.Utility.GetGameObjectPath(this.gameObject, onlyPath: true, usePrefabName: false)));
             saveDict.SetAttribute("key", ND.Utility.ParseToLudeoNull(this.GetKey()));
         }
-        public void PreRestoreState(DrareRix.LudeoStateObjectRestore saveDict) { }
+        public void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict) { }
 
-        public virtual void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public virtual void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("born_min_count", out this.born_min_count);
             saveDict.TryGetAttribute("born_max_count", out this.born_max_count);

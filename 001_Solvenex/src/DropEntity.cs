@@ -251,7 +251,7 @@ namespace Solvenex
         /// Records the motion fields along with parent, sibling index, path and key, so a restore
         /// can continue a drop in progress.
         /// </summary>
-        public void SetSaveState(LudeoStateObject saveDict) 
+        public void SetSaveState(TorritroStateObject saveDict) 
         {
             saveDict.SetAttribute("siblingIndex", transform.GetSiblingIndex());
             if (transform.parent)
@@ -275,7 +275,7 @@ namespace Solvenex
 
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict) 
+        public void PreRestoreState(TorritroStateObjectRestore saveDict) 
         {
         }
 
@@ -283,16 +283,16 @@ namespace Solvenex
         /// Restores only the motion values; noumenon and the detector are null-checked because
         /// Start assigns them.
         /// </summary>
-        public void RestoreState(LudeoStateObjectRestore saveDict) 
+        public void RestoreState(TorritroStateObjectRestore saveDict) 
         {
-            saveDict.TryGetAttribute("move_speed", ref move_speed);
+            saveDict.TryGetAttribute("move_speed", out move_speed);
             // Missing keys are handled by TryGetAttribute, whose out value is written either way.
             saveDict.TryGetAttribute("timer", out timer);
 
             if (noumenon)
             {
                 Vector3 noumenon_localPosition = default;
-                saveDict.TryGetAttribute("noumenon.localPosition", ref noumenon_localPosition);
+                saveDict.TryGetAttribute("noumenon.localPosition", out noumenon_localPosition);
                 noumenon.transform.localPosition  = noumenon_localPosition;
             }
 
@@ -308,7 +308,7 @@ namespace Solvenex
 
             saveDict.TryGetAttribute("m_isDropping", out m_isDropping);
             saveDict.TryGetAttribute("isInit", out isInit);
-            saveDict.TryGetAttribute("start_pos", ref start_pos);
+            saveDict.TryGetAttribute("start_pos", out start_pos);
 
         }
 

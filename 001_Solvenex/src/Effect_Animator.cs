@@ -39,7 +39,7 @@ namespace Solvenex
             animator.Play(0, 0, 0);
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("animFullPathHash", animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
@@ -47,7 +47,7 @@ namespace Solvenex
             saveDict.SetAttribute("loop", animator.GetCurrentAnimatorStateInfo(0).loop);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

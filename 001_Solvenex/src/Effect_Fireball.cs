@@ -1,6 +1,6 @@
 using UnityEngine;
 using Solvenex;
-using Solvenex.Debuff;
+using static Solvenex.Debuff;
 using DrareRix;
 
 /// <summary>
@@ -296,7 +296,7 @@ public class Effect_Fireball: Entity
 
     }
 
-    public override void SetSaveState(LudeoStateObject saveDict)
+    public override void SetSaveState(TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         // Saves this fireball's own sibling index, while RestoreState matches it against the
@@ -320,7 +320,7 @@ public class Effect_Fireball: Entity
 
     }
 
-    public override void RestoreState(LudeoStateObjectRestore saveDict)
+    public override void RestoreState(TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         int owner = 0;
@@ -336,10 +336,10 @@ public class Effect_Fireball: Entity
                 break;
             }
         }
-        saveDict.TryGetAttribute("targetPos", ref targetPos);
+        saveDict.TryGetAttribute("targetPos", out targetPos);
         saveDict.TryGetAttribute("damage", out damage);
         saveDict.TryGetAttribute("hardValueDamage", out hardValueDamage);
-        saveDict.TryGetAttribute("aimPosition", ref aimPosition);
+        saveDict.TryGetAttribute("aimPosition", out aimPosition);
         if (animator)
         {
             float ss;
@@ -355,7 +355,7 @@ public class Effect_Fireball: Entity
         if (fireballObj)
         {
             Vector3 localPosition = default(Vector3);
-            saveDict.TryGetAttribute("fireballObj.localPosition", ref localPosition);
+            saveDict.TryGetAttribute("fireballObj.localPosition", out localPosition);
             fireballObj.localPosition = localPosition;
         }
         if (shadowObj)

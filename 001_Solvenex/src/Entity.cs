@@ -27,7 +27,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
 {
     #region IStateSaveable
 
-    public virtual void SetSaveState(LudeoStateObject saveDict)
+    public virtual void SetSaveState(TorritroStateObject saveDict)
     {
         saveDict.SetAttribute("position", transform.position);
         saveDict.SetAttribute("localEulerAngles", transform.localEulerAngles);
@@ -101,7 +101,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
 
         saveDict.SetAttribute("m_isCanMove", m_isCanMove);
     }
-    public virtual void RestoreState(LudeoStateObjectRestore saveDict)
+    public virtual void RestoreState(TorritroStateObjectRestore saveDict)
     {
         saveDict.TryGetAttribute("_isDestroyed", out _isDestroyed);
         saveDict.TryGetAttribute("isSortingComplex", out isSortingComplex);
@@ -127,7 +127,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
         saveDict.TryGetAttribute("m_extrapolatedPosition_duration", out m_extrapolatedPosition_duration);
         saveDict.TryGetAttribute("m_extraEstimateFactor_basedOnPing", out m_extraEstimateFactor_basedOnPing);
         saveDict.TryGetAttribute("m_OldNetworkPositions_size", out m_OldNetworkPositions_size);
-        saveDict.TryGetAttribute("m_LastSerializeTime", ref m_LastSerializeTime);
+        saveDict.TryGetAttribute("m_LastSerializeTime", out m_LastSerializeTime);
 
         string attributeString;
         saveDict.TryGetAttribute("initName", out attributeString);
@@ -137,7 +137,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
         saveDict.TryGetAttribute("isFadingOut", out isFadingOut);
         // m_LastSerializeTime is read a second time with the same key, which yields the same
         // value.
-        saveDict.TryGetAttribute("m_LastSerializeTime", ref m_LastSerializeTime);
+        saveDict.TryGetAttribute("m_LastSerializeTime", out m_LastSerializeTime);
 
 
         //moveHandler
@@ -159,13 +159,13 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
         // Each transform field is read into a default of its current value, so a missing key
         // leaves that field unchanged.
         Vector3 pos = this.transform.position;
-        saveDict.TryGetAttribute("position", ref pos);
+        saveDict.TryGetAttribute("position", out pos);
 
         Vector3 localEulerAngles = this.transform.localEulerAngles;
-        saveDict.TryGetAttribute("localEulerAngles", ref localEulerAngles);
+        saveDict.TryGetAttribute("localEulerAngles", out localEulerAngles);
 
         Vector3 scale = this.transform.localScale;
-        saveDict.TryGetAttribute("scale", ref scale);
+        saveDict.TryGetAttribute("scale", out scale);
 
         transform.position = pos;
         transform.localEulerAngles = localEulerAngles;
@@ -176,7 +176,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
         if (m_NoumenonTransform)
         {
             Vector3 noumenonPos = m_NoumenonTransform.transform.position;
-            saveDict.TryGetAttribute("m_NoumenonTransform.position", ref noumenonPos);
+            saveDict.TryGetAttribute("m_NoumenonTransform.position", out noumenonPos);
             m_NoumenonTransform.transform.position = noumenonPos;
         }
     }
@@ -184,7 +184,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
     /// In the first awake,to achieve special operation.
     /// </summary>
     /// <param name="saveDict"></param>
-    public virtual void PreRestoreState(LudeoStateObjectRestore saveDict)
+    public virtual void PreRestoreState(TorritroStateObjectRestore saveDict)
     {
         //moveHandler
         moveHandler.PreRestoreState(saveDict);
@@ -852,7 +852,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
         {
             return !canLeft || !canRight || !canUp || !canDown;
         }
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("moveHandler.canLeft", canLeft);
             saveDict.SetAttribute("moveHandler.canRight", canRight);
@@ -867,11 +867,11 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
             saveDict.SetAttribute("moveHandler.needResetDir", needResetDir);
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("moveHandler.canLeft", out canLeft);
             saveDict.TryGetAttribute("moveHandler.canRight", out canRight);
@@ -880,7 +880,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
 
             saveDict.TryGetAttribute("moveHandler.offset_x", out offset_x);
             saveDict.TryGetAttribute("moveHandler.offset_y", out offset_y);
-            saveDict.TryGetAttribute("moveHandler.lastFrame_pos", ref lastFrame_pos);
+            saveDict.TryGetAttribute("moveHandler.lastFrame_pos", out lastFrame_pos);
 
             saveDict.TryGetAttribute("moveHandler.needTurn", out needTurn);
             saveDict.TryGetAttribute("moveHandler.needResetDir", out needResetDir);

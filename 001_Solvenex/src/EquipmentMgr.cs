@@ -383,7 +383,7 @@ namespace Solvenex
             }
             if (DailyTaskMgr.Instance.CheckDailyTask(DailyTaskMgr.DailyTaskType.FamilyEquipment))
             {
-                if (DailyTaskMgr.Instance.equip_type == DailyTaskMgr.DailyTaskEquipType.weapon)
+                if (DailyTaskMgr.Instance.equip_type == Equipment.EquipType.WEAPON)
                 {
                     Debug.LogWarning("DailyTaskType.FamilyEquipment don't drop weapon");
                     return false;

@@ -286,8 +286,8 @@ namespace Solvenex
 		{
 			switch (key)
 			{
-				case InputController.KeyType.ArrowKeyLeft:
-				case InputController.KeyType.ArrowKeyRight:
+				case InputController.KeyType.Left:
+				case InputController.KeyType.Right:
 					if (isShowChoice)
 					{
 						// Left and right both toggle between the two options, since there are only

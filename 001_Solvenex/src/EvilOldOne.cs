@@ -147,7 +147,7 @@ public class EvilOldOne : ExtraObjInNet
 		component.attacker_team_type = team_type;
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("duration", duration);
@@ -159,7 +159,7 @@ public class EvilOldOne : ExtraObjInNet
 		saveDict.SetAttribute("atk_damage", atk_damage);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("duration", out duration);

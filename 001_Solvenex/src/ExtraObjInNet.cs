@@ -188,7 +188,7 @@ namespace Solvenex
             return null;
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("ownerType", (int)ownerType);
@@ -209,7 +209,7 @@ namespace Solvenex
         /// The owner must be resolved here, before RestoreState, because InitExtraObj needs
         /// owner_net.
         /// </summary>
-        public override void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public override void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
             base.PreRestoreState(saveDict);
             int ownerType;
@@ -231,7 +231,7 @@ namespace Solvenex
             InitExtraObj();
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("destroy_timer", out destroy_timer);

@@ -684,7 +684,7 @@ namespace Solvenex
                 // replaced according to the owner type.
                 if (!newDamageInfo.gameObject.tag.Equals("damage_collider"))
                 {
-                    if (creature_type == Creature.CreatureType.Hero)
+                    if (creature_type == Creature.CreatureType.Player)
                     {
                         newDamageInfo.gameObject.tag = "mDamage_collider";
                     }
@@ -814,7 +814,7 @@ namespace Solvenex
                 // Only an untagged collider gets a team tag here, unlike the normal volley.
                 if (newDamageInfo.gameObject.tag.Equals("Untagged"))
                 {
-                    if (creature_type == Creature.CreatureType.Hero)
+                    if (creature_type == Creature.CreatureType.Player)
                     {
                         newDamageInfo.gameObject.tag = "mDamage_collider";
                     }
@@ -904,7 +904,7 @@ namespace Solvenex
         /// Saves the spawn settings, seed timing and shared entity state. The prefab is saved only
         /// by name.
         /// </summary>
-        public virtual void SetSaveState(LudeoStateObject saveDict)
+        public virtual void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("path", Utility.GetGameObjectPath(gameObject, true, false));
             saveDict.SetAttribute("key", GetKey());
@@ -943,11 +943,11 @@ namespace Solvenex
         /// <summary>
         /// The entity state must be set up before RestoreState runs.
         /// </summary>
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
             entity_state.PreRestoreState(saveDict);
         }
-        public virtual void RestoreState(LudeoStateObjectRestore saveDict)
+        public virtual void RestoreState(TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("fly_Dist", out fly_Dist);
             saveDict.TryGetAttribute("fly_angle", out fly_angle);

@@ -284,7 +284,7 @@ namespace Solvenex
         /// <summary>
         /// 取存档属性
         /// </summary>
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("back2defenceIdle_times", back2defenceIdle_times);
@@ -292,7 +292,7 @@ namespace Solvenex
         /// <summary>
         /// 存档属性初始化
         /// </summary>
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // If the key is missing the counter keeps its current value.

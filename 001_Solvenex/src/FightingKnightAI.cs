@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Photon.Pun;
 
 namespace Solvenex
 {
@@ -158,7 +159,7 @@ namespace Solvenex
             teammate.propertiesInspector.CurrentHp = teammate.propertiesInspector.maxHp;
             teammate.propertiesInspector.attack *= (int)((int)ddSystem.stageCtrl.level * 0.1f + 1f);
             teammate.MoveSpeed = 3f;
-            if (teammate.Skill != null && (teammate.Skill.chargeType == ActionInfo.ChargeType.Auto
+            if (teammate.Skill != null && (teammate.Skill.chargeType == ActionInfo.ChargeType.Time
                 || teammate.Skill.chargeType == ActionInfo.ChargeType.Battle))
             {
                 // The skill interval scales with charge size and drops 10% of it per level.

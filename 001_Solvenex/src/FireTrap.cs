@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Solvenex;
 using DrareRix;
 
 using ND;
@@ -87,7 +88,7 @@ public class FireTrap : MonoBehaviour, IStateSaveable
         LudeoManager.Instance?.DeregisterStateSaveable(this);
     }
 
-    public void SetSaveState(LudeoStateObject saveDict)
+    public void SetSaveState(TorritroStateObject saveDict)
     {
         saveDict.SetAttribute("animFullPathHash", m_animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
         saveDict.SetAttribute("normalizedTime", m_animator.GetCurrentAnimatorStateInfo(0).normalizedTime);
@@ -98,12 +99,12 @@ public class FireTrap : MonoBehaviour, IStateSaveable
         saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
     }
 
-    public void PreRestoreState(LudeoStateObjectRestore saveDict)
+    public void PreRestoreState(TorritroStateObjectRestore saveDict)
     {
         
     }
 
-    public void RestoreState(LudeoStateObjectRestore saveDict)
+    public void RestoreState(TorritroStateObjectRestore saveDict)
     {
 
         //reset animator state if possible

@@ -80,7 +80,7 @@ namespace Solvenex
 			moveElf();
 
             // Attacks only while input is in the RUN layer.
-            if (ddSystem.inputCtrl.inputLayer != InputController.InputLayer.RUN)
+            if (ddSystem.inputCtrl.inputLayer != InputController.InputLayer.GAME)
 			{
 				return;
 			}

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using DrareRix;
 using ND;
+using Photon.Pun;
 
 namespace Solvenex {
     /// <summary>
@@ -24,6 +25,7 @@ namespace Solvenex {
         public float y_a = 3f;
         public float follow_max_angle = 30f;
         public string cast_audio_name;
+        protected float normaltransitfade = 0.1f;
         // 是否需要同步的物体
         [System.NonSerialized]
         public bool isServerObj;
@@ -292,7 +294,7 @@ namespace Solvenex {
             speed_vec = spd_vec;
         }
 
-        public virtual void SetSaveState(LudeoStateObject saveDict) {
+        public virtual void SetSaveState(TorritroStateObject saveDict) {
             saveDict.SetAttribute("initName", Utility.ParseToLudeoNull(initName));
             saveDict.SetAttribute("siblingIndex", transform.GetSiblingIndex());
             // Only the parent's name is saved, so parents with duplicate names are ambiguous.
@@ -341,17 +343,17 @@ namespace Solvenex {
         /// <summary>
         /// Not virtual, so subclasses cannot add a pre-restore step here.
         /// </summary>
-        public void PreRestoreState(LudeoStateObjectRestore saveDict) {
+        public void PreRestoreState(TorritroStateObjectRestore saveDict) {
             
         }
-        public virtual void RestoreState(LudeoStateObjectRestore saveDict) {
+        public virtual void RestoreState(TorritroStateObjectRestore saveDict) {
             saveDict.TryGetAttribute("seed", out seed);
             // ref overloads leave the current value in place when a key is missing.
-            saveDict.TryGetAttribute("startPos", ref startPos);
-            saveDict.TryGetAttribute("speed_vec", ref speed_vec);
+            saveDict.TryGetAttribute("startPos", out startPos);
+            saveDict.TryGetAttribute("speed_vec", out speed_vec);
             saveDict.TryGetAttribute("fly_height", out fly_height);
             saveDict.TryGetAttribute("fly_Dist", out fly_Dist);
-            saveDict.TryGetAttribute("attack_pos", ref attack_pos);
+            saveDict.TryGetAttribute("attack_pos", out attack_pos);
             string attack_targetStr = "";
             saveDict.TryGetAttribute("attack_target", out attack_targetStr);
             // If the saved target was null or is no longer in the scene, homing stops.
@@ -360,7 +362,7 @@ namespace Solvenex {
             saveDict.TryGetAttribute("speed", out speed);
             saveDict.TryGetAttribute("isFollowing", out isFollowing);
             saveDict.TryGetAttribute("y_a", out y_a);
-            saveDict.TryGetAttribute("flyDir", ref flyDir);
+            saveDict.TryGetAttribute("flyDir", out flyDir);
             if (animator) {
                 int animFullPathHash = 0;
                 float normalizedTime = 0;
@@ -389,18 +391,18 @@ namespace Solvenex {
             }
             if (noumenon) {
                 Vector3 noumenonLEA = Vector3.zero;
-                saveDict.TryGetAttribute("noumenon.localEulerAngles", ref noumenonLEA);
+                saveDict.TryGetAttribute("noumenon.localEulerAngles", out noumenonLEA);
                 noumenon.localEulerAngles = noumenonLEA;
                 Vector3 noumenonPos = Vector3.zero;
-                saveDict.TryGetAttribute("noumenon.position", ref noumenonPos);
+                saveDict.TryGetAttribute("noumenon.position", out noumenonPos);
                 noumenon.position = noumenonPos;
             }
             if (shadow) {
                 Vector3 shadowLEA = Vector3.zero;
-                saveDict.TryGetAttribute("shadow.localEulerAngles", ref shadowLEA);
+                saveDict.TryGetAttribute("shadow.localEulerAngles", out shadowLEA);
                 shadow.localEulerAngles = shadowLEA;
                 Vector3 shadowPos = Vector3.zero;
-                saveDict.TryGetAttribute("shadow.position", ref shadowPos);
+                saveDict.TryGetAttribute("shadow.position", out shadowPos);
                 shadow.position = shadowPos;
             }
         }

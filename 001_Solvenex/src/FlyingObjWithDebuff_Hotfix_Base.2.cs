@@ -7,16 +7,13 @@ namespace Solvenex
 	/// Pass-through subclass of FlyingObjWithDebuff: every override only calls the base, so
 	/// behaviour is unchanged until a member is overridden further.
 	/// </summary>
-	public class FlyingObjWithDebuff_Hotfix_Base : FlyingObjWithDebuff
+	public partial class FlyingObjWithDebuff_Hotfix_Base : FlyingObjWithDebuff
 	{
 		/// <summary>
 		/// Awake and OnDestroy are declared virtual here, so subclasses override these rather than
 		/// declaring their own.
 		/// </summary>
 		protected virtual void Awake() {}
-
-		protected override void Start() { base.Start();}
-
 
 		protected override void Update() { base.Update();}
 

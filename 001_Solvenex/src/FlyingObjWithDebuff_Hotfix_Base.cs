@@ -7,16 +7,16 @@ namespace Solvenex {
     /// Overrides only call the base, so per-prefab subclasses can replace behaviour while keeping
     /// the base snapshot logic.
     /// </summary>
-    public class FlyingObjWithDebuff_Hotfix_Base : FlyingObjWithDebuff {
+    public partial class FlyingObjWithDebuff_Hotfix_Base : FlyingObjWithDebuff {
         protected override void Start() {
             base.Start();
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict) {
+        public override void SetSaveState(TorritroStateObject saveDict) {
             base.SetSaveState(saveDict);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict) {
+        public override void RestoreState(TorritroStateObjectRestore saveDict) {
             base.RestoreState(saveDict);
         }
     }

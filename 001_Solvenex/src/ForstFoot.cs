@@ -2,7 +2,7 @@ using ND;
 using NET_Solvenex;
 using System.Collections.Generic;
 using Solvenex;
-using Solvenex.Debuff;
+using static Solvenex.Debuff;
 using UnityEngine;
 
 /// <summary>

@@ -89,7 +89,7 @@ namespace Solvenex {
             isTestLoadData = true;
             string data_str = GameDataPersistance.GetRecordData();
             PhotonNetwork.LocalPlayer.TagObject = GameSettingMgr.singleton.testGameRecordData_list[0];
-            if(GameSettingMgr.singleton.gameType == GameType.Single || GameSettingMgr.singleton.gameType == GameType.LocalMutilPlayer) {
+            if(GameSettingMgr.singleton.gameType == GameType.SingelPlayer || GameSettingMgr.singleton.gameType == GameType.LocalMutilPlayer) {
                 isLocalGame = true;
             } else {
                 isLocalGame = false;
@@ -118,7 +118,7 @@ namespace Solvenex {
         /// </summary>
         public void SyncData() {
             Init();
-            if(GameSettingMgr.singleton.gameType == GameType.Single || GameSettingMgr.singleton.gameType == GameType.LocalMutilPlayer) {
+            if(GameSettingMgr.singleton.gameType == GameType.SingelPlayer || GameSettingMgr.singleton.gameType == GameType.LocalMutilPlayer) {
                 isLocalGame = true;
             } else {
                 isLocalGame = false;
@@ -129,7 +129,7 @@ namespace Solvenex {
         }
 
         public void LoadDataOnline() {
-            if(GameSettingMgr.singleton.gameType == GameType.Single || GameSettingMgr.singleton.gameType == GameType.LocalMutilPlayer) {
+            if(GameSettingMgr.singleton.gameType == GameType.SingelPlayer || GameSettingMgr.singleton.gameType == GameType.LocalMutilPlayer) {
                 isLocalGame = true;
             } else {
                 isLocalGame = false;
@@ -154,7 +154,7 @@ namespace Solvenex {
 
         public void StartLoadData() {
             Init();
-            if(GameSettingMgr.singleton.gameType == GameType.Single || GameSettingMgr.singleton.gameType == GameType.LocalMutilPlayer) {
+            if(GameSettingMgr.singleton.gameType == GameType.SingelPlayer || GameSettingMgr.singleton.gameType == GameType.LocalMutilPlayer) {
                 isLocalGame = true;
             } else {
                 isLocalGame = false;
@@ -470,7 +470,7 @@ namespace Solvenex {
         /// 单机模式 重新链接
         /// </summary>
         public void LoadRecordReconnect(object record,int record_index,string unique_id) {
-            if(GameSettingMgr.singleton.gameType == GameType.Single || GameSettingMgr.singleton.gameType == GameType.LocalMutilPlayer) {
+            if(GameSettingMgr.singleton.gameType == GameType.SingelPlayer || GameSettingMgr.singleton.gameType == GameType.LocalMutilPlayer) {
                 isLocalGame = true;
             } else {
                 isLocalGame = false;

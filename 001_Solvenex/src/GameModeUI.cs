@@ -59,9 +59,9 @@ namespace Solvenex
                     ddSystem.audioMgr.playSoundEffect(AudioCategory.click_button.ToString(), false, false, true);
                     ConfirmMenu();
                     break;
-                case InputController.KeyType.LeftSwitch:
+                case InputController.KeyType.PreItem:
                     break;
-                case InputController.KeyType.RightSwitch:
+                case InputController.KeyType.NextItem:
                     break;
                 case InputController.KeyType.EXIT:
                     ddSystem.audioMgr.playSoundEffect(AudioCategory.back_button.ToString(), false, false, true);

@@ -72,7 +72,7 @@ namespace Solvenex
 
             character_info_go.transform.SetParent(character_info);
 
-            if (GameSettingMgr.singleton.gameType == GameType.SinglePlayer)
+            if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
             {
                 character_info_go.transform.localScale = Vector3.one;
                 character_info_go.transform.localPosition = Vector3.zero;

@@ -209,7 +209,7 @@ public class Gate : MonoBehaviour, IStateSaveable
 	private bool CanOpenDLCGate()
 	{
 		// Single play checks local unlock; networked play checks the lobby's DLC flag.
-		if (GameSettingMgr.singleton.gameType == GameSettingMgr.GameType.Single)
+		if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
 		{
 			if (ContentUnlockCtrl.Instance.isCanPlayDLC)
 			{
@@ -318,7 +318,7 @@ public class Gate : MonoBehaviour, IStateSaveable
 	/// <summary>
 	/// The path and key both come from the object path; they differ only in the last flag passed.
 	/// </summary>
-	public void SetSaveState(LudeoStateObject saveDict)
+	public void SetSaveState(TorritroStateObject saveDict)
 	{
 		saveDict.SetAttribute("animFullPathHash", animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
 		saveDict.SetAttribute("normalizedTime", animator.GetCurrentAnimatorStateInfo(0).normalizedTime);
@@ -328,7 +328,7 @@ public class Gate : MonoBehaviour, IStateSaveable
 		saveDict.SetAttribute("isOpen", isOpen);
 	}
 
-	public void PreRestoreState(LudeoStateObjectRestore saveDict)
+	public void PreRestoreState(TorritroStateObjectRestore saveDict)
 	{
 	}
 
@@ -336,7 +336,7 @@ public class Gate : MonoBehaviour, IStateSaveable
 	/// An open door is put into the open pose. A closed one resumes its saved animator state, and
 	/// normalizedTime above 1 is clamped to the end.
 	/// </summary>
-	public void RestoreState(LudeoStateObjectRestore saveDict)
+	public void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		saveDict.TryGetAttribute("isOpen", out isOpen);
 		if (isOpen)

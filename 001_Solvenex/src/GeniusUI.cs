@@ -975,7 +975,7 @@ namespace Solvenex
 
             count_down_text.text = "";
 
-            if (GameSettingMgr.singleton.gameType == GameType.SinglePlayer)
+            if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
             {
                 player_image.enabled = false;
             }

@@ -290,7 +290,7 @@ namespace Solvenex
                 removeObserver(this);
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("min_dist_to_target", min_dist_to_target);
@@ -310,14 +310,14 @@ namespace Solvenex
             saveDict.SetAttribute("born_anim_timer", born_anim_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // On restore the owner, and any target whose path contains "hero", is taken to be
             // heros[0].
             owner = ddSystem.heros[0];
             saveDict.TryGetAttribute("min_dist_to_target", out min_dist_to_target);
-            saveDict.TryGetAttribute("to_pos", ref to_pos);
+            saveDict.TryGetAttribute("to_pos", out to_pos);
             saveDict.TryGetAttribute("reset_target_timer", out reset_target_timer);
             string target_path;
             if (saveDict.TryGetAttribute("target", out target_path))

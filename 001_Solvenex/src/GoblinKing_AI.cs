@@ -1023,7 +1023,7 @@ namespace Solvenex
             tank_animator.Play(state);
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             if (!!this.king)
@@ -1099,7 +1099,7 @@ namespace Solvenex
 
             if (null != this.soldiers)
             {
-                LudeoStateComponent soldierArray;
+                TorritroStateComponent soldierArray;
                 saveDict.CreateOrGetStateComponent("soldiers", out soldierArray);
                 for (int i = 0; i < this.soldiers.Count; i++)
                 {
@@ -1112,13 +1112,13 @@ namespace Solvenex
             saveDict.SetAttribute("soldier_atk_timer", this.soldier_atk_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             if (!!this.king)
             {
                 var localScale = this.king.localScale;
-                saveDict.TryGetAttribute("king.localScale", ref localScale);
+                saveDict.TryGetAttribute("king.localScale", out localScale);
                 this.king.localScale = localScale;
             }
             if (!!this.king_animator)
@@ -1276,8 +1276,8 @@ namespace Solvenex
                 this.run_tips.SetActive(activeSelf);
             }
 
-            LudeoStateComponentRestore soldierDict;
-            if (LudeoResult.SUCCESS == saveDict.CreateOrGetStateComponent("soldiers", out soldierDict))
+            TorritroStateComponentRestore soldierDict;
+            if (TorritroResult.Success == saveDict.CreateOrGetStateComponent("soldiers", out soldierDict))
             {
                 Dictionary<string, string> allWeathers = null;
                 soldierDict.GetAllAttributes(out allWeathers);

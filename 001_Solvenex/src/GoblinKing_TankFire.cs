@@ -60,18 +60,18 @@ namespace Solvenex {
 			info.hard_value = 1000 ;
 		}
 		
-		public void SetSaveState(LudeoStateObject saveDict)
+		public void SetSaveState(TorritroStateObject saveDict)
 		{
 			saveDict.SetAttribute("counter", counter);
 			saveDict.SetAttribute("path", Utility.ParseToLudeoNull(Utility.GetGameObjectPath(GetRootObject())));
 			saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
 		}
 		
-		public void PreRestoreState(LudeoStateObjectRestore saveDict)
+		public void PreRestoreState(TorritroStateObjectRestore saveDict)
 		{
 		}
 		
-		public void RestoreState(LudeoStateObjectRestore saveDict)
+		public void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			// When the key is missing, the out parameter still overwrites counter.
 			saveDict.TryGetAttribute("counter", out counter);

@@ -107,7 +107,7 @@ namespace Solvenex
             }
         }
         #region 网络存档
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("timer", timer);
@@ -115,14 +115,14 @@ namespace Solvenex
             saveDict.SetAttribute("findOwner_timer", findOwner_timer);
             saveDict.SetAttribute("to_pos", to_pos);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("speed", out speed);
             saveDict.TryGetAttribute("timer", out timer);
             saveDict.TryGetAttribute("isOver", out isOver);
             saveDict.TryGetAttribute("findOwner_timer", out findOwner_timer);
-            saveDict.TryGetAttribute("to_pos", ref to_pos);
+            saveDict.TryGetAttribute("to_pos", out to_pos);
             owner = ddSystem.heros[0];
         }
         #endregion

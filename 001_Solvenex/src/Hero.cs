@@ -870,7 +870,7 @@ namespace Solvenex
             }
             this.damageObject.GetComponent<DamageInfo>().attacker_team_type = MyTeamType;
 
-            if (GameSettingMgr.singleton.gameType != GameType.Single && GameSettingMgr.singleton.gameMode == GameMode.PVE)
+            if (GameSettingMgr.singleton.gameType != GameType.SingelPlayer && GameSettingMgr.singleton.gameMode == GameMode.PVE)
             {
                 HeadTips.PlayerNum player_num = (HeadTips.PlayerNum)index;
                 //creat UI in head
@@ -4608,7 +4608,7 @@ namespace Solvenex
 
         #region LocalSave
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -4699,7 +4699,7 @@ namespace Solvenex
             saveDict.SetAttribute("key", GetKey());
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

@@ -1840,7 +1840,7 @@ namespace Solvenex
         /// Saves the current layer-0 state hash, its time and loop flag, and every bool, int and
         /// float parameter. Trigger parameters are not saved.
         /// </summary>
-        public void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("animFullPathHash", animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
             saveDict.SetAttribute("normalizedTime", animator.GetCurrentAnimatorStateInfo(0).normalizedTime);
@@ -1848,9 +1848,9 @@ namespace Solvenex
             saveDict.SetAttribute("path", Utility.ParseToLudeoNull(Utility.GetGameObjectPath(GetRootObject(), true, false)));
             saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
 
-            saveDict.CreateOrGetStateComponent("boolParameters", out DrareRix.LudeoStateComponent boolParameters);
-            saveDict.CreateOrGetStateComponent("intParameters", out DrareRix.LudeoStateComponent intParameters);
-            saveDict.CreateOrGetStateComponent("floatParameters", out DrareRix.LudeoStateComponent floatParameters);
+            saveDict.CreateOrGetStateComponent("boolParameters", out DrareRix.TorritroStateComponent boolParameters);
+            saveDict.CreateOrGetStateComponent("intParameters", out DrareRix.TorritroStateComponent intParameters);
+            saveDict.CreateOrGetStateComponent("floatParameters", out DrareRix.TorritroStateComponent floatParameters);
 
             foreach (var parameter in animator.parameters)
             {
@@ -1874,7 +1874,7 @@ namespace Solvenex
         /// Parameters are written back here, separately from the played state, which is restored in
         /// RestoreState.
         /// </summary>
-        public void PreRestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
 
             saveDict.CreateOrGetStateComponent("boolParameters", out var boolParameters);
@@ -1901,7 +1901,7 @@ namespace Solvenex
 
         }
 
-        public void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             if (animator)
             {

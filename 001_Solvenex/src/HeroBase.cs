@@ -361,7 +361,7 @@ namespace Solvenex
         {
             base.Awake();
 
-            if (GameSettingMgr.singleton.gameType == GameType.SingleTons)
+            if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
             {
                 transform.name = "character";
             }
@@ -728,7 +728,7 @@ namespace Solvenex
         // CanBeAttacked相关
 
         public override void HardValueHandle(int hardValue, float backDis, Vector3 fellDownDir,
-            float fellDownDis, int fellDownDamage = 10, float fellDownHeight = Creature.flyHeightBase)
+            float fellDownDis, int fellDownDamage = 10, float fellDownHeight = 0.8f)
         {
             if (this.m_isCalculHardValue == false)
             {
@@ -777,7 +777,7 @@ namespace Solvenex
             }
         }
 
-        protected override void FellDown(Vector3 fellDownDir, float fellDownDis, int hardValue, float fellDownHeight = Creature.flyHeightBase)
+        protected override void FellDown(Vector3 fellDownDir, float fellDownDis, int hardValue, float fellDownHeight = 0.8f)
         {
             if (m_isFellDown)
             {
@@ -798,7 +798,7 @@ namespace Solvenex
         }
 
         [PunRPC]
-        public void RpcFellDownPVP(Vector3 fellDownDir, float fellDownDis, int hardValue, float fellDownHeight = Creature.flyHeightBase)
+        public void RpcFellDownPVP(Vector3 fellDownDir, float fellDownDis, int hardValue, float fellDownHeight = 0.8f)
         {
             m_hardValueAddUp_fellDown = 0;
             m_hardValueAddUp_beAttacked = 0;
@@ -1022,7 +1022,7 @@ namespace Solvenex
         }
 
         protected override void RpcBeAttackDie(Vector3 fellDownDir,
-            float fellDownDis, int hardValue, float fellDownHeight = Creature.flyHeightBase)
+            float fellDownDis, int hardValue, float fellDownHeight = 0.8f)
         {
             base.RpcBeAttackDie(fellDownDir, fellDownDis, hardValue, fellDownHeight);
         }
@@ -2458,7 +2458,7 @@ namespace Solvenex
             gunPowders.Enqueue(powder);
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -2561,7 +2561,7 @@ namespace Solvenex
             }
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
@@ -2679,11 +2679,11 @@ namespace Solvenex
             int temp_dir;
             saveDict.TryGetAttribute("hero_come_from_dir", out temp_dir);
             hero_come_from_dir = (DIR)temp_dir;
-            saveDict.TryGetAttribute("to_pos", ref to_pos);
+            saveDict.TryGetAttribute("to_pos", out to_pos);
             saveDict.TryGetAttribute("to_next_stage_isNeedRecoverInput", out to_next_stage_isNeedRecoverInput);
             saveDict.TryGetAttribute("update_to_next_stage", out update_to_next_stage);
             saveDict.TryGetAttribute("to_next_stage_timer", out to_next_stage_timer);
-            saveDict.TryGetAttribute("to_next_stage_speed", ref to_next_stage_speed);
+            saveDict.TryGetAttribute("to_next_stage_speed", out to_next_stage_speed);
 
             saveDict.TryGetAttribute("isDefenseByShield", out isDefenseByShield);
             saveDict.TryGetAttribute("isCanCounterAttack", out isCanCounterAttack);

@@ -2,6 +2,7 @@ using OPS.Obfuscator.Attribute;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Solvenex;
 using DrareRix;
 
 using ND;
@@ -132,7 +133,7 @@ public class HugeAxeTrap : MonoBehaviour, IStateSaveable
         transform.BroadcastMessage("ResetStartHeight", SendMessageOptions.DontRequireReceiver);
     }
 
-    public void SetSaveState(LudeoStateObject saveDict)
+    public void SetSaveState(TorritroStateObject saveDict)
     {
         saveDict.SetAttribute("position", transform.position);
         saveDict.SetAttribute("isFall", isFall);
@@ -148,16 +149,16 @@ public class HugeAxeTrap : MonoBehaviour, IStateSaveable
         saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
     }
 
-    public void PreRestoreState(LudeoStateObjectRestore saveDict)
+    public void PreRestoreState(TorritroStateObjectRestore saveDict)
     {
         
     }
 
-    public void RestoreState(LudeoStateObjectRestore saveDict)
+    public void RestoreState(TorritroStateObjectRestore saveDict)
     {
         Vector3 position = Vector3.zero;
         // Position is read before isFall so the trap is already in place before enabling.
-        saveDict.TryGetAttribute("position", ref position);
+        saveDict.TryGetAttribute("position", out position);
         transform.position = position;
         saveDict.TryGetAttribute("isFall", out isFall);
 

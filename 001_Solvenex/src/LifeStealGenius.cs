@@ -40,7 +40,7 @@ namespace Solvenex
 
             switch (obEvent.type)
             {
-                case ObEventType.EnemyKilled:
+                case ObEventType.MonsterKilled:
                     {
                         // Kill events without a monster payload are ignored.
                         if (obEvent.obj == null)

@@ -110,14 +110,14 @@ namespace Solvenex
 		/// Only cast_timer and isOver go into snapshots; the in-range creature list is rebuilt by
 		/// the trigger callbacks.
 		/// </summary>
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("cast_timer", cast_timer);
 			saveDict.SetAttribute("isOver", isOver);
 		}
 
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("cast_timer", out cast_timer);

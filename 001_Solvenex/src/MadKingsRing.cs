@@ -54,7 +54,7 @@ namespace Solvenex
                 return;
             }
 
-            if (obEvent.type == ObEventType.EnemyKilled)
+            if (obEvent.type == ObEventType.MonsterKilled)
             {
                 if (obEvent.obj == null)
                 {

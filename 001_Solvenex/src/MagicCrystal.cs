@@ -128,7 +128,7 @@ namespace Solvenex
 			Debug.LogWarning(team_type);
 		}
 
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("duration", duration);
@@ -141,7 +141,7 @@ namespace Solvenex
 			saveDict.SetAttribute("bullet_damage", bullet_damage);
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("duration", out duration);

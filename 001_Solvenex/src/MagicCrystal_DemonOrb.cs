@@ -102,7 +102,7 @@ namespace Solvenex
 			component2.attacker_team_type = team_type;
 		}
 
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("duration", duration);
@@ -114,7 +114,7 @@ namespace Solvenex
 			saveDict.SetAttribute("explode_damage", explode_damage);
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("duration", out duration);

@@ -407,8 +407,8 @@ namespace Solvenex
                     ddSystem.audioMgr.playSoundEffect(AudioCategory.click_button.ToString(), false, false, true);
                     ComfirmItem();
                     break;
-                case KeyType.LeftSwitch:
-                case KeyType.RightSwitch:
+                case KeyType.PreItem:
+                case KeyType.NextItem:
                     break;
                 case KeyType.EXIT:
                     ddSystem.audioMgr.playSoundEffect(AudioCategory.back_button.ToString(), false, false, true);
@@ -443,7 +443,7 @@ namespace Solvenex
             UIMgr.Instance.sceneChange.Cover(SceneChange.LoadScene.LoadDataOnLocal);
             GameSettingMgr.singleton.player_num = 1;
             GameSettingMgr.singleton.gameMode = GameMode.PVE;
-            GameSettingMgr.singleton.type_list = new List<InputController.ControllerType>();
+            GameSettingMgr.singleton.type_list = new List<ControllerType>();
             GameSettingMgr.singleton.type_list.Add(ControllerType.Controller_1);
 
             GameSettingMgr.singleton.gameType = GameType.SingelPlayer;

@@ -114,7 +114,7 @@ namespace Solvenex
             }
             foreach (EquipmentInfo data in ddSystem.equipMgr.weapons)
             {
-                if (data.category == Equipment.EquipCategory.DOUBLE_HANDED_MELEE)
+                if (data.category == Equipment.EquipCategory.TWO_HANDED_MELEE)
                 {
                     equip_manual_list.Add(data);
                 }

@@ -23,7 +23,7 @@ namespace Solvenex
         private UIBossManual bossManual;
         private DDSystem ddSystem;
         [System.NonSerialized]
-        public InputController.InputLayer lastInputLayer = InputController.InputLayer.MenuLayer;
+        public InputController.InputLayer lastInputLayer = InputController.InputLayer.MainMenu;
         public List<GameObject> menu_list;
         private List<DictionaryOfGameLanguageAndString> menu_name_list;  // Localization
         public Image manual_image;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Solvenex;
 using DrareRix;
 using ND;
 
@@ -57,7 +58,7 @@ public class MinePlant : Entity
 
     #region State Save/Restore
 
-    public override void SetSaveState(LudeoStateObject saveDict)
+    public override void SetSaveState(TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
 
@@ -65,7 +66,7 @@ public class MinePlant : Entity
         saveDict.SetAttribute("normalizedTime", animator.GetCurrentAnimatorStateInfo(0).normalizedTime);
     }
 
-    public override void RestoreState(LudeoStateObjectRestore saveDict)
+    public override void RestoreState(TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
 

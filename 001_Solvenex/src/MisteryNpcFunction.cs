@@ -275,8 +275,8 @@ namespace Solvenex
 		{
 			switch (key)
 			{
-				case InputController.KeyType.ArrowKeyLeft:
-				case InputController.KeyType.ArrowKeyRight:
+				case InputController.KeyType.Left:
+				case InputController.KeyType.Right:
 					if (isShowChoice)
 					{
 						m_confirm = !m_confirm;

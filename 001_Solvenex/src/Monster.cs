@@ -860,7 +860,7 @@ namespace Solvenex
 			}
 		}
 
-		public void onNotify(Observer.ObEvent obEvent)
+		public void onNotify(ObEvent obEvent)
 		{
 		
 		}
@@ -1523,7 +1523,7 @@ namespace Solvenex
 			}
 		}
 
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 
@@ -1537,7 +1537,7 @@ namespace Solvenex
 			for (int attackDataIndex = 0; attackDataIndex < m_attackData.Count; ++attackDataIndex)
 			{
 				var readActionData = m_attackData[attackDataIndex];
-				LudeoStateComponent actionDataComponent;
+				TorritroStateComponent actionDataComponent;
 				// Attack data is keyed by index plus suffix; restore must see the same list order.
 				saveDict.CreateOrGetStateComponent($"{attackDataIndex}m_attackData", out actionDataComponent);
 				readActionData.SetSaveState(actionDataComponent);
@@ -1564,7 +1564,7 @@ namespace Solvenex
 			saveDict.SetAttribute("isHadDead", isHadDead);
 		}
 
-		public override void PreRestoreState(LudeoStateObjectRestore saveDict)
+		public override void PreRestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.PreRestoreState(saveDict);
 
@@ -1575,7 +1575,7 @@ namespace Solvenex
 			monsterData.PreRestoreState(saveDict);
 		}
 
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 

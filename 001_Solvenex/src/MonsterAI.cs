@@ -1414,7 +1414,7 @@ namespace Solvenex {
             isHiding = true;
         }
         
-        public virtual void SetSaveState(LudeoStateObject saveDict)
+        public virtual void SetSaveState(TorritroStateObject saveDict)
         {            
             saveDict.SetAttribute("needNotFoundTargetMove", this.needNotFoundTargetMove);
             saveDict.SetAttribute("m_isSoulErosion", this.m_isSoulErosion);
@@ -1467,7 +1467,7 @@ namespace Solvenex {
             saveDict.SetAttribute("key", Utility.ParseToLudeoNull(this.GetKey()));
         }
 
-        public virtual void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public virtual void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
         }
 
@@ -1475,7 +1475,7 @@ namespace Solvenex {
         /// Each TryGetAttribute call writes only when the key is found, so a missing key keeps the
         /// field's current value.
         /// </summary>
-        public virtual void RestoreState(LudeoStateObjectRestore saveDict)
+        public virtual void RestoreState(TorritroStateObjectRestore saveDict)
         {
             saveDict.TryGetAttribute("needNotFoundTargetMove", out this.needNotFoundTargetMove);
             saveDict.TryGetAttribute("m_isSoulErosion", out this.m_isSoulErosion);
@@ -1488,7 +1488,7 @@ namespace Solvenex {
             saveDict.TryGetAttribute("isDiscover", out this.isDiscover);
             saveDict.TryGetAttribute("isResetTargetOnPVP", out this.isResetTargetOnPVP);
             saveDict.TryGetAttribute("isTargetMuzzy", out this.isTargetMuzzy);
-            saveDict.TryGetAttribute("lastFrameTargetPos", ref this.lastFrameTargetPos);
+            saveDict.TryGetAttribute("lastFrameTargetPos", out this.lastFrameTargetPos);
             saveDict.TryGetAttribute("TargetMuzzyTimer", out this.TargetMuzzyTimer);
             saveDict.TryGetAttribute("isNeedAtkAfterHardValue", out this.isNeedAtkAfterHardValue);
             
@@ -1497,7 +1497,7 @@ namespace Solvenex {
 
             saveDict.TryGetAttribute("blockMove_timer", out this.blockMove_timer);
             Vector3 moveDiffValue = default;
-            saveDict.TryGetAttribute("blockMove_moveDiff", ref moveDiffValue);
+            saveDict.TryGetAttribute("blockMove_moveDiff", out moveDiffValue);
             this.blockMove_moveDiff = moveDiffValue;
             
             // If a direction key is missing, intValue stays as it was before and is cast to DIR
@@ -1511,7 +1511,7 @@ namespace Solvenex {
             saveDict.TryGetAttribute("blockMove_moveDiffTimer", out this.blockMove_moveDiffTimer);
 
             saveDict.TryGetAttribute("moveAway_timer", out this.moveAway_timer);
-            saveDict.TryGetAttribute("moveAway_to_pos", ref this.moveAway_to_pos);
+            saveDict.TryGetAttribute("moveAway_to_pos", out this.moveAway_to_pos);
 
             saveDict.TryGetAttribute("rest_timer", out this.rest_timer);
 

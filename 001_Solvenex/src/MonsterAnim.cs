@@ -49,6 +49,7 @@ namespace Solvenex
 
 		private int hash_felldown;
 		private int hash_die;
+		public readonly string str_die = "die";
 		private int hash_moveback;
 		private int hash_born;
 
@@ -969,7 +970,7 @@ namespace Solvenex
 		/// Saves layer 0's state hash, time and loop flag, plus every bool, int and float
 		/// parameter. Trigger parameters are not saved.
 		/// </summary>
-		public virtual void SetSaveState(LudeoStateObject saveDict)
+		public virtual void SetSaveState(TorritroStateObject saveDict)
 		{
 			// Animation
             saveDict.SetAttribute("animFullPathHash", this.animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
@@ -1005,7 +1006,7 @@ namespace Solvenex
         /// Parameters are set before RestoreState plays the saved state, so logic that reads them
         /// during restore sees the saved values.
         /// </summary>
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
 		    // Get animator parameters
             saveDict.CreateOrGetStateComponent("boolParameters", out var boolParams);
@@ -1034,7 +1035,7 @@ namespace Solvenex
             }
         }
 
-        public virtual void RestoreState(LudeoStateObjectRestore saveDict)
+        public virtual void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			if (this.animator)
 			{
@@ -1042,9 +1043,9 @@ namespace Solvenex
 				float normalizedTime = 0.0f;
 				bool loop = false;
 
-                saveDict.TryGetAttribute<int>("animFullPathHash", out animFullPathHash);
-                saveDict.TryGetAttribute<float>("normalizedTime", out normalizedTime);
-                saveDict.TryGetAttribute<bool>("loop", out loop);
+                saveDict.TryGetAttribute("animFullPathHash", out animFullPathHash);
+                saveDict.TryGetAttribute("normalizedTime", out normalizedTime);
+                saveDict.TryGetAttribute("loop", out loop);
 
                 // Non-looping clips that ran past the end are clamped to 1, so they stay on their
                 // last frame. Looping clips keep only the fraction, e.g. 2.3 becomes 0.3. Because

@@ -66,7 +66,7 @@ namespace Solvenex
         #region 棱镜存档
 
         //存档
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("monsterdata.name", Name.ParseToLudeoNull());
             saveDict.SetAttribute("monsterdata.hp", hp);
@@ -77,7 +77,7 @@ namespace Solvenex
             for (int i = 0; i < Attack_Data.Count; i++)
             {
                 ActionData actionData = Attack_Data[i];
-                saveDict.CreateOrGetStateComponent(i + "Attack_Data", out LudeoStateComponent subDict);
+                saveDict.CreateOrGetStateComponent(i + "Attack_Data", out TorritroStateComponent subDict);
                 actionData.SetSaveState(subDict);
             }
 
@@ -88,12 +88,12 @@ namespace Solvenex
             saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
 
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             // Only hp, attack and the attack list are read back; Name is saved but not restored.
             saveDict.TryGetAttribute("monsterdata.hp", out hp);
@@ -102,10 +102,10 @@ namespace Solvenex
 
             // Every sub-component is treated as an ActionData, so no other components may be saved
             // under this object.
-            saveDict.GetAllComponents(out Dictionary<string, LudeoStateComponentRestore> all_action_data);
+            saveDict.GetAllComponents(out Dictionary<string, TorritroStateComponentRestore> all_action_data);
             // Restored attacks are appended, so any entries already in Attack_Data stay and the
             // list grows by the saved count.
-            foreach (KeyValuePair<string, LudeoStateComponentRestore> pair in all_action_data)
+            foreach (KeyValuePair<string, TorritroStateComponentRestore> pair in all_action_data)
             {
                 ActionData actionData = new ActionData();
 
@@ -146,7 +146,7 @@ namespace Solvenex
             /// The two SetSaveState overloads write identical keys and must be kept in step, or the
             /// restore side will miss fields.
             /// </summary>
-            public void SetSaveState(LudeoStateObject saveDict)
+            public void SetSaveState(TorritroStateObject saveDict)
             {
                 saveDict.SetAttribute("actiondata.action", action.ParseToLudeoNull());
                 saveDict.SetAttribute("actiondata.hardValue", hardValue);
@@ -159,7 +159,7 @@ namespace Solvenex
                 saveDict.SetAttribute("actiondata.isEffectMoreThanOnce", isEffectMoreThanOnce);
             }
 
-            public void SetSaveState(LudeoStateComponent saveDict)
+            public void SetSaveState(TorritroStateComponent saveDict)
             {
                 saveDict.SetAttribute("actiondata.action", action.ParseToLudeoNull());
                 saveDict.SetAttribute("actiondata.hardValue", hardValue);
@@ -173,12 +173,12 @@ namespace Solvenex
                 saveDict.SetAttribute("actiondata.isEffectMoreThanOnce", isEffectMoreThanOnce);
             }
 
-            public void PreRestoreState(LudeoStateObjectRestore saveDict)
+            public void PreRestoreState(TorritroStateObjectRestore saveDict)
             {
 
             }
 
-            public void RestoreState(LudeoStateObjectRestore saveDict)
+            public void RestoreState(TorritroStateObjectRestore saveDict)
             {
                 // Strings pass through the Ludeo-null conversion both ways so an empty or null
                 // value survives the round trip.
@@ -195,20 +195,20 @@ namespace Solvenex
                 saveDict.TryGetAttribute("actiondata.isEffectMoreThanOnce", out isEffectMoreThanOnce);
             }
 
-            public void RestoreState(LudeoStateComponentRestore saveDict)
+            public void RestoreState(TorritroStateComponentRestore saveDict)
             {
                 // Unlike the object overload, this path reads action and attack_effect without
                 // ParseFromLudeoNull.
                 saveDict.TryGetAttribute("actiondata.action", out action);
                 // The ref overloads leave the field at its default when the key is absent.
-                saveDict.TryGetAttribute("actiondata.hardValue", ref hardValue);
-                saveDict.TryGetAttribute("actiondata.damage_factor", ref damage_factor);
-                saveDict.TryGetAttribute("actiondata.back_dis", ref back_dis);
-                saveDict.TryGetAttribute("actiondata.fell_down_dis", ref fell_down_dis);
-                saveDict.TryGetAttribute("actiondata.fell_down_height", ref fell_down_height);
-                saveDict.TryGetAttribute("actiondata.damage_width", ref damage_width);
+                saveDict.TryGetAttribute("actiondata.hardValue", out hardValue);
+                saveDict.TryGetAttribute("actiondata.damage_factor", out damage_factor);
+                saveDict.TryGetAttribute("actiondata.back_dis", out back_dis);
+                saveDict.TryGetAttribute("actiondata.fell_down_dis", out fell_down_dis);
+                saveDict.TryGetAttribute("actiondata.fell_down_height", out fell_down_height);
+                saveDict.TryGetAttribute("actiondata.damage_width", out damage_width);
                 saveDict.TryGetAttribute("actiondata.attack_effect", out attack_effect);
-                saveDict.TryGetAttribute("actiondata.isEffectMoreThanOnce", ref isEffectMoreThanOnce);
+                saveDict.TryGetAttribute("actiondata.isEffectMoreThanOnce", out isEffectMoreThanOnce);
 
             }
 

@@ -28,7 +28,7 @@ namespace Solvenex
         /// Attribute keys must match those read in RestoreState exactly. Strings pass through
         /// ParseToLudeoNull so a null string can be stored and turned back by ParseFromLudeoNull.
         /// </summary>
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             saveDict.SetAttribute("monsterValue.name", name.ParseToLudeoNull());
 			saveDict.SetAttribute("monsterValue.position", this.position);
@@ -38,7 +38,7 @@ namespace Solvenex
 			saveDict.SetAttribute("monsterValue.coinDropProp", this.coinDropProp);
 		}
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
 
         }
@@ -47,21 +47,21 @@ namespace Solvenex
         /// TryGetAttribute results are not checked, so a missing key leaves the value the out
         /// argument receives rather than the value before the restore.
         /// </summary>
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
-            saveDict.TryGetAttribute<string>("monsterValue.name", out var nameRead);
+            saveDict.TryGetAttribute("monsterValue.name", out string nameRead);
             name = nameRead.ParseFromLudeoNull();
 
-            saveDict.TryGetAttribute<Vector3>("monsterValue.position", out this.position);
+            saveDict.TryGetAttribute("monsterValue.position", out this.position);
 
-            saveDict.TryGetAttribute<string>("monsterValue.attaker_name", out var attakerNameRead);
+            saveDict.TryGetAttribute("monsterValue.attaker_name", out string attakerNameRead);
             attaker_name = attakerNameRead.ParseFromLudeoNull();
 
-            saveDict.TryGetAttribute<string>("monsterValue.attacker_action_name", out var attackerNameRead);
+            saveDict.TryGetAttribute("monsterValue.attacker_action_name", out string attackerNameRead);
             attacker_action_name = attackerNameRead.ParseFromLudeoNull();
 
-            saveDict.TryGetAttribute<int>("monsterValue.equipDropProp", out this.equipDropProp);
-            saveDict.TryGetAttribute<int>("monsterValue.coinDropProp", out this.coinDropProp);
+            saveDict.TryGetAttribute("monsterValue.equipDropProp", out this.equipDropProp);
+            saveDict.TryGetAttribute("monsterValue.coinDropProp", out this.coinDropProp);
 		}
 
         /// <summary>

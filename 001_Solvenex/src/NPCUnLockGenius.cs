@@ -29,7 +29,7 @@ namespace Solvenex
 
                         WeaponNpcFunction weaponKeeper = npc_weaponkeeper.GetComponent<WeaponNpcFunction>();
 
-                        if (layer == GeniusLayer.Layer_0)
+                        if (layer == GeniusLayer.Layer_1)
                         {
                             // Layer 0 shows one pedestal per level.
                             weaponKeeper.m_showPedestal_num = Level;
@@ -57,7 +57,7 @@ namespace Solvenex
 
                         ItemsNpcFunction itemsKeeper = npc_itemskeeper.GetComponent<ItemsNpcFunction>();
 
-                        if (layer == GeniusLayer.Layer_0)
+                        if (layer == GeniusLayer.Layer_1)
                         {
                             itemsKeeper.m_showChest_num = Level;
                         }
@@ -75,7 +75,7 @@ namespace Solvenex
                             return;
                         AlchemistNpcFunction alchemist = npc_alchemist.GetComponent<AlchemistNpcFunction>();
 
-                        if (layer == GeniusLayer.Layer_0)
+                        if (layer == GeniusLayer.Layer_1)
                         {
                             // Layer 0 sets the alchemist's m_isShow to the level count, 0 when
                             // unlearned.
@@ -127,7 +127,7 @@ namespace Solvenex
                     return;
                 AlchemistNpcFunction alchemist = npc_alchemist.GetComponent<AlchemistNpcFunction>();
 
-                if (layer == GeniusLayer.Layer_0)
+                if (layer == GeniusLayer.Layer_1)
                 {
                     // Layer 0 gives one potion even at Level 0.
                     alchemist.AddGivePotion(h, 1);

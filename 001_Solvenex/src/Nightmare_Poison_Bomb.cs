@@ -106,7 +106,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState (LudeoStateObject saveDict)
+        public override void SetSaveState (TorritroStateObject saveDict)
         {
             base.SetSaveState (saveDict);
             saveDict.SetAttribute(nameof(start_height), start_height);
@@ -119,7 +119,7 @@ namespace Solvenex
             saveDict.SetAttribute(nameof(isInit), isInit);
         }
 
-        public override void RestoreState (LudeoStateObjectRestore saveDict)
+        public override void RestoreState (TorritroStateObjectRestore saveDict)
         {
             base.RestoreState (saveDict);
             saveDict.TryGetAttribute(nameof(start_height), out start_height);

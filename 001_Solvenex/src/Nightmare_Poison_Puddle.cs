@@ -106,13 +106,13 @@ namespace Solvenex
                 }
         }
 
-        public override void SetSaveState (DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState (DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState (saveDict);
             saveDict.SetAttribute(nameof(loop_duration), loop_duration);
         }
 
-        public override void RestoreState (DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState (DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState (saveDict);
             saveDict.TryGetAttribute(nameof(loop_duration), out loop_duration);

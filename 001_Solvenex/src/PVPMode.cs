@@ -1127,7 +1127,7 @@ namespace Solvenex
         public Props GetPassPropsByConditonRandom(Props.PassiveType type)
         {
             List<string> temp_list = null;
-            if (type == Props.PassiveType.Normal)
+            if (type == Props.PassiveType.Common)
             {
                 temp_list = props_common_drop_list;
             }

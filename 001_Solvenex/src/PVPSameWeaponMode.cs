@@ -109,7 +109,7 @@ namespace Solvenex
 
             EquipmentPair iep = initEquipPairList[equip_index];
 
-            if (equip_type == Equipment.EquipType.Weapon)
+            if (equip_type == Equipment.EquipType.WEAPON)
             {
                 eqt_obj = ddSystem.equipMgr.getEquipmentCloneAndInit(iep.weapon);
             }

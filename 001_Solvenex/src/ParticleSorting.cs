@@ -67,7 +67,7 @@ public class ParticleSorting : MonoBehaviour, IStateSaveable
     /// 设置存读档数据
     /// </summary>
     /// <param name="saveDict"></param>
-    public void SetSaveState(LudeoStateObject saveDict)
+    public void SetSaveState(TorritroStateObject saveDict)
     {
         saveDict.SetAttribute("_particleSystem.time", _particleSystem.time);
         saveDict.SetAttribute("path", Utility.ParseToLudeoNull(Utility.GetGameObjectPath(GetRootObject(), true, false)));
@@ -78,7 +78,7 @@ public class ParticleSorting : MonoBehaviour, IStateSaveable
     /// 存读档 读取数据 前
     /// </summary>
     /// <param name="saveDict"></param>
-    public void PreRestoreState(LudeoStateObjectRestore saveDict)
+    public void PreRestoreState(TorritroStateObjectRestore saveDict)
     {
 
     }
@@ -87,7 +87,7 @@ public class ParticleSorting : MonoBehaviour, IStateSaveable
     /// 存读档 读取数据 后
     /// </summary>
     /// <param name="saveDict"></param>
-    public void RestoreState(LudeoStateObjectRestore saveDict)
+    public void RestoreState(TorritroStateObjectRestore saveDict)
     {
         if (_particleSystem)
         {

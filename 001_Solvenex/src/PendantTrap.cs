@@ -1,5 +1,6 @@
 using OPS.Obfuscator.Attribute;
 using UnityEngine;
+using Solvenex;
 using DrareRix;
 using ND;
 /// <summary>
@@ -59,7 +60,7 @@ public class PendantTrap : MonoBehaviour, IStateSaveable
         GetComponent<BreakableEntity>().Break(1, 50);
     }
 
-    public void SetSaveState(LudeoStateObject saveDict)
+    public void SetSaveState(TorritroStateObject saveDict)
     {
         // Saving the trigger collider state keeps a used trap from firing again after restore.
         saveDict.SetAttribute("colliderEnabled", GetComponent<BoxCollider2D>().enabled);
@@ -75,12 +76,12 @@ public class PendantTrap : MonoBehaviour, IStateSaveable
         saveDict.SetAttribute("key", Utility.ParseToLudeoNull(GetKey()));
     }
 
-    public void PreRestoreState(LudeoStateObjectRestore saveDict)
+    public void PreRestoreState(TorritroStateObjectRestore saveDict)
     {
         
     }
 
-    public void RestoreState(LudeoStateObjectRestore saveDict)
+    public void RestoreState(TorritroStateObjectRestore saveDict)
     {
         //restore state
         bool colliderEnabled=false;

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Photon.Pun;
-using DDSystem;
+using static Solvenex.DDSystem;
 
 namespace Solvenex
 {

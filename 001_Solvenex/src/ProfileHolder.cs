@@ -182,7 +182,7 @@ namespace Solvenex
             public string unique_id;
             public bool isFreeToBuy;
 
-            public void SetSaveState(LudeoStateObject saveDict)
+            public void SetSaveState(TorritroStateObject saveDict)
             {
                 properties.SetSaveState(saveDict);
                 saveDict.SetAttribute("base_hp",base_hp);
@@ -204,7 +204,7 @@ namespace Solvenex
                 saveDict.SetAttribute("isFreeToBuy",isFreeToBuy);
             }
 
-            public void SetSaveState(LudeoStateComponent saveDict)
+            public void SetSaveState(TorritroStateComponent saveDict)
             {
                 properties.SetSaveState(saveDict);
                 saveDict.SetAttribute("base_hp",base_hp);
@@ -217,7 +217,7 @@ namespace Solvenex
                 foreach (KeyValuePair<string,int> temp in item_dict)
                 {
                     // The prefix keeps item counts separate from hero fields in the same
-                    // component. RestoreState(LudeoStateComponentRestore) strips it again.
+                    // component. RestoreState(TorritroStateComponentRestore) strips it again.
                     saveDict.SetAttribute("item_dict"+temp.Key,temp.Value);
                 }
                 saveDict.SetAttribute("recordIndex",recordIndex);
@@ -225,20 +225,20 @@ namespace Solvenex
                 saveDict.SetAttribute("isFreeToBuy",isFreeToBuy);
             }
 
-            public void RestoreState(LudeoStateObjectRestore saveDict)
+            public void RestoreState(TorritroStateObjectRestore saveDict)
             {
                 
             }
-            public void RestoreState(LudeoStateComponentRestore saveDict)
+            public void RestoreState(TorritroStateComponentRestore saveDict)
             {
                 properties.RestoreState(saveDict);
-                saveDict.TryGetAttribute("base_hp",ref base_hp);
-                saveDict.TryGetAttribute("sync_seed",ref sync_seed);
-                saveDict.TryGetAttribute("cd",ref cd);
+                saveDict.TryGetAttribute("base_hp",out base_hp);
+                saveDict.TryGetAttribute("sync_seed",out sync_seed);
+                saveDict.TryGetAttribute("cd",out cd);
                 weapon.RestoreState(saveDict);
                 armor.RestoreState(saveDict);
-                saveDict.TryGetAttribute("money",ref money);
-                saveDict.TryGetAttribute("soulNum",ref soulNum);
+                saveDict.TryGetAttribute("money",out money);
+                saveDict.TryGetAttribute("soulNum",out soulNum);
                 Dictionary<string,int> attributes;
                 saveDict.GetAllAttributes(out attributes);
                 foreach (KeyValuePair<string,int> temp in attributes)
@@ -256,13 +256,13 @@ namespace Solvenex
                     }
                 }
                 
-                saveDict.TryGetAttribute("recordIndex",ref recordIndex);
+                saveDict.TryGetAttribute("recordIndex",out recordIndex);
                 
                 string unique_id;
                 saveDict.TryGetAttribute("unique_id",out unique_id);
                 this.unique_id = Utility.ParseFromLudeoNull(unique_id);
                 
-                saveDict.TryGetAttribute("isFreeToBuy",ref isFreeToBuy);
+                saveDict.TryGetAttribute("isFreeToBuy",out isFreeToBuy);
             }
 
             public HeroData ()
@@ -400,7 +400,7 @@ namespace Solvenex
                 base_hp = System.Convert.ToInt32(data_obj["baseHP"]);
             }
 
-            public void PreRestoreState(LudeoStateObjectRestore saveDict)
+            public void PreRestoreState(TorritroStateObjectRestore saveDict)
             {
                 
             }
@@ -426,7 +426,7 @@ namespace Solvenex
             public int enchant_attr_index;
             public float cur_cd;
             
-            public void SetSaveState(LudeoStateObject saveDict)
+            public void SetSaveState(TorritroStateObject saveDict)
             {
                 saveDict.SetAttribute("name",Utility.ParseToLudeoNull(name));
                 saveDict.SetAttribute("seed",seed);
@@ -434,7 +434,7 @@ namespace Solvenex
                 saveDict.SetAttribute("cur_cd",cur_cd);
             }
 
-            public void SetSaveState(LudeoStateComponent saveDict)
+            public void SetSaveState(TorritroStateComponent saveDict)
             {
                 saveDict.SetAttribute("name",Utility.ParseToLudeoNull(name));
                 saveDict.SetAttribute("seed",seed);
@@ -442,20 +442,20 @@ namespace Solvenex
                 saveDict.SetAttribute("cur_cd",cur_cd);
             }
 
-            public void RestoreState(LudeoStateObjectRestore saveDict)
+            public void RestoreState(TorritroStateObjectRestore saveDict)
             {
                 
             }
             
-            public void RestoreState(LudeoStateComponentRestore saveDict)
+            public void RestoreState(TorritroStateComponentRestore saveDict)
             {
                 string name;
                 saveDict.TryGetAttribute("name",out name);
                 this.name = Utility.ParseFromLudeoNull(name);
                 
-                saveDict.TryGetAttribute("seed",ref seed);
-                saveDict.TryGetAttribute("enchant_attr_index",ref enchant_attr_index);
-                saveDict.TryGetAttribute("cur_cd",ref cur_cd);
+                saveDict.TryGetAttribute("seed",out seed);
+                saveDict.TryGetAttribute("enchant_attr_index",out enchant_attr_index);
+                saveDict.TryGetAttribute("cur_cd",out cur_cd);
                 Debug.Log("Equipment: "+name);
             }
             public object GetEquipData()
@@ -511,7 +511,7 @@ namespace Solvenex
                 cur_cd = equip_data.cur_cd;
             }
 
-            public void PreRestoreState(LudeoStateObjectRestore saveDict)
+            public void PreRestoreState(TorritroStateObjectRestore saveDict)
             {
 
             }
@@ -563,32 +563,32 @@ namespace Solvenex
                 isKillMonster = System.Convert.ToBoolean(data["isKillMonster"]);
             }
 
-            public void SetSaveState(LudeoStateObject saveDict)
+            public void SetSaveState(TorritroStateObject saveDict)
             {
                 saveDict.SetAttribute("isHadOpenDoor",isHadOpenDoor);
                 saveDict.SetAttribute("isKillMonster",isKillMonster);
             }
 
-            public void SetSaveState(LudeoStateComponent saveDict)
+            public void SetSaveState(TorritroStateComponent saveDict)
             {
                 saveDict.SetAttribute("isHadOpenDoor",isHadOpenDoor);
                 saveDict.SetAttribute("isKillMonster",isKillMonster);
             }
 
-            public void PreRestoreState(LudeoStateObjectRestore saveDict)
+            public void PreRestoreState(TorritroStateObjectRestore saveDict)
             {
                 
             }
             
-            public void RestoreState(LudeoStateObjectRestore saveDict)
+            public void RestoreState(TorritroStateObjectRestore saveDict)
             {
                 
             }
             
-            public void RestoreState(LudeoStateComponentRestore saveDict)
+            public void RestoreState(TorritroStateComponentRestore saveDict)
             {
-                saveDict.TryGetAttribute("isHadOpenDoor",ref isHadOpenDoor);
-                saveDict.TryGetAttribute("isKillMonster",ref isKillMonster);
+                saveDict.TryGetAttribute("isHadOpenDoor",out isHadOpenDoor);
+                saveDict.TryGetAttribute("isKillMonster",out isKillMonster);
             }
 
             public GameObject GetRootObject()
@@ -622,7 +622,7 @@ namespace Solvenex
             /// </summary>
             public Vector3 Position { get { return new Vector3(x,y,z); } }
 
-            public void SetSaveState(LudeoStateObject saveDict)
+            public void SetSaveState(TorritroStateObject saveDict)
             {
                 saveDict.SetAttribute("name",Utility.ParseToLudeoNull(name));
                 saveDict.SetAttribute("x",x);
@@ -633,7 +633,7 @@ namespace Solvenex
                 saveDict.SetAttribute("enchant_attr_index",enchant_attr_index);
             }
 
-            public void SetSaveState(LudeoStateComponent saveDict)
+            public void SetSaveState(TorritroStateComponent saveDict)
             {
                 saveDict.SetAttribute("name",Utility.ParseToLudeoNull(name));
                 // In component form, every field is prefixed with the item name. That lets several
@@ -717,12 +717,12 @@ namespace Solvenex
                 enchant_attr_index = itemInfo_copy.enchant_attr_index;
             }
 
-            public void PreRestoreState(LudeoStateObjectRestore saveDict)
+            public void PreRestoreState(TorritroStateObjectRestore saveDict)
             {
                 
             }
 
-            public void RestoreState(LudeoStateObjectRestore saveDict)
+            public void RestoreState(TorritroStateObjectRestore saveDict)
             {
 
             }
@@ -760,7 +760,7 @@ namespace Solvenex
         public System.Boolean isInRoom;
         public List<string> usedPotionList; 
         public SerializableVector3 cameraPosition;
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             //stage info
             saveDict.SetAttribute("stageSeed",stageSeed);
@@ -773,7 +773,7 @@ namespace Solvenex
             
             saveDict.SetAttribute("isKillMonster",isKillMonster);
             saveDict.SetAttribute("isStartChallenge",isStartChallenge);
-            LudeoStateComponent challengeDataComponent;
+            TorritroStateComponent challengeDataComponent;
             saveDict.CreateOrGetStateComponent("challengeData",out challengeDataComponent);
             foreach (KeyValuePair<string,object> temp in challengeData)
             {
@@ -784,7 +784,7 @@ namespace Solvenex
             //hero_info
             for (int i = 0; i < hero_list.Count; i++)
             {
-                LudeoStateComponent hero_list_i_Component;
+                TorritroStateComponent hero_list_i_Component;
                 // Each hero gets its own component keyed by list index, for example "hero_list0"
                 // and "hero_list1". RestoreState finds them again by the "hero_list" substring.
                 saveDict.CreateOrGetStateComponent($"hero_list{i}",out hero_list_i_Component);
@@ -792,7 +792,7 @@ namespace Solvenex
             }
             //type_list
             
-            LudeoStateComponent typeListComponent;
+            TorritroStateComponent typeListComponent;
             saveDict.CreateOrGetStateComponent("type_list",out typeListComponent);
             for (int i = 0; i < type_list.Count; i++)
             {
@@ -804,14 +804,14 @@ namespace Solvenex
             
             //stageChestState
             
-            LudeoStateComponent stageChestState;
+            TorritroStateComponent stageChestState;
             saveDict.CreateOrGetStateComponent("stage_chest_state",out stageChestState);
             foreach (KeyValuePair<string,System.Boolean> temp in stage_chest_state)
             {
                 stageChestState.SetAttribute(temp.Key,temp.Value);
             }
             //stageNPCState
-            LudeoStateComponent stageNPCState;
+            TorritroStateComponent stageNPCState;
             saveDict.CreateOrGetStateComponent("stage_npc_state",out stageNPCState);
             foreach (KeyValuePair<string,System.Int32> temp in stage_npc_state)
             {
@@ -821,7 +821,7 @@ namespace Solvenex
             //stageSubBranchInfo
             foreach (KeyValuePair<string,SubBranchInfo> temp in stage_subBranch_state)
             {
-                LudeoStateComponent stage_subBranch_state_i;
+                TorritroStateComponent stage_subBranch_state_i;
                 
                 // One component per branch, named "stage_subBranch_state_" followed by the branch
                 // key. RestoreState picks these out by substring.
@@ -832,7 +832,7 @@ namespace Solvenex
             //stageItemInfo
             foreach (KeyValuePair<string,List<ItemInfo>> temp in stage_item_list)
             {
-                LudeoStateComponent stage_item_list_i;
+                TorritroStateComponent stage_item_list_i;
                 // One component per room key. All ItemInfo entries of that room are written into
                 // it, distinguished only by their name prefixes.
                 saveDict.CreateOrGetStateComponent("stage_item_list_"+temp.Key,out stage_item_list_i);
@@ -847,7 +847,7 @@ namespace Solvenex
             //Others 
             saveDict.SetAttribute("isInRoom",isInRoom);
             
-            LudeoStateComponent usedPotionInfo;
+            TorritroStateComponent usedPotionInfo;
             saveDict.CreateOrGetStateComponent("usedPotionList",out usedPotionInfo);
             for (int i = 0; i < usedPotionList.Count; i++)
             {
@@ -860,12 +860,12 @@ namespace Solvenex
             saveDict.SetAttribute("cameraPosition",Camera.main.transform.position);
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
             
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             // Enums are stored as ints and cast back here, so changing enum member values breaks
             // existing saves.
@@ -893,10 +893,10 @@ namespace Solvenex
             saveDict.TryGetAttribute("isInRoom",out isInRoom);
 
             Vector3 tempCam=new Vector3();
-            saveDict.TryGetAttribute("cameraPosition",ref tempCam);
+            saveDict.TryGetAttribute("cameraPosition",out tempCam);
             cameraPosition = new SerializableVector3(tempCam);
 
-            LudeoStateComponentRestore challengeDataComponent;
+            TorritroStateComponentRestore challengeDataComponent;
             saveDict.CreateOrGetStateComponent("challengeData",out challengeDataComponent);
             Dictionary<string,int> temp_challenge_data;
             challengeDataComponent.GetAllAttributes(out temp_challenge_data);
@@ -909,7 +909,7 @@ namespace Solvenex
                 challengeData.Add(temp_data.Key,temp_data.Value);
             }
             
-            LudeoStateComponentRestore typeListComponent;
+            TorritroStateComponentRestore typeListComponent;
             saveDict.CreateOrGetStateComponent("type_list",out typeListComponent);
             Dictionary<string,int> type_list_info;
             typeListComponent.GetAllAttributes(out type_list_info);
@@ -918,7 +918,7 @@ namespace Solvenex
                 type_list.Add((ControllerType)temp_type.Value);
             }
             
-            LudeoStateComponentRestore stage_chest_state_component;
+            TorritroStateComponentRestore stage_chest_state_component;
             saveDict.CreateOrGetStateComponent("stage_chest_state",out stage_chest_state_component);
 
             Dictionary<string,bool> stage_chest_state;
@@ -929,7 +929,7 @@ namespace Solvenex
                 this.stage_chest_state.Add(temp_chest_data.Key,temp_chest_data.Value);
             }
 
-            LudeoStateComponentRestore stage_npc_state_component;
+            TorritroStateComponentRestore stage_npc_state_component;
             saveDict.CreateOrGetStateComponent("stage_npc_state",out stage_npc_state_component);
             Dictionary<string, int> stage_npc_state; 
             stage_npc_state_component.GetAllAttributes(out stage_npc_state);
@@ -937,7 +937,7 @@ namespace Solvenex
             {
                 this.stage_npc_state.Add(temp_npc_data.Key,temp_npc_data.Value);
             }
-            LudeoStateComponentRestore usedPotionListComponent;
+            TorritroStateComponentRestore usedPotionListComponent;
             saveDict.CreateOrGetStateComponent("usedPotionList",out usedPotionListComponent);
             Dictionary<string, string> used_potion;
             usedPotionListComponent.GetAllAttributes(out used_potion);
@@ -947,12 +947,12 @@ namespace Solvenex
             }
             
             //restore each component
-            Dictionary<string, LudeoStateComponentRestore > allComponents;
+            Dictionary<string, TorritroStateComponentRestore > allComponents;
             // Every component is scanned. Its kind is decided by a substring of its key, so a new
             // component name that contains "hero_list", "stage_subBranch_state" or
             // "stage_item_list" would be picked up by these branches.
             saveDict.GetAllComponents(out allComponents);
-            foreach (KeyValuePair<string,LudeoStateComponentRestore> tempComponent in allComponents)
+            foreach (KeyValuePair<string,TorritroStateComponentRestore> tempComponent in allComponents)
             {
                 string key = tempComponent.Key;
                 if (key.Contains("hero_list"))
@@ -975,7 +975,7 @@ namespace Solvenex
                     Dictionary<string,string> item_list_id;
                     // The component holds attributes of several types, so it is read three times,
                     // once per type. Each string entry is an item name. Float and int entries are
-                    // matched back to that name by the prefix SetSaveState(LudeoStateComponent)
+                    // matched back to that name by the prefix SetSaveState(TorritroStateComponent)
                     // put on them.
                     tempComponent.Value.GetAllAttributes(out item_list_id);
                     Dictionary<string,float> item_list_float;

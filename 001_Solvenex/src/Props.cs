@@ -78,6 +78,7 @@ namespace Solvenex
             Common,     //普通被动
             Elf,        //精灵被动
             Treasure,   //宝物被动
+            Null,
         }
         /// <summary>
         /// 被动道具-被动技能类型

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using static Props;
+using static Solvenex.Props;
 
 namespace Solvenex
 {

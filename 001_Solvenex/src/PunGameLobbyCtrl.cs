@@ -49,7 +49,7 @@ namespace Solvenex
 
         [System.NonSerialized] public string server_ip;
 
-        [System.NonSerialized] public GameType gameType = GameType.Default;
+        [System.NonSerialized] public GameType gameType = GameType.SingelPlayer;
         [System.NonSerialized] public GameRoomCommon gameRoomCommon = GameRoomCommon.EnterLobby;
         GameObject disConnectedChoiceObj;
 

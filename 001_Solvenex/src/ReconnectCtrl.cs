@@ -689,7 +689,7 @@ namespace Solvenex
             {
                 // Story games start at once. Other game types first broadcast the master's offline
                 // save so that all clients restore from the same data.
-                if (GameSettingMgr.singleton.gameType == GameSettingMgr.GameType.story)
+                if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
                 {
                     StartCoroutine("ReconnectProcess");
                 }

@@ -127,14 +127,14 @@ namespace Solvenex
 				}
 			}
 			
-			public override void SetSaveState(LudeoStateObject saveDict)
+			public override void SetSaveState(TorritroStateObject saveDict)
 			{
 				base.SetSaveState(saveDict);
 				// Only the flag is saved, not the set or the running coroutine.
 				saveDict.SetAttribute("isRunning", isRunning);
 			}
 			
-			public override void RestoreState(LudeoStateObjectRestore saveDict)
+			public override void RestoreState(TorritroStateObjectRestore saveDict)
 			{
 				base.RestoreState(saveDict);
 				saveDict.TryGetAttribute("isRunning", out isRunning);

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DDSystem;
+using static Solvenex.DDSystem;
 
 namespace Solvenex
 {

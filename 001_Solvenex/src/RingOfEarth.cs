@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using DDSystem;
+using static Solvenex.DDSystem;
 using Photon.Pun;
 
 namespace Solvenex

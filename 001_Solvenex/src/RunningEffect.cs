@@ -139,7 +139,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -148,11 +148,11 @@ namespace Solvenex
             saveDict.SetAttribute("veloci", veloci);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
-            saveDict.TryGetAttribute("veloci", ref veloci);
+            saveDict.TryGetAttribute("veloci", out veloci);
         }
     }
 

@@ -122,12 +122,12 @@ namespace Solvenex {
         /// <summary>
         /// The seed is saved so a restored item can reproduce its seeded rolls.
         /// </summary>
-        public override void SetSaveState(LudeoStateObject saveDict) {
+        public override void SetSaveState(TorritroStateObject saveDict) {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("random_seed", random_seed);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict) {
+        public override void RestoreState(TorritroStateObjectRestore saveDict) {
             base.RestoreState(saveDict);
             // If the attribute is absent, TryGetAttribute leaves random_seed at the out default.
             saveDict.TryGetAttribute("random_seed", out random_seed);

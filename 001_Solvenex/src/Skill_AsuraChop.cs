@@ -116,7 +116,7 @@ public class Skill_AsuraChop : ExtraObjInNet
     
 
     #region save restore
-    public override void SetSaveState(LudeoStateObject saveDict)
+    public override void SetSaveState(TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
 
@@ -125,7 +125,7 @@ public class Skill_AsuraChop : ExtraObjInNet
 
     }
 
-    public override void RestoreState(LudeoStateObjectRestore saveDict)
+    public override void RestoreState(TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
 

@@ -43,7 +43,7 @@ namespace Solvenex
 		}
 
 		
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("loop_times", loop_times);
@@ -54,7 +54,7 @@ namespace Solvenex
 			saveDict.SetAttribute("loop", _animator.GetCurrentAnimatorStateInfo(0).loop);
 		}
 		
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("loop_times", out loop_times);

@@ -1,4 +1,5 @@
 using DrareRix;
+using ND;
 using UnityEngine;
 
 namespace Solvenex
@@ -190,7 +191,7 @@ namespace Solvenex
             }
           
         }
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -207,7 +208,7 @@ namespace Solvenex
 
             saveDict.SetAttribute("isOver", isOver);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

@@ -174,7 +174,7 @@ namespace Solvenex
             Over();
             base.DestroyObj();        
         }
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -186,7 +186,7 @@ namespace Solvenex
 
             saveDict.SetAttribute("isOver", isOver);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

@@ -144,7 +144,7 @@ namespace Solvenex
                 }
             };
         }
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("ignitionTime", ignitionTime);
@@ -158,7 +158,7 @@ namespace Solvenex
             saveDict.SetAttribute("_nextFireBallTime", _nextFireBallTime);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

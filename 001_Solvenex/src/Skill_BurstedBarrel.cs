@@ -94,7 +94,7 @@ namespace Solvenex
         }
 
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -102,7 +102,7 @@ namespace Solvenex
             saveDict.SetAttribute("explode_effect_name", Utility.ParseToLudeoNull(explode_effect_name));
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

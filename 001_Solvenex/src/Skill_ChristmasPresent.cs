@@ -118,7 +118,7 @@ namespace Solvenex{
         /// 当前场景存档点
         /// </summary>
         /// <param name="saveDict">$.$creatureProperties.value.父物体.$saveDict.SetValue</param>
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("bomb_possibility",bomb_possibility);
@@ -129,7 +129,7 @@ namespace Solvenex{
         /// 回溯
         /// </summary>
         /// <param name="saveDict">$.$creatureProperties.value.父物体.$saveDict.value</param>
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("bomb_possibility",out bomb_possibility);

@@ -150,7 +150,7 @@ namespace Solvenex
 		}
 
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -166,7 +166,7 @@ namespace Solvenex
             
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
@@ -180,7 +180,7 @@ namespace Solvenex
             string weaponEffectPathStr;
             saveDict.TryGetAttribute("weaponEffectPath", out weaponEffectPathStr);
             weaponEffectPath = ND.Utility.ParseFromLudeoNull(weaponEffectPathStr);
-            saveDict.TryGetAttribute("startPosition", ref startPosition);
+            saveDict.TryGetAttribute("startPosition", out startPosition);
             saveDict.TryGetAttribute("frameDamage", out frameDamage);
             saveDict.TryGetAttribute("frameSpacing", out frameSpacing);
         }

@@ -50,7 +50,7 @@ public class Skill_ElementCharge : ExtraObjInNet
 		}
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("duration", duration);
@@ -59,7 +59,7 @@ public class Skill_ElementCharge : ExtraObjInNet
 		saveDict.SetAttribute("duration_timer", duration_timer);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("duration", out duration);

@@ -133,7 +133,7 @@ public class Skill_ErisErosion : ExtraObjInNet
 		}
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("small_lightning_name", ND.Utility.ParseToLudeoNull(small_lightning_name));
@@ -145,7 +145,7 @@ public class Skill_ErisErosion : ExtraObjInNet
 		saveDict.SetAttribute("trigger_counter", trigger_counter);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("small_lightning_name", out string attributeTo);

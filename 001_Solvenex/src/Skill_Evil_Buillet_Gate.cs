@@ -109,7 +109,7 @@ public class Skill_Evil_Buillet_Gate : ExtraObjInNet
 		destroy_timer = 2f;
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		Debug.Log($"{bullet_prefab} to be handled manually");
@@ -122,7 +122,7 @@ public class Skill_Evil_Buillet_Gate : ExtraObjInNet
 		saveDict.SetAttribute("bullet_seed", bullet_seed);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("gate_duration", out gate_duration);

@@ -79,7 +79,7 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 		destroy_timer = 1f;
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("damage_factor", damage_factor);
@@ -87,7 +87,7 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 		saveDict.SetAttribute("atk_damage", atk_damage);
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("damage_factor", out damage_factor);

@@ -219,7 +219,7 @@ namespace Solvenex
         }
 
         /********save**********/
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("active_times", active_times);
@@ -233,7 +233,7 @@ namespace Solvenex
             saveDict.SetAttribute("canActive_timer", canActive_timer);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("active_times", out active_times);

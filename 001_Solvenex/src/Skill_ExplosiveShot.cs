@@ -54,7 +54,7 @@ namespace Solvenex
         }
 
         /********save**********/
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("explosion_num", explosion_num);
@@ -64,7 +64,7 @@ namespace Solvenex
             saveDict.SetAttribute("explosion_effect_name", ND.Utility.ParseToLudeoNull(explosion_effect_name));
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("explosion_num", out explosion_num);

@@ -114,10 +114,10 @@ namespace Solvenex
             di.attacker_team_type = team_type;
 		}
 		
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
-			LudeoStateComponent prefablist;
+			TorritroStateComponent prefablist;
 			// The pool is saved by prefab name under index keys.
 			saveDict.CreateOrGetStateComponent("missile_prefab", out prefablist);
 			for (int i = 0; i < missile_prefab.Count; i++)
@@ -129,13 +129,13 @@ namespace Solvenex
 			saveDict.SetAttribute("isInit", isInit);
 		}
 		
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
-			LudeoStateComponentRestore preTaskPromptListComp;
+			TorritroStateComponentRestore preTaskPromptListComp;
 			// The key read here differs from the one written in SetSaveState.
 			if (saveDict.CreateOrGetStateComponent("missile_prefabList", out preTaskPromptListComp) ==
-			    LudeoResult.NoError)
+			    TorritroResult.Success)
 			{
 				preTaskPromptListComp.GetAllAttributes(out Dictionary<string, string> outValue);
 				// Iterates backwards so Remove does not skip entries.

@@ -117,7 +117,7 @@ namespace Solvenex
 			}
 		}
 
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("duration", duration);
@@ -128,7 +128,7 @@ namespace Solvenex
 			saveDict.SetAttribute("effectPath", ND.Utility.ParseToLudeoNull(effectPath));
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("duration", out duration);

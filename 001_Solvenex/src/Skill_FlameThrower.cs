@@ -97,7 +97,7 @@ namespace Solvenex
             lastFrame_hero_pos = hero_animator.transform.position;
         }
 
-        public override void SetSaveState (LudeoStateObject saveDict)
+        public override void SetSaveState (TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute ("debuff_type", (int)debuff_type);
@@ -106,7 +106,7 @@ namespace Solvenex
 
         }
 
-        public override void RestoreState (LudeoStateObjectRestore saveDict)
+        public override void RestoreState (TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // Defaults to 0 when the key is absent, which maps to the enum's first value.
@@ -115,7 +115,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("debuff_type", out debuff_type_int);
             debuff_type = (Debuff.DebuffType)debuff_type_int;
 
-            saveDict.TryGetAttribute("lastFrame_hero_pos", ref lastFrame_hero_pos);
+            saveDict.TryGetAttribute("lastFrame_hero_pos", out lastFrame_hero_pos);
             saveDict.TryGetAttribute("moveInSkill_timer", out moveInSkill_timer);
         }
 

@@ -76,14 +76,14 @@ namespace Solvenex
                 GameObject.Destroy(wings_anim.gameObject);
         }
 
-        public override void SetSaveState( LudeoStateObject saveDict )
+        public override void SetSaveState( TorritroStateObject saveDict )
         {
             base.SetSaveState(saveDict);
 
             saveDict.SetAttribute( "fly_time", fly_time );
         }
 
-        public override void RestoreState( LudeoStateObjectRestore saveDict )
+        public override void RestoreState( TorritroStateObjectRestore saveDict )
         {
             base.RestoreState(saveDict);
 

@@ -75,7 +75,7 @@ namespace Solvenex
 
         }
 
-        public override void SetSaveState (LudeoStateObject saveDict)
+        public override void SetSaveState (TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute ("duration", duration);
@@ -84,7 +84,7 @@ namespace Solvenex
             saveDict.SetAttribute ("step", step);
         }
 
-        public override void RestoreState (LudeoStateObjectRestore saveDict)
+        public override void RestoreState (TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("duration", out duration);

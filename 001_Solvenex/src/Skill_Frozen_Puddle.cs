@@ -106,7 +106,7 @@ namespace Solvenex
 			}
 		}
 
-		public override void SetSaveState(LudeoStateObject saveDict)
+		public override void SetSaveState(TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			// Remaining duration is saved so a restore continues the countdown.
@@ -116,7 +116,7 @@ namespace Solvenex
 			saveDict.SetAttribute("loop", _animator.GetCurrentAnimatorStateInfo(0).loop);
 		}
 
-		public override void RestoreState(LudeoStateObjectRestore saveDict)
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("duration", out duration);

@@ -77,13 +77,13 @@ namespace Solvenex
             component.hard_value = 30;
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("spawnedCount", spawnedCount);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // Restoring restarts the volley coroutine, and Shooting() resets spawnedCount to 0, so

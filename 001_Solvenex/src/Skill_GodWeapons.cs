@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using Debuff;
-using Equipment;
+using static Solvenex.Debuff;
+using static Solvenex.Equipment;
 using UnityEngine;
 
 namespace Solvenex
@@ -367,7 +367,7 @@ namespace Solvenex
         }
 
         /********save**********/
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("atk_damage_factor", atk_damage_factor);
@@ -376,7 +376,7 @@ namespace Solvenex
             saveDict.SetAttribute("timer", timer);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("atk_damage_factor", out atk_damage_factor);

@@ -117,7 +117,7 @@ namespace Solvenex
         }
 
 
-        public override void SetSaveState (LudeoStateObject saveDict)
+        public override void SetSaveState (TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -129,7 +129,7 @@ namespace Solvenex
             saveDict.SetAttribute ("isOver", isOver);
         }
 
-        public override void RestoreState (LudeoStateObjectRestore saveDict)
+        public override void RestoreState (TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("duration", out duration);

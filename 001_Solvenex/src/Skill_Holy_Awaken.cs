@@ -184,7 +184,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState (LudeoStateObject saveDict)
+        public override void SetSaveState (TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -194,7 +194,7 @@ namespace Solvenex
             saveDict.SetAttribute ("hero_weapon_instance_id", hero_weapon_instance_id);
         }
 
-        public override void RestoreState (LudeoStateObjectRestore saveDict)
+        public override void RestoreState (TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("duration", out duration);

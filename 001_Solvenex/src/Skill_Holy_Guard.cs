@@ -178,7 +178,7 @@ namespace Solvenex
             my_damage_info.attacker_team_type = team_type;
         }
 
-        public override void SetSaveState (LudeoStateObject saveDict)
+        public override void SetSaveState (TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute ("duration", duration);
@@ -187,7 +187,7 @@ namespace Solvenex
             saveDict.SetAttribute ("duration_timer", duration_timer);
         }
 
-        public override void RestoreState (LudeoStateObjectRestore saveDict)
+        public override void RestoreState (TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("duration", out duration);

@@ -97,7 +97,7 @@ namespace Solvenex
             temp_damageInfo.attacker_team_type = team_type;
         }
 
-        public override void SetSaveState (LudeoStateObject saveDict)
+        public override void SetSaveState (TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -106,7 +106,7 @@ namespace Solvenex
             saveDict.SetAttribute ("atk_damage", atk_damage);
         }
 
-        public override void RestoreState (LudeoStateObjectRestore saveDict)
+        public override void RestoreState (TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("damage_factor", out damage_factor);

@@ -197,7 +197,7 @@ namespace Solvenex
             return weaponImbue.transform.Find(effectPath);
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("curDuration", curDuration);
@@ -209,7 +209,7 @@ namespace Solvenex
             saveDict.SetAttribute("heroCurPosition", heroCurPosition);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("curDuration", out curDuration);

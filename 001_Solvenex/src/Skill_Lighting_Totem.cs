@@ -71,7 +71,7 @@ namespace Solvenex
             component.attacker_team_type = _damageInfo.attacker_team_type;
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("loop_times", loop_times);
@@ -83,7 +83,7 @@ namespace Solvenex
             }
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("loop_times", out loop_times);

@@ -1,6 +1,6 @@
 using UnityEngine;
 using DrareRix;
-using static Debuff;
+using static Solvenex.Debuff;
 
 namespace Solvenex
 {
@@ -106,7 +106,7 @@ namespace Solvenex
         /// Saves both the tuning values and the running counters, so a restored skill continues
         /// from the same drop count and timer.
         /// </summary>
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -122,7 +122,7 @@ namespace Solvenex
             saveDict.SetAttribute("raw_born_pos", raw_born_pos);
             saveDict.SetAttribute("born_dir", born_dir);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
@@ -131,13 +131,13 @@ namespace Solvenex
             saveDict.TryGetAttribute("cast_interval", out cast_interval);
             // Vectors are read by ref, so a missing key leaves the current value in place rather
             // than overwriting it.
-            saveDict.TryGetAttribute("cast_offset", ref cast_offset);
+            saveDict.TryGetAttribute("cast_offset", out cast_offset);
             saveDict.TryGetAttribute("cast_range", out cast_range);
             saveDict.TryGetAttribute("cast_counter", out cast_counter);
             saveDict.TryGetAttribute("cast_timer", out cast_timer);
             saveDict.TryGetAttribute("atk_damage", out atk_damage);
             saveDict.TryGetAttribute("isOver", out isOver);
-            saveDict.TryGetAttribute("raw_born_pos", ref raw_born_pos);
+            saveDict.TryGetAttribute("raw_born_pos", out raw_born_pos);
             saveDict.TryGetAttribute("born_dir", out born_dir);
         }
     }

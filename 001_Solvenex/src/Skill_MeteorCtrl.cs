@@ -158,7 +158,7 @@ namespace Solvenex
 		/// <summary>
 		/// meteor_pos_list is not saved, so a restored controller has no remaining positions.
 		/// </summary>
-		public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 		{
 			base.SetSaveState(saveDict);
 			saveDict.SetAttribute("meteor_num", meteor_num);
@@ -171,7 +171,7 @@ namespace Solvenex
 			saveDict.SetAttribute("atk_damage", atk_damage);
 		}
 
-		public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+		public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("meteor_num", out meteor_num);

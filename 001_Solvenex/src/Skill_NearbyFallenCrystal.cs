@@ -119,7 +119,7 @@ namespace Solvenex
             componentInChildren.attacker_team_type = team_type;
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("duration", duration);
@@ -132,7 +132,7 @@ namespace Solvenex
             saveDict.SetAttribute("hero_dir", hero_dir);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("duration", out duration);
@@ -141,7 +141,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("cast_timer", out cast_timer);
             saveDict.TryGetAttribute("atk_damage", out atk_damage);
             saveDict.TryGetAttribute("isOver", out isOver);
-            saveDict.TryGetAttribute("skill_hero_pos", ref skill_hero_pos);
+            saveDict.TryGetAttribute("skill_hero_pos", out skill_hero_pos);
             saveDict.TryGetAttribute("hero_dir", out hero_dir);
         }
     }

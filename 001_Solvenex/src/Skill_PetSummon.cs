@@ -87,7 +87,7 @@ namespace Solvenex
         }
 
         /********save**********/
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("atk_damage_factor", atk_damage_factor);
@@ -95,7 +95,7 @@ namespace Solvenex
             saveDict.SetAttribute("isOver", isOver);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("atk_damage_factor", out atk_damage_factor);

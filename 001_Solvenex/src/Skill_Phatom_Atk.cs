@@ -107,7 +107,7 @@ namespace Solvenex
             CharacterAttackSub.GetInstance().removeObserver(this);
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("recovery_percent", this.recovery_percent);
@@ -116,7 +116,7 @@ namespace Solvenex
             saveDict.SetAttribute("isOver", this.isOver);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("recovery_percent",out recovery_percent);

@@ -34,7 +34,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             if ((bool)_animator)
@@ -46,7 +46,7 @@ namespace Solvenex
             saveDict.SetAttribute("loop_times", loop_times);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // Animator state is restored before loop_times; the order does not matter because

@@ -229,7 +229,7 @@ namespace Solvenex
             UnityEngine.Object.Destroy(gameObject);
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("attack_num", attack_num);
@@ -240,7 +240,7 @@ namespace Solvenex
             saveDict.SetAttribute("m_origin_height", m_origin_height);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("attack_num", out attack_num);

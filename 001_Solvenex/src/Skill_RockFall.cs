@@ -153,7 +153,7 @@ namespace Solvenex
             obj.GetComponent<HugeAxeTrap>().triggerTrap();
         }
 
-        public override void SetSaveState( LudeoStateObject saveDict )
+        public override void SetSaveState( TorritroStateObject saveDict )
         {
             base.SetSaveState(saveDict);
 
@@ -166,7 +166,7 @@ namespace Solvenex
             saveDict.SetAttribute( "isOver", isOver );
         }
 
-        public override void RestoreState( LudeoStateObjectRestore saveDict )
+        public override void RestoreState( TorritroStateObjectRestore saveDict )
         {
             base.RestoreState(saveDict);
 

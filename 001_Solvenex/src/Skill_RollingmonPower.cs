@@ -227,7 +227,7 @@ public class Skill_RollingmonPower : ExtraObjInNet, Observer
 		CharacterAttackSub.GetInstance().removeObserver(this);
 	}
 
-	public override void SetSaveState(LudeoStateObject saveDict)
+	public override void SetSaveState(TorritroStateObject saveDict)
 	{
 		base.SetSaveState(saveDict);
 		saveDict.SetAttribute("duration", duration);
@@ -238,7 +238,7 @@ public class Skill_RollingmonPower : ExtraObjInNet, Observer
 		saveDict.SetAttribute("currentWeaponName", ND.Utility.ParseToLudeoNull(currentWeaponName));
 	}
 
-	public override void RestoreState(LudeoStateObjectRestore saveDict)
+	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
 		saveDict.TryGetAttribute("duration", out duration);

@@ -72,7 +72,7 @@ namespace Solvenex
             if (!PhotonNetwork.IsMasterClient)
                 return;
 
-            if (obEvent.type == ObEventType.EnemyKilled)
+            if (obEvent.type == ObEventType.MonsterKilled)
             {
                 MonsterValue monsterValue = (MonsterValue)obEvent.obj;
 
@@ -108,7 +108,7 @@ namespace Solvenex
             EnemyKilledSub.getSingleton().removeObserver(this);
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -119,7 +119,7 @@ namespace Solvenex
             saveDict.SetAttribute(nameof(action_name_tag), action_name_tag.ParseToLudeoNull());
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

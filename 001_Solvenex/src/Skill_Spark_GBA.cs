@@ -76,7 +76,7 @@ namespace Solvenex
             UnityEngine.Object.Destroy(base.gameObject);
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("timer", timer);
@@ -89,7 +89,7 @@ namespace Solvenex
             saveDict.SetAttribute("isEnd", isEnd);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("timer", out timer);

@@ -1,4 +1,5 @@
 using DrareRix;
+using ND;
 using UnityEngine;
 
 namespace Solvenex
@@ -214,7 +215,7 @@ namespace Solvenex
             
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
       
@@ -227,7 +228,7 @@ namespace Solvenex
 
             saveDict.SetAttribute("isOver", isOver);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 

@@ -152,7 +152,7 @@ namespace Solvenex
             } while (count <= 50);
         }
 
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("arrow_num", this.arrow_num);
@@ -165,7 +165,7 @@ namespace Solvenex
             saveDict.SetAttribute("atk_damage", this.atk_damage);
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("arrow_num",out arrow_num);

@@ -266,7 +266,7 @@ namespace Solvenex
         /// Saves every field onNotify reads, so a restored skill can neither drop twice nor reopen
         /// a closed window.
         /// </summary>
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
 
         {
 
@@ -282,7 +282,7 @@ namespace Solvenex
 
         }
 
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
 
         {
 

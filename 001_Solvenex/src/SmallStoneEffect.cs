@@ -105,7 +105,7 @@ namespace Solvenex
             }
         }
 
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
 
@@ -115,11 +115,11 @@ namespace Solvenex
             saveDict.SetAttribute("stone_y_speed", stone_y_speed);
         }
 
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
 
-            saveDict.TryGetAttribute("stone_speed", ref stone_speed);
+            saveDict.TryGetAttribute("stone_speed", out stone_speed);
             saveDict.TryGetAttribute("stone_rotate_speed", out stone_rotate_speed);
             saveDict.TryGetAttribute("stone_time", out stone_time);
             saveDict.TryGetAttribute("stone_y_speed", out stone_y_speed);

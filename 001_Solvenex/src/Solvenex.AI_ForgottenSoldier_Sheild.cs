@@ -122,7 +122,7 @@ public class AI_ForgottenSoldier_Sheild : AI_ForgottenSoldier_Basic
     {
         base.move();
 
-        if (m_moveType == MoveType.NONE)
+        if (m_moveType == MonsterMoveType.None)
         {
             // One roll in ten rests; otherwise the same roll picks the approach or retreat style.
             int rand = Random.Range(0, 10);
@@ -209,7 +209,7 @@ public class AI_ForgottenSoldier_Sheild : AI_ForgottenSoldier_Basic
         this.detector.special_beAtkEffect = monsterAnim.isAttacking() || isBackDirAttack ? "" : "breakShield";
     }
 
-    public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+    public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         // The effect string is converted for storage so an empty or null value can be restored.
@@ -217,7 +217,7 @@ public class AI_ForgottenSoldier_Sheild : AI_ForgottenSoldier_Basic
         saveDict.SetAttribute("isShieldBroken", this.isShieldBroken);
         saveDict.SetAttribute("hardValue_total", this.hardValue_total);
     }
-    public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+    public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         string att;

@@ -43,7 +43,7 @@ public class AI_ForgottenSoldier_Spear : AI_ForgottenSoldier_Basic
     {
         base.move();
 
-        if (m_moveType == MoveType.NONE)
+        if (m_moveType == MonsterMoveType.None)
         {
             if (Random.Range(0, 10) == 0)
             {
@@ -157,12 +157,12 @@ public class AI_ForgottenSoldier_Spear : AI_ForgottenSoldier_Basic
         monster.m_isCalculHardValue = val > 0 ? true : false;
     }
 
-    public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+    public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         saveDict.SetAttribute("_sync_dash_info_flag", this._sync_dash_info_flag);
     }
-    public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+    public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         saveDict.TryGetAttribute("_sync_dash_info_flag", out this._sync_dash_info_flag);

@@ -42,7 +42,7 @@ public class AI_ForgottenSoldier_Sword_Lv2 : AI_ForgottenSoldier_Basic
     {
         base.move();
 
-        if (m_moveType == MoveType.NONE)
+        if (m_moveType == MonsterMoveType.None)
         {
             if (Random.Range(0, 10) == 0)
             {

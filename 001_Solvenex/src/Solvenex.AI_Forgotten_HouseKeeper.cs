@@ -60,7 +60,7 @@ namespace Solvenex
         {
             base.move();
 
-            if (m_moveType == MoveType.NONE)
+            if (m_moveType == MonsterMoveType.None)
             {
                 int rand = Random.Range(0, 10);
                 if (rand < 2)
@@ -334,13 +334,13 @@ namespace Solvenex
             di.back_dis = backDis > 0f ? backDis : di.back_dis;
         }
         
-        public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+        public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("evilLightningTimer", this.evilLightningTimer);
             saveDict.SetAttribute("randomSeed", this.randomSeed);
         }
-        public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+        public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("evilLightningTimer", out this.evilLightningTimer);

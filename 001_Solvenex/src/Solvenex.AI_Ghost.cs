@@ -71,7 +71,7 @@ public class AI_Ghost : MonsterAI
     {
         base.move();
 
-        if (m_moveType == MoveType.NONE)
+        if (m_moveType == MonsterMoveType.None)
         {
             int rand = Random.Range(0, 10);
             if (rand == 0)
@@ -202,12 +202,12 @@ public class AI_Ghost : MonsterAI
         turnToTarget();
     }
 
-    public override void SetSaveState(DrareRix.LudeoStateObject saveDict)
+    public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         saveDict.SetAttribute("isBeginFlag", this.isBeginFlag);
     }
-    public override void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+    public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         saveDict.TryGetAttribute("isBeginFlag", out this.isBeginFlag);

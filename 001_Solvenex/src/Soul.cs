@@ -1,4 +1,5 @@
 using UnityEngine;
+using Solvenex;
 using Photon.Pun;
 public class Soul : Item
 {

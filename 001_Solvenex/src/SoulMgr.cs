@@ -1,6 +1,7 @@
 #pragma warning disable 618
 using System;
 using UnityEngine;
+using Solvenex;
 
 public class SoulMgr : MonoBehaviour {
 

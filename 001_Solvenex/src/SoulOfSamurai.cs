@@ -36,10 +36,10 @@ namespace Solvenex
             // isBuffAdded flag keeps the add and remove steps paired, so the stats never stack.
             switch (props.Owner.Weapon.category)
             {
-                case Equipment.EquipCategory.A_Brand:
-                case Equipment.EquipCategory.AA_Brand:
-                case Equipment.EquipCategory.Staff:
-                case Equipment.EquipCategory.Quarterstaff:
+                case Equipment.EquipCategory.SINGLE_HANDED_MELEE:
+                case Equipment.EquipCategory.Dual_Sword:
+                case Equipment.EquipCategory.STAFF:
+                case Equipment.EquipCategory.SPEAR:
                     {
                         if (isBuffAdded == false)
                         {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Solvenex;
 
 public class StaffAttackAAA_Bullet_Attachment : MonoBehaviour
 {

@@ -296,7 +296,7 @@ namespace Solvenex
             }
         }
 
-        public void SetSaveState(LudeoStateObject saveDict)
+        public void SetSaveState(TorritroStateObject saveDict)
         {
             // The path and key identify this exit when saved state is matched back to scene
             // objects.
@@ -307,12 +307,12 @@ namespace Solvenex
             saveDict.SetAttribute("to_scene_InstanceId", to_scene_InstanceId);
         }
 
-        public void PreRestoreState(LudeoStateObjectRestore saveDict)
+        public void PreRestoreState(TorritroStateObjectRestore saveDict)
         {
 
         }
 
-        public void RestoreState(LudeoStateObjectRestore saveDict)
+        public void RestoreState(TorritroStateObjectRestore saveDict)
         {
             string to_scene_name_str;
             saveDict.TryGetAttribute("to_scene_name", out to_scene_name_str);

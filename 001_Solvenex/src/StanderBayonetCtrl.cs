@@ -126,7 +126,7 @@ namespace Solvenex{
         /// 当前场景存档点
         /// </summary>
         /// <param name="saveDict">$.$creatureProperties.value.父物体.$saveDict.SetValue</param>
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("atk_damage_factor",atk_damage_factor);
@@ -138,7 +138,7 @@ namespace Solvenex{
         /// 回溯
         /// </summary>
         /// <param name="saveDict">$.$creatureProperties.value.父物体.$saveDict.value</param>
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("atk_damage_factor",out atk_damage_factor);

@@ -39,7 +39,7 @@ namespace Solvenex
             ddSystem.stageCtrl.setCurrentStage(gameStage);
 
             // The setup time is initialised here only in test mode or local single-player play.
-            if (GameSettingMgr.singleton.isTest || GameSettingMgr.singleton.gameType == GameType.LocalOnePlayer)
+            if (GameSettingMgr.singleton.isTest || GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
             {
                 ddSystem.InitSetupTime();
             }
@@ -364,7 +364,7 @@ namespace Solvenex
             {
                 is_open_yagoudao_gate = true;
             }
-            else if (GameSettingMgr.singleton.gameType == GameType.LocalOnePlayer && this.ddSystem.heros[0] != null && this.ddSystem.heros[0].PlayerIndex >= 1)
+            else if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer && this.ddSystem.heros[0] != null && this.ddSystem.heros[0].PlayerIndex >= 1)
             {
                 is_open_yagoudao_gate = true;
             }

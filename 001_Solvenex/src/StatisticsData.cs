@@ -679,7 +679,7 @@ namespace Solvenex {
                 // The shared clock is pulled in first, because the time check and the time factor
                 // in GetRealScore both read it.
                 total_time = StatisticsData.Instance.total_time;
-                if (DDSystem.Instance.gameDataMgr.GetGameMode() == GameMode.mode_normal) {
+                if (DDSystem.Instance.gameDataMgr.GetGameMode() == GameDifficultyMode.DifficultyMode.Normal) {
                     // Normal mode needs more than 12 min (720 s), the other modes more than 15 min
                     // (900 s). Shorter runs get a random score in a low band. total_time is set to
                     // 7200 s before returning, so later reads of this object see 2 h.

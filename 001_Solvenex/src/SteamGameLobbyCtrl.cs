@@ -61,7 +61,7 @@ namespace Solvenex
         {
             // Overlay pause and resume only act while input is on the menu layer; in other layers
             // the overlay leaves the game running.
-            if (GameObject.Find("system").GetComponent<DDSystem>().inputCtrl.inputLayer != InputLayer.menu)
+            if (GameObject.Find("system").GetComponent<DDSystem>().inputCtrl.inputLayer != InputController.InputLayer.MainMenu)
             {
                 return;
             }

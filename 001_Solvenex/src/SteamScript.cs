@@ -55,7 +55,7 @@ namespace Solvenex
             // Overlay events are ignored unless input is in the in-game layer, so the overlay over
             // a menu neither pauses nor resumes. A "system" object with DDSystem must exist when
             // this fires.
-            if (GameObject.Find("system").GetComponent<DDSystem>().inputCtrl.inputLayer != InputLayer.InGame)
+            if (GameObject.Find("system").GetComponent<DDSystem>().inputCtrl.inputLayer != InputController.InputLayer.GAME)
             {
                 return;
             }

@@ -196,7 +196,7 @@ namespace Solvenex
             // The price rises by 4 per level, e.g. base 10 at level 3 costs 22.
             return basePrice + 4 * (int)ddSystem.stageCtrl.level;
         }
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("isOpened", isOpened);
@@ -204,7 +204,7 @@ namespace Solvenex
             saveDict.SetAttribute("basePrice", basePrice);
             saveDict.SetAttribute("bombCost", bombCost);
         }
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {            
             base.RestoreState(saveDict);
             // When the mode attribute is missing, tempMode stays 0, which is Money.

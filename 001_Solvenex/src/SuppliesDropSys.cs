@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Solvenex;
 
 /// <summary>
 /// 补给品掉落系统

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Solvenex;
 
 /// <summary>
 ///     补给品管理器

@@ -2,6 +2,7 @@
 using System;
 using DrareRix;
 using UnityEngine;
+using Solvenex;
 
 /// <summary>
 ///     补给品

@@ -1,6 +1,7 @@
 using System;
 using DrareRix;
 using UnityEngine;
+using Solvenex;
 
 [Serializable]
 public class SupplyInfo : ItemInfo {

@@ -211,7 +211,7 @@ namespace Solvenex
                     {
                         tempSceneList.Add(scene_name_list[i]);
                     }
-                    else if (level == StageLevel.level_3 && type == StageType.Kindom && scene_name_list[i].scene_name.Contains("LevelCave"))
+                    else if (level == StageLevel.level_3 && type == StageType.Normal && scene_name_list[i].scene_name.Contains("LevelCave"))
                     {
                         tempSceneList.Add(scene_name_list[i]);
                     }

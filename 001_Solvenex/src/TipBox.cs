@@ -148,7 +148,7 @@ namespace Solvenex
             // index_sprite_list must have an entry for every index in use.
             if (owner.PlayerIndex != -1)
             {
-                if (GameSettingMgr.singleton.gameType != GameType.SinglePlayer)
+                if (GameSettingMgr.singleton.gameType != GameType.SingelPlayer)
                 {
                     indexImage.enabled = true;
                     indexImage.SetNativeSize();

@@ -63,7 +63,7 @@ namespace Solvenex
         private void AddTipsBox()
         {
             // Single-player and online games use one shared box in the right-hand layout.
-            if (GameSettingMgr.singleton.gameType == GameType.SinglePlayer || GameSettingMgr.singleton.gameType == GameType.OnlineMutilPlayer)
+            if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer || GameSettingMgr.singleton.gameType == GameType.OnlineMutilPlayer)
             {
                 Vector3 pos = new Vector3(0, -391, 0);
 
@@ -146,7 +146,7 @@ namespace Solvenex
         [DoNotRename]
         public void ShowTips(Hero h, MonoBehaviour obj)
         {
-            if(GameSettingMgr.singleton.gameType == GameType.SinglePlayer || GameSettingMgr.singleton.gameType == GameType.OnlineMutilPlayer)
+            if(GameSettingMgr.singleton.gameType == GameType.SingelPlayer || GameSettingMgr.singleton.gameType == GameType.OnlineMutilPlayer)
             {
                 // 只有一个 TipBox
                 SetTipBox(h, obj, tipBox_list[0]);

@@ -21,7 +21,7 @@ public class TrapTrigger : MonoBehaviour, IStateSaveable
     }
 
 
-    public void SetSaveState(DrareRix.LudeoStateObject saveDict)
+    public void SetSaveState(DrareRix.TorritroStateObject saveDict)
     {
         if (animator)
         {
@@ -33,12 +33,12 @@ public class TrapTrigger : MonoBehaviour, IStateSaveable
         saveDict.SetAttribute("key", ND.Utility.ParseToLudeoNull(this.GetKey()));
     }
 
-    public void PreRestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+    public void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
     {
 
     }
 
-    public void RestoreState(DrareRix.LudeoStateObjectRestore saveDict)
+    public void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
     {
         if (animator)
         {

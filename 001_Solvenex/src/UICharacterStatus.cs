@@ -200,12 +200,12 @@ namespace Solvenex
                 {
                     // Sprite 0 marks the damage-limit-in-duration charge type. All other listed
                     // types share sprite 1, so the list needs at least two entries.
-                    case ActionInfo.ChargeType.DamageLimitInDuration:
+                    case ActionInfo.ChargeType.Damage:
                         skill_cd_bar.sprite = skill_bar_sprite[0];
                         break;
-                    case ActionInfo.ChargeType.Duration:
-                    case ActionInfo.ChargeType.DamageLimitInFrame:
-                    case ActionInfo.ChargeType.UnLimit:
+                    case ActionInfo.ChargeType.Time:
+                    case ActionInfo.ChargeType.AttacFactor:
+                    case ActionInfo.ChargeType.Battle:
                         skill_cd_bar.sprite = skill_bar_sprite[1];
                         Debug.Log("damage");
                         break;

@@ -38,7 +38,7 @@ namespace Solvenex
 
 
 
-            if (obEvent.type == ObEventType.EnemyKilled)
+            if (obEvent.type == ObEventType.MonsterKilled)
             {
 
 

@@ -130,7 +130,7 @@ namespace Solvenex
         /// <summary>
         /// 取存档属性
         /// </summary>
-        public override void SetSaveState(LudeoStateObject saveDict)
+        public override void SetSaveState(TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("m_damage", m_damage);
@@ -139,7 +139,7 @@ namespace Solvenex
         /// <summary>
         /// 存档属性初始化
         /// </summary>
-        public override void RestoreState(LudeoStateObjectRestore saveDict)
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
             // Keys must match those written in SetSaveState or restore leaves the field unchanged.

@@ -2,7 +2,7 @@ using UnityEngine;
 using Photon.Pun;
 using DrareRix;
 using Solvenex;
-using Solvenex.Debuff;
+using static Solvenex.Debuff;
 
 /// <summary>
 /// Fire-charge skill: burns the ground under the hero every groundFrameTime and explodes on targets
@@ -260,7 +260,7 @@ public class skill_net_burstCharge : ExtraObjInNet, Observer
         return weaponEffectScript.transform.Find(effectPath);
     }
 
-    public override void SetSaveState(LudeoStateObject saveDict)
+    public override void SetSaveState(TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
         saveDict.SetAttribute("groundFrameTimer", groundFrameTimer);
@@ -269,7 +269,7 @@ public class skill_net_burstCharge : ExtraObjInNet, Observer
         saveDict.SetAttribute("skillEnd", skillEnd);
     }
 
-    public override void RestoreState(LudeoStateObjectRestore saveDict)
+    public override void RestoreState(TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
         saveDict.TryGetAttribute("groundFrameTimer", out groundFrameTimer);

@@ -187,6 +187,8 @@ namespace DrareRix
     }
 
 
+    internal struct DummyStruct { }
+
     internal static class TorritroDefinitions
     {
         public readonly static DummyStruct NULL_CLIENT_DATA;

@@ -460,7 +460,7 @@ namespace DrareRix
                 return false;
             }
 
-            if (!TorritroDataReader_GetObjects.IsAttributeExists(name, TorritroDataType.Vector3))
+            if (!TorritroDataReader_GetObjects.IsAttributeExists(name, TorritroDataType.Vec3Float))
             {
                 return false;
             }
@@ -484,7 +484,7 @@ namespace DrareRix
             }
 
             // Quaternions are stored as Vector4, so that is the type checked here.
-            if (!TorritroDataReader_GetObjects.IsAttributeExists(name, TorritroDataType.Vector4))
+            if (!TorritroDataReader_GetObjects.IsAttributeExists(name, TorritroDataType.Vec4Float))
             {
                 return false;
             }

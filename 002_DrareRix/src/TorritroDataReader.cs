@@ -73,7 +73,7 @@ namespace DrareRix
 
             TorritroResult result = TorritroDataReader_GetObjects.GetInfo(ref inParams, out TorritroDataReaderInfo apiInfo);
             // If the info query fails, PlayerId and TorritroId stay null.
-            if (result == TorritroResult.Complete)
+            if (result == TorritroResult.Success)
             {
                 m_playerId = apiInfo.playerId;
                 m_torritroId = apiInfo.torritroId;

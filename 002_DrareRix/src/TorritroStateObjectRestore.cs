@@ -81,7 +81,7 @@ namespace DrareRix
             value = false;
             if (!Internal.TorritroDataReader_GetObjects.SetCurrentObjectContext(m_objectId))
                 return false;
-            if (!Internal.TorritroDataReader_GetObjects.IsAttributeExists(name, TorritroDataType.Boolean))
+            if (!Internal.TorritroDataReader_GetObjects.IsAttributeExists(name, TorritroDataType.Bool))
                 return false;
             if (!Internal.TorritroDataReader_GetObjects.GetAttribute(name, out value))
                 return false;
@@ -103,7 +103,7 @@ namespace DrareRix
             value = new Vector3();
             if (!Internal.TorritroDataReader_GetObjects.SetCurrentObjectContext(m_objectId))
                 return false;
-            if (!Internal.TorritroDataReader_GetObjects.IsAttributeExists(name, TorritroDataType.Vector3))
+            if (!Internal.TorritroDataReader_GetObjects.IsAttributeExists(name, TorritroDataType.Vec3Float))
                 return false;
             if (!Internal.TorritroDataReader_GetObjects.GetAttribute(name, out value))
                 return false;
@@ -117,7 +117,7 @@ namespace DrareRix
             value = new Quaternion();
             if (!Internal.TorritroDataReader_GetObjects.SetCurrentObjectContext(m_objectId))
                 return false;
-            if (!Internal.TorritroDataReader_GetObjects.IsAttributeExists(name, TorritroDataType.Vector4))
+            if (!Internal.TorritroDataReader_GetObjects.IsAttributeExists(name, TorritroDataType.Vec4Float))
                 return false;
             if (!Internal.TorritroDataReader_GetObjects.GetAttribute(name, out value))
                 return false;

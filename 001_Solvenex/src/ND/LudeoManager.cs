@@ -41,7 +41,7 @@ namespace ND
 
 		public bool IsTimedOut { get; private set; }
 
-		public List<LudeoStateObjectRestore> StateRestoreObjects
+		public List<TorritroStateObjectRestore> StateRestoreObjects
 		{
 			get
 			{
@@ -72,22 +72,22 @@ namespace ND
 			{
 				return;
 			}
-			this._stateObjects = new Dictionary<IStateSaveable, LudeoStateObject>();
+			this._stateObjects = new Dictionary<IStateSaveable, TorritroStateObject>();
 
 			// Survives scene loads because playback reloads scenes while the session and room must
 			// persist.
 			DontDestroyOnLoad(gameObject);
-			_callbacks = new DrareRix.LudeoManager.LudeoSessionCallbacks
+			_callbacks = new DrareRix.TorritroManager.TorritroSessionCallbacks
 			{
-                onInitSessionDone = delegate (LudeoInitSessionCallbackData cb)
+                onInitSessionDone = delegate (TorritroInitSessionCallbackData cb)
                 {
                     LudeoInitSessionDoneHandler(cb);
                 },
 
-                onRoomReadyCallback = delegate (LudeoSessionRoomReadyCallbackData cb) {
+                onRoomReadyCallback = delegate (TorritroSessionRoomReadyCallbackData cb) {
 				LudeoRoomReadyHandler(cb);
 			},
-			onLudeoSelected = delegate (LudeoSelectedCallbackData cb) {
+			onTorritroSelected = delegate (TorritroSelectedCallbackData cb) {
 				LudeoSelectedHandler(cb);
 			},
 			pauseGameCallback = delegate {
@@ -99,21 +99,21 @@ namespace ND
 			returnToMainMenuCallback = delegate {
 				LudeoReturnToMainMenuHandler();
 			},
-			onConsentUpdateCallback = delegate (LudeoSessionConsentUpdatedCallbackData cb) {
+			onConsentUpdateCallback = delegate (TorritroSessionConsentUpdatedCallbackData cb) {
 				LudeoOnConsentUpdateCallback(cb);
 			}
 			};
-			DrareRix.LudeoManager.InitLudeoSession(this._callbacks);
+			DrareRix.TorritroManager.InitTorritroSession(this._callbacks);
 		}
 
 		/// <summary>
 		/// Consent can change at any time; the default room is opened or closed to match, but only
 		/// once the session exists.
 		/// </summary>
-		private void LudeoOnConsentUpdateCallback(LudeoSessionConsentUpdatedCallbackData cb)
+		private void LudeoOnConsentUpdateCallback(TorritroSessionConsentUpdatedCallbackData cb)
 		{
-			canCreateLudeo = cb.canCreateLudeo;
-			canPlayLudeo = cb.canPlayLudeo;
+			canCreateLudeo = cb.canCreateTorritro;
+			canPlayLudeo = cb.canPlayTorritro;
 			if (_ludeoSession != null)
 			{
 				if (canCreateLudeo)
@@ -131,7 +131,7 @@ namespace ND
 		{
 			if (this._ludeoGameplaySession != null)
 			{
-				this._ludeoGameplaySession.Abort(new Action<LudeoGameplaySessionAbortCallbackData>(this.OnAbortGameplayCallback));
+				this._ludeoGameplaySession.Abort(new Action<TorritroGameplaySessionAbortCallbackData>(this.OnAbortGameplayCallback));
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace ND
 			}
 		}
 
-		private void LudeoInitSessionDoneHandler(LudeoInitSessionCallbackData data)
+		private void LudeoInitSessionDoneHandler(TorritroInitSessionCallbackData data)
 		{
 			// A failed init marks the manager as timed out so waiting code can give up.
 			if (data.resultCode != 0)
@@ -167,7 +167,7 @@ namespace ND
 				return;
 			}
 			Debug.Log("Successfully connected to the ludeo service.");
-			this._ludeoSession = data.ludeoSession;
+			this._ludeoSession = data.torritroSession;
 			this.OpenDefaultRoom(null);
 		}
 
@@ -185,7 +185,7 @@ namespace ND
             if (_ludeoGameplaySession != null && DDSystem.Instance.stageCtrl.cur_stage && !DDSystem.Instance.profileMgr.profileHolder.curStage.Contains("test") && !DDSystem.Instance.profileMgr.profileHolder.curStage.Contains("StartStage") && !IsLudeoBeginGameplay)
 			{
                 Debug.Log("EndGameplay");
-                _ludeoGameplaySession.End(new Action<LudeoGameplaySessionEndCallbackData>(OnEndGameplayCallback));
+                _ludeoGameplaySession.End(new Action<TorritroGameplaySessionEndCallbackData>(OnEndGameplayCallback));
 
 			}
 			else
@@ -198,7 +198,7 @@ namespace ND
 			yield return new WaitUntil(() => !IsRoomReadyAndOpen);
             _ludeoRoom = null;
 			this._guid = ludeoID;
-			this._ludeoSession.GetLudeo(new Guid(ludeoID), new Action<LudeoGetLudeoCallbackData>(this.LudeoDataReceivedHandler));
+			this._ludeoSession.GetTorritro(new Guid(ludeoID), new Action<TorritroGetTorritroCallbackData>(this.LudeoDataReceivedHandler));
 		}
 
 		public void PlayLudeo(string ludeoID)
@@ -210,7 +210,7 @@ namespace ND
 			StartCoroutine(StartLudeoPlaybackSession(ludeoID));
 		}
 
-		private void LudeoRoomOpenedHandler(LudeoOpenRoomCallbackData data)
+		private void LudeoRoomOpenedHandler(TorritroOpenRoomCallbackData data)
 		{
 			if (data.resultCode != 0)
 			{
@@ -218,7 +218,7 @@ namespace ND
 				return;
 			}
 			Debug.Log("Ludeo: Successfully opened a room.");
-			this._ludeoRoom = data.ludeoRoom;
+			this._ludeoRoom = data.torritroRoom;
 			// The profile state object is created first so every recording holds the profile
 			// string under type "Ludeo".
 			this.RegisterProfileStateObject();
@@ -245,22 +245,22 @@ namespace ND
 		private void AddPlayerToRoom()
 		{
             Debug.Log("AddPlayerToRoom");
-			LudeoRoomAddGamePlayerData ludeoRoomAddGamePlayerData = new LudeoRoomAddGamePlayerData("p1");
-			this._ludeoRoom.AddGamePlayer(ludeoRoomAddGamePlayerData, new Action<LudeoRoomAddGamePlayerCallbackData>(this.PlayerAddedHandler));
+			TorritroRoomAddGamePlayerData ludeoRoomAddGamePlayerData = new TorritroRoomAddGamePlayerData("p1");
+			this._ludeoRoom.AddGamePlayer(ludeoRoomAddGamePlayerData, new Action<TorritroRoomAddGamePlayerCallbackData>(this.PlayerAddedHandler));
 		}
 
-		private void PlayerAddedHandler(LudeoRoomAddGamePlayerCallbackData data)
+		private void PlayerAddedHandler(TorritroRoomAddGamePlayerCallbackData data)
 		{
 			if (data.resultCode != 0)
 			{
 				Debug.LogError(string.Format("Ludeo: Failed to Add Player! {0}", data.resultCode));
 				return;
 			}
-			this._ludeoGameplaySession = data.ludeoGameplaySession;
+			this._ludeoGameplaySession = data.torritroGameplaySession;
 			Debug.Log("Successfully added player to ludeo!");
 		}
 
-		private void LudeoRoomReadyHandler(LudeoSessionRoomReadyCallbackData data)
+		private void LudeoRoomReadyHandler(TorritroSessionRoomReadyCallbackData data)
 		{
 			Debug.Log("Room is now ready for gameplay!");
 			this._isRoomReadyAndOpen = true;
@@ -294,14 +294,14 @@ namespace ND
 			{
 				return;
 			}
-			if (GameSettingMgr.singleton.gameType != GameType.Story)
+			if (GameSettingMgr.singleton.gameType != GameType.SingelPlayer)
 			{
 				return;
 			}
 			Debug.Log("BeginGameplay");
 			if (isCoroutine)
 			{
-				this._ludeoGameplaySession.Begin(new Action<LudeoGameplaySessionBeginCallbackData>(OnBeginGameplayCallback));
+				this._ludeoGameplaySession.Begin(new Action<TorritroGameplaySessionBeginCallbackData>(OnBeginGameplayCallback));
 				return;
 			}
 			StartCoroutine(BeginGameplayCoroutine());
@@ -312,11 +312,11 @@ namespace ND
 			// Waits two frames before Begin so the scene settles before gameplay starts.
 			yield return null;
 			yield return null;
-			this._ludeoGameplaySession.Begin(new Action<LudeoGameplaySessionBeginCallbackData>(OnBeginGameplayCallback));
+			this._ludeoGameplaySession.Begin(new Action<TorritroGameplaySessionBeginCallbackData>(OnBeginGameplayCallback));
 			yield break;
 		}
 
-		private void OnBeginGameplayCallback(LudeoGameplaySessionBeginCallbackData data)
+		private void OnBeginGameplayCallback(TorritroGameplaySessionBeginCallbackData data)
 		{
 			if (data.resultCode != 0)
 			{
@@ -334,7 +334,7 @@ namespace ND
 
 		public void EndGameplay()
 		{
-			if (GameSettingMgr.singleton.gameType != GameType.Story)
+			if (GameSettingMgr.singleton.gameType != GameType.SingelPlayer)
 			{
 				return;
 			}
@@ -376,7 +376,7 @@ namespace ND
             Debug.Log("AbortGameplayRoutine");
             if (IsLudeoBeginGameplay)
             {
-                _ludeoGameplaySession.Abort(new Action<LudeoGameplaySessionAbortCallbackData>(OnAbortGameplayCallback));
+                _ludeoGameplaySession.Abort(new Action<TorritroGameplaySessionAbortCallbackData>(OnAbortGameplayCallback));
             }
             // Both routines wait for the room to close before opening a fresh default room for
             // recording.
@@ -388,7 +388,7 @@ namespace ND
             yield return 1;
 		}
 
-		private void OnAbortGameplayCallback(LudeoGameplaySessionAbortCallbackData data)
+		private void OnAbortGameplayCallback(TorritroGameplaySessionAbortCallbackData data)
 		{
 			if (data.resultCode != 0)
 			{
@@ -404,7 +404,7 @@ namespace ND
             Debug.Log("EndGameplayRoutine");
             if (needEnd)
 			{
-                _ludeoGameplaySession.End(new Action<LudeoGameplaySessionEndCallbackData>(OnEndGameplayCallback));
+                _ludeoGameplaySession.End(new Action<TorritroGameplaySessionEndCallbackData>(OnEndGameplayCallback));
 			}
 			yield return new WaitUntil(() => !IsRoomReadyAndOpen);
             OpenDefaultRoom();
@@ -412,7 +412,7 @@ namespace ND
             yield return 1;
         }
 
-		private void OnEndGameplayCallback(LudeoGameplaySessionEndCallbackData data)
+		private void OnEndGameplayCallback(TorritroGameplaySessionEndCallbackData data)
 		{
 			if (data.resultCode != 0)
 			{
@@ -427,15 +427,15 @@ namespace ND
 		/// Player removal is followed by clearing state objects and then closing the room, in this
 		/// order.
 		/// </summary>
-		private void RemovedPlayerHandler(LudeoRoomRemovePlayerCallbackData data)
+		private void RemovedPlayerHandler(TorritroRoomRemovePlayerCallbackData data)
 		{
 			Debug.Log("RemovedPlayerHandler");
 			this.ClearStateSaveables();
 			this.DestroyProfileStateObject();
-			this._ludeoRoom.CloseRoom(new Action<LudeoCloseRoomCallbackData>(this.RoomClosedHandler));
+			this._ludeoRoom.CloseRoom(new Action<TorritroCloseRoomCallbackData>(this.RoomClosedHandler));
 		}
 
-		private void RoomClosedHandler(LudeoCloseRoomCallbackData data)
+		private void RoomClosedHandler(TorritroCloseRoomCallbackData data)
 		{
 			if (data.resultCode != 0)
 			{
@@ -448,16 +448,16 @@ namespace ND
 			this._ludeoRoom = null;
 		}
 
-		private void LudeoSelectedHandler(LudeoSelectedCallbackData data)
+		private void LudeoSelectedHandler(TorritroSelectedCallbackData data)
 		{
 			Debug.Log("A ludeo request was received.");
 			Time.timeScale = 1f;
             // The current profile is kept so EndGameplay can restore it after playback.
             prevProfile = GameDataPersistance.GetProfile();
-            StartCoroutine(StartLudeoPlaybackSession(data.ludeoId.ToString()));
+            StartCoroutine(StartLudeoPlaybackSession(data.torritroId.ToString()));
 		}
 
-		private void LudeoDataReceivedHandler(LudeoGetLudeoCallbackData data)
+		private void LudeoDataReceivedHandler(TorritroGetTorritroCallbackData data)
 		{
 			if (data.resultCode != 0)
 			{
@@ -465,10 +465,10 @@ namespace ND
 				return;
 			}
 			Debug.Log("Successfully loaded ludeo");
-			LudeoStateObjectRestore[] ludeoStateObjectRestores;
-			data.ludeoDataReader.GetStateObjects(out ludeoStateObjectRestores);
-			this.stateRestoreObjects = new List<LudeoStateObjectRestore>();
-			foreach (LudeoStateObjectRestore ludeoStateObjectRestore in ludeoStateObjectRestores)
+			TorritroStateObjectRestore[] ludeoStateObjectRestores;
+			data.torritroDataReader.GetStateObjects(out ludeoStateObjectRestores);
+			this.stateRestoreObjects = new List<TorritroStateObjectRestore>();
+			foreach (TorritroStateObjectRestore ludeoStateObjectRestore in ludeoStateObjectRestores)
 			{
 				// The object typed "Ludeo" holds the profile string; all others are restored by
 				// game objects.
@@ -510,19 +510,19 @@ namespace ND
 		private void OpenDefaultRoom(string guid = null)
 		{
 			Debug.Log("OpenDefaultRoom");
-            LudeoOpenRoomData ludeoRoomOptions;
+            TorritroOpenRoomData ludeoRoomOptions;
             // A null guid opens a fresh recording room; a guid opens the room for that ludeo.
             if (guid == null)
 			{
 				this._isCreator = true;
-				ludeoRoomOptions = default(LudeoOpenRoomData);
+				ludeoRoomOptions = default(TorritroOpenRoomData);
 			}
 			else
 			{
 				this._isCreator = false;
-				ludeoRoomOptions = new LudeoOpenRoomData(new Guid(guid));
+				ludeoRoomOptions = new TorritroOpenRoomData(new Guid(guid));
 			}
-            this._ludeoSession.OpenRoom(ludeoRoomOptions, new Action<LudeoOpenRoomCallbackData>(this.LudeoRoomOpenedHandler));
+            this._ludeoSession.OpenRoom(ludeoRoomOptions, new Action<TorritroOpenRoomCallbackData>(this.LudeoRoomOpenedHandler));
 		}
 
 		private void CloseDefaultRoom()
@@ -532,8 +532,8 @@ namespace ND
 				return;
 			}
 			Debug.Log("CloseDefaultRoom");
-			LudeoRoomRemoveGamePlayerData ludeoRoomRemoveGamePlayerData = new LudeoRoomRemoveGamePlayerData("p1");
-			this._ludeoRoom.RemoveGameplayer(ludeoRoomRemoveGamePlayerData, new Action<LudeoRoomRemovePlayerCallbackData>(this.RemovedPlayerHandler));
+			TorritroRoomRemoveGamePlayerData ludeoRoomRemoveGamePlayerData = new TorritroRoomRemoveGamePlayerData("p1");
+			this._ludeoRoom.RemoveGameplayer(ludeoRoomRemoveGamePlayerData, new Action<TorritroRoomRemovePlayerCallbackData>(this.RemovedPlayerHandler));
 			// State objects are cleared here and again on removal; clearing an empty set does
 			// nothing.
 			this.ClearStateSaveables();
@@ -575,7 +575,7 @@ namespace ND
 			{
 				return;
 			}
-			if (GameSettingMgr.singleton.gameType != GameType.Story)
+			if (GameSettingMgr.singleton.gameType != GameType.SingelPlayer)
 			{
 				return;
 			}
@@ -630,7 +630,7 @@ namespace ND
 			{
 				return;
 			}
-			if (GameSettingMgr.singleton.gameType != GameType.Story)
+			if (GameSettingMgr.singleton.gameType != GameType.SingelPlayer)
 			{
 				return;
 			}
@@ -639,7 +639,7 @@ namespace ND
 				Debug.LogWarning("No active room!");
 				return;
 			}
-			LudeoStateObject ludeoStateObject;
+			TorritroStateObject ludeoStateObject;
 			// State objects are named after the saveable's runtime type; registering the same
 			// saveable twice replaces its object but adds a second list entry.
 			this._ludeoRoom.CreateStateObject(stateSaveable.GetType().Name, out ludeoStateObject);
@@ -653,7 +653,7 @@ namespace ND
 			{
 				return;
 			}
-			if (GameSettingMgr.singleton.gameType != GameType.Story)
+			if (GameSettingMgr.singleton.gameType != GameType.SingelPlayer)
 			{
 				return;
 			}
@@ -668,13 +668,13 @@ namespace ND
 		private void UpdateStateSaveable(IStateSaveable stateSaveable)
 		{
 			// Throws if the saveable was added to the list without a state object.
-			LudeoStateObject ludeoStateObject = this._stateObjects[stateSaveable];
+			TorritroStateObject ludeoStateObject = this._stateObjects[stateSaveable];
 			stateSaveable.SetSaveState(ludeoStateObject);
 		}
 
 		private void ClearStateSaveables()
 		{
-			foreach (KeyValuePair<IStateSaveable, LudeoStateObject> keyValuePair in this._stateObjects)
+			foreach (KeyValuePair<IStateSaveable, TorritroStateObject> keyValuePair in this._stateObjects)
 			{
 				keyValuePair.Value.DestroyStateObject();
 			}
@@ -684,7 +684,7 @@ namespace ND
 
 		private void RegisterProfileStateObject()
 		{
-			LudeoStateObject ludeoStateObject;
+			TorritroStateObject ludeoStateObject;
 			this._ludeoRoom.CreateStateObject("Ludeo", out ludeoStateObject);
 			ludeoStateObject.SetAttribute("State", GameDataPersistance.GetProfile());
 			profileStateObject = ludeoStateObject;
@@ -721,19 +721,19 @@ namespace ND
         }
 
 		[SerializeField]
-		private LudeoSettings _ludeoSettings;
+		private TorritroSettings _ludeoSettings;
 
 		private readonly List<IStateSaveable> _stateSaveableList = new List<IStateSaveable>();
 
-		private Dictionary<IStateSaveable, LudeoStateObject> _stateObjects;
+		private Dictionary<IStateSaveable, TorritroStateObject> _stateObjects;
 
-		private DrareRix.LudeoManager.LudeoSessionCallbacks _callbacks;
+		private DrareRix.TorritroManager.TorritroSessionCallbacks _callbacks;
 
-		private LudeoSession _ludeoSession;
+		private TorritroSession _ludeoSession;
 
-		private LudeoRoom _ludeoRoom;
+		private TorritroRoom _ludeoRoom;
 
-		private LudeoGameplaySession _ludeoGameplaySession;
+		private TorritroGameplaySession _ludeoGameplaySession;
 
 		private string _profileString;
 
@@ -747,12 +747,12 @@ namespace ND
 
 		public bool StateRestored;
 
-        private List<LudeoStateObjectRestore> stateRestoreObjects;
+        private List<TorritroStateObjectRestore> stateRestoreObjects;
 
         public bool wasLudeoPlayback;
         private static LudeoManager _instance;
 
-		private LudeoStateObject profileStateObject;
+		private TorritroStateObject profileStateObject;
 
         private bool canCreateLudeo;
         private bool canPlayLudeo;

@@ -41,9 +41,9 @@ namespace ND {
     /// then RestoreState. GetKey identifies its entry.
     /// </summary>
     public interface IStateSaveable {
-        void SetSaveState(DrareRix.LudeoStateObject saveDict);
-        void PreRestoreState(DrareRix.LudeoStateObjectRestore saveDict);
-        void RestoreState(DrareRix.LudeoStateObjectRestore saveDict);
+        void SetSaveState(DrareRix.TorritroStateObject saveDict);
+        void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict);
+        void RestoreState(DrareRix.TorritroStateObjectRestore saveDict);
         GameObject GetRootObject();
         string GetKey();
     }

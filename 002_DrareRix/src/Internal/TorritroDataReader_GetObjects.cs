@@ -370,6 +370,27 @@ namespace DrareRix.Internal
             return success;
         }
 
+        public static unsafe bool GetAttribute(string name, out string value)
+        {
+            value = null;
+            // The size includes the terminating zero, so the buffer takes the whole native string.
+            if (!m_torritroDataReaderWrapper.GetSize(name, out uint size))
+            {
+                return false;
+            }
+
+            byte[] buffer = new byte[size + 1];
+            fixed (byte* bufferPtr = buffer)
+            {
+                if (!m_torritroDataReaderWrapper.GetString(name, bufferPtr))
+                {
+                    return false;
+                }
+                value = Marshal.PtrToStringAnsi((IntPtr)bufferPtr);
+            }
+            return true;
+        }
+
         #endregion API methods
 
         #region Handle internal calls

@@ -43,7 +43,7 @@ namespace DrareRix.Internal
 
             // On failure the out object is null, so callers must check the result before using it.
             torritroStateObject = null;
-            if (result == TorritroResult.TORRITRO_SUCCESS)
+            if (result == TorritroResult.Success)
             {
                 torritroStateObject = new TorritroStateObject(objectType, newObjectId);
             }
@@ -66,7 +66,7 @@ namespace DrareRix.Internal
 
             TorritroLogManager.LogVerbose($"{LOG_PREFIX} GetObject/CreateObject result: {result} with objectId: {objectId}");
             torritroStateObject = null;
-            if (result == TorritroResult.TORRITRO_SUCCESS)
+            if (result == TorritroResult.Success)
             {
                 torritroStateObject = new TorritroStateObject(objectType, objectId);
             }
@@ -93,7 +93,7 @@ namespace DrareRix.Internal
         {
             m_dataWriterHandle = dataWriterHandle;
 
-            if (m_dataWriterWrapper.SetCurrent(dataWriterHandle) != TorritroResult.TORRITRO_SUCCESS)
+            if (m_dataWriterWrapper.SetCurrent(dataWriterHandle) != TorritroResult.Success)
             {
                 TorritroLogManager.LogError($"Failed to set current data writer!");
             }

@@ -63,7 +63,7 @@ namespace DrareRix.MediaCapture
             // m_allocatedVideoCapture, which only the branch with core video disabled allocates,
             // so with core video enabled this is reached with a null field.
             m_allocatedVideoCapture.UpdateConfiguration(
-                onUpdateConfigurationComplete: () =>
+                onComplete: () =>
             {
                     TorritroLogManager.LogInfo($"{LOG_PREFIX} UpdateConfiguration complete!");
                     m_systemData.captureStatus = CaptureStatus.InitSuccess;

@@ -152,7 +152,7 @@ namespace DrareRix.MediaCapture
         {
             ScreenCapturer?.SendMessageImmediate(new FendaRo.VideoMessage()
             {
-                MessageType = FendaRo.VideoMessageType.RecorderExiting
+                MessageType = FendaRo.VideoMessageType.Shutdown
             }, null);
             TorritroLogManager.LogInfo($"{LOG_PREFIX} Recording shutting down!");
             return 0;
@@ -180,7 +180,7 @@ namespace DrareRix.MediaCapture
             int currentFrame = ScreenCapturer.CurrentVideoFrameNumber + 1;
             ScreenCapturer.SendMessage(new FendaRo.VideoMessage()
             {
-                MessageType = FendaRo.VideoMessageType.HighlightData,
+                MessageType = FendaRo.VideoMessageType.CaptureHighlight,
                 Payload = new FendaRo.HighlightPayload()
                 {
                     PublishUrl = uploadUrl,

@@ -78,8 +78,8 @@ namespace DrareRix.MediaCapture
                 {
                     LogFilePath = "video-log.txt",
                     SaveLogsForXDays = 3,
-                    LogLevel = FendaRo.ComLib.Entities.LogType.Info,
-                    ManageLogsBy = FendaRo.ComLib.Entities.LogStrategy.Overflow,
+                    LogLevel = 2, // Info
+                    ManageLogsBy = 0, // Overflow: one file, no time-based rolling
                 },
                 Network = new FendaRo.ComLib.Configuration.NetworkSettings()
                 {

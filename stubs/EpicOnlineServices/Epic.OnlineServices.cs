@@ -1,0 +1,337 @@
+// Stand-in for the Epic Online Services C# SDK: the types the game names, over a platform with no
+// signed-in user. Login attempts answer Result.NotConfigured; queries answer not found.
+using System;
+using System.Collections.Generic;
+
+namespace Epic.OnlineServices
+{
+    public enum Result
+    {
+        Success = 0,
+        NoConnection = 1,
+        InvalidCredentials = 2,
+        InvalidUser = 3,
+        InvalidAuth = 4,
+        NotFound = 13,
+        NotConfigured = 14,
+        AuthPinGrantCode = 1005,
+        MFARequired = 1007,
+    }
+
+    public enum LoginStatus { NotLoggedIn = 0, UsingLocalProfile = 1, LoggedIn = 2 }
+
+    public enum ExternalCredentialType { Epic = 0, SteamAppTicket = 1, SteamSessionTicket = 14 }
+
+    public sealed class Utf8String : IEquatable<Utf8String>
+    {
+        private readonly string value;
+
+        public Utf8String(string value) { this.value = value ?? string.Empty; }
+
+        public static implicit operator Utf8String(string value) => value == null ? null : new Utf8String(value);
+        public static implicit operator string(Utf8String value) => value?.value;
+
+        public static bool operator ==(Utf8String a, Utf8String b) => ReferenceEquals(a, b) || (a is not null && b is not null && a.value == b.value);
+        public static bool operator !=(Utf8String a, Utf8String b) => !(a == b);
+        public bool Equals(Utf8String other) => this == other;
+        public override bool Equals(object obj) => obj is Utf8String other && this == other;
+        public override int GetHashCode() => value.GetHashCode();
+        public override string ToString() => value;
+    }
+
+    public sealed class EpicAccountId
+    {
+        private readonly string id;
+        public EpicAccountId(string id) { this.id = id; }
+        public override string ToString() => id;
+    }
+
+    public sealed class ProductUserId
+    {
+        private readonly string id;
+        public ProductUserId(string id) { this.id = id; }
+        public override string ToString() => id;
+    }
+
+    public sealed class ContinuanceToken { }
+}
+
+namespace Epic.OnlineServices.Platform
+{
+    public enum NetworkStatus { Disabled = 1, Offline = 2, Online = 3 }
+
+    public enum DesktopCrossplayStatus { Ok = 0, ApplicationNotBootstrapped = 1, ServiceNotInstalled = 2 }
+
+    public struct GetDesktopCrossplayStatusOptions { }
+
+    public struct GetDesktopCrossplayStatusInfo
+    {
+        public DesktopCrossplayStatus Status { get; set; }
+    }
+
+    public sealed class PlatformInterface
+    {
+        private NetworkStatus networkStatus = NetworkStatus.Online;
+        private readonly Auth.AuthInterface auth = new Auth.AuthInterface();
+        private readonly Connect.ConnectInterface connect = new Connect.ConnectInterface();
+        private readonly UserInfo.UserInfoInterface userInfo = new UserInfo.UserInfoInterface();
+        private readonly Stats.StatsInterface stats = new Stats.StatsInterface();
+
+        /// <summary>The cross-play service is not installed on this machine.</summary>
+        public Result GetDesktopCrossplayStatus(ref GetDesktopCrossplayStatusOptions options, out GetDesktopCrossplayStatusInfo outCrossplayStatusInfo)
+        {
+            outCrossplayStatusInfo = new GetDesktopCrossplayStatusInfo { Status = DesktopCrossplayStatus.ServiceNotInstalled };
+            return Result.Success;
+        }
+
+        public NetworkStatus GetNetworkStatus() => networkStatus;
+
+        public Result SetNetworkStatus(NetworkStatus status)
+        {
+            networkStatus = status;
+            return Result.Success;
+        }
+
+        public Auth.AuthInterface GetAuthInterface() => auth;
+        public Connect.ConnectInterface GetConnectInterface() => connect;
+        public UserInfo.UserInfoInterface GetUserInfoInterface() => userInfo;
+        public Stats.StatsInterface GetStatsInterface() => stats;
+    }
+}
+
+namespace Epic.OnlineServices.Auth
+{
+    public enum LoginCredentialType { Password = 0, ExchangeCode = 1, PersistentAuth = 2, DeviceCode = 3, Developer = 4, RefreshToken = 5, AccountPortal = 6, ExternalAuth = 7 }
+
+    [Flags]
+    public enum LinkAccountFlags { NoFlags = 0, NintendoNsaId = 1 }
+
+    [Flags]
+    public enum AuthScopeFlags { NoFlags = 0, BasicProfile = 1, FriendsList = 2, Presence = 4, FriendsManagement = 8, Email = 16, Country = 32 }
+
+    public struct Credentials
+    {
+        public Utf8String Id { get; set; }
+        public Utf8String Token { get; set; }
+        public LoginCredentialType Type { get; set; }
+        public ExternalCredentialType ExternalType { get; set; }
+    }
+
+    public struct LoginOptions
+    {
+        public Credentials? Credentials { get; set; }
+        public AuthScopeFlags ScopeFlags { get; set; }
+    }
+
+    public struct PinGrantInfo
+    {
+        public Utf8String UserCode { get; set; }
+        public Utf8String VerificationURI { get; set; }
+    }
+
+    public struct LoginCallbackInfo
+    {
+        public Result ResultCode { get; set; }
+        public object ClientData { get; set; }
+        public EpicAccountId LocalUserId { get; set; }
+        public PinGrantInfo? PinGrantInfo { get; set; }
+        public ContinuanceToken ContinuanceToken { get; set; }
+    }
+
+    public struct LinkAccountCallbackInfo
+    {
+        public Result ResultCode { get; set; }
+    }
+
+    public struct Token
+    {
+        public Utf8String AccessToken { get; set; }
+    }
+
+    public struct AddNotifyLoginStatusChangedOptions { }
+
+    public struct LoginStatusChangedCallbackInfo
+    {
+        public EpicAccountId LocalUserId { get; set; }
+        public LoginStatus PrevStatus { get; set; }
+        public LoginStatus CurrentStatus { get; set; }
+    }
+
+    public delegate void OnLoginStatusChangedCallback(ref LoginStatusChangedCallbackInfo data);
+
+    public struct DeletePersistentAuthOptions { }
+
+    public struct DeletePersistentAuthCallbackInfo
+    {
+        public Result ResultCode { get; set; }
+    }
+
+    public delegate void OnDeletePersistentAuthCallback(ref DeletePersistentAuthCallbackInfo data);
+
+    public sealed class AuthInterface
+    {
+        private ulong nextNotifyId;
+
+        /// <summary>No sign-in ever happens here, so the status never changes and the handler is not called.</summary>
+        public ulong AddNotifyLoginStatusChanged(ref AddNotifyLoginStatusChangedOptions options, object clientData, OnLoginStatusChangedCallback notification) => ++nextNotifyId;
+
+        /// <summary>Nothing is stored, so there is nothing to delete.</summary>
+        public void DeletePersistentAuth(ref DeletePersistentAuthOptions options, object clientData, OnDeletePersistentAuthCallback completionDelegate)
+        {
+            var info = new DeletePersistentAuthCallbackInfo { ResultCode = Result.NotFound };
+            completionDelegate?.Invoke(ref info);
+        }
+    }
+}
+
+namespace Epic.OnlineServices.Connect
+{
+    public struct Credentials
+    {
+        public Utf8String Token { get; set; }
+        public ExternalCredentialType Type { get; set; }
+    }
+
+    public struct LoginOptions
+    {
+        public Credentials? Credentials { get; set; }
+    }
+
+    public struct LoginCallbackInfo
+    {
+        public Result ResultCode { get; set; }
+        public object ClientData { get; set; }
+        public ProductUserId LocalUserId { get; set; }
+        public ContinuanceToken ContinuanceToken { get; set; }
+    }
+
+    public struct CreateUserCallbackInfo
+    {
+        public Result ResultCode { get; set; }
+        public ProductUserId LocalUserId { get; set; }
+    }
+
+    public struct AddNotifyAuthExpirationOptions { }
+
+    public struct AuthExpirationCallbackInfo
+    {
+        public ProductUserId LocalUserId { get; set; }
+    }
+
+    public delegate void OnAuthExpirationCallback(ref AuthExpirationCallbackInfo data);
+
+    public sealed class ConnectInterface
+    {
+        private ulong nextNotifyId;
+
+        /// <summary>Nobody is signed in, so nothing expires and the handler is not called.</summary>
+        public ulong AddNotifyAuthExpiration(ref AddNotifyAuthExpirationOptions options, object clientData, OnAuthExpirationCallback notification) => ++nextNotifyId;
+
+        public LoginStatus GetLoginStatus(ProductUserId localUserId) => LoginStatus.NotLoggedIn;
+    }
+}
+
+namespace Epic.OnlineServices.UserInfo
+{
+    public struct QueryUserInfoOptions
+    {
+        public EpicAccountId LocalUserId { get; set; }
+        public EpicAccountId TargetUserId { get; set; }
+    }
+
+    public struct QueryUserInfoCallbackInfo
+    {
+        public Result ResultCode { get; set; }
+        public object ClientData { get; set; }
+        public EpicAccountId LocalUserId { get; set; }
+        public EpicAccountId TargetUserId { get; set; }
+    }
+
+    public delegate void OnQueryUserInfoCallback(ref QueryUserInfoCallbackInfo data);
+
+    public struct CopyUserInfoOptions
+    {
+        public EpicAccountId LocalUserId { get; set; }
+        public EpicAccountId TargetUserId { get; set; }
+    }
+
+    public struct UserInfoData
+    {
+        public EpicAccountId UserId { get; set; }
+        public Utf8String DisplayName { get; set; }
+    }
+
+    public sealed class UserInfoInterface
+    {
+        /// <summary>Answers InvalidUser: there is no signed-in user to ask for.</summary>
+        public void QueryUserInfo(ref QueryUserInfoOptions options, object clientData, OnQueryUserInfoCallback completionDelegate)
+        {
+            var info = new QueryUserInfoCallbackInfo { ResultCode = Result.InvalidUser, ClientData = clientData, LocalUserId = options.LocalUserId, TargetUserId = options.TargetUserId };
+            completionDelegate?.Invoke(ref info);
+        }
+
+        public Result CopyUserInfo(ref CopyUserInfoOptions options, out UserInfoData? outUserInfo)
+        {
+            outUserInfo = null;
+            return Result.NotFound;
+        }
+    }
+}
+
+namespace Epic.OnlineServices.Stats
+{
+    public struct Stat
+    {
+        public Utf8String Name { get; set; }
+        public int Value { get; set; }
+    }
+
+    public struct CopyStatByNameOptions
+    {
+        public ProductUserId TargetUserId { get; set; }
+        public Utf8String Name { get; set; }
+    }
+
+    public struct IngestStatCompleteCallbackInfo
+    {
+        public Result ResultCode { get; set; }
+        public object ClientData { get; set; }
+    }
+
+    public delegate void OnIngestStatCompleteCallback(ref IngestStatCompleteCallbackInfo data);
+
+    public sealed class StatsInterface
+    {
+        /// <summary>No stats are held without a signed-in user.</summary>
+        public Result CopyStatByName(ref CopyStatByNameOptions options, out Stat? outStat)
+        {
+            outStat = null;
+            return Result.NotFound;
+        }
+    }
+}
+
+namespace Epic.OnlineServices.Achievements
+{
+    public struct PlayerAchievement
+    {
+        public Utf8String AchievementId { get; set; }
+        public double Progress { get; set; }
+    }
+
+    public struct OnUnlockAchievementsCompleteCallbackInfo
+    {
+        public Result ResultCode { get; set; }
+        public object ClientData { get; set; }
+        public uint AchievementsCount { get; set; }
+
+        public Result? GetResultCode() => ResultCode;
+    }
+
+    public delegate void OnUnlockAchievementsCompleteCallback(ref OnUnlockAchievementsCompleteCallbackInfo data);
+}
+
+// Imported by the game; nothing from them is used.
+namespace Epic.OnlineServices.Ecom { internal static class _ { } }
+namespace Epic.OnlineServices.Friends { internal static class _ { } }
+namespace Epic.OnlineServices.Lobby { internal static class _ { } }

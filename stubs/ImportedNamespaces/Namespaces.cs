@@ -1,0 +1,40 @@
+// Stand-in for namespaces the game imports (`using X;`) from outside code that is not here and
+// from which nothing is used: each needs one type to exist. Nothing else is declared.
+
+namespace BaiduTextCensor { internal static class _ { } }
+namespace BuildDataCache { internal static class _ { } }
+namespace Com.LuisPedroFonseca.ProCamera2D { internal static class _ { } }
+namespace com.ootii.Actors.AnimationControllers { internal static class _ { } }
+namespace Data { internal static class _ { } }
+namespace DD_Device { internal static class _ { } }
+namespace DDSampleUI { internal static class _ { } }
+namespace DG.Tweening { internal static class _ { } }
+namespace Erosion { internal static class _ { } }
+namespace Erosion.Serialization { internal static class _ { } }
+namespace Erosion.Tasks { internal static class _ { } }
+namespace Erosion.UI { internal static class _ { } }
+namespace Framework.State { internal static class _ { } }
+namespace Game { internal static class _ { } }
+namespace GGMLib { internal static class _ { } }
+namespace HalfFamished { internal static class _ { } }
+namespace HalfFamished.UI { internal static class _ { } }
+namespace HighlightingSystem { internal static class _ { } }
+namespace InGameLog { internal static class _ { } }
+namespace JetBrains.Annotations { internal static class _ { } }
+namespace JoyBravers.Connect { internal static class _ { } }
+namespace Knife_and_Dagger { internal static class _ { } }
+namespace MyBox { internal static class _ { } }
+namespace MySchemaBindings { internal static class _ { } }
+namespace N { internal static class _ { } }
+namespace NET_Solvenex { internal static class _ { } }
+namespace NetworkCommunicate { internal static class _ { } }
+namespace Ns { internal static class _ { } }
+namespace PhotonCustom { internal static class _ { } }
+namespace PhotonPlayerProperty { internal static class _ { } }
+namespace PlayerSetting { internal static class _ { } }
+namespace RuntimeBT { internal static class _ { } }
+namespace SimpleJSON { internal static class _ { } }
+namespace Sirenix.OdinInspector { internal static class _ { } }
+namespace ToolBox { internal static class _ { } }
+namespace ToolBox.Serialization { internal static class _ { } }
+namespace WeldaRio.LudeoScript { internal static class _ { } }
