@@ -38,12 +38,13 @@ typedef struct recording { char id[37]; char *player; obj_t **objs; int nobjs; u
 typedef struct { int activated, released; char *token, *hl_url, *hl_id, *context_id; } session_t;
 typedef struct { session_t *session; rec_t *rec; int closed; } room_t;
 typedef struct gameplay { room_t *room; char *player; int begun, removed; struct gameplay *next; } gameplay_t;
-typedef struct { rec_t *rec; obj_t *cur; comp_t *comp; void *objs_info; } reader_t;
+typedef struct { obj_t *obj; comp_t *comp; } context_t;
+typedef struct { rec_t *rec; context_t stack[8]; int depth; void *objs_info; } reader_t;
 typedef struct { obj_t *cur; comp_t *comp; rec_t *rec; } writer_t;
 
 typedef struct notif { uint64_t id; int kind; session_t *s; void *client; cb_t fn; struct notif *next; } notif_t;
 typedef struct pending { cb_t fn; uint64_t notif_id; void *params; size_t str_off; int nstrs; struct pending *next; } pending_t;
-typedef struct handle { void *p; struct handle *next; } handle_t;
+typedef struct handle { void *p; int alive; struct handle *next; } handle_t;
 
 static int g_init;
 static pending_t *g_head, *g_tail;
@@ -60,8 +61,10 @@ static char *g_log_dir;
 static unsigned g_counter;
 
 static char *dupstr(const char *s) { return s ? strdup(s) : NULL; }
-static void *track(void *p) { handle_t *h = calloc(1, sizeof *h); h->p = p; h->next = g_handles; g_handles = h; return p; }
-static int tracked(void *p) { for (handle_t *h = g_handles; h; h = h->next) if (h->p == p && p) return 1; return 0; }
+/* Handles are never freed, only marked dead, so a stale handle never matches a newer object. */
+static void *track(void *p) { handle_t *h = calloc(1, sizeof *h); h->p = p; h->alive = 1; h->next = g_handles; g_handles = h; return p; }
+static handle_t *find_handle(void *p) { for (handle_t *h = g_handles; h; h = h->next) if (h->p == p && p) return h; return NULL; }
+static int tracked(void *p) { handle_t *h = find_handle(p); return h && h->alive; }
 
 static void core_log(int level, const char *text)
 {
@@ -104,6 +107,7 @@ static void notify(session_t *s, int kind, void *params, size_t size, const char
         if (n->kind != kind || (s && n->s != s)) continue;
         memcpy(params, &n->client, sizeof(void *));
         pending_t *p = enqueue(n->fn, params, size, n->id);
+        if (!p) continue;
         p->str_off = str_off; p->nstrs = nstrs;
         for (int i = 0; i < nstrs; i++) { /* consecutive string fields; each delivery owns copies */
             char *copy = dupstr(strs[i]);
@@ -132,8 +136,8 @@ EXPORT int torritro_Shutdown(void)
     while (g_head) { pending_t *n = g_head->next; free_pending(g_head); g_head = n; }
     g_tail = NULL;
     while (g_notifs) { notif_t *n = g_notifs->next; free(g_notifs); g_notifs = n; }
-    while (g_handles) { handle_t *n = g_handles->next; free(g_handles->p); free(g_handles); g_handles = n; }
-    while (g_gameplays) { gameplay_t *n = g_gameplays->next; free(g_gameplays->player); free(g_gameplays); g_gameplays = n; }
+    for (handle_t *h = g_handles; h; h = h->next) h->alive = 0;
+    for (gameplay_t *g = g_gameplays; g; g = g->next) g->removed = 1; /* kept, like handles */
     g_writer = NULL; g_reader = NULL; g_log_cb = NULL;
     int was = g_init; g_init = 0;
     return was ? R_SUCCESS : R_WRONG_STATE; /* recordings stay for the life of the process */
@@ -556,11 +560,8 @@ EXPORT int torritro_DataReader_Release(void *h)
     reader_t *r = as_reader(h);
     if (!r) return R_INVALID_PARAMETERS;
     free(r->objs_info); r->objs_info = NULL;
-    r->rec = NULL;
-    for (handle_t **pp = &g_handles; *pp; pp = &(*pp)->next)
-        if ((*pp)->p == r) { handle_t *n = *pp; *pp = n->next; free(n); break; }
+    find_handle(r)->alive = 0;
     if (g_reader == r) g_reader = NULL;
-    free(r);
     return R_SUCCESS;
 }
 
@@ -576,25 +577,32 @@ EXPORT int torritro_DataReader_GetInfo(void *h, void *params, reader_info_t **ou
 }
 EXPORT void torritro_DataReader_ReleaseInfo(void **info) { if (info) { free(*info); *info = NULL; } }
 
+/* Entered objects nest: each Enter pushes a context and its Leave returns to the one before. */
+static context_t *top(void) { return g_reader && g_reader->depth ? &g_reader->stack[g_reader->depth - 1] : NULL; }
+
 EXPORT int torritro_DataReader_EnterObject(uint32_t id)
 {
-    if (!g_reader || !g_reader->rec || g_reader->cur) return 0;
-    g_reader->cur = find_obj(g_reader->rec, id);
-    return g_reader->cur != NULL;
+    if (!g_reader || g_reader->depth == 8) return 0;
+    obj_t *o = find_obj(g_reader->rec, id);
+    if (!o) return 0;
+    g_reader->stack[g_reader->depth++] = (context_t){ o, NULL };
+    return 1;
 }
-EXPORT int torritro_DataReader_LeaveObject(void) { if (!g_reader || !g_reader->cur) return 0; g_reader->cur = NULL; g_reader->comp = NULL; return 1; }
+EXPORT int torritro_DataReader_LeaveObject(void) { if (!top()) return 0; g_reader->depth--; return 1; }
 EXPORT int torritro_DataReader_EnterComponent(const char *name)
 {
-    if (!g_reader || !g_reader->cur || g_reader->comp || !name) return 0;
-    g_reader->comp = get_comp(g_reader->cur, name, 0);
-    return g_reader->comp != NULL;
+    context_t *c = top();
+    if (!c || !name) return 0;
+    c->comp = get_comp(c->obj, name, 0);
+    return c->comp != NULL;
 }
-EXPORT int torritro_DataReader_LeaveComponent(void) { if (!g_reader || !g_reader->comp) return 0; g_reader->comp = NULL; return 1; }
+EXPORT int torritro_DataReader_LeaveComponent(void) { context_t *c = top(); if (!c || !c->comp) return 0; c->comp = NULL; return 1; }
 
 static attr_t *get_attr(const char *name)
 {
-    if (!g_reader || !g_reader->cur || !name) return NULL;
-    attrs_t *a = g_reader->comp ? &g_reader->comp->attrs : &g_reader->cur->attrs;
+    context_t *c = top();
+    if (!c || !name) return NULL;
+    attrs_t *a = c->comp ? &c->comp->attrs : &c->obj->attrs;
     for (int i = 0; i < a->count; i++) if (!strcmp(a->items[i].name, name)) return &a->items[i];
     return NULL;
 }
@@ -616,8 +624,9 @@ EXPORT int torritro_DataReader_IsAttributeExists(const char *n, uint8_t *type) {
 EXPORT int torritro_DataReader_VisitAttributes(void *params, uint32_t *count, void *client, visit_cb_t cb)
 {
     (void)params;
-    if (!g_reader || !g_reader->cur || !cb) return R_WRONG_STATE;
-    obj_t *o = g_reader->cur; comp_t *c = g_reader->comp;
+    context_t *ctx = top();
+    if (!ctx || !cb) return R_WRONG_STATE;
+    obj_t *o = ctx->obj; comp_t *c = ctx->comp;
     attrs_t *a = c ? &c->attrs : &o->attrs;
     int n = a->count, ncomps = c ? 0 : o->ncomps;
     uint32_t visited = 0;

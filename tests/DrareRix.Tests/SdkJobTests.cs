@@ -41,6 +41,8 @@ internal static class Host
         Settings.launcherUserId = "steam-user";
         Application.platform = RuntimePlatform.LinuxPlayer;
         Application.isEditor = true; // quitting tears the SDK down at once (a player retries the quit later)
+        Application.persistentDataPath = null;
+        Environment.SetEnvironmentVariable("DRARERIX_VIDEO_SERVICE_PATH", null);
         var runCommands = Path.Combine(Application.streamingAssetsPath, "DrareRix", "RunCommands.json");
         if (File.Exists(runCommands)) File.Delete(runCommands);
     }
@@ -145,6 +147,7 @@ internal sealed class Session : IDisposable
         Application.Quit();
         Host.Frames(2);
         Configure = null;
+        Host.Reset();
     }
 }
 
@@ -276,6 +279,36 @@ public class SdkJobTests
 
         Assert.Equal(new[] { "consent True True", "room-ready", "selected", "pause", "resume", "menu" }, s.Events);
     }
+
+#pragma warning disable CS0618
+    [Fact]
+    public void S7_MediaCapture_StartsTheVideoService_SendsFrames_AndTheServiceRecords()
+    {
+        string data = Path.Combine(Path.GetTempPath(), "drarerix-s7-" + Guid.NewGuid().ToString("N"));
+        Session.Configure = () =>
+        {
+            // A Windows player with core video off uses the SDK's own capture and the video service.
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            Application.persistentDataPath = data;
+            var dir = Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "DrareRix")).FullName;
+            File.WriteAllText(Path.Combine(dir, "RunCommands.json"), "{\"commands\":[{\"key\":\"video-enabled\",\"value\":\"0\"}]}");
+            Environment.SetEnvironmentVariable("DRARERIX_VIDEO_SERVICE_PATH", Path.Combine(AppContext.BaseDirectory, "FendaRo"));
+        };
+        using var s = new Session(waitForInit: false);
+        Assert.True(Host.Until(() => s.InitDone != null, 30));
+        Assert.Equal(TorritroResult.Success, s.InitDone.Value.resultCode);
+
+        var gameplay = s.AddPlayer(s.OpenRoom(new TorritroOpenRoomData("room-1")), "p1");
+        gameplay.Begin(d => { });
+        string videos = Path.Combine(data, "MediaCaptureFolder", "videos");
+        Assert.True(Host.Until(() => Directory.Exists(videos) && Directory.GetFiles(videos, "SES-*-SEG-*.mp4").Length > 0, 30));
+        gameplay.MarkHighlight(d => { });
+        Host.Frames(30);
+        bool ended = false;
+        gameplay.End(d => ended = true);
+        Assert.True(Host.Until(() => ended));
+    }
+#pragma warning restore CS0618
 
     [Fact]
     public void S8_NoLauncherPresent_RunsWithoutOne()
