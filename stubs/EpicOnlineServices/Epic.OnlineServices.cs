@@ -8,10 +8,7 @@ namespace Epic.OnlineServices
     public enum Result
     {
         Success = 0,
-        NoConnection = 1,
-        InvalidCredentials = 2,
         InvalidUser = 3,
-        InvalidAuth = 4,
         NotFound = 13,
         NotConfigured = 14,
         AuthPinGrantCode = 1005,
@@ -20,9 +17,9 @@ namespace Epic.OnlineServices
 
     public enum LoginStatus { NotLoggedIn = 0, UsingLocalProfile = 1, LoggedIn = 2 }
 
-    public enum ExternalCredentialType { Epic = 0, SteamAppTicket = 1, SteamSessionTicket = 14 }
+    public enum ExternalCredentialType { Epic = 0, SteamSessionTicket = 14 }
 
-    public sealed class Utf8String : IEquatable<Utf8String>
+    public sealed class Utf8String
     {
         private readonly string value;
 
@@ -33,7 +30,6 @@ namespace Epic.OnlineServices
 
         public static bool operator ==(Utf8String a, Utf8String b) => ReferenceEquals(a, b) || (a is not null && b is not null && a.value == b.value);
         public static bool operator !=(Utf8String a, Utf8String b) => !(a == b);
-        public bool Equals(Utf8String other) => this == other;
         public override bool Equals(object obj) => obj is Utf8String other && this == other;
         public override int GetHashCode() => value.GetHashCode();
         public override string ToString() => value;
@@ -60,7 +56,7 @@ namespace Epic.OnlineServices.Platform
 {
     public enum NetworkStatus { Disabled = 1, Offline = 2, Online = 3 }
 
-    public enum DesktopCrossplayStatus { Ok = 0, ApplicationNotBootstrapped = 1, ServiceNotInstalled = 2 }
+    public enum DesktopCrossplayStatus { Ok = 0, ServiceNotInstalled = 2 }
 
     public struct GetDesktopCrossplayStatusOptions { }
 
@@ -101,20 +97,17 @@ namespace Epic.OnlineServices.Platform
 
 namespace Epic.OnlineServices.Auth
 {
-    public enum LoginCredentialType { Password = 0, ExchangeCode = 1, PersistentAuth = 2, DeviceCode = 3, Developer = 4, RefreshToken = 5, AccountPortal = 6, ExternalAuth = 7 }
+    public enum LoginCredentialType { ExchangeCode = 1, AccountPortal = 6, ExternalAuth = 7 }
 
     [Flags]
-    public enum LinkAccountFlags { NoFlags = 0, NintendoNsaId = 1 }
+    public enum LinkAccountFlags { NoFlags = 0 }
 
     [Flags]
-    public enum AuthScopeFlags { NoFlags = 0, BasicProfile = 1, FriendsList = 2, Presence = 4, FriendsManagement = 8, Email = 16, Country = 32 }
+    public enum AuthScopeFlags { NoFlags = 0, BasicProfile = 1, FriendsList = 2, Presence = 4, Country = 32 }
 
     public struct Credentials
     {
-        public Utf8String Id { get; set; }
-        public Utf8String Token { get; set; }
         public LoginCredentialType Type { get; set; }
-        public ExternalCredentialType ExternalType { get; set; }
     }
 
     public struct LoginOptions
@@ -132,7 +125,6 @@ namespace Epic.OnlineServices.Auth
     public struct LoginCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public object ClientData { get; set; }
         public EpicAccountId LocalUserId { get; set; }
         public PinGrantInfo? PinGrantInfo { get; set; }
         public ContinuanceToken ContinuanceToken { get; set; }
@@ -152,7 +144,6 @@ namespace Epic.OnlineServices.Auth
 
     public struct LoginStatusChangedCallbackInfo
     {
-        public EpicAccountId LocalUserId { get; set; }
         public LoginStatus PrevStatus { get; set; }
         public LoginStatus CurrentStatus { get; set; }
     }
@@ -200,23 +191,17 @@ namespace Epic.OnlineServices.Connect
     public struct LoginCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public object ClientData { get; set; }
-        public ProductUserId LocalUserId { get; set; }
         public ContinuanceToken ContinuanceToken { get; set; }
     }
 
     public struct CreateUserCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public ProductUserId LocalUserId { get; set; }
     }
 
     public struct AddNotifyAuthExpirationOptions { }
 
-    public struct AuthExpirationCallbackInfo
-    {
-        public ProductUserId LocalUserId { get; set; }
-    }
+    public struct AuthExpirationCallbackInfo { }
 
     public delegate void OnAuthExpirationCallback(ref AuthExpirationCallbackInfo data);
 
@@ -242,7 +227,6 @@ namespace Epic.OnlineServices.UserInfo
     public struct QueryUserInfoCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public object ClientData { get; set; }
         public EpicAccountId LocalUserId { get; set; }
         public EpicAccountId TargetUserId { get; set; }
     }
@@ -257,7 +241,6 @@ namespace Epic.OnlineServices.UserInfo
 
     public struct UserInfoData
     {
-        public EpicAccountId UserId { get; set; }
         public Utf8String DisplayName { get; set; }
     }
 
@@ -266,7 +249,7 @@ namespace Epic.OnlineServices.UserInfo
         /// <summary>Answers InvalidUser: there is no signed-in user to ask for.</summary>
         public void QueryUserInfo(ref QueryUserInfoOptions options, object clientData, OnQueryUserInfoCallback completionDelegate)
         {
-            var info = new QueryUserInfoCallbackInfo { ResultCode = Result.InvalidUser, ClientData = clientData, LocalUserId = options.LocalUserId, TargetUserId = options.TargetUserId };
+            var info = new QueryUserInfoCallbackInfo { ResultCode = Result.InvalidUser, LocalUserId = options.LocalUserId, TargetUserId = options.TargetUserId };
             completionDelegate?.Invoke(ref info);
         }
 
@@ -322,7 +305,6 @@ namespace Epic.OnlineServices.Achievements
     public struct OnUnlockAchievementsCompleteCallbackInfo
     {
         public Result ResultCode { get; set; }
-        public object ClientData { get; set; }
         public uint AchievementsCount { get; set; }
 
         public Result? GetResultCode() => ResultCode;

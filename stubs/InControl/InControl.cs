@@ -58,7 +58,7 @@ namespace InControl
                 case Key.Control: return Check(Key.LeftControl, read) || Check(Key.RightControl, read);
             }
             string name = control >= Key.Key0 && control <= Key.Key9 ? "Alpha" + (control - Key.Key0) : control.ToString();
-            return Enum.TryParse(name, out KeyCode code) && read(code);
+            return Enum.TryParse(name, true, out KeyCode code) && read(code);
         }
     }
 

@@ -1,11 +1,10 @@
 // Stand-in for Steamworks.NET callbacks: Callback<T> handlers receive what the stand-in posts,
 // delivered when SteamAPI.RunCallbacks runs (SteamManager.Update calls it each frame).
-using System;
 using System.Collections.Generic;
 
 namespace Steamworks
 {
-    public sealed class Callback<T> : IDisposable
+    public sealed class Callback<T>
     {
         public delegate void DispatchDelegate(T param);
 
@@ -21,7 +20,7 @@ namespace Steamworks
             return callback;
         }
 
-        public void Dispose() { registered.Remove(this); }
+        public void Unregister() { registered.Remove(this); }
 
         internal static void Dispatch(T param)
         {
@@ -30,7 +29,7 @@ namespace Steamworks
     }
 
     /// <summary>Waits for the result of one API call; the stand-in's calls that return a handle never complete.</summary>
-    public sealed class CallResult<T> : IDisposable
+    public sealed class CallResult<T>
     {
         public delegate void APIDispatchDelegate(T param, bool bIOFailure);
 
@@ -42,7 +41,5 @@ namespace Steamworks
         public static CallResult<T> Create(APIDispatchDelegate func = null) => new CallResult<T>(func);
 
         public void Set(SteamAPICall_t hAPICall, APIDispatchDelegate func = null) { call = hAPICall; }
-
-        public void Dispose() { call = SteamAPICall_t.Invalid; }
     }
 }

@@ -65,7 +65,7 @@ namespace Steamworks
         public static bool RequestCurrentStats()
         {
             if (!SteamAPI.IsInitialized) return false;
-            SteamAPI.Post(new UserStatsReceived_t { m_eResult = EResult.k_EResultOK, m_steamIDUser = SteamUser.GetSteamID() });
+            SteamAPI.Post(new UserStatsReceived_t { m_eResult = EResult.k_EResultOK });
             return true;
         }
 

@@ -6,9 +6,6 @@ namespace Steamworks
     public enum EResult
     {
         k_EResultOK = 1,
-        k_EResultFail = 2,
-        k_EResultNoConnection = 3,
-        k_EResultNotLoggedOn = 21,
     }
 
     public enum ESteamNetworkingIdentityType
@@ -25,7 +22,7 @@ namespace Steamworks
         public override string ToString() => m_AccountID.ToString();
     }
 
-    public struct CSteamID : IEquatable<CSteamID>
+    public struct CSteamID
     {
         public static readonly CSteamID Nil = new CSteamID();
         public ulong m_SteamID;
@@ -37,8 +34,7 @@ namespace Steamworks
 
         public static bool operator ==(CSteamID a, CSteamID b) => a.m_SteamID == b.m_SteamID;
         public static bool operator !=(CSteamID a, CSteamID b) => !(a == b);
-        public bool Equals(CSteamID other) => m_SteamID == other.m_SteamID;
-        public override bool Equals(object obj) => obj is CSteamID other && Equals(other);
+        public override bool Equals(object obj) => obj is CSteamID other && this == other;
         public override int GetHashCode() => m_SteamID.GetHashCode();
         public override string ToString() => m_SteamID.ToString();
     }
@@ -57,7 +53,7 @@ namespace Steamworks
         public SteamAPICall_t(ulong value) { m_SteamAPICall = value; }
     }
 
-    public struct HAuthTicket : IEquatable<HAuthTicket>
+    public struct HAuthTicket
     {
         public static readonly HAuthTicket Invalid = new HAuthTicket(0);
         public uint m_HAuthTicket;
@@ -66,13 +62,12 @@ namespace Steamworks
 
         public static bool operator ==(HAuthTicket a, HAuthTicket b) => a.m_HAuthTicket == b.m_HAuthTicket;
         public static bool operator !=(HAuthTicket a, HAuthTicket b) => !(a == b);
-        public bool Equals(HAuthTicket other) => m_HAuthTicket == other.m_HAuthTicket;
-        public override bool Equals(object obj) => obj is HAuthTicket other && Equals(other);
+        public override bool Equals(object obj) => obj is HAuthTicket other && this == other;
         public override int GetHashCode() => m_HAuthTicket.GetHashCode();
         public override string ToString() => m_HAuthTicket.ToString();
     }
 
-    public struct HHTMLBrowser : IEquatable<HHTMLBrowser>
+    public struct HHTMLBrowser
     {
         public static readonly HHTMLBrowser Invalid = new HHTMLBrowser(0);
         public uint m_HHTMLBrowser;
@@ -81,8 +76,7 @@ namespace Steamworks
 
         public static bool operator ==(HHTMLBrowser a, HHTMLBrowser b) => a.m_HHTMLBrowser == b.m_HHTMLBrowser;
         public static bool operator !=(HHTMLBrowser a, HHTMLBrowser b) => !(a == b);
-        public bool Equals(HHTMLBrowser other) => m_HHTMLBrowser == other.m_HHTMLBrowser;
-        public override bool Equals(object obj) => obj is HHTMLBrowser other && Equals(other);
+        public override bool Equals(object obj) => obj is HHTMLBrowser other && this == other;
         public override int GetHashCode() => m_HHTMLBrowser.GetHashCode();
         public override string ToString() => m_HHTMLBrowser.ToString();
     }
@@ -118,7 +112,6 @@ namespace Steamworks
     {
         public ulong m_nGameID;
         public EResult m_eResult;
-        public CSteamID m_steamIDUser;
     }
 
     public struct UserStatsStored_t
@@ -130,7 +123,6 @@ namespace Steamworks
     public struct UserAchievementStored_t
     {
         public ulong m_nGameID;
-        public bool m_bGroupAchievement;
         public string m_rgchAchievementName;
         public uint m_nCurProgress;
         public uint m_nMaxProgress;
@@ -143,7 +135,6 @@ namespace Steamworks
 
     public struct GameRichPresenceJoinRequested_t
     {
-        public CSteamID m_steamIDFriend;
         public string m_rgchConnect;
     }
 
@@ -155,7 +146,6 @@ namespace Steamworks
 
     public struct HTML_NeedsPaint_t
     {
-        public HHTMLBrowser unBrowserHandle;
         public IntPtr pBGRA;
         public uint unWide;
         public uint unTall;
