@@ -19,12 +19,8 @@ namespace UnityEngine
         Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18,
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
         private static string s_PersistentDataPath;
 
         /// <summary>Settable by the host (e.g. to report a Windows player); by default the platform this process runs on.</summary>
@@ -33,16 +29,9 @@ namespace UnityEngine
 
         public static bool isPlaying => true;
         public static bool isEditor { get; set; }
-        public static bool isFocused => true;
-        public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static string version { get; set; } = "1.0";
         public static string unityVersion => "2021.3.0f1";
-        public static string productName { get; set; } = "Solvenex";
-        public static string companyName { get; set; } = "DefaultCompany";
-        public static string identifier => "com." + companyName + "." + productName;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         /// <summary>The folder named by the UNITY_PERSISTENT_DATA_PATH environment variable, else a folder under the temp folder.</summary>
         public static string persistentDataPath
@@ -52,7 +41,7 @@ namespace UnityEngine
                 if (s_PersistentDataPath == null)
                 {
                     string env = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
-                    s_PersistentDataPath = string.IsNullOrEmpty(env) ? Path.Combine(Path.GetTempPath(), "unity-persistent", companyName, productName) : env;
+                    s_PersistentDataPath = string.IsNullOrEmpty(env) ? Path.Combine(Path.GetTempPath(), "unity-persistent", "Solvenex") : env;
                     Directory.CreateDirectory(s_PersistentDataPath);
                 }
                 return s_PersistentDataPath;
@@ -61,28 +50,20 @@ namespace UnityEngine
         }
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
 
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
-        public static event LogCallback logMessageReceived;
-
-        internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
-
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
         {
             if (wantsToQuit != null)
                 foreach (Func<bool> ask in wantsToQuit.GetInvocationList())
                     if (!ask()) return;
-            quitting?.Invoke();
+            try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
             Lifecycle.Broadcast("OnApplicationQuit");
             PlayerPrefs.Save();
-            ExitCode = exitCode;
             EngineLoop.QuitRequested = true;
         }
-
-        public static int ExitCode { get; private set; }
 
         /// <summary>Only logged: a URL is not opened by the stand-in.</summary>
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
@@ -95,10 +76,7 @@ namespace UnityEngine
         public static string operatingSystem => Environment.OSVersion.VersionString;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
         public static string processorType => Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER") ?? System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
-        public static int processorCount => Environment.ProcessorCount;
         public static DeviceType deviceType => DeviceType.Desktop;
         public static string deviceUniqueIdentifier => Environment.MachineName;
-        public static string deviceName => Environment.MachineName;
-        public const string unsupportedIdentifier = "n/a";
     }
 }

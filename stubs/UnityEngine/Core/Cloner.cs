@@ -51,7 +51,7 @@ namespace UnityEngine
         {
             var go = new GameObject(src.name, isRoot ? SceneManagement.SceneManager.ActiveHandle : 0);
             map[src] = go;
-            go.tag = src.tag; go.layer = src.layer; go.hideFlags = src.hideFlags;
+            go.tag = src.tag; go.layer = src.layer;
             if (!src.activeSelf) go.SetActive(false);
             foreach (Component c in src.ComponentList)
             {
@@ -103,7 +103,7 @@ namespace UnityEngine
                 {
                     if (engine) { list.Add(fi); continue; }
                     if (fi.IsInitOnly || (fi.Attributes & FieldAttributes.NotSerialized) != 0 || fi.IsDefined(typeof(CompilerGeneratedAttribute))) continue;
-                    if (!fi.IsPublic && !fi.IsDefined(typeof(SerializeField)) && !fi.IsDefined(typeof(SerializeReference))) continue;
+                    if (!fi.IsPublic && !fi.IsDefined(typeof(SerializeField))) continue;
                     if (!Serializable(fi.FieldType, 0)) continue;
                     list.Add(fi);
                 }

@@ -31,6 +31,8 @@ namespace UnityEngine
             Time.deltaTime = dt;
             Time.time += dt;
 
+            Lifecycle.RunStarts();
+
             // fixed steps up to the new time
             if (Time.fixedDeltaTime > 0f)
             {
@@ -39,11 +41,9 @@ namespace UnityEngine
                 {
                     Time.fixedTime += Time.fixedDeltaTime;
                     Time.deltaTime = Time.fixedDeltaTime;
-                    Time.inFixedTimeStep = true;
                     Lifecycle.Run(m => m.FixedUpdate);
                     Coroutines.FixedStep++;
                     Coroutines.Resume(CoroutinePhase.Fixed);
-                    Time.inFixedTimeStep = false;
                     Time.deltaTime = dt;
                 }
                 if (Time.fixedTime + Time.fixedDeltaTime <= Time.time) Time.fixedTime = Time.time;

@@ -37,12 +37,10 @@ namespace UnityEngine
         public Transform transform => m_Transform;
         public GameObject gameObject => this;
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
         public bool CompareTag(string tag) => m_Tag == tag;
         public Scene scene => new Scene(transform.root.gameObject.m_SceneHandle);
         public bool activeSelf => m_ActiveSelf;
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
         public bool activeInHierarchy
         {
             get
@@ -111,30 +109,15 @@ namespace UnityEngine
         internal void RemoveComponent(Component c) { ComponentList.Remove(c); }
 
         public T GetComponent<T>() { foreach (Component c in ComponentList) if (c is T t && !IsNull(c)) return t; return default; }
-        public Component GetComponent(Type type) { foreach (Component c in ComponentList) if (type.IsInstanceOfType(c) && !IsNull(c)) return c; return null; }
+        internal Component GetComponent(Type type) { foreach (Component c in ComponentList) if (type.IsInstanceOfType(c) && !IsNull(c)) return c; return null; }
         public Component GetComponent(string type) { foreach (Component c in ComponentList) if (!IsNull(c) && (c.GetType().Name == type || c.GetType().FullName == type)) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
         public T[] GetComponents<T>() => ComponentList.Where(c => !IsNull(c)).OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => ComponentList.Where(c => !IsNull(c) && type.IsInstanceOfType(c)).ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-        public Component GetComponentInChildren(Type type, bool includeInactive) => Descendants(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
+        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Descendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Descendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
-
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
-        public Component GetComponentInParent(Type type) => Ancestors(false).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive) => Ancestors(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInParent<T>(includeInactive)); }
+        public void GetComponentsInChildren<T>(List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(false)); }
+        public T GetComponentInParent<T>() => Ancestors().SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
 
         internal IEnumerable<GameObject> Descendants(bool includeInactive)
         {
@@ -143,10 +126,10 @@ namespace UnityEngine
             foreach (Transform c in m_Transform.children.ToArray())
                 foreach (GameObject g in c.gameObject.Descendants(includeInactive)) yield return g;
         }
-        internal IEnumerable<GameObject> Ancestors(bool includeInactive)
+        internal IEnumerable<GameObject> Ancestors()
         {
             for (Transform t = m_Transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) yield return t.gameObject;
+                if (t.gameObject.activeInHierarchy) yield return t.gameObject;
         }
 
         // ---- messages ----
@@ -155,14 +138,8 @@ namespace UnityEngine
         public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
-            if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
+            if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver && activeInHierarchy)
                 Debug.LogError($"SendMessage {methodName} has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            foreach (GameObject g in Ancestors(true).ToArray()) any |= g.Deliver(methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
         public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
@@ -174,9 +151,11 @@ namespace UnityEngine
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"BroadcastMessage {methodName} has no receiver!");
         }
 
+        // messages are not sent to inactive objects
         internal bool Deliver(string methodName, object value)
         {
             bool any = false;
+            if (!activeInHierarchy) return false;
             foreach (Component c in ComponentList.ToArray())
             {
                 if (!(c is MonoBehaviour mb) || IsNull(c)) continue;
@@ -208,11 +187,6 @@ namespace UnityEngine
             }
             return SceneManager.AllSceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => SceneManager.AllSceneObjects().FirstOrDefault(g => g.m_Tag == tag && g.activeInHierarchy);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => SceneManager.AllSceneObjects().Where(g => g.m_Tag == tag && g.activeInHierarchy).ToArray();
-
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
 
         internal override void DestroyNow()
         {
@@ -226,6 +200,4 @@ namespace UnityEngine
             m_Destroyed = true;
         }
     }
-
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 }

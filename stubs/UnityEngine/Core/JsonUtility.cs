@@ -14,8 +14,7 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj, bool prettyPrint = false)
         {
             if (obj == null) return "";
             JsonNode node = Write(obj, 0);
@@ -28,11 +27,6 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return null;
             object target = type.IsValueType ? Activator.CreateInstance(type) : Create(type);
             return ReadInto(JsonNode.Parse(json) as JsonObject, target);
-        }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-            ReadInto(JsonNode.Parse(json) as JsonObject, objectToOverwrite);
         }
 
         private static object Create(Type t)

@@ -12,7 +12,6 @@ namespace UnityEngine
         internal sealed class Messages
         {
             public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy;
-            public int Order;
         }
 
         private static readonly Dictionary<Type, Messages> s_Cache = new Dictionary<Type, Messages>();
@@ -29,7 +28,6 @@ namespace UnityEngine
                 Awake = FindMethod(t, "Awake", 0), OnEnable = FindMethod(t, "OnEnable", 0), Start = FindMethod(t, "Start", 0),
                 Update = FindMethod(t, "Update", 0), LateUpdate = FindMethod(t, "LateUpdate", 0), FixedUpdate = FindMethod(t, "FixedUpdate", 0),
                 OnDisable = FindMethod(t, "OnDisable", 0), OnDestroy = FindMethod(t, "OnDestroy", 0),
-                Order = t.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0,
             };
             s_Cache[t] = m;
             return m;
@@ -56,11 +54,7 @@ namespace UnityEngine
         internal static object Invoke(Object target, MethodInfo m, object[] args = null)
         {
             if (m == null) return null;
-            try
-            {
-                if (args == null && m.GetParameters().Length == 1) args = new object[] { null };
-                return m.Invoke(target, args);
-            }
+            try { return m.Invoke(target, args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             catch (ArgumentException e) { Debug.LogException(e); }
             return null;
@@ -90,9 +84,7 @@ namespace UnityEngine
             if (s_DeferDepth > 0) { if (!s_Deferred.Contains(mb)) s_Deferred.Add(mb); return; }
             mb.m_Awoken = true;
             Messages msg = For(mb.GetType());
-            int i = Live.Count;
-            while (i > 0 && For(Live[i - 1].GetType()).Order > msg.Order) i--;
-            Live.Insert(i, mb);
+            Live.Add(mb);
             Invoke(mb, msg.Awake);
             if (!mb.m_Destroyed && mb.m_Enabled && mb.gameObject.activeInHierarchy && !mb.m_OnEnableCalled) Enable(mb);
         }
@@ -148,7 +140,7 @@ namespace UnityEngine
             if (!(c is MonoBehaviour mb) || mb.m_Destroyed) return;
             if (mb.m_OnEnableCalled) Disable(mb);
             mb.StopAllCoroutines();
-            Invokes.Cancel(mb, null);
+            Invokes.Cancel(mb);
             if (mb.m_Awoken) Invoke(mb, For(mb.GetType()).OnDestroy);
         }
 
@@ -266,24 +258,20 @@ namespace UnityEngine
 
     internal static class Invokes
     {
-        private sealed class Entry { public MonoBehaviour Owner; public string Name; public float Due, Rate; public bool Cancelled; }
+        private sealed class Entry { public MonoBehaviour Owner; public string Name; public float Due; public bool Cancelled; }
         private static readonly List<Entry> s_Entries = new List<Entry>();
 
-        internal static void Add(MonoBehaviour owner, string name, float delay, float rate)
+        internal static void Add(MonoBehaviour owner, string name, float delay)
         {
             if (owner == null || owner.m_Destroyed) return;
-            s_Entries.Add(new Entry { Owner = owner, Name = name, Due = Time.time + Math.Max(0f, delay), Rate = rate });
+            s_Entries.Add(new Entry { Owner = owner, Name = name, Due = Time.time + Math.Max(0f, delay) });
         }
 
-        internal static void Cancel(MonoBehaviour owner, string name)
+        internal static void Cancel(MonoBehaviour owner)
         {
-            foreach (Entry e in s_Entries)
-                if (e.Owner == owner && (name == null || name.Length == 0 || e.Name == name)) e.Cancelled = true;
+            foreach (Entry e in s_Entries) if (e.Owner == owner) e.Cancelled = true;
             s_Entries.RemoveAll(e => e.Cancelled);
         }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-            => s_Entries.Any(e => !e.Cancelled && e.Owner == owner && (name == null || name.Length == 0 || e.Name == name));
 
         internal static void Run()
         {
@@ -292,7 +280,7 @@ namespace UnityEngine
                 if (e.Cancelled) continue;
                 if (e.Owner.m_Destroyed) { e.Cancelled = true; continue; }
                 if (Time.time < e.Due) continue;
-                if (e.Rate > 0f) e.Due += e.Rate; else e.Cancelled = true;
+                e.Cancelled = true;
                 MethodInfo m = Lifecycle.FindMethod(e.Owner.GetType(), e.Name, 0);
                 if (m == null) { Debug.LogError($"Trying to Invoke method: {e.Owner.GetType().Name}.{e.Name} couldn't be called."); continue; }
                 Lifecycle.Invoke(e.Owner, m);

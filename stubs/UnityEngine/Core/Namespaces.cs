@@ -4,3 +4,4 @@ namespace UnityEngine.Networking { public static class NetworkingNamespaceMarker
 namespace UnityEngine.SocialPlatforms { public static class SocialPlatformsNamespaceMarker { } }
 namespace UnityEngine.Assertions { public static class AssertionsNamespaceMarker { } }
 namespace UnityEngine.Assertions.Must { public static class MustNamespaceMarker { } }
+namespace UnityEngine.Scripting { public static class ScriptingNamespaceMarker { } }

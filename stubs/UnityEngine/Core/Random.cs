@@ -56,15 +56,5 @@ namespace UnityEngine
             get { float a = Range(0f, 2f * Mathf.PI), r = MathF.Sqrt(value); return new Vector2(MathF.Cos(a) * r, MathF.Sin(a) * r); }
         }
 
-        public static Vector3 onUnitSphere
-        {
-            get { float zz = Range(-1f, 1f), a = Range(0f, 2f * Mathf.PI), r = MathF.Sqrt(1f - zz * zz); return new Vector3(MathF.Cos(a) * r, MathF.Sin(a) * r, zz); }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * MathF.Cbrt(value);
-
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
     }
 }

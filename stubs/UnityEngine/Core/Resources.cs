@@ -11,7 +11,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         private readonly byte[] m_Bytes;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
         public string text
@@ -24,7 +23,6 @@ namespace UnityEngine
             }
         }
         public byte[] bytes => m_Bytes;
-        public long dataSize => m_Bytes.Length;
         public override string ToString() => text;
     }
 
@@ -38,13 +36,6 @@ namespace UnityEngine
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.Created();
             return so;
-        }
-        public static ScriptableObject CreateInstance(string className)
-        {
-            Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(x => x != null)
-                ?? AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch { return Array.Empty<Type>(); } })
-                    .FirstOrDefault(x => x.Name == className && typeof(ScriptableObject).IsAssignableFrom(x));
-            return t == null ? null : CreateInstance(t);
         }
 
         internal void Created()
@@ -102,7 +93,7 @@ namespace UnityEngine
 
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path, Type systemTypeInstance)
+        internal static Object Load(string path, Type systemTypeInstance)
         {
             string key = Norm(path);
             if (s_Registry.TryGetValue(key, out List<Object> list))
@@ -116,7 +107,19 @@ namespace UnityEngine
                 TextAsset t = LoadTextFile(key);
                 if (t != null) return t;
             }
-            return null;
+            return BlankArt(key, systemTypeInstance);
+        }
+
+        // art asked for by its engine type (AnimationClip, Sprite, AudioClip, ...) that nobody registered: a blank placeholder
+        private static Object BlankArt(string key, Type type)
+        {
+            if (type.Assembly != typeof(Object).Assembly || type.IsAbstract || type == typeof(Object) || type == typeof(TextAsset)
+                || typeof(GameObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type) || typeof(ScriptableObject).IsAssignableFrom(type)
+                || type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, Type.EmptyTypes) == null) return null;
+            var blank = (Object)Activator.CreateInstance(type, true);
+            blank.name = Path.GetFileName(key);
+            Register(key, blank);
+            return blank;
         }
 
         private static Object Match(Object o, Type type)
@@ -143,35 +146,8 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            string key = Norm(path);
-            if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
-            {
-                string dir = Path.Combine(Folder, key);
-                if (Directory.Exists(dir))
-                    foreach (string f in Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal))
-                        if (s_TextExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
-                            Load((key.Length == 0 ? "" : key + "/") + Path.GetFileNameWithoutExtension(f), typeof(TextAsset));
-            }
-            var result = new List<Object>();
-            foreach (var pair in s_Registry.ToArray())
-            {
-                if (!(pair.Key.Equals(key, StringComparison.OrdinalIgnoreCase) || key.Length == 0 || pair.Key.StartsWith(key + "/", StringComparison.OrdinalIgnoreCase))) continue;
-                foreach (Object o in pair.Value)
-                {
-                    Object m = Match(o, systemTypeInstance);
-                    if (m != null && !result.Contains(m)) result.Add(m);
-                }
-            }
-            return result.ToArray();
-        }
-
         public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path, Type type)
+        private static ResourceRequest LoadAsync(string path, Type type)
         {
             var r = new ResourceRequest { asset = Load(path, type) };
             r.Complete();
@@ -184,6 +160,5 @@ namespace UnityEngine
             op.Complete();
             return op;
         }
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 }

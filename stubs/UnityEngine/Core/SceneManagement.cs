@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
@@ -13,15 +12,8 @@ namespace UnityEngine.SceneManagement
         private readonly int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
         internal SceneManager.SceneData Data => SceneManager.Get(m_Handle);
-        public int handle => m_Handle;
         public string name => Data?.Name;
-        public string path => Data == null ? null : "Assets/Scenes/" + Data.Name + ".unity";
         public int buildIndex => Data?.BuildIndex ?? -1;
-        public bool isLoaded => Data != null && Data.Loaded;
-        public int rootCount => Data?.Roots.Count ?? 0;
-        public bool IsValid() => Data != null;
-        public GameObject[] GetRootGameObjects() => Data?.Roots.Select(t => t.gameObject).ToArray() ?? Array.Empty<GameObject>();
-        public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
         public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
@@ -35,11 +27,10 @@ namespace UnityEngine.SceneManagement
         {
             public int Handle, BuildIndex;
             public string Name;
-            public bool Loaded;
             public readonly List<Transform> Roots = new List<Transform>();
         }
 
-        private sealed class Pending { public string Name; public int Index = -1; public LoadSceneMode Mode; public AsyncOperation Op; public bool Unload; public int Frames; }
+        private sealed class Pending { public string Name; public int Index = -1; public LoadSceneMode Mode; public AsyncOperation Op; public int Frames; }
 
         private static readonly List<(string name, Action builder)> s_Registered = new List<(string, Action)>();
         private static readonly Dictionary<int, SceneData> s_Scenes = new Dictionary<int, SceneData>();
@@ -49,9 +40,6 @@ namespace UnityEngine.SceneManagement
         internal static int DontDestroyScene { get; private set; }
         internal static int ActiveHandle => s_Active;
 
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         static SceneManager() { Reset(); }
 
@@ -66,7 +54,7 @@ namespace UnityEngine.SceneManagement
 
         private static SceneData NewScene(string name, int buildIndex)
         {
-            var d = new SceneData { Handle = ++s_NextHandle, Name = name, BuildIndex = buildIndex, Loaded = true };
+            var d = new SceneData { Handle = ++s_NextHandle, Name = name, BuildIndex = buildIndex };
             s_Scenes[d.Handle] = d;
             return d;
         }
@@ -99,20 +87,7 @@ namespace UnityEngine.SceneManagement
 
         private static IEnumerable<SceneData> UserScenes => s_Scenes.Values.Where(d => d.Handle != DontDestroyScene);
 
-        public static int sceneCount => UserScenes.Count();
-        public static int sceneCountInBuildSettings => s_Registered.Count;
         public static Scene GetActiveScene() => new Scene(s_Active);
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.IsValid() || scene.handle == DontDestroyScene) return false;
-            Scene old = GetActiveScene();
-            s_Active = scene.handle;
-            if (old != scene) activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
-        public static Scene GetSceneAt(int index) => new Scene(UserScenes.ElementAt(index).Handle);
-        public static Scene GetSceneByName(string name) => new Scene(UserScenes.FirstOrDefault(d => d.Name == name)?.Handle ?? 0);
-        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(UserScenes.FirstOrDefault(d => d.BuildIndex == buildIndex)?.Handle ?? 0);
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => s_Pending.Add(new Pending { Name = sceneName, Mode = mode });
@@ -123,14 +98,11 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => QueueAsync(new Pending { Name = sceneName, Mode = mode });
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => QueueAsync(new Pending { Index = sceneBuildIndex, Mode = mode });
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => QueueAsync(new Pending { Name = sceneName, Unload = true });
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => QueueAsync(new Pending { Index = sceneBuildIndex, Unload = true });
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => QueueAsync(new Pending { Name = scene.name, Unload = true });
 
         private static AsyncOperation QueueAsync(Pending p)
         {
             p.Op = new AsyncOperation();
-            if (!p.Unload && Resolve(p) < 0) { LogMissing(p); return null; }
+            if (Resolve(p) < 0) { LogMissing(p); return null; }
             s_Pending.Add(p);
             return p.Op;
         }
@@ -167,12 +139,6 @@ namespace UnityEngine.SceneManagement
 
         private static void Perform(Pending p)
         {
-            if (p.Unload)
-            {
-                SceneData d = UserScenes.FirstOrDefault(s => p.Index >= 0 ? s.BuildIndex == p.Index : s.Name == p.Name);
-                if (d != null) Unload(d);
-                return;
-            }
             int index = Resolve(p);
             if (index < 0) { LogMissing(p); return; }
             if (p.Mode == LoadSceneMode.Single)
@@ -189,19 +155,11 @@ namespace UnityEngine.SceneManagement
                 if (p.Mode == LoadSceneMode.Additive && Get(previousActive) != null) s_Active = previousActive;
                 Lifecycle.EndDefer();
             }
-            if (p.Mode == LoadSceneMode.Single)
-            {
-                Time.levelLoadTime = Time.time;
-                activeSceneChanged?.Invoke(new Scene(previousActive), new Scene(scene.Handle));
-            }
-            sceneLoaded?.Invoke(new Scene(scene.Handle), p.Mode);
         }
 
         private static void Unload(SceneData d)
         {
             foreach (Transform root in d.Roots.ToArray()) root.gameObject.DestroyNow();
-            d.Loaded = false;
-            sceneUnloaded?.Invoke(new Scene(d.Handle));
             s_Scenes.Remove(d.Handle);
             if (s_Active == d.Handle) s_Active = UserScenes.FirstOrDefault()?.Handle ?? 0;
         }

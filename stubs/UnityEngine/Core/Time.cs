@@ -12,17 +12,11 @@ namespace UnityEngine
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float smoothDeltaTime => deltaTime;
-        public static float fixedTime { get; internal set; }
-        public static float fixedUnscaledTime => fixedTime;
+        internal static float fixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        internal const float maximumDeltaTime = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float timeSinceLevelLoad => time - levelLoadTime;
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-        public static double realtimeSinceStartupAsDouble => clock.Elapsed.TotalSeconds;
-        public static bool inFixedTimeStep { get; internal set; }
-
-        internal static float levelLoadTime;
     }
 }

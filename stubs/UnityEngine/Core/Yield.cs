@@ -70,31 +70,15 @@ namespace UnityEngine
         public override bool keepWaiting => !m_Predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
-        private Action<AsyncOperation> m_Completed;
         public bool isDone { get; private set; }
         public float progress { get; internal set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
         internal void Complete()
         {
-            if (isDone) return;
             progress = 1f;
             isDone = true;
-            try { m_Completed?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 }

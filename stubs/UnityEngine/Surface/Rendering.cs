@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, BGRA32 = 14 }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum LightType { Spot, Directional, Point, Area }
@@ -45,6 +45,7 @@ namespace UnityEngine
         public Texture mainTexture { get; set; }
         public void SetFloat(string name, float value) { m_Props[name] = value; }
         public void SetVector(string name, Vector4 value) { m_Props[name] = value; }
+        public void SetColor(string name, Color value) { m_Props[name] = value; }
     }
 
     public class Renderer : Component

@@ -48,8 +48,6 @@ namespace TMPro
     {
         private string m_Text = "";
         public int characterLimit { get; set; }
-        private bool m_Focused;
-        private int m_CaretPosition;
 
         // A positive characterLimit cuts longer text, as the real field does.
         public string text
@@ -63,8 +61,9 @@ namespace TMPro
             }
         }
 
-        public void ActivateInputField() { m_Focused = true; }
-        public void DeactivateInputField(bool clearSelection = false) { m_Focused = false; }
-        public void MoveTextEnd(bool shift) { m_CaretPosition = m_Text.Length; }
+        // No keyboard types into the field here, so focus and caret have nothing to act on.
+        public void ActivateInputField() { }
+        public void DeactivateInputField(bool clearSelection = false) { }
+        public void MoveTextEnd(bool shift) { }
     }
 }
