@@ -299,7 +299,7 @@ namespace Solvenex
         public string GetKey() {
             // The detailed path is the key, so crystals on the same path must still differ in
             // detail.
-            return Utility.GetGameObjectPath(gameObject, detail: true);
+            return Utility.GetGameObjectPath(gameObject, true, true);
         }
     }
 

@@ -383,7 +383,7 @@ namespace Solvenex
         }
         public string GetKey()
         {
-            return ND.Utility.GetGameObjectPath(gameObject, parentIndexFunc:true);
+            return ND.Utility.GetGameObjectPath(gameObject, true, true);
         }
     }
 }

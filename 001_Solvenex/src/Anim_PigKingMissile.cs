@@ -90,7 +90,7 @@ namespace Solvenex
             base.attackCollided();
         }
 
-        protected override void collideWall(MyRect.DIR collide_dir)
+        protected override void collideWall(DIR collide_dir)
         {
             // A wall can be touched before Start has run, so animator and ddSystem are fetched
             // here when still null.
@@ -112,9 +112,9 @@ namespace Solvenex
             if (null != this.animator)
             {
                 // Side walls always count. Ceiling and floor count only while moving toward them.
-                if (collide_dir == MyRect.DIR.LEFT || MyRect.DIR.RIGHT == collide_dir ||
-                        (MyRect.DIR.UP == collide_dir && this.speed_vec.y > 0) ||
-                        (MyRect.DIR.DOWN == collide_dir && this.speed_vec.y < 0))
+                if (collide_dir == DIR.LEFT || DIR.RIGHT == collide_dir ||
+                        (DIR.UP == collide_dir && this.speed_vec.y > 0) ||
+                        (DIR.DOWN == collide_dir && this.speed_vec.y < 0))
                 {
                     animator.CrossFade("hit", 0.1f);
 
@@ -126,11 +126,11 @@ namespace Solvenex
                         Vector3 tmp_pos = Vector3.zero;
                         tmp_pos.x = transform.position.x;
                         // The effect is shifted half a unit toward the wall that was struck.
-                        if (collide_dir == MyRect.DIR.LEFT)
+                        if (collide_dir == DIR.LEFT)
                         {
                             tmp_pos.x = tmp_pos.x - 0.5f;
                         }
-                        else if (MyRect.DIR.RIGHT == collide_dir)
+                        else if (DIR.RIGHT == collide_dir)
                         {
                             tmp_pos.x = tmp_pos.x + 0.5f;
                         }

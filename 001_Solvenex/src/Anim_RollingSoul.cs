@@ -94,7 +94,7 @@ namespace Solvenex
             da2.damage = (int)(da.damage * 0.8f);
         }
 
-        protected override void collideWall(MyRect.DIR collide_dir)
+        protected override void collideWall(DIR collide_dir)
         {
             base.collideWall(collide_dir);
             if (isFall)
@@ -104,7 +104,7 @@ namespace Solvenex
             {
                 // Only side walls set it off. The explosion is placed at the ball itself, with no
                 // offset.
-                if (collide_dir == MyRect.DIR.LEFT || MyRect.DIR.RIGHT == collide_dir)
+                if (collide_dir == DIR.LEFT || DIR.RIGHT == collide_dir)
                 {
                     isOver = true;
                     animator.Play("explode");

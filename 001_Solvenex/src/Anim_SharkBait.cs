@@ -78,17 +78,17 @@ namespace Solvenex
             tmp_obj.GetComponent<SharkBiteObj>().bait_obj = this.m_ent;
         }
 
-        protected override void collideWall(MyRect.DIR collide_dir)
+        protected override void collideWall(DIR collide_dir)
         {
             base.collideWall(collide_dir);
             // A left wall flips the bait only while it moves left. A right wall always sends it
             // left. Each bounce keeps 70% of the speed.
-            if (collide_dir == MyRect.DIR.LEFT && move_dir.x < 0)
+            if (collide_dir == DIR.LEFT && move_dir.x < 0)
             {
                 move_dir.x = Mathf.Abs(move_dir.x);
                 speed *= 0.7f;
             }
-            else if (MyRect.DIR.RIGHT == collide_dir)
+            else if (DIR.RIGHT == collide_dir)
             {
                 move_dir.x = -Mathf.Abs(move_dir.x);
                 speed *= 0.7f;

@@ -60,7 +60,7 @@ namespace Solvenex
         }
 
 
-        protected override void collideWall(MyRect.DIR collide_dir)
+        protected override void collideWall(DIR collide_dir)
         {
             base.collideWall(collide_dir);
             // The body is snapped to ground height 0.3 so the hit plays at ground level.
@@ -75,7 +75,7 @@ namespace Solvenex
         /// <summary>
         /// Unlike collideWall, this ignores repeats once the ball has exploded.
         /// </summary>
-        protected void unableMoveDir(MyRect.DIR dir)
+        protected void unableMoveDir(DIR dir)
         {
             if (this.isExplode)
                 return;

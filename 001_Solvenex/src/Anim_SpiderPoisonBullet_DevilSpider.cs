@@ -123,14 +123,14 @@ namespace Solvenex
         /// <summary>
         /// A wall contact switches to "fall", not "hit".
         /// </summary>
-        protected override void collideWall(MyRect.DIR collide_dir)
+        protected override void collideWall(DIR collide_dir)
         {
             base.collideWall(collide_dir);
             if (null != this.animator)
             {
-                if (collide_dir == MyRect.DIR.LEFT || MyRect.DIR.RIGHT == collide_dir ||
-                        (MyRect.DIR.UP == collide_dir && this.speed_vec.y > 0) ||
-                        (MyRect.DIR.DOWN == collide_dir && this.speed_vec.y < 0))
+                if (collide_dir == DIR.LEFT || DIR.RIGHT == collide_dir ||
+                        (DIR.UP == collide_dir && this.speed_vec.y > 0) ||
+                        (DIR.DOWN == collide_dir && this.speed_vec.y < 0))
                 {
                     animator.CrossFade("fall", 0.1f);
                 }

@@ -93,10 +93,10 @@ namespace Solvenex
             animator.CrossFade("hit", 0.1f);
         }
 
-        protected override void collideWall(MyRect.DIR collide_dir)
+        protected override void collideWall(DIR collide_dir)
         {
             base.collideWall(collide_dir);
-            if (MyRect.DIR.DOWN != collide_dir && !(move_dir.y >= 0) && MyRect.DIR.UP != collide_dir && !(move_dir.y <= 0))
+            if (DIR.DOWN != collide_dir && !(move_dir.y >= 0) && DIR.UP != collide_dir && !(move_dir.y <= 0))
             {
                 animator.CrossFade("hit", 0.1f);
             }

@@ -221,7 +221,7 @@ namespace Solvenex
         /// Only the owning client changes the total; the result is clamped to 0..999, so adding 50
         /// to 980 gives 999, then is broadcast to all including the sender.
         /// </summary>
-        public void AddMoneyOnServer(int add_value, bool isOwnerUpdateUI)
+        public void AddMoneyOnServer(int add_value, bool isOwnerUpdateUI = true)
         {
             if (photonView.IsMine)
             {

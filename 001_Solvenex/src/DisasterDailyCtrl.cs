@@ -190,7 +190,7 @@ namespace Solvenex
             // This needs select_prefab set, which only happens when one of the daily disasters is
             // active.
             saveDict.SetAttribute("select_prefab", ND.Utility.ParseToLudeoNull(this.select_prefab.name));
-            saveDict.SetAttribute("path", ND.Utility.ParseToLudeoNull(ND.Utility.GetGameObjectPath(this.gameObject, onlyPath: true, usePrefabName: false)));
+            saveDict.SetAttribute("path", ND.Utility.ParseToLudeoNull(ND.Utility.GetGameObjectPath(this.gameObject, true, false)));
             saveDict.SetAttribute("key", ND.Utility.ParseToLudeoNull(this.GetKey()));
         }
         public void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict) { }
@@ -224,7 +224,7 @@ namespace Solvenex
         }
         public string GetKey()
         {
-            return ND.Utility.GetGameObjectPath(this.gameObject, onlyPath: true, usePrefabName: true);
+            return ND.Utility.GetGameObjectPath(this.gameObject, true, true);
         }
     }
 }

@@ -476,7 +476,7 @@ namespace Solvenex {
 		
 		public string GetKey()
 		{
-			return Utility.GetGameObjectPath(gameObject, pruneKey:true, stripCloneSuffix:true);
+			return Utility.GetGameObjectPath(gameObject, true, true);
 		}
 		
 		

@@ -31,7 +31,7 @@ namespace Solvenex
         /// while already ignoring returns early, which keeps the saved layer from being overwritten
         /// with IGNORE.
         /// </summary>
-        public void IgnoreInput(bool isIgnore)
+        public void IgnoreInput(bool isIgnore = true)
         {
             if (isIgnore && inputLayer == InputLayer.IGNORE)
             {

@@ -21,7 +21,7 @@ namespace Solvenex
             base.Start();
         }
 
-        [Obfuscator.Attribute.DoNotRename]
+        [OPS.Obfuscator.Attribute.DoNotRename]
         public override void TakeEffect(Hero h)
         {
             base.TakeEffect(h);

@@ -29,7 +29,7 @@ namespace Solvenex
 				{
 					// The true flag is passed only when exactly one controller is active.
 					if(type_list.Count > 1)
-						ddSystem.inputCtrl.SetMenuButtomSetting(type_list[i] );
+						ddSystem.inputCtrl.SetMenuButtomSetting(type_list[i] ,false);
 
 					else
 						ddSystem.inputCtrl.SetMenuButtomSetting(type_list[i] ,true	);
@@ -47,7 +47,7 @@ namespace Solvenex
 			for( int i = 0; i < type_list.Count	; ++i)
 			{
 				if(type_list.Count > 1)
-					ddSystem.inputCtrl.SetInputDevice(type_list[i] );
+					ddSystem.inputCtrl.SetInputDevice(type_list[i] ,false);
 				else
 					ddSystem.inputCtrl.SetInputDevice(type_list[i] ,true	);
 

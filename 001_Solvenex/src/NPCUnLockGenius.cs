@@ -12,7 +12,7 @@ namespace Solvenex
         public NPCType type;
         public GeniusLayer layer;
 
-        [Obfuscator.Attribute.DoNotRename]
+        [OPS.Obfuscator.Attribute.DoNotRename]
         public override void TakeEffect()
         {
             // The vendor objects are looked up by name; a missing vendor makes this a silent
@@ -113,7 +113,7 @@ namespace Solvenex
 
 
 
-        [Obfuscator.Attribute.DoNotRename]
+        [OPS.Obfuscator.Attribute.DoNotRename]
         public override void TakeEffect(Hero h)
         {
             // Potion gifts are per hero, so they go through the overload that gets the hero rather

@@ -36,7 +36,7 @@ namespace Solvenex
         }
 
 
-        [Obfuscator.Attribute.DoNotRename]
+        [OPS.Obfuscator.Attribute.DoNotRename]
         public override void TakeEffect(Hero h)
         {
             base.TakeEffect(h);

@@ -9,7 +9,7 @@ namespace Solvenex
     public class PaladinGenius : Genius
     {
 
-        [Obfuscator.Attribute.DoNotRename]
+        [OPS.Obfuscator.Attribute.DoNotRename]
         public override void TakeEffect(Hero h)
         {
             base.TakeEffect(h);

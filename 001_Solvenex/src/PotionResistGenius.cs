@@ -8,7 +8,7 @@ namespace Solvenex
     {
         public int resist_percent;
 
-        [Obfuscator.Attribute.DoNotRename]
+        [OPS.Obfuscator.Attribute.DoNotRename]
         public override void TakeEffect(Hero h)
         {
             base.TakeEffect(h);

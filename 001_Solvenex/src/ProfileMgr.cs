@@ -70,7 +70,7 @@ namespace Solvenex
             get { return profileHolder.stage_chest_state.Count > 0; }
         }
 
-        private DDSystem System
+        private DDSystem DDSys
         {
             get
             {
@@ -105,7 +105,7 @@ namespace Solvenex
 
         private void CollectHeroes()
         {
-            DDSystem sys = System;
+            DDSystem sys = DDSys;
             profileHolder.hero_list.Clear();
             profileHolder.type_list = GameSettingMgr.singleton.type_list;
             if (sys == null || sys.heros == null)
@@ -139,7 +139,7 @@ namespace Solvenex
                 }
                 if (hero.Armor != null)
                 {
-                    heroData.armor = new ProfileHolder.EquipmentData(hero.Armor.itemName, hero.Armor.Sync_Seed, hero.Armor.EnchantAttributeIndex);
+                    heroData.armor = new ProfileHolder.EquipmentData(hero.Armor.itemName, hero.Armor.Sync_Seed, hero.Armor.EnchantAttributeIndex, 0f);
                 }
                 BagSystem bagSystem = sys.bagMgr.IsHadBag(hero.NetId) ? sys.bagMgr.GetBagSystem(hero.NetId) : null;
                 if (bagSystem != null)
@@ -163,7 +163,7 @@ namespace Solvenex
         /// </summary>
         private IEnumerator LoadProfileProcess()
         {
-            DDSystem sys = System;
+            DDSystem sys = DDSys;
             profileHolder = new ProfileHolder();
             profileHolder.SetProfile(Json.Deserialize(GameDataPersistance.GetProfile()));
 

@@ -574,14 +574,14 @@ namespace Solvenex
             for (int i = 0; i < type_list.Count; i++)
             {
                 // With more than one controller type, each device is bound with the extra false
-                // argument. A single type uses the default overload.
+                // argument. A single type passes true.
                 if (type_list.Count > 1)
                 {
                     ddSystem.inputCtrl.SetInputDevice(type_list[i],false);
                 }
                 else
                 {
-                    ddSystem.inputCtrl.SetInputDevice(type_list[i]);
+                    ddSystem.inputCtrl.SetInputDevice(type_list[i], true);
                 }
             }
             ddSystem.stageCtrl.PlaySceneBGM();

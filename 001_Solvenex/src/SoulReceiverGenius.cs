@@ -22,7 +22,7 @@ namespace Solvenex
             BossKilledSub.GetInstance().addObserver(this);
         }
 
-        [Obfuscator.Attribute.DoNotRename]
+        [OPS.Obfuscator.Attribute.DoNotRename]
         public override void TakeEffect()
         {
             base.TakeEffect();

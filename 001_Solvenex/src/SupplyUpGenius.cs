@@ -10,7 +10,7 @@ namespace Solvenex
         public int supply_heal_value = 5;
 
 
-        [Obfuscator.Attribute.DoNotRename]
+        [OPS.Obfuscator.Attribute.DoNotRename]
         public override void TakeEffect(Hero h)
         {
             base.TakeEffect(h);

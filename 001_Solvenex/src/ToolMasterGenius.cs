@@ -10,7 +10,7 @@ namespace Solvenex
     {
         public List<int> tool_damage_factor;
 
-        [Obfuscator.Attribute.DoNotRename]
+        [OPS.Obfuscator.Attribute.DoNotRename]
         public override void TakeEffect(Hero h)
         {
             base.TakeEffect(h);

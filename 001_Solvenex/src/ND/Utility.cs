@@ -26,7 +26,7 @@ namespace ND {
         /// <summary>
         /// 获取物体的路径
         /// </summary>
-        public static string GetGameObjectPath(GameObject obj, bool includeTargetObjectName = true, bool includeSiblingIndex = true) {
+        public static string GetGameObjectPath(this GameObject obj, bool includeTargetObjectName = true, bool includeSiblingIndex = true) {
             if (!obj) {
                 return string.Empty;
             }
