@@ -1339,11 +1339,11 @@ namespace Solvenex
             move_type = (MoveType)tempMoveType;
             saveDict.TryGetAttribute("move_type_timer", out move_type_timer);
             Vector3 v_mv2p = new Vector3();
-            saveDict.TryGetAttribute("move_2_p", out v_mv2p);
+            saveDict.TryGetAttribute("move_2_p", ref v_mv2p);
             move_2_p = v_mv2p;
 
             saveDict.TryGetAttribute("move_block_timer", out move_block_timer);
-            saveDict.TryGetAttribute("last_move_pos", out last_move_pos);
+            saveDict.TryGetAttribute("last_move_pos", ref last_move_pos);
             saveDict.TryGetAttribute("same_pos_count", out same_pos_count);
 
             saveDict.TryGetAttribute("castHeadAtkTimer", out castHeadAtkTimer);
@@ -1358,11 +1358,11 @@ namespace Solvenex
             chargeState = (ChargeState)tempChargeState;
             saveDict.TryGetAttribute("chargeCount", out chargeCount);
 
-            saveDict.TryGetAttribute("fastChargeDir", out fastChargeDir);
-            saveDict.TryGetAttribute("targetOffset", out targetOffset);
+            saveDict.TryGetAttribute("fastChargeDir", ref fastChargeDir);
+            saveDict.TryGetAttribute("targetOffset", ref targetOffset);
             saveDict.TryGetAttribute("turnTime", out turnTime);
             Vector3 temp_last = new Vector3();
-            saveDict.TryGetAttribute("lastChargeDir", out temp_last);
+            saveDict.TryGetAttribute("lastChargeDir", ref temp_last);
             lastChargeDir = temp_last;
             saveDict.TryGetAttribute("fireBallTimer", out fireBallTimer);
 

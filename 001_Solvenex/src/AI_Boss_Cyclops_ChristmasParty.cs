@@ -886,7 +886,7 @@ namespace Solvenex
 			move_type = (MoveType)move_type_out;
 			saveDict.TryGetAttribute("move_type_timer", out move_type_timer);
 			Vector3 move_2_p_out = default;
-			saveDict.TryGetAttribute("move_2_p", out move_2_p_out);
+			saveDict.TryGetAttribute("move_2_p", ref move_2_p_out);
 			move_2_p = move_2_p_out;
 			saveDict.TryGetAttribute("move_block_timer", out move_block_timer);
 			saveDict.TryGetAttribute("cast_smash_timer", out cast_smash_timer);

@@ -1605,7 +1605,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("move_speed", out move_speed);
             saveDict.TryGetAttribute("blockMove_timer", out blockMove_timer);
             Vector3 ss = new Vector3();
-            saveDict.TryGetAttribute("blockMove_moveDiff", out ss);
+            saveDict.TryGetAttribute("blockMove_moveDiff", ref ss);
             blockMove_moveDiff = ss;
 
             int b = 0;
@@ -1631,7 +1631,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("choice_attack_timer", out choice_attack_timer);
             saveDict.TryGetAttribute("choice_attack_time", out choice_attack_time);
             saveDict.TryGetAttribute("attack0_timer", out attack0_timer);
-            saveDict.TryGetAttribute("speed_vec", out speed_vec);
+            saveDict.TryGetAttribute("speed_vec", ref speed_vec);
             saveDict.TryGetAttribute("isAttackMove", out isAttackMove);
             saveDict.TryGetAttribute("attackMoveSpeedDownTimer", out attackMoveSpeedDownTimer);
             saveDict.TryGetAttribute("attack1_timer", out attack1_timer);

@@ -1201,14 +1201,14 @@ namespace Solvenex
             saveDict.TryGetAttribute("isStartAI", out this.isStartAI);
             saveDict.TryGetAttribute("flyAnim1_over_num", out this.flyAnim1_over_num);
             saveDict.TryGetAttribute("flyAnim2_over_num", out this.flyAnim2_over_num);
-            saveDict.TryGetAttribute("target_pos", out this.target_pos);
+            saveDict.TryGetAttribute("target_pos", ref this.target_pos);
             saveDict.TryGetAttribute("reset_move_target_timer", out this.reset_move_target_timer);
             saveDict.TryGetAttribute("isMoveToP", out this.isMoveToP);
             saveDict.TryGetAttribute("isNeedResetMoveP", out this.isNeedResetMoveP);
             saveDict.TryGetAttribute("isMoveAway", out this.isMoveAway);
             saveDict.TryGetAttribute("moveAway_timer", out this.moveAway_timer);
             Vector3 move_2_p = default(Vector3);
-            saveDict.TryGetAttribute("move_2_p", out move_2_p);
+            saveDict.TryGetAttribute("move_2_p", ref move_2_p);
             this.move_2_p = move_2_p;
             saveDict.TryGetAttribute("reset_target_list_timer", out this.reset_target_list_timer);
             saveDict.TryGetAttribute("sickle_slash_timer", out this.sickle_slash_timer);

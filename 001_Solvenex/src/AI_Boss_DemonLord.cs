@@ -1768,7 +1768,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("fly_charge_timer", out fly_charge_timer);
             saveDict.TryGetAttribute("is_fly_to_p", out is_fly_to_p);
             // The position is read by ref, so a missing key leaves the current value unchanged.
-            saveDict.TryGetAttribute("fly_to_p", out fly_to_p);
+            saveDict.TryGetAttribute("fly_to_p", ref fly_to_p);
             saveDict.TryGetAttribute("is_fly_rest", out is_fly_rest);
             saveDict.TryGetAttribute("fly_rest_timer", out fly_rest_timer);
             saveDict.TryGetAttribute("is_fly_to_t", out is_fly_to_t);
@@ -1777,12 +1777,12 @@ namespace Solvenex
             saveDict.TryGetAttribute("ready_to_normal", out ready_to_normal);
             saveDict.TryGetAttribute("isToCorner", out isToCorner);
             Vector3 temp_corner_p = default(Vector3);
-            saveDict.TryGetAttribute("to_corner_p", out temp_corner_p);
+            saveDict.TryGetAttribute("to_corner_p", ref temp_corner_p);
             to_corner_p = temp_corner_p;
             saveDict.TryGetAttribute("fly_do_bullet", out fly_do_bullet);
             saveDict.TryGetAttribute("fly_do_charge", out fly_do_charge);
             Vector3 temp_charge_dir = default(Vector3);
-            saveDict.TryGetAttribute("fly_charge_dir", out temp_charge_dir);
+            saveDict.TryGetAttribute("fly_charge_dir", ref temp_charge_dir);
             fly_charge_dir = temp_charge_dir;
             saveDict.TryGetAttribute("walk_timer", out walk_timer);
             saveDict.TryGetAttribute("walk_bullet_timer", out walk_bullet_timer);
@@ -1793,7 +1793,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("is_walk_to_t", out is_walk_to_t);
             saveDict.TryGetAttribute("is_walk_away_t", out is_walk_away_t);
             Vector3 temp_walk_to_p = default(Vector3);
-            saveDict.TryGetAttribute("walk_to_p", out temp_walk_to_p);
+            saveDict.TryGetAttribute("walk_to_p", ref temp_walk_to_p);
             walk_to_p = temp_walk_to_p;
             saveDict.TryGetAttribute("walk_beginAtk_timer", out walk_beginAtk_timer);
             saveDict.TryGetAttribute("heroMoveOverAndReadyToTalkingNum", out heroMoveOverAndReadyToTalkingNum);

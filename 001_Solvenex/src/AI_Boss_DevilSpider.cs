@@ -780,7 +780,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
             // Passed by ref, so a missing key keeps the current rampageMove_p. The waypoint list
             // and move_target are not saved and get rebuilt after a restore.
-            saveDict.TryGetAttribute("rampageMove_p", out rampageMove_p);
+            saveDict.TryGetAttribute("rampageMove_p", ref rampageMove_p);
             saveDict.TryGetAttribute("is_reach_p", out is_reach_p);
             saveDict.TryGetAttribute("attack0_timer", out attack0_timer);
             saveDict.TryGetAttribute("attack1_timer", out attack1_timer);

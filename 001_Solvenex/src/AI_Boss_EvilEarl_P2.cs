@@ -1062,7 +1062,7 @@ namespace Solvenex
 			//行为变量：
 			saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
 			// Only x and y are kept when restoring.
-			Vector3 move_2_p_3 = Vector3.zero; saveDict.TryGetAttribute("move_2_p", out move_2_p_3); move_2_p = move_2_p_3;
+			Vector3 move_2_p_3 = Vector3.zero; saveDict.TryGetAttribute("move_2_p", ref move_2_p_3); move_2_p = move_2_p_3;
 			saveDict.TryGetAttribute("isNeedResetMoveP", out isNeedResetMoveP);
 			saveDict.TryGetAttribute("isMoveToP", out isMoveToP);
 			saveDict.TryGetAttribute("isMoveAway", out isMoveAway);

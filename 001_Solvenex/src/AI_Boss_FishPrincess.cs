@@ -1197,15 +1197,15 @@ namespace Solvenex
             Vector3 v = Vector3.zero;
             // Target transforms are not saved. After a restore the move and attack targets are
             // found again through the normal timers.
-            saveDict.TryGetAttribute("_move_2_pos", out v);
+            saveDict.TryGetAttribute("_move_2_pos", ref v);
             _move_2_pos = v;
             saveDict.TryGetAttribute("_move_block_timer", out _move_block_timer);
 
             saveDict.TryGetAttribute("_sync_dash_info_flag", out _sync_dash_info_flag);
 
-            saveDict.TryGetAttribute("_attack0_target_pos", out _attack0_target_pos);
+            saveDict.TryGetAttribute("_attack0_target_pos", ref _attack0_target_pos);
 
-            saveDict.TryGetAttribute("_dash_target_pos", out _dash_target_pos);
+            saveDict.TryGetAttribute("_dash_target_pos", ref _dash_target_pos);
 
             saveDict.TryGetAttribute("_front_dash_hit_timer", out _front_dash_hit_timer);
             saveDict.TryGetAttribute("_home_run_attack_timer", out _home_run_attack_timer);

@@ -787,7 +787,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
             // The vectors are stored as Vector3 and cut back to Vector2, so Z is dropped.
             Vector3 move_2_p_temp = default(Vector3);
-            saveDict.TryGetAttribute("move_2_p", out move_2_p_temp);
+            saveDict.TryGetAttribute("move_2_p", ref move_2_p_temp);
             move_2_p = move_2_p_temp;
             saveDict.TryGetAttribute("isNeedResetMoveP", out isNeedResetMoveP);
             saveDict.TryGetAttribute("isMoveToP", out isMoveToP);
@@ -798,7 +798,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("isNeedDefenceAtkBack", out isNeedDefenceAtkBack);
             saveDict.TryGetAttribute("cast_dash_timer", out cast_dash_timer);
             Vector3 dash_dir_temp = default(Vector3);
-            saveDict.TryGetAttribute("dash_dir", out dash_dir_temp);
+            saveDict.TryGetAttribute("dash_dir", ref dash_dir_temp);
             dash_dir = dash_dir_temp;
             saveDict.TryGetAttribute("cast_triple_atk_timer", out cast_triple_atk_timer);
             saveDict.TryGetAttribute("reset_target_list_timer", out reset_target_list_timer);

@@ -746,7 +746,7 @@ namespace Solvenex
             if (wall_left_collider)
             {
                 var offset=(Vector3)wall_left_collider.offset;
-                saveDict.TryGetAttribute("wall_left_collider.offset",out offset);
+                saveDict.TryGetAttribute("wall_left_collider.offset",ref offset);
 
                 wall_left_collider.offset = offset;
             }
@@ -758,7 +758,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("_attack1_timer", out _attack1_timer);
 
             saveDict.TryGetAttribute("_skill_timer", out _skill_timer);
-            saveDict.TryGetAttribute("_skill_pos",out _skill_pos);
+            saveDict.TryGetAttribute("_skill_pos",ref _skill_pos);
             saveDict.TryGetAttribute("_skill_index", out _skill_index);
 
             saveDict.TryGetAttribute("isReadyToDoSkill", out isReadyToDoSkill);

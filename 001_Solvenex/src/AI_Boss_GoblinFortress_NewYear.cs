@@ -843,7 +843,7 @@ namespace Solvenex
 
 			if (wall_left_collider) {
 				Vector3 offset = wall_left_collider.offset;
-				saveDict.TryGetAttribute("wall_left_collider.offset", out offset); 
+				saveDict.TryGetAttribute("wall_left_collider.offset", ref offset); 
 				wall_left_collider.offset = offset;
 			}
 		}

@@ -1277,11 +1277,11 @@ namespace Solvenex
             // key leaves them at zero instead of keeping the previous value. Only x and y are kept
             // when the value is assigned back to the Vector2 field.
             Vector3 move_dir_tmp = default(Vector3);
-            saveDict.TryGetAttribute("_atk2_move_dir", out move_dir_tmp);
+            saveDict.TryGetAttribute("_atk2_move_dir", ref move_dir_tmp);
             _atk2_move_dir = move_dir_tmp;
             saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
             Vector3 move_p_tmp = default(Vector3);
-            saveDict.TryGetAttribute("move_2_p", out move_p_tmp);
+            saveDict.TryGetAttribute("move_2_p", ref move_p_tmp);
             move_2_p = move_p_tmp;
             saveDict.TryGetAttribute("isNeedResetMoveP", out isNeedResetMoveP);
             saveDict.TryGetAttribute("isMoveToP", out isMoveToP);

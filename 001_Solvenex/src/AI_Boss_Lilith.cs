@@ -1582,11 +1582,11 @@ namespace Solvenex
 
             saveDict.TryGetAttribute("_reset_target_list_timer", out _reset_target_list_timer);
             Vector3 savedAtkMoveDir = default;
-            saveDict.TryGetAttribute("_atk_move_dir", out savedAtkMoveDir);
+            saveDict.TryGetAttribute("_atk_move_dir", ref savedAtkMoveDir);
             _atk_move_dir = savedAtkMoveDir;
             saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
             Vector3 savedMoveP = default;
-            saveDict.TryGetAttribute("move_2_p", out savedMoveP);
+            saveDict.TryGetAttribute("move_2_p", ref savedMoveP);
             move_2_p = savedMoveP;
             saveDict.TryGetAttribute("isNeedResetMoveP", out isNeedResetMoveP);
             saveDict.TryGetAttribute("isMoveToP", out isMoveToP);

@@ -1038,11 +1038,11 @@ namespace Solvenex
             saveDict.TryGetAttribute("_skillB_timer", out this._skillB_timer);
             saveDict.TryGetAttribute("_skillC_timer", out this._skillC_timer);
             saveDict.TryGetAttribute("_reset_target_list_timer", out this._reset_target_list_timer);
-            saveDict.TryGetAttribute("_skillA_to_pos", out this._skillA_to_pos);
+            saveDict.TryGetAttribute("_skillA_to_pos", ref this._skillA_to_pos);
 
             saveDict.TryGetAttribute("reset_move_target_timer", out this.reset_move_target_timer);
             Vector3 _move_2_p = new Vector3();
-            saveDict.TryGetAttribute("move_2_p", out _move_2_p);
+            saveDict.TryGetAttribute("move_2_p", ref _move_2_p);
             this.move_2_p = _move_2_p;
             saveDict.TryGetAttribute("isNeedResetMoveP", out this.isNeedResetMoveP);
             saveDict.TryGetAttribute("isMoveToP", out this.isMoveToP);

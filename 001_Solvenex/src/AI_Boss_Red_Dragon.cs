@@ -1579,7 +1579,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("reset_move_target_timer", out reset_move_target_timer);
             Vector3 s_move_2_p = default;
             // Vectors are saved as Vector3 and narrowed back to Vector2, dropping z.
-            saveDict.TryGetAttribute("move_2_p", out s_move_2_p);
+            saveDict.TryGetAttribute("move_2_p", ref s_move_2_p);
             move_2_p = s_move_2_p;
             saveDict.TryGetAttribute("isNeedResetMoveP", out isNeedResetMoveP);
             saveDict.TryGetAttribute("isMoveToP", out isMoveToP);
@@ -1600,7 +1600,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("_isPhase2", out _isPhase2);
             saveDict.TryGetAttribute("flyDash_speed_factor", out flyDash_speed_factor);
             Vector3 s_flyDash_dir = default;
-            saveDict.TryGetAttribute("flyDash_dir", out s_flyDash_dir);
+            saveDict.TryGetAttribute("flyDash_dir", ref s_flyDash_dir);
             flyDash_dir = s_flyDash_dir;
             saveDict.TryGetAttribute("isNeedCheck_knockedDown", out isNeedCheck_knockedDown);
         }

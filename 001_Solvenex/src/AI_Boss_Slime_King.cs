@@ -634,7 +634,7 @@ namespace Solvenex
 			saveDict.TryGetAttribute("m_state_timer", out this.m_state_timer);
 			saveDict.TryGetAttribute("reset_target_timer", out this.reset_target_timer);
 			saveDict.TryGetAttribute("needMoveChoic", out this.needMoveChoic);
-			saveDict.TryGetAttribute("move_2_pos", out this.move_2_pos);
+			saveDict.TryGetAttribute("move_2_pos", ref this.move_2_pos);
 			saveDict.TryGetAttribute("throwSlimeBall_timer", out this.throwSlimeBall_timer);
 			saveDict.TryGetAttribute("slimeJump_timer", out this.slimeJump_timer);
 		}

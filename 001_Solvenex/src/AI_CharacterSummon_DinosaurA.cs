@@ -667,7 +667,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("isBossBattle", out isBossBattle);
             saveDict.TryGetAttribute("level", out level);
             Vector3 run_dir_v3 = default;
-            saveDict.TryGetAttribute("run_dir", out run_dir_v3);
+            saveDict.TryGetAttribute("run_dir", ref run_dir_v3);
             run_dir = run_dir_v3;
             saveDict.TryGetAttribute("run_timer", out run_timer);
         }

@@ -265,7 +265,7 @@ namespace Solvenex
                 monster.IsAlive = false;
                 BreakableEntity breakableMe = GetComponent<BreakableEntity>();
                 if (breakableMe != null)
-                    breakableMe.Break(UnityEngine.Random.Range(-1, 2));
+                    breakableMe.Break(UnityEngine.Random.Range(-1, 2), 1);
                 anim.die();
                 return;
             }
@@ -503,7 +503,7 @@ namespace Solvenex
         }
 
         //移動至優先Y軸向
-        protected void beginMoveToTargetYPrefered(float time, int camber, float stop_dist)
+        protected void beginMoveToTargetYPrefered(float time, int camber = 5, float stop_dist = 1.2f)
         {
             if (m_moveType == MonsterMoveType.MoveToTargetYPrefered)
                 return;
@@ -536,7 +536,7 @@ namespace Solvenex
         }
 
         //阻塞式移動
-        protected void beginBlockMove(float time)
+        protected void beginBlockMove(float time = 2f)
         {
             if (m_moveType == MonsterMoveType.BlockMove)
                 return;
@@ -916,7 +916,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("moveToTargetYPrefered_camber", out moveToTargetYPrefered_camber);
             saveDict.TryGetAttribute("moveToTargetYPrefered_stopDist", out moveToTargetYPrefered_stopDist);
             saveDict.TryGetAttribute("blockMove_timer", out blockMove_timer);
-            Vector3 v3 = default; saveDict.TryGetAttribute("blockMove_moveDiff", out v3);blockMove_moveDiff = v3;
+            Vector3 v3 = default; saveDict.TryGetAttribute("blockMove_moveDiff", ref v3);blockMove_moveDiff = v3;
             // DIR values are also stored as ints and depend on the order of the DIR enum.
             saveDict.TryGetAttribute("blockMove_target_dir_in_y", out int blockMove_target_dir_in_y);
             this.blockMove_target_dir_in_y = (DIR)blockMove_target_dir_in_y;
@@ -925,11 +925,11 @@ namespace Solvenex
             saveDict.TryGetAttribute("blockMove_moveDiffTimer", out blockMove_moveDiffTimer);
             saveDict.TryGetAttribute("MoveAwayTargetXAwayYNear_timer", out MoveAwayTargetXAwayYNear_timer);
             saveDict.TryGetAttribute("moveAway_timer", out moveAway_timer);
-            saveDict.TryGetAttribute("moveAway_to_pos", out moveAway_to_pos);
+            saveDict.TryGetAttribute("moveAway_to_pos", ref moveAway_to_pos);
             saveDict.TryGetAttribute("moveToTargetThreeWay_timer", out moveToTargetThreeWay_timer);
             saveDict.TryGetAttribute("moveToTargetThreeWay_EndPoint2Target_MaxDist", out moveToTargetThreeWay_EndPoint2Target_MaxDist);
             saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_timer", out MoveAroundForTargetOneSideAnotherWay_timer);
-            saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_toPos", out MoveAroundForTargetOneSideAnotherWay_toPos);
+            saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_toPos", ref MoveAroundForTargetOneSideAnotherWay_toPos);
             // Reapplies team, parenting and tags from the restored master. This also restarts
             // beginAiDelay, which sets isBegin_ai back to true after 0.3 s.
             Instantiate(); // re-init

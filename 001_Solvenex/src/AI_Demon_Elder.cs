@@ -224,7 +224,7 @@ namespace Solvenex
         {
             base.RestoreState(saveDict);
 
-            saveDict.TryGetAttribute("summon_pos", out this.summon_pos);
+            saveDict.TryGetAttribute("summon_pos", ref this.summon_pos);
         }
     }
 }

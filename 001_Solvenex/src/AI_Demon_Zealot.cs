@@ -71,7 +71,7 @@ namespace Solvenex
                 }
                 else if (diff_x_abs > 5.5f)
                 {
-                    beginRunToTargetYPrefered(3f, targetJudge_disY: 5);
+                    beginRunToTargetYPrefered(3f, 3f, 5);
                     return;
                 }
                 else if (isTargetMuzzy)

@@ -67,7 +67,7 @@ public class AI_FishMan_Darts : MonsterAI
 
         // When idle, 1 in 10 frames picks a rest of 0.2–1.5 s; otherwise it moves toward the
         // target.
-        if (this.m_moveType == m_moveTypeEnum.NONE)
+        if (this.m_moveType == MonsterMoveType.None)
         {
             int randomVal = UnityEngine.Random.Range(0, 10);
             if (randomVal == 0)

@@ -140,7 +140,7 @@ public class AI_FishMan_Sherman : MonsterAI
             this.taticalJumpBack(this.monster.propertiesInspector.CurrentHp <= this.monster.propertiesInspector.CurrentHp * 0.5f ? 3.0f : 2.2f);
         }
 
-        if (this.m_moveType == m_moveTypeEnum.NONE)
+        if (this.m_moveType == MonsterMoveType.None)
         {
             int randomVal = UnityEngine.Random.Range(0, 10);
             if (randomVal == 0)
@@ -529,12 +529,12 @@ public class AI_FishMan_Sherman : MonsterAI
         base.RestoreState(saveDict);
         saveDict.TryGetAttribute("tacticalJumpCD", out tacticalJumpCD);
         Vector3 savedJumpPoint = default(Vector3);
-        saveDict.TryGetAttribute("tacticalJumpPoint", out savedJumpPoint);
+        saveDict.TryGetAttribute("tacticalJumpPoint", ref savedJumpPoint);
         tacticalJumpPoint = savedJumpPoint;
         saveDict.TryGetAttribute("isForward", out isForward);
         saveDict.TryGetAttribute("jumpingTime", out jumpingTime);
         Vector3 savedJumpDis = default(Vector3);
-        saveDict.TryGetAttribute("jumpDis", out savedJumpDis);
+        saveDict.TryGetAttribute("jumpDis", ref savedJumpDis);
         jumpDis = savedJumpDis;
         saveDict.TryGetAttribute("smokerTimer", out smokerTimer);
         saveDict.TryGetAttribute("isRevenge", out isRevenge);

@@ -126,7 +126,7 @@ public class AI_FishMan_Warrior : MonsterAI
     protected override void move()
     {
         base.move();
-        if (this.m_moveType == m_moveTypeEnum.NONE)
+        if (this.m_moveType == MonsterMoveType.None)
         {
             int randomVal = UnityEngine.Random.Range(0, 10);
             if (randomVal == 0)

@@ -50,7 +50,7 @@ namespace Solvenex
                 }
                 else
                 {
-                    beginMoveAroundForTargetOneSideAnotherWay(speedFactor: 5, dist: 5.5f);
+                    beginMoveAroundForTargetOneSideAnotherWay(5, 5.5f, 0.12f);
                 }
             }
 

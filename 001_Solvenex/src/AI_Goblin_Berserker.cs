@@ -148,7 +148,7 @@ namespace Solvenex
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
-            saveDict.TryGetAttribute("aigoblinberserker.dash_dir", out dash_dir);
+            saveDict.TryGetAttribute("aigoblinberserker.dash_dir", ref dash_dir);
         }
     }
 }

@@ -324,16 +324,16 @@ namespace Solvenex
             Vector3 v3;
             // Current values are used as defaults, so missing keys leave the fields unchanged.
             v3 = m_noumenon.localPosition;
-            if (saveDict.TryGetAttribute("m_noumenon.localPosition", out Vector3 t)) v3 = t;
+            saveDict.TryGetAttribute("m_noumenon.localPosition", ref v3);
             m_noumenon.localPosition = v3;
             saveDict.TryGetAttribute("isRolling", out isRolling);
             v3 = (Vector3)rolling_dir;
-            if (saveDict.TryGetAttribute("rolling_dir", out Vector3 t2)) v3 = t2;
+            saveDict.TryGetAttribute("rolling_dir", ref v3);
             rolling_dir = v3;
             saveDict.TryGetAttribute("rolling_timer", out rolling_timer);
             saveDict.TryGetAttribute("isJumping", out isJumping);
             v3 = (Vector3)jumping_dir;
-            if (saveDict.TryGetAttribute("jumping_dir", out Vector3 t3)) v3 = t3;
+            saveDict.TryGetAttribute("jumping_dir", ref v3);
             jumping_dir = v3;
             saveDict.TryGetAttribute("jumping_times", out jumping_times);
             saveDict.TryGetAttribute("jumping_once_timer", out jumping_once_timer);

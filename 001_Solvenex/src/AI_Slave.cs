@@ -412,7 +412,7 @@ namespace Solvenex
 
             // If the key is missing, move_dir stays zero.
             Vector3 modi_move_dir = default;
-            saveDict.TryGetAttribute("move_dir", out modi_move_dir);
+            saveDict.TryGetAttribute("move_dir", ref modi_move_dir);
             move_dir = modi_move_dir;
         }
     }

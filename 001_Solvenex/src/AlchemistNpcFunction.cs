@@ -69,7 +69,7 @@ namespace Solvenex
         /// Each entry is stored as "count_isPositive". A repeat call keeps the larger count, but
         /// the latest flag always wins, e.g. "5_True" followed by (3, false) gives "5_False".
         /// </summary>
-        public void AddGivePotion(Hero h, int giveNum, bool isPositive)
+        public void AddGivePotion(Hero h, int giveNum, bool isPositive = false)
         {
             if (!givePostionDict.ContainsKey(h))
             {

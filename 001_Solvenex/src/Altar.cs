@@ -89,7 +89,7 @@ public class Altar : SceneItem
 			isCanUsed = false;
 			// Recorded in the profile so that, when a profile is loaded, Start shows this altar as
 			// used.
-			ddSystem.profileMgr.profileHolder.SetCurStageChest(base.transform.name, state: false);
+			ddSystem.profileMgr.profileHolder.SetCurStageChest(base.transform.name, isHad: false);
 			switch (alterType)
 			{
 			case AltarType.HpToAtk:

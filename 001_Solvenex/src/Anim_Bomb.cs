@@ -145,14 +145,14 @@ namespace Solvenex
         {
             base.RestoreState(saveDict);
 
-            saveDict.TryGetAttribute("target_pos", out target_pos);
+            saveDict.TryGetAttribute("target_pos", ref target_pos);
             saveDict.TryGetAttribute("before_explode_time", out before_explode_time);
             saveDict.TryGetAttribute("isExplodeImmediately", out isExplodeImmediately);
             saveDict.TryGetAttribute("start_height", out start_height);
             saveDict.TryGetAttribute("isExploded", out isExploded);
 
             saveDict.TryGetAttribute("y_speed", out y_speed);
-            saveDict.TryGetAttribute("move_speed", out move_speed);
+            saveDict.TryGetAttribute("move_speed", ref move_speed);
             saveDict.TryGetAttribute("rotation_speed", out rotation_speed);
         }
     }

@@ -142,7 +142,7 @@ public class Anim_EvilBall : FlyingObj
 	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
-		saveDict.TryGetAttribute("last_cast_pos", out last_cast_pos);
+		saveDict.TryGetAttribute("last_cast_pos", ref last_cast_pos);
 		saveDict.TryGetAttribute("isFlyBack", out isFlyBack);
 		saveDict.TryGetAttribute("isOver", out isOver);
 	}

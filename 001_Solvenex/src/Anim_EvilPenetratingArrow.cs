@@ -53,6 +53,6 @@ public class Anim_EvilPenetratingArrow : Anim_PenetratingArrow
 	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
-		saveDict.TryGetAttribute("last_cast_pos", out last_cast_pos);
+		saveDict.TryGetAttribute("last_cast_pos", ref last_cast_pos);
 	}
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using DrareRix;
+using ND;
 
 namespace Solvenex
 {
@@ -49,7 +50,7 @@ namespace Solvenex
             var hero = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, transform, discoverDis);
             var monster = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, transform, discoverDis);
             // The creature overrides the discovered candidate of its own type.
-            if (creature.MyCreateureType == CreateureType.HERO)
+            if (creature.MyCreateureType == Creature.CreatureType.Player)
             {
                 hero = creature.transform;
             }

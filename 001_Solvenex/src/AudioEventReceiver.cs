@@ -116,7 +116,7 @@ namespace Solvenex
                 HumanAppearance humanAppearance = GetComponent<HumanAppearance>();
                 if (humanAppearance != null && strs.Length > 1)
                 {
-                    if (humanAppearance.sex == HumanSex.Male) {
+                    if (humanAppearance.sex == Sex.MALE) {
                         ddSystem.audioMgr.playSoundEffect(strs[0], false, false, true);
                     }
                     else

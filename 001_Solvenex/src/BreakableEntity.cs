@@ -1093,7 +1093,7 @@ namespace Solvenex
             if (m_NoumenonTransform)
             {
                 Vector3 noumenonTransformLocalPosition = default;
-                saveDict.TryGetAttribute("m_NoumenonTransform.localPosition", out noumenonTransformLocalPosition);
+                saveDict.TryGetAttribute("m_NoumenonTransform.localPosition", ref noumenonTransformLocalPosition);
                 m_NoumenonTransform.localPosition = noumenonTransformLocalPosition;
             }
 
@@ -1106,7 +1106,7 @@ namespace Solvenex
             if (m_shadowTransform)
             {
                 Vector3 shadowTransformLocalPosition = default;
-                saveDict.TryGetAttribute("m_shadowTransform.localPosition", out shadowTransformLocalPosition);
+                saveDict.TryGetAttribute("m_shadowTransform.localPosition", ref shadowTransformLocalPosition);
                 m_shadowTransform.localPosition = shadowTransformLocalPosition;
                 saveDict.TryGetAttribute("m_shadowTransform.setActive", out bool shadowTransformSetActive);
                 m_shadowTransform.gameObject.SetActive(shadowTransformSetActive);
@@ -1127,7 +1127,7 @@ namespace Solvenex
 
             saveDict.TryGetAttribute("start_height", out start_height);
             saveDict.TryGetAttribute("shakingTime", out shakingTime);
-            saveDict.TryGetAttribute("m_bodyPosition", out m_bodyPosition);
+            saveDict.TryGetAttribute("m_bodyPosition", ref m_bodyPosition);
             saveDict.TryGetAttribute("isUpdateLatePosition", out isUpdateLatePosition);
 
             // Resumes breaking at the saved stage. After items dropped it goes straight to destroy

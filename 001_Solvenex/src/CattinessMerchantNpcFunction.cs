@@ -95,7 +95,7 @@ namespace Solvenex
         {
             base.Start();
 
-            if (ddSystem.stageCtrl.level == LevelType.Level_Tutorial)
+            if (ddSystem.stageCtrl.level == StageLevel.level_1)
             {
                 // The tutorial scales loot by the current stage level instead of the overall stage
                 // level.

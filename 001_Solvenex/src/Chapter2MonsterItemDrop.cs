@@ -20,7 +20,7 @@ namespace Solvenex
 
         public void onNotify(ObEvent obEvent)
         {
-            if (obEvent.type == NotifyType.OnCreatureDeath)
+            if (obEvent.type == ObEventType.MonsterKilled)
                 DropThings();
         }
 

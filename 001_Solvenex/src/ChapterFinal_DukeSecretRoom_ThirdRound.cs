@@ -189,7 +189,7 @@ namespace Solvenex
                 Item item = ddSystem.bagMgr.GetBagSystem(h.NetId).GetTreasureByType(Props.TreasureCategory.SoulsGem);
                 if (item != null)
                 {
-                    ddSystem.bagMgr.GetBagSystem(h.NetId).RemoveProps(item);
+                    ddSystem.bagMgr.GetBagSystem(h.NetId).RemoveProps((Props)item);
                     item.DestorySelf();
                 }
             }

@@ -162,7 +162,7 @@ namespace Solvenex
 
 			hero.GetComponent<HumanAppearance>().HideWeapon();
 			bool isOwer = IsOwner;
-			ddSystem.audioMgr.playSoundEffect("hero_male_become_demon", false, isPitchRandom: false, isOnce: true);
+			ddSystem.audioMgr.playSoundEffect("hero_male_become_demon", false, false, true);
 
 			// Must run after the demon's children exist. Lie and the alpha helpers index
 			// spriteRenderList and original_color_list in parallel.
@@ -1077,7 +1077,7 @@ namespace Solvenex
 			saveDict.TryGetAttribute ("isDemonStart", out isDemonStart);
 			saveDict.TryGetAttribute ("isDemonOver", out isDemonOver);
 			// Read by ref, so lastFrame_pos keeps its current value when the attribute is absent.
-			saveDict.TryGetAttribute ("lastFrame_pos", out lastFrame_pos);
+			saveDict.TryGetAttribute ("lastFrame_pos", ref lastFrame_pos);
 			saveDict.TryGetAttribute ("demon_move_timer", out demon_move_timer);
 			saveDict.TryGetAttribute ("demon_true_speed", out demon_true_speed);
 			saveDict.TryGetAttribute ("move_smoke_timer", out move_smoke_timer);

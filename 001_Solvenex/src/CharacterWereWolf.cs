@@ -987,7 +987,7 @@ using UnityEngine; using System.Collections; using System.Collections.Generic; u
 
 		saveDict.TryGetAttribute("isWolfStart", out isWolfStart);
 		saveDict.TryGetAttribute("isWolfOver", out isWolfOver);
-		saveDict.TryGetAttribute("lastFrame_pos", out lastFrame_pos);
+		saveDict.TryGetAttribute("lastFrame_pos", ref lastFrame_pos);
 		saveDict.TryGetAttribute("wolf_move_timer", out wolf_move_timer);
 		saveDict.TryGetAttribute("wolf_true_speed", out wolf_true_speed);
 		saveDict.TryGetAttribute("move_smoke_timer", out move_smoke_timer);

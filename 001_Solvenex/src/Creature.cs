@@ -1501,7 +1501,7 @@ namespace Solvenex
                 }
 
                 HeroAnim heroAnim = GetComponent<HeroAnim>();
-                if (((Hero)this).Weapon && ((Hero)this).Weapon.category == Weapon.Category.Sword)
+                if (((Hero)this).Weapon && ((Hero)this).Weapon.category == Equipment.EquipCategory.TWO_HANDED_MELEE)
                 {
                     if (heroAnim.isCommonAttack() || heroAnim.isSpecialAction())
                     {
@@ -2881,27 +2881,27 @@ namespace Solvenex
             public void RestoreState(DrareRix.TorritroStateComponentRestore saveDict)
             {
                 int maxHp = default(int);
-                saveDict.TryGetAttribute("propertiesInspector.maxHp", out maxHp);
+                saveDict.TryGetAttribute("propertiesInspector.maxHp", ref maxHp);
                 this.maxHp = maxHp;
 
                 int currentHp = default(int);
-                saveDict.TryGetAttribute("propertiesInspector.currentHp", out currentHp);
+                saveDict.TryGetAttribute("propertiesInspector.currentHp", ref currentHp);
                 this.currentHp = currentHp;
 
                 int attack = default(int);
-                saveDict.TryGetAttribute("propertiesInspector.attack", out attack);
+                saveDict.TryGetAttribute("propertiesInspector.attack", ref attack);
                 this.attack = attack;
 
                 int defence = default(int);
-                saveDict.TryGetAttribute("propertiesInspector.defence", out defence);
+                saveDict.TryGetAttribute("propertiesInspector.defence", ref defence);
                 this.defence = defence;
 
                 int critical = default(int);
-                saveDict.TryGetAttribute("propertiesInspector.critical", out critical);
+                saveDict.TryGetAttribute("propertiesInspector.critical", ref critical);
                 this.critical = critical;
 
                 int whiteHp = default(int);
-                saveDict.TryGetAttribute("propertiesInspector.whiteHp", out whiteHp);
+                saveDict.TryGetAttribute("propertiesInspector.whiteHp", ref whiteHp);
                 this.whiteHp = whiteHp;
 
             }
@@ -3052,7 +3052,7 @@ namespace Solvenex
                 saveDict.TryGetAttribute("flyType", out valueInt);
                 flyType = (FlyType)valueInt;
             }
-            saveDict.TryGetAttribute("flyDir", out this.flyDir);
+            saveDict.TryGetAttribute("flyDir", ref this.flyDir);
             saveDict.TryGetAttribute("flyTime", out flyTime);
             saveDict.TryGetAttribute("m_flyDis", out m_flyDis);
             saveDict.TryGetAttribute("flyTimer", out flyTimer);
@@ -3146,7 +3146,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("dashFront_timer", out dashFront_timer);
             {
                 Vector3 v = Vector3.zero;
-                saveDict.TryGetAttribute("dash_dir", out v);
+                saveDict.TryGetAttribute("dash_dir", ref v);
                 dash_dir = new Vector2(v.x, v.y);
             }
 
@@ -3175,7 +3175,7 @@ namespace Solvenex
             return true;
         }
 
-        public Debuff GetDebuff(Debuff.DebuffType debuffType, int damage, float duration, float interval, Transform attacker = null)
+        public Debuff GetDebuff(Debuff.DebuffType debuffType, int damage, float duration, float interval = 1f, Transform attacker = null)
         {
             if (debuffType == Debuff.DebuffType.Slippery && GetComponent<HeroBase>() == null)
             {

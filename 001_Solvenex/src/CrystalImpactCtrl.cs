@@ -113,8 +113,8 @@ namespace Solvenex{
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("crystal_num",out crystal_num);
-            saveDict.TryGetAttribute("cast_start_offset",out cast_start_offset);
-            saveDict.TryGetAttribute("cast_next_offset",out cast_next_offset);
+            saveDict.TryGetAttribute("cast_start_offset",ref cast_start_offset);
+            saveDict.TryGetAttribute("cast_next_offset",ref cast_next_offset);
             saveDict.TryGetAttribute("cast_interval",out cast_interval);
             saveDict.TryGetAttribute("cast_timer",out cast_timer);
             saveDict.TryGetAttribute("isOver",out isOver);

@@ -258,7 +258,7 @@ public class DamageValue : MonoBehaviour, IStateSaveable
         }
         public void RestoreState(TorritroStateObjectRestore saveDict)
         {
-            saveDict.TryGetAttribute("damagevalueinfo.offset",out offset);
+            saveDict.TryGetAttribute("damagevalueinfo.offset",ref offset);
             saveDict.TryGetAttribute("damagevalueinfo.dir",out dir);
             saveDict.TryGetAttribute("damagevalueinfo.isCritial",out isCritial);
             saveDict.TryGetAttribute("damagevalueinfo.debuffType",out int temp);

@@ -327,7 +327,7 @@ public class DialogBox : MonoBehaviour
             {
                 key_tips_ui.tips_str = UITextCtrl.Instance.continues_str;
             }
-            key_tips_ui.ShowInGame(isUseJoystick);
+            key_tips_ui.ShowInGame(isUseJoystick, true);
         }
 
         gameObject.SetActive(true);

@@ -75,7 +75,7 @@ namespace Solvenex
             // Timers and spawning run only on the master client during live gameplay, and pause
             // during stage changes or non-game input layers.
             if (!PhotonNetwork.IsMasterClient || !ddsystem.IsPlayingGame || ddsystem.stageCtrl.IsStageChanging ||
-                ddsystem.inputCtrl.inputLayer != InputCtl.InputLayer.game)
+                ddsystem.inputCtrl.inputLayer != InputController.InputLayer.GAME)
             {
                 return;
             }

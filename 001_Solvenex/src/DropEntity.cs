@@ -285,14 +285,14 @@ namespace Solvenex
         /// </summary>
         public void RestoreState(TorritroStateObjectRestore saveDict) 
         {
-            saveDict.TryGetAttribute("move_speed", out move_speed);
+            saveDict.TryGetAttribute("move_speed", ref move_speed);
             // Missing keys are handled by TryGetAttribute, whose out value is written either way.
             saveDict.TryGetAttribute("timer", out timer);
 
             if (noumenon)
             {
                 Vector3 noumenon_localPosition = default;
-                saveDict.TryGetAttribute("noumenon.localPosition", out noumenon_localPosition);
+                saveDict.TryGetAttribute("noumenon.localPosition", ref noumenon_localPosition);
                 noumenon.transform.localPosition  = noumenon_localPosition;
             }
 
@@ -308,7 +308,7 @@ namespace Solvenex
 
             saveDict.TryGetAttribute("m_isDropping", out m_isDropping);
             saveDict.TryGetAttribute("isInit", out isInit);
-            saveDict.TryGetAttribute("start_pos", out start_pos);
+            saveDict.TryGetAttribute("start_pos", ref start_pos);
 
         }
 

@@ -336,10 +336,10 @@ public class Effect_Fireball: Entity
                 break;
             }
         }
-        saveDict.TryGetAttribute("targetPos", out targetPos);
+        saveDict.TryGetAttribute("targetPos", ref targetPos);
         saveDict.TryGetAttribute("damage", out damage);
         saveDict.TryGetAttribute("hardValueDamage", out hardValueDamage);
-        saveDict.TryGetAttribute("aimPosition", out aimPosition);
+        saveDict.TryGetAttribute("aimPosition", ref aimPosition);
         if (animator)
         {
             float ss;
@@ -355,7 +355,7 @@ public class Effect_Fireball: Entity
         if (fireballObj)
         {
             Vector3 localPosition = default(Vector3);
-            saveDict.TryGetAttribute("fireballObj.localPosition", out localPosition);
+            saveDict.TryGetAttribute("fireballObj.localPosition", ref localPosition);
             fireballObj.localPosition = localPosition;
         }
         if (shadowObj)

@@ -127,7 +127,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
         saveDict.TryGetAttribute("m_extrapolatedPosition_duration", out m_extrapolatedPosition_duration);
         saveDict.TryGetAttribute("m_extraEstimateFactor_basedOnPing", out m_extraEstimateFactor_basedOnPing);
         saveDict.TryGetAttribute("m_OldNetworkPositions_size", out m_OldNetworkPositions_size);
-        saveDict.TryGetAttribute("m_LastSerializeTime", out m_LastSerializeTime);
+        saveDict.TryGetAttribute("m_LastSerializeTime", ref m_LastSerializeTime);
 
         string attributeString;
         saveDict.TryGetAttribute("initName", out attributeString);
@@ -137,7 +137,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
         saveDict.TryGetAttribute("isFadingOut", out isFadingOut);
         // m_LastSerializeTime is read a second time with the same key, which yields the same
         // value.
-        saveDict.TryGetAttribute("m_LastSerializeTime", out m_LastSerializeTime);
+        saveDict.TryGetAttribute("m_LastSerializeTime", ref m_LastSerializeTime);
 
 
         //moveHandler
@@ -159,13 +159,13 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
         // Each transform field is read into a default of its current value, so a missing key
         // leaves that field unchanged.
         Vector3 pos = this.transform.position;
-        saveDict.TryGetAttribute("position", out pos);
+        saveDict.TryGetAttribute("position", ref pos);
 
         Vector3 localEulerAngles = this.transform.localEulerAngles;
-        saveDict.TryGetAttribute("localEulerAngles", out localEulerAngles);
+        saveDict.TryGetAttribute("localEulerAngles", ref localEulerAngles);
 
         Vector3 scale = this.transform.localScale;
-        saveDict.TryGetAttribute("scale", out scale);
+        saveDict.TryGetAttribute("scale", ref scale);
 
         transform.position = pos;
         transform.localEulerAngles = localEulerAngles;
@@ -176,7 +176,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
         if (m_NoumenonTransform)
         {
             Vector3 noumenonPos = m_NoumenonTransform.transform.position;
-            saveDict.TryGetAttribute("m_NoumenonTransform.position", out noumenonPos);
+            saveDict.TryGetAttribute("m_NoumenonTransform.position", ref noumenonPos);
             m_NoumenonTransform.transform.position = noumenonPos;
         }
     }
@@ -880,7 +880,7 @@ public class Entity : MonoBehaviourPun, IPunObservable, IStateSaveable
 
             saveDict.TryGetAttribute("moveHandler.offset_x", out offset_x);
             saveDict.TryGetAttribute("moveHandler.offset_y", out offset_y);
-            saveDict.TryGetAttribute("moveHandler.lastFrame_pos", out lastFrame_pos);
+            saveDict.TryGetAttribute("moveHandler.lastFrame_pos", ref lastFrame_pos);
 
             saveDict.TryGetAttribute("moveHandler.needTurn", out needTurn);
             saveDict.TryGetAttribute("moveHandler.needResetDir", out needResetDir);

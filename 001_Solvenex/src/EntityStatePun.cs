@@ -137,16 +137,16 @@ namespace Solvenex
         {
             saveDict.TryGetAttribute("entityStatePun.rootDir", out rootDir);
             saveDict.TryGetAttribute("entityStatePun.noumenon_y", out noumenon_y);
-            saveDict.TryGetAttribute("entityStatePun.ent_pos", out ent_pos);
-            saveDict.TryGetAttribute("entityStatePun.time", out time);
+            saveDict.TryGetAttribute("entityStatePun.ent_pos", ref ent_pos);
+            saveDict.TryGetAttribute("entityStatePun.time", ref time);
             saveDict.TryGetAttribute("entityStatePun.last_noumenon_y", out last_noumenon_y);
             // Defaults to zero if the key is missing, which makes the speed zero.
             Vector3 temp = Vector2.zero;
-            saveDict.TryGetAttribute("entityStatePun.ent_speed", out temp);
+            saveDict.TryGetAttribute("entityStatePun.ent_speed", ref temp);
             ent_speed = new Vector2(temp.x, temp.y);
             saveDict.TryGetAttribute("entityStatePun.sync_seed", out sync_seed);
             saveDict.TryGetAttribute("entityStatePun.extraObj_attack_id", out extraObj_attack_id);
-            saveDict.TryGetAttribute("entityStatePun.extraObj_attack_pos", out extraObj_attack_pos);
+            saveDict.TryGetAttribute("entityStatePun.extraObj_attack_pos", ref extraObj_attack_pos);
             saveDict.TryGetAttribute("entityStatePun.extraObj_isFollow", out extraObj_isFollow);
         }
 

@@ -105,7 +105,7 @@ public class EvilOldOne : ExtraObjInNet
 		Random.InitState(m_seed);
 		m_seed++;
 		Transform transform = null;
-		if (ownerType == ObjOwnerType.Monster)
+		if (ownerType == Creature.CreatureType.Enemy)
 		{
 			// A monster-owned effect first targets monsters within 9 units, then falls back to
 			// heroes on other teams.

@@ -1630,10 +1630,10 @@ namespace Solvenex
             // argument.
             saveDict.TryGetAttribute("m_isStartAI", out m_isStartAI);
             Vector3 _attack_size = default;
-            saveDict.TryGetAttribute("attack_size", out _attack_size);
+            saveDict.TryGetAttribute("attack_size", ref _attack_size);
             attack_size = (Vector2)_attack_size;
             Vector3 _dashAttack_size = default;
-            saveDict.TryGetAttribute("dashAttack_size", out _dashAttack_size);
+            saveDict.TryGetAttribute("dashAttack_size", ref _dashAttack_size);
             dashAttack_size = (Vector2)_dashAttack_size;
             saveDict.TryGetAttribute("isInit", out isInit);
             saveDict.TryGetAttribute("isMeelWeapon", out isMeelWeapon);
@@ -1658,7 +1658,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("moveToTargetYPrefered_stopDist", out moveToTargetYPrefered_stopDist);
             saveDict.TryGetAttribute("blockMove_timer", out blockMove_timer);
             Vector3 _blockMove_moveDiff = default;
-            saveDict.TryGetAttribute("blockMove_moveDiff", out _blockMove_moveDiff);
+            saveDict.TryGetAttribute("blockMove_moveDiff", ref _blockMove_moveDiff);
             blockMove_moveDiff = (Vector2)_blockMove_moveDiff;
             int _blockMove_target_dir_in_y;
             saveDict.TryGetAttribute("blockMove_target_dir_in_y", out _blockMove_target_dir_in_y);
@@ -1671,14 +1671,14 @@ namespace Solvenex
             saveDict.TryGetAttribute("MoveAwayTargetYAwayXNear_timer", out MoveAwayTargetYAwayXNear_timer);
             saveDict.TryGetAttribute("MoveAwayTargetYAwayXNear_x_offset", out MoveAwayTargetYAwayXNear_x_offset);
             saveDict.TryGetAttribute("moveAway_timer", out moveAway_timer);
-            saveDict.TryGetAttribute("moveAway_to_pos", out moveAway_to_pos);
+            saveDict.TryGetAttribute("moveAway_to_pos", ref moveAway_to_pos);
 
             saveDict.TryGetAttribute("moveToTargetThreeWay_timer", out moveToTargetThreeWay_timer);
             saveDict.TryGetAttribute("moveToTargetThreeWay_EndPoint2Target_MaxDist", out moveToTargetThreeWay_EndPoint2Target_MaxDist);
             saveDict.TryGetAttribute("moveToTargetThreeWay_EndPoint2Target_MaxDist", out moveToTargetThreeWay_EndPoint2Target_MaxDist);
 
             saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_timer", out MoveAroundForTargetOneSideAnotherWay_timer);
-            saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_toPos", out MoveAroundForTargetOneSideAnotherWay_toPos);
+            saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_toPos", ref MoveAroundForTargetOneSideAnotherWay_toPos);
             saveDict.TryGetAttribute("runToTargetYPrefered_timer", out runToTargetYPrefered_timer);
             saveDict.TryGetAttribute("runToTargetYPrefered_camber", out runToTargetYPrefered_camber);
             saveDict.TryGetAttribute("runToTargetYPrefered_smokeTimer", out runToTargetYPrefered_smokeTimer);

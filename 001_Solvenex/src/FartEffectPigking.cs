@@ -50,7 +50,7 @@ namespace Solvenex
                         // 51.
                         int stance_damage = Random.Range(48, 52);
                         m_target.DamageCalculateByDebuff(stance_damage, null);
-                        m_target.DamageValueShow(-stance_damage, -m_target.getDir()); 
+                        m_target.DamageValueShow(-stance_damage, -m_target.getDir(), false, Vector3.zero); 
                         // The knockback vector is opposite to the target's facing, so it pushes
                         // the target backward.
                         m_target.HardValueHandle(25, 0f, new Vector3(-m_target.getDir(), 0, 0), 5f, 10);

@@ -349,11 +349,11 @@ namespace Solvenex {
         public virtual void RestoreState(TorritroStateObjectRestore saveDict) {
             saveDict.TryGetAttribute("seed", out seed);
             // ref overloads leave the current value in place when a key is missing.
-            saveDict.TryGetAttribute("startPos", out startPos);
-            saveDict.TryGetAttribute("speed_vec", out speed_vec);
+            saveDict.TryGetAttribute("startPos", ref startPos);
+            saveDict.TryGetAttribute("speed_vec", ref speed_vec);
             saveDict.TryGetAttribute("fly_height", out fly_height);
             saveDict.TryGetAttribute("fly_Dist", out fly_Dist);
-            saveDict.TryGetAttribute("attack_pos", out attack_pos);
+            saveDict.TryGetAttribute("attack_pos", ref attack_pos);
             string attack_targetStr = "";
             saveDict.TryGetAttribute("attack_target", out attack_targetStr);
             // If the saved target was null or is no longer in the scene, homing stops.
@@ -362,7 +362,7 @@ namespace Solvenex {
             saveDict.TryGetAttribute("speed", out speed);
             saveDict.TryGetAttribute("isFollowing", out isFollowing);
             saveDict.TryGetAttribute("y_a", out y_a);
-            saveDict.TryGetAttribute("flyDir", out flyDir);
+            saveDict.TryGetAttribute("flyDir", ref flyDir);
             if (animator) {
                 int animFullPathHash = 0;
                 float normalizedTime = 0;
@@ -391,18 +391,18 @@ namespace Solvenex {
             }
             if (noumenon) {
                 Vector3 noumenonLEA = Vector3.zero;
-                saveDict.TryGetAttribute("noumenon.localEulerAngles", out noumenonLEA);
+                saveDict.TryGetAttribute("noumenon.localEulerAngles", ref noumenonLEA);
                 noumenon.localEulerAngles = noumenonLEA;
                 Vector3 noumenonPos = Vector3.zero;
-                saveDict.TryGetAttribute("noumenon.position", out noumenonPos);
+                saveDict.TryGetAttribute("noumenon.position", ref noumenonPos);
                 noumenon.position = noumenonPos;
             }
             if (shadow) {
                 Vector3 shadowLEA = Vector3.zero;
-                saveDict.TryGetAttribute("shadow.localEulerAngles", out shadowLEA);
+                saveDict.TryGetAttribute("shadow.localEulerAngles", ref shadowLEA);
                 shadow.localEulerAngles = shadowLEA;
                 Vector3 shadowPos = Vector3.zero;
-                saveDict.TryGetAttribute("shadow.position", out shadowPos);
+                saveDict.TryGetAttribute("shadow.position", ref shadowPos);
                 shadow.position = shadowPos;
             }
         }

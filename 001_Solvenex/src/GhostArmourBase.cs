@@ -317,7 +317,7 @@ namespace Solvenex
             // heros[0].
             owner = ddSystem.heros[0];
             saveDict.TryGetAttribute("min_dist_to_target", out min_dist_to_target);
-            saveDict.TryGetAttribute("to_pos", out to_pos);
+            saveDict.TryGetAttribute("to_pos", ref to_pos);
             saveDict.TryGetAttribute("reset_target_timer", out reset_target_timer);
             string target_path;
             if (saveDict.TryGetAttribute("target", out target_path))

@@ -606,7 +606,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("hp_percent_of_owner", out hp_percent_of_owner);
             saveDict.TryGetAttribute("attack_timer", out attack_timer);
             saveDict.TryGetAttribute("isCanFindTarget", out isCanFindTarget);
-            saveDict.TryGetAttribute("diff", out diff);
+            saveDict.TryGetAttribute("diff", ref diff);
             saveDict.TryGetAttribute("dist_to_target", out dist_to_target);
             TorritroDataType move_target_path = new TorritroDataType();
             int m_moveType_int;
@@ -621,7 +621,7 @@ namespace Solvenex
             m_moveType = (MonsterMoveType)m_moveType_int;
             saveDict.TryGetAttribute("blockMove_timer", out blockMove_timer);
             Vector3 blockMove_moveDiff_v3 = Vector3.zero;
-            saveDict.TryGetAttribute("blockMove_moveDiff", out blockMove_moveDiff_v3);
+            saveDict.TryGetAttribute("blockMove_moveDiff", ref blockMove_moveDiff_v3);
             blockMove_moveDiff = blockMove_moveDiff_v3;
             int blockMove_target_dir_in_y_int;
             saveDict.TryGetAttribute("blockMove_target_dir_in_y", out blockMove_target_dir_in_y_int);
@@ -631,7 +631,7 @@ namespace Solvenex
             blockMove_target_dir_in_x = (DIR)blockMove_target_dir_in_x_int;
             saveDict.TryGetAttribute("blockMove_moveDiffTimer", out blockMove_moveDiffTimer);
             saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_timer", out MoveAroundForTargetOneSideAnotherWay_timer);
-            saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_toPos", out MoveAroundForTargetOneSideAnotherWay_toPos);
+            saveDict.TryGetAttribute("MoveAroundForTargetOneSideAnotherWay_toPos", ref MoveAroundForTargetOneSideAnotherWay_toPos);
 
         }
 

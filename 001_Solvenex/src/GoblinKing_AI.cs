@@ -1118,7 +1118,7 @@ namespace Solvenex
             if (!!this.king)
             {
                 var localScale = this.king.localScale;
-                saveDict.TryGetAttribute("king.localScale", out localScale);
+                saveDict.TryGetAttribute("king.localScale", ref localScale);
                 this.king.localScale = localScale;
             }
             if (!!this.king_animator)

@@ -442,25 +442,25 @@ namespace Solvenex {
 				// The default comes from the world position but is written back as a local
 				// position, so a missing key can move the tile whenever its parent is offset.
 				Vector3 value = tile0.position;
-				saveDict.TryGetAttribute("tile0.localPosition", out value);
+				saveDict.TryGetAttribute("tile0.localPosition", ref value);
 				tile0.localPosition = value;
 			}
 			if (tile1)
 			{
 				Vector3 value = tile1.position;
-				saveDict.TryGetAttribute("tile1.localPosition", out value);
+				saveDict.TryGetAttribute("tile1.localPosition", ref value);
 				tile1.localPosition = value;
 			}
 			if (tile2)
 			{
 				Vector3 value = tile2.position;
-				saveDict.TryGetAttribute("tile2.localPosition", out value);
+				saveDict.TryGetAttribute("tile2.localPosition", ref value);
 				tile2.localPosition = value;
 			}
 			if (tile3)
 			{
 				Vector3 value = tile3.position;
-				saveDict.TryGetAttribute("tile3.localPosition", out value);
+				saveDict.TryGetAttribute("tile3.localPosition", ref value);
 				tile3.localPosition = value;
 			}
 			saveDict.TryGetAttribute("isNeedUpdate", out isNeedUpdate);

@@ -122,7 +122,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("timer", out timer);
             saveDict.TryGetAttribute("isOver", out isOver);
             saveDict.TryGetAttribute("findOwner_timer", out findOwner_timer);
-            saveDict.TryGetAttribute("to_pos", out to_pos);
+            saveDict.TryGetAttribute("to_pos", ref to_pos);
             owner = ddSystem.heros[0];
         }
         #endregion

@@ -4422,7 +4422,7 @@ namespace Solvenex
                     int limitHp = (int)(this.propertiesInspector.maxHp * 0.5f);
                     if (curHp > limitHp)
                     {
-                        this.BeAttackedByDebuff(1);
+                        this.BeAttackedByDebuff(1, Debuff.DebuffType.None);
                         this.HardValueHandle(0, 0, new Vector3(-getDir(), 0, 0), 0.2f, 10, 0.8f);
                     }
                 }
@@ -4455,7 +4455,7 @@ namespace Solvenex
                         }
                         if (subHp > 0)
                         {
-                            this.BeAttackedByDebuff(subHp);
+                            this.BeAttackedByDebuff(subHp, Debuff.DebuffType.None);
                             this.HardValueHandle(0, 0, new Vector3(-getDir(), 0, 0), 0.2f, 10, 0.8f);
 
                         }

@@ -662,7 +662,7 @@ namespace Solvenex
         [PunRPC]
         protected void RpcUseSkill()
         {
-            anim.animator.CrossFade("skill", this.LastFlyEndInertia_time);
+            anim.animator.CrossFade("skill", LastFlyEndInertia_time);
         }
 
         [PunRPC]
@@ -859,9 +859,9 @@ namespace Solvenex
 
             // 是属于被击飞还是滚翻，通过位置和滚翻高度的判断
             Vector3 pos = m_NoumenonTransform.localPosition;
-            if (pos.y > bodyHeight + this.LastFlyEndInertia_time)
+            if (pos.y > bodyHeight + LastFlyEndInertia_time)
             {
-                pos.y = bodyHeight + this.LastFlyEndInertia_time;
+                pos.y = bodyHeight + LastFlyEndInertia_time;
             }
             m_NoumenonTransform.localPosition = pos;
 
@@ -2679,11 +2679,11 @@ namespace Solvenex
             int temp_dir;
             saveDict.TryGetAttribute("hero_come_from_dir", out temp_dir);
             hero_come_from_dir = (DIR)temp_dir;
-            saveDict.TryGetAttribute("to_pos", out to_pos);
+            saveDict.TryGetAttribute("to_pos", ref to_pos);
             saveDict.TryGetAttribute("to_next_stage_isNeedRecoverInput", out to_next_stage_isNeedRecoverInput);
             saveDict.TryGetAttribute("update_to_next_stage", out update_to_next_stage);
             saveDict.TryGetAttribute("to_next_stage_timer", out to_next_stage_timer);
-            saveDict.TryGetAttribute("to_next_stage_speed", out to_next_stage_speed);
+            saveDict.TryGetAttribute("to_next_stage_speed", ref to_next_stage_speed);
 
             saveDict.TryGetAttribute("isDefenseByShield", out isDefenseByShield);
             saveDict.TryGetAttribute("isCanCounterAttack", out isCanCounterAttack);

@@ -158,7 +158,7 @@ public class HugeAxeTrap : MonoBehaviour, IStateSaveable
     {
         Vector3 position = Vector3.zero;
         // Position is read before isFall so the trap is already in place before enabling.
-        saveDict.TryGetAttribute("position", out position);
+        saveDict.TryGetAttribute("position", ref position);
         transform.position = position;
         saveDict.TryGetAttribute("isFall", out isFall);
 

@@ -107,7 +107,7 @@ namespace Solvenex
         
         public void onNotify(ObEvent obEvent)
         {
-            if (obEvent.type == ObEventOptType.MonsterKilled)
+            if (obEvent.type == ObEventType.MonsterKilled)
             {
                 MonsterValue mv = (MonsterValue) obEvent.obj;
                 MonsterKilled(mv);

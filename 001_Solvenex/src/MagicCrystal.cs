@@ -81,7 +81,7 @@ namespace Solvenex
 			UnityEngine.Random.InitState(m_seed);
 			m_seed++;
 			Transform transform = null;
-			if (ownerType == OwnerType.Hero)
+			if (ownerType == Creature.CreatureType.Player)
 			{
 				// Hero crystals aim at monsters within 8.5 first, then at heroes of another team
 				// within 9.

@@ -72,7 +72,7 @@ namespace Solvenex
 			UnityEngine.Random.InitState(m_seed);
 			m_seed++;
 			Transform transform = null;
-			transform = ((ownerType != OwnerType.Hero) ? MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f) : MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 8.5f));
+			transform = ((ownerType != Creature.CreatureType.Player) ? MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f) : MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 8.5f));
 			if (transform != null)
 			{
 				cast_timer = UnityEngine.Random.Range(0.8f, 1.2f) * cast_interval;

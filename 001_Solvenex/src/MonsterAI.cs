@@ -608,7 +608,7 @@ namespace Solvenex {
             }
         }
         
-        protected void beginBlockMove(float time) {
+        protected void beginBlockMove(float time = 2f) {
             if (this.m_moveType == MonsterAI.MonsterMoveType.BlockMove) {
                 return;
             }
@@ -690,7 +690,7 @@ namespace Solvenex {
             }
         }
         
-        protected void beginMoveAwayForTarget(float time, float away_pos, float angle) {
+        protected void beginMoveAwayForTarget(float time, float away_pos, float angle = 0.12f) {
             if (this.m_moveType == MonsterAI.MonsterMoveType.MoveAwayForTarget) {
                 return;
             }
@@ -736,7 +736,7 @@ namespace Solvenex {
             this.monsterAnim.idle();
         }
         
-        protected void beginMoveToTargetThreeWay(float time, float endPoint_2_target_MaxDist) {
+        protected void beginMoveToTargetThreeWay(float time, float endPoint_2_target_MaxDist = 2.5f) {
             if (this.m_moveType == MonsterAI.MonsterMoveType.MoveToTargetThreeWay) {
                 return;
             }
@@ -842,7 +842,7 @@ namespace Solvenex {
             }
         }
 
-        protected void beginMoveToTargetYPrefered(float time, int camber, float stop_dist) {
+        protected void beginMoveToTargetYPrefered(float time, int camber = 5, float stop_dist = 1.2f) {
             if (this.m_moveType == MonsterAI.MonsterMoveType.MoveToTargetYPrefered) {
                 return;
             }
@@ -935,7 +935,7 @@ namespace Solvenex {
             }
         }
 
-        protected void beginMoveAroundForTargetOneSideAnotherWay(float time, float away_dist, float angle) {
+        protected void beginMoveAroundForTargetOneSideAnotherWay(float time, float away_dist, float angle = 0.12f) {
             if (this.m_moveType == MonsterAI.MonsterMoveType.MoveAroundForTargetOneSideAnotherWay) {
                 return;
             }
@@ -1488,7 +1488,7 @@ namespace Solvenex {
             saveDict.TryGetAttribute("isDiscover", out this.isDiscover);
             saveDict.TryGetAttribute("isResetTargetOnPVP", out this.isResetTargetOnPVP);
             saveDict.TryGetAttribute("isTargetMuzzy", out this.isTargetMuzzy);
-            saveDict.TryGetAttribute("lastFrameTargetPos", out this.lastFrameTargetPos);
+            saveDict.TryGetAttribute("lastFrameTargetPos", ref this.lastFrameTargetPos);
             saveDict.TryGetAttribute("TargetMuzzyTimer", out this.TargetMuzzyTimer);
             saveDict.TryGetAttribute("isNeedAtkAfterHardValue", out this.isNeedAtkAfterHardValue);
             
@@ -1497,7 +1497,7 @@ namespace Solvenex {
 
             saveDict.TryGetAttribute("blockMove_timer", out this.blockMove_timer);
             Vector3 moveDiffValue = default;
-            saveDict.TryGetAttribute("blockMove_moveDiff", out moveDiffValue);
+            saveDict.TryGetAttribute("blockMove_moveDiff", ref moveDiffValue);
             this.blockMove_moveDiff = moveDiffValue;
             
             // If a direction key is missing, intValue stays as it was before and is cast to DIR
@@ -1511,7 +1511,7 @@ namespace Solvenex {
             saveDict.TryGetAttribute("blockMove_moveDiffTimer", out this.blockMove_moveDiffTimer);
 
             saveDict.TryGetAttribute("moveAway_timer", out this.moveAway_timer);
-            saveDict.TryGetAttribute("moveAway_to_pos", out this.moveAway_to_pos);
+            saveDict.TryGetAttribute("moveAway_to_pos", ref this.moveAway_to_pos);
 
             saveDict.TryGetAttribute("rest_timer", out this.rest_timer);
 

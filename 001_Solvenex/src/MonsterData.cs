@@ -201,14 +201,14 @@ namespace Solvenex
                 // ParseFromLudeoNull.
                 saveDict.TryGetAttribute("actiondata.action", out action);
                 // The ref overloads leave the field at its default when the key is absent.
-                saveDict.TryGetAttribute("actiondata.hardValue", out hardValue);
-                saveDict.TryGetAttribute("actiondata.damage_factor", out damage_factor);
-                saveDict.TryGetAttribute("actiondata.back_dis", out back_dis);
-                saveDict.TryGetAttribute("actiondata.fell_down_dis", out fell_down_dis);
-                saveDict.TryGetAttribute("actiondata.fell_down_height", out fell_down_height);
-                saveDict.TryGetAttribute("actiondata.damage_width", out damage_width);
+                saveDict.TryGetAttribute("actiondata.hardValue", ref hardValue);
+                saveDict.TryGetAttribute("actiondata.damage_factor", ref damage_factor);
+                saveDict.TryGetAttribute("actiondata.back_dis", ref back_dis);
+                saveDict.TryGetAttribute("actiondata.fell_down_dis", ref fell_down_dis);
+                saveDict.TryGetAttribute("actiondata.fell_down_height", ref fell_down_height);
+                saveDict.TryGetAttribute("actiondata.damage_width", ref damage_width);
                 saveDict.TryGetAttribute("actiondata.attack_effect", out attack_effect);
-                saveDict.TryGetAttribute("actiondata.isEffectMoreThanOnce", out isEffectMoreThanOnce);
+                saveDict.TryGetAttribute("actiondata.isEffectMoreThanOnce", ref isEffectMoreThanOnce);
 
             }
 

@@ -36,7 +36,7 @@ namespace Solvenex
         public void onNotify(ObEvent obEvent)
         {
             //敌人被击杀
-            if (obEvent.type == EventType.EnemyKilled)
+            if (obEvent.type == ObEventType.MonsterKilled)
             {
                 MonsterValue mv = (MonsterValue)obEvent.obj;
                 // The event holds no reference to the monster, so it is matched by name and exact

@@ -53,6 +53,10 @@ namespace Solvenex
 
             return target;
         }
+        public static Transform getRandomTransformDiscovered(Transform layer, Transform own)
+        {
+            return getRandomTransformDiscovered(layer, own, 2147483647);
+        }
         /// <summary>
         /// 获得一个场景对象组件中 与以own为原点 discover_dis为半径范围内的随机敌方物体transform
         /// </summary>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Photon.Pun;
+using Photon.Realtime;
 
 namespace Solvenex {
     /// <summary>
@@ -122,7 +123,7 @@ namespace Solvenex {
 
                 if (hero.Armor != null)
                 {
-                    heroData.armor = new ProfileHolder.EquipmentData(hero.Armor.itemName, hero.Armor.Sync_Seed, hero.Armor.EnchantAttributeIndex);
+                    heroData.armor = new ProfileHolder.EquipmentData(hero.Armor.itemName, hero.Armor.Sync_Seed, hero.Armor.EnchantAttributeIndex, 0f);
                 }
 
                 if (ddSystem.bagMgr.IsHadBag(hero.NetId))

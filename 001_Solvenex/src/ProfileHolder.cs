@@ -232,13 +232,13 @@ namespace Solvenex
             public void RestoreState(TorritroStateComponentRestore saveDict)
             {
                 properties.RestoreState(saveDict);
-                saveDict.TryGetAttribute("base_hp",out base_hp);
-                saveDict.TryGetAttribute("sync_seed",out sync_seed);
-                saveDict.TryGetAttribute("cd",out cd);
+                saveDict.TryGetAttribute("base_hp",ref base_hp);
+                saveDict.TryGetAttribute("sync_seed",ref sync_seed);
+                saveDict.TryGetAttribute("cd",ref cd);
                 weapon.RestoreState(saveDict);
                 armor.RestoreState(saveDict);
-                saveDict.TryGetAttribute("money",out money);
-                saveDict.TryGetAttribute("soulNum",out soulNum);
+                saveDict.TryGetAttribute("money",ref money);
+                saveDict.TryGetAttribute("soulNum",ref soulNum);
                 Dictionary<string,int> attributes;
                 saveDict.GetAllAttributes(out attributes);
                 foreach (KeyValuePair<string,int> temp in attributes)
@@ -256,13 +256,13 @@ namespace Solvenex
                     }
                 }
                 
-                saveDict.TryGetAttribute("recordIndex",out recordIndex);
+                saveDict.TryGetAttribute("recordIndex",ref recordIndex);
                 
                 string unique_id;
                 saveDict.TryGetAttribute("unique_id",out unique_id);
                 this.unique_id = Utility.ParseFromLudeoNull(unique_id);
                 
-                saveDict.TryGetAttribute("isFreeToBuy",out isFreeToBuy);
+                saveDict.TryGetAttribute("isFreeToBuy",ref isFreeToBuy);
             }
 
             public HeroData ()
@@ -453,9 +453,9 @@ namespace Solvenex
                 saveDict.TryGetAttribute("name",out name);
                 this.name = Utility.ParseFromLudeoNull(name);
                 
-                saveDict.TryGetAttribute("seed",out seed);
-                saveDict.TryGetAttribute("enchant_attr_index",out enchant_attr_index);
-                saveDict.TryGetAttribute("cur_cd",out cur_cd);
+                saveDict.TryGetAttribute("seed",ref seed);
+                saveDict.TryGetAttribute("enchant_attr_index",ref enchant_attr_index);
+                saveDict.TryGetAttribute("cur_cd",ref cur_cd);
                 Debug.Log("Equipment: "+name);
             }
             public object GetEquipData()
@@ -587,8 +587,8 @@ namespace Solvenex
             
             public void RestoreState(TorritroStateComponentRestore saveDict)
             {
-                saveDict.TryGetAttribute("isHadOpenDoor",out isHadOpenDoor);
-                saveDict.TryGetAttribute("isKillMonster",out isKillMonster);
+                saveDict.TryGetAttribute("isHadOpenDoor",ref isHadOpenDoor);
+                saveDict.TryGetAttribute("isKillMonster",ref isKillMonster);
             }
 
             public GameObject GetRootObject()
@@ -893,7 +893,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("isInRoom",out isInRoom);
 
             Vector3 tempCam=new Vector3();
-            saveDict.TryGetAttribute("cameraPosition",out tempCam);
+            saveDict.TryGetAttribute("cameraPosition",ref tempCam);
             cameraPosition = new SerializableVector3(tempCam);
 
             TorritroStateComponentRestore challengeDataComponent;

@@ -287,8 +287,8 @@ namespace Solvenex
 
             // Slots are filled before the selection is refreshed, so the description reads the
             // current gear.
-            weapon_unit.SetItem(hero.Weapon);
-            armor_unit.SetItem(hero.Armor);
+            weapon_unit.SetItem(hero.Weapon, 1);
+            armor_unit.SetItem(hero.Armor, 1);
             ShowSelectedItem();
         }
 

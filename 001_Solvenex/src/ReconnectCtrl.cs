@@ -285,7 +285,7 @@ namespace Solvenex
                     {
                         int number = heroData.item_dict[itemName];
 
-                        List<Item> item_list = ddSystem.itemDropSys.GetItemByName(itemName);
+                        List<Item> item_list = ddSystem.itemDropSys.GetItemByName(itemName, 1);
                         // Unknown item names are logged and skipped so one bad entry does not stop
                         // the rest of the bag.
                         if (item_list.Count == 0)

@@ -152,7 +152,7 @@ namespace Solvenex
         {
             base.RestoreState(saveDict);
 
-            saveDict.TryGetAttribute("veloci", out veloci);
+            saveDict.TryGetAttribute("veloci", ref veloci);
         }
     }
 

@@ -128,7 +128,7 @@ namespace Solvenex
             // RPCConfirm.
             uiMethodMessage.bool_para = current_index == 0 ? false : true;
             UIMessageRpcReceiver.Instance.photonView.RPC(
-                nameof(UIMessageRpcReceiver.RpcUICallMethodEvent),
+                "RpcUICallMethodEvent",
                 Photon.Pun.RpcTarget.MasterClient, uiMethodMessage);
         }
 

@@ -94,7 +94,7 @@ namespace Solvenex
 
         void SetBarrageInfoAndDo(GameObject barrage)
         {
-            var hugeAxeTrap = barrage.GetComponent<Solvenex.HugeAxeTrap>();
+            var hugeAxeTrap = barrage.GetComponent<HugeAxeTrap>();
             if (hugeAxeTrap != null)
             {
                 hugeAxeTrap.damage = atkDamage;

@@ -180,7 +180,7 @@ namespace Solvenex
             string weaponEffectPathStr;
             saveDict.TryGetAttribute("weaponEffectPath", out weaponEffectPathStr);
             weaponEffectPath = ND.Utility.ParseFromLudeoNull(weaponEffectPathStr);
-            saveDict.TryGetAttribute("startPosition", out startPosition);
+            saveDict.TryGetAttribute("startPosition", ref startPosition);
             saveDict.TryGetAttribute("frameDamage", out frameDamage);
             saveDict.TryGetAttribute("frameSpacing", out frameSpacing);
         }

@@ -86,7 +86,7 @@ public class Skill_ErisErosion : ExtraObjInNet
 		Transform transform = null;
 		// The random picks here are not reseeded, so they are not reproducible on replay the way
 		// EvilOldOne's casts are.
-		transform = ((ownerType != ObjOwnerType.Monster) ? MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f) : MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 9f));
+		transform = ((ownerType != Creature.CreatureType.Enemy) ? MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f) : MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 9f));
 		if ((Object)transform == (Object)null)
 		{
 			v = base.transform.position;
@@ -105,7 +105,7 @@ public class Skill_ErisErosion : ExtraObjInNet
 			component = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
 			component.damage = atk_damage;
 			// The collider tag is chosen by owner type rather than copied from damageInfo.
-			if (ownerType == ObjOwnerType.Monster)
+			if (ownerType == Creature.CreatureType.Enemy)
 			{
 				component.tag = "mDamage_collider";
 			}
@@ -120,7 +120,7 @@ public class Skill_ErisErosion : ExtraObjInNet
 			effectByName2.transform.position = v;
 			component = effectByName2.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
 			component.damage = (int)((float)atk_damage * 1.5f);
-			if (ownerType == ObjOwnerType.Monster)
+			if (ownerType == Creature.CreatureType.Enemy)
 			{
 				component.tag = "mDamage_collider";
 			}

@@ -115,7 +115,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("debuff_type", out debuff_type_int);
             debuff_type = (Debuff.DebuffType)debuff_type_int;
 
-            saveDict.TryGetAttribute("lastFrame_hero_pos", out lastFrame_hero_pos);
+            saveDict.TryGetAttribute("lastFrame_hero_pos", ref lastFrame_hero_pos);
             saveDict.TryGetAttribute("moveInSkill_timer", out moveInSkill_timer);
         }
 

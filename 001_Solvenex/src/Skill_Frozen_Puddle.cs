@@ -60,7 +60,7 @@ namespace Solvenex
 				}
 				
 				// Freeze lasts one second longer than the puddle timer.
-				creature.GetDebuff(Debuff.DebuffType.Freezing, lv: 0, loop_time_limits + 1);
+				creature.GetDebuff(Debuff.DebuffType.Freezing, damage: 0, loop_time_limits + 1);
 			} else if (other.gameObject.CompareTag("monster_shadow") && isAffectMonster)
 			{
 				var monster = other.transform.GetComponentInParent<Monster>();
@@ -74,7 +74,7 @@ namespace Solvenex
 					&& !monster.name.Equals("ghost") && !monster.name.Equals("gargoyle")
 					&& !monster.name.Equals("skullDragon") && !monster.name.Equals("worm"))
 				{
-					monster.GetDebuff(Debuff.DebuffType.Freezing, lv: 0, loop_time_limits + 1);
+					monster.GetDebuff(Debuff.DebuffType.Freezing, damage: 0, loop_time_limits + 1);
 				}
 			}
 		}
@@ -89,7 +89,7 @@ namespace Solvenex
 				}
 				
 				// On exit the freeze is reapplied with 1 as its last argument, the shorter value.
-				creature.GetDebuff(Debuff.DebuffType.Freezing, lv: 0, 1);
+				creature.GetDebuff(Debuff.DebuffType.Freezing, damage: 0, 1);
 			} else if (other.gameObject.CompareTag("monster_shadow") && isAffectMonster)
 			{
 				var monster = other.transform.GetComponentInParent<Monster>();
@@ -101,7 +101,7 @@ namespace Solvenex
 				   && !monster.name.Equals("ghost") && !monster.name.Equals("gargoyle")
 				   && !monster.name.Equals("skullDragon") && !monster.name.Equals("worm"))
 				{
-					monster.GetDebuff(Debuff.DebuffType.Freezing, lv: 0, 1);
+					monster.GetDebuff(Debuff.DebuffType.Freezing, damage: 0, 1);
 				}
 			}
 		}

@@ -44,7 +44,7 @@ namespace Solvenex
         {
             List<Transform> aim_pos_pool = new List<Transform>();
             // A hero owner aims at monsters, any other owner at heroes.
-            if (ownerType == OwnerType.Hero)
+            if (ownerType == Creature.CreatureType.Player)
             {
                 aim_pos_pool = MyAI.getAllInAreaTransform(ddSystem.stageCtrl.cur_stage.monster_layer, transform, 9f);                
             }

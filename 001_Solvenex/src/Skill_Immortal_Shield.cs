@@ -24,7 +24,7 @@ namespace Solvenex
 			base.InitExtraObj();
 			HeroBase component = owner_net.GetComponent<HeroBase>();
 			component.CanBeAtackedLockTimer = duration;
-			component.SetIsCanBeAttacked(flag: false);
+			component.SetIsCanBeAttacked(isCan: false);
 			component.beAttacked_hardValue_factor *= 20f;
 			component.ResetHardValueByArmor();
 			effect_obj = Object.Instantiate(invincible_effect_prefab);
@@ -43,7 +43,7 @@ namespace Solvenex
 				// Division reverses the multiplication in InitExtraObj, so each cast has to pair
 				// one multiply with one divide.
 				component.beAttacked_hardValue_factor /= 20f;
-				component.SetIsCanBeAttacked(flag: true);
+				component.SetIsCanBeAttacked(isCan: true);
 				component.ResetHardValueByArmor();
 				// A positive timer means the object was destroyed early, so being hittable is
 				// forced back on.

@@ -131,13 +131,13 @@ namespace Solvenex
             saveDict.TryGetAttribute("cast_interval", out cast_interval);
             // Vectors are read by ref, so a missing key leaves the current value in place rather
             // than overwriting it.
-            saveDict.TryGetAttribute("cast_offset", out cast_offset);
+            saveDict.TryGetAttribute("cast_offset", ref cast_offset);
             saveDict.TryGetAttribute("cast_range", out cast_range);
             saveDict.TryGetAttribute("cast_counter", out cast_counter);
             saveDict.TryGetAttribute("cast_timer", out cast_timer);
             saveDict.TryGetAttribute("atk_damage", out atk_damage);
             saveDict.TryGetAttribute("isOver", out isOver);
-            saveDict.TryGetAttribute("raw_born_pos", out raw_born_pos);
+            saveDict.TryGetAttribute("raw_born_pos", ref raw_born_pos);
             saveDict.TryGetAttribute("born_dir", out born_dir);
         }
     }

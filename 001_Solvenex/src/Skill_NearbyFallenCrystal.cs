@@ -141,7 +141,7 @@ namespace Solvenex
             saveDict.TryGetAttribute("cast_timer", out cast_timer);
             saveDict.TryGetAttribute("atk_damage", out atk_damage);
             saveDict.TryGetAttribute("isOver", out isOver);
-            saveDict.TryGetAttribute("skill_hero_pos", out skill_hero_pos);
+            saveDict.TryGetAttribute("skill_hero_pos", ref skill_hero_pos);
             saveDict.TryGetAttribute("hero_dir", out hero_dir);
         }
     }

@@ -119,7 +119,7 @@ namespace Solvenex
         {
             base.RestoreState(saveDict);
 
-            saveDict.TryGetAttribute("stone_speed", out stone_speed);
+            saveDict.TryGetAttribute("stone_speed", ref stone_speed);
             saveDict.TryGetAttribute("stone_rotate_speed", out stone_rotate_speed);
             saveDict.TryGetAttribute("stone_time", out stone_time);
             saveDict.TryGetAttribute("stone_y_speed", out stone_y_speed);

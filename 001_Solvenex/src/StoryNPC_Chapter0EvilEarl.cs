@@ -265,7 +265,7 @@ namespace Solvenex
 
                         {
 
-                            ddSystem.audioMgr.playSoundEffect("evil_laugh", loop: false, unique: false, clip_dispose: true);
+                            ddSystem.audioMgr.playSoundEffect("evil_laugh", false, false, true);
 
 
 

@@ -120,7 +120,7 @@ public class Supply : Item {
             }
             gameObject.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
             gameObject.transform.localPosition = pos;
-            gameObject.GetComponent<PhysicalSimulate>().Init(localscale, velocity);
+            gameObject.GetComponent<PhysicalSimulate>().Init(localscale, velocity, false);
         }
         UnityEngine.Random.state = state;
 

@@ -292,13 +292,13 @@ namespace Solvenex
                     if (wolfAnimState.fullPathHash == Animator.StringToHash("Base Layer.move"))
                     {
                         move_smoke_timer = Random.Range(0.2f, 0.4f);
-                        Effect _move_smoke = ddSystem.effectsMgr.getEffectByName("movingEffect", transform.localPosition, 5);
+                        GameObject _move_smoke = ddSystem.effectsMgr.getEffectByName("movingEffect", transform.localPosition, 5);
                         _move_smoke.transform.localPosition = this.transform.localPosition;
                     }
                     else if (wolfAnimState.fullPathHash == Animator.StringToHash("Base Layer.run"))
                     {
                         move_smoke_timer = Random.Range(0.1f, 0.2f);
-                        Effect _run_smoke = ddSystem.effectsMgr.getEffectByName("runningEffect", transform.localPosition, 5);
+                        GameObject _run_smoke = ddSystem.effectsMgr.getEffectByName("runningEffect", transform.localPosition, 5);
                         _run_smoke.transform.localPosition = this.transform.localPosition;
                     }
                 }

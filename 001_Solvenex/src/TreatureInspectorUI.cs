@@ -263,7 +263,7 @@ namespace Solvenex {
             {   
                 Props prop = bag.passive_props[i];
                 
-                if (prop.passive_type == PASSIVE_TYPE.consume && bag.common_stack.ContainsKey(prop.common_category))
+                if (prop.passive_type == Props.PassiveType.Common && bag.common_stack.ContainsKey(prop.common_category))
                 {
                     new_index = passive_props_index;
                     passive_props_index++;

@@ -66,7 +66,7 @@ namespace Solvenex
             name_text.text = equip.GetItemNameForShow();
             cover_image.enabled = false;
             // Equipment gets an instantiated 3D model; other types use the flat sprite.
-            if (equip.type == InventoryInfo.INVENTORY_TYPE.Equipment)
+            if (equip.type == Equipment.EquipType.WEAPON)
             {
                 icon_image.enabled = false;
                 float scale = 1f;

@@ -9,6 +9,7 @@ using System;
 using Hunter;
 using MiniJSON;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace Solvenex
 {

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Photon.Pun;
 using Photon.Realtime;
 
@@ -371,7 +372,7 @@ namespace Solvenex{
             current_index = index;
             ShowSelectedItem();
 
-            gameLobby.SetToOtherControl(LobbyController.MenuType.Room_list);
+            gameLobby.SetToOtherControl(4);
         }
 
         /// <summary>
@@ -491,7 +492,7 @@ namespace Solvenex{
         public void OnScrollBarClick()
         {
             Debug.LogWarning("OnScrollBarClick ");
-            gameLobby.SetToOtherControl(LobbyController.MenuType.Room_list);
+            gameLobby.SetToOtherControl(4);
         }
 
 

@@ -46,6 +46,7 @@ namespace Epic.OnlineServices
     {
         private readonly string id;
         public ProductUserId(string id) { this.id = id; }
+        public static ProductUserId FromString(Utf8String productUserIdString) => productUserIdString == null ? null : new ProductUserId(productUserIdString);
         public override string ToString() => id;
     }
 
@@ -72,6 +73,9 @@ namespace Epic.OnlineServices.Platform
         private readonly Connect.ConnectInterface connect = new Connect.ConnectInterface();
         private readonly UserInfo.UserInfoInterface userInfo = new UserInfo.UserInfoInterface();
         private readonly Stats.StatsInterface stats = new Stats.StatsInterface();
+        private readonly Friends.FriendsInterface friends = new Friends.FriendsInterface();
+        private readonly CustomInvites.CustomInvitesInterface customInvites = new CustomInvites.CustomInvitesInterface();
+        private readonly UI.UIInterface ui = new UI.UIInterface();
 
         /// <summary>The cross-play service is not installed on this machine.</summary>
         public Result GetDesktopCrossplayStatus(ref GetDesktopCrossplayStatusOptions options, out GetDesktopCrossplayStatusInfo outCrossplayStatusInfo)
@@ -92,6 +96,9 @@ namespace Epic.OnlineServices.Platform
         public Connect.ConnectInterface GetConnectInterface() => connect;
         public UserInfo.UserInfoInterface GetUserInfoInterface() => userInfo;
         public Stats.StatsInterface GetStatsInterface() => stats;
+        public Friends.FriendsInterface GetFriendsInterface() => friends;
+        public CustomInvites.CustomInvitesInterface GetCustomInvitesInterface() => customInvites;
+        public UI.UIInterface GetUIInterface() => ui;
     }
 }
 
@@ -314,6 +321,102 @@ namespace Epic.OnlineServices.Achievements
 }
 
 // Imported by the game; nothing from them is used.
-namespace Epic.OnlineServices.Ecom { internal static class _ { } }
-namespace Epic.OnlineServices.Friends { internal static class _ { } }
-namespace Epic.OnlineServices.Lobby { internal static class _ { } }
+namespace Epic.OnlineServices.Ecom { internal static class NamespaceMarker { } }
+namespace Epic.OnlineServices.Lobby { internal static class NamespaceMarker { } }
+
+namespace Epic.OnlineServices.Friends
+{
+    public struct GetFriendsCountOptions
+    {
+        public EpicAccountId LocalUserId { get; set; }
+    }
+
+    public struct GetFriendAtIndexOptions
+    {
+        public EpicAccountId LocalUserId { get; set; }
+        public int Index { get; set; }
+    }
+
+    /// <summary>The friends list is only known for a signed-in user, and nobody signs in here: it is empty.</summary>
+    public sealed class FriendsInterface
+    {
+        public int GetFriendsCount(ref GetFriendsCountOptions options) => 0;
+
+        public EpicAccountId GetFriendAtIndex(ref GetFriendAtIndexOptions options) => null;
+    }
+}
+
+namespace Epic.OnlineServices.CustomInvites
+{
+    public struct AddNotifyCustomInviteAcceptedOptions { }
+
+    public struct OnCustomInviteAcceptedCallbackInfo
+    {
+        public Utf8String Payload { get; set; }
+    }
+
+    public delegate void OnCustomInviteAcceptedCallback(ref OnCustomInviteAcceptedCallbackInfo data);
+
+    public struct SetCustomInviteOptions
+    {
+        public ProductUserId LocalUserId { get; set; }
+        public Utf8String Payload { get; set; }
+    }
+
+    public struct SendCustomInviteOptions
+    {
+        public ProductUserId LocalUserId { get; set; }
+        public ProductUserId[] TargetUserIds { get; set; }
+    }
+
+    public struct SendCustomInviteCallbackInfo
+    {
+        public Result ResultCode { get; set; }
+    }
+
+    public delegate void OnSendCustomInviteCallback(ref SendCustomInviteCallbackInfo data);
+
+    public sealed class CustomInvitesInterface
+    {
+        private ulong nextNotifyId;
+
+        /// <summary>Nobody signs in, so no invite arrives and the handler is not called.</summary>
+        public ulong AddNotifyCustomInviteAccepted(ref AddNotifyCustomInviteAcceptedOptions options, object clientData, OnCustomInviteAcceptedCallback notificationFn) => ++nextNotifyId;
+
+        /// <summary>A payload needs a signed-in user: InvalidUser without one.</summary>
+        public Result SetCustomInvite(ref SetCustomInviteOptions options) => options.LocalUserId == null ? Result.InvalidUser : Result.Success;
+
+        /// <summary>Answers InvalidUser: there is no signed-in user to send from.</summary>
+        public void SendCustomInvite(ref SendCustomInviteOptions options, object clientData, OnSendCustomInviteCallback completionDelegate)
+        {
+            var info = new SendCustomInviteCallbackInfo { ResultCode = Result.InvalidUser };
+            completionDelegate?.Invoke(ref info);
+        }
+    }
+}
+
+namespace Epic.OnlineServices.UI
+{
+    public struct ShowFriendsOptions
+    {
+        public EpicAccountId LocalUserId { get; set; }
+    }
+
+    public struct ShowFriendsCallbackInfo
+    {
+        public Result ResultCode { get; set; }
+    }
+
+    public delegate void OnShowFriendsCallback(ref ShowFriendsCallbackInfo data);
+
+    /// <summary>No overlay is present here.</summary>
+    public sealed class UIInterface
+    {
+        /// <summary>Answers InvalidUser: the social overlay needs a signed-in user.</summary>
+        public void ShowFriends(ref ShowFriendsOptions options, object clientData, OnShowFriendsCallback completionDelegate)
+        {
+            var info = new ShowFriendsCallbackInfo { ResultCode = Result.InvalidUser };
+            completionDelegate?.Invoke(ref info);
+        }
+    }
+}

@@ -125,6 +125,18 @@ namespace Steamworks
     {
         /// <summary>No persona names without a signed-in user: empty.</summary>
         public static string GetFriendPersonaName(CSteamID steamIDFriend) => string.Empty;
+
+        /// <summary>No friends list without a signed-in user: 0.</summary>
+        public static int GetFriendCount(EFriendFlags iFriendFlags) => 0;
+
+        /// <summary>There is no friend at any index: the nil id.</summary>
+        public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags) => CSteamID.Nil;
+
+        /// <summary>Nobody can be invited without a signed-in user: false.</summary>
+        public static bool InviteUserToGame(CSteamID steamIDFriend, string pchConnectString) => false;
+
+        /// <summary>No overlay is present here: nothing opens and no GameOverlayActivated_t is posted.</summary>
+        public static void ActivateGameOverlayToUser(string pchDialog, CSteamID steamID) { }
     }
 
     public static class SteamRemoteStorage

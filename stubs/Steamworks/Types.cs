@@ -8,6 +8,12 @@ namespace Steamworks
         k_EResultOK = 1,
     }
 
+    [Flags]
+    public enum EFriendFlags
+    {
+        k_EFriendFlagImmediate = 0x04,
+    }
+
     public enum ESteamNetworkingIdentityType
     {
         k_ESteamNetworkingIdentityType_Invalid = 0,

@@ -199,6 +199,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => Set(name, AnimatorControllerParameterType.Bool, value);
         public void SetBool(int id, bool value) { m_Params[id] = (AnimatorControllerParameterType.Bool, value); }
         public bool GetBool(string name) => Get<bool>(StringToHash(name));
+        public bool GetBool(int id) => Get<bool>(id);
         public void SetFloat(string name, float value) => Set(name, AnimatorControllerParameterType.Float, value);
         public float GetFloat(string name) => Get<float>(StringToHash(name));
         public void SetInteger(string name, int value) => Set(name, AnimatorControllerParameterType.Int, value);
