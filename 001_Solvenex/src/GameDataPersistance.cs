@@ -355,7 +355,7 @@ public class GameDataPersistance
     {
         // When LudeoManager reports a profile string or a playback, nothing is written, so
         // replayed sessions do not overwrite the player's saves.
-        if (LudeoManager.Instance && LudeoManager.Instance.ProfileString != null || LudeoManager.Instance.wasLudeoPlayback)//审核环境中数据覆盖了会触发各种问题,故禁用
+        if (LudeoManager.Instance && (LudeoManager.Instance.ProfileString != null || LudeoManager.Instance.wasLudeoPlayback))//审核环境中数据覆盖了会触发各种问题,故禁用
             return;
         Debug.LogWarning("SaveData");
         // PlayerPrefs and cloud writes share one try block. A failure there is only logged and
