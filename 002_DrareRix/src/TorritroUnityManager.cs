@@ -174,6 +174,7 @@ namespace DrareRix
 
                     m_instance = null;
                     m_torritroManager = null;
+                    enabled = false;
                 }
                 catch (System.Exception e)
                 {
