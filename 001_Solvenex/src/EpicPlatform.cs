@@ -28,11 +28,9 @@ namespace Solvenex
             NetworkMgr.gameLobbyCtrl.CustomInviteAccepted(new CustomInviteData { Payload = (string)info.Payload });
         }
 
-        /// <summary>
-        /// Epic keeps no achievement state in the game to set up.
-        /// </summary>
         public void InitAchievement(DDSystem ddSystem)
         {
+            ddSystem.achievementMgr.Start_OnEpic();
         }
 
         public int GetFriendCount()

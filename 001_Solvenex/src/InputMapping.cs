@@ -112,16 +112,16 @@ namespace Solvenex
 					// older saves match the current defaults for those slots.
 					if (i == 13)
 					{
-						if (!bindings_a.Contains((int)31))
+						if (!bindings_a.Contains((long)31))
 							bindings_a.Add((int)31);
-						if (!bindings_a.Contains((int)33))
+						if (!bindings_a.Contains((long)33))
 							bindings_a.Add((int)33);
 					}
 					if (i == 16)
 					{
-						if (!bindings_a.Contains((int)30))
+						if (!bindings_a.Contains((long)30))
 							bindings_a.Add((int)30);
-						if (!bindings_a.Contains((int)28))
+						if (!bindings_a.Contains((long)28))
 							bindings_a.Add((int)28);
 					}
 					// MiniJSON yields boxed numbers, so each one is converted to int before it

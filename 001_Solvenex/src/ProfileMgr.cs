@@ -82,7 +82,7 @@ namespace Solvenex
             }
         }
 
-        public void SaveProfile(bool isCanLoadProfile = true)
+        public void SaveProfile(bool isCanLoadProfile = false)
         {
             CollectHeroes();
             GameDataPersistance.SetProfile(Json.Serialize(profileHolder.GetProfile(isCanLoadProfile)));

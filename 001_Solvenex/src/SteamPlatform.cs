@@ -29,7 +29,7 @@ namespace Solvenex
         {
             if (SteamManager.Initialized)
             {
-                SteamUserStats.RequestCurrentStats();
+                ddSystem.achievementMgr.Start_OnSteam();
             }
         }
 

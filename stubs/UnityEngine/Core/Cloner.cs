@@ -164,6 +164,8 @@ namespace UnityEngine
                 catch (MissingMethodException) { copy = RuntimeHelpers.GetUninitializedObject(t); }
             }
             foreach (FieldInfo fi in FieldsOf(t)) fi.SetValue(copy, Copy(fi.GetValue(v), map, depth + 1));
+            // the game's serializable dictionaries keep their entries, as the Inspector-filled ones do in a prefab
+            if (v is IDictionary d) foreach (DictionaryEntry e in d) ((IDictionary)copy)[e.Key] = Copy(e.Value, map, depth + 1);
             return copy;
         }
     }

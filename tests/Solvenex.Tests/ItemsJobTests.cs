@@ -1,0 +1,355 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MiniJSON;
+using Photon.Pun;
+using Solvenex;
+using Steamworks;
+using UnityEngine;
+using Xunit;
+
+// Item, economy and meta-progress jobs (G15-G25) through the game's own managers, each on a fresh
+// engine and its own persistent data folder.
+public class ItemsJobTests : IDisposable
+{
+    public ItemsJobTests()
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "solvenex-items-" + Guid.NewGuid().ToString("N"));
+    }
+
+    private DDSystem system;
+
+    public void Dispose()
+    {
+        // DDSystem stays subscribed to quitting for the whole application; drop this test's one.
+        if (system != null) Application.wantsToQuit -= (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), system, "WantsToQuit");
+        PhotonNetwork.OfflineMode = false;
+        EngineLoop.Reset();
+        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+    }
+
+    private static void Set(object target, string field, object value)
+        => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.FlattenHierarchy)
+            .SetValue(target, value);
+
+    /// <summary>
+    /// The scene's Steam platform, lobby and "system" object holding the given managers; the
+    /// managers are in place before DDSystem wakes and looks them up.
+    /// </summary>
+    private DDSystem Game(params (string name, Type type)[] managers)
+    {
+        GameObject steam = Resources.CreatePrefab("ItemsJobTests/SteamManager");
+        steam.AddComponent<SteamManager>();
+        var platform = new GameObject("PlatformManager");
+        platform.SetActive(false);
+        Set(platform.AddComponent<PlatformManager>(), "_steamManager", steam);
+        platform.SetActive(true);
+        NetworkMgr.gameLobbyCtrl = new GameObject("lobby").AddComponent<SteamGameLobbyCtrl>();
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        var root = new GameObject("system");
+        root.SetActive(false);
+        system = root.AddComponent<DDSystem>();
+        foreach (var (name, type) in managers)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(root.transform);
+            child.AddComponent(type);
+        }
+        root.SetActive(true);
+        return system;
+    }
+
+    // G16: an armour's rare attribute is rolled from its sync seed through the attribute pools,
+    // so two copies with one seed roll alike; enchanting adds the enchant pool's attribute.
+    [Fact]
+    public void G16_EquipmentRollsFromSeed_AndEnchantAddsAttribute()
+    {
+        DDSystem dd = Game(("AttributesMgr", typeof(AttributesMgr)));
+        Equipment.EquipAttribute Attr(Equipment.EquipAttributeType t, int v) => new Equipment.EquipAttribute { type = t, value = v };
+        dd.attrsMgr.attribute_rare1 = new[] { Attr(Equipment.EquipAttributeType.HP, 5), Attr(Equipment.EquipAttributeType.ATTACK, 3), Attr(Equipment.EquipAttributeType.CRITICAL, 2) };
+        dd.attrsMgr.attribute_enchant = new[] { Attr(Equipment.EquipAttributeType.DEFENCE, 7) };
+        var types = new[] { Equipment.EquipAttributeType.HP, Equipment.EquipAttributeType.ATTACK, Equipment.EquipAttributeType.CRITICAL };
+        int[] Roll()
+        {
+            Equipment e = new GameObject("leather").AddComponent<Equipment>();
+            e.type = Equipment.EquipType.ARMOR;
+            e.basicAttributes = new List<Equipment.EquipAttribute> { Attr(Equipment.EquipAttributeType.DEFENCE, 10) };
+            e.appendRandomAttr1 = 100;
+            e.Sync_Seed = 424242;
+            e.ReInitAttribute();
+            e.EnchantEquip();
+            return Array.ConvertAll(types, t => e.getValueForAttrType(t)).Append(e.getValueForAttrType(Equipment.EquipAttributeType.DEFENCE)).ToArray();
+        }
+
+        int[] first = Roll();
+        Assert.Equal(first, Roll());
+        Assert.Single(first.Take(3), v => v != 0);
+        Assert.Equal(17, first[3]);
+    }
+
+    private static DictionaryOfGameLanguageAndString Text(string text)
+    {
+        var all = new DictionaryOfGameLanguageAndString();
+        foreach (GameLanguage language in Enum.GetValues<GameLanguage>()) all[language] = text;
+        return all;
+    }
+
+    // G17: a potion spawned from the potion table shows the unknown name until its type has been
+    // drunk once; the drunk types saved with the profile identify them again after a restart.
+    [Fact]
+    public void G17_PotionIdentifiedOnceDrunk_AndRestoredFromSavedList()
+    {
+        new GameObject("UI_Ctrl").AddComponent<UITextCtrl>().unknow_potion = Text("???");
+        DDSystem dd = Game(("PotionMgr", typeof(PotionMgr)));
+        PotionMgr potions = dd.potionMgr;
+        potions.potion_prefab_list = new List<PotionInfo> { new PotionInfo { type = Potion.PotionType.Healing_Potion, itemName = "Healing_Potion" } };
+        GameObject prefab = Resources.CreatePrefab("Healing_Potion");
+        prefab.AddComponent<PhotonView>();
+        Potion kind = prefab.AddComponent<Potion>();
+        kind.type = Potion.PotionType.Healing_Potion;
+        kind.itemNameForShow = Text("Healing Potion");
+        EngineLoop.RunFrames(1);
+        PhotonNetwork.OfflineMode = true;
+        PhotonNetwork.CreateRoom("items");
+
+        Potion potion = potions.GetAllPotionByName("Healing_Potion");
+        Assert.Equal("Healing_Potion", potion.name);
+        Assert.Equal("???", potion.GetItemName());
+        potions.UsePotion(Potion.PotionType.Healing_Potion);
+        Assert.Equal("Healing Potion", potion.GetItemName());
+
+        List<string> saved = potions.GetHadDrinkPotion();
+        potions.UnIdentifyAllPotion();
+        Assert.Equal("???", potion.GetItemName());
+        potions.SetHadDrinkPotion(saved);
+        Assert.Equal("Healing Potion", potion.GetItemName());
+    }
+
+    // G18: a picked-up soul goes into each hero's bag, the run statistics and the soul-reaper
+    // achievement; the bag keeps souls within 0..1023 when adding and spending.
+    [Fact]
+    public void G18_SoulPickup_FillsBagStatsAndAchievement_BagClampsSouls()
+    {
+        var texts = new GameObject("texts");
+        texts.SetActive(false);
+        NpcDialogCtrl dialogs = texts.AddComponent<NpcDialogCtrl>();
+        dialogs.bag_full_dialog = dialogs.can_take_dialog = dialogs.had_item_dialog = new List<DictionaryOfGameLanguageAndString> { new DictionaryOfGameLanguageAndString() };
+        texts.SetActive(true);
+        DDSystem dd = Game(("BagMgr", typeof(BagMgr)), ("AchievementMgr", typeof(AchievementMgr)));
+        EngineLoop.RunFrames(1);
+        PhotonNetwork.OfflineMode = true;
+        PhotonNetwork.CreateRoom("items");
+        var heroObj = new GameObject("hero");
+        heroObj.SetActive(false);
+        heroObj.AddComponent<PhotonView>().ViewID = 7;
+        Hero hero = heroObj.AddComponent<Hero>();
+        StatisticsData.Instance.ClearData();
+        hero.PlayerIndex = 0;
+        dd.heros.Add(hero);
+        var bagObj = new GameObject("bag");
+        bagObj.SetActive(false);
+        BagSystem bag = bagObj.AddComponent<BagSystem>();
+        bagObj.AddComponent<PhotonView>().ViewID = 8;
+        bagObj.SetActive(true);
+        dd.bagMgr.AddPlayer(hero.NetId, bag);
+        Soul soul = new GameObject("soul").AddComponent<Soul>();
+        soul.value = 30;
+
+        Assert.True(soul.PickUpOnLocal(hero.NetId));
+        Assert.Equal(30, bag.GetSoul());
+        Assert.Equal(30, StatisticsData.Instance.GetStatisticsPersonalData(hero.GetStatID()).pick_soul);
+        Assert.Equal(30, PlayerPrefs.GetInt(AchievementType.Soul_Reaper + "_progress"));
+
+        bag.AddSoul(2000);
+        Assert.Equal(1023, bag.GetSoul());
+        bag.AddSoul(-5000);
+        Assert.Equal(0, bag.GetSoul());
+    }
+
+    // G20: a record's talent tree loads from the save; learning a talent charges its soul cost
+    // and raises the total level (which counts toward the treasure-hunter achievement), so each
+    // next cost grows by the per-level ratio; refunding the saved tree gives back all that was paid.
+    [Fact]
+    public void G20_TalentLevelUp_ChargesRisingCosts_RefundReturnsThem()
+    {
+        Game(("AchievementMgr", typeof(AchievementMgr)));
+        var record = new GameObject("record").AddComponent<RecordMgr>();
+        var genius = new GameObject("GeniusMgr").AddComponent<GeniusMgr>();
+        genius.transform.SetParent(record.transform);
+        var tree = new GameObject("tree").AddComponent<GeniusTree>();
+        tree.transform.SetParent(genius.transform);
+        var talent = new GameObject("talent").AddComponent<Genius>();
+        talent.transform.SetParent(tree.transform);
+        Set(talent, "levelup_soul_num", new List<CodeStage.AntiCheat.ObscuredTypes.ObscuredInt> { 10, 20, 30 });
+        record.LoadRecord(Json.Deserialize("{\"gameRound\":1,\"isFirstTime\":false,\"isGameRoundUp\":false,\"unLockEquip\":[],\"unLockProps\":[],"
+            + "\"genius\":{\"level\":0,\"soul\":40,\"tree_list\":[{\"isUnLock\":true,\"genius_list\":[{\"index\":0,\"level\":0,\"maxLevel\":5}]}]}}"),
+            NetworkMgr.gameLobbyCtrl.UniqueId, 0);
+        Assert.Equal(3, talent.MaxLevel);
+
+        genius.GeniusLevelUp(0, 0);
+        Assert.Equal(30, genius.SoulNum);
+        Assert.Equal(22, talent.LevelUpSoul());
+        Assert.True(talent.IsCanLevelUp());
+        genius.GeniusLevelUp(0, 0);
+
+        Assert.Equal(2, talent.Level);
+        Assert.Equal(8, genius.SoulNum);
+        Assert.False(talent.IsCanLevelUp());
+        Assert.Equal(2, PlayerPrefs.GetInt(AchievementType.Rookie_Treasure_Hunter + "_progress"));
+        Assert.Equal(40, genius.RecoverGeniusToSoul(genius.GetGeniusData()));
+    }
+
+    // G22: counters kept for a hero's statistics row survive the mid-run profile save and load
+    // (MiniJSON), and the results screen's row string and clock read them back.
+    [Fact]
+    public void G22_RunStatistics_SurviveProfileSaveAndFeedResultsRow()
+    {
+        PhotonNetwork.OfflineMode = true;
+        PhotonNetwork.CreateRoom("items");
+        StatisticsData stats = StatisticsData.Instance;
+        stats.ClearData();
+        var heroObj = new GameObject("hero");
+        heroObj.SetActive(false);
+        heroObj.AddComponent<PhotonView>();
+        Hero hero = heroObj.AddComponent<Hero>();
+        hero.PlayerIndex = 0;
+        StatisticsData.PersonalStatisticsData row = stats.GetStatisticsPersonalData(hero.GetStatID());
+        row.kill_monster_num = 30; row.pick_money = 40; row.pick_soul = 7; row.total_damage = 1200; row.received_damage = 300;
+        stats.total_time = 3725.4f;
+
+        string saved = Json.Serialize(stats.GetStatisticsData());
+        stats.ClearData();
+        stats.SetStatisticsData(Json.Deserialize(saved));
+
+        Assert.Equal(1, stats.DataCount);
+        Assert.Equal("30_40_7_1200_300", stats.GetStatisticsPersonalData(hero.GetStatID()).GetAllDataAsString());
+        Assert.Equal("01:02:05", stats.GetTotalTimeString());
+    }
+
+    // G23: achievement progress saved by the game reaches the Steam stats once it meets the
+    // target the platform start-up wrote, and not before.
+    [Fact]
+    public void G23_AchievementProgress_ReachesSteamStatAtTarget()
+    {
+        SteamUserStats.SetStat("Potion_Addict_progress", 0);
+        DDSystem dd = Game(("AchievementMgr", typeof(AchievementMgr)));
+        EngineLoop.RunFrames(1);
+
+        dd.achievementMgr.SaveAchievementDataInPrefs(AchievementType.Potion_Addict, 99);
+        Assert.True(SteamUserStats.GetStat("Potion_Addict_progress", out int before));
+        Assert.Equal(0, before);
+        dd.achievementMgr.SaveAchievementDataInPrefs(AchievementType.Potion_Addict, 1);
+
+        Assert.True(SteamUserStats.GetStat("Potion_Addict_progress", out int after));
+        Assert.Equal(100, after);
+    }
+
+    // G25: today's stored challenge combination turns its rules on when the run starts, and
+    // stopping the challenge turns every rule off.
+    [Fact]
+    public void G25_DailyChallenge_TodaysRulesOnUntilStopped()
+    {
+        PlayerPrefs.SetString("DailyTaskIndex", DateTime.Now.ToShortDateString() + ":0");
+        Game(("DailyTaskMgr", typeof(DailyTaskMgr)));
+        DailyTaskMgr daily = DailyTaskMgr.Instance;
+
+        daily.StartDailyTask();
+        Assert.True(daily.CheckDailyTask(DailyTaskMgr.DailyTaskType.KindMerchant));
+        Assert.True(daily.CheckDailyTask(DailyTaskMgr.DailyTaskType.PriceFluctuation));
+        Assert.False(daily.CheckDailyTask(DailyTaskMgr.DailyTaskType.DoubleAttack));
+
+        daily.StopDailyTask();
+        Assert.False(daily.CheckDailyTask(DailyTaskMgr.DailyTaskType.KindMerchant));
+    }
+
+    // G24: the compendium keeps what was picked up through a save and a restart; on loading it
+    // keeps only names that have a compendium entry.
+    [Fact]
+    public void G24_CompendiumEntriesPersistAndUnknownNamesDrop()
+    {
+        GameDataPersistance.LoadData();
+        DDSystem dd = Game(("AchievementMgr", typeof(AchievementMgr)));
+        T Sleeping<T>(string name) where T : Component
+        {
+            var obj = new GameObject(name);
+            obj.SetActive(false);
+            obj.transform.SetParent(dd.transform);
+            return obj.AddComponent<T>();
+        }
+        EquipmentMgr equips = Sleeping<EquipmentMgr>("EquipmentMgr");
+        equips.weapons = new List<EquipmentInfo>();
+        equips.armors = new List<EquipmentInfo> { new EquipmentInfo { itemName = "leather", category = Equipment.EquipCategory.LIGHT } };
+        Sleeping<SuppliesMgr>("SuppliesMgr").supplies = new List<SupplyInfo>();
+        Sleeping<PotionMgr>("PotionMgr").potion_prefab_list = new List<PotionInfo> { new PotionInfo { itemName = "Healing_Potion" } };
+        PropsMgr props = Sleeping<PropsMgr>("PropsMgr");
+        props.active_props_list = props.passive_common_list = props.passive_elf_list = props.passive_treasure_list = new List<PropsInfo>();
+        typeof(DDSystem).GetMethod("InitChildObj", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dd, null);
+        ManualDataMgr Manual()
+        {
+            var single = new GameObject("SingleSystem");
+            single.transform.SetParent(dd.transform);
+            ManualDataMgr manual = single.AddComponent<ManualDataMgr>();
+            manual.monster_manual_list = new List<UIMonsterManual.MonsterInfo>();
+            manual.boss_manual_list = new List<UIMonsterManual.MonsterInfo>();
+            EngineLoop.RunFrames(1);
+            return manual;
+        }
+
+        ManualDataMgr first = Manual();
+        first.AddPickupItem("Healing_Potion");
+        first.AddPickupItem("no_such_item");
+        first.AddPickupEquip("leather");
+        first.SaveData();
+        GameDataPersistance.SaveData();
+        UnityEngine.Object.DestroyImmediate(first.gameObject);
+        GameDataPersistance.LoadData();
+
+        ManualDataMgr second = Manual();
+        Assert.Equal(new[] { "Healing_Potion" }, second.item_list);
+        Assert.Equal(new[] { "leather" }, second.equip_list);
+    }
+
+    // G23: an unlock is stored to Steam; Steam's store callback marks it finished, after which
+    // its progress is no longer counted.
+    [Fact]
+    public void G23_UnlockedAchievement_MarkedFinished_StopsCounting()
+    {
+        DDSystem dd = Game(("AchievementMgr", typeof(AchievementMgr)));
+        EngineLoop.RunFrames(1);
+
+        dd.achievementMgr.GainAchievement(AchievementType.Gambler);
+        EngineLoop.RunFrames(2);
+        Assert.True(SteamUserStats.GetAchievement("Gambler", out bool unlocked) && unlocked);
+        Assert.Equal(1, PlayerPrefs.GetInt("Gambler_finish"));
+        dd.achievementMgr.SaveAchievementDataInPrefs(AchievementType.Gambler, 5);
+        Assert.Equal(0, PlayerPrefs.GetInt("Gambler_progress"));
+    }
+
+    // G25: a combination stored on another day is replaced by a fresh draw stored under today.
+    [Fact]
+    public void G25_DailyChallenge_StoredOnAnotherDay_IsDrawnAgainForToday()
+    {
+        PlayerPrefs.SetString("DailyTaskIndex", "not-today:3");
+        Game(("DailyTaskMgr", typeof(DailyTaskMgr)));
+
+        Assert.NotEmpty(DailyTaskMgr.Instance.GetLocalTaskList());
+        Assert.StartsWith(DateTime.Now.ToShortDateString() + ":", PlayerPrefs.GetString("DailyTaskIndex"));
+    }
+
+    // G18/G21: dying keeps souls by the talent's recover percentage, never below its minimum.
+    [Fact]
+    public void G18_DeathSoulLoss_ByPercentWithMinimum()
+    {
+        GeniusMgr genius = new GameObject("GeniusMgr").AddComponent<GeniusMgr>();
+        genius.SoulNum = 50;
+        genius.recover_soul_percent = 60;
+        Assert.Equal(20, genius.RecoverSoul());
+
+        genius.recover_mini_soul = 15;
+        Assert.Equal(15, genius.RecoverSoul());
+        Assert.Equal(15, genius.SoulNum);
+    }
+}

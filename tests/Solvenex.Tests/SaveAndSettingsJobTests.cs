@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using MiniJSON;
+using ND;
+using Solvenex;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// G4-G9: save slots, whole-save persistence, mid-run profile, settings, key bindings and localized
+// text, each through the game's own managers on a fresh engine and its own persistent data folder.
+[Collection("LibraryJoin")]
+public class SaveAndSettingsJobTests : IDisposable
+{
+    private readonly RuntimePlatform platformBefore = Application.platform;
+
+    public SaveAndSettingsJobTests()
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "solvenex-jobsave-" + Guid.NewGuid().ToString("N"));
+        Application.platform = RuntimePlatform.WindowsPlayer;
+        // The boot scene's PlatformManager starts Steam and the Steam lobby (the account id).
+        GameObject steam = Resources.CreatePrefab("jobsave/SteamManager");
+        steam.AddComponent<SteamManager>();
+        var platform = new GameObject("PlatformManager");
+        platform.SetActive(false);
+        typeof(PlatformManager).GetField("_steamManager", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(platform.AddComponent<PlatformManager>(), steam);
+        platform.SetActive(true);
+        // The Steam stand-in signs no user in (account id 0), and the game refuses to save records
+        // under an id of five characters or fewer, so the test stands in for a signed-in account.
+        typeof(NetworkGameLobbyCtrl).GetField("m_unique_id", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(NetworkMgr.gameLobbyCtrl, "48151623");
+        new GameObject("LudeoManager").AddComponent<LudeoManager>();
+        GameDataPersistance.LoadData();
+        GameSettingMgr.singleton.Load();
+    }
+
+    public void Dispose()
+    {
+        GameDataPersistance.gameData_persistence = new GameDataPersistance.GameData();
+        GameSettingMgr.singleton.Load();
+        GameSettingMgr.singleton.gameType = GameType.SingelPlayer;
+        GameSettingMgr.singleton.player_num = 0;
+        Application.platform = platformBefore;
+        EngineLoop.Reset();
+        Directory.Delete(Application.persistentDataPath, true);
+    }
+
+    private static GameObject Node(GameObject parent, string name, params Type[] components)
+    {
+        var obj = new GameObject(name);
+        if (parent != null) obj.transform.parent = parent.transform;
+        foreach (Type t in components) Serialized(obj.AddComponent(t));
+        return obj;
+    }
+
+    /// <summary>As the engine's serializer leaves a component: its serialized lists empty, not null.</summary>
+    private static void Serialized(Component c)
+    {
+        for (Type t = c.GetType(); t.Assembly != typeof(Component).Assembly; t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && f.GetValue(c) == null
+                    && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    f.SetValue(c, Activator.CreateInstance(f.FieldType));
+    }
+
+    /// <summary>A restart: the session's copy is dropped and everything is read back from disk and cloud.</summary>
+    private static void Restart()
+    {
+        GameDataPersistance.gameData_persistence = new GameDataPersistance.GameData();
+        GameDataPersistance.LoadData();
+    }
+
+    /// <summary>The "system" object with the managers the save paths touch, as the loading scene builds it.</summary>
+    private static DDSystem BuildSystem()
+    {
+        Node(null, "Main Camera", typeof(Camera), typeof(CameraCtrl)).tag = "MainCamera";
+        Node(null, "UI_Ctrl", typeof(UITextCtrl));
+        GameObject ui = Node(null, "UI_Root", typeof(RectTransform));
+        Node(ui, "EventSystem", typeof(EventSystem));
+        ui.AddComponent<UIMgr>();
+        GameObject system = Node(null, "system");
+        Node(Node(system, "GameDataMgr", typeof(GameDataMgr)), "ProfileMgr", typeof(ProfileMgr));
+        Node(system, "AchievementMgr", typeof(AchievementMgr));
+        Node(system, "PotionMgr", typeof(PotionMgr));
+        Node(system, "DamageValueMgr", typeof(DamageValueMgr));
+        Node(system, "SingleSystem", typeof(InputMapping), typeof(InputController), typeof(GameStageCtrl));
+        DDSystem sys = system.AddComponent<DDSystem>();
+        GameObject record = Resources.CreatePrefab("jobsave/RecordMgr");
+        record.AddComponent<RecordMgr>();
+        GameObject genius = Node(record, "GeniusMgr", typeof(GeniusMgr));
+        for (int i = 0; i < 4; i++) Node(genius, "tree" + i, typeof(GeniusTree)).SetActive(false);
+        sys.gameDataMgr.recordMgr_prefab = record;
+        return sys;
+    }
+
+    private static void SetSlot(Dictionary<string, object> data, int index, string time, int round)
+    {
+        var slot = (Dictionary<string, object>)((List<object>)data["record"])[index];
+        slot["time"] = time;
+        slot["gameRound"] = round;
+    }
+
+    /// <summary>What another machine signed in to the account left in the Steam cloud.</summary>
+    private static void PushToCloud(Dictionary<string, object> record)
+    {
+        byte[] cloud = System.Text.Encoding.Default.GetBytes(Json.Serialize(record));
+        SteamRemoteStorage.FileWrite("lc_game_data", cloud, cloud.Length);
+    }
+
+    private static Dictionary<string, object> Slot(int index)
+    {
+        var data = (Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetRecordData());
+        return (Dictionary<string, object>)((List<object>)data["record"])[index];
+    }
+
+    // G4: the first of two local players picks slot 3; its progress saves into that slot only,
+    // reaches the disk, and deleting the slot puts the default record back on disk.
+    [Fact]
+    public void SaveSlot_PickedSlotSavesItsProgressAndDeleteResetsIt()
+    {
+        GameDataMgr data = BuildSystem().gameDataMgr;
+        GameSettingMgr.singleton.gameType = GameType.LocalMutilPlayer;
+        GameSettingMgr.singleton.player_num = 2;
+        data.StartLoadData();
+        data.AddRecord(Slot(2), 2);
+        RecordMgr record = data.recordMgr_list[0];
+        record.gameRound = 3;
+        record.UnLockEquip(new List<string> { "sword_test" });
+
+        data.SaveData();
+        GameDataPersistance.LoadData();
+        Assert.Equal(3L, Slot(2)["gameRound"]);
+        Assert.Equal(new List<object> { "sword_test" }, Slot(2)["unLockEquip"]);
+        Assert.Equal(1L, Slot(0)["gameRound"]);
+
+        data.DeleteRecord(out object blank, NetworkMgr.gameLobbyCtrl.UniqueId, 2);
+        GameDataPersistance.LoadData();
+        Assert.Equal(1L, Slot(2)["gameRound"]);
+        Assert.Empty((List<object>)Slot(2)["unLockEquip"]);
+    }
+
+    // G5: the whole save reaches game_save.sav and the Steam cloud; on the next start each slot is
+    // taken from whichever side saved it last, and the record is stamped with the signed-in account.
+    [Fact]
+    public void WholeSave_NextStartTakesEachSlotFromTheNewerOfFileAndCloud()
+    {
+        var data = (Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetRecordData());
+        SetSlot(data, 1, "2030/01/02 10:00", 5);
+        GameDataPersistance.SetRecordData(Json.Serialize(data));
+        GameDataPersistance.SaveData();
+        // Another machine later pushed its record to the cloud: a newer slot 0, an older slot 1.
+        SetSlot(data, 0, "2030/01/03 10:00", 7);
+        SetSlot(data, 1, "2030/01/01 10:00", 2);
+        PushToCloud(data);
+
+        Restart();
+
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "steam", "game_save.sav")));
+        Assert.Equal(7L, Slot(0)["gameRound"]);
+        Assert.Equal(5L, Slot(1)["gameRound"]);
+        Assert.Equal("48151623", ((Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetRecordData()))["playerID"]);
+    }
+
+    // G5 rule: a local save stamped with another account takes no part in the merge, so even its
+    // newer slot gives way to the signed-in account's cloud record.
+    [Fact]
+    public void WholeSave_LocalSaveOfAnotherAccountGivesWayToTheCloud()
+    {
+        var data = (Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetRecordData());
+        SetSlot(data, 0, "2030/01/03 10:00", 9);
+        data["playerID"] = "99999999";
+        GameDataPersistance.SetRecordData(Json.Serialize(data));
+        GameDataPersistance.SaveData();
+        data.Remove("playerID");
+        SetSlot(data, 0, "2030/01/01 10:00", 4);
+        PushToCloud(data);
+
+        Restart();
+
+        Assert.Equal(4L, Slot(0)["gameRound"]);
+    }
+
+    // G6: a mid-run save keeps the stage, seed and the stage's chest and NPC state, is offered for
+    // Continue after a restart and reads back as LoadProfile reads it; entering another stage
+    // forgets the chests and NPCs of the stage left.
+    [Fact]
+    public void Profile_MidRunSaveIsContinuedAfterRestart()
+    {
+        DDSystem sys = BuildSystem();
+        EngineLoop.Tick();
+        ProfileMgr profile = sys.profileMgr;
+        profile.StageName = "level_1_room_3";
+        profile.SyncSeed = 1234;
+        profile.profileHolder.SetCurStageChest("chest_a", false);
+        profile.profileHolder.SetCurStageNPC("smith", 2);
+        profile.SaveProfile(true);
+        GameDataPersistance.SaveData();
+
+        Restart();
+        var saved = (Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetProfile()))["profile"];
+        Assert.True((bool)saved["isCanLoadProfile"]);
+        var holder = new ProfileHolder();
+        holder.SetProfile(Json.Deserialize(GameDataPersistance.GetProfile()));
+        Assert.Equal(("level_1_room_3", 1234, 2), (holder.curStage, holder.stageSeed, holder.GetCurStageNPCState("smith")));
+        Assert.False(holder.GetCurStageChestState("chest_a"));
+
+        profile.StageName = "level_1_room_4";
+        Assert.Equal("level_1_room_3", profile.profileHolder.lastStage);
+        Assert.False(profile.isHadDropChest);
+        Assert.Equal(0, profile.profileHolder.GetCurStageNPCState("smith"));
+    }
+
+    // G6 rule: the saves made at game over and when an online run ends (SaveProfile with no flag,
+    // where the pause menu's offline exit passes true) are not offered for Continue.
+    [Fact]
+    public void Profile_SaveWithoutFlagIsNotOfferedForContinue()
+    {
+        DDSystem sys = BuildSystem();
+        EngineLoop.Tick();
+        sys.profileMgr.StageName = "level_2_room_1";
+
+        sys.profileMgr.SaveProfile();
+
+        var saved = (Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetProfile()))["profile"];
+        Assert.False((bool)saved["isCanLoadProfile"]);
+    }
+
+    // G7: volume, resolution and language are saved, read back on the next start, and the saved
+    // resolution is applied to the window when the resolution manager starts.
+    [Fact]
+    public void Settings_SavedResolutionAudioAndLanguageComeBackAndApply()
+    {
+        GameSettingMgr settings = GameSettingMgr.singleton;
+        settings.bg_music_value = 0.2f;
+        settings.resolution_index = 3;
+        settings.language = GameLanguage.Japanese;
+        settings.Save();
+        GameDataPersistance.SaveIsFirstGame(false);
+        GameDataPersistance.SaveData();
+
+        Restart();
+        settings.SpecialSetLanguage(GameLanguage.English);
+        settings.Load();
+        Assert.Equal((0.2f, 3, GameLanguage.Japanese), (settings.bg_music_value, settings.resolution_index, settings.language));
+
+        Screen.fullScreen = false;
+        new GameObject("ResolutionMgr").AddComponent<ResolutionMgr>();
+        EngineLoop.RunFrames(10);
+        Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
+    }
+
+    // G8: a keyboard key rebound on the key settings page is saved, and after a restart the new
+    // key, not the old one, triggers the action.
+    [Fact]
+    public void KeyRebinding_NewKeyTriggersTheActionAfterRestart()
+    {
+        DDSystem sys = BuildSystem();
+        EngineLoop.Tick();
+        var mapping = new List<BindingKey>(sys.inputMapping.key_mapping);
+        int attack = 31 + (int)InputController.KeyType.Attack;
+        var old = (KeyCode)Enum.Parse(typeof(KeyCode), ((InControl.Key)mapping[attack].bindings[0]).ToString());
+        mapping[attack] = new BindingKey((int)InControl.Key.J);
+        sys.inputMapping.SaveKeyMapping(mapping);
+
+        EngineLoop.Reset();
+        Restart();
+        sys = BuildSystem();
+        EngineLoop.Tick();
+        Input.SetKey(KeyCode.J, true);
+        Assert.True(sys.inputCtrl.GetKeyDown(InputController.KeyType.Attack));
+        Input.SetKey(KeyCode.J, false);
+        EngineLoop.Tick();
+        Input.SetKey(old, true);
+        Assert.False(sys.inputCtrl.GetKeyDown(InputController.KeyType.Attack));
+        Input.SetKey(old, false);
+    }
+
+    // G8 rule: loading saved bindings tops up slots 13 and 16 with their fixed codes only when they
+    // are missing, so restarts and saves do not pile up copies.
+    [Fact]
+    public void KeyBindings_ReloadAddsFixedCodesOnlyWhenMissing()
+    {
+        for (int start = 0; start < 2; start++)
+        {
+            DDSystem sys = BuildSystem();
+            EngineLoop.Tick();
+            sys.inputMapping.SaveKeyMapping(new List<BindingKey>(sys.inputMapping.key_mapping));
+            EngineLoop.Reset();
+            Restart();
+        }
+        DDSystem last = BuildSystem();
+        EngineLoop.Tick();
+
+        Assert.Equal(new[] { 26, 24, 31, 33 }, last.inputMapping.key_mapping[13].bindings);
+        Assert.Equal(new[] { 25, 30, 28 }, last.inputMapping.key_mapping[16].bindings);
+    }
+
+    // G9: a returning player's own language choice outlives a restart while the platform's language
+    // setting is unchanged, and the title builds its menu from that language's UI.
+    [Fact]
+    public void Language_PlayersChoiceSurvivesRestartAndPicksThatLanguagesMenu()
+    {
+        GameSettingMgr.singleton.language = GameLanguage.Japanese;
+        GameSettingMgr.singleton.Save();
+        GameDataPersistance.SaveIsFirstGame(false);
+        GameDataPersistance.SavePlatformGameSettingLanguage(GameLanguage.English);
+        GameDataPersistance.SaveData();
+        Restart();
+        GameSettingMgr.singleton.Load();
+        var menus = new List<GameObject>();
+        foreach (GameLanguage language in Enum.GetValues<GameLanguage>())
+        {
+            GameObject menu = Resources.CreatePrefab("jobsave/UI_MainMenu_" + language);
+            Node(menu, "EventSystem", typeof(EventSystem));
+            Node(Node(Node(menu, "Forward_Canvas"), "SceneChangeAnim", typeof(Animator), typeof(SceneChange)), "TipsText", typeof(TMPro.TextMeshProUGUI));
+            Node(menu, language.ToString());
+            menu.AddComponent<RectTransform>();
+            menu.AddComponent<UIMgr>();
+            menus.Add(menu);
+        }
+        Node(null, "UI_Ctrl", typeof(UITextCtrl), typeof(UIChangeLanguageCtrl)).GetComponent<UIChangeLanguageCtrl>().ui_mainMenu_list = menus;
+
+        new GameObject("MainMenuCtrl").AddComponent<MainMenuCtrl>();
+
+        Assert.Equal(GameLanguage.Japanese, GameSettingMgr.singleton.language);
+        Assert.NotNull(UIMgr.Instance.transform.Find("Japanese"));
+    }
+}
