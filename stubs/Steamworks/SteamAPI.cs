@@ -41,10 +41,11 @@ namespace Steamworks
     {
         private static uint lastTicket;
 
-        /// <summary>No user is signed in to the service here.</summary>
+        /// <summary>The client runs offline: it is not signed in to the service here.</summary>
         public static bool BLoggedOn() => false;
 
-        public static CSteamID GetSteamID() => CSteamID.Nil;
+        /// <summary>The client's local user (an individual account in the public universe), as an offline client has one.</summary>
+        public static CSteamID GetSteamID() => new CSteamID(0x0110000100000000ul + 10000001u);
 
         /// <summary>Without a signed-in user no ticket is issued: the invalid handle and a size of 0.</summary>
         public static HAuthTicket GetAuthSessionTicket(byte[] pTicket, int cbMaxTicket, out uint pcbTicket, ref SteamNetworkingIdentity pSteamNetworkingIdentity)

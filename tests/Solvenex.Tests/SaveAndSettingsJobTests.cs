@@ -30,10 +30,6 @@ public class SaveAndSettingsJobTests : IDisposable
         typeof(PlatformManager).GetField("_steamManager", BindingFlags.NonPublic | BindingFlags.Instance)
             .SetValue(platform.AddComponent<PlatformManager>(), steam);
         platform.SetActive(true);
-        // The Steam stand-in signs no user in (account id 0), and the game refuses to save records
-        // under an id of five characters or fewer, so the test stands in for a signed-in account.
-        typeof(NetworkGameLobbyCtrl).GetField("m_unique_id", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(NetworkMgr.gameLobbyCtrl, "48151623");
         new GameObject("LudeoManager").AddComponent<LudeoManager>();
         GameDataPersistance.LoadData();
         GameSettingMgr.singleton.Load();
@@ -54,19 +50,10 @@ public class SaveAndSettingsJobTests : IDisposable
     {
         var obj = new GameObject(name);
         if (parent != null) obj.transform.parent = parent.transform;
-        foreach (Type t in components) Serialized(obj.AddComponent(t));
+        foreach (Type t in components) obj.AddComponent(t);
         return obj;
     }
 
-    /// <summary>As the engine's serializer leaves a component: its serialized lists empty, not null.</summary>
-    private static void Serialized(Component c)
-    {
-        for (Type t = c.GetType(); t.Assembly != typeof(Component).Assembly; t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && f.GetValue(c) == null
-                    && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    f.SetValue(c, Activator.CreateInstance(f.FieldType));
-    }
 
     /// <summary>A restart: the session's copy is dropped and everything is read back from disk and cloud.</summary>
     private static void Restart()
@@ -163,7 +150,7 @@ public class SaveAndSettingsJobTests : IDisposable
         Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "steam", "game_save.sav")));
         Assert.Equal(7L, Slot(0)["gameRound"]);
         Assert.Equal(5L, Slot(1)["gameRound"]);
-        Assert.Equal("48151623", ((Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetRecordData()))["playerID"]);
+        Assert.Equal(SteamUser.GetSteamID().GetAccountID().ToString(), ((Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetRecordData()))["playerID"]);
     }
 
     // G5 rule: a local save stamped with another account takes no part in the merge, so even its

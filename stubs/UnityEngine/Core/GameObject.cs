@@ -101,6 +101,7 @@ namespace UnityEngine
                 foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     if (req != null && GetComponent(req) == null) AddComponent(req);
             Component c = CreateComponent(componentType);
+            Cloner.FillEmptySerialized(c);
             ComponentList.Add(c);
             Lifecycle.OnAdded(c);
             return c;

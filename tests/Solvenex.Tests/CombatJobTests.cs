@@ -1,0 +1,439 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MiniJSON;
+using Photon.Pun;
+using Solvenex;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// Game jobs G13 damage and debuffs, G21 death and pause, G12 hero skills, G14 monster AI, G26 difficulty and new
+// game+, G10 story, G11 stage progression: each test builds a fresh engine with the "system" object and only the
+// managers and objects the path reaches, in an offline Photon room, on its own persistent data folder.
+public class CombatJobTests : IDisposable
+{
+    private readonly DDSystem system;
+
+    public CombatJobTests()
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "solvenex-combat-" + Guid.NewGuid().ToString("N"));
+        PhotonNetwork.OfflineMode = true;
+        PhotonNetwork.CreateRoom("combat");
+        new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+        var root = new GameObject("system", typeof(PhotonView));
+        GameObject single = Node(root, "SingleSystem", typeof(BeAttackedColorSystem), typeof(GameStageCtrl));
+        Node(single, "DebuffMgr", typeof(DebuffMgr));
+        Node(Node(root, "GameDataMgr", typeof(GameDataMgr)), "ProfileMgr", typeof(ProfileMgr));
+        Node(root, "DamageValueMgr", typeof(DamageValueMgr));
+        Node(Resources.CreatePrefab("UI/DamageValue"), "value", typeof(Animator), typeof(TextMesh), typeof(DamageValue));
+        Node(root, "DailyTaskMgr", typeof(DailyTaskMgr));
+        Node(root, "PVPMgr", typeof(PVPMgr));
+        system = root.AddComponent<DDSystem>();
+        system.StopAllCoroutines(); // the Resources managers this test does not need
+    }
+
+    public void Dispose()
+    {
+        // DDSystem stays subscribed to quitting for the whole application; drop this test's one.
+        Application.wantsToQuit -= (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), system, "WantsToQuit");
+        GameDifficultyMode.getSingleton().SetModeBeforeGame(GameDifficultyMode.DifficultyMode.Normal, null);
+        PhotonNetwork.OfflineMode = false;
+        EngineLoop.Reset();
+        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+    }
+
+    private static GameObject Node(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent.transform);
+        foreach (Type t in components) go.AddComponent(t);
+        return go;
+    }
+
+    private void DebuffPrefab<T>(string field) where T : Debuff
+    {
+        GameObject prefab = Resources.CreatePrefab(typeof(T).Name);
+        prefab.AddComponent<T>();
+        Node(prefab, "damageObject", typeof(DamageInfo));
+        typeof(DebuffMgr).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system.debuffMgr, prefab);
+    }
+
+    private GameStage Stage(params DIR[] exits)
+    {
+        GameObject stage = Node(null, "stage");
+        GameObject entity = Node(stage, "entity");
+        foreach (string layer in new[] { "hero", "monster", "other", "item", "effect", "props", "temp_objs" }) Node(entity, layer);
+        GameStage gameStage = stage.AddComponent<GameStage>();
+        gameStage.exit_ways = exits.Select(dir => Node(stage, "exit_" + dir, typeof(StageWay)).GetComponent<StageWay>()).ToList();
+        for (int i = 0; i < exits.Length; i++)
+        {
+            gameStage.exit_ways[i].inputToMove = exits[i];
+            gameStage.exit_ways[i].wayType = StageWayType.StageExit;
+        }
+        system.stageCtrl.cur_stage = gameStage;
+        EngineLoop.Tick();
+        return gameStage;
+    }
+
+    // The UI root with the layers UIMgr looks up (add panels, then UIMgr), and the text tables filled with
+    // placeholder strings.
+    private static GameObject UiRoot()
+    {
+        Node(null, "UI_Ctrl", typeof(UITextCtrl));
+        foreach (FieldInfo f in typeof(UITextCtrl).GetFields().Where(f => f.FieldType == typeof(DictionaryOfGameLanguageAndString)))
+            f.SetValue(UITextCtrl.Instance, new DictionaryOfGameLanguageAndString { [GameSettingMgr.singleton.language] = f.Name });
+        GameObject ui = Node(null, "UI_Root", typeof(RectTransform));
+        Node(ui, "EventSystem", typeof(EventSystem));
+        Node(ui, "UI_Camera", typeof(Camera));
+        Node(Node(ui, "Other_Canvas"), "Dialog");
+        Node(ui, "Menu_Canvas");
+        return ui;
+    }
+
+    // A hero whose weapon carries a skill charging the given way over cdBase (what equipping the weapon sets up).
+    private static HeroBase Hero(ActionInfo.ChargeType charge, float cdBase)
+    {
+        GameObject weapon = Resources.CreatePrefab("weapon");
+        ActionInfo skill = weapon.AddComponent<ActionInfo>();
+        skill.chargeType = charge;
+        skill.CD_Base = cdBase;
+        GameObject body = Node(null, "hero", typeof(PhotonView), typeof(Animator));
+        Node(Node(body, "noumenon", typeof(BoxCollider2D)), "damageObject", typeof(DamageInfo));
+        HeroBase hero = body.AddComponent<HeroBase>();
+        UnityEngine.Object.Instantiate(weapon).transform.SetParent(body.transform);
+        typeof(HeroBase).GetField("m_skill", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hero, body.GetComponentInChildren<ActionInfo>());
+        EngineLoop.Tick();
+        return hero;
+    }
+
+    // The players' record at the given round (what GameDataMgr.LoadRecord leaves), after GameDataMgr has started.
+    private RecordMgr Round(int round)
+    {
+        EngineLoop.Tick();
+        RecordMgr record = Node(system.gameDataMgr.gameObject, "RecordMgr").AddComponent<RecordMgr>();
+        Node(record.gameObject, "GeniusMgr", typeof(GeniusMgr));
+        record.gameRound = round;
+        system.gameDataMgr.recordMgr_list = new List<RecordMgr> { record };
+        EngineLoop.Tick();
+        return record;
+    }
+
+    // A common monster as a prefab (hp 100, attack 10) with the given AI, spawned and started.
+    private static Monster Goblin(params Type[] ai)
+    {
+        GameObject prefab = Resources.CreatePrefab("goblin");
+        foreach (Type t in new[] { typeof(PhotonView), typeof(Animator), typeof(MonsterData), typeof(Monster), typeof(MonsterAnim) }.Concat(ai))
+            prefab.AddComponent(t);
+        Node(Node(prefab, "noumenon", typeof(BoxCollider2D)), "damageObject", typeof(DamageInfo));
+        prefab.GetComponent<MonsterData>().hp = 100;
+        prefab.GetComponent<MonsterData>().attack = 10;
+        var monster = UnityEngine.Object.Instantiate(prefab).GetComponent<Monster>();
+        EngineLoop.Tick();
+        return monster;
+    }
+
+    private static Creature Dummy(int hp)
+    {
+        GameObject body = Node(null, "dummy", typeof(PhotonView), typeof(Animator));
+        GameObject noumenon = Node(body, "noumenon", typeof(BoxCollider2D));
+        Node(noumenon, "damageObject", typeof(DamageInfo));
+        Node(noumenon, "dialogBox");
+        Creature creature = body.AddComponent<Creature>();
+        creature.propertiesInspector.maxHp = hp;
+        creature.propertiesInspector.CurrentHp = hp;
+        EngineLoop.Tick();
+        return creature;
+    }
+
+    // G13: a bleeding debuff hangs under the creature's body, deals its damage each interval and ends after its
+    // duration.
+    [Fact]
+    public void Bleeding_TicksDamageEachIntervalAndEndsAfterDuration()
+    {
+        DebuffPrefab<DebuffBleeding>("debuff_bleeding_prefab");
+        Creature dummy = Dummy(100);
+
+        Debuff bleeding = dummy.GetDebuff(Debuff.DebuffType.Bleeding, 3, 2f, 0.5f);
+        Assert.True(dummy.IsHadDebuff(Debuff.DebuffType.Bleeding));
+        EngineLoop.RunFrames(60);
+        Assert.Equal(100 - 3 * 2, dummy.propertiesInspector.CurrentHp);
+        EngineLoop.RunFrames(90);
+
+        // ticks at 0.19, 0.69, 1.19 and 1.69 s, and a last one when the 2 s run out
+        Assert.True(bleeding.isOver);
+        Assert.Equal(100 - 3 * 5, dummy.propertiesInspector.CurrentHp);
+    }
+
+    // G13: the same debuff again refreshes the running one instead of adding a second; a third bleeding on a
+    // creature that is no common monster bursts for 50 and ends it.
+    [Fact]
+    public void Bleeding_ReappliedRefreshesThenBurstsOnThirdStack()
+    {
+        DebuffPrefab<DebuffBleeding>("debuff_bleeding_prefab");
+        Creature dummy = Dummy(100);
+        Debuff first = dummy.GetDebuff(Debuff.DebuffType.Bleeding, 1, 1f, 10f);
+        EngineLoop.RunFrames(50);
+
+        Assert.Same(first, dummy.GetDebuff(Debuff.DebuffType.Bleeding, 1, 1f, 10f));
+        EngineLoop.RunFrames(50);
+        Assert.False(first.isOver);
+        Assert.Equal(1, first.DebuffCounter);
+
+        int hp = dummy.propertiesInspector.CurrentHp;
+        dummy.GetDebuff(Debuff.DebuffType.Bleeding, 1, 1f, 10f);
+        Assert.True(first.isOver);
+        Assert.Equal(hp - 50, dummy.propertiesInspector.CurrentHp);
+    }
+
+    // G13: a creature resistant to a debuff takes its damage once and sheds it at once.
+    [Fact]
+    public void ResistantCreature_TakesOneHitAndShedsDebuff()
+    {
+        DebuffPrefab<DebuffBleeding>("debuff_bleeding_prefab");
+        Creature dummy = Dummy(100);
+        typeof(Creature).GetField("_resistanceDebuff", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(dummy, Debuff.DebuffTypeFlag.Bleeding | Debuff.DebuffTypeFlag.Frozen);
+
+        Debuff bleeding = dummy.GetDebuff(Debuff.DebuffType.Bleeding, 4, 3f, 0.5f);
+        EngineLoop.RunFrames(120);
+
+        Assert.True(bleeding.isOver);
+        Assert.Equal(96, dummy.propertiesInspector.CurrentHp);
+    }
+
+    // G13: freezing slows the creature's movement by 0.3 for its duration and gives the speed back when it ends.
+    [Fact]
+    public void Freezing_SlowsMovementUntilItEnds()
+    {
+        DebuffPrefab<DebuffFreezing>("debuff_freezing_prefab");
+        Creature dummy = Dummy(100);
+
+        dummy.GetDebuff(Debuff.DebuffType.Freezing, 0, 1f, 2f);
+        EngineLoop.RunFrames(30);
+        Assert.Equal(0.7f, dummy.moveSpeed_factor, 3);
+        EngineLoop.RunFrames(40);
+        Assert.Equal(1f, dummy.moveSpeed_factor, 3);
+    }
+
+    // G21: the pause menu freezes game time and hands input to the menu; resuming gives back the time scale the
+    // game ran at (here a slow-motion 0.5) and the game's input.
+    [Fact]
+    public void PauseMenu_FreezesTimeAndResumeRestoresIt()
+    {
+        GameObject single = system.transform.Find("SingleSystem").gameObject;
+        system.inputMapping = single.AddComponent<InputMapping>();
+        foreach (FieldInfo f in typeof(InputMapping).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.FieldType.Name == "List`1"))
+            f.SetValue(system.inputMapping, Activator.CreateInstance(f.FieldType)); // the prefab's key art lists, empty
+        system.inputCtrl = single.AddComponent<InputController>();
+        system.menuInputCtrl = single.AddComponent<MenuInputCtrl>();
+        system.joystickCtrl = single.AddComponent<JoystickCtrl>();
+        system.audioMgr = Node(system.gameObject, "AudioMgr", typeof(AudioMgr)).GetComponent<AudioMgr>();
+        system.audioMgr.clip_dict_keys = Enum.GetNames<AudioCategory>().ToList();
+        system.audioMgr.clip_dict_values = system.audioMgr.clip_dict_keys.Select(k => new AudioClip { name = k }).ToList();
+        GameObject ui = UiRoot();
+        GameObject menus = ui.transform.Find("Menu_Canvas").gameObject;
+        foreach (Type closed in new[] { typeof(SettingUI), typeof(ManualUI) })
+        {
+            GameObject panel = Node(menus, closed.Name);
+            panel.SetActive(false);
+            panel.AddComponent(closed);
+        }
+        PauseMenu pause = Node(menus, "PauseMenu", typeof(PauseMenu)).GetComponent<PauseMenu>();
+        pause.menuList = Enumerable.Range(0, 5).Select(i => Node(Node(menus, "entry" + i, typeof(TextMeshProUGUI)), "selected")).ToList();
+        ui.AddComponent<UIMgr>();
+        EngineLoop.Tick();
+        Time.timeScale = 0.5f;
+
+        UIMgr.Instance.pauseMenu.PauseGame();
+        EngineLoop.RunFrames(5);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(InputController.InputLayer.PauseMenu, system.inputCtrl.inputLayer);
+
+        UIMgr.Instance.pauseMenu.ResumeGame();
+        EngineLoop.RunFrames(5);
+        Assert.Equal(0.5f, Time.timeScale);
+        Assert.Equal(InputController.InputLayer.GAME, system.inputCtrl.inputLayer);
+    }
+
+    // G21: a creature that dies sheds its running debuffs, which stop hurting it.
+    [Fact]
+    public void Death_ClearsRunningDebuffs()
+    {
+        DebuffPrefab<DebuffBleeding>("debuff_bleeding_prefab");
+        Creature dummy = Dummy(100);
+        Debuff bleeding = dummy.GetDebuff(Debuff.DebuffType.Bleeding, 5, 10f, 0.5f);
+        EngineLoop.RunFrames(20);
+
+        dummy.die();
+
+        Assert.True(bleeding.isOver);
+        Assert.False(dummy.IsHadDebuff(Debuff.DebuffType.Bleeding));
+    }
+
+    // G12: a hero's skill starts charged; using it (the skill clip's event) empties the meter and it charges back
+    // over its base time, twice as fast with a cooldown factor of 2, before it can be used again.
+    [Fact]
+    public void HeroSkill_UsedEmptiesChargeThatRefillsOverCooldown()
+    {
+        HeroBase hero = Hero(ActionInfo.ChargeType.Time, 2f);
+        Assert.True(hero.Skill.IsCanUsed);
+
+        hero.hadUsedSkill();
+        Assert.False(hero.Skill.IsCanUsed);
+        EngineLoop.RunFrames(60);
+        Assert.False(hero.Skill.IsCanUsed);
+        Assert.InRange(hero.Skill.CurChargeValue, 0.95f, 1.05f);
+        EngineLoop.RunFrames(62);
+        Assert.True(hero.Skill.IsCanUsed);
+
+        hero.hadUsedSkill();
+        hero.CDTimeFactor = 2f;
+        EngineLoop.RunFrames(62);
+        Assert.True(hero.Skill.IsCanUsed);
+    }
+
+    // G12: a skill charged by battle fills only in the 2 s after the hero was last hit (or hit something).
+    [Fact]
+    public void HeroSkill_BattleChargeFillsOnlyInCombat()
+    {
+        HeroBase hero = Hero(ActionInfo.ChargeType.Battle, 5f);
+        hero.hadUsedSkill();
+        EngineLoop.RunFrames(60);
+        Assert.Equal(0f, hero.Skill.CurChargeValue);
+
+        CharacterBeAttackedSub.GetInstance().CharacterBeAttacked(new AttackInfo { injurer = hero.transform });
+        EngineLoop.RunFrames(180);
+        Assert.InRange(hero.Skill.CurChargeValue, 1.95f, 2.05f);
+    }
+
+    // G14: a monster leaves a nearby hero alone until it has been hurt, then takes the nearest hero as its target.
+    [Fact]
+    public void MonsterAI_TargetsNearestHeroOnceHurt()
+    {
+        GameStage stage = Stage(DIR.RIGHT);
+        Creature far = Dummy(100), near = Dummy(100);
+        far.transform.SetParent(stage.hero_layer);
+        near.transform.SetParent(stage.hero_layer);
+        far.transform.position = new Vector3(20f, 0f, 0f);
+        near.transform.position = new Vector3(-6f, 0f, 0f);
+        Monster goblin = Goblin(typeof(MonsterAI));
+        MonsterAI ai = goblin.GetComponent<MonsterAI>();
+
+        EngineLoop.RunFrames(100); // past the AI's 1.3 s wake-up delay
+        Assert.Null(ai.getAttackTarget());
+
+        goblin.propertiesInspector.CurrentHp -= 10;
+        EngineLoop.RunFrames(30);
+        Assert.Same(near.transform, ai.getAttackTarget());
+    }
+
+    // G26: a monster spawned on Nightmare has 1.35x the health and 1.6x the attack it has on Normal (a common
+    // monster in round 1: 0.8x health, 0.9x attack, then 0.85x health and +2).
+    [Fact]
+    public void NightmareMode_ScalesSpawnedMonsterHealthAndAttack()
+    {
+        Round(1);
+        Monster normal = Goblin();
+        GameDifficultyMode.getSingleton().SetModeBeforeGame(GameDifficultyMode.DifficultyMode.Nightmare, system);
+        Monster nightmare = Goblin();
+
+        Assert.Equal(68 + 2, normal.propertiesInspector.maxHp);
+        Assert.Equal((int)(108 * 0.85f) + 2, nightmare.propertiesInspector.maxHp);
+        Assert.Equal(9, normal.propertiesInspector.attack);
+        Assert.Equal(14, nightmare.propertiesInspector.attack);
+    }
+
+    // G26: finishing a round (the final secret room's round-up) starts new game+: the records move to the next
+    // round, and only from then on does a switch to Nightmare stay in them.
+    [Fact]
+    public void RoundUp_StartsNewGamePlusWhereNightmareSticks()
+    {
+        RecordMgr record = Round(1);
+        GameDifficultyMode.getSingleton().ChangeModeInGame(GameDifficultyMode.DifficultyMode.Nightmare, system);
+        Assert.Equal(GameDifficultyMode.DifficultyMode.Normal, system.gameDataMgr.GetGameMode());
+
+        GameRoundUpSub.GetInstance().GameRoundUp(1);
+        GameDifficultyMode.getSingleton().ChangeModeInGame(GameDifficultyMode.DifficultyMode.Nightmare, system);
+
+        Assert.Equal(2, record.gameRound);
+        Assert.True(system.gameDataMgr.IsHadGameRoundUp());
+        Assert.Equal(GameDifficultyMode.DifficultyMode.Nightmare, system.gameDataMgr.GetGameMode());
+    }
+
+    // G10: a story line spoken by a character types out in its dialog box letter by letter (marked words in
+    // their colour), then the box hides 2.5 s after the line is complete.
+    [Fact]
+    public void StoryLine_TypesOutInDialogBoxThenHides()
+    {
+        GameObject ui = UiRoot();
+        ui.AddComponent<UIMgr>();
+        GameObject box = Resources.CreatePrefab("UI/DialogBox_" + GameSettingMgr.singleton.language);
+        DialogBox dialog = box.AddComponent<DialogBox>();
+        dialog.bgTransform = Node(box, "bg", typeof(RectTransform)).GetComponent<RectTransform>();
+        Node(box, "content", typeof(UnityEngine.UI.Text));
+        Node(Node(box, "KeyTips", typeof(KeyTipsUI)), "tips_text", typeof(TextMeshProUGUI));
+        Creature npc = Dummy(100);
+
+        npc.Talking("Hi <color=red>you</color>");
+        EngineLoop.RunFrames(4);
+        var text = npc.dialogBox.transform.Find("content").GetComponent<UnityEngine.UI.Text>();
+        Assert.Equal("Hi", text.text);
+        EngineLoop.RunFrames(10);
+        Assert.True(npc.dialogBox.isTalkingEnd);
+        Assert.Equal("Hi <color=red>y</color><color=red>o</color><color=red>u</color>", text.text);
+        Assert.True(npc.dialogBox.gameObject.activeSelf);
+        EngineLoop.RunFrames(160);
+        Assert.False(npc.dialogBox.gameObject.activeSelf);
+        Assert.True(npc.dialogBox.isCanReuse);
+    }
+
+    // G11: on a level 1 stage with two exits, one exit becomes a side room and the other a stage, each drawn from
+    // the Stages_List entries for the side the player will enter by.
+    [Fact]
+    public void NextStage_ExitsDrawRoomAndStageFromStagesList()
+    {
+        var lists = (Dictionary<string, object>)Json.Deserialize(SolvenexTextReader.readTxt("Stages_List"));
+        GameStage stage = Stage(DIR.RIGHT, DIR.DOWN);
+        system.stageCtrl.level = StageLevel.level_1;
+        system.stageCtrl.stageIndex = 2;
+
+        system.stageCtrl.ConfirmNextStage();
+
+        int room = system.stageCtrl.RoomIndex;
+        Assert.InRange(room, 0, 1);
+        string[] entry = { "LEFT", "UP" }; // a RIGHT exit enters the next scene from its left, DOWN from above
+        Assert.Contains(stage.exit_ways[room].to_scene_name, (List<object>)lists["level_1_rooms_" + entry[room]]);
+        Assert.Contains(stage.exit_ways[1 - room].to_scene_name, (List<object>)lists["level_1_scenes_" + entry[1 - room]]);
+    }
+
+    // G11/G26: the last stage of level 1 leads down into a goblin boss; from the second round (new game+) the
+    // goblin fortress (or its festival variant) joins the draw.
+    [Fact]
+    public void LastStageOfLevel_LeadsToGoblinBoss_FortressFromSecondRound()
+    {
+        GameStage stage = Stage(DIR.DOWN);
+        system.stageCtrl.level = StageLevel.level_1;
+        system.stageCtrl.stageIndex = 4;
+        RecordMgr record = Round(1);
+        HashSet<string> Draws()
+        {
+            var seen = new HashSet<string>();
+            for (int seed = 1; seed <= 40; seed++)
+            {
+                system.SetSyncOnLoadProfile(seed * 7919);
+                system.stageCtrl.ConfirmNextStage();
+                seen.Add(stage.exit_ways[0].to_scene_name);
+            }
+            return seen;
+        }
+
+        Assert.Equal(new[] { "boss_goblin_fort", "boss_goblin_king" }, Draws().OrderBy(n => n));
+        record.gameRound = 2;
+        Assert.Contains(Draws(), n => n.StartsWith("boss_goblin_fortress"));
+    }
+}

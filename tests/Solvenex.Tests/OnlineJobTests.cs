@@ -1,0 +1,336 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using DrareRix;
+using DrareRix.Internal;
+using DrareRix.UnityScripts;
+using ND;
+using Photon.Pun;
+using Photon.Realtime;
+using Solvenex;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+// Online, platform and capture jobs (G27-G34) through the game's own managers, each on a fresh
+// engine and its own persistent data folder.
+public class OnlineJobTests : IDisposable
+{
+    public OnlineJobTests()
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "solvenex-online-" + Guid.NewGuid().ToString("N"));
+    }
+
+    public void Dispose()
+    {
+        PhotonNetwork.OfflineMode = false;
+        PunGameLobbyCtrl.ConnectedMaster = null;
+        PunGameLobbyCtrl.RoomCreated = null;
+        PunGameLobbyCtrl.RoomJoined = null;
+        if (PhotonNetwork.IsConnected) { PhotonNetwork.Disconnect(); EngineLoop.RunFrames(2); }
+        typeof(DDSystem).GetProperty("Instance").SetValue(null, null);
+        typeof(GameSettingMgr).GetField("m_singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        EngineLoop.Reset();
+        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+    }
+
+    /// <summary>Sets serialized fields as the scene file would, before the component wakes.</summary>
+    private static T Scene<T>(string name, params (string field, object value)[] fields) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        T c = go.AddComponent<T>();
+        foreach (var (field, value) in fields)
+            typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(c, value);
+        go.SetActive(true);
+        return c;
+    }
+
+    /// <summary>
+    /// The game's Resources always hold the SDK's assets (as examples/GameHost registers them), so
+    /// they are registered when this assembly loads, before any test's LudeoManager starts the SDK.
+    /// </summary>
+    [ModuleInitializer]
+    internal static void RegisterSdkResources()
+    {
+        var settings = ScriptableObject.CreateInstance<TorritroSettings>();
+        settings.gameName = "Solvenex";
+        settings.apiKey = "local-api-key";
+        settings.runWithoutLauncher = true;
+        Resources.Register("TorritroSettings", settings);
+        Resources.Register("TorritroCoreInterface", ScriptableObject.CreateInstance<TorritroCoreInterface>());
+        Resources.CreatePrefab("TorritroUnityManager").AddComponent<TorritroInterfaceFactory>();
+    }
+
+    /// <summary>
+    /// The SDK runs one session per process: a session an earlier test's LudeoManager started is
+    /// shut down, and the session wrapper a shutdown clears is put back, as the SDK's tests do.
+    /// </summary>
+    private static void NoSdkSession()
+    {
+        const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
+        object manager = typeof(TorritroManager).GetProperty("Instance", Static).GetValue(null);
+        if (manager != null) typeof(TorritroManager).GetMethod("Shutdown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, null);
+        object wrapper = typeof(TorritroManager).GetField("m_torritroSessionWrapper", Static).GetValue(null);
+        typeof(TorritroSession).GetMethod("InjectImplementation", Static).Invoke(null, new[] { wrapper });
+    }
+
+    /// <summary>The boot scene's PlatformManager with Steam up: Steam lobby, word filter and platform entry.</summary>
+    private static PlatformManager SteamUp()
+    {
+        GameObject steam = Resources.Load<GameObject>("OnlineJobTests/SteamManager");
+        if (steam == null) (steam = Resources.CreatePrefab("OnlineJobTests/SteamManager")).AddComponent<SteamManager>();
+        return Scene<PlatformManager>("PlatformManager", ("_steamManager", steam));
+    }
+
+    /// <summary>The system object as it sits at the menu, known to the game as DDSystem.Instance (not yet awake).</summary>
+    private static DDSystem MenuSystem()
+    {
+        var system = new GameObject("system");
+        system.SetActive(false);
+        DDSystem dd = system.AddComponent<DDSystem>();
+        dd.stageCtrl = system.AddComponent<GameStageCtrl>();
+        typeof(DDSystem).GetProperty("Instance").SetValue(null, dd);
+        return dd;
+    }
+
+    /// <summary>The text table as the boot scene holds it: every text reads its own field name.</summary>
+    private static void Texts()
+    {
+        UITextCtrl texts = new GameObject("UI_Ctrl").AddComponent<UITextCtrl>();
+        foreach (FieldInfo f in typeof(UITextCtrl).GetFields())
+            if (f.FieldType == typeof(DictionaryOfGameLanguageAndString))
+            {
+                var text = new DictionaryOfGameLanguageAndString();
+                foreach (GameLanguage l in Enum.GetValues<GameLanguage>()) text[l] = f.Name;
+                f.SetValue(texts, text);
+            }
+    }
+
+    // G27: in a PVP series each round's winners (both teams on a tie) score a round; the series is
+    // over once a team has the wins needed, and that team takes it.
+    [Fact]
+    public void G27_PvpSeries_EndsWhenATeamHasTheWinsNeeded()
+    {
+        var modes = new List<PVPMode.PVPModeData>();
+        foreach (GameMode m in Enum.GetValues<GameMode>()) modes.Add(new PVPMode.PVPModeData { allowed_player_num_list = new List<int> { 2 } });
+        PVPMgr pvp = Scene<PVPMgr>("PVPMgr", ("mode_data_list", modes));
+        pvp.EndGame(); // a new series starts from a clean score
+
+        pvp.AddTeamScore(new List<Creature.TeamType> { Creature.TeamType.Team_1, Creature.TeamType.Team_2 });
+        pvp.AddTeamScore(new List<Creature.TeamType> { Creature.TeamType.Team_2 });
+        Assert.False(pvp.IsGameOver());
+        pvp.AddTeamScore(new List<Creature.TeamType> { Creature.TeamType.Team_2 });
+
+        Assert.True(pvp.IsGameOver());
+        Assert.Equal(Creature.TeamType.Team_2, pvp.GetWinnerTeam());
+        Assert.Equal(1, pvp.GetTeamScore(Creature.TeamType.Team_1));
+        pvp.EndGame();
+        Assert.Equal(0, pvp.GetTeamScore(Creature.TeamType.Team_2));
+    }
+
+    // G29: online, the game's Photon lobby controller reports the created room and the join; its
+    // join handler takes the room's name, privacy, region and mode and publishes the player's
+    // Steam identity; leaving through the game clears the room info.
+    [Fact]
+    public void G29_PunLobbyCtrl_CreatesAndJoinsPvpRoom_ThenLeaves()
+    {
+        SteamUp();
+        PunGameLobbyCtrl lobby = new GameObject("PunGameLobbyCtrl").AddComponent<PunGameLobbyCtrl>();
+        var events = new List<string>();
+        PunGameLobbyCtrl.ConnectedMaster = () => PhotonNetwork.CreateRoom("room-g29", new RoomOptions
+        {
+            IsVisible = false,
+            CustomRoomProperties = new ExitGames.Client.Photon.Hashtable { { PunGameLobbyCtrl.mode_str, 1 } },
+        });
+        PunGameLobbyCtrl.RoomCreated = () => events.Add("created");
+        PunGameLobbyCtrl.RoomJoined = () => events.Add("joined");
+        PunGameLobbyCtrl.ConnectToRegion("eu");
+        Assert.True(EngineLoop.RunUntil(() => events.Count == 2, 30));
+
+        Assert.Equal(new[] { "created", "joined" }, events);
+        Assert.Equal(("room-g29", true, "eu"), (lobby.pun_room_name, lobby.pun_room_is_private, lobby.pun_region));
+        Assert.Equal(GameMode.PVP_Butcher, GameSettingMgr.singleton.gameMode);
+        int me = PhotonNetwork.LocalPlayer.ActorNumber;
+        Assert.Equal(ND.Platform.Steam, PunGameLobbyCtrl.GetPlayerInfo_Platform(me));
+        Assert.Equal(NetworkMgr.gameLobbyCtrl.UniqueId, PunGameLobbyCtrl.GetPlayerInfo_UniqueId(me));
+
+        PunGameLobbyCtrl.LeaveRoom();
+        Assert.True(EngineLoop.RunUntil(() => !PhotonNetwork.InRoom, 30));
+        Assert.Equal("", lobby.pun_room_name);
+    }
+
+    // G30: after a drop the master's offline snapshot (stage, heroes, players' records) goes out
+    // as text and a client restores the same snapshot from it.
+    [Fact]
+    public void G30_OfflineSnapshot_SentAsText_RestoresOnTheClient()
+    {
+        MenuSystem().damageValueMgr = new GameObject("DamageValueMgr").AddComponent<DamageValueMgr>();
+        OffLineDataMgr data = OffLineDataMgr.singleton;
+        data.clearData();
+        data.cur_stage_name = "level_2_scene_3";
+        data.offlineDataHolder.curStage = "level_2_scene_3";
+        data.offlineDataHolder.stageIndex = 3;
+        data.offlineDataHolder.isInRoom = true;
+        data.offlineDataHolder.hero_list.Add(new ProfileHolder.HeroData { unique_id = "steam-7", money = 120 });
+        data.gameRecordDataList.Add(new GameRecordData { user_unique_id = "steam-7", record_index = 2, record_level = 9, gameRound = 3, photonPlayerId = 1 });
+        string sent = data.ToDataString();
+
+        data.clearData();
+        data.GetDataFromString(sent);
+
+        Assert.Equal("level_2_scene_3", data.cur_stage_name);
+        Assert.Equal(("level_2_scene_3", 3, true), (data.offlineDataHolder.curStage, data.offlineDataHolder.stageIndex, data.offlineDataHolder.isInRoom));
+        ProfileHolder.HeroData hero = Assert.Single(data.offlineDataHolder.hero_list);
+        Assert.Equal(("steam-7", 120), (hero.unique_id, hero.money));
+        GameRecordData record = Assert.Single(data.gameRecordDataList);
+        Assert.Equal(("steam-7", 2, 9, 3, 1), (record.user_unique_id, record.record_index, record.record_level, record.gameRound, record.photonPlayerId));
+        data.clearData();
+    }
+
+    // G31: the player's own quick-chat phrases go through the platform's chat word filter before
+    // they are stored; the stored list leads with the fixed first phrase.
+    [Fact]
+    public void G31_QuickChatPhrases_FilteredThroughChatFilter_BeforeSaving()
+    {
+        SteamUp();
+        EngineLoop.RunFrames(1); // the filter loads its lexicon in Start
+        Texts();
+        var screen = new GameObject("dialog_list");
+        screen.SetActive(false);
+        DialogListCtrl ctrl = screen.AddComponent<DialogListCtrl>();
+        ctrl.dialog_input_list = new List<TMP_InputField>();
+        for (int i = 1; i <= 7; i++)
+            ctrl.dialog_input_list.Add(new GameObject("input" + i).AddComponent<TMP_InputField>());
+        for (int i = 1; i <= 7; i++) ctrl.dialog_input_list[i - 1].text = "dialog_" + i + "_str";
+        ctrl.dialog_input_list[2].text = "oh ShIt it";
+
+        ctrl.SaveDialog();
+
+        Assert.True(GameDataPersistance.IsHadSaveDialog());
+        var saved = (List<object>)((Dictionary<string, object>)MiniJSON.Json.Deserialize(GameDataPersistance.GetDialogList()))["DialogList"];
+        Assert.Equal(8, saved.Count);
+        Assert.Equal("dialog_0_str", saved[0]);
+        Assert.Equal("oh **** it", saved[3]);
+        GameDataPersistance.SaveDialogList("", false);
+    }
+
+    // G31: joining a lobby opens the player's voice mic; the player counts as heard while the mic
+    // sends at a volume above zero, and as silent once the volume is turned down to zero.
+    [Fact]
+    public void G31_Voice_JoiningLobbyOpensMic_MutedVolumeIsSilent()
+    {
+        PhotonNetwork.OfflineMode = true;
+        PhotonNetwork.CreateRoom("voice");
+        SteamUp();
+        VoiceChatMgr voice = new GameObject("VoiceChatMgr").AddComponent<VoiceChatMgr>();
+        var events = new List<string>();
+        voice.OnMicOpen += (id, on) => events.Add("mic " + on);
+        voice.OnRecordMic += (id, on) => events.Add("heard " + on);
+        var player = new GameObject("PlayerVoice");
+        PhotonView view = player.AddComponent<PhotonView>();
+        player.AddComponent<Photon.Voice.Unity.Recorder>();
+        var voiceView = player.AddComponent<Photon.Voice.PUN.PhotonVoiceView>();
+        Scene<VoiceInstance>("VoiceInstance", ("_photonVoiceView", voiceView), ("_photonView", view));
+
+        NetworkMgr.gameLobbyCtrl.JoinLobby();
+        EngineLoop.RunFrames(1);
+        voice.SetMicVolume(0f);
+        EngineLoop.RunFrames(1);
+
+        Assert.Equal(new[] { "mic True", "heard True", "heard False" }, events);
+    }
+
+    // G32: a player Steam does not report logged on is refused at the online lobby: the scene cover
+    // shows the connect error in red and no Photon connection is made.
+    [Fact]
+    public void G32_SteamNotLoggedOn_OnlineLobbyShowsConnectError()
+    {
+        SteamUp();
+        Texts();
+        var ui = new GameObject("UI");
+        ui.SetActive(false);
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>().transform.SetParent(ui.transform);
+        var cover = new GameObject("SceneChangeAnim");
+        cover.transform.SetParent(new GameObject("Forward_Canvas").transform);
+        cover.transform.parent.SetParent(ui.transform);
+        cover.AddComponent<Animator>();
+        cover.AddComponent<SceneChange>();
+        var tips = new GameObject("TipsText").AddComponent<TextMeshProUGUI>();
+        tips.transform.SetParent(cover.transform);
+        ui.AddComponent<RectTransform>();
+        ui.AddComponent<UIMgr>();
+        ui.SetActive(true);
+        new GameObject("system");
+        var screens = new List<GameObject>();
+        foreach (GameLanguage l in Enum.GetValues<GameLanguage>()) screens.Add(Resources.CreatePrefab("OnlineJobTests/GameLobby_" + l));
+        Scene<GameLobbyUICtrl>("GameLobby", ("ui_gameLobby_list", screens));
+        EngineLoop.RunFrames(10);
+
+        Assert.True(NetworkMgr.gameLobbyCtrl.OfflineMode);
+        Assert.Equal("connect_error_str", tips.text);
+        Assert.Equal(Color.red, tips.color);
+        Assert.False(PhotonNetwork.IsConnected);
+    }
+
+    // G34: the developer test-settings panel puts its game type, mode, players and controllers into
+    // the game's settings and makes one test record per player, numbered from "1".
+    [Fact]
+    public void G34_TestSettingsPanel_AppliesItsChoicesToTheGameSettings()
+    {
+        TestGameSetting panel = new GameObject("TestGameSetting").AddComponent<TestGameSetting>();
+        panel.gameType = GameType.LocalMutilPlayer;
+        panel.gameMode = GameMode.PVP_Survival;
+        panel.player_num = 2;
+        panel.type_list = new List<ControllerType> { ControllerType.KeyBoard, ControllerType.Controller_1 };
+        panel.player_record_index = new List<int> { 2, 0 };
+
+        panel.Test();
+
+        GameSettingMgr settings = GameSettingMgr.singleton;
+        Assert.Equal((GameType.LocalMutilPlayer, GameMode.PVP_Survival, 2, true), (settings.gameType, settings.gameMode, settings.player_num, settings.isTest));
+        Assert.Equal(panel.type_list, settings.type_list);
+        Assert.Equal(new[] { ("1", 2), ("2", 0) }, settings.testGameRecordData_list.ConvertAll(r => (r.user_unique_id, r.record_index)));
+    }
+
+    // G33: with Steam up, the game's LudeoManager starts the SDK session, opens its recording room,
+    // begins gameplay and registers a saveable with the SDK's data writer; a ludeo picked in the
+    // gallery closes that room, is fetched into the game's restore list and opened in a viewer room
+    // while the playback scene loads. What the list holds is not checked: the core stand-in drops a
+    // recording's objects when the game destroys them as it closes the room.
+    [Fact]
+    public void G33_LudeoManager_RecordsThenPlaysBackAPickedLudeo()
+    {
+        NoSdkSession();
+        SteamUp();
+        LudeoManager ludeo = new GameObject("LudeoManager").AddComponent<LudeoManager>();
+        Assert.True(EngineLoop.RunUntil(() => ludeo.IsRoomReadyAndOpen, 600));
+
+        TrapTrigger Trap()
+        {
+            var trap = new GameObject("trap");
+            trap.AddComponent<Animator>();
+            var trigger = new GameObject("trigger");
+            trigger.transform.SetParent(trap.transform);
+            return trigger.AddComponent<TrapTrigger>();
+        }
+        TrapTrigger recorded = Trap();
+        recorded.transform.parent.GetComponent<Animator>().Play("activate");
+        ludeo.BeginGameplay();
+        Assert.True(EngineLoop.RunUntil(() => ludeo.StateRestored, 60));
+        ludeo.RegisterStateSaveable(recorded);
+        EngineLoop.RunFrames(2);
+
+        // The player picks the newest ludeo while the system sits at the menu (no stage running).
+        MenuSystem();
+        TrapTrigger replay = null;
+        UnityEngine.SceneManagement.SceneManager.RegisterScene("LoadLudeoInGame", () => replay = Trap());
+        ludeo.LudeoOpenGallery();
+        Assert.True(EngineLoop.RunUntil(() => ludeo.StateRestoreObjects != null, 120));
+        Assert.True(EngineLoop.RunUntil(() => ludeo.IsRoomReadyAndOpen && replay != null, 120));
+        Assert.False(ludeo.StateRestored);
+    }
+}
