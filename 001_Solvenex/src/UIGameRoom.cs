@@ -652,7 +652,7 @@ public class UIGameRoom : MonoBehaviourPunCallbacks, Observer
 
                     if (!NetworkMgr.gameLobbyCtrl.IsLegalUniqueId(playerID))
                     {
-                        illegalList.Add(trackedListDic["PlayerId"]);
+                        illegalList.Add(obj);
                         continue;
                     }
 
@@ -663,7 +663,7 @@ public class UIGameRoom : MonoBehaviourPunCallbacks, Observer
                         string id = PunGameLobbyCtrl.GetPlayerInfo_PlayerId(p.ActorNumber);
                         if (playerID == id)
                         {
-                            illegalList.Add(trackedListDic["PlayerId"]);
+                            illegalList.Add(obj);
                             break;
                         }
                     }

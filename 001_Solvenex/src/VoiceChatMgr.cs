@@ -112,13 +112,5 @@ namespace Solvenex
                 }
             }
         }
-
-        private void OnDestroy()
-        {
-            if (Instance == this)
-            {
-                Instance = null;
-            }
-        }
     }
 }
