@@ -227,8 +227,6 @@ public class CombatJobTests : IDisposable
     {
         GameObject single = system.transform.Find("SingleSystem").gameObject;
         system.inputMapping = single.AddComponent<InputMapping>();
-        foreach (FieldInfo f in typeof(InputMapping).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.FieldType.Name == "List`1"))
-            f.SetValue(system.inputMapping, Activator.CreateInstance(f.FieldType)); // the prefab's key art lists, empty
         system.inputCtrl = single.AddComponent<InputController>();
         system.menuInputCtrl = single.AddComponent<MenuInputCtrl>();
         system.joystickCtrl = single.AddComponent<JoystickCtrl>();
