@@ -33,7 +33,7 @@ typedef struct { char *name; int type; int64_t i; double d; float v[4]; char *s;
 typedef struct { attr_t *items; int count, cap; } attrs_t;
 typedef struct { char *name; attrs_t attrs; } comp_t;
 typedef struct { uint32_t id; char *type; char *player; int alive; attrs_t attrs; comp_t **comps; int ncomps; } obj_t;
-typedef struct recording { char id[37]; char *player; obj_t **objs; int nobjs; uint32_t next_id; int actions; struct recording *next; } rec_t;
+typedef struct recording { char id[37]; char *player; obj_t **objs; int nobjs; uint32_t next_id; int actions, frozen; struct recording *next; } rec_t;
 
 typedef struct { int activated, released; char *token, *hl_url, *hl_id, *context_id; } session_t;
 typedef struct { session_t *session; rec_t *rec; int closed; } room_t;
@@ -332,6 +332,12 @@ static gameplay_t *find_player(room_t *room, const char *player)
     return NULL;
 }
 
+static gameplay_t *find_any_player(room_t *room)
+{
+    for (gameplay_t *g = g_gameplays; g; g = g->next) if (g->room == room && !g->removed) return g;
+    return NULL;
+}
+
 typedef struct { int apiVersion; const char *playerId; } player_params_t;
 EXPORT void torritro_Room_AddPlayer(void *h, player_params_t *p, void *client, cb_t cb)
 {
@@ -358,7 +364,7 @@ EXPORT void torritro_Room_RemovePlayer(void *h, player_params_t *p, void *client
     gameplay_t *g = room && p && p->playerId ? find_player(room, p->playerId) : NULL;
     if (!room || !p || !p->playerId) r.result = R_INVALID_PARAMETERS;
     else if (!g) r.result = R_NOT_FOUND;
-    else g->removed = 1;
+    else { g->removed = 1; room->rec->frozen = !find_any_player(room); } /* the last player out ends the recording */
     enqueue(cb, &r, sizeof r, 0);
 }
 
@@ -448,7 +454,7 @@ EXPORT int torritro_DataWriter_DestroyObject(void *h, destroy_params_t *p)
     if (!w || !p) return R_INVALID_PARAMETERS;
     obj_t *o = find_obj(w->rec, p->id);
     if (!o) return R_NOT_FOUND;
-    o->alive = 0;
+    if (!w->rec->frozen) o->alive = 0; /* an ended recording keeps its objects for replays */
     if (w->cur == o) w->cur = NULL, w->comp = NULL;
     return R_SUCCESS;
 }

@@ -299,8 +299,8 @@ public class OnlineJobTests : IDisposable
     // G33: with Steam up, the game's LudeoManager starts the SDK session, opens its recording room,
     // begins gameplay and registers a saveable with the SDK's data writer; a ludeo picked in the
     // gallery closes that room, is fetched into the game's restore list and opened in a viewer room
-    // while the playback scene loads. What the list holds is not checked: the core stand-in drops a
-    // recording's objects when the game destroys them as it closes the room.
+    // while the playback scene loads; the game then restores the scene's saveable from it and
+    // begins the replay's gameplay.
     [Fact]
     public void G33_LudeoManager_RecordsThenPlaysBackAPickedLudeo()
     {
@@ -323,14 +323,20 @@ public class OnlineJobTests : IDisposable
         Assert.True(EngineLoop.RunUntil(() => ludeo.StateRestored, 60));
         ludeo.RegisterStateSaveable(recorded);
         EngineLoop.RunFrames(2);
+        string recordedProfile = GameDataPersistance.GetProfile();
 
         // The player picks the newest ludeo while the system sits at the menu (no stage running).
-        MenuSystem();
+        DDSystem system = MenuSystem();
+        typeof(DDSystem).GetProperty("syncLoadEnd_count").SetValue(system, 8); // its boot load has ended
         TrapTrigger replay = null;
-        UnityEngine.SceneManagement.SceneManager.RegisterScene("LoadLudeoInGame", () => replay = Trap());
+        UnityEngine.SceneManagement.SceneManager.RegisterScene("LoadLudeoInGame", () => ludeo.RegisterStateSaveable(replay = Trap()));
         ludeo.LudeoOpenGallery();
         Assert.True(EngineLoop.RunUntil(() => ludeo.StateRestoreObjects != null, 120));
         Assert.True(EngineLoop.RunUntil(() => ludeo.IsRoomReadyAndOpen && replay != null, 120));
-        Assert.False(ludeo.StateRestored);
+
+        Assert.True(EngineLoop.RunUntil(() => ludeo.IsLudeoBeginGameplay, 10)); // restored, then unpaused
+        Assert.Equal(recordedProfile, ludeo.ProfileString);
+        Assert.Equal("TrapTrigger", Assert.Single(ludeo.StateRestoreObjects).ObjectType);
+        Assert.Equal(Animator.StringToHash("Base Layer.activate"), replay.transform.parent.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash);
     }
 }

@@ -505,6 +505,11 @@ namespace ND
 			// One second lets the main menu transition run before the playback scene loads.
 			yield return new WaitForSeconds(1f);
 			UnityEngine.SceneManagement.SceneManager.LoadScene("LoadLudeoInGame");
+			// The scene loads on the next frame and its saveables register as they start; like
+			// StateReconstructor, the restore waits for the system's load to end.
+			yield return null;
+			yield return new WaitUntil(() => DDSystem.Instance.IsSyncLoadEnd);
+			RestoreStateSaveables();
 		}
 
 		private void OpenDefaultRoom(string guid = null)
@@ -680,6 +685,32 @@ namespace ND
 			}
 			this._stateObjects.Clear();
 			this._stateSaveableList.Clear();
+		}
+
+		/// <summary>
+		/// Gives each registered saveable the restore object of its type and key, all
+		/// PreRestoreState before any RestoreState, then marks the restore done.
+		/// </summary>
+		private void RestoreStateSaveables()
+		{
+			List<KeyValuePair<IStateSaveable, TorritroStateObjectRestore>> restores = new List<KeyValuePair<IStateSaveable, TorritroStateObjectRestore>>();
+			foreach (IStateSaveable stateSaveable in this._stateSaveableList)
+			{
+				TorritroStateObjectRestore restore = this.stateRestoreObjects.Find(o => o.ObjectType == stateSaveable.GetType().Name && o.TryGetAttribute("key", out string key) && key.ParseFromLudeoNull() == stateSaveable.GetKey());
+				if (restore != null)
+				{
+					restores.Add(new KeyValuePair<IStateSaveable, TorritroStateObjectRestore>(stateSaveable, restore));
+				}
+			}
+			foreach (KeyValuePair<IStateSaveable, TorritroStateObjectRestore> keyValuePair in restores)
+			{
+				keyValuePair.Key.PreRestoreState(keyValuePair.Value);
+			}
+			foreach (KeyValuePair<IStateSaveable, TorritroStateObjectRestore> keyValuePair in restores)
+			{
+				keyValuePair.Key.RestoreState(keyValuePair.Value);
+			}
+			StateRestored = true;
 		}
 
 		private void RegisterProfileStateObject()
