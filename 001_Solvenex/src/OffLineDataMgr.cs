@@ -82,6 +82,29 @@ namespace Solvenex {
 
             Debug.LogWarning("Offline Data Mgr ，Save Data : heros.Count : " + ddSystem.heros.Count + " , recordMgr_list.Count : " + ddSystem.gameDataMgr.recordMgr_list.Count);
 
+            SaveHeroList(ddSystem, offlineDataHolder);
+
+            offlineDataHolder.isInRoom = ddSystem.stageCtrl.IsInRoom();
+
+            offlineDataHolder.stageSeed = ddSystem.profileMgr.SyncSeed;
+            offlineDataHolder.lastStage = ddSystem.profileMgr.profileHolder.lastStage;
+            offlineDataHolder.curStage = ddSystem.profileMgr.profileHolder.curStage;
+            offlineDataHolder.stageLevel = ddSystem.profileMgr.profileHolder.stageLevel;
+            offlineDataHolder.stageType = ddSystem.profileMgr.profileHolder.stageType;
+            offlineDataHolder.stageIndex = ddSystem.profileMgr.profileHolder.stageIndex;
+            offlineDataHolder.roomIndex = ddSystem.profileMgr.profileHolder.roomIndex;
+
+            offlineDataHolder.usedPotionList = ddSystem.potionMgr.GetHadDrinkPotion();
+
+            Debug.LogWarning("OfflineDataMgr , gameRecordDataList.Count : " + gameRecordDataList.Count);
+        }
+
+
+        /// <summary>
+        /// One HeroData per hero into the holder's hero_list; the mid-run profile save uses it too.
+        /// </summary>
+        public static void SaveHeroList(DDSystem ddSystem, ProfileHolder offlineDataHolder)
+        {
             // A HeroData is added even for a null hero, so hero_list indices always line up with
             // ddSystem.heros indices.
             for (int i = 0; i < ddSystem.heros.Count; i++)
@@ -147,22 +170,7 @@ namespace Solvenex {
                     }
                 }
             }
-
-            offlineDataHolder.isInRoom = ddSystem.stageCtrl.IsInRoom();
-
-            offlineDataHolder.stageSeed = ddSystem.profileMgr.SyncSeed;
-            offlineDataHolder.lastStage = ddSystem.profileMgr.profileHolder.lastStage;
-            offlineDataHolder.curStage = ddSystem.profileMgr.profileHolder.curStage;
-            offlineDataHolder.stageLevel = ddSystem.profileMgr.profileHolder.stageLevel;
-            offlineDataHolder.stageType = ddSystem.profileMgr.profileHolder.stageType;
-            offlineDataHolder.stageIndex = ddSystem.profileMgr.profileHolder.stageIndex;
-            offlineDataHolder.roomIndex = ddSystem.profileMgr.profileHolder.roomIndex;
-
-            offlineDataHolder.usedPotionList = ddSystem.potionMgr.GetHadDrinkPotion();
-
-            Debug.LogWarning("OfflineDataMgr , gameRecordDataList.Count : " + gameRecordDataList.Count);
         }
-
 
         public void clearData()
         {

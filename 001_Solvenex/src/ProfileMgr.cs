@@ -112,54 +112,15 @@ namespace Solvenex
             {
                 return;
             }
-            for (int i = 0; i < sys.heros.Count; i++)
-            {
-                ProfileHolder.HeroData heroData = new ProfileHolder.HeroData();
-                profileHolder.hero_list.Add(heroData);
-                Hero hero = sys.heros[i];
-                if (hero == null)
-                {
-                    continue;
-                }
-                heroData.properties.maxHp = hero.propertiesInspector.maxHp;
-                heroData.properties.CurrentHp = hero.propertiesInspector.CurrentHp;
-                heroData.properties.WhiteHp = hero.propertiesInspector.WhiteHp;
-                heroData.properties.attack = hero.Attribute.Attack;
-                heroData.properties.defence = hero.Attribute.Defence;
-                heroData.properties.critical = hero.Attribute.Critical;
-                heroData.base_hp = hero.Attribute.HP;
-                heroData.unique_id = hero.UserUniqueID;
-                heroData.isFreeToBuy = hero.IsFreeToBuy;
-                heroData.sync_seed = hero.GetComponent<HumanAppearance>().DNA;
-                heroData.cd = hero.CD_Reduction;
-                if (hero.Weapon != null)
-                {
-                    float charge_value = hero.Skill != null ? hero.Skill.CurChargeValue : 0.0f;
-                    heroData.weapon = new ProfileHolder.EquipmentData(hero.Weapon.itemName, hero.Weapon.Sync_Seed, hero.Weapon.EnchantAttributeIndex, charge_value);
-                }
-                if (hero.Armor != null)
-                {
-                    heroData.armor = new ProfileHolder.EquipmentData(hero.Armor.itemName, hero.Armor.Sync_Seed, hero.Armor.EnchantAttributeIndex, 0f);
-                }
-                BagSystem bagSystem = sys.bagMgr.IsHadBag(hero.NetId) ? sys.bagMgr.GetBagSystem(hero.NetId) : null;
-                if (bagSystem != null)
-                {
-                    heroData.money = bagSystem.GetMoney();
-                    heroData.item_dict = bagSystem.GetAllItemList();
-                    heroData.soulNum = bagSystem.GetSoul();
-                    if (i < sys.gameDataMgr.recordMgr_list.Count)
-                    {
-                        heroData.recordIndex = sys.gameDataMgr.recordMgr_list[i].record_index;
-                    }
-                }
-            }
+            OffLineDataMgr.SaveHeroList(sys, profileHolder);
             profileHolder.isInRoom = sys.stageCtrl.IsInRoom();
             profileHolder.usedPotionList = sys.potionMgr.GetHadDrinkPotion();
         }
 
         /// <summary>
         /// Reads the stored profile, spawns one hero per saved entry with its appearance seed,
-        /// gives back money, souls and HP, then sends the stage controller to the saved stage.
+        /// waits for their bags, gives back what each hero held (RestoreHeroes), then sends the
+        /// stage controller to the saved stage.
         /// </summary>
         private IEnumerator LoadProfileProcess()
         {
@@ -180,19 +141,70 @@ namespace Solvenex
                 PhotonNetwork.Instantiate(sys.prefabsInNet.character_prefab_name, Vector3.zero, Quaternion.identity, 0, token.data);
             }
 
-            float timer = 0;
-            while (sys.heros.Count < profileHolder.hero_list.Count && timer < 10f)
+            yield return WaitFor(() => sys.heros.Count >= profileHolder.hero_list.Count && sys.heros.TrueForAll(h => sys.bagMgr.IsHadBag(h.NetId)));
+            for (int i = 0; i < sys.heros.Count; i++)
             {
-                timer += Time.deltaTime;
-                yield return null;
+                sys.heros[i].transform.parent = sys.transform;
             }
+            yield return RestoreHeroes();
 
+            sys.stageCtrl.SetProfileScene(profileHolder.curStage, profileHolder.stageLevel, profileHolder.stageType, profileHolder.stageIndex);
+            isLoadEnd = true;
+        }
+
+        /// <summary>
+        /// Gives the spawned heroes back what profileHolder holds, in the order the reconnect does:
+        /// bag items, base attributes, weapon and armor rebuilt from name, seed and enchant, then
+        /// HP, cooldown, money, souls and skill charge; the drunk potions are identified again.
+        /// </summary>
+        public IEnumerator RestoreHeroes()
+        {
+            DDSystem sys = DDSys;
             for (int i = 0; i < sys.heros.Count && i < profileHolder.hero_list.Count; i++)
             {
                 Hero hero = sys.heros[i];
                 ProfileHolder.HeroData heroData = profileHolder.hero_list[i];
                 hero.IsFreeToBuy = heroData.isFreeToBuy;
+                foreach (KeyValuePair<string, int> pair in heroData.item_dict)
+                {
+                    List<Item> items = sys.itemDropSys.GetItemByName(pair.Key, 1);
+                    if (items.Count == 0)
+                    {
+                        Debug.LogError("wrong item name " + pair.Key);
+                        continue;
+                    }
+                    yield return Grant(items[0], hero);
+                    // Props that stack come once and take the saved count as their value (a big egg
+                    // as its meat count); other items come as many times as saved.
+                    Props props = items[0] as Props;
+                    if (props != null && props.props_type == Props.PropsType.Passive && props.passive_type == Props.PassiveType.Treasure && props.treasure_category == Props.TreasureCategory.BigEgg)
+                    {
+                        props.curValue = pair.Value;
+                    }
+                    else if (props != null && props.isHadCurValue)
+                    {
+                        props.SetLevel(pair.Value);
+                    }
+                    else if (pair.Value > 1)
+                    {
+                        foreach (Item item in sys.itemDropSys.GetItemByName(pair.Key, pair.Value - 1))
+                        {
+                            yield return Grant(item, hero);
+                        }
+                    }
+                }
+
+                hero.Attribute.Attack = heroData.properties.attack;
+                hero.Attribute.Defence = heroData.properties.defence;
+                hero.Attribute.Critical = heroData.properties.critical;
+                hero.Attribute.HP = heroData.base_hp;
+                yield return Grant(RebuildEquipment(heroData.weapon), hero);
+                yield return Grant(RebuildEquipment(heroData.armor), hero);
+
+                hero.propertiesInspector.maxHp = heroData.properties.maxHp;
                 hero.propertiesInspector.CurrentHp = heroData.properties.CurrentHp;
+                hero.propertiesInspector.WhiteHp = heroData.properties.WhiteHp;
+                hero.CD_Reduction = heroData.cd;
                 if (hero.Skill != null)
                 {
                     hero.Skill.CurChargeValue = heroData.weapon.cur_cd;
@@ -206,11 +218,50 @@ namespace Solvenex
                         bag.AddSoul(heroData.soulNum - bag.GetSoul());
                     }
                 }
-                hero.transform.parent = sys.transform;
+                if (hero.propertiesInspector.CurrentHp <= 0)
+                {
+                    hero.die();
+                }
             }
+            sys.potionMgr.SetHadDrinkPotion(profileHolder.usedPotionList);
+        }
 
-            sys.stageCtrl.SetProfileScene(profileHolder.curStage, profileHolder.stageLevel, profileHolder.stageType, profileHolder.stageIndex);
-            isLoadEnd = true;
+        private Equipment RebuildEquipment(ProfileHolder.EquipmentData data)
+        {
+            Equipment equip = DDSys.equipMgr.getEquipmentCloneAndInit(data.name);
+            if (equip == null)
+            {
+                return null;
+            }
+            equip.Sync_Seed = data.seed;
+            equip.ReInitAttribute();
+            equip.EnchantAttributeIndex = data.enchant_attr_index;
+            return equip;
+        }
+
+        /// <summary>
+        /// Hands an item to the hero once every client has it, and waits until the hero owns it.
+        /// A hero saved without that piece (no item) gets nothing.
+        /// </summary>
+        private IEnumerator Grant(Item item, Hero hero)
+        {
+            if (item == null)
+            {
+                yield break;
+            }
+            yield return WaitFor(() => item.IsReadyForEachClients_AlwaysTrueOnOthers);
+            item.GetWithoutPickOnServer(hero.NetId);
+            yield return WaitFor(() => item.Owner == hero);
+        }
+
+        private static IEnumerator WaitFor(System.Func<bool> isDone)
+        {
+            float timer = 0;
+            while (!isDone() && timer < 10f)
+            {
+                timer += Time.deltaTime;
+                yield return null;
+            }
         }
     }
 }

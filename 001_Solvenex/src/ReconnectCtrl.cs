@@ -479,7 +479,7 @@ namespace Solvenex
                     Equipment clone_armor = ddSystem.equipMgr.getEquipmentCloneAndInit(heroData.armor.name);
                     clone_armor.Sync_Seed = heroData.armor.seed;
                     clone_armor.ReInitAttribute();
-                    clone_armor.EnchantAttributeIndex = heroData.weapon.enchant_attr_index;
+                    clone_armor.EnchantAttributeIndex = heroData.armor.enchant_attr_index;
                     yield return null;
                     yield return null;
                     yield return null;

@@ -5,6 +5,7 @@ using System.Reflection;
 using MiniJSON;
 using ND;
 using Solvenex;
+using Photon.Pun;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -41,6 +42,7 @@ public class SaveAndSettingsJobTests : IDisposable
         GameSettingMgr.singleton.Load();
         GameSettingMgr.singleton.gameType = GameType.SingelPlayer;
         GameSettingMgr.singleton.player_num = 0;
+        PhotonNetwork.OfflineMode = false;
         Application.platform = platformBefore;
         EngineLoop.Reset();
         Directory.Delete(Application.persistentDataPath, true);
@@ -200,6 +202,89 @@ public class SaveAndSettingsJobTests : IDisposable
         Assert.Equal("level_1_room_3", profile.profileHolder.lastStage);
         Assert.False(profile.isHadDropChest);
         Assert.Equal(0, profile.profileHolder.GetCurStageNPCState("smith"));
+    }
+
+    // G6: Continue after a restart gives the spawned hero back what the saved one held: its weapon
+    // (name, seed, enchant), the potion in its bag, base attack, HP and money, and the drunk potions
+    // are identified again.
+    [Fact]
+    public void Profile_ContinueGivesTheHeroBackItsWeaponBagAndAttributes()
+    {
+        DDSystem sys = ItemSystem();
+        Hero saved = NewHero(sys, 7);
+        Equipment sword = sys.equipMgr.getEquipmentCloneAndInit("sword");
+        Potion potion = sys.potionMgr.GetAllPotionByName("Healing_Potion");
+        EngineLoop.RunFrames(3);
+        sword.EnchantAttributeIndex = 2;
+        sword.GetWithoutPickOnServer(saved.NetId);
+        potion.GetWithoutPickOnServer(saved.NetId);
+        EngineLoop.RunFrames(3);
+        (saved.Attribute.Attack, saved.propertiesInspector.maxHp, saved.propertiesInspector.CurrentHp) = (12, 90, 40);
+        sys.bagMgr.GetBagSystem(saved.NetId).AddMoneyOnServer(30);
+        sys.potionMgr.UsePotion(Potion.PotionType.Healing_Potion);
+        sys.profileMgr.SaveProfile(true);
+        GameDataPersistance.SaveData();
+
+        Restart();
+        sys.heros.Clear();
+        sys.potionMgr.UnIdentifyAllPotion();
+        Hero hero = NewHero(sys, 17);
+        sys.profileMgr.profileHolder.SetProfile(Json.Deserialize(GameDataPersistance.GetProfile()));
+        sys.profileMgr.StartCoroutine(sys.profileMgr.RestoreHeroes());
+        // The drunk potions are the restore's last step.
+        Assert.True(EngineLoop.RunUntil(() => sys.potionMgr.IsHadUsed(Potion.PotionType.Healing_Potion), 600));
+
+        Assert.Equal(("sword", sword.Sync_Seed, 2), (hero.Weapon.itemName, hero.Weapon.Sync_Seed, hero.Weapon.EnchantAttributeIndex));
+        Assert.Equal(new Dictionary<string, int> { ["Healing_Potion"] = 1 }, sys.bagMgr.GetBagSystem(hero.NetId).GetAllItemList());
+        Assert.Equal((12, 90, 40, 30), (hero.Attribute.Attack, hero.propertiesInspector.maxHp, hero.propertiesInspector.CurrentHp, sys.bagMgr.GetBagSystem(hero.NetId).GetMoney()));
+    }
+
+    /// <summary>The system with the managers a hero's bag and equipment go through, a sword and a potion to spawn, in an offline room.</summary>
+    private static DDSystem ItemSystem()
+    {
+        DDSystem sys = BuildSystem();
+        Node(sys.gameObject, "DailyTaskMgr", typeof(DailyTaskMgr));
+        sys.bagMgr = Node(sys.gameObject, "BagMgr", typeof(BagMgr)).GetComponent<BagMgr>();
+        sys.itemDropSys = Node(sys.gameObject, "ItemDropSys", typeof(ItemDropSys)).GetComponent<ItemDropSys>();
+        sys.propsMgr = Node(sys.gameObject, "PropsMgr", typeof(PropsMgr)).GetComponent<PropsMgr>();
+        sys.supplyMgr = Node(sys.gameObject, "SuppliesMgr", typeof(SuppliesMgr)).GetComponent<SuppliesMgr>();
+        sys.coinMgr = Node(sys.gameObject, "CoinMgr", typeof(CoinMgr)).GetComponent<CoinMgr>();
+        sys.actionMgr = Node(sys.gameObject, "ActionMgr", typeof(ActionMgr)).GetComponent<ActionMgr>();
+        sys.attrsMgr = Node(sys.gameObject, "AttributesMgr", typeof(AttributesMgr)).GetComponent<AttributesMgr>();
+        sys.attrsMgr.attribute_enchant = new[] { new Equipment.EquipAttribute(), new Equipment.EquipAttribute(), new Equipment.EquipAttribute() };
+        sys.equipMgr = Node(sys.gameObject, "EquipmentMgr", typeof(EquipmentMgr)).GetComponent<EquipmentMgr>();
+        sys.equipMgr.weapons = new List<EquipmentInfo> { new EquipmentInfo { itemName = "sword" } };
+        sys.potionMgr.potion_prefab_list = new List<PotionInfo> { new PotionInfo { type = Potion.PotionType.Healing_Potion, itemName = "Healing_Potion" } };
+        Equipment sword = Resources.CreatePrefab("sword").AddComponent<PhotonView>().gameObject.AddComponent<Equipment>();
+        (sword.type, sword.itemName) = (Equipment.EquipType.WEAPON, "sword");
+        Potion potion = Resources.CreatePrefab("Healing_Potion").AddComponent<PhotonView>().gameObject.AddComponent<Potion>();
+        (potion.type, potion.itemName) = (Potion.PotionType.Healing_Potion, "Healing_Potion");
+        PhotonNetwork.OfflineMode = true;
+        PhotonNetwork.CreateRoom("profile");
+        EngineLoop.Tick();
+        sys.gameDataMgr.recordMgr_list.Add(UnityEngine.Object.Instantiate(sys.gameDataMgr.recordMgr_prefab).GetComponent<RecordMgr>());
+        return sys;
+    }
+
+    /// <summary>A hero as the network spawns it, with the bag that registers itself for it.</summary>
+    private static Hero NewHero(DDSystem sys, int view)
+    {
+        var heroObj = new GameObject("hero");
+        heroObj.SetActive(false);
+        heroObj.AddComponent<PhotonView>().ViewID = view;
+        heroObj.AddComponent<HumanAppearance>();
+        heroObj.AddComponent<Animator>();
+        Hero hero = heroObj.AddComponent<Hero>();
+        sys.heros.Add(hero);
+        var bagObj = new GameObject("bag");
+        bagObj.SetActive(false);
+        bagObj.AddComponent<BagSystem>();
+        PhotonView bagView = bagObj.AddComponent<PhotonView>();
+        bagView.ViewID = view + 1;
+        bagView.InstantiationData = new EntityToken { sync_view_id = view }.data;
+        bagObj.SetActive(true);
+        EngineLoop.RunFrames(2);
+        return hero;
     }
 
     // G6 rule: the saves made at game over and when an online run ends (SaveProfile with no flag,
