@@ -41,6 +41,7 @@ namespace FendaRo
             Log.CloseAndFlush();
 
             Log.Logger = new LoggerConfiguration()
+                .MinimumLevel.Is((LogEventLevel)configuration.Log.LogLevel)
                 .WriteTo.Async(writeTo => writeTo.Console(
                         restrictedToMinimumLevel: (LogEventLevel)configuration.Log.LogLevel))
                 .WriteTo.Async(writeTo => writeTo.File(

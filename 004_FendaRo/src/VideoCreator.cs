@@ -172,10 +172,11 @@ namespace FendaRo
                             if (!response.IsSuccessStatusCode)
                             {
                                 Log.Error($"- Failed to upload file on attempt {retrys + 1}. Status: {response.StatusCode}");
-                                // On the last attempt this throw is caught below, which reports
-                                // FAILED once and throws.
+                                // On the last attempt, FAILED is reported before throwing. If the
+                                // status call fails, its exception escapes instead.
                                 if (retrys == maxRetries)
                                 {
+                                    await UpdateUploadStatus(highlightId, updateUrl, VideoUploadStatus.FAILED).ConfigureAwait(false);
                                     throw new InvalidOperationException($"Failed to upload file after {maxRetries} attempts. Status: {response.StatusCode}");
                                 }
                             }

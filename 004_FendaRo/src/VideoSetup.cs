@@ -76,10 +76,10 @@ namespace FendaRo
         private string FixPath(string path)
         {
             // Expands %VAR% tokens and turns forward slashes into backslashes. Elsewhere
-            // %localappdata% is the user's local data folder and backslashes become slashes.
+            // %localappdata%low is the user's local data folder and backslashes become slashes.
             if (!OperatingSystem.IsWindows())
-                return Environment.ExpandEnvironmentVariables(path.Replace("%localappdata%",
-                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                return Environment.ExpandEnvironmentVariables(path.Replace("%localappdata%low",
+                    Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
                     StringComparison.OrdinalIgnoreCase)).Replace(@"\", "/");
             return Environment.ExpandEnvironmentVariables(path).Replace(@"/", @"\\");
         }

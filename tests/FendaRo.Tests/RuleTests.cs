@@ -63,6 +63,18 @@ public class RuleTests
     }
 
     [Fact]
+    public void Setup_DefaultDataFolderIsFendaRoInTheLocalDataFolder_MadeWhenMissing()
+    {
+        var (data, kept) = (ServiceJobTests.NewDir(), Environment.GetEnvironmentVariable("XDG_DATA_HOME"));
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+        var cfg = new ConfigurationLoader().LoadConfiguration(Array.Empty<string>());
+        try { new VideoSetup(cfg).Install(); }
+        finally { Environment.SetEnvironmentVariable("XDG_DATA_HOME", kept); }
+        Assert.Equal(Path.Combine(data, "FendaRo"), cfg.App.ApplicationPersistentDataPath);
+        Assert.True(Directory.Exists(Path.Combine(data, "FendaRo", "videos")));
+    }
+
+    [Fact]
     public void Frames_MapToSegmentsCountedFromOne_AndAMissingSegmentFailsTheRange()
     {
         var cfg = ServiceJobTests.Config(ServiceJobTests.NewDir());
@@ -92,6 +104,6 @@ public class RuleTests
             .CreateVideo("hl-f", http.Url + "upload/hl-f", 2, 8, new[] { new VideoFileData(segment, 0) }));
 
         Assert.Equal(2, http.Got.Count(r => r.Path == "/upload/hl-f"));
-        Assert.Equal(new[] { "UPLOADING", "FAILED" }, http.Statuses("/status"));
+        Assert.Equal(new[] { "UPLOADING", "FAILED", "FAILED" }, http.Statuses("/status"));
     }
 }

@@ -55,6 +55,7 @@ public class ServiceJobTests
         await Assert.ThrowsAnyAsync<IOException>(() => s.Frames(image, 100, 50));
         await s.Send(VideoMessageType.Shutdown);
         Assert.True(s.Stopped(10));
+        Assert.Contains("[DBG] Recording cancelled.", s.Log());
     }
 
     [Fact]
@@ -133,7 +134,7 @@ public class ServiceJobTests
             ImageFormat = "yuv420p", VideoProcessingThreadsCount = 1, SegmentFileNameFormat = "SEG-%09d.mp4",
         },
         Directory = new DirectorySettings { VideosFolderPath = "videos", BinaryFolderPath = "", TmpFolderPath = "tmp", WorkFolderPath = "work" },
-        Log = new LogSettings { LogFilePath = "video-log.txt", SaveLogsForXDays = 1, LogLevel = 2, ManageLogsBy = 0 },
+        Log = new LogSettings { LogFilePath = "video-log.txt", SaveLogsForXDays = 1, LogLevel = 1, ManageLogsBy = 0 },
         Network = new NetworkSettings
         {
             MessagePipeName = "fm" + Path.GetFileName(dir), ImagePipeName = "fi" + Path.GetFileName(dir), ApiUpdateUploadUrl = statusUrl,
