@@ -157,7 +157,7 @@ namespace Solvenex
         /// bag items, base attributes, weapon and armor rebuilt from name, seed and enchant, then
         /// HP, cooldown, money, souls and skill charge; the drunk potions are identified again.
         /// </summary>
-        public IEnumerator RestoreHeroes()
+        private IEnumerator RestoreHeroes()
         {
             DDSystem sys = DDSys;
             for (int i = 0; i < sys.heros.Count && i < profileHolder.hero_list.Count; i++)

@@ -61,10 +61,6 @@ namespace Solvenex
             }
             string unique_id = NetworkMgr.gameLobbyCtrl.UniqueId;
             OnMicOpen?.Invoke(unique_id, isOn);
-            if (!isOn)
-            {
-                OnRecordMic?.Invoke(unique_id, false);
-            }
         }
 
         private PhotonVoiceView LocalView()

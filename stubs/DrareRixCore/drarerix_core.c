@@ -5,7 +5,8 @@
  * caller's clientData; activation that completes and sends consent and video-state
  * notifications; rooms, players and gameplay sessions; a data writer recording objects,
  * components and attributes in memory; a data reader over a recording (GetTorritro by id,
- * OpenGallery selecting the newest recording); MarkHighlight firing the highlight notification.
+ * OpenGallery selecting the newest recording in which gameplay began); MarkHighlight firing the
+ * highlight notification.
  * Upload URLs are built from the setting DRARERIX_CORE_UPLOAD_URL (default http://127.0.0.1:8085),
  * which points at this machine. No cloud, no network.
  */
@@ -33,7 +34,7 @@ typedef struct { char *name; int type; int64_t i; double d; float v[4]; char *s;
 typedef struct { attr_t *items; int count, cap; } attrs_t;
 typedef struct { char *name; attrs_t attrs; } comp_t;
 typedef struct { uint32_t id; char *type; char *player; int alive; attrs_t attrs; comp_t **comps; int ncomps; } obj_t;
-typedef struct recording { char id[37]; char *player; obj_t **objs; int nobjs; uint32_t next_id; int actions, frozen; struct recording *next; } rec_t;
+typedef struct recording { char id[37]; char *player; obj_t **objs; int nobjs; uint32_t next_id; int actions, frozen, played; struct recording *next; } rec_t;
 
 typedef struct { int activated, released; char *token, *hl_url, *hl_id, *context_id; } session_t;
 typedef struct { session_t *session; rec_t *rec; int closed; } room_t;
@@ -293,9 +294,11 @@ EXPORT int torritro_Session_OpenGallery(void *h, void *params)
     session_t *s = as_session(h);
     if (!s) return R_INVALID_PARAMETERS;
     if (!s->activated) return R_WRONG_STATE;
-    if (!g_recs) return R_NOT_FOUND;
+    rec_t *rec = g_recs;
+    while (rec && !rec->played) rec = rec->next;
+    if (!rec) return R_NOT_FOUND;
     struct { void *client; const char *id; } sel = { 0, NULL };
-    const char *strs[1] = { g_recs->id };
+    const char *strs[1] = { rec->id };
     notify(s, N_SELECTED, &sel, sizeof sel, strs, 1, sizeof(void *));
     return R_SUCCESS;
 }
@@ -382,7 +385,7 @@ EXPORT void torritro_GameplaySession_Begin(void *h, void *params, void *client, 
     packed_result_t r = { R_SUCCESS, client };
     if (!g) r.result = R_INVALID_PARAMETERS;
     else if (g->begun || g->room->closed) r.result = R_WRONG_STATE;
-    else g->begun = 1;
+    else g->begun = g->room->rec->played = 1;
     enqueue(cb, &r, sizeof r, 0);
 }
 

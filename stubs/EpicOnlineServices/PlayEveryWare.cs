@@ -1,17 +1,14 @@
 // Stand-in for the PlayEveryWare EOS plugin (EOSManager and the sample managers the game uses) over
 // the Epic stand-in: no user is ever signed in; logins answer Result.NotConfigured and the store
-// owns nothing unless a test marked an entitlement.
+// owns nothing.
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Epic.OnlineServices;
 using Epic.OnlineServices.Achievements;
 using Epic.OnlineServices.Auth;
 using Epic.OnlineServices.Platform;
 using Epic.OnlineServices.Stats;
 using UnityEngine;
-
-[assembly: InternalsVisibleTo("Solvenex.Tests")]
 
 namespace PlayEveryWare.EpicOnlineServices
 {
@@ -131,15 +128,11 @@ namespace PlayEveryWare.EpicOnlineServices
 
     public class EOSStoreManager : IEOSSubManager
     {
-        private readonly HashSet<string> ownedEntitlements = new HashSet<string>();
-
         public void OnLoggedIn() { }
         public void OnLoggedOut() { }
 
-        /// <summary>Nothing is owned unless a test marked the entitlement with SetOwnedForTest.</summary>
-        public bool IsDLCOwned(string entitlementId) => ownedEntitlements.Contains(entitlementId);
-
-        internal void SetOwnedForTest(string entitlementId) { ownedEntitlements.Add(entitlementId); }
+        /// <summary>Nothing is owned: the stand-in has no store.</summary>
+        public bool IsDLCOwned(string entitlementId) => false;
     }
 
     public class EOSAchievementManager : IEOSSubManager, IEOSOnConnectLogin

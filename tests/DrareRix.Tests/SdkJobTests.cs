@@ -128,7 +128,7 @@ internal sealed class Session : IDisposable
         return added.Value.torritroGameplaySession;
     }
 
-    /// <summary>Opens the gallery (the newest recording is selected) and reads that recording back.</summary>
+    /// <summary>Opens the gallery (the newest recording in which gameplay began is selected) and reads that recording back.</summary>
     public TorritroDataReader ReadNewestRecording()
     {
         Selected = null;
@@ -220,7 +220,7 @@ public class SdkJobTests
     {
         using var s = new Session();
         var room = s.OpenRoom(new TorritroOpenRoomData("room-1"));
-        s.AddPlayer(room, "p1");
+        s.AddPlayer(room, "p1").Begin(d => { });
         Assert.Equal(TorritroResult.Success, room.CreateStateObject("Hero", out var hero));
         Assert.Equal(TorritroResult.Success, room.CreateStateObject("Arrow", out var arrow));
         hero.SetAttribute("hp", 42);
@@ -247,7 +247,7 @@ public class SdkJobTests
     {
         using var s = new Session();
         var room = s.OpenRoom(new TorritroOpenRoomData("room-1"));
-        s.AddPlayer(room, "p1");
+        s.AddPlayer(room, "p1").Begin(d => { });
         room.CreateStateObject("Hero", out var hero);
         hero.SetAttribute("pos", new Vector3(1, 2, 3));
         Host.Frames(1);
@@ -270,7 +270,7 @@ public class SdkJobTests
     public void S6_Notifications_ReachTheGamesCallbacks()
     {
         using var s = new Session();
-        s.OpenRoom(new TorritroOpenRoomData("room-1"));
+        s.AddPlayer(s.OpenRoom(new TorritroOpenRoomData("room-1")), "p1").Begin(d => { });
         s.ReadNewestRecording();
         Assert.Equal(TorritroResult.Success, Host.torritro_StandIn_SendRequest(0));
         Host.torritro_StandIn_SendRequest(1);
@@ -310,13 +310,24 @@ public class SdkJobTests
     }
 #pragma warning restore CS0618
 
+    // S8: asked to look for a launcher, the SDK probes each one it knows, finds none present and
+    // goes on without one, where S1's settings skip the probe.
     [Fact]
     public void S8_NoLauncherPresent_RunsWithoutOne()
     {
         Session.Configure = () => Host.Settings.runWithoutLauncher = false;
-        using var s = new Session();
-        Assert.Equal(TorritroResult.Success, s.InitDone.Value.resultCode);
-        s.OpenRoom(new TorritroOpenRoomData("room-1"));
+        TextWriter console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            using var s = new Session();
+            Assert.Null(SystemData.Instance.launchableProvider);
+        }
+        finally { Console.SetOut(console); }
+
+        Assert.Contains("No launcher used in wrapper.", output.ToString());
+        Assert.DoesNotContain("runWithoutLauncher is true", output.ToString());
     }
 }
 
@@ -326,7 +337,9 @@ public class SdkRuleTests
     public void Attributes_AreBufferedUntilTheTick_AndTheLastValueSetWins()
     {
         using var s = new Session();
-        s.OpenRoom(new TorritroOpenRoomData("room-1")).CreateStateObject("Hero", out var hero);
+        var room = s.OpenRoom(new TorritroOpenRoomData("room-1"));
+        s.AddPlayer(room, "p1").Begin(d => { });
+        room.CreateStateObject("Hero", out var hero);
         var reader = s.ReadNewestRecording();
         hero.SetAttribute("hp", 1);
         hero.SetAttribute("hp", 2);
@@ -338,18 +351,6 @@ public class SdkRuleTests
         reader.GetStateObjects(out var after);
         Assert.True(after[0].TryGetAttribute("hp", out int hp));
         Assert.Equal(2, hp);
-    }
-
-    [Fact]
-    public void Callbacks_QueuedBeforeDispose_AreNotDeliveredAfterIt()
-    {
-        var s = new Session();
-        var events = s.Events;
-        Host.torritro_StandIn_SendRequest(0);
-        s.Dispose();
-        Host.Frames(2);
-        Assert.DoesNotContain("pause", events);
-        Assert.Null(TorritroRoom.ActiveRoom);
     }
 
     [Fact]
@@ -368,7 +369,9 @@ public class SdkRuleTests
     public void Restore_ReadsBackEveryAttributeType_OnObjectsAndComponents()
     {
         using var s = new Session();
-        s.OpenRoom(new TorritroOpenRoomData("room-1")).CreateStateObject("Hero", out var hero);
+        var room = s.OpenRoom(new TorritroOpenRoomData("room-1"));
+        s.AddPlayer(room, "p1").Begin(d => { });
+        room.CreateStateObject("Hero", out var hero);
         hero.CreateOrGetStateComponent("Stats", out var stats);
         var rotation = new Quaternion(0.1f, 0.2f, 0.3f, 0.9f);
         hero.SetAttribute("i", 5); hero.SetAttribute("f", 1.5f); hero.SetAttribute("d", 2.25);

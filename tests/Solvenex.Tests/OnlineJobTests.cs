@@ -219,7 +219,8 @@ public class OnlineJobTests : IDisposable
     }
 
     // G31: joining a lobby opens the player's voice mic; the player counts as heard while the mic
-    // sends at a volume above zero, and as silent once the volume is turned down to zero.
+    // sends at a volume above zero, and as silent once the volume is turned down to zero; closing
+    // the mic then tells of no second stop.
     [Fact]
     public void G31_Voice_JoiningLobbyOpensMic_MutedVolumeIsSilent()
     {
@@ -240,8 +241,10 @@ public class OnlineJobTests : IDisposable
         EngineLoop.RunFrames(1);
         voice.SetMicVolume(0f);
         EngineLoop.RunFrames(1);
+        voice.StopVoiceRecord();
+        EngineLoop.RunFrames(1);
 
-        Assert.Equal(new[] { "mic True", "heard True", "heard False" }, events);
+        Assert.Equal(new[] { "mic True", "heard True", "heard False", "mic False" }, events);
     }
 
     // G32: a player Steam does not report logged on is refused at the online lobby: the scene cover

@@ -176,10 +176,12 @@ public class SaveAndSettingsJobTests : IDisposable
 
     // G6: a mid-run save keeps the stage, seed and the stage's chest and NPC state, is offered for
     // Continue after a restart and reads back as LoadProfile reads it; entering another stage
-    // forgets the chests and NPCs of the stage left.
+    // forgets the chests and NPCs of the stage left. The saves made at game over and when an online
+    // run ends (SaveProfile with no flag) are not offered for Continue.
     [Fact]
     public void Profile_MidRunSaveIsContinuedAfterRestart()
     {
+        Dictionary<string, object> Saved() => (Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetProfile()))["profile"];
         DDSystem sys = BuildSystem();
         EngineLoop.Tick();
         ProfileMgr profile = sys.profileMgr;
@@ -191,8 +193,7 @@ public class SaveAndSettingsJobTests : IDisposable
         GameDataPersistance.SaveData();
 
         Restart();
-        var saved = (Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetProfile()))["profile"];
-        Assert.True((bool)saved["isCanLoadProfile"]);
+        Assert.True((bool)Saved()["isCanLoadProfile"]);
         var holder = new ProfileHolder();
         holder.SetProfile(Json.Deserialize(GameDataPersistance.GetProfile()));
         Assert.Equal(("level_1_room_3", 1234, 2), (holder.curStage, holder.stageSeed, holder.GetCurStageNPCState("smith")));
@@ -202,11 +203,14 @@ public class SaveAndSettingsJobTests : IDisposable
         Assert.Equal("level_1_room_3", profile.profileHolder.lastStage);
         Assert.False(profile.isHadDropChest);
         Assert.Equal(0, profile.profileHolder.GetCurStageNPCState("smith"));
+
+        profile.SaveProfile();
+        Assert.False((bool)Saved()["isCanLoadProfile"]);
     }
 
-    // G6: Continue after a restart gives the spawned hero back what the saved one held: its weapon
-    // (name, seed, enchant), the potion in its bag, base attack, HP and money, and the drunk potions
-    // are identified again.
+    // G6: Continue after a restart (LoadProfile) spawns the hero and gives it back what the saved one
+    // held: its weapon (name, seed, enchant), the potion in its bag, base attack, HP and money, and
+    // the drunk potions are identified again.
     [Fact]
     public void Profile_ContinueGivesTheHeroBackItsWeaponBagAndAttributes()
     {
@@ -228,12 +232,12 @@ public class SaveAndSettingsJobTests : IDisposable
         Restart();
         sys.heros.Clear();
         sys.potionMgr.UnIdentifyAllPotion();
-        Hero hero = NewHero(sys, 17);
-        sys.profileMgr.profileHolder.SetProfile(Json.Deserialize(GameDataPersistance.GetProfile()));
-        sys.profileMgr.StartCoroutine(sys.profileMgr.RestoreHeroes());
+        ContinueScene(sys);
+        sys.profileMgr.LoadProfile();
         // The drunk potions are the restore's last step.
         Assert.True(EngineLoop.RunUntil(() => sys.potionMgr.IsHadUsed(Potion.PotionType.Healing_Potion), 600));
 
+        Hero hero = Assert.Single(sys.heros);
         Assert.Equal(("sword", sword.Sync_Seed, 2), (hero.Weapon.itemName, hero.Weapon.Sync_Seed, hero.Weapon.EnchantAttributeIndex));
         Assert.Equal(new Dictionary<string, int> { ["Healing_Potion"] = 1 }, sys.bagMgr.GetBagSystem(hero.NetId).GetAllItemList());
         Assert.Equal((12, 90, 40, 30), (hero.Attribute.Attack, hero.propertiesInspector.maxHp, hero.propertiesInspector.CurrentHp, sys.bagMgr.GetBagSystem(hero.NetId).GetMoney()));
@@ -266,6 +270,25 @@ public class SaveAndSettingsJobTests : IDisposable
         return sys;
     }
 
+    /// <summary>What Continue spawns into: the network hero and bag prefabs and the stage.</summary>
+    private static void ContinueScene(DDSystem sys)
+    {
+        sys.gameObject.AddComponent<PhotonView>();
+        Node(null, "texts", typeof(NpcDialogCtrl)).GetComponent<NpcDialogCtrl>().not_enough_money_dialog = new List<DictionaryOfGameLanguageAndString> { new DictionaryOfGameLanguageAndString() };
+        sys.prefabsInNet = Node(sys.gameObject, "PrefabsInNetwork", typeof(PrefabsInNetwork)).GetComponent<PrefabsInNetwork>();
+        sys.prefabsInNet.character_prefab_name = "profile_hero";
+        GameObject prefab = Resources.CreatePrefab("profile_hero");
+        foreach (Type t in new[] { typeof(PhotonView), typeof(Animator), typeof(HumanAppearance), typeof(Hero) }) prefab.AddComponent(t);
+        Node(prefab, "noumenon");
+        GameObject bag = Resources.CreatePrefab("profile_bag");
+        bag.AddComponent<PhotonView>();
+        bag.AddComponent<BagSystem>();
+        sys.bagMgr.bagSystem_prefab = bag;
+        GameObject stage = Node(null, "stage");
+        Node(Node(stage, "entity"), "hero");
+        sys.stageCtrl.cur_stage = stage.AddComponent<GameStage>();
+    }
+
     /// <summary>A hero as the network spawns it, with the bag that registers itself for it.</summary>
     private static Hero NewHero(DDSystem sys, int view)
     {
@@ -285,21 +308,6 @@ public class SaveAndSettingsJobTests : IDisposable
         bagObj.SetActive(true);
         EngineLoop.RunFrames(2);
         return hero;
-    }
-
-    // G6 rule: the saves made at game over and when an online run ends (SaveProfile with no flag,
-    // where the pause menu's offline exit passes true) are not offered for Continue.
-    [Fact]
-    public void Profile_SaveWithoutFlagIsNotOfferedForContinue()
-    {
-        DDSystem sys = BuildSystem();
-        EngineLoop.Tick();
-        sys.profileMgr.StageName = "level_2_room_1";
-
-        sys.profileMgr.SaveProfile();
-
-        var saved = (Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetProfile()))["profile"];
-        Assert.False((bool)saved["isCanLoadProfile"]);
     }
 
     // G7: volume, resolution and language are saved, read back on the next start, and the saved

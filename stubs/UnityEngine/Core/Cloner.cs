@@ -126,12 +126,12 @@ namespace UnityEngine
         private static bool IsUserSerializable(Type t)
             => t.IsClass && t.Assembly != typeof(object).Assembly && !t.Assembly.GetName().Name.StartsWith("System") && t.IsDefined(typeof(SerializableAttribute), false);
 
-        // a new component's serialized lists and arrays start empty, not null, as the engine's serializer leaves them
+        // a new component's serialized strings, lists and arrays start empty, not null, as the engine's serializer leaves them
         internal static void FillEmptySerialized(Component c)
         {
             foreach (FieldInfo fi in FieldsOf(c.GetType()))
-                if (fi.DeclaringType.Assembly != s_Engine && fi.GetValue(c) == null && (fi.FieldType.IsArray || fi.FieldType.IsGenericType && fi.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
-                    fi.SetValue(c, fi.FieldType.IsArray ? Array.CreateInstance(fi.FieldType.GetElementType(), 0) : Activator.CreateInstance(fi.FieldType));
+                if (fi.DeclaringType.Assembly != s_Engine && fi.GetValue(c) == null && (fi.FieldType == typeof(string) || fi.FieldType.IsArray || fi.FieldType.IsGenericType && fi.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+                    fi.SetValue(c, fi.FieldType == typeof(string) ? "" : fi.FieldType.IsArray ? Array.CreateInstance(fi.FieldType.GetElementType(), 0) : Activator.CreateInstance(fi.FieldType));
         }
 
         internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map)

@@ -153,6 +153,7 @@ namespace UnityEngine
     {
         public static event Action<Font> textureRebuilt;
         private readonly HashSet<char> m_Requested = new HashSet<char>();
+        private bool m_Rebuilding;
         public Material material { get; set; } = new Material();
         public int fontSize { get; private set; }
 
@@ -166,11 +167,14 @@ namespace UnityEngine
         public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font { name = fontname, fontSize = size };
 
         // Glyphs are placeholders: a requested character has a square cell of the font size.
+        // textureRebuilt is not raised again while its handlers run (a handler may request glyphs).
         public void RequestCharactersInTexture(string characters)
         {
             bool added = false;
             foreach (char ch in characters ?? "") added |= m_Requested.Add(ch);
-            if (added) textureRebuilt?.Invoke(this);
+            if (!added || m_Rebuilding) return;
+            m_Rebuilding = true;
+            try { textureRebuilt?.Invoke(this); } finally { m_Rebuilding = false; }
         }
         public bool GetCharacterInfo(char ch, out CharacterInfo info)
         {
