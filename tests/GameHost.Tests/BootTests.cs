@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using ND;
 using Solvenex;
@@ -38,5 +39,23 @@ public class BootTests
             Application.Quit();
             EngineLoop.RunFrames(2);
         }
+    }
+
+    [Fact]
+    public void Restart_GetsTheSavedLanguageAndResolutionBack()
+    {
+        // What an earlier run left: Simplified Chinese and resolution 2 (a 1600x900 window) saved, the first start done.
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "gamehost-test-" + Guid.NewGuid().ToString("N"));
+        PlayerPrefs.SetString("gameSetting", "{\"gameSetting\":{\"bgmVolume\":0.5,\"soundVolume\":0.5,\"isShakeJoystick\":true,\"isUseCombo\":false,\"language\":1,\"resolution\":2}}");
+        PlayerPrefs.SetInt("FirstGame", 0);
+
+        // The example run as its own process, as a player restarts the game.
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+        foreach (string arg in new[] { typeof(Host).Assembly.Location, "--data", Application.persistentDataPath }) start.ArgumentList.Add(arg);
+        using Process host = Process.Start(start);
+        string output = host.StandardOutput.ReadToEnd();
+        host.WaitForExit();
+
+        Assert.Contains("main menu reached (SimplifiedChinese, window 1600x900)", output);
     }
 }

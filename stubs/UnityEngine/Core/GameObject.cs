@@ -116,7 +116,8 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => Descendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
+        // the object called on is always searched, whether active or not
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => (includeInactive || activeInHierarchy ? Descendants(includeInactive) : new[] { this }).SelectMany(g => g.GetComponents<T>()).ToArray();
         public void GetComponentsInChildren<T>(List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(false)); }
         public T GetComponentInParent<T>() => Ancestors().SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
 
