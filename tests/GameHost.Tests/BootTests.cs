@@ -36,8 +36,9 @@ public class BootTests
         }
         finally
         {
+            // The SDK lets the quit through on its second call, from a task; the quit's saves end before QuitRequested.
             Application.Quit();
-            EngineLoop.RunFrames(2);
+            Host.Run(() => EngineLoop.QuitRequested, 120);
         }
     }
 
