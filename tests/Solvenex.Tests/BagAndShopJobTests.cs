@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Photon.Pun;
 using Solvenex;
 using TMPro;
@@ -9,6 +8,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static TestObjects;
 
 // Bag, shop and coin jobs (G15, G18, G19) through the game's own calls, with the HUD the bag
 // refreshes: the UI root, the game canvas and the hero's status card with its bag cells.
@@ -33,24 +33,6 @@ public class BagAndShopJobTests : IDisposable
         if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
     }
 
-    private static void Set(object target, string field, object value)
-        => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.FlattenHierarchy)
-            .SetValue(target, value);
-
-    /// <summary>An object at the path under the parent (missing steps made on the way), given the components.</summary>
-    private static GameObject Node(GameObject parent, string path, params Type[] components)
-    {
-        Transform at = parent.transform;
-        foreach (string step in path.Split('/'))
-        {
-            Transform next = at.Find(step);
-            if (next == null) (next = new GameObject(step).transform).SetParent(at, false);
-            at = next;
-        }
-        foreach (Type t in components) at.gameObject.AddComponent(t);
-        return at.gameObject;
-    }
-
     /// <summary>
     /// The scene's Steam platform and lobby, the "system" object with the given managers, the
     /// dialog texts the bag reads, and the UI root with the game canvas, the revive layer, the
@@ -64,53 +46,41 @@ public class BagAndShopJobTests : IDisposable
         dialogs.bag_full_dialog = dialogs.can_take_dialog = dialogs.had_item_dialog = dialogs.not_enough_money_dialog
             = new List<DictionaryOfGameLanguageAndString> { Text("") };
         texts.SetActive(true);
-        GameObject steam = Resources.CreatePrefab("BagAndShopJobTests/SteamManager");
-        steam.AddComponent<SteamManager>();
-        var platform = new GameObject("PlatformManager");
-        platform.SetActive(false);
-        Set(platform.AddComponent<PlatformManager>(), "_steamManager", steam);
-        platform.SetActive(true);
-        NetworkMgr.gameLobbyCtrl = new GameObject("lobby").AddComponent<SteamGameLobbyCtrl>();
-        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-        var root = new GameObject("system");
-        root.SetActive(false);
-        system = root.AddComponent<DDSystem>();
-        foreach (var (name, type) in managers) Node(root, name, type);
-        root.SetActive(true);
+        system = SteamGame("BagAndShopJobTests", managers);
 
         GameObject card = Resources.CreatePrefab("UI/Game/character_info_" + GameSettingMgr.singleton.language);
-        foreach (string p in new[] { "hp_bar", "whiteHP_bar", "skill_cover", "money_image", "bg_outline" }) Node(card, "status/" + p, typeof(Image));
-        foreach (string p in new[] { "hp_text", "money_text", "soul_text" }) Node(card, "status/" + p, typeof(TextMeshProUGUI));
-        foreach (string p in new[] { "head_portrait", "Nightmare", "soul_image" }) Node(card, "status/" + p);
-        Node(card, "status/Dialog/content", typeof(Text));
-        Node(card, "status/Dialog", typeof(CharacterStatusDialog));
-        Node(card, "properties", typeof(PropertiesUI)).SetActive(false);
-        GameObject bag = Node(card, "status/Bag_Owner/ItenIntro", typeof(TextMeshProUGUI)).transform.parent.gameObject;
+        foreach (string p in new[] { "hp_bar", "whiteHP_bar", "skill_cover", "money_image", "bg_outline" }) NodeAt(card, "status/" + p, typeof(Image));
+        foreach (string p in new[] { "hp_text", "money_text", "soul_text" }) NodeAt(card, "status/" + p, typeof(TextMeshProUGUI));
+        foreach (string p in new[] { "head_portrait", "Nightmare", "soul_image" }) NodeAt(card, "status/" + p);
+        NodeAt(card, "status/Dialog/content", typeof(Text));
+        NodeAt(card, "status/Dialog", typeof(CharacterStatusDialog));
+        NodeAt(card, "properties", typeof(PropertiesUI)).SetActive(false);
+        GameObject bag = NodeAt(card, "status/Bag_Owner/ItenIntro", typeof(TextMeshProUGUI)).transform.parent.gameObject;
         var cells = new List<UIBagItemUnit>();
         for (int i = 0; i < 5; i++)
         {
-            UIBagItemUnit cell = Node(bag, "cell" + i + "/Text", typeof(TextMeshProUGUI)).transform.parent.gameObject.AddComponent<UIBagItemUnit>();
+            UIBagItemUnit cell = NodeAt(bag, "cell" + i + "/Text", typeof(TextMeshProUGUI)).transform.parent.gameObject.AddComponent<UIBagItemUnit>();
             cell.icon_sprite = cell.gameObject.AddComponent<Image>();
             cells.Add(cell);
         }
         bag.AddComponent<BagUI>().item_list = cells;
         card.AddComponent<UICharacterStatus>();
         GameObject revive = Resources.CreatePrefab("UI/Game/ReviveUI");
-        Node(revive, "outline", typeof(SpriteOutline));
-        Node(revive, "tips_ui/arrow");
-        Node(revive, "saving_ui");
+        NodeAt(revive, "outline", typeof(SpriteOutline));
+        NodeAt(revive, "tips_ui/arrow");
+        NodeAt(revive, "saving_ui");
         revive.AddComponent<ReviveUI>();
 
         var ui = new GameObject("UI", typeof(RectTransform));
         ui.SetActive(false);
-        Node(ui, "EventSystem", typeof(EventSystem));
-        Node(ui, "GameUI_Canvas/GameUI/character_info");
-        Node(ui, "GameUI_Canvas/GameUI", typeof(RectTransform), typeof(GameUI));
-        Node(ui, "GameUI_Canvas/ReviveUIMgr", typeof(ReviveUIMgr));
-        Node(ui, "UI_Camera", typeof(Camera));
-        Node(ui, "Other_Canvas/MoneyValueMgr", typeof(MoneyValueMgr));
+        NodeAt(ui, "EventSystem", typeof(EventSystem));
+        NodeAt(ui, "GameUI_Canvas/GameUI/character_info");
+        NodeAt(ui, "GameUI_Canvas/GameUI", typeof(RectTransform), typeof(GameUI));
+        NodeAt(ui, "GameUI_Canvas/ReviveUIMgr", typeof(ReviveUIMgr));
+        NodeAt(ui, "UI_Camera", typeof(Camera));
+        NodeAt(ui, "Other_Canvas/MoneyValueMgr", typeof(MoneyValueMgr));
         GameObject pop = Resources.CreatePrefab("UI/MoneyEffect");
-        Node(pop, "value", typeof(Animator), typeof(Text), typeof(MoneyValue));
+        NodeAt(pop, "value", typeof(Animator), typeof(Text), typeof(MoneyValue));
         ui.AddComponent<UIMgr>();
         ui.SetActive(true);
         return system;
@@ -272,7 +242,7 @@ public class BagAndShopJobTests : IDisposable
         dd.bagMgr.GetBagSystem(hero.NetId).AddMoneyOnServer(50);
         var npcObj = new GameObject("enchanter", typeof(PhotonView));
         Npc npc = npcObj.AddComponent<Npc>();
-        npc.dialogBox = Node(npcObj, "box", typeof(DialogBox)).GetComponent<DialogBox>();
+        npc.dialogBox = NodeAt(npcObj, "box", typeof(DialogBox)).GetComponent<DialogBox>();
         npc.dialogBox.isTalkingEnd = true;
         var enchanter = npcObj.AddComponent<EquipEnchantingNpcFuntion>();
         enchanter.m_priceList = new List<int> { 30, 40 };
@@ -322,18 +292,18 @@ public class BagAndShopJobTests : IDisposable
             ("AchievementMgr", typeof(AchievementMgr)), ("PVPMgr", typeof(PVPMgr)), ("GameDataMgr", typeof(GameDataMgr)),
             ("GameDataMgr/ProfileMgr", typeof(ProfileMgr)), ("SingleSystem", typeof(GameStageCtrl)));
         GameObject coinPrefab = Resources.CreatePrefab("COIN");
-        Node(coinPrefab, "shadow", typeof(BoxCollider2D));
-        Node(coinPrefab, "noumenon");
+        NodeAt(coinPrefab, "shadow", typeof(BoxCollider2D));
+        NodeAt(coinPrefab, "noumenon");
         coinPrefab.AddComponent<PhotonView>();
         coinPrefab.AddComponent<Coin>();
         coinPrefab.AddComponent<DropEntity>();
         Resources.CreatePrefab("item_effect");
         var stage = new GameObject("stage");
-        foreach (string layer in new[] { "hero", "monster", "other", "item", "effect", "props", "temp_objs" }) Node(stage, "entity/" + layer);
+        foreach (string layer in new[] { "hero", "monster", "other", "item", "effect", "props", "temp_objs" }) NodeAt(stage, "entity/" + layer);
         dd.stageCtrl.cur_stage = stage.AddComponent<GameStage>();
         Hero hero = Adventurer(dd);
         var chestObj = new GameObject("chest", typeof(PhotonView), typeof(Animator));
-        Node(chestObj, "chest_collide", typeof(SceneItemCollideDetector));
+        NodeAt(chestObj, "chest_collide", typeof(SceneItemCollideDetector));
         Chest chest = chestObj.AddComponent<Chest>();
         chest.coin_num = 3;
         chest.basic_item_drop_prob = 100;

@@ -10,6 +10,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static TestObjects;
 
 // Game jobs G13 damage and debuffs, G21 death and pause, G12 hero skills, G14 monster AI, G26 difficulty and new
 // game+, G10 story, G11 stage progression: each test builds a fresh engine with the "system" object and only the
@@ -45,14 +46,6 @@ public class CombatJobTests : IDisposable
         PhotonNetwork.OfflineMode = false;
         EngineLoop.Reset();
         if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
-    }
-
-    private static GameObject Node(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.SetParent(parent.transform);
-        foreach (Type t in components) go.AddComponent(t);
-        return go;
     }
 
     private void DebuffPrefab<T>(string field) where T : Debuff

@@ -9,6 +9,7 @@ using Solvenex;
 using Steamworks;
 using UnityEngine;
 using Xunit;
+using static TestObjects;
 
 // Item, economy and meta-progress jobs (G15-G25) through the game's own managers, each on a fresh
 // engine and its own persistent data folder.
@@ -31,36 +32,7 @@ public class ItemsJobTests : IDisposable
         if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
     }
 
-    private static void Set(object target, string field, object value)
-        => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.FlattenHierarchy)
-            .SetValue(target, value);
-
-    /// <summary>
-    /// The scene's Steam platform, lobby and "system" object holding the given managers; the
-    /// managers are in place before DDSystem wakes and looks them up.
-    /// </summary>
-    private DDSystem Game(params (string name, Type type)[] managers)
-    {
-        GameObject steam = Resources.CreatePrefab("ItemsJobTests/SteamManager");
-        steam.AddComponent<SteamManager>();
-        var platform = new GameObject("PlatformManager");
-        platform.SetActive(false);
-        Set(platform.AddComponent<PlatformManager>(), "_steamManager", steam);
-        platform.SetActive(true);
-        NetworkMgr.gameLobbyCtrl = new GameObject("lobby").AddComponent<SteamGameLobbyCtrl>();
-        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-        var root = new GameObject("system");
-        root.SetActive(false);
-        system = root.AddComponent<DDSystem>();
-        foreach (var (name, type) in managers)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(root.transform);
-            child.AddComponent(type);
-        }
-        root.SetActive(true);
-        return system;
-    }
+    private DDSystem Game(params (string name, Type type)[] managers) => system = SteamGame("ItemsJobTests", managers);
 
     // G16: an armour's rare attribute is rolled from its sync seed through the attribute pools,
     // so two copies with one seed roll alike; enchanting adds the enchant pool's attribute.

@@ -7,6 +7,7 @@ using Photon.Pun;
 using Solvenex;
 using UnityEngine;
 using Xunit;
+using static TestObjects;
 
 // Game jobs G21 revive and game over, G28 local co-op.
 public class ReviveAndCoopJobTests : IDisposable
@@ -62,14 +63,6 @@ public class ReviveAndCoopJobTests : IDisposable
         PhotonNetwork.OfflineMode = false;
         EngineLoop.Reset();
         if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
-    }
-
-    private static GameObject Node(GameObject parent, string name, params Type[] components)
-    {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.SetParent(parent.transform);
-        foreach (Type t in components) go.AddComponent(t);
-        return go;
     }
 
     // The UI root with the layers UIMgr looks up; panels go under their layer before UIMgr wakes.

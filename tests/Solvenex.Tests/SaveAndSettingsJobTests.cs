@@ -10,6 +10,7 @@ using Steamworks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static TestObjects;
 
 // G4-G9: save slots, whole-save persistence, mid-run profile, settings, key bindings and localized
 // text, each through the game's own managers on a fresh engine and its own persistent data folder.
@@ -46,14 +47,6 @@ public class SaveAndSettingsJobTests : IDisposable
         Application.platform = platformBefore;
         EngineLoop.Reset();
         Directory.Delete(Application.persistentDataPath, true);
-    }
-
-    private static GameObject Node(GameObject parent, string name, params Type[] components)
-    {
-        var obj = new GameObject(name);
-        if (parent != null) obj.transform.parent = parent.transform;
-        foreach (Type t in components) obj.AddComponent(t);
-        return obj;
     }
 
 
