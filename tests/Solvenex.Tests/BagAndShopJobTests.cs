@@ -134,13 +134,6 @@ public class BagAndShopJobTests : IDisposable
         return item;
     }
 
-    private static DictionaryOfGameLanguageAndString Text(string text)
-    {
-        var all = new DictionaryOfGameLanguageAndString();
-        foreach (GameLanguage language in Enum.GetValues<GameLanguage>()) all[language] = text;
-        return all;
-    }
-
     // G15: picked-up supplies of one kind stack in one bag slot whose cell shows the count; the
     // selection moves to the other slot, and taking one away lowers the count.
     [Fact]

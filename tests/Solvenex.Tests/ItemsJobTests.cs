@@ -62,13 +62,6 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(17, first[3]);
     }
 
-    private static DictionaryOfGameLanguageAndString Text(string text)
-    {
-        var all = new DictionaryOfGameLanguageAndString();
-        foreach (GameLanguage language in Enum.GetValues<GameLanguage>()) all[language] = text;
-        return all;
-    }
-
     // G17: a potion spawned from the potion table shows the unknown name until its type has been
     // drunk once; the drunk types saved with the profile identify them again after a restart.
     [Fact]

@@ -3,7 +3,7 @@ using System.Reflection;
 using Solvenex;
 using UnityEngine;
 
-/// <summary>Scene building the job tests share: objects placed under a parent, serialized fields set as a scene file would.</summary>
+/// <summary>Scene building the job tests share: objects placed under a parent, serialized fields and texts set as a scene file would.</summary>
 internal static class TestObjects
 {
     public static GameObject Node(GameObject parent, string name, params Type[] components)
@@ -31,6 +31,14 @@ internal static class TestObjects
     public static void Set(object target, string field, object value)
         => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.FlattenHierarchy)
             .SetValue(target, value);
+
+    /// <summary>The same text in every language.</summary>
+    public static DictionaryOfGameLanguageAndString Text(string text)
+    {
+        var all = new DictionaryOfGameLanguageAndString();
+        foreach (GameLanguage language in Enum.GetValues<GameLanguage>()) all[language] = text;
+        return all;
+    }
 
     /// <summary>
     /// The scene's Steam platform, lobby, main camera and "system" object holding the given managers; the managers are
