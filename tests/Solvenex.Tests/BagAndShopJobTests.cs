@@ -25,13 +25,7 @@ public class BagAndShopJobTests : IDisposable
 
     private DDSystem system;
 
-    public void Dispose()
-    {
-        if (system != null) Application.wantsToQuit -= (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), system, "WantsToQuit");
-        PhotonNetwork.OfflineMode = false;
-        EngineLoop.Reset();
-        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
-    }
+    public void Dispose() => EndGame(system);
 
     /// <summary>
     /// The scene's Steam platform and lobby, the "system" object with the given managers, the

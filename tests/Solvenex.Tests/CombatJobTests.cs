@@ -40,12 +40,8 @@ public class CombatJobTests : IDisposable
 
     public void Dispose()
     {
-        // DDSystem stays subscribed to quitting for the whole application; drop this test's one.
-        Application.wantsToQuit -= (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), system, "WantsToQuit");
         GameDifficultyMode.getSingleton().SetModeBeforeGame(GameDifficultyMode.DifficultyMode.Normal, null);
-        PhotonNetwork.OfflineMode = false;
-        EngineLoop.Reset();
-        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+        EndGame(system);
     }
 
     private void DebuffPrefab<T>(string field) where T : Debuff

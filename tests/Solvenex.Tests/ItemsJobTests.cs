@@ -23,14 +23,7 @@ public class ItemsJobTests : IDisposable
 
     private DDSystem system;
 
-    public void Dispose()
-    {
-        // DDSystem stays subscribed to quitting for the whole application; drop this test's one.
-        if (system != null) Application.wantsToQuit -= (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), system, "WantsToQuit");
-        PhotonNetwork.OfflineMode = false;
-        EngineLoop.Reset();
-        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
-    }
+    public void Dispose() => EndGame(system);
 
     private DDSystem Game(params (string name, Type type)[] managers) => system = SteamGame("ItemsJobTests", managers);
 

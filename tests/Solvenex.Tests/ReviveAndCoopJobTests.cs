@@ -57,12 +57,9 @@ public class ReviveAndCoopJobTests : IDisposable
 
     public void Dispose()
     {
-        Application.wantsToQuit -= (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), system, "WantsToQuit");
         (GameSettingMgr.singleton.player_num, GameSettingMgr.singleton.type_list) = settings;
         GameSettingMgr.singleton.isGameOver = false;
-        PhotonNetwork.OfflineMode = false;
-        EngineLoop.Reset();
-        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+        EndGame(system);
     }
 
     // The UI root with the layers UIMgr looks up; panels go under their layer before UIMgr wakes.

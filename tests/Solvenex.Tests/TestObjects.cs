@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Reflection;
+using Photon.Pun;
 using Solvenex;
 using UnityEngine;
 
@@ -60,5 +62,17 @@ internal static class TestObjects
         foreach (var (path, type) in managers) NodeAt(root, path, type);
         root.SetActive(true);
         return system;
+    }
+
+    /// <summary>
+    /// Ends a test's game: DDSystem stays subscribed to quitting for the whole application, so this test's one is
+    /// dropped; then Photon back online, a fresh engine and the test's data folder removed.
+    /// </summary>
+    public static void EndGame(DDSystem system)
+    {
+        if (system != null) Application.wantsToQuit -= (Func<bool>)Delegate.CreateDelegate(typeof(Func<bool>), system, "WantsToQuit");
+        PhotonNetwork.OfflineMode = false;
+        EngineLoop.Reset();
+        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
     }
 }
