@@ -611,7 +611,7 @@ namespace Solvenex
             }
 
             //冲刺和准备状态
-            if (!monsterAnim.isNotInState("run"))
+            if (dashAtkTarget != null && !monsterAnim.isNotInState("run"))
             {
                 float dis = MyMath.Distance(transform.position, dashAtkTarget.position);
                 float dis_x = Mathf.Abs(transform.position.x - dashAtkTarget.position.x);
