@@ -881,6 +881,16 @@ namespace Solvenex
                 return;
             }
 
+            if (chargeTarget == null)
+            {
+                chargeTarget = FindChargeTarget();
+                if (chargeTarget == null)
+                {
+                    return;
+                }
+                UpdateChargeOffst();
+            }
+
             // The side point is clamped into the arena in x so the bull never aims outside the
             // corners.
             var pos = chargeTarget.position + targetOffset;
