@@ -507,7 +507,7 @@ namespace Solvenex
                     {
                         m_state = DeathLordState.Rest;
                         m_rest_timer = Random.Range(0.5f, 1.0f) * idel_rate;
-
+                        return;
                     }
                 }
                 ChoiceAttackMode();
@@ -1095,6 +1095,10 @@ namespace Solvenex
             if (!(a < 10 && b < 0.5f * a))
             {
                 attackTraget = MyAI.getNearestTransform(ddSystem.stageCtrl.cur_stage.hero_layer, this.transform, int.MaxValue);
+                if (null != attackTraget)
+                {
+                    dir = attackTraget.position - this.transform.position;
+                }
             }
             // The angle is folded to 0–90° from horizontal and clamped to attack1_move_max_angle,
             // keeping its sign. Example: a target at 60° is clamped to 40°, and vy = 25 × tan 40°
