@@ -68,12 +68,12 @@ public class AI_Boss_DeathSpiritFinal_BeAtked : MonoBehaviour, IStateSaveable
 			return;
 		}
         // Zero marks the first active frame: copy the boss's max and current health here and start
-        // tracking from max, skipping damage for this frame. A saved zero restarts this sync.
+        // tracking from current, skipping damage for this frame. A saved zero restarts this sync.
         if(HP_lastFrame == 0)
         {
             monster.propertiesInspector.maxHp = boss_monster.propertiesInspector.maxHp;
             monster.propertiesInspector.CurrentHp = boss_monster.propertiesInspector.CurrentHp;
-            HP_lastFrame = monster.propertiesInspector.maxHp;
+            HP_lastFrame = monster.propertiesInspector.CurrentHp;
             return;
         }
         // Only the owning client forwards damage, so a hit is subtracted from the boss once rather
