@@ -1568,7 +1568,7 @@ namespace Solvenex
                                 // through it. The old speed is kept for restoring.
                                 if(distance_x < 1.2f && dir.x*monster.getDir() > 0)
                                 {
-                                    last_dashFront_speed = monster.dashFront_speed;
+                                    if(monster.dashFront_speed != 0) last_dashFront_speed = monster.dashFront_speed;
                                     monster.dashFront_speed = 0;
                                     // Other clients get the speed by RPC because only the master
                                     // runs this method.
@@ -2611,8 +2611,9 @@ namespace Solvenex
             saveDict.TryGetAttribute("m_class", out class_value);
             m_class = (Evil_Hunter_WeaponType)class_value;
             // Restoring replays the class change so the animator controller and weapon visuals
-            // match the restored m_class. It does nothing if the boss is dead.
-            ChangeClass(m_class);
+            // match the restored m_class. It does nothing if the boss is dead or no class was
+            // picked yet.
+            if(m_class != Evil_Hunter_WeaponType.NONE) ChangeClass(m_class);
         }
     }
 }
