@@ -159,19 +159,19 @@ namespace Solvenex
             Monster bloodwolf_monster_hotfix_par = m_bloodwolf.GetComponent<Monster>();
             Monster ad_monster_hotfix_par = m_adventurer.GetComponent<Monster>();
 
-            // The max is scaled first, and current HP is then set from the already scaled max
-            // times the ratio again. With ratio 1.5 and max 1000, max becomes 1500 and current
-            // becomes 2250.
+            // The max is scaled first, and current HP is then set to the already scaled max.
+            // With ratio 1.5 and max 1000, max becomes 1500 and current
+            // becomes 1500.
             _monster.propertiesInspector.maxHp = (int)(_monster.propertiesInspector.maxHp * hotfix_hp_ratio);
-            _monster.propertiesInspector.CurrentHp = (int)(_monster.propertiesInspector.maxHp * hotfix_hp_ratio);
+            _monster.propertiesInspector.CurrentHp = _monster.propertiesInspector.maxHp;
 
             // The allies' HP is scaled from this boss's Start. This assumes each ally is found
             // under the same parent and that this Start runs once per encounter.
             bloodwolf_monster_hotfix_par.propertiesInspector.maxHp = (int)(bloodwolf_monster_hotfix_par.propertiesInspector.maxHp * hotfix_hp_ratio);
-            bloodwolf_monster_hotfix_par.propertiesInspector.CurrentHp = (int)(bloodwolf_monster_hotfix_par.propertiesInspector.maxHp * hotfix_hp_ratio);
+            bloodwolf_monster_hotfix_par.propertiesInspector.CurrentHp = bloodwolf_monster_hotfix_par.propertiesInspector.maxHp;
 
             ad_monster_hotfix_par.propertiesInspector.maxHp = (int)(ad_monster_hotfix_par.propertiesInspector.maxHp * hotfix_hp_ratio);
-            ad_monster_hotfix_par.propertiesInspector.CurrentHp = (int)(ad_monster_hotfix_par.propertiesInspector.maxHp * hotfix_hp_ratio);
+            ad_monster_hotfix_par.propertiesInspector.CurrentHp = ad_monster_hotfix_par.propertiesInspector.maxHp;
 
         }
 
