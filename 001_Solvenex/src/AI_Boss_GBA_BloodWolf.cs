@@ -448,7 +448,7 @@ namespace Solvenex
                 _attack0_timer -= Time.deltaTime;
                 return;
             }
-            if (_monsterAnim.isCanAtk() == false)
+            if (_monsterAnim.isCanAtk() == false || _attack_target_list.Count == 0)
             {
                 return;
             }
@@ -556,7 +556,7 @@ namespace Solvenex
                 _attack1_timer -= Time.deltaTime;
                 return;
             }
-            if (_monsterAnim.isCanAtk() == false)
+            if (_monsterAnim.isCanAtk() == false || _attack_target_list.Count == 0)
             {
                 return;
             }
@@ -734,7 +734,7 @@ namespace Solvenex
                 _skill_timer -= Time.deltaTime;
                 return;
             }
-            if (_monsterAnim.isCanAtk() == false)
+            if (_monsterAnim.isCanAtk() == false || _attack_target_list.Count == 0)
             {
                 return;
             }
@@ -825,11 +825,12 @@ namespace Solvenex
             {
                 yield break;
             }
-            if (tHero.IsAlive)
+            if (!tHero.IsAlive)
             {
-                CreateMarkIcon(tHero);
-                tHero.damage_factor *= _skill_damage_factor;
+                yield break;
             }
+            CreateMarkIcon(tHero);
+            tHero.damage_factor *= _skill_damage_factor;
             float t = 0;
             // The mark lasts 5 seconds of frame time or ends early when the marked hero dies; the
             // end is reached either way, so the factor is always divided back out.
