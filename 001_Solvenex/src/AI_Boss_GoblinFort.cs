@@ -348,7 +348,7 @@ namespace Solvenex
                 return;
             }
 
-            if (!this._monsterAnim.isCanAtk())
+            if (!this._monsterAnim.isCanAtk() || this._attack_target_list.Count == 0)
             {
                 return;
             }
@@ -401,7 +401,7 @@ namespace Solvenex
                 return;
             }
 
-            if (!this._monsterAnim.isCanAtk())
+            if (!this._monsterAnim.isCanAtk() || this._attack_target_list.Count == 0)
             {
                 return;
             }
