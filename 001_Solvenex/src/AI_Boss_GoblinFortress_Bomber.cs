@@ -177,6 +177,11 @@ namespace Solvenex
             saveDict.TryGetAttribute("isBossDied", out isBossDied);
             saveDict.TryGetAttribute("isToPickBomb", out isToPickBomb);
             saveDict.TryGetAttribute("isToMoveBoss", out isToMoveBoss);
+            // Both phases false means the save was taken during the pick delay; resume it.
+            if (!isBossDied && !isToPickBomb && !isToMoveBoss)
+            {
+                StartCoroutine(beginToMoveToBoss());
+            }
         }
 
         public GameObject GetRootObject()
