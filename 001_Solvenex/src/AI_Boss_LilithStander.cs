@@ -319,7 +319,7 @@ namespace Solvenex
                 {
                     // Only horizontal distance counts here. A hero closer than 12 units in x wakes
                     // the boss into a 3 to 10 second fight phase.
-                    if (Mathf.Abs(h.transform.position.x - transform.position.x) < 12)
+                    if (h != null && Mathf.Abs(h.transform.position.x - transform.position.x) < 12)
                     {
                         this._state = Lilith_State.Battle;
                         this._state_timer = UnityEngine.Random.Range(3f, 10f);
