@@ -369,6 +369,10 @@ namespace Solvenex
 
             // A random pick means the melee only fires when the chosen hero happens to be within
             // range; otherwise the next frame tries again.
+            if (_attack_target_list.Count == 0)
+            {
+                return;
+            }
             int atk_target_id = Random.Range(0, _attack_target_list.Count);
             Creature atk_target = _attack_target_list[atk_target_id];
             if (atk_target == null || !atk_target.IsAlive)
@@ -400,6 +404,10 @@ namespace Solvenex
                 return;
             }
 
+            if (_attack_target_list.Count == 0)
+            {
+                return;
+            }
             int atk_target_id = Random.Range(0, _attack_target_list.Count);
             Creature atk_target = _attack_target_list[atk_target_id];
             if (atk_target == null || !atk_target.IsAlive)
