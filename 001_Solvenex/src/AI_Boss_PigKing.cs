@@ -481,8 +481,8 @@ namespace Solvenex {
             if (!_monsterAnim.isCanAtk())
                 return;
 
-            // Every target in range repeats the setup. The boss flips again each time, and the
-            // last matching target becomes _attack2_target.
+            // The first target in range gets the setup. The boss flips once, and that target
+            // becomes _attack2_target.
             foreach (Creature enemy_3D in _attack_target_list) {
                 float distanceX = Mathf.Abs(enemy_3D.transform.position.x - transform.position.x);
                 float distanceY = Mathf.Abs(enemy_3D.transform.position.y - transform.position.y);
@@ -503,6 +503,7 @@ namespace Solvenex {
                     _damageInfo.debuff_obj = debuffData;
 
                     _attack2_target = enemy_3D.transform;
+                    break;
                 }
             }
         }
@@ -537,7 +538,7 @@ namespace Solvenex {
             if (!_monsterAnim.isCanAtk())
                 return;
 
-            // Like UpdateAttack2, every matching target repeats the skill setup, and the last one
+            // Every matching target repeats the skill setup, and the last one
             // is kept as _skill_target.
             foreach (Creature enemy_3D in _attack_target_list) {
                 float distanceX = Mathf.Abs(enemy_3D.transform.position.x - transform.position.x);
@@ -701,12 +702,12 @@ namespace Solvenex {
                     }
                 }
             } else if (_monsterAnim.cur_stateInfo.fullPathHash == Animator.StringToHash ("Base Layer.skill")) {
-                // The skill uses _run_target, not _skill_target. With no run target set, the skill
+                // The skill moves toward _skill_target. With no skill target set, the skill
                 // does not move the boss.
-                if (_run_target != null) {
+                if (_skill_target != null) {
                     float time = _monsterAnim.cur_stateInfo.normalizedTime * _monsterAnim.cur_stateInfo.length;
                     if (time > 0.1f && time < 0.45f) {
-                        Vector3 target_p = _run_target.position;
+                        Vector3 target_p = _skill_target.position;
                         // First phase: dash to 1.2 units past the target at 4.5 speed.
                         target_p.x = target_p.x + _monster.getDir () * 1.2f;
                         _atk0_move_dir = (target_p - transform.position).normalized;
@@ -719,7 +720,7 @@ namespace Solvenex {
                         _monster.moveHandler.offset_y = temp_move.y;
                         return;
                     } else if (time > 0.483f && time < 0.6f) {
-                        Vector3 target_p = _run_target.position;
+                        Vector3 target_p = _skill_target.position;
                         // Second phase: pull back to 1.1 units short of the target at 9 speed.
                         target_p.x = target_p.x - _monster.getDir () * 1.1f;
                         _atk0_move_dir = (target_p - transform.position).normalized;
