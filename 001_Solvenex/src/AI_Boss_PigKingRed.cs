@@ -229,6 +229,7 @@ namespace Solvenex
                         {
                             _state_timer = Random.Range(15f, 17f);
                             _state = PigKing_State.Run;
+                            _run_turn_times = 0;
                             // _state is already Run here, so UpdateRun can start skillB on this
                             // same frame.
                             UpdateRun();
