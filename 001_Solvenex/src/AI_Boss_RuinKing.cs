@@ -37,7 +37,7 @@ namespace Solvenex{
 	    private List<Vector2> _move_points_list;
 	    private List<Creature> _attack_target_list;
 
-	    private RuinKing_State _state = RuinKing_State.None;
+	    private RuinKing_State _state = RuinKing_State.Ready;
 	    private float _state_timer = 0;
 
 	    private bool _isHadStartAnim = false;
