@@ -536,9 +536,14 @@ namespace Solvenex
                 }
 
                 this.move_away_timer -= Time.deltaTime;
-                if (this.move_away_timer < 0f)
+                if (this.isMoveAway && this.move_away_timer < 0f)
                 {
                     this.isMoveAway = false;
+                    this.run_dir = new Vector2(monster.getDir(), 0f);
+
+                    this.run_timer = UnityEngine.Random.Range(2f, 3f);
+                    this.run_timer_add = 0f;
+                    monster.DoAttack("run", false);
                     return;
                 }
             }
