@@ -212,6 +212,12 @@ namespace Solvenex {
         /// </summary>
         void SkillFireBall()
         {
+            if (!attack_target)
+            {
+                beginRest(UnityEngine.Random.Range(0.5f, 2f));
+                return;
+            }
+
             doAttack = false;
             turnToTarget();
             monsterAnim.attack1();
