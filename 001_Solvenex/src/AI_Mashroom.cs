@@ -41,12 +41,13 @@ namespace Solvenex
             {
                 return;
             }
-            // The die animation starts here, but this frame still runs the rest. Later frames stop
+            // The die animation starts here, and this frame stops after it. Later frames stop
             // at the isDied check.
             if (breakableEntity.m_blood <= 0)
             {
                 isDied = true;
                 m_animator.CrossFade("die", 0.1f);
+                return;
             }
 
             shoot_timer -= Time.deltaTime;
