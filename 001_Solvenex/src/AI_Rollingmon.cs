@@ -252,10 +252,10 @@ namespace Solvenex
                     monsterAnim.animator.Play("run");
                     m_moveType = MonsterMoveType.None;
                     Vector2 new_dir = attack_target.position - transform.position;
-                    // Raises x to y when x is smaller, steering the roll sideways.
-                    if (new_dir.x < new_dir.y)
+                    // Raises |x| to |y| when x is smaller, keeping the sign of x, steering the roll sideways.
+                    if (Mathf.Abs(new_dir.x) < Mathf.Abs(new_dir.y))
                     {
-                        new_dir.x = new_dir.y;
+                        new_dir.x = new_dir.x > 0 ? Mathf.Abs(new_dir.y) : -Mathf.Abs(new_dir.y);
 
                     }
                     rolling_dir = new_dir.normalized;
