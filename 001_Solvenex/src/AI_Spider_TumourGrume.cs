@@ -87,6 +87,10 @@ namespace Solvenex
             if (isToExplode)
             {
                 toExplode_timer += Time.deltaTime;
+                if (null == sr)
+                {
+                    sr = GetComponentsInChildren<SpriteRenderer>();
+                }
                 for (int i = 0; i < sr.Length; i++)
                 {
                     SpriteRenderer sr1 = sr[i];
