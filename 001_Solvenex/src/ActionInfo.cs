@@ -365,7 +365,7 @@ namespace Solvenex
         /// </summary>
         public bool IsHitPerson(Vector3 selfPos, Vector3 otherPos, Vector3 otherSize,int dir)
         {
-            Vector3 attackPos = new Vector3(0, selfPos.y, 0);
+            Vector3 attackPos = new Vector3(selfPos.x, selfPos.y, 0);
             switch (attackDir)
             {
                 case ActionInfo.AttackDir.Front:
