@@ -143,10 +143,14 @@ namespace Solvenex
 
         public void RestoreState(TorritroStateObjectRestore saveDict)
         {
-            // Only the two flags come back; a restore with isOpenWall already true never sends the
-            // open RPC again.
+            // Only the two flags come back; a restore with isOpenWall already true replays the
+            // open sequence locally instead of sending the open RPC again.
             saveDict.TryGetAttribute("isBeginCheck", out isBeginCheck);
             saveDict.TryGetAttribute("isOpenWall", out isOpenWall);
+            if (isOpenWall)
+            {
+                StartCoroutine(OpenWallProcess());
+            }
         }
 
         public GameObject GetRootObject()
