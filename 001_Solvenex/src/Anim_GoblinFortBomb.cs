@@ -110,13 +110,12 @@ namespace Solvenex
             }
         }
         /// <summary>
-        /// When called, Init is never run and Update skips the arc setup because isInit is already
-        /// true.
+        /// The target goes through attack_pos, so the next Update runs the arc setup whether this
+        /// is called before or after Start.
         /// </summary>
         public void SetTargetPos(Vector3 t_p)
         {
-            isInit = true;
-            target_pos = t_p;
+            attack_pos = t_p;
         }
         /// <summary>
         /// Only one warning marker exists per bomb.
