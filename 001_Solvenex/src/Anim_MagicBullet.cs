@@ -93,12 +93,14 @@ namespace Solvenex
         public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
-            // The world position is saved under startPos. On restore only startPos is read from
+            // The start position is saved under startPos. On restore only startPos is read from
             // it, and the current position is kept.
-            saveDict.SetAttribute("startPos", transform.position);
-            // Both particle systems are read without a null check here, unlike in RestoreState.
-            saveDict.SetAttribute("fly_particleSystem.time", fly_particleSystem.time);
-            saveDict.SetAttribute("explode_partivleSystem.time", explode_partivleSystem.time);
+            saveDict.SetAttribute("startPos", startPos);
+            // Each particle system is saved only when it is assigned, as in RestoreState.
+            if (null != fly_particleSystem)
+                saveDict.SetAttribute("fly_particleSystem.time", fly_particleSystem.time);
+            if (null != explode_partivleSystem)
+                saveDict.SetAttribute("explode_partivleSystem.time", explode_partivleSystem.time);
         }
 
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
