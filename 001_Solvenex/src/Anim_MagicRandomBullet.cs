@@ -50,7 +50,7 @@ namespace Solvenex
                     Random.State pre_state = Random.state;
                     Random.InitState(seed);
                     change_dir_timer = Random.Range(0.2f, 0.8f);
-                    float angle = Mathf.Atan2(speed_vector.y, speed_vector.x)
+                    float angle = Vector2.SignedAngle(new Vector2(speed, 0), speed_vector) * Mathf.Deg2Rad
                                 + Random.Range(-30f * Mathf.Deg2Rad, 30f * Mathf.Deg2Rad);
                     speed_vector.x = speed * Mathf.Cos(angle);
                     speed_vector.y = speed * Mathf.Sin(angle);

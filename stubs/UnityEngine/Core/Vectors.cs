@@ -16,6 +16,7 @@ namespace UnityEngine
         public void Normalize() { float m = magnitude; if (m > 1E-05f) this = this / m; else this = zero; }
         public void Set(float newX, float newY) { x = newX; y = newY; }
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
+        public static float SignedAngle(Vector2 from, Vector2 to) => MathF.Atan2(from.x * to.y - from.y * to.x, from.x * to.x + from.y * to.y) * Mathf.Rad2Deg;
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t); }
         public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
         {
