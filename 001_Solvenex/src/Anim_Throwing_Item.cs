@@ -214,7 +214,7 @@ namespace Solvenex
             base.collideWall(collide_dir);
             // This only fires while move_dir.y is nonzero, and only on a side wall; vertical wall
             // hits never trigger it.
-            if (collide_dir != DIR.DOWN && !(move_dir.y >= 0) && collide_dir != DIR.UP && !(move_dir.y <= 0))
+            if (collide_dir != DIR.DOWN && collide_dir != DIR.UP && (!(move_dir.y >= 0) || !(move_dir.y <= 0)))
             {
                 animator.CrossFade("hit", 0.1f);
                 GeneratePresent();
