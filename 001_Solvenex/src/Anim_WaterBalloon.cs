@@ -62,6 +62,7 @@ namespace Solvenex
             // A wall hit drops the balloon straight to burst height, even while it is in mid-air.
             pos.y = 0.3f;
             noumenon.localPosition = pos;
+            if (!isExplode) ApplyBurstDamage();
             isExplode = true;
             animator.CrossFade("hit", 0.1f);
         }
@@ -72,8 +73,16 @@ namespace Solvenex
             Vector3 pos = noumenon.localPosition;
             pos.y = 0.3f;
             noumenon.localPosition = pos;
+            ApplyBurstDamage();
             isExplode = true;
             animator.CrossFade("hit", 0.1f);
+        }
+
+        private void ApplyBurstDamage()
+        {
+            DamageInfo damageinfo = transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+            damageinfo.damage = (int)(damageinfo.damage * 0.7f);
+            damageinfo.debuff_obj = Debuff.DebuffInfo.GetDebuffInfoByType(debuffType, (damageinfo.damage / 5) + 1, -1, -1);
         }
 
         /// <summary>
