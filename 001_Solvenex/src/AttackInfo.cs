@@ -83,13 +83,13 @@ namespace Solvenex
 
 
         /// <summary>
-        /// The copy has real_damage set from origin_damage, and its origin_damage left at 0. A
-        /// cloned attack therefore starts with real damage equal to the raw damage.
+        /// The copy carries both origin_damage and real_damage over unchanged.
         /// </summary>
         public AttackInfo Clone()
         {
             AttackInfo info = new AttackInfo();
-            info.real_damage = origin_damage;
+            info.origin_damage = origin_damage;
+            info.real_damage = real_damage;
             info.hard_value = hard_value;
             info.isCritial = isCritial;
             info.attacker = attacker;
