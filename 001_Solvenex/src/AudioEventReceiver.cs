@@ -132,13 +132,24 @@ namespace Solvenex
             }
         }
         /// <summary>
-        /// Unlike the other handlers, this one does not look up the system again, so it needs Start
-        /// to have found it.
+        /// Like the other handlers, this one looks up the system again if Start did not find it.
         /// </summary>
         [DoNotRename]
         void playCharacterBeAttackedSound() {
             Vector3 pos = this.transform.position;
             if (Vector2.Distance(Camera.main.transform.position, pos) > 30.0f)
+            {
+                return;
+            }
+            if (ddSystem == null)
+            {
+                GameObject system = GameObject.Find("system");
+                if (system != null)
+                {
+                    ddSystem = system.GetComponent<DDSystem>();
+                }
+            }
+            if (ddSystem == null)
             {
                 return;
             }
