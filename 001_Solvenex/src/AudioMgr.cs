@@ -23,6 +23,8 @@ namespace Solvenex
         IEnumerator StopBkgMusicTimerIEnumerator;
         //最大音效重播限制
         int max_same_clip = 2;
+        //当前音效是否静音
+        bool isSoundEffectMute = false;
         //失去焦点时是否暂停背景音乐
         bool isLoseFocuseStopMusic = false;
 
@@ -240,6 +242,7 @@ namespace Solvenex
                 obj.AddComponent<AudioSource>();
                 obj.transform.parent = this.transform;
                 source = obj.GetComponent<AudioSource>();
+                source.mute = isSoundEffectMute;
                 sources.Add(source);
             }
 
@@ -288,6 +291,7 @@ namespace Solvenex
 
         public void SetAllSoundEffectIsMute(bool mute)
         {
+            isSoundEffectMute = mute;
             for (int i = 0; i < sources.Count; i++)
             {
                 AudioSource s = sources[i];
