@@ -21,6 +21,7 @@ namespace Solvenex
         private string berserker_effect_name = "getBerserkerBuff";
         private List<int> inspired_hero_id;
         private IEnumerator delayOver_enumerator;
+        private HashSet<Creature> pendingOver_creatures = new HashSet<Creature>();
         public float speedAdd_factor;
         public float damageAdd_factor;
         private bool isRunning = false;
@@ -142,12 +143,13 @@ namespace Solvenex
 
         private void BerserkerOver(Collider2D other)
         {
-            // Only one delayed removal runs at a time; a hero who leaves while another removal is
-            // pending is not queued.
-            if (delayOver_enumerator == null)
+            // Each hero who leaves gets its own delayed removal; a hero whose removal is already
+            // pending is not queued again.
+            Creature other_creature = other.transform.GetComponentInParent<Creature>();
+            if (gameObject.activeInHierarchy && pendingOver_creatures.Add(other_creature))
             {
                 delayOver_enumerator = DelayOver(other);
-                if (gameObject.activeInHierarchy) StartCoroutine(delayOver_enumerator);
+                StartCoroutine(delayOver_enumerator);
             }
             else
             {
@@ -186,6 +188,7 @@ namespace Solvenex
             {
                 creatureList.Remove(other_creature);
             }
+            pendingOver_creatures.Remove(other_creature);
             delayOver_enumerator = null;
         }
 
