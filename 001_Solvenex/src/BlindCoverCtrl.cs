@@ -65,7 +65,7 @@ namespace Solvenex
                 return;
             }
 
-            if (isBegin)
+            if (isBegin && !toOver)
             {
                 Color c = sr.color;
                 // Fades in over about 0.67 s, since it goes up by 1.5 alpha per second.
