@@ -799,7 +799,7 @@ namespace Solvenex
 					effectName = this.special_beAtkEffect;
 				}
 			}
-			if (effectName.Equals("blood_spread_effect") && other.attachedRigidbody.GetComponent<Creature>() == null)
+			if (effectName.Equals("blood_spread_effect") && other.attachedRigidbody != null && other.attachedRigidbody.GetComponent<Creature>() == null)
 			{
 				return;
 			}
