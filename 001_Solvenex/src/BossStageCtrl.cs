@@ -807,8 +807,12 @@ namespace Solvenex
             {
                 StopCoroutine(beginCamCtrlCoroutine);
                 isHadSkip = true;
-                isNeedMoveCamera = false;
                 SkipStartAnim();
+                if (isNeedMoveCamera && old_cam_speed > 0)
+                {
+                    DDSystem.MainCamera.GetComponent<CameraCtrl>().cam_move_speed = old_cam_speed;
+                }
+                isNeedMoveCamera = false;
             }
             if (OverCamCtrlCoroutine != null)
             {
