@@ -87,16 +87,19 @@ namespace Solvenex
 		// amount 震动的幅度
 		public void shakeCam(float shakeTime = 0.15f , float amount=0.1f)
 		{
+			bool wasShaking = isShake;
 			isShake = true;
 			shakeTimer = shakeTime;
 			// Scales the amplitude by zoom, so an orthographic size of 12 doubles it: amount 0.1
 			// becomes 0.2 world units.
 			shakeAmount = amount * (Camera.main.orthographicSize / 6.0f);
 
-			// Both anchors start at the current position, so the first UpdateShake sees no extra
-			// movement to fold in.
-			beforeShake_pos = transform.localPosition;
-			lastAfterShake_pos = transform.localPosition;
+			// When no shake is running, both anchors start at the current position, so the first
+			// UpdateShake sees no extra movement to fold in.
+			if (!wasShaking) {
+				beforeShake_pos = transform.localPosition;
+				lastAfterShake_pos = transform.localPosition;
+			}
 		}
 
 		private bool UpdateShake()
