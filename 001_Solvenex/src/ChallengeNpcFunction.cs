@@ -232,10 +232,14 @@ namespace Solvenex
 
         private void IntroTalking(bool isNeedTurn = false)
         {
-            // When the dialog box is null, the first check is not reached because the whole
-            // condition is evaluated first and isTalkingEnd is read on null. This path assumes
-            // dialogBox exists whenever the intro has ended.
-            if (!(IsEndIntroDialog() && npc.dialogBox.isTalkingEnd))
+            // A finished (or empty) intro is not repeated: with no dialog box the talk goes on to
+            // the choice.
+            if (IsEndIntroDialog() && null == npc.dialogBox)
+            {
+                m_currentState = TalkingState.ChoiceTalk;
+                ChoiceTalking(isNeedTurn);
+            }
+            else if (!(IsEndIntroDialog() && npc.dialogBox.isTalkingEnd))
             {
                 if (null == npc.dialogBox)
                 {
