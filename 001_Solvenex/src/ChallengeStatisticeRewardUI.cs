@@ -94,8 +94,8 @@ namespace Solvenex
 				}
 				else
 				{
-					// This runs before the new sprite is assigned, so it sizes the image to the
-					// previous sprite.
+					// The new sprite is assigned first, so the image takes that sprite's native size.
+					this.icon_image.sprite = reward.icon;
 					this.icon_image.SetNativeSize();
 				}
 				this.icon_image.sprite = reward.icon;
