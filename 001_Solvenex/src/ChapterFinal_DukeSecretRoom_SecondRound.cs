@@ -169,8 +169,8 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
             h.BroadcastMessage("ToNextStageOver");
             this.ddSystem.camCtrl.follow_offset = new Vector3(5f, 0f, 0f);
             float timer = 0f;
-            // Hard cap of 10 s. If the hero never gets within 0.1 of its target, it never reports
-            // arrival, and the master keeps waiting.
+            // Hard cap of 10 s. If the hero never gets within 0.1 of its target, it reports
+            // arrival once the cap is reached.
             while (timer < 10f)
             {
                 // For the first 3 s every hero's move animation is forced on each frame. Each
@@ -207,6 +207,10 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
                 }
                 timer += Time.deltaTime;
                 yield return new WaitForEndOfFrame();
+            }
+            if (h.IsOwner)
+            {
+                this.photonView.RPC("OnEventHeroArrived", RpcTarget.MasterClient, new object[0]);
             }
             yield break;
         }
