@@ -170,6 +170,7 @@ namespace Solvenex
         }
 
         //進入盜賊結局（服務器廣播）
+        [PunRPC]
         protected void OnEventToNewLevel()
         {
             UnityEngine.Debug.LogWarning("OnEventToNewLevel");
@@ -228,7 +229,7 @@ namespace Solvenex
             ddSystem.camCtrl.follow_offset = new Vector3(5, 0, 0);
             float timer = 0;
             // The walk gives up after 10 seconds; a hero that never gets within 0.1 of the target
-            // then never reports arrival.
+            // then reports arrival anyway.
             while (timer < 10)
             {
                 if (timer < 3)//Other Hero Anim
@@ -256,11 +257,12 @@ namespace Solvenex
                     yield return new WaitForSeconds(0.5f);
                     // Sent only to the master, which counts arrivals in OnEventHeroArrived.
                     photonView.RPC("OnEventHeroArrived", RpcTarget.MasterClient);
-                    break;
+                    yield break;
                 }
                 timer += Time.deltaTime;
                 yield return new WaitForEndOfFrame();
             }
+            photonView.RPC("OnEventHeroArrived", RpcTarget.MasterClient);
         }
 
         //時間軸
