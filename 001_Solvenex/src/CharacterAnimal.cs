@@ -111,9 +111,12 @@ namespace Solvenex
                 }
                 else
                 {
-                    // Damage is reset to 70% of the hero's attack every active frame, so the 120%
-                    // value set on jump lasts only until the next active frame.
-                    damageInfo.damage = (int)(hero.propertiesInspector.attack * 0.7f);
+                    // Damage is reset to 70% of the hero's attack every active frame while not
+                    // jumping, so the 120% value set on jump lasts until the jump ends.
+                    if (!m_isJumping)
+                    {
+                        damageInfo.damage = (int)(hero.propertiesInspector.attack * 0.7f);
+                    }
                     damageObj.SetActive(true);
                     Yoyo_interval -= Time.deltaTime;
                     if (Yoyo_interval <= 0)
