@@ -95,6 +95,7 @@ namespace Solvenex
 			while (null == pun_entity)
 			{
 				yield return new WaitForEndOfFrame();
+				pun_entity = Photon.Pun.PhotonView.Find(entityToken.sync_view_id);
 			}
 			hero = pun_entity.GetComponent<Hero>();
 			hero.SetCharacterDemon(this.gameObject);
@@ -113,6 +114,7 @@ namespace Solvenex
 			}
 			// Balanced by ClearSelfFromSub, which OnDestroy calls.
 			BeforeStageChangeSub.getInstance().addObserver(this);
+			StageChangedSub.getSingleton().addObserver(this);
 			isInit = true;
 		}
 
