@@ -16,6 +16,7 @@ namespace Solvenex
         private bool isProducing = true;    //防止卡住的一个逻辑判断
         public GameObject hero_phantom_prefab;
         private GameObject hero_phantom;
+        private int bornSerial = 0;
         protected override void Start()
         {
             base.Start();
@@ -72,6 +73,7 @@ namespace Solvenex
         private IEnumerator bornPhantom()
         {
             if (hero_phantom != null) hero_phantom.GetComponent<Entity>().DestorySelf();
+            int serial = ++bornSerial;
 
             // Waits 3.5 s in the profile-loading scene and 0.1 s elsewhere before spawning, so the
             // owner and stage have time to exist.
@@ -84,6 +86,7 @@ namespace Solvenex
                 yield return new WaitForSeconds(0.1f);
             }
 
+            if (serial != bornSerial) yield break;
             hero_phantom = Instantiate(hero_phantom_prefab);
             hero_phantom.transform.position = props.Owner.transform.position;
             // Parented to the current stage's other layer; this assumes a stage is loaded when the
@@ -116,6 +119,7 @@ namespace Solvenex
             {
                 hero_phantom.GetComponent<Entity>().DestorySelf();
             }
+            bornSerial++;
             isProducing = false;
         }
     }
