@@ -280,8 +280,9 @@ namespace Solvenex
             }
 
             // 清除当前实体上的 debuff
-            foreach (Transform child in m_NoumenonTransform)
+            for (int i = m_NoumenonTransform.childCount - 1; i >= 0; i--)
             {
+                Transform child = m_NoumenonTransform.GetChild(i);
                 if (child == null || !child.name.StartsWith("Debuff"))
                 {
                     continue;
