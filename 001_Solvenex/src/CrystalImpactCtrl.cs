@@ -103,6 +103,7 @@ namespace Solvenex{
             saveDict.SetAttribute("cast_interval",cast_interval);
             saveDict.SetAttribute("cast_timer",cast_timer);
             saveDict.SetAttribute("isOver",isOver);
+            saveDict.SetAttribute("crystal_left",crystal_pos_list != null ? crystal_pos_list.Count : crystal_num);
         }
         
         /// <summary>
@@ -118,6 +119,12 @@ namespace Solvenex{
             saveDict.TryGetAttribute("cast_interval",out cast_interval);
             saveDict.TryGetAttribute("cast_timer",out cast_timer);
             saveDict.TryGetAttribute("isOver",out isOver);
+            saveDict.TryGetAttribute("crystal_left",out int crystal_left);
+            setupCrystalPosList();
+            int cast_done = crystal_pos_list.Count - crystal_left;
+            if(crystal_left > 0 && cast_done > 0){
+                crystal_pos_list.RemoveRange(0, cast_done);
+            }
         }
     }
 }
