@@ -140,6 +140,11 @@ namespace Solvenex
 			Application.wantsToQuit += WantsToQuit;
 
         }
+		private void OnDestroy()
+		{
+			PunGameLobbyCtrl.OthersDisconnectedFromPhoton -= OnPhotonPlayerDisconnectedCallBack;
+			Application.wantsToQuit -= WantsToQuit;
+		}
 		#region Quit应用逻辑
 		private bool shouldQuit = false;
 		public bool QuitRequested = false;
@@ -537,21 +542,24 @@ namespace Solvenex
 				else if (GameSettingMgr.singleton.gameType == GameType.OnlineMutilPlayer)
 				{
 					int players_cnt = heros.Count;
-					for (int index = 0; index < players_cnt; ++index)
+					for (int pass = 0; pass < players_cnt; ++pass)
 					{
-						int tempIndex = 0;
-						string unique_id = heros[index].UserUniqueID;
-						foreach (Photon.Realtime.Player player in PhotonNetwork.PlayerList)
+						for (int index = 0; index < players_cnt; ++index)
 						{
-							if (((GameRecordData)player.TagObject).user_unique_id == unique_id)
-								break;
-							tempIndex++;
-						}
+							int tempIndex = 0;
+							string unique_id = heros[index].UserUniqueID;
+							foreach (Photon.Realtime.Player player in PhotonNetwork.PlayerList)
+							{
+								if (((GameRecordData)player.TagObject).user_unique_id == unique_id)
+									break;
+								tempIndex++;
+							}
 
-						Hero hero_temp = heros[index];
-						tempIndex = (tempIndex >= players_cnt ? (players_cnt - 1) : tempIndex);
-						heros[index] = heros[tempIndex];
-						heros[tempIndex] = hero_temp;
+							Hero hero_temp = heros[index];
+							tempIndex = (tempIndex >= players_cnt ? (players_cnt - 1) : tempIndex);
+							heros[index] = heros[tempIndex];
+							heros[tempIndex] = hero_temp;
+						}
 					}
 				}
 			}
