@@ -17,7 +17,7 @@ namespace Solvenex {
         public void SetSaveState(TorritroStateObject saveDict) {
             // The owner is stored as a scene path, so it can only be found again if an object with
             // the same path exists when restoring.
-            saveDict.SetAttribute("owner", Utility.ParseToLudeoNull(Utility.GetGameObjectPath(owner.gameObject)));
+            saveDict.SetAttribute("owner", Utility.ParseToLudeoNull(owner != null ? Utility.GetGameObjectPath(owner.gameObject) : null));
             saveDict.SetAttribute("source", (int)source);
             saveDict.SetAttribute("weaponName", Utility.ParseToLudeoNull(weaponName));
             saveDict.SetAttribute("itemName", Utility.ParseToLudeoNull(itemName));
