@@ -96,6 +96,7 @@ public class DamageValue : MonoBehaviour, IStateSaveable
         saveDict.TryGetAttribute("normalizedTime", out normalizedTime);
         int pathHash = 0;
         saveDict.TryGetAttribute("fullPathHash", out pathHash);
+        if (!_animator) _animator = GetComponent<Animator>();
         _animator.Play(pathHash, 0, normalizedTime);
         if (normalizedTime > 1)
         {
