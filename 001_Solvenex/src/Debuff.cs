@@ -343,11 +343,12 @@ namespace Solvenex
 					{
 						duration_timer += Time.deltaTime;
 						// Expiry applies one last effect before ending; the interval tick below
-						// still runs this frame unless takeEffect cleared the creature.
+						// does not run on that frame.
 						if (duration_timer > debuffInfo.duration_time)
 						{
 							takeEffect();
 							debuffOver();
+							return;
 						}
 						takeEffect_timer += Time.deltaTime;
 						if (takeEffect_timer >= takeEffect_interval)
