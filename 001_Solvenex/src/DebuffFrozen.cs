@@ -139,8 +139,8 @@ namespace Solvenex
 
                         _noumonentForShow = hero.ShowTransform;
 
-                        TakeEffect_ANIM_0();
                         hero.IgnoreInput(true);
+                        TakeEffect_ANIM_0();
                     }
                     else if (creature is Monster)
                     {
@@ -381,12 +381,12 @@ namespace Solvenex
                 _jumpHeight = max + max_creatureBodyHeight - body_position.y - _creatureBodyHeight;
                 _jumpTime = Mathf.Clamp01(_jumpHeight / 1f);
                 // Phase on the sine arc that matches the current height. When the bone is falling,
-                // PI/2 is added to move to the descending half. For example, a ratio of 1 gives t
+                // the phase is mirrored to PI minus it on the descending half. For example, a ratio of 1 gives t
                 // = PI/2, so the timer is half of _jumpTime.
                 var t = Mathf.Asin((origin_y - body_position.y) / (max - body_position.y));
                 if (isOn == false)
                 {
-                    t += Mathf.PI / 2;
+                    t = Mathf.PI - t;
                 }
                 _jumpTimer = t / Mathf.PI * _jumpTime;
             }
