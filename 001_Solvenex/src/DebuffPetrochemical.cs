@@ -377,7 +377,7 @@ namespace Solvenex
                 {
                     // A falling pose is moved into the second half of the arc so the sine goes
                     // down from here.
-                    t_t += 0.5f * Mathf.PI;
+                    t_t = Mathf.PI - t_t;
                 }
                 _jumpTimer = t_t / Mathf.PI * _jumpTime;
             }
