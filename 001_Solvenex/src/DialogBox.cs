@@ -100,8 +100,8 @@ public class DialogBox : MonoBehaviour
                 timer = Time.time + interval_time;
 
                 if (color_index < colorTextIndexList.Count) {
-                    if (currentIndex >= colorTextIndexList[color_index] && color_index + 1 < colorTextIndexList.Count && currentIndex < colorTextIndexList[color_index + 1]) {
-                        contentText.text += $"<color={colorList[color_index]}>" + content[currentIndex] + "</color>";
+                    if (color_index % 2 == 0 && currentIndex >= colorTextIndexList[color_index] && color_index + 1 < colorTextIndexList.Count && currentIndex < colorTextIndexList[color_index + 1]) {
+                        contentText.text += $"<color={colorList[color_index / 2]}>" + content[currentIndex] + "</color>";
                     }
                     else if (color_index + 1 < colorTextIndexList.Count && currentIndex >= colorTextIndexList[color_index + 1]) {
                         contentText.text += content[currentIndex];
