@@ -127,6 +127,7 @@ namespace Solvenex
                 buffList.Add(buff);
             }
 
+            List<Hero> buffedHeroes = new List<Hero>(ddSystem.heros);
             if (type == 0)
             {
                 Debug.LogWarning("DivneGrace ATK");
@@ -145,27 +146,27 @@ namespace Solvenex
                     hero.damage_factor *= def_up; 
                 }
             }
-            // The bonus is removed from whichever heroes are in ddSystem.heros at the time the
-            // buff ends.
+            // The bonus is removed from the heroes that were in ddSystem.heros when it was
+            // applied.
             yield return new WaitForSeconds(duration);
             if (type == 0)
             {
-                foreach (Hero hero in ddSystem.heros)
+                foreach (Hero hero in buffedHeroes)
                 {
                     hero.attack_damage_factor /= atk_up; 
                 }
             }
             else
             {
-                foreach (Hero hero in ddSystem.heros)
+                foreach (Hero hero in buffedHeroes)
                 {
                     hero.damage_factor /= def_up; 
                 }
             }
             //去掉buff的粒子特效
             Debug.LogWarning("DivneGrace Buff end");
-            // The loop walks by heroes.Count, so it assumes buffList still has one entry per hero.
-            for (int i = ddSystem.heros.Count - 1; i >= 0; i--)
+            // The loop walks by buffList.Count, the effects added when the buff was applied.
+            for (int i = buffList.Count - 1; i >= 0; i--)
             {
                 buffList[i].transform.parent = null;
                 Destroy(buffList[i]);
