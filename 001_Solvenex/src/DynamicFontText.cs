@@ -30,7 +30,11 @@ namespace Solvenex
       GameLanguage language = GameSettingMgr.singleton.language;
       if (language == GameLanguage.SimplifiedChinese || language == GameLanguage.Japanese)
       {
-        // chineseTxt is static and is set only by FixBreakenWordChinese.
+        // chineseTxt is static; it is loaded here if FixBreakenWordChinese has not set it yet.
+        if (chineseTxt == null)
+        {
+          chineseTxt = (Resources.Load("UI/chinese") as TextAsset).ToString();
+        }
         changedFont.characterInfo = null;
         changedFont.RequestCharactersInTexture(chineseTxt);
         
@@ -56,7 +60,7 @@ namespace Solvenex
         var tmps = UIMgr.Instance.transform.GetComponentsInChildren<TextMeshProUGUI>();
         foreach (var tmp in tmps)
         {
-          if (tmp.font == dirtyFont)
+          if (tmp.font != null && tmp.font.sourceFontFile == dirtyFont)
           {
             tmp.ForceMeshUpdate();
           }

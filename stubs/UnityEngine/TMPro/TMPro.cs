@@ -18,6 +18,7 @@ namespace TMPro
 
     public class TMP_FontAsset : ScriptableObject
     {
+        public Font sourceFontFile { get; set; }
     }
 
     public abstract class TMP_Text : MaskableGraphic
