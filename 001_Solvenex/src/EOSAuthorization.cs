@@ -313,9 +313,12 @@ public class EOSAuthorization : MonoBehaviour, PlayEveryWare.EpicOnlineServices.
             {
                 case Result.Success:
                     Debug.Log("Connect Login Success");
-                    // Add throws if Platform.Epic is already a key, e.g. on a second successful
-                    // connect login.
-                    PlatformManager.PlatformInterfaces.Add(Platform.Epic, new EpicPlatform());
+                    // Adds Platform.Epic only once, so a second successful connect login keeps the
+                    // single Epic platform.
+                    if (!PlatformManager.PlatformInterfaces.ContainsKey(Platform.Epic))
+                    {
+                        PlatformManager.PlatformInterfaces.Add(Platform.Epic, new EpicPlatform());
+                    }
                     Debug.Log("Add Epic cross platform");
                     break;
                 case Result.InvalidUser:
@@ -324,7 +327,18 @@ public class EOSAuthorization : MonoBehaviour, PlayEveryWare.EpicOnlineServices.
                         print("Creating new connect user");
                         // Retries the connect login for the same Epic account once the new connect
                         // user exists.
-                        EOSManager.Instance.StartConnectLoginWithEpicAccount(EOSManager.Instance.GetLocalUserId(), onConnectLoginCallback);
+                        EOSManager.Instance.StartConnectLoginWithEpicAccount(EOSManager.Instance.GetLocalUserId(), retryCallbackInfo =>
+                        {
+                            if (retryCallbackInfo.ResultCode == Result.Success)
+                            {
+                                if (!PlatformManager.PlatformInterfaces.ContainsKey(Platform.Epic))
+                                {
+                                    PlatformManager.PlatformInterfaces.Add(Platform.Epic, new EpicPlatform());
+                                }
+                                Debug.Log("Add Epic cross platform");
+                            }
+                            onConnectLoginCallback?.Invoke(retryCallbackInfo);
+                        });
                     });
                     break;
                 default:
