@@ -299,9 +299,9 @@ public class Effect_Fireball: Entity
     public override void SetSaveState(TorritroStateObject saveDict)
     {
         base.SetSaveState(saveDict);
-        // Saves this fireball's own sibling index, while RestoreState matches it against the
-        // mage's sibling index.
-        saveDict.SetAttribute("owner", base.transform.GetSiblingIndex());
+        // Saves the caster's sibling index, which RestoreState matches against the mage's sibling
+        // index.
+        saveDict.SetAttribute("owner", owner != null ? owner.GetSiblingIndex() : -1);
         saveDict.SetAttribute("targetPos", targetPos);
         saveDict.SetAttribute("damage", damage);
         saveDict.SetAttribute("hardValueDamage", hardValueDamage);
@@ -390,9 +390,9 @@ public class Effect_Fireball: Entity
         {
             return;
         }
-        // Divided by deltaTime, so moveHandler offsets act as rates.
-        moveHandler.offset_x = xSpeed / Time.deltaTime;
-        moveHandler.offset_y = ySpeed / Time.deltaTime;
+        // Scaled by 60 steps per second, so moveHandler offsets act as rates.
+        moveHandler.offset_x = xSpeed * 60f;
+        moveHandler.offset_y = ySpeed * 60f;
         if (fireballObj)
         {
             fireballObj.Translate(Vector3.up * (-fireballObjDownSpeed) * Time.deltaTime, Space.Self);
