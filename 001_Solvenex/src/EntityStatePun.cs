@@ -104,9 +104,11 @@ namespace Solvenex
             {
                 if (index / 100 > 0)
                 {
-                    // On a nested struct value, GetValue returns a boxed copy, so the set does not
-                    // reach this object.
-                    SetAttributeByIndex(index / 100, value, fs[i].GetValue(obj));
+                    // On a nested struct value, GetValue returns a boxed copy, so the changed copy
+                    // is written back to this object.
+                    object nested = fs[i].GetValue(obj);
+                    SetAttributeByIndex(index / 100, value, nested);
+                    fs[i].SetValue(obj, nested);
                     return;
                 }
                 fs[i].SetValue(obj, value);
