@@ -272,7 +272,7 @@ namespace Solvenex
             if (!endChoiceDialog)
             {
                 isHadChoiceDialog = true;
-                if (npc.dialogBox.isTalkingEnd)
+                if (null == npc.dialogBox || npc.dialogBox.isTalkingEnd)
                 {
                     // {0} in the offer line is the current price, with any discount applied.
                     npc.Talking(string.Format(m_enchantDiaolog[GameSettingMgr.singleton.language], GetPrice()), false, focus_hero.isUseJoystick, isNeedTurn);
