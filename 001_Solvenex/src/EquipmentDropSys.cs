@@ -31,7 +31,10 @@ namespace Solvenex
                }
 
                 Equipment equipment = loadFromEquipmentMgr(mv);
-                DropItem(equipment, mv.position);
+                if (null != equipment)
+                {
+                    DropItem(equipment, mv.position);
+                }
                 return equipment;
             }
 
