@@ -48,8 +48,8 @@ namespace Solvenex
             {
                 yield return new WaitForEndOfFrame();
 
-                // Throws if "system" was not found in Start.
-                while (!ddSystem.photonView.isActived)
+                // Skipped if "system" was not found in Start.
+                while (ddSystem != null && !ddSystem.photonView.isActived)
                 {
                     yield return new WaitForSeconds(0.1f);
                 }
