@@ -1003,7 +1003,7 @@ namespace Solvenex
                 {
                     for (int j = 0; j < this.unLock_list.Count; j++)
                     {
-                        if (this.unLock_list[j].itemName.Equals(item.itemName))
+                        if ((this.unLock_list[j] != null) && this.unLock_list[j].itemName.Equals(item.itemName))
                         {
                             list.Add(item);
                             flag = true;
@@ -1015,6 +1015,10 @@ namespace Solvenex
                 {
                     Debug.LogWarning("CthulhuWeapon " + item.itemName + " is lock!");
                 }
+            }
+            if (list.Count == 0)
+            {
+                return component;
             }
             int index = UnityEngine.Random.Range(0, list.Count);
             EntityToken token = new EntityToken();
@@ -1066,7 +1070,7 @@ namespace Solvenex
                     {
                         for (int j = 0; j < this.unLock_list.Count; j++)
                         {
-                            if (this.unLock_list[j].itemName.Equals(item.itemName))
+                            if ((this.unLock_list[j] != null) && this.unLock_list[j].itemName.Equals(item.itemName))
                             {
                                 list.Add(item);
                                 flag = true;
