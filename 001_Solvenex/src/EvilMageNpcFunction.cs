@@ -194,7 +194,7 @@ namespace Solvenex
 		/// </summary>
 		private void NightmareTalking(bool isNeedTurn = false)
 		{
-			if (!IsEndIntroDialog() || !npc.dialogBox.isTalkingEnd)
+			if (!IsEndIntroDialog() || (null != npc.dialogBox && !npc.dialogBox.isTalkingEnd))
 			{
 				// With no dialog box yet, nothing is typing, so the first sentence can be sent
 				// directly.
@@ -210,6 +210,12 @@ namespace Solvenex
 				{
 					npc.dialogBox.EndTaking();
 				}
+			}
+			else
+			{
+				// No intro lines and no dialog box yet: go straight to the choice.
+				m_currentState = TalkingState.ChoiceTalk;
+				ChoiceTalking(isNeedTurn);
 			}
 		}
 
@@ -264,7 +270,7 @@ namespace Solvenex
 			if (!endChoiceDialog)
 			{
 				isHadChoiceDialog = true;
-				if (npc.dialogBox.isTalkingEnd)
+				if (null == npc.dialogBox || npc.dialogBox.isTalkingEnd)
 				{
 					npc.Talking(m_choiceDiaolog[GameSettingMgr.singleton.language], false, focus_hero.isUseJoystick, isNeedTurn);
 				}
