@@ -223,10 +223,12 @@ namespace Solvenex
             else
             {
                 int siblingIndex;
-                saveDict.TryGetAttribute("owner_net.siblingIndex", out siblingIndex);
-                // Relies on the monster layer's child order matching the order at save time. An
-                // out-of-range index throws.
-                owner_net = DDSystem.Instance.stageCtrl.cur_stage.monster_layer.GetChild(siblingIndex).GetComponent<PhotonView>();
+                if (saveDict.TryGetAttribute("owner_net.siblingIndex", out siblingIndex))
+                {
+                    // Relies on the monster layer's child order matching the order at save time. An
+                    // out-of-range index throws.
+                    owner_net = DDSystem.Instance.stageCtrl.cur_stage.monster_layer.GetChild(siblingIndex).GetComponent<PhotonView>();
+                }
             }
             InitExtraObj();
         }
