@@ -368,7 +368,7 @@ namespace Solvenex
                         int i = UnityEngine.Random.Range(0, 10);
                         photonView.RPC("OnEventChangeExtraSeed", RpcTarget.All, UnityEngine.Random.Range(-2147483647, 2147483646));
                     }
-                    else
+                    else if (!isHasPun)
                     {
                         m_random_seed = UnityEngine.Random.Range(-2147483647, 2147483646);
                     }
