@@ -24,13 +24,20 @@ namespace Solvenex
 			{
 				bag.AddMoneyOnServer(-price, true);
 				base.Interaction(playerId);
-				photonView.RPC("OnEventChangeFacial", RpcTarget.All, playerId);
+				photonView.RPC("OnEventChangeFacialSeeded", RpcTarget.All, playerId, UnityEngine.Random.Range(int.MinValue, int.MaxValue));
 			}
 			else
 			{
 				hero.NotEnoughMoneyTalk();
 			}
 
+		}
+
+		[PunRPC]
+		private void OnEventChangeFacialSeeded(int playerId, int seed)
+		{
+			facialSeed = seed;
+			OnEventChangeFacial(playerId);
 		}
 
 		// 直接调用 OnEvent 接口。
@@ -54,9 +61,10 @@ namespace Solvenex
 		// 延时函数
 		private IEnumerator ChangeFacialTimer(Hero hero)
 		{
+			int seed = facialSeed;
 			yield return new WaitForSeconds(0.5f);
-			// Each client rolls its own Random here, so clients may get different faces.
-			hero.GetComponent<HumanAppearance>().ResetAppearent(UnityEngine.Random.Range(int.MinValue, int.MaxValue));
+			// The seed is chosen once by the caller and shared with all clients.
+			hero.GetComponent<HumanAppearance>().ResetAppearent(seed);
 			yield return new WaitForSeconds(0.5f);
 			hero.SendMessage("ChangeheadPortrait", SendMessageOptions.DontRequireReceiver);
 			// 恢复角色操作
@@ -66,5 +74,7 @@ namespace Solvenex
 		}
 
 		public int price = 1;
+
+		private int facialSeed;
 	}
 }
