@@ -17,6 +17,9 @@ namespace Solvenex
 	{
         [NonSerialized] public int back2defenceIdle_times;
 
+        private float m_gearMoveSpeedBonus;
+        private float m_speedWithGear;
+
         [PunRPC]
         protected void RpcBornSmoke(Vector3 pos)
         {
@@ -104,9 +107,12 @@ namespace Solvenex
                 photonView.RPC("RpcFindInitEquip", RpcTarget.All, temp_armor.NetId);
                 UnityEngine.Random.state = back_rnd_state;
             }
-            // Runs on every client with the unseeded global random generator, so HP can differ
-            // between clients.
+            // Runs on every client seeded from Sync_Seed so HP matches between clients; the global
+            // random state is restored afterwards.
+            var hp_rnd_state = UnityEngine.Random.state;
+            UnityEngine.Random.InitState(Sync_Seed);
             basicAttribute.HP = UnityEngine.Random.Range(initial_hp_min, initial_hp_max);
+            UnityEngine.Random.state = hp_rnd_state;
             basicAttribute.Attack = initial_attack;
             basicAttribute.Defence = initial_defence;
             initPropertiesInspector();
@@ -197,9 +203,15 @@ namespace Solvenex
             // This value is overwritten straight away by the scaled value on the next line.
             propertiesInspector.CurrentHp = propertiesInspector.maxHp;
             propertiesInspector.CurrentHp = Mathf.RoundToInt(propertiesInspector.maxHp * hpRatio);
-            // Gear speed is added in tenths and accumulates on each call, since the base speed is
-            // never reset here. Example: speed 5 adds 0.5.
-            m_baseMoveSpeed += moveSpeed / 10.0f;
+            // Gear speed is added in tenths; the bonus applied on the previous call is removed
+            // first, unless the base speed was set elsewhere since. Example: speed 5 adds 0.5.
+            if (m_baseMoveSpeed != m_speedWithGear)
+            {
+                m_gearMoveSpeedBonus = 0;
+            }
+            m_baseMoveSpeed += moveSpeed / 10.0f - m_gearMoveSpeedBonus;
+            m_gearMoveSpeedBonus = moveSpeed / 10.0f;
+            m_speedWithGear = m_baseMoveSpeed;
             
         }
         #region Hunter
