@@ -1652,6 +1652,8 @@ namespace Solvenex
             // The move type is restored as an int, so the enum values must stay stable between
             // save and restore.
             m_moveType = (MonsterMoveType)_m_moveType;
+            if (moveToTargetThreeWay_path == null)
+                moveToTargetThreeWay_path = new List<Vector3>();
             saveDict.TryGetAttribute("rest_timer", out rest_timer);
             saveDict.TryGetAttribute("moveToTargetYPrefered_timer", out moveToTargetYPrefered_timer);
             saveDict.TryGetAttribute("moveToTargetYPrefered_camber", out moveToTargetYPrefered_camber);
