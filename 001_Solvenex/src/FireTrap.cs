@@ -120,7 +120,7 @@ public class FireTrap : MonoBehaviour, IStateSaveable
             saveDict.TryGetAttribute("loop", out loop);
 
             // A finished non-loop state above 1 is clamped to its last frame.
-            if (normalizedTime > 1.0f)
+            if (normalizedTime > 1.0f && !loop)
             {
                 m_animator.Play(animFullPathHash, 0, 1.0f);
             }
