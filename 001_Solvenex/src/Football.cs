@@ -116,7 +116,7 @@ namespace Solvenex
 
             // This timer ends below zero, and pickup needs it below zero, so nobody can take the
             // ball until it has run out.
-            if (change_master_cooling_timer > 0)
+            if (change_master_cooling_timer >= 0)
             {
                 change_master_cooling_timer -= Time.deltaTime;
             }
