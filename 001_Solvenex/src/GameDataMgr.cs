@@ -670,7 +670,7 @@ namespace Solvenex {
 
         public void SaveData() {
             if(LudeoManager.Instance && LudeoManager.Instance.ProfileString != null) return;
-            if(LudeoManager.Instance.wasLudeoPlayback) return;
+            if(LudeoManager.Instance && LudeoManager.Instance.wasLudeoPlayback) return;
             if(GameSettingMgr.singleton.gameMode != GameMode.PVE) return;
             Debug.LogWarning("GameDataMGR SaveData");
             if(isLocalGame) {
