@@ -387,20 +387,20 @@ namespace Solvenex
             }
         }
         /// <summary>
-        /// Turns one exit into a side room, but only when the stage has more than one exit and at
-        /// least one exit stays within the layer. When loading a profile, the saved index is reused
+        /// Turns one exit into a side room, but only when the stage has more than one exit and
+        /// none of them leads to the next layer. When loading a profile, the saved index is reused
         /// instead of drawn. Even then no Random draw is made, so later draws fall on different
         /// values than in a fresh run.
         /// </summary>
         private void ConfirmNextStage_GetRoomIndex()
         {
             RoomIndex = -1;
-            bool has_next_layer_exit = true;
+            bool has_next_layer_exit = false;
             foreach (StageWay sw in cur_stage.exit_ways)
             {
-                if (sw.isToNextLayer == false)
+                if (sw.isToNextLayer == true)
                 {
-                    has_next_layer_exit = false;
+                    has_next_layer_exit = true;
                     break;
                 }
             }
@@ -1919,8 +1919,8 @@ namespace Solvenex
         }
         /// <summary>
         /// A client without a stage yet only stores the room index. Otherwise the room exit gets
-        /// room_name and every other exit gets scene_name. The old RoomIndex is used for the
-        /// comparison before the new index is stored.
+        /// room_name and every other exit gets scene_name. The received room_index decides which
+        /// exit is the room exit.
         /// </summary>
         public void RpcComfirmNextScene(string scene_name, string room_name, int room_index)
         {
@@ -1932,7 +1932,7 @@ namespace Solvenex
             for (int i = 0; i < cur_stage.exit_ways.Count; i++)
             {
                 StageWay sw = cur_stage.exit_ways[i];
-                if (i == RoomIndex)
+                if (i == room_index)
                 {
                     sw.to_scene_name = room_name;
                 }
@@ -2295,7 +2295,7 @@ namespace Solvenex
             ddSystem.audioMgr.StopBkgMusic();
             // With a profile string loaded, the load starts right away rather than waiting for the
             // animation.
-            if (ND.LudeoManager.Instance.ProfileString != null)
+            if (ND.LudeoManager.Instance && ND.LudeoManager.Instance.ProfileString != null)
             {
                 ddSystem.stageCtrl.ToNextLevelCallBack();
             }
