@@ -159,11 +159,17 @@ namespace Solvenex
                 {
                     Hero h = go.GetComponent<Hero>();
 
+                    if (h == null)
+                    {
+                        return null;
+                    }
+
                     AddCharacterStatus(h);
 
-                    // AddCharacterStatus can return early, so this lookup throws when the hero has
-                    // no card.
-                    return chara_status_list[hero_name];
+                    // AddCharacterStatus can return early, so the hero may still have no card.
+                    UICharacterStatus status;
+                    chara_status_list.TryGetValue(hero_name, out status);
+                    return status;
                 }
             }
 
@@ -230,13 +236,23 @@ namespace Solvenex
                 chara_status_list.Remove(hero_name);
             }
 
-            foreach (UICharacterStatus i in chara_status_list.Values)
+            List<string> tempNameList = new List<string>();
+
+            foreach (string q in chara_status_list.Keys)
             {
-                // Cards whose hero is gone are destroyed but stay in the dictionary.
+                UICharacterStatus i = chara_status_list[q];
+
+                // Cards whose hero is gone are destroyed and removed after the loop.
                 if (i.owner == null)
                 {
                     GameObject.Destroy(i.gameObject);
+                    tempNameList.Add(q);
                 }
+            }
+
+            foreach (string q in tempNameList)
+            {
+                chara_status_list.Remove(q);
             }
         }
 
@@ -254,7 +270,7 @@ namespace Solvenex
 
             chara_status_list.Clear();
 
-            player_num = 0;
+            player_num = 1;
         }
 
         public bool IsHadCharacterStatus(string player_name)
