@@ -38,10 +38,18 @@ namespace Solvenex
 
         private void Update()
         {
-            // Stops after return to the pool, and also when the hero was destroyed before
-            // completing.
-            if (isCanReuse || owner == null)
+            // Stops after return to the pool; when the hero was destroyed before completing,
+            // the coin is returned to the pool.
+            if (isCanReuse)
             {
+                return;
+            }
+            if (owner == null)
+            {
+                if (move_to_head || isRotate)
+                {
+                    DestroySelf();
+                }
                 return;
             }
             if (move_to_head)
