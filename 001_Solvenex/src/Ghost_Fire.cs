@@ -47,8 +47,8 @@ public class Ghost_Fire : MonoBehaviour
 	void moveFire()
 	{
 		Vector3 v3Ob = transform.localPosition;
-		// The waypoint is swapped only once the fire is within 0.03 of it; a larger step per frame
-		// could overshoot and never come close enough.
+		// The waypoint is swapped only once the fire is within 0.03 of it; a step that would reach
+		// past it stops on it instead.
 		if (MyMath.Distance(to_pos,cur_pos) < 0.03f)
 		{
 			to_pos = getNextPoint();
@@ -68,7 +68,10 @@ public class Ghost_Fire : MonoBehaviour
 		// Normalizing keeps the speed constant in units per second: at speed 2 and 60 fps each
 		// step is about 0.033.
 		dirVec3 = dirVec3.normalized * speed * Time.deltaTime;
-		cur_pos += dirVec3;
+		if (dirVec3.magnitude >= Vector3.Distance(to_pos, cur_pos))
+			cur_pos = to_pos;
+		else
+			cur_pos += dirVec3;
 		// Only x and y follow the owner; z keeps the fire's own depth.
 		v3Ob.x = props.Owner.transform.localPosition.x + cur_pos.x;
 		v3Ob.y = props.Owner.transform.localPosition.y + cur_pos.y;
