@@ -125,7 +125,7 @@ namespace Solvenex
             {
                 isTakeEffect = false;
                 //恢复身体缩放
-                Owner.transform.localScale = Vector3.one;
+                Owner.transform.localScale = new Vector3(Owner.getDir(), 1, 1);
 
                 //恢复作用参数
                 Owner.moveSpeed_factor -= move_speed_percent - 1;
