@@ -1283,10 +1283,15 @@ namespace Solvenex
                 soldierDict.GetAllAttributes(out allWeathers);
                 // Each saved path is looked up with GameObject.Find and added to the existing
                 // list, which is not cleared first. A soldier that has since been destroyed or
-                // renamed makes Find return null.
+                // renamed makes Find return null and is skipped.
                 foreach (var weather in allWeathers)
                 {
-                    var goblinSoldier = UnityEngine.GameObject.Find(weather.Value).GetComponent<Monster>();
+                    var goblinSoldierObject = UnityEngine.GameObject.Find(weather.Value);
+                    if (null == goblinSoldierObject)
+                    {
+                        continue;
+                    }
+                    var goblinSoldier = goblinSoldierObject.GetComponent<Monster>();
                     this.soldiers.Add(goblinSoldier);
                 }
             }
