@@ -34,8 +34,8 @@ namespace Solvenex
 
         void Update()
         {
-            // Pressing X starts a quake at any time, even before pickup.
-            if (Input.GetKeyDown(KeyCode.X))
+            // Pressing X starts a quake on the master client once the item is picked up.
+            if (Input.GetKeyDown(KeyCode.X) && PhotonNetwork.IsMasterClient && props.isPickup)
             {
                 StartEarthquake();
             }
