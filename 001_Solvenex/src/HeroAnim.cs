@@ -1250,7 +1250,7 @@ namespace Solvenex
                 if (state_name.Equals(p.originalClip.name))
                 {
                     //或者不存在clip 为null
-                    if (!p.originalClip.name.Equals(p.overrideClip.name))
+                    if (null != p.overrideClip && !p.originalClip.name.Equals(p.overrideClip.name))
                     {
                         return true;
                     }
