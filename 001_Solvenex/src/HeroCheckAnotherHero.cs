@@ -48,7 +48,7 @@ namespace Solvenex
 			if(m_hero.IsOwner==false) return;
 			if(m_hero.IsAlive==false) return;
 			// Keeps the first target found; a second downed hero in range does not replace it.
-			if(m_hero.AnotherDyingHero!=null) return;
+			if(m_hero.AnotherDyingHero!=null && m_hero.AnotherDyingHero.IsAlive==false) return;
 			
 			if( other.gameObject.CompareTag( "hero_shadow" ) )
 			{
