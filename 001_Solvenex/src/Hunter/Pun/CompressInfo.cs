@@ -65,7 +65,7 @@ namespace Hunter.Pun {
         /// 构造函数
         /// </summary>
         /// <param name="value">默认值</param>
-        public CompressInfo(object value) : this(value, 0, 0, 1f) {
+        public CompressInfo(object value) : this(value, int.MinValue, int.MaxValue, 1f) {
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace Hunter.Pun {
                     }
                     // Number of accuracy-sized steps across the range, e.g. 0..10 at 0.1 gives 11
                     // / 0.1 = 110 steps, which needs 7 bits.
-                    var scale_value = Mathf.CeilToInt(len / this.accuracy);
+                    var scale_value = Mathf.Ceil(len / this.accuracy);
                     if (scale_value == 0) {
                         bitSize = 1;
                     } else {
@@ -206,7 +206,7 @@ namespace Hunter.Pun {
                     if (len != long.MaxValue) {
                         len++;
                     }
-                    var scale_value = Mathf.CeilToInt(len / this.accuracy);
+                    var scale_value = Mathf.Ceil(len / this.accuracy);
                     if (scale_value == 0) {
                         bitSize = 1;
                     } else {
@@ -220,7 +220,7 @@ namespace Hunter.Pun {
                     if (len != long.MaxValue) {
                         len++;
                     }
-                    var scale_value = Mathf.CeilToInt(len / this.accuracy);
+                    var scale_value = Mathf.Ceil(len / this.accuracy);
                     if (scale_value == 0) {
                         bitSize = 1;
                     } else {
@@ -234,7 +234,7 @@ namespace Hunter.Pun {
                     if (len != long.MaxValue) {
                         len++;
                     }
-                    var scale_value = Mathf.CeilToInt(len / this.accuracy);
+                    var scale_value = Mathf.Ceil(len / this.accuracy);
                     if (scale_value == 0) {
                         bitSize = 1;
                     } else {
@@ -318,7 +318,7 @@ namespace Hunter.Pun {
                     if (len != long.MaxValue) {
                         len++;
                     }
-                    var scale_value = Mathf.CeilToInt(len / this.accuracy);
+                    var scale_value = Mathf.Ceil(len / this.accuracy);
                     if (scale_value == 0) {
                         bitSize = 1;
                     } else {
@@ -332,7 +332,7 @@ namespace Hunter.Pun {
                     if (len != long.MaxValue) {
                         len++;
                     }
-                    var scale_value = Mathf.CeilToInt(len / this.accuracy);
+                    var scale_value = Mathf.Ceil(len / this.accuracy);
                     if (scale_value == 0) {
                         bitSize = 1;
                     } else {
@@ -345,7 +345,7 @@ namespace Hunter.Pun {
                     if (len != long.MaxValue) {
                         len++;
                     }
-                    var scale_value = Mathf.CeilToInt(len / this.accuracy);
+                    var scale_value = Mathf.Ceil(len / this.accuracy);
                     if (scale_value == 0) {
                         bitSize = 1;
                     } else {
@@ -358,7 +358,7 @@ namespace Hunter.Pun {
                     if (len != long.MaxValue) {
                         len++;
                     }
-                    var scale_value = Mathf.CeilToInt(len / this.accuracy);
+                    var scale_value = Mathf.Ceil(len / this.accuracy);
                     if (scale_value == 0) {
                         bitSize = 1;
                     } else {
@@ -546,7 +546,7 @@ namespace Hunter.Pun {
                         if (len != long.MaxValue) {
                             len++;
                         }
-                        var scale_value = Mathf.CeilToInt(len / acc);
+                        var scale_value = Mathf.Ceil(len / acc);
                         int count = 0;
                         if (scale_value == 0) {
                             count = 1;
@@ -598,7 +598,7 @@ namespace Hunter.Pun {
                         if (len != long.MaxValue) {
                             len++;
                         }
-                        var scale_value = Mathf.CeilToInt(len / acc);
+                        var scale_value = Mathf.Ceil(len / acc);
                         int count = 0;
                         if (scale_value == 0) {
                             count = 1;
