@@ -24,6 +24,11 @@ namespace Solvenex
         /// </summary>
         private float old_percnet = 1f;
 
+        /// <summary>
+        /// Animation speed added by the 0.5 floor, taken back out when restoring.
+        /// </summary>
+        private float anim_clamp_added;
+
         private bool isStop;
 
 
@@ -48,6 +53,7 @@ namespace Solvenex
             Owner.IsCanRun = false;
             // Resets the slowdown tracking for a new drink.
             old_percnet = 1;
+            anim_clamp_added = 0;
             speedDownTimer = 0;
         }
 
@@ -85,6 +91,7 @@ namespace Solvenex
                     // The animation speed is kept from going below 0.5.
                     if (Owner.AnimatorSpeed <= 0.5f)
                     {
+                        anim_clamp_added += 0.5f - Owner.AnimatorSpeed;
                         Owner.changeAnimSpeedFactor(0.5f);
                     }
                     old_percnet = percent;
@@ -111,7 +118,7 @@ namespace Solvenex
             {
                 Debug.Log(old_percnet);
                 Owner.moveSpeed_factor += 1 - old_percnet;
-                Owner.changeAnimSpeedFactor(Owner.AnimatorSpeed + 1 - old_percnet);
+                Owner.changeAnimSpeedFactor(Owner.AnimatorSpeed + 1 - old_percnet - anim_clamp_added);
             }
             if (null != sleep_obj)
             {
@@ -145,7 +152,7 @@ namespace Solvenex
             isStop = true;
             base.StopEffect();
             Owner.moveSpeed_factor += 1 - old_percnet;
-            Owner.changeAnimSpeedFactor(Owner.AnimatorSpeed + 1 - old_percnet);
+            Owner.changeAnimSpeedFactor(Owner.AnimatorSpeed + 1 - old_percnet - anim_clamp_added);
             Owner.IsCanRun = true;
             Owner.IgnoreInput(false);
 
