@@ -204,6 +204,15 @@ namespace Solvenex
 
         void ShowLoopEffect()
         {
+            if (curLoopEffect != null)
+            {
+                foreach (var anim in curLoopEffect.GetComponentsInChildren<ParticleSystem>())
+                {
+                    anim.Stop();
+                    anim.Clear();
+                }
+            }
+
             curLoopEffect = ddSystem.effectsMgr.getEffectByName("effect_invisibleCloak_activeLoop");
             curLoopEffect.transform.SetParent(props.Owner.NoumenonTransform);
             ((Component) curLoopEffect.transform).SetLocalScaleX(props.Owner.getDir());
