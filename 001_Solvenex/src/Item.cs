@@ -66,6 +66,7 @@ namespace Solvenex
                 itemNameForShow = itemNameForShow,
                 intro = intro,
                 typeIndex = typeIndex,
+                isCanDrop = isCanDrop,
                 visible = visible
             };
 
