@@ -62,7 +62,7 @@ namespace Solvenex
 
             Hero hero = other.attachedRigidbody.GetComponent<Hero>();
 
-            if (!hero.IsAlive)
+            if (null == hero || !hero.IsAlive)
             {
                 return;
             }
