@@ -32,6 +32,7 @@ namespace Solvenex
 
             if (item != null)
             {
+                isHadSave = false;
                 Vector3 pos = Vector3.zero;
                 pos.y = 0.05f;
                 pos.z = -0.1f;
