@@ -388,24 +388,24 @@ namespace Solvenex
         private void EndChangeKey(Sprite sprite)
         {
             // When a d-pad direction is chosen, the second binding of the matching move action
-            // (0..3) is cleared, so that direction is not bound twice. This assumes each of those
-            // actions has at least two bindings.
+            // (0..3) is cleared, so that direction is not bound twice. An action with only one
+            // binding has no second binding to clear.
             if (inputKey == InputControlType.DPadUp || inputKey == InputControlType.DPadDown
                 || inputKey == InputControlType.DPadLeft || inputKey == InputControlType.DPadRight)
             {
-                if (inputKey == InputControlType.DPadUp)
+                if (inputKey == InputControlType.DPadUp && key_mapping[0].bindings.Length > 1)
                 {
                     key_mapping[0].bindings[1] = 0;
                 }
-                if (inputKey == InputControlType.DPadDown)
+                if (inputKey == InputControlType.DPadDown && key_mapping[1].bindings.Length > 1)
                 {
                     key_mapping[1].bindings[1] = 0;
                 }
-                if (inputKey == InputControlType.DPadLeft)
+                if (inputKey == InputControlType.DPadLeft && key_mapping[2].bindings.Length > 1)
                 {
                     key_mapping[2].bindings[1] = 0;
                 }
-                if (inputKey == InputControlType.DPadRight)
+                if (inputKey == InputControlType.DPadRight && key_mapping[3].bindings.Length > 1)
                 {
                     key_mapping[3].bindings[1] = 0;
                 }
