@@ -88,6 +88,13 @@ namespace Solvenex
 		{
 			transparentTimer = 0f;
 			isShowEffect = false;
+			if ((Object) tips_text != (Object) null)
+			{
+				var color = tips_text.color;
+				color.a = 1f;
+				tips_text.color = color;
+				keySpriteUI.SetAlpha(1f);
+			}
 		}
 
 		private void Update()
