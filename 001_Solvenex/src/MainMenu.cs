@@ -368,6 +368,10 @@ namespace Solvenex
                     break;
                 case KeyType.Down:
                     m_index = (m_index + 1) % (menu_count);
+                    if (m_index == 4 && !LudeoManager.Instance.IsInit)
+                    {
+                        m_index = 5;
+                    }
                     // Continue (0) is skipped when there is no loadable save. Going down from the
                     // last entry lands on Single Player.
                     if (!isCanLoadProfile)
@@ -390,6 +394,10 @@ namespace Solvenex
                     else
                     {
                         m_index = (m_index - 1) % (menu_count);
+                        if (m_index == 4 && !LudeoManager.Instance.IsInit)
+                        {
+                            m_index = 3;
+                        }
                         if (!isCanLoadProfile)
                         {
                             // Without a loadable save, moving up from Single Player skips the
