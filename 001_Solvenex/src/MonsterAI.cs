@@ -1485,6 +1485,7 @@ namespace Solvenex {
             
             saveDict.TryGetAttribute("isHiding", out this.isHiding);
             saveDict.TryGetAttribute("isTargetDieResetDelay", out this.isTargetDieResetDelay);
+            this.isTargetDieResetDelay = false;
             saveDict.TryGetAttribute("isDiscover", out this.isDiscover);
             saveDict.TryGetAttribute("isResetTargetOnPVP", out this.isResetTargetOnPVP);
             saveDict.TryGetAttribute("isTargetMuzzy", out this.isTargetMuzzy);
