@@ -166,7 +166,8 @@ namespace Solvenex
 
 		/// <summary>
 		/// Called on non-owners when the synced state changes. It uses a shorter 0.03 s fade than
-		/// the 0.1 s in Update, and it has no check for hit or death states.
+		/// the 0.1 s in Update, and like Update it never fades out of, or into, hit, knock-down or
+		/// death states.
 		/// </summary>
 		public void CurStateChangedOnOther()
 		{
@@ -176,7 +177,14 @@ namespace Solvenex
 			var stateRpc = monster.entity_state as MonsterStatePun;
 			if (!animator.IsInTransition(0))
 			{
-				if (animator.GetCurrentAnimatorStateInfo(0).fullPathHash != stateRpc.animator_cur_state)
+				int curHash = animator.GetCurrentAnimatorStateInfo(0).fullPathHash;
+				if (curHash != stateRpc.animator_cur_state &&
+					curHash != hash_felldown && curHash != hash_die &&
+					curHash != hash_beAttackedA && curHash != hash_beAttackedB &&
+					stateRpc.animator_cur_state != hash_felldown &&
+					stateRpc.animator_cur_state != hash_beAttackedA &&
+					stateRpc.animator_cur_state != hash_beAttackedB &&
+					stateRpc.animator_cur_state != hash_die)
 				{
 					animator.CrossFade(stateRpc.animator_cur_state, 0.03f);
 				}
