@@ -31,7 +31,7 @@ namespace Solvenex
                     if (ani != null)
                     {
                         //排除未激活的物体
-                        if (ani.GetCurrentAnimatorStateInfo(0).fullPathHash == Animator.StringToHash("unactivated"))
+                        if (ani.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash("unactivated"))
                         {
                             continue;
                         }

@@ -88,10 +88,11 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal int m_FullPath;
+        internal int m_FullPath, m_ShortName;
         internal float m_NormalizedTime, m_Length;
         internal bool m_Loop;
         public int fullPathHash => m_FullPath;
+        public int shortNameHash => m_ShortName;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
         public bool loop => m_Loop;
@@ -169,7 +170,14 @@ namespace UnityEngine
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateHashName, layer, normalizedTimeOffset);
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) => Play(PathHash(stateName), -1, float.NegativeInfinity);
 
-        private static int PathHash(string stateName) => StringToHash(stateName.Contains('.') ? stateName : "Base Layer." + stateName);
+        // Full path hash of a state named by string, remembering its short name's hash.
+        private static readonly Dictionary<int, int> s_ShortNames = new Dictionary<int, int>();
+        private static int PathHash(string stateName)
+        {
+            int hash = StringToHash(stateName.Contains('.') ? stateName : "Base Layer." + stateName);
+            s_ShortNames[hash] = StringToHash(stateName.Substring(stateName.LastIndexOf('.') + 1));
+            return hash;
+        }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
@@ -178,6 +186,7 @@ namespace UnityEngine
             return new AnimatorStateInfo
             {
                 m_FullPath = m_State,
+                m_ShortName = s_ShortNames.TryGetValue(m_State, out int shortName) ? shortName : m_State,
                 m_NormalizedTime = StateTime / length,
                 m_Length = length,
                 m_Loop = clip != null && clip.isLooping,
