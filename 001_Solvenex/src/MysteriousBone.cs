@@ -16,6 +16,7 @@ namespace Solvenex
 
         private int m_withStandTimes;
         private bool m_isSetAttack = true;
+        private bool m_isFactorRaised;
         List<BoneArmlet> bone_list;
 
         protected override void Start()
@@ -47,13 +48,14 @@ namespace Solvenex
 
             transform.localPosition = props.Owner.transform.localPosition;
 
-            // Once every guard is gone, the factor raised for the last block is lowered again a
+            // Once every guard is gone, the factor raised at the first block is lowered again a
             // single time, and the holder can be hit once more.
             if (m_withStandTimes < 1)
             {
                 if (!m_isSetAttack)
                 {
                     m_isSetAttack = true;
+                    m_isFactorRaised = false;
                     props.Owner.beAttacked_hardValue_factor = props.Owner.beAttacked_hardValue_factor / 20;
                     props.Owner.ResetHardValueByArmor();
                     props.Owner.SetIsCanBeAttacked(true);
@@ -197,9 +199,13 @@ namespace Solvenex
             {
                 m_withStandTimes--;
                 props.curValue = m_withStandTimes;
-                // Each block multiplies the hard value factor by 20; the matching divide happens
-                // only once, after the last guard breaks.
-                props.Owner.beAttacked_hardValue_factor = props.Owner.beAttacked_hardValue_factor * 20;
+                // The first block while the factor is not raised multiplies the hard value factor
+                // by 20; the matching divide happens only once, after the last guard breaks.
+                if (!m_isFactorRaised)
+                {
+                    m_isFactorRaised = true;
+                    props.Owner.beAttacked_hardValue_factor = props.Owner.beAttacked_hardValue_factor * 20;
+                }
                 props.Owner.ResetHardValueByArmor();
                 props.Owner.SetIsCanBeAttacked(false);
 
