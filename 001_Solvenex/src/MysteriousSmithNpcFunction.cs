@@ -267,7 +267,7 @@ namespace Solvenex
             if (!endChoiceDialog)
             {
                 isHadChoiceDialog = true;
-                if (npc.dialogBox.isTalkingEnd)
+                if (null == npc.dialogBox || npc.dialogBox.isTalkingEnd)
                 {
                     int price = GetPrice();
                     string text = price.ToString();
@@ -415,7 +415,12 @@ namespace Solvenex
             }
             Hero component = PhotonView.Find(hero_id).GetComponent<Hero>();
             int money = ddSystem.bagMgr.GetBagSystem(component.NetId).GetMoney();
-            int price = GetPrice();
+            int stageLevel = (int)ddSystem.stageCtrl.level;
+            int price = priceBase * (stageLevel + 1) + PriceIndex * priceBase * stageLevel;
+            if (component.vip_card != null)
+            {
+                price = component.vip_card.Discount(price);
+            }
             // The price is checked again here on the master, independently of the check made in
             // Talking on the talking client.
             if (price <= money)
@@ -451,9 +456,8 @@ namespace Solvenex
             // 70. At level 0 the second term vanishes, so the price stays at priceBase no matter
             // how many buys.
             int num2 = priceBase * (num + 1) + PriceIndex * priceBase * num;
-            // The VIP discount is applied only when a focused hero exists; on the master,
-            // Interaction calls this with whatever focus_hero is set locally, not necessarily the
-            // buying hero.
+            // The VIP discount is applied only when a focused hero exists; Interaction applies
+            // the buying hero's discount itself.
             if (focus_hero != null && focus_hero.vip_card != null)
             {
                 num2 = focus_hero.vip_card.Discount(num2);
