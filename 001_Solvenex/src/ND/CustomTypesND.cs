@@ -67,10 +67,11 @@ namespace ND
             Solvenex.UICallMethodEventMessage result = new Solvenex.UICallMethodEventMessage();
             lock (memUICallMethodEventMessage)
             {
-                // Reads a fixed 129 bytes regardless of the length argument; the serialized
-                // message has to match this size.
-                inStream.Read(memUICallMethodEventMessage, 0, 129);
-                object obj = Protocol.Deserialize(memUICallMethodEventMessage);
+                // Reads exactly the number of bytes given by the length argument, so the
+                // serialized message may be of any size.
+                byte[] bytes = new byte[length];
+                inStream.Read(bytes, 0, length);
+                object obj = Protocol.Deserialize(bytes);
                 result.Deserialize(obj);
             }
             return result;
