@@ -118,7 +118,10 @@ namespace ND
 			{
 				if (canCreateLudeo)
 				{
-					OpenDefaultRoom();
+					if (_ludeoRoom == null && _profileString == null)
+					{
+						OpenDefaultRoom();
+					}
 				}
 				else
 				{
@@ -207,6 +210,7 @@ namespace ND
 			{
 				return;
 			}
+			prevProfile = GameDataPersistance.GetProfile();
 			StartCoroutine(StartLudeoPlaybackSession(ludeoID));
 		}
 
