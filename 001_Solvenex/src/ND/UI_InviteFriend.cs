@@ -67,6 +67,7 @@ namespace ND {
         /// </summary>
         public void Refresh() {
             total_unit_num = 0;
+            top_row = 0;
             last_row = 0;
             transform.localPosition = Vector3.zero;
             // The number of pooled children, not the friend count; selection maps a friend index
@@ -171,8 +172,8 @@ namespace ND {
                 }
                 float cur_y = -current_index * item_size + grid.anchoredPosition.y;
                 // Scrollbar value 1 is the top. With 20 rows and last_row 14: 1 - (15 - 11) / (20
-                // - 11) = 0.556. When total_row equals page_row_num the divisor is zero.
-                scrollView.verticalScrollbar.value = 1f - (float)(last_row + 1 - page_row_num) / (float)(total_row - page_row_num);
+                // - 11) = 0.556. When total_row equals page_row_num the divisor is held at one.
+                scrollView.verticalScrollbar.value = 1f - (float)(last_row + 1 - page_row_num) / (float)Mathf.Max(1, total_row - page_row_num);
                 ResetScroll(cur_y);
             } else {
                 scrollView.verticalScrollbar.gameObject.SetActive(false);
@@ -200,7 +201,7 @@ namespace ND {
                     }
                 }
                 float cur_y = -current_index * item_size + grid.anchoredPosition.y;
-                scrollView.verticalScrollbar.value = 1f - (float)(last_row + 1 - page_row_num) / (float)(total_row - page_row_num);
+                scrollView.verticalScrollbar.value = 1f - (float)(last_row + 1 - page_row_num) / (float)Mathf.Max(1, total_row - page_row_num);
                 ResetScroll(cur_y);
             } else {
                 scrollView.verticalScrollbar.gameObject.SetActive(false);
@@ -248,9 +249,8 @@ namespace ND {
             switch (input) {
                 case InputController.KeyType.PickUp:
                     ddSystem.audioMgr.playSoundEffect(AudioCategory.click_button.ToString(), false, false, true);
-                    // friendItems is indexed directly by the friend index, without the modulo used
-                    // for selection.
-                    friendItems[current_index].SendInvite();
+                    // The pooled child is found with the same modulo used for selection.
+                    grid.GetChild(current_index % total_unit_num).GetComponent<FriendItem>().SendInvite();
                     break;
                 case InputController.KeyType.Up:
                     if (current_index > 0) {
