@@ -178,6 +178,7 @@ namespace Solvenex {
                     break;
                 yield return new WaitForSeconds(1.0f);
             }
+            if (isBornChest) yield break;
             BornChestOnStart();
         }
 
