@@ -593,6 +593,7 @@ namespace Solvenex
             rollindEndNum += 1;
             if (rollindEndNum >= 3) // 三个滚轴都停下后才处理
             {
+                rollindEndNum = 0;
                 if (isHadAward)
                 {
                     animator.Play("open_mouth");
