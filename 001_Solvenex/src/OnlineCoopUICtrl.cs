@@ -106,10 +106,10 @@ namespace Solvenex
             }
             if (NetworkMgr.punGameLobbyCtrl.pun_version == GameSettingMgr.singleton.pun_version)
             {
-                // Waits until the client is no longer connected and ready, so the check below is
-                // normally false. The join then happens through ConnectUsingSettings followed by
+                // Waits while a connection is still being set up. A ready client joins directly;
+                // otherwise the join happens through ConnectUsingSettings followed by
                 // OnPhoton_ConnectionMaster.
-                while (PhotonNetwork.IsConnectedAndReady)
+                while (PhotonNetwork.IsConnected && !PhotonNetwork.IsConnectedAndReady)
                 {
                     yield return new WaitForEndOfFrame();
                 }
