@@ -208,10 +208,12 @@ namespace Solvenex {
                     isPVPMode = true;
                     pvpMode = GetComponent<PVPSpecialStatusMode>(); break;
                 // A non-PVP mode leaves pvpMode as it was, and the InitMode call below then runs
-                // on that value, or on null if nothing was set.
+                // on that value, or is skipped if nothing was set.
                 default: isPVPMode = false; break;
             }
-            pvpMode.InitMode();
+            if (pvpMode != null) {
+                pvpMode.InitMode();
+            }
         }
 
         public float GetReviveTime() {
