@@ -288,6 +288,7 @@ namespace Solvenex
             curStageLevel = (StageLevel)UnityEngine.Random.Range(0, 4);
             ddSystem.stageCtrl.level = curStageLevel;
             maxMonsterNum = 6;
+            create_monster_interval = 10f;
             max_decrease_createMonsterInterval_times = 5;
             create_monster_timer = 0f;
             onceMonsterTag = 0;
@@ -368,7 +369,7 @@ namespace Solvenex
             {
                 // The camera focuses on the last death point when the winner stands more than 2.5
                 // units away, otherwise on the winner.
-                if (MyMath.Distance(winner.transform.localPosition, theDeadTransform.localPosition) > 2.5f)
+                if (theDeadTransform != null && MyMath.Distance(winner.transform.localPosition, theDeadTransform.localPosition) > 2.5f)
                 {
                     ddSystem.camCtrl.StartVictoryPVP(theDeadTransform);
                 }
