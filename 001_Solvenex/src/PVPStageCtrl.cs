@@ -314,7 +314,7 @@ namespace Solvenex
 
                     // Eases over 0.3 seconds: cos goes from 1 to 0, so y goes from 2 - 1.57 = 0.43
                     // up to 2.
-                    float y = 2 - Mathf.Cos(move_timer / 0.3f * Mathf.PI * 0.5f) * 1.57f;
+                    float y = 2 - Mathf.Cos((1 - move_timer / 0.3f) * Mathf.PI * 0.5f) * 1.57f;
                     head_tip.transform.localPosition = new Vector3(0, y, 0) + offset_pos;
                     yield return new WaitForEndOfFrame();
                 }
