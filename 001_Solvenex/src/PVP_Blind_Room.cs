@@ -66,12 +66,14 @@ namespace Solvenex
             int seed = ddSystem.GetSyncSeed(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + "." + transform.name);
             UnityEngine.Random.State old_seed = UnityEngine.Random.state;
             UnityEngine.Random.InitState(seed);
+            int roll = UnityEngine.Random.Range(0, 100);
+            UnityEngine.Random.state = old_seed;
 
 
 
             // The bound is inclusive: with possible at 100 the room is always blind, and at 0 it
             // is still blind about one time in 100.
-            if (UnityEngine.Random.Range(0, 100) <= possible)
+            if (roll <= possible)
             {
                 isBlind = true;
                 // The cover waits until every hero has spawned, because it needs their transforms.
@@ -127,9 +129,6 @@ namespace Solvenex
                 isOver = true;
             }
 
-            // The global Random state is restored only once the coroutine finishes, so the seeded
-            // state stays active across the waits above.
-            UnityEngine.Random.state = old_seed;
         }
 
         private IEnumerator BlindOverProcess()
