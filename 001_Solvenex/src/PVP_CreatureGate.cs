@@ -38,6 +38,7 @@ namespace Solvenex
 
         float closeDoorTimer;
         bool isHadOpenDoor;
+        bool isGateOpening;
 
         // Use this for initialization
         void Start()
@@ -82,7 +83,9 @@ namespace Solvenex
             if (gate != null)
             {
                 gate.OpenGate();
+                isGateOpening = true;
                 yield return new WaitForSeconds(3f);
+                isGateOpening = false;
             }
 
             closeDoorTimer = 0f;           
@@ -104,6 +107,17 @@ namespace Solvenex
         /// </summary>
         void LateUpdate()
         {
+            for (int i = creature_list.Count - 1; i >= 0; i--)
+            {
+                int netId = creature_list[i];
+                if (PhotonView.Find(netId) == null)
+                {
+                    creature_spriteRenderer_list.Remove(netId);
+                    creature_spriteRenderer_alpha.Remove(netId);
+                    creature_list.RemoveAt(i);
+                }
+            }
+
             for (int i = 0; i < creature_list.Count; i++)
             {
                 int netId = creature_list[i];
@@ -127,7 +141,7 @@ namespace Solvenex
             {
                 int netId = creature_list[i];
                 PhotonView target = PhotonView.Find(netId);
-                if (target != null)
+                if (target != null && !isGateOpening)
                 {
                     //如果没有成生物的精灵列表，cat的需要创建一个，因为cat的prefab不同于他创建出来的
                     if (!creature_spriteRenderer_list.ContainsKey(netId))
