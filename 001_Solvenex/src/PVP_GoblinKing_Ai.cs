@@ -14,6 +14,7 @@ namespace Solvenex
         PVPMode pvpmode;
         DamageInfo damageInfo;
         bool is_painting = false;
+        bool is_end_entered = false;
         /// <summary>
         /// Marks heroes knocked down in the last 0.5 s so one contact does not knock them down
         /// repeatedly.
@@ -104,8 +105,9 @@ namespace Solvenex
             }
 
             // At match end the boss stops hurting players and switches to its finishing states.
-            if (pvpmode.IsEndMode)
+            if (pvpmode.IsEndMode && !is_end_entered)
             {
+                is_end_entered = true;
                 boss_state = GoblinKing_state.HeroDie;
                 transform.Find("noumenon").GetComponent<BoxCollider2D>().enabled = false;
             }
