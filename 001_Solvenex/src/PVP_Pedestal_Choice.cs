@@ -13,6 +13,7 @@ namespace Solvenex {
         {
             // Draws may repeat, so fewer than hide_num options can end up hidden. For example,
             // hide_num 1 with a draw of 2 destroys show_list[2] and keeps only hide_list[2].
+            if(!PhotonNetwork.IsMasterClient) return;
             List<int> t_hide_num = new List<int>();
             for(int i = 0; i < hide_num; i++){
                 int num = Random.Range(0, hide_list.Count);
