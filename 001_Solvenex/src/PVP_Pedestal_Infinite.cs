@@ -188,6 +188,10 @@ namespace Solvenex
                 cur_props_show = view.gameObject.GetComponent<Item>();
             }
 
+            if (null == cur_props_show)
+            {
+                return;
+            }
             cur_props_show.gameObject.SetActive(false);
             StartCoroutine(DelaySetPosition(delay_time + 0.5f, isPlayEffect));
         }
