@@ -73,6 +73,12 @@ namespace Solvenex
             born_min_count += 1;
             born_max_count += 2;
             stone_damage += 10;
+            photonView.RPC("RpcSetStoneDamage", RpcTarget.Others, stone_damage);
+        }
+        [PunRPC]
+        void RpcSetStoneDamage(int damage)
+        {
+            stone_damage = damage;
         }
         IEnumerator BornTimer(int born_count)
         {
