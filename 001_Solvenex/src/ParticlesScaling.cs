@@ -42,14 +42,14 @@ public class ParticlesScaling : MonoBehaviour
         // children shift the index.
         foreach (ParticleSystem system in gameObject.GetComponentsInChildren<ParticleSystem>())
         {
-            // Scales by the vector magnitude, so a uniform scale of 1 gives about 1.73 times the
-            // stored size.
-            system.startSize = initialSizes[i++] * gameObject.transform.localScale.magnitude;
+            // Scales by the vector magnitude normalised by that of a unit scale, so a uniform
+            // scale of 1 keeps the stored size.
+            system.startSize = initialSizes[i++] * gameObject.transform.localScale.magnitude / Mathf.Sqrt(3f);
             ParticleSystemRenderer renderer = system.GetComponent<ParticleSystemRenderer>();
             if (renderer)
             {
-                renderer.lengthScale = initialSizes[i++] * gameObject.transform.localScale.magnitude;
-                renderer.velocityScale = initialSizes[i++] * gameObject.transform.localScale.magnitude;
+                renderer.lengthScale = initialSizes[i++] * gameObject.transform.localScale.magnitude / Mathf.Sqrt(3f);
+                renderer.velocityScale = initialSizes[i++] * gameObject.transform.localScale.magnitude / Mathf.Sqrt(3f);
             }
         }
     }
