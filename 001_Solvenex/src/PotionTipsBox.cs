@@ -53,6 +53,7 @@ namespace Solvenex
             tip_text.color = Color.white;
             isShowIntro = true;
             showIntroTimer = showIntroTime;
+            hideIntroTimer = 0f;
         }
 
         public void Hide()
