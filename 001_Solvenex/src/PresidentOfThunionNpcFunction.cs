@@ -70,7 +70,7 @@ namespace Solvenex
                 {
                     Hero hero = ddSystem.heros[i];
                     int data = (int)Mathf.Pow(2, i);
-                    if ((profile & data) > 0)
+                    if (((profile % 1000) & data) > 0)
                     {
                         talk_hero_list.Add(hero);
                     }
