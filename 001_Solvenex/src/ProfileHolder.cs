@@ -967,10 +967,10 @@ namespace Solvenex
                 {
                     SubBranchInfo subBranchInfo = new SubBranchInfo();
                     subBranchInfo.RestoreState(tempComponent.Value);
-                    stage_subBranch_state.Add(key,subBranchInfo);
+                    stage_subBranch_state.Add(key.Replace("stage_subBranch_state_",""),subBranchInfo);
                 }else if (key.Contains("stage_item_list"))
                 {
-                    key = key.Replace("stage_item_list","");
+                    key = key.Replace("stage_item_list_","");
                     List<ItemInfo> stage_item_list=new List<ItemInfo>();
                     Dictionary<string,string> item_list_id;
                     // The component holds attributes of several types, so it is read three times,
@@ -987,6 +987,7 @@ namespace Solvenex
                     {
                         ItemInfo itemInfo=new ItemInfo();
                         string tempName=tempData.Value;
+                        itemInfo.name = Utility.ParseFromLudeoNull(tempName);
                         foreach (KeyValuePair<string,float> tempData_float in item_list_float)
                         {
                             string tempKey = tempData_float.Key;
@@ -1078,6 +1079,7 @@ namespace Solvenex
             roomIndex = profile_copy.roomIndex;
             isKillMonster = profile_copy.isKillMonster;
             isStartChallenge = profile_copy.isStartChallenge;
+            challengeData = new Dictionary<string, object>(profile_copy.challengeData);
             
             hero_list = new List<HeroData>();
             foreach (HeroData tempHeroData in profile_copy.hero_list)
