@@ -351,7 +351,7 @@ namespace Solvenex
 
             if (drop_dict.ContainsKey(item_name))
             {
-                if (drop_dict[item_name] >= num)
+                if (drop_dict[item_name] + num >= 0)
                 {
                     drop_dict[item_name] += num;
                     return;
