@@ -339,6 +339,8 @@ namespace Solvenex
         public override void OnJoinedLobby()
         {
             base.OnJoinedLobby();
+            // The room list starts afresh: the lobby sends its full list after joining.
+            _roomList.Clear();
             if (PhotonNetwork.OfflineMode) return;
             Debug.LogWarning("OnJoinedLobby");
         }
@@ -553,9 +555,9 @@ namespace Solvenex
         public override void OnRoomListUpdate(List<RoomInfo> roomList)
         {
             base.OnRoomListUpdate(roomList);
-            _roomList.Clear();
             foreach (RoomInfo room in roomList)
             {
+                _roomList.RemoveAll(r => r.Name == room.Name);
                 if (room.RemovedFromList == false)
                 {
                     _roomList.Add(room);
