@@ -137,7 +137,15 @@ namespace Solvenex
 			public override void RestoreState(TorritroStateObjectRestore saveDict)
 			{
 				base.RestoreState(saveDict);
-				saveDict.TryGetAttribute("isRunning", out isRunning);
+				bool wasRunning;
+				if (saveDict.TryGetAttribute("isRunning", out wasRunning) && wasRunning)
+				{
+					if (collidersInTrigger == null)
+					{
+						collidersInTrigger = new HashSet<Collider2D>();
+					}
+					RecoverCirculate();
+				}
 			}
 		}
 }
