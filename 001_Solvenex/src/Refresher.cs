@@ -19,6 +19,8 @@ namespace Solvenex
 
         float check_timer;
 
+        bool rolled_at_zero;
+
         protected override void PickUp()
         {
             base.PickUp();
@@ -38,17 +40,21 @@ namespace Solvenex
             if (props.Owner.Skill == null)
                 return;
 
-            // While the charge stays at zero and no refresh has happened, this rolls again every
-            // frame, so the chance builds up over frames.
+            // Rolls once each time the charge reaches zero, while no refresh has just happened.
             if (props.Owner.Skill.CurChargeValue == 0)
             {
-                if (!check_when_usedSkill)
+                if (!check_when_usedSkill && !rolled_at_zero)
                 {
+                    rolled_at_zero = true;
                     if (Random.value < cd_refresh_percent)
                     {
                         Refresh_CD();
                     }
                 }
+            }
+            else
+            {
+                rolled_at_zero = false;
             }
 
             if (check_timer <= check_timer_limit)
