@@ -94,6 +94,7 @@ namespace Solvenex
             speedDownLeftNum = item_count;
             
             speedUpTimer = 0;
+            rollTimer = 0;
             itemMoveTimer = 0;
             speedDownTimer = 0;
             // Starts slow at 2.5 s per step. The speed-up curve then shortens this toward
@@ -126,8 +127,8 @@ namespace Solvenex
                         }
                         else
                         {
-                            // rollTimer is never reset in Roll, so later spins reach Adjust right
-                            // after speed-up.
+                            // rollTimer is reset in Roll, so every spin holds the steady roll
+                            // before Adjust.
                             rollTimer += deltaTime;
                             if (rollTimer >= rollTime)
                             {
