@@ -86,7 +86,10 @@ namespace Solvenex
                 }
                 UnityEngine.Random.state = save_state;
                 DDSystem.FuncRpcInt funcRpc = CreateSomething;
-                DDSystem.Instance.CallRpcByViewID(RpcTarget.All, funcRpc, photonView.ViewID, new object[] { random });
+                if (props.IsOwner)
+                {
+                    DDSystem.Instance.CallRpcByViewID(RpcTarget.All, funcRpc, photonView.ViewID, new object[] { random });
+                }
 
             }
         }
