@@ -31,6 +31,8 @@ namespace Solvenex
         private bool isConfirm;
         private List<bool> bool_list;
         private int ready_num;
+        private int voter_num;
+        private bool isDecided;
         private bool isCanInput;
         private InputController.InputLayer input_layer;
         private Coroutine count_down_IEnum;
@@ -137,12 +139,24 @@ namespace Solvenex
             ready_num++;
             var c = evet.bool_para;
             bool_list.Add(c);
-            // Decides once votes equal the room's player count; a player leaving mid-vote means
-            // the count may never be reached.
-            if (ready_num == Photon.Pun.PhotonNetwork.CurrentRoom.PlayerCount)
+            // Decides once votes reach the number of players asked who are still in the room; also
+            // checked every frame so a player leaving mid-vote is noticed.
+            CheckVotes();
+        }
+
+        private void CheckVotes()
+        {
+            if (!isDecided && ready_num > 0 && Photon.Pun.PhotonNetwork.InRoom
+                && ready_num >= Mathf.Min(voter_num, Photon.Pun.PhotonNetwork.CurrentRoom.PlayerCount))
             {
+                isDecided = true;
                 DecideSceneChange();
             }
+        }
+
+        private void Update()
+        {
+            CheckVotes();
         }
 
         private void DecideSceneChange()
@@ -183,6 +197,8 @@ namespace Solvenex
             gameObject.SetActive(true);
             current_index = 0;
             ready_num = 0;
+            isDecided = false;
+            voter_num = Photon.Pun.PhotonNetwork.InRoom ? Photon.Pun.PhotonNetwork.CurrentRoom.PlayerCount : int.MaxValue;
             if (bool_list == null)
             {
                 bool_list = new List<bool>();
