@@ -220,6 +220,10 @@ namespace Solvenex
         /// </summary>
         public void OnOverItem(int index)
         {
+            if (isOtherCtrl)
+            {
+                return;
+            }
             if (current_index != index)
             {
                 ddSystem.audioMgr.playSoundEffect(AudioCategory.change_button.ToString());
