@@ -117,12 +117,13 @@ namespace Solvenex
                         // damage.
                         if (isCanUse && !isUsing && props.Owner.IsAlive)
                         {
+                            AttackInfo _args = (AttackInfo)obEvent.obj;
+                            int hit_damage = (int)(_args.real_damage / props.Owner.damage_factor);
                             if (photonView.IsMine)
                             {
                                 photonView.RPC("OnEventTriggerShield", RpcTarget.All, false);
                             }
-                            AttackInfo _args = (AttackInfo)obEvent.obj;
-                            damage_total += (int)(_args.real_damage / props.Owner.damage_factor);
+                            damage_total += hit_damage;
                         }
                         break;
                     }
@@ -151,7 +152,6 @@ namespace Solvenex
             isCanUse = false;
             props.Owner.damage_factor *= beAttacked_damage_percent;
             isUsing = true;
-            damage_total = 0;
             protect_effect_obj = Instantiate(protect_effect_prefab);
             protect_effect_obj.transform.parent = props.Owner.transform.Find("noumenon");
             protect_effect_obj.transform.localPosition = new Vector3(-0.3f, -0.3f, -0.02f);
@@ -178,6 +178,7 @@ namespace Solvenex
             effectObj.transform.position = props.Owner.transform.position;
             DamageInfo e = effectObj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             e.damage = (int)(damage_total * explode_damage_percent);
+            damage_total = 0;
 
 
             props.Owner.damage_factor /= beAttacked_damage_percent;
