@@ -15,6 +15,7 @@ public class Skill_AsuraChop : ExtraObjInNet
     private bool isOver;
     private float duration_timer;
     private string buff_weapon;
+    private bool isRestored;
 
     public float duration;
     public float cast_offset;
@@ -31,7 +32,9 @@ public class Skill_AsuraChop : ExtraObjInNet
         // Switching to a weapon with another item name ends the skill early.
         buff_weapon = hero.Weapon.itemName;
 
-        StartCoroutine(CastLightningProcess());
+        // A restored skill has already cast its lightning wave.
+        if (!isRestored)
+            StartCoroutine(CastLightningProcess());
     }
 
     protected override void Update()
@@ -125,14 +128,19 @@ public class Skill_AsuraChop : ExtraObjInNet
 
     }
 
+    public override void PreRestoreState(TorritroStateObjectRestore saveDict)
+    {
+        // Set before the base call, which runs InitExtraObj again.
+        isRestored = true;
+        base.PreRestoreState(saveDict);
+    }
+
     public override void RestoreState(TorritroStateObjectRestore saveDict)
     {
         base.RestoreState(saveDict);
 
         saveDict.TryGetAttribute("isOver", out isOver);
         saveDict.TryGetAttribute("duration_timer", out duration_timer);
-        // Restarting the cast coroutine after restore casts the lightning wave again.
-        InitExtraObj();
     }
 
     #endregion
