@@ -181,7 +181,7 @@ namespace Solvenex
                 if (sub != null)
                 {
                     influenced_creature_list.Remove(sub);
-                    influenced_id_list.Remove(sub.GetInstanceID());
+                    influenced_id_list.Remove(sub.transform.GetInstanceID());
                 }
 
   
