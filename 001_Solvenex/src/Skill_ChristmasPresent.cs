@@ -110,8 +110,8 @@ namespace Solvenex{
                 bomb_obj.GetComponent<Entity>().changeDir(OwnerHero.getDir());
             DamageInfo damageInfo = bomb_obj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             damageInfo.damage = 35;
-            // This reads OwnerHero without the null check used two lines above.
-            damageInfo.attacker_team_type = OwnerHero.MyTeamType;
+            // A hero owner gives its team; any other owner falls back to this gift's own team.
+            damageInfo.attacker_team_type = OwnerHero != null ? OwnerHero.MyTeamType : team_type;
         }
 
         /// <summary>
