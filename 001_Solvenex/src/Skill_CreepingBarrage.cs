@@ -35,7 +35,7 @@ namespace Solvenex
             startPosition = OwnerHero.transform.position;
             dir = OwnerHero.getDir();
             BornBarrage();
-            destroy_timer = 2.0f;
+            destroy_timer = barrageWaves * barrageInterval + 2.0f;
         }
 
         protected override void InitExtraObj()
