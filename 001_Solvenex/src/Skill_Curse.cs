@@ -41,10 +41,10 @@ namespace Solvenex{
                     if(monster != null  && monster.gameObject.activeSelf && monster.transform.position.y < 100){
                         MonsterAnim monAnim = monster.GetComponent<MonsterAnim>();
                         Monster m_monster = monster.GetComponent<Monster>();
-                        // This returns from the whole method, not only the loop. That skips the
-                        // rest of hero_layer and the destroy_timer assignment below.
+                        // Creatures of the caster's own team are skipped, and the loop moves on
+                        // to the next child of hero_layer.
                         if(m_monster != null && m_monster.MyTeamType == team_type){
-                            return;
+                            continue;
                         }
                         if(monAnim !=null && monAnim.isNotInState("born") && monAnim.isNotInState("unactivated")){
                             if(!(monster is AI_Worm || monster is AI_MoleShark || monster is AI_Spider_Egg || monster is AI_Spider_Egg_InScene)){
