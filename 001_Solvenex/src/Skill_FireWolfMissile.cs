@@ -63,8 +63,11 @@ namespace Solvenex
 				{
 					missile_prefab.Add(curPrefab);
 				}
-				missile_prefab.Remove(prefab);
-				curPrefab = prefab;
+				if (missile_prefab.Count > 1 || curPrefab != null)
+				{
+					missile_prefab.Remove(prefab);
+					curPrefab = prefab;
+				}
 				
 				// A null entry is skipped without a wait and still uses up one shot.
 				if (prefab != null)
@@ -133,8 +136,8 @@ namespace Solvenex
 		{
 			base.RestoreState(saveDict);
 			TorritroStateComponentRestore preTaskPromptListComp;
-			// The key read here differs from the one written in SetSaveState.
-			if (saveDict.CreateOrGetStateComponent("missile_prefabList", out preTaskPromptListComp) ==
+			// The key read here matches the one written in SetSaveState.
+			if (saveDict.CreateOrGetStateComponent("missile_prefab", out preTaskPromptListComp) ==
 			    TorritroResult.Success)
 			{
 				preTaskPromptListComp.GetAllAttributes(out Dictionary<string, string> outValue);
@@ -153,7 +156,7 @@ namespace Solvenex
 						}
 					}
 
-					if (flag)
+					if (!flag)
 					{
 						missile_prefab.Remove(prefab);
 					}
