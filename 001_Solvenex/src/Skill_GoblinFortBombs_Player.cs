@@ -31,12 +31,12 @@ namespace Solvenex
             // Seeding from m_seed gives every client the same random sequence for this object, so
             // the volley plays out alike on each peer.
             UnityEngine.Random.InitState(m_seed);
+            spawnedCount = 0;
             shootingCoroutine = StartCoroutine(Shooting());
         }
 
         private IEnumerator Shooting()
         {
-            spawnedCount = 0;
             // This loop only checks the owner's liveness; if the owner is dead, the object is
             // detached and destroyed before any bomb is fired.
             for (int j = 0; j < shootCount; j++)
@@ -48,7 +48,7 @@ namespace Solvenex
                     yield break;
                 }
             }
-            for (int i = 0; i < shootCount; i++)
+            for (int i = spawnedCount; i < shootCount; i++)
             {
                 // Targets march outward in the facing direction: with getDir() = 1, bomb i lands
                 // at x offset 3 + i, so 3, 4, 5, 6, 7 for five shots.
@@ -86,11 +86,11 @@ namespace Solvenex
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
-            // Restoring restarts the volley coroutine, and Shooting() resets spawnedCount to 0, so
-            // every bomb is fired again.
+            // Restoring restarts the volley coroutine, and Shooting() resumes from the restored
+            // spawnedCount, so only the remaining bombs are fired.
             StopCoroutine(shootingCoroutine);
             saveDict.TryGetAttribute("spawnedCount", out spawnedCount);
-            StartCoroutine(Shooting());
+            shootingCoroutine = StartCoroutine(Shooting());
         }
     }
 }
