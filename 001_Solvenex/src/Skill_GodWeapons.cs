@@ -321,6 +321,7 @@ namespace Solvenex
                 staff_obj.transform.position = transform.position + benji[i];
                 DamageInfo de2 = staff_obj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
                 de2.transform.tag = "mDamage_collider";
+                de2.attacker_team_type = team_type;
                 // Each bolt deals the hero's full attack and adds an electrical debuff of
                 // attack/5+1, e.g. attack 42 gives 9.
                 de2.damage = OwnerHero.propertiesInspector.attack;
