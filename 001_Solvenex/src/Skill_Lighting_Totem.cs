@@ -34,6 +34,7 @@ namespace Solvenex
             // matters.
             _damageInfo = base.transform.GetChild(0).Find("damageObject").GetComponent<DamageInfo>();
             _damageInfo.damage = 10;
+            atk_damage = _damageInfo.damage;
             _animator.Play("Base Layer.born", 0, 0f);
         }
 
@@ -66,7 +67,7 @@ namespace Solvenex
             // The spawned lightning copies the totem's tag and team so it hits the same side the
             // totem does.
             component.tag = _damageInfo.tag;
-            // atk_damage is never assigned in the shown code, so it keeps its default of 0.
+            // atk_damage mirrors the totem's own damage, set in Start.
             component.damage = atk_damage;
             component.attacker_team_type = _damageInfo.attacker_team_type;
         }
