@@ -135,9 +135,12 @@ namespace Solvenex
 			saveDict.TryGetAttribute("hp_factor", out hp_factor);
 			saveDict.TryGetAttribute("circleType", out int val);
 			circleType = (CircleType)val;
-			// isRunning comes back true without a running coroutine, so a restored Duration circle
-			// does not restart healing.
+			// A restored Duration circle that was healing starts its healing coroutine again.
 			saveDict.TryGetAttribute("isRunning", out isRunning);
+			if (isRunning)
+			{
+				StartCoroutine(BeRecoverManyTimesDelay());
+			}
 		}
 	}
 }
