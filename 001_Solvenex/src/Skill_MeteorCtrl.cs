@@ -70,9 +70,14 @@ namespace Solvenex
 				m_seed++;
 				// Next meteor after 50 to 100 percent of cast_interval.
 				cast_timer = UnityEngine.Random.Range(0.5f, 1f) * cast_interval;
+				if (meteor_pos_list == null || meteor_pos_list.Count == 0)
+				{
+					isOver = true;
+					destroy_timer = 1f;
+					return;
+				}
 				Vector3 vector = meteor_pos_list[0];
-				// Each tick uses the front position; when the list is empty the controller ends,
-				// so meteor_num has to be at least 1.
+				// Each tick uses the front position; when the list is empty the controller ends.
 				meteor_pos_list.RemoveAt(0);
 				if (Random.Range(0, 100) < meteor_huge_percent)
 				{
