@@ -148,8 +148,8 @@ namespace Solvenex
                 AI_CharacterSummon_Monster monster = bone.GetComponent<AI_CharacterSummon_Monster>();
                 if (monster != null)
                 {
-                    // Flags the summon to play its birth sequence.
-                    monster.isNeedBorn = true;
+                    // Passes on whether the summon plays its birth sequence.
+                    monster.isNeedBorn = isNeedBorn;
                 }
 
                 // Skulls face the same way as the skill.
