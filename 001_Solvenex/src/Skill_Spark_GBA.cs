@@ -30,8 +30,11 @@ namespace Solvenex
             }
             anim = GetComponent<Animator>();
             timer = 0f;
-            // This dereferences creature even though the null check above allows it to be missing.
-            damageInfo.damage = (int)((float)creature.propertiesInspector.attack * damage_factor);
+            // Damage is taken from the owner's attack only when a creature is present.
+            if (creature != null)
+            {
+                damageInfo.damage = (int)((float)creature.propertiesInspector.attack * damage_factor);
+            }
         }
 
         protected override void Update()
