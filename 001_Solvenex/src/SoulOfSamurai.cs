@@ -11,6 +11,8 @@ namespace Solvenex
         public int addAttack;
         public int addCritical;
         private bool isBuffAdded = false;
+        private object buffOwner;
+        private Action removeBuff;
 
         protected override void PickUp()
         {
@@ -19,6 +21,10 @@ namespace Solvenex
 
         void Update()
         {
+            if (isBuffAdded && (!props.isPickup || !object.ReferenceEquals(buffOwner, props.Owner)))
+            {
+                ChangeBuffState(false);
+            }
             if (!props.isPickup)
             {
                 return;
@@ -64,6 +70,22 @@ namespace Solvenex
         /// </summary>
         void ChangeBuffState(bool isAdd)
         {
+            if (!isAdd)
+            {
+                removeBuff();
+                removeBuff = null;
+                buffOwner = null;
+                isBuffAdded = false;
+                return;
+            }
+            var owner = props.Owner;
+            buffOwner = owner;
+            removeBuff = () =>
+            {
+                owner.Attribute.Attack -= addAttack;
+                owner.Attribute.Critical -= addCritical;
+                owner.PickUpRectfyProper();
+            };
             int v = isAdd ? 1 : -1;
             props.Owner.Attribute.Attack += addAttack * v;
             props.Owner.Attribute.Critical += addCritical * v;
