@@ -256,6 +256,10 @@ namespace Solvenex
                                 }
                             }
                         }
+                        else
+                        {
+                            WaitChangeSceneTimer = Time.realtimeSinceStartup;
+                        }
                     }
                     else
                     {
