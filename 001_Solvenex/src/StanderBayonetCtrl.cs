@@ -31,8 +31,8 @@ namespace Solvenex{
                     atk_damage = (int)(owner.propertiesInspector.attack * atk_damage_factor);
                 }
             }else{
-            // When owner_net is null, the coroutine started below still reads owner_net and
-            // OwnerHero directly.
+            // When owner_net is null, the coroutine started below falls back to this object's
+            // position and a base attack of 30.
             atk_damage = (int)(30 * atk_damage_factor);
             }
             StartCoroutine(Cast_Bayonet_Process());
@@ -50,11 +50,11 @@ namespace Solvenex{
         }
 
         IEnumerator Cast_Bayonet_Process(){
-            Vector3 center_pos = owner_net.transform.position;
-            int dir =  OwnerHero.getDir();
+            Vector3 center_pos = owner_net != null ? owner_net.transform.position : transform.position;
+            int dir =  owner_net != null ? OwnerHero.getDir() : 1;
             // The spikes use the attack value read here, not atk_damage. Both scale the attack by
             // atk_damage_factor.
-            int damage = owner_net.GetComponent<Hero>().propertiesInspector.attack;
+            int damage = owner_net != null ? owner_net.GetComponent<Hero>().propertiesInspector.attack : 30;
             //第一波
             GameObject bayonet = GameObject.Instantiate(bayonet_prefab);
             bayonet.GetComponent<ExtraObjInNet>().MsgSetupOwner(ownerNetId);
