@@ -104,7 +104,7 @@ namespace Solvenex
         {
             get
             {
-                return !SteamUser.BLoggedOn();
+                return !SteamManager.Initialized || !SteamUser.BLoggedOn();
             }
         }
 
