@@ -155,7 +155,7 @@ namespace Solvenex
                     }
                 }
             }
-            if (isBeginCheck && !isAllMonsterDie)
+            if (isBeginCheck && !isNeedCtrlMonster && !isAllMonsterDie)
             {
                 bool isAllmonsterDie_temp = true;
                 if (isAllmonsterDie_temp)
