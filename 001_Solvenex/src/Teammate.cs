@@ -82,9 +82,12 @@ namespace Solvenex
                 }
                 Random.state = rs;
             }
-            // HP is rolled on every client after the random state is restored, so it is not tied
-            // to the seed. The int Range excludes initial_hp_max.
+            // HP is rolled on every client from Sync_Seed, with the random state saved and
+            // restored around it. The int Range excludes initial_hp_max.
+            Random.State hpState = Random.state;
+            Random.InitState(Sync_Seed);
             basicAttribute.HP = UnityEngine.Random.Range(initial_hp_min, initial_hp_max);
+            Random.state = hpState;
             basicAttribute.Attack = initial_attack;
             basicAttribute.Defence = initial_defence;
             initPropertiesInspector();
@@ -163,6 +166,9 @@ namespace Solvenex
             propertiesInspector.attack = basicAttribute.Attack;
             propertiesInspector.defence = basicAttribute.Defence;
             propertiesInspector.critical = basicAttribute.Critical;
+            // Sets m_baseMoveSpeed back to the armor's speed, as HeroBase does, so the gear speed
+            // below is added onto that and does not stack.
+            ResetHardValueByArmor();
             CD_Reduction = base_cd_reduction;
             int addSpeed = 0;
             if (null != m_Weapon)
@@ -186,8 +192,7 @@ namespace Solvenex
             propertiesInspector.CurrentHp = propertiesInspector.maxHp;
             propertiesInspector.CurrentHp = Mathf.RoundToInt(propertiesInspector.maxHp * rate);
 
-            // Speed attributes are in tenths, so 5 adds 0.5. This adds onto m_baseMoveSpeed, so
-            // each call stacks.
+            // Speed attributes are in tenths, so 5 adds 0.5.
             m_baseMoveSpeed += addSpeed / 10.0f;
         }
         /// <summary>
