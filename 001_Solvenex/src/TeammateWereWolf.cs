@@ -278,7 +278,7 @@ namespace Solvenex
                         || wolf_animState.fullPathHash == Animator.StringToHash("Base Layer.move")
                         || wolf_animState.fullPathHash == Animator.StringToHash("Base Layer.run"))
                     {
-                        photonView.RPC("RpcRecoverHero", RpcTarget.All);
+                        photonView.RPC("recoverHero", RpcTarget.All);
                     }
                 }
             }
