@@ -71,7 +71,7 @@ namespace Solvenex
                 yield return new WaitForEndOfFrame();
             }
             string sceneName = PlayerPrefs.GetString("Test_SceneName");
-            photonView.RPC("LoadScene", RpcTarget.All, sceneName);
+            LoadScene(sceneName);
         }
 
         [PunRPC]
