@@ -33,6 +33,9 @@ public class TestSceneBatch : MonoBehaviour
     /// </summary>
     public void startTestBatch()
     {
+        isStartTest = true;
+        isTesting = true;
+        StartCoroutine(startTestBatchProcess());
         DDSystem system = GameObject.Find("system").GetComponent<DDSystem>();
         Football socker = GameObject.Find("socker").GetComponentInChildren<Football>();
         socker.HeroGetBall(system.heros[0]);
