@@ -47,10 +47,14 @@ namespace Solvenex
         }
 
         /// <summary>
-        /// Rebuilds the lists when a player joins; earlier box objects are not destroyed here.
+        /// Rebuilds the lists when a player joins; earlier box objects are destroyed here.
         /// </summary>
         public void AddTipsBoxOnJoin()
         {
+            foreach (TipBox t in tipBox_list)
+            {
+                Destroy(t.gameObject);
+            }
             tipBox_list.Clear();
             pos_list.Clear();
             StartCoroutine(DelayInstanceTipBox());
