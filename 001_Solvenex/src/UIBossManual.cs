@@ -127,9 +127,8 @@ namespace Solvenex
         {
             isInit = true;
             gridAndLoop.maxIndex = max_item_num;
-            // Assumes at least as many bosses as pooled cells, since monster_list is indexed by
-            // child position.
-            for (int i = 0; i < grid.childCount; i++)
+            // monster_list is indexed by child position; cells past the last boss are left unset.
+            for (int i = 0; i < grid.childCount && i < monster_list.Count; i++)
             {
                 string monster_name = monster_list[i].monster_name.Trim();
 
@@ -158,7 +157,7 @@ namespace Solvenex
         /// </summary>
         void ReInit()
         {
-            for (int i = 0; i < grid.childCount; i++)
+            for (int i = 0; i < grid.childCount && i < monster_list.Count; i++)
             {
                 UIBossManualUnit tempUnit = grid.GetChild(i).GetComponent<UIBossManualUnit>();
                 string monster_name = tempUnit.cur_monster.monster_name.Trim();
@@ -190,9 +189,9 @@ namespace Solvenex
             // Rows are numbered from 1; index 0 is row 1.
             int cur_row = current_index / col_num + 1;
 
-            // The scrollbar is shown only when there are at least as many rows as the window
+            // The scrollbar is shown only when there are more rows than the window
             // holds.
-            if (total_row > row_num - 1)
+            if (total_row > row_num)
             {
                 scrollBar.gameObject.SetActive(true);
                 // Single steps move the visible window by one row, keeping top_row and last_row
@@ -246,7 +245,7 @@ namespace Solvenex
 
             int cur_row = current_index / col_num + 1;
 
-            if (total_row > row_num - 1)
+            if (total_row > row_num)
             {
                 scrollBar.gameObject.SetActive(true);
                 if (cur_row < top_row || cur_row > last_row)
