@@ -23,7 +23,7 @@ namespace Solvenex
         public Material material;
         [System.NonSerialized]
         public GameObject broadcast_obj;
-        int real_index;
+        int real_index = -1;
         [System.NonSerialized]
         public EquipmentInfo cur_item;
         bool isDrag = false;
@@ -32,7 +32,10 @@ namespace Solvenex
         void Start()
         {
             rect_transform = GetComponent<RectTransform>();
-            real_index = transform.GetSiblingIndex();
+            if (real_index < 0)
+            {
+                real_index = transform.GetSiblingIndex();
+            }
             if (name_text == null)
             {
                 name_text = transform.Find("name_text").GetComponent<TextMeshProUGUI>();
@@ -112,6 +115,7 @@ namespace Solvenex
             else
             {
                 icon_image.enabled = true;
+                icon_image.sprite = equip.icon;
                 Rect icon_rect = equip.icon.rect;
                 // Same fit for sprites with aspect kept, e.g. 120x90 becomes 60x45; small sprites
                 // keep their native size.
@@ -138,7 +142,6 @@ namespace Solvenex
                 {
                     icon_image.SetNativeSize();
                 }
-                icon_image.sprite = equip.icon;
             }
         }
 
