@@ -273,9 +273,9 @@ namespace Solvenex
                         yield return new WaitForEndOfFrame();
                     }
 
-                    // This reads BestRegion even when the wait ended on pingServerError. In that
+                    // BestRegion is only read when the wait did not end on pingServerError. In that
                     // case the ping value itself is replaced by 4000 in GetChinaPing.
-                    china_best_region = PhotonNetwork.NetworkingClient.RegionHandler.BestRegion.Code;
+                    china_best_region = pingServerError ? china_best_region : PhotonNetwork.NetworkingClient.RegionHandler.BestRegion.Code;
                     china_ping = GetChinaPing(data_list, ping_data);
                     Debug.LogWarning("china_ping : " + china_ping + " china_best_region :  " + china_best_region);
 
@@ -303,7 +303,7 @@ namespace Solvenex
                         yield return new WaitForEndOfFrame();
                     }
 
-                    other_best_region = PhotonNetwork.NetworkingClient.RegionHandler.BestRegion.Code;
+                    other_best_region = pingServerError ? other_best_region : PhotonNetwork.NetworkingClient.RegionHandler.BestRegion.Code;
                     other_ping = GetForeignPing(data_list, ping_data);
                     Debug.LogWarning("other ping : " + other_ping +  " other_best_region :  " + other_best_region);
 
@@ -323,7 +323,7 @@ namespace Solvenex
                         yield return new WaitForEndOfFrame();
                     }
 
-                    other_best_region = PhotonNetwork.NetworkingClient.RegionHandler.BestRegion.Code;
+                    other_best_region = pingServerError ? other_best_region : PhotonNetwork.NetworkingClient.RegionHandler.BestRegion.Code;
                     other_ping = GetForeignPing(data_list, ping_data);
 
                     PunGameLobbyCtrl.DisconnectFromNameServer();
@@ -351,7 +351,7 @@ namespace Solvenex
                         yield return new WaitForEndOfFrame();
                     }
 
-                    china_best_region = PhotonNetwork.NetworkingClient.RegionHandler.BestRegion.Code;
+                    china_best_region = pingServerError ? china_best_region : PhotonNetwork.NetworkingClient.RegionHandler.BestRegion.Code;
                     china_ping = GetChinaPing(data_list, ping_data);
                     Debug.LogWarning("china_ping : " + china_ping + " china_best_region :  " + china_best_region);
                 }
