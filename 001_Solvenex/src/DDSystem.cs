@@ -575,7 +575,7 @@ namespace Solvenex
 		{
 			foreach (Hero hero in heros)
 			{
-				if (hero.IsAlive)
+				if (hero != null && hero.IsAlive)
 					return false;
 			}
 			return true;
