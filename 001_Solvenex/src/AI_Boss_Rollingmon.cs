@@ -692,11 +692,11 @@ public class AI_Boss_Rollingmon : BossAI {
 					_animator.CrossFade ("skillA", 0.1f);
 					_monster.DoAttack ("skillA", false);
 					Vector2 length_vec = _skillA_target.position - transform.position;
-					// If x is smaller than y, x is raised to y. For a target offset of (1, 4) the
-					// aim becomes (4, 4), giving a diagonal instead of a near-vertical roll. A
-					// negative x with a positive y is raised the same way.
-					if (length_vec.x < length_vec.y) {
-						length_vec.x = length_vec.y;
+					// If |x| is smaller than |y|, |x| is raised to |y|, keeping the sign of x. For a target
+					// offset of (1, 4) the aim becomes (4, 4), giving a diagonal instead of a near-vertical
+					// roll; for (-1, 4) it becomes (-4, 4), still toward the target.
+					if (Mathf.Abs(length_vec.x) < Mathf.Abs(length_vec.y)) {
+						length_vec.x = length_vec.x > 0 ? Mathf.Abs(length_vec.y) : -Mathf.Abs(length_vec.y);
 					}
 					rolling_dir = length_vec.normalized;
 					isRolling = true;
@@ -711,8 +711,8 @@ public class AI_Boss_Rollingmon : BossAI {
 					_animator.CrossFade ("skillA", 0.1f);
 					_monster.DoAttack ("skillA", false);
 					Vector2 length_vec = _skillB_target.position - transform.position;
-					if (length_vec.x < length_vec.y) {
-						length_vec.x = length_vec.y;
+					if (Mathf.Abs(length_vec.x) < Mathf.Abs(length_vec.y)) {
+						length_vec.x = length_vec.x > 0 ? Mathf.Abs(length_vec.y) : -Mathf.Abs(length_vec.y);
 					}
 					rolling_dir = length_vec.normalized;
 					isRolling = true;
