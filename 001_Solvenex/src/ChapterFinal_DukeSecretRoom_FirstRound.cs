@@ -205,18 +205,19 @@ namespace Solvenex
         h.moveHandler.offset_x = dir.x;
         h.moveHandler.offset_y = dir.y;
 
-        // If the hero does not get within 0.1 of the target in 10 s, it never sends the arrival
-        // RPC, and the master waits for good.
+        // If the hero does not get within 0.1 of the target in 10 s, it sends the arrival RPC
+        // once the walk gives up.
         if (MyMath.Distance(h_to_pos, h.transform.position) < 0.1f)
         {
           h_anim.idle();
           yield return new WaitForSeconds(0.5f);
           base.photonView.RPC("OnEventHeroArrived", RpcTarget.All);
-          break;
+          yield break;
         }
         timer += Time.deltaTime;
         yield return new WaitForEndOfFrame();
       }
+      base.photonView.RPC("OnEventHeroArrived", RpcTarget.All);
     }
 
     [PunRPC]
