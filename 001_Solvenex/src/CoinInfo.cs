@@ -25,6 +25,7 @@ namespace Solvenex
             clone.itemNameForShow = this.itemNameForShow;
             clone.intro = this.intro;
             clone.typeIndex = this.typeIndex;
+            clone.isCanDrop = this.isCanDrop;
             clone.hotfix_type = this.hotfix_type;
             clone.type = this.type;
             clone.visible = this.visible;

@@ -21,6 +21,7 @@ namespace Solvenex {
                 itemNameForShow = itemNameForShow,
                 intro = intro,
                 typeIndex = typeIndex,
+                isCanDrop = isCanDrop,
                 type = type,
                 IsHadUsed = IsHadUsed,
                 m_potionEffectType = m_potionEffectType,

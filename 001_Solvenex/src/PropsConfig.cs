@@ -67,6 +67,7 @@ namespace Solvenex
                 itemNameForShow = itemNameForShow,
                 intro = intro,
                 typeIndex = typeIndex,
+                isCanDrop = isCanDrop,
                 drop_num = drop_num,
                 isHasLevel = isHasLevel,
                 isHadCurValue = isHadCurValue,

@@ -19,6 +19,7 @@ public class SupplyInfo : ItemInfo {
             itemNameForShow = this.itemNameForShow,
             intro = this.intro,
             typeIndex = this.typeIndex,
+            isCanDrop = this.isCanDrop,
             hotfix_type = this.hotfix_type,
             supplyType = this.supplyType,
             visible = this.visible
