@@ -30,7 +30,7 @@ namespace Solvenex
         {
             // While a Ludeo profile string is loaded, the end of the animation does not advance
             // the level.
-            if (LudeoManager.Instance.ProfileString != null)
+            if (LudeoManager.Instance && LudeoManager.Instance.ProfileString != null)
             {
                 return;
             }
