@@ -1060,10 +1060,8 @@ namespace Solvenex
                 saveDict.TryGetAttribute("lHand_animator.loop", out loop);
 
                 // A normalized time above 1 means a non-looping clip has finished, so it is pinned
-                // to its end. A looping clip only keeps the fraction, so 2.4 becomes 0.4. That
-                // check is only reached when the time is 1 or less, so the remainder has no effect
-                // there.
-                if (normalizedTime > 1.0f)
+                // to its end. A looping clip only keeps the fraction, so 2.4 becomes 0.4.
+                if (normalizedTime > 1.0f && !loop)
                 {
                     lHand_animator.Play(animFullPathHash, 0, 1.0f);
                 }
@@ -1088,7 +1086,7 @@ namespace Solvenex
                 saveDict.TryGetAttribute("rHand_animator.normalizedTime", out normalizedTime);
                 saveDict.TryGetAttribute("rHand_animator.loop", out loop);
 
-                if (normalizedTime > 1.0f)
+                if (normalizedTime > 1.0f && !loop)
                 {
                     rHand_animator.Play(animFullPathHash, 0, 1.0f);
                 }

@@ -1132,7 +1132,7 @@ namespace Solvenex
 
                 // A non-looping clip past its end is clamped to its last frame. A looping clip
                 // keeps only its phase, so 2.4 resumes at 0.4.
-                if (normalizedTime > 1.0f)
+                if (normalizedTime > 1.0f && !loop)
                 {
                     this.king_animator.Play(animFullPathHash, 0, 1.0f);
                 }
@@ -1154,7 +1154,7 @@ namespace Solvenex
                 saveDict.TryGetAttribute("tank_animator.normalizedTime", out normalizedTime);
                 saveDict.TryGetAttribute("tank_animator.loop", out loop);
 
-                if (normalizedTime > 1.0f)
+                if (normalizedTime > 1.0f && !loop)
                 {
                     this.tank_animator.Play(animFullPathHash, 0, 1.0f);
                 }
@@ -1176,7 +1176,7 @@ namespace Solvenex
                 saveDict.TryGetAttribute("drudgery0_animator.normalizedTime", out normalizedTime);
                 saveDict.TryGetAttribute("drudgery0_animator.loop", out loop);
 
-                if (normalizedTime > 1.0f)
+                if (normalizedTime > 1.0f && !loop)
                 {
                     this.drudgery0_animator.Play(animFullPathHash, 0, 1.0f);
                 }
@@ -1198,7 +1198,7 @@ namespace Solvenex
                 saveDict.TryGetAttribute("drudgery1_animator.normalizedTime", out normalizedTime);
                 saveDict.TryGetAttribute("drudgery1_animator.loop", out loop);
 
-                if (normalizedTime > 1.0f)
+                if (normalizedTime > 1.0f && !loop)
                 {
                     this.drudgery1_animator.Play(animFullPathHash, 0, 1.0f);
                 }
@@ -1220,7 +1220,7 @@ namespace Solvenex
                 saveDict.TryGetAttribute("drudgery2_animator.normalizedTime", out normalizedTime);
                 saveDict.TryGetAttribute("drudgery2_animator.loop", out loop);
 
-                if (normalizedTime > 1.0f)
+                if (normalizedTime > 1.0f && !loop)
                 {
                     this.drudgery2_animator.Play(animFullPathHash, 0, 1.0f);
                 }

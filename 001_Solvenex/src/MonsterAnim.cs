@@ -1056,9 +1056,8 @@ namespace Solvenex
                 saveDict.TryGetAttribute("loop", out loop);
 
                 // Non-looping clips that ran past the end are clamped to 1, so they stay on their
-                // last frame. Looping clips keep only the fraction, e.g. 2.3 becomes 0.3. Because
-                // the over-1 branch is checked first, a looping clip past 1 is also clamped to 1.
-                if (normalizedTime > 1.0f)
+                // last frame. Looping clips keep only the fraction, e.g. 2.3 becomes 0.3.
+                if (normalizedTime > 1.0f && !loop)
                 {
                     this.animator.Play(animFullPathHash, 0, 1.0f);
                 }

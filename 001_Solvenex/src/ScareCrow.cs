@@ -171,8 +171,8 @@ namespace Solvenex
                 saveDict.TryGetAttribute("normalizedTime", out normalizedTime);
                 saveDict.TryGetAttribute("loop", out loop);
                 
-                // Clamp state progress to valid range
-                if (normalizedTime > 1.0f)
+                // Clamp a finished non-looping state to its last frame
+                if (normalizedTime > 1.0f && !loop)
                 {
                     // Progress exceeds 100%, mark as completed (clip complete)
                     animator.Play(animFullPathHash, 0, 1.0f);
