@@ -151,9 +151,8 @@ namespace Solvenex
         {
             isInit = true;
             gridAndLoop.maxIndex = max_item_num;
-            // Assumes at least as many equip_list entries as pooled cells; fewer throws an index
-            // error.
-            for (int i = 0; i < grid.childCount; i++)
+            // equip_list is indexed by child position; cells past the last entry are left unset.
+            for (int i = 0; i < grid.childCount && i < equip_list.Count; i++)
             {
 
                 UIEquipManualUnit unit = grid.GetChild(i).GetComponent<UIEquipManualUnit>();
@@ -172,7 +171,7 @@ namespace Solvenex
         /// </summary>
         void ReInit()
         {
-            for (int i = 0; i < grid.childCount; i++)
+            for (int i = 0; i < grid.childCount && i < equip_list.Count; i++)
             {
                 UIEquipManualUnit unit = grid.GetChild(i).GetComponent<UIEquipManualUnit>();
                 var itemName = unit.cur_item.itemName.Trim();
@@ -191,8 +190,8 @@ namespace Solvenex
             equipIntro.SetEquip(equip, itemPickup_list.Contains(itemName));
             selected_sprite.gameObject.SetActive(true);
             int row_index = current_index / col_num + 1;
-            // The scrollbar only appears when the list is at least a full screen tall.
-            if (total_row > (row_num - 1))
+            // The scrollbar only appears when the list is taller than a full screen.
+            if (total_row > row_num)
             {
                 scrollBar.gameObject.SetActive(true);
                 if (row_index < top_row || row_index > last_row)
@@ -229,7 +228,7 @@ namespace Solvenex
             equipIntro.SetEquip(equip, itemPickup_list.Contains(itemName));
             selected_sprite.gameObject.SetActive(true);
             int row_index = current_index / col_num + 1;
-            if (total_row > (row_num - 1))
+            if (total_row > row_num)
             {
                 scrollBar.gameObject.SetActive(true);
                 if (row_index < top_row || row_index > last_row)

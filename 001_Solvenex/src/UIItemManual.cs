@@ -172,7 +172,7 @@ namespace Solvenex
         /// </summary>
         void ReInit()
         {
-            for(int i = 0; i < grid.childCount; i++)
+            for(int i = 0; i < grid.childCount && i < item_list.Count; i++)
             {
                 UIItemManualUnit itemManu = grid.GetChild(i).GetComponent<UIItemManualUnit>();
                 string itemName = itemManu.cur_item.itemName.Trim();
@@ -195,7 +195,7 @@ namespace Solvenex
             int cur_row = current_index / col_num + 1;
             // With no more rows than fit on screen, the scroll bar is hidden and the visible
             // window stays as it is.
-            if (total_row > row_num - 1)
+            if (total_row > row_num)
             {
                 scrollBar.gameObject.SetActive(true);
                 // Moves the visible window one row at a time, which matches the single-row steps
@@ -237,7 +237,7 @@ namespace Solvenex
 
             selected_sprite.gameObject.SetActive(true);
             int cur_row = current_index / col_num + 1;
-            if (total_row > row_num - 1)
+            if (total_row > row_num)
             {
                 scrollBar.gameObject.SetActive(true);
                 if (cur_row < top_row || cur_row > last_row)

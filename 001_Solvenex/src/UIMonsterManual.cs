@@ -147,9 +147,8 @@ namespace Solvenex
         {
             isInit = true;
             gridAndLoop.maxIndex = max_item_num;            
-            // This assumes the list holds at least as many entries as there are pooled rows.
-            // Otherwise monster_list[i] throws.
-            for (int i = 0; i < grid.childCount; i++)
+            // monster_list is indexed by pooled row; rows past the last entry are left unset.
+            for (int i = 0; i < grid.childCount && i < monster_list.Count; i++)
             {
                 string monster_name = monster_list[i].monster_name.Trim();
                 UIMonsteManualUnit monster_unit = grid.GetChild(i).GetComponent<UIMonsteManualUnit>();
@@ -169,7 +168,7 @@ namespace Solvenex
         }
         void ReInit()
         {
-            for (int i = 0; i < grid.childCount; i++)
+            for (int i = 0; i < grid.childCount && i < monster_list.Count; i++)
             {
                 UIMonsteManualUnit monster_unit = grid.GetChild(i).GetComponent<UIMonsteManualUnit>();
                 // Each pooled row keeps whatever creature it showed last, so only the kill counts
@@ -200,8 +199,8 @@ namespace Solvenex
 
             selected_sprite.gameObject.SetActive(true);
             int cur_row = current_index / col_num + 1;
-            // The scrollbar only shows when there are at least row_num rows, that is 7 or more.
-            if (total_row > (row_num - 1))
+            // The scrollbar only shows when there are more than row_num rows, that is 8 or more.
+            if (total_row > row_num)
             {
                 scrollBar.gameObject.SetActive(true);
                 // Stepping one item only moves the visible window by one row, and only when the
@@ -248,7 +247,7 @@ namespace Solvenex
 
             selected_sprite.gameObject.SetActive(true);
             int cur_row = current_index / col_num + 1;
-            if (total_row > (row_num - 1))
+            if (total_row > row_num)
             {
                 scrollBar.gameObject.SetActive(true);
                 if (cur_row < top_row || cur_row > last_row)
