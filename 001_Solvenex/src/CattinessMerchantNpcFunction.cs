@@ -456,7 +456,15 @@ namespace Solvenex
             BagSystem bagSystem = this.ddSystem.bagMgr.GetBagSystem(hero_id);
             Hero hero = component.GetComponent<Hero>();
             int money = bagSystem.GetMoney();
-            int price = GetPrice();
+            int price = this.itemKindPrice;
+            if (!DailyTaskMgr.Instance.CheckDailyTask(DailyTaskMgr.DailyTaskType.KindMerchant))
+            {
+                price = m_itemPriceList[Mathf.Min(PriceIndex, m_itemPriceList.Count - 1)];
+                if (hero.vip_card != null)
+                {
+                    price = hero.vip_card.Discount(price);
+                }
+            }
 
             if (price <= money)
             {

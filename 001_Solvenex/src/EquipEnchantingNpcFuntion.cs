@@ -422,7 +422,11 @@ namespace Solvenex
         {
             Hero h = PhotonView.Find(hero_id).GetComponent<Hero>();
             int money = ddSystem.bagMgr.GetBagSystem(hero_id).GetMoney();
-            int price = GetPrice();
+            int price = m_priceList[Mathf.Min(PriceIndex, m_priceList.Count - 1)];
+            if (h.vip_card != null)
+            {
+                price = h.vip_card.Discount(price);
+            }
             if (price <= money)
             {
                 if (h.gold_tooth != null)
@@ -481,8 +485,8 @@ namespace Solvenex
                 result = m_priceList[PriceIndex];
             }
 
-            // The VIP discount applies only when there is a focused hero. On the master it is the
-            // master's focus hero, not necessarily the hero who pays.
+            // The VIP discount applies only when there is a focused hero; EnchantEquipCheck
+            // applies the paying hero's discount itself.
             if (focus_hero != null && focus_hero.vip_card != null)
             {
                 result = focus_hero.vip_card.Discount(result);
