@@ -18,6 +18,7 @@ namespace Solvenex
         private int type;
         private float atk_up;
         private float def_up;
+        private bool isRestored;
 
         Transform _noumenon;
         Transform noumenon{
@@ -47,7 +48,9 @@ namespace Solvenex
             def_up = 1.2f;     
 
             buffList = new List<GameObject>();
-            DivneGraceSkill();
+            // A restored skill has already applied its buff.
+            if (!isRestored)
+                DivneGraceSkill();
             // Both subscriptions are removed in OnDestroy through ClearSelfFromSub.
             BeforeStageChangeSub.getInstance().addObserver(this);
             StageChangedSub.getSingleton().addObserver(this);
@@ -200,6 +203,13 @@ namespace Solvenex
             saveDict.SetAttribute("type", type);
             saveDict.SetAttribute("atk_up", atk_up);
             saveDict.SetAttribute("def_up", def_up);
+        }
+
+        public override void PreRestoreState(TorritroStateObjectRestore saveDict)
+        {
+            // Set before the base call, which runs InitExtraObj again.
+            isRestored = true;
+            base.PreRestoreState(saveDict);
         }
 
         /// <summary>

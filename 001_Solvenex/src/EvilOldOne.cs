@@ -22,6 +22,8 @@ public class EvilOldOne : ExtraObjInNet
 
 	public bool isPassive;
 
+	private bool isRestored;
+
 	protected override void Start()
 	{
 		base.Start();
@@ -43,7 +45,9 @@ public class EvilOldOne : ExtraObjInNet
 		{
 			// The hit damage is 22 plus the hero's Attack attribute.
 			atk_damage = 22 + component.Attribute.Attack;
-			StartCoroutine(CastPrice());
+			// A restored skill has already charged its health cost.
+			if (!isRestored)
+				StartCoroutine(CastPrice());
 		}
 	}
 
@@ -157,6 +161,13 @@ public class EvilOldOne : ExtraObjInNet
 		saveDict.SetAttribute("duration_timer", duration_timer);
 		saveDict.SetAttribute("cast_timer", cast_timer);
 		saveDict.SetAttribute("atk_damage", atk_damage);
+	}
+
+	public override void PreRestoreState(TorritroStateObjectRestore saveDict)
+	{
+		// Set before the base call, which runs InitExtraObj again.
+		isRestored = true;
+		base.PreRestoreState(saveDict);
 	}
 
 	public override void RestoreState(TorritroStateObjectRestore saveDict)

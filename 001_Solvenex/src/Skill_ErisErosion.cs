@@ -20,6 +20,8 @@ public class Skill_ErisErosion : ExtraObjInNet
 
 	private int trigger_counter;
 
+	private bool isRestored;
+
 	protected override void InitExtraObj()
 	{
 		base.InitExtraObj();
@@ -36,7 +38,9 @@ public class Skill_ErisErosion : ExtraObjInNet
 		{
 			// Damage is 30 plus Attack. A non-hero owner keeps a flat 30 and pays no health.
 			atk_damage = 30 + component.Attribute.Attack;
-			StartCoroutine(CastPrice());
+			// A restored skill has already charged its health cost.
+			if (!isRestored)
+				StartCoroutine(CastPrice());
 		}
 	}
 
@@ -143,6 +147,13 @@ public class Skill_ErisErosion : ExtraObjInNet
 		saveDict.SetAttribute("trigger_interval", trigger_interval);
 		saveDict.SetAttribute("trigger_timer", trigger_timer);
 		saveDict.SetAttribute("trigger_counter", trigger_counter);
+	}
+
+	public override void PreRestoreState(TorritroStateObjectRestore saveDict)
+	{
+		// Set before the base call, which runs InitExtraObj again.
+		isRestored = true;
+		base.PreRestoreState(saveDict);
 	}
 
 	public override void RestoreState(TorritroStateObjectRestore saveDict)

@@ -14,6 +14,7 @@ namespace Solvenex
     public class Skill_FullMoon : ExtraObjInNet
     {
         public int success_percent; // 变身成功率
+        private bool isRestored;
 
         protected override void Start()
         {
@@ -32,7 +33,8 @@ namespace Solvenex
             temp_effect.transform.localRotation = Quaternion.identity;
 
             // Only the owning client rolls and applies the change, keeping one outcome per owner.
-            if(owner_net.IsMine)
+            // A restored skill has already transformed its owner.
+            if(owner_net.IsMine && !isRestored)
             {
                 StartCoroutine(BecomeWerewolfDelay());
             }
@@ -90,6 +92,13 @@ namespace Solvenex
             saveDict.SetAttribute("success_percent", success_percent);
         }
         
+        public override void PreRestoreState(TorritroStateObjectRestore saveDict)
+        {
+            // Set before the base call, which runs InitExtraObj again.
+            isRestored = true;
+            base.PreRestoreState(saveDict);
+        }
+
         public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
