@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using DrareRix;
 using MiniJSON;
 using Photon.Pun;
 using Solvenex;
@@ -209,6 +210,91 @@ public class CombatJobTests : IDisposable
         Assert.Equal(1f, dummy.moveSpeed_factor, 3);
     }
 
+    // G13: a water balloon stopped by a wall bursts as it does on the ground: its damage drops to 70% and carries
+    // the balloon's debuff.
+    [Fact]
+    public void WaterBalloon_BurstOnWall_CutsDamageAndCarriesDebuff()
+    {
+        GameObject body = Node(null, "waterBalloon", typeof(Animator), typeof(Entity));
+        DamageInfo damage = Node(Node(body, "noumenon"), "damageObject", typeof(DamageInfo)).GetComponent<DamageInfo>();
+        damage.damage = 20;
+        Anim_WaterBalloon balloon = body.AddComponent<Anim_WaterBalloon>();
+        balloon.debuffType = Debuff.DebuffType.Poisoned;
+        balloon.startHeight = 2f;
+        EngineLoop.RunFrames(2);
+
+        body.SendMessage("unableMoveDir", DIR.LEFT);
+        EngineLoop.RunFrames(5);
+
+        Assert.Equal(14, damage.damage);
+        Assert.NotNull(damage.debuff_obj);
+        Assert.Equal(Debuff.DebuffType.Poisoned, damage.debuff_obj.debuffType);
+    }
+
+    // G13: two heroes stand in a berserker totem and leave it one right after the other: 2 s later both have lost
+    // the totem's damage bonus.
+    [Fact]
+    public void BerserkerTotem_TwoHeroesLeave_BothLoseTheBonus()
+    {
+        system.effectsMgr = Node(system.gameObject, "EffectsMgr", typeof(EffectsMgr)).GetComponent<EffectsMgr>();
+        system.effectsMgr.effects_prefab = new List<GameObject>();
+        GameObject totemBody = Node(null, "berserkerTotem", typeof(PhotonView), typeof(DamageInfo));
+        BerserkerTotemCollider totem = totemBody.AddComponent<BerserkerTotemCollider>();
+        totem.inspire_effect_prefab = Resources.CreatePrefab("inspire_effect");
+        totem.inspire_halo_prefab = Resources.CreatePrefab("inspire_halo");
+        totem.speedAdd_factor = 1.5f;
+        totem.damageAdd_factor = 2f;
+        Creature first = Dummy(100), second = Dummy(100);
+        Collider2D[] shadows = new[] { first, second }
+            .Select(hero => Node(hero.gameObject, "shadow", typeof(BoxCollider2D)))
+            .Select(shadow => { shadow.tag = "hero_shadow"; return shadow.GetComponent<Collider2D>(); }).ToArray();
+        EngineLoop.Tick();
+
+        foreach (Collider2D shadow in shadows) totemBody.SendMessage("OnTriggerStay2D", shadow);
+        Assert.Equal((2f, 2f), (first.attack_damage_factor, second.attack_damage_factor));
+
+        foreach (Collider2D shadow in shadows) totemBody.SendMessage("OnTriggerExit2D", shadow);
+        EngineLoop.RunFrames(150);
+
+        Assert.Equal((1f, 1f), (first.attack_damage_factor, second.attack_damage_factor));
+        Assert.Equal((1f, 1f), (first.moveSpeed_factor, second.moveSpeed_factor));
+    }
+
+    // G13: the hit that raises the Shield of Revenge counts its full damage once, so the explosion after the 9 s
+    // shield deals explode_damage_percent (2) times that hit.
+    [Fact]
+    public void ShieldOfRevenge_HitThatRaisesShield_CountsOnceInExplosion()
+    {
+        GameObject body = Node(null, "hero", typeof(PhotonView), typeof(HumanAppearance), typeof(Animator));
+        Node(Node(body, "noumenon", typeof(BoxCollider2D)), "damageObject", typeof(DamageInfo));
+        Hero hero = body.AddComponent<Hero>();
+        EngineLoop.Tick();
+        hero.propertiesInspector.maxHp = 100;
+        hero.propertiesInspector.CurrentHp = 100;
+
+        GameObject explode = Resources.CreatePrefab("revenge_explode");
+        Node(Node(explode, "noumenon"), "damageObject", typeof(DamageInfo));
+        GameObject item = Node(null, "ShieldOfRevenge", typeof(PhotonView), typeof(Props));
+        item.SetActive(false);
+        ShieldOfRevenge shield = item.AddComponent<ShieldOfRevenge>();
+        shield.protect_effect_prefab = Resources.CreatePrefab("revenge_protect");
+        shield.explode_effect_prefab = explode;
+        item.SetActive(true);
+        Props props = item.GetComponent<Props>();
+        props.Owner = hero;
+        props.isPickup = true;
+        item.SendMessage("PickUp");
+        EngineLoop.Tick();
+
+        CharacterBeAttackedAfterSub.GetInstance().CharacterBeAttackedAfter(new AttackInfo { injurer = hero.transform, real_damage = 40 });
+        EngineLoop.RunFrames(60 * 10);
+
+        DamageInfo blast = UnityEngine.Object.FindObjectsOfType<DamageInfo>()
+            .Single(d => d.transform.parent.parent.name.StartsWith("revenge_explode"));
+        Assert.Equal(80, blast.damage);
+        Assert.Equal(1f, hero.damage_factor);
+    }
+
     // G21: the pause menu freezes game time and hands input to the menu; resuming gives back the time scale the
     // game ran at (here a slow-motion 0.5) and the game's input.
     [Fact]
@@ -317,6 +403,76 @@ public class CombatJobTests : IDisposable
         goblin.propertiesInspector.CurrentHp -= 10;
         EngineLoop.RunFrames(30);
         Assert.Same(near.transform, ai.getAttackTarget());
+    }
+
+    // G14: a boss hit-box part comes up after the boss already lost 400 of 1000 health: the boss keeps 600, and
+    // the part shows it.
+    [Fact]
+    public void DeathSpiritPart_ActivatedAfterBossLostHealth_DoesNotApplyPastDamageAgain()
+    {
+        Monster boss = Goblin();
+        var main = boss.gameObject.AddComponent<AI_Boss_DeathSpiritFinal_MainBody>();
+        main.enabled = false; // only its flags are read by the part
+        boss.propertiesInspector.maxHp = 1000;
+        boss.propertiesInspector.CurrentHp = 600;
+
+        Monster part = Goblin();
+        part.gameObject.AddComponent<AI_Boss_DeathSpiritFinal_BeAtked>().bossMain = main;
+        EngineLoop.Tick();
+        main.isStartAI = true;
+        EngineLoop.RunFrames(5);
+
+        Assert.Equal(600, boss.propertiesInspector.CurrentHp);
+        Assert.Equal(600, part.propertiesInspector.CurrentHp);
+    }
+
+    // G14/G33: a magic bullet in flight whose optional particle systems are not assigned is saved for the capture
+    // snapshot: the save completes.
+    [Fact]
+    public void MagicBullet_SaveWithoutParticleSystems_WritesState()
+    {
+        GameObject body = Node(null, "magic_bullet", typeof(PhotonView), typeof(Animator), typeof(Entity));
+        Node(body, "noumenon");
+        var bullet = body.AddComponent<Anim_MagicBullet>();
+        EngineLoop.Tick();
+        var save = (TorritroStateObject)Activator.CreateInstance(typeof(TorritroStateObject),
+            BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { nameof(Anim_MagicBullet), 1u }, null);
+
+        Exception thrown = Record.Exception(() => bullet.SetSaveState(save));
+        ((IDisposable)save).Dispose();
+
+        Assert.Null(thrown);
+    }
+
+    // G14: a fire wolf missile salvo with a single missile prefab fires all its shots and then removes itself,
+    // instead of throwing on the second pick from an emptied pool.
+    [Fact]
+    public void FireWolfMissile_OnePrefabSeveralShots_FiresAllAndEnds()
+    {
+        Stage();
+        Creature wolf = Dummy(100);
+        wolf.IsAlive = true;
+        wolf.propertiesInspector.attack = 10;
+
+        GameObject missile = Resources.CreatePrefab("wolf_missile");
+        missile.AddComponent<Animator>();
+        Node(Node(missile, "noumenon"), "damageObject", typeof(DamageInfo));
+        missile.AddComponent<Anim_FireWolfMissile>();
+
+        GameObject skillObj = Node(null, "fire_wolf_missile");
+        skillObj.SetActive(false);
+        Node(Node(skillObj, "noumenon"), "damageObject", typeof(DamageInfo));
+        Skill_FireWolfMissile skill = skillObj.AddComponent<Skill_FireWolfMissile>();
+        skill.cast_audio_name = "";
+        skill.shootCount = 3;
+        skill.missile_prefab = new List<GameObject> { missile };
+        skill.MsgSetupOwner(wolf.photonView.ViewID);
+        skillObj.SetActive(true);
+
+        EngineLoop.RunFrames(60);
+
+        Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Anim_FireWolfMissile>().Count(m => m.name.StartsWith("wolf_missile")));
+        Assert.True(skill == null);
     }
 
     // G26: a monster spawned on Nightmare has 1.35x the health and 1.6x the attack it has on Normal (a common

@@ -55,6 +55,23 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(17, first[3]);
     }
 
+    // G16: the one-arm bandit rolls the Cthulhu award while every Cthulhu weapon is still locked:
+    // no weapon is spawned and the roll goes on (null award) instead of throwing.
+    [Fact]
+    public void G16_CthulhuAward_AllCthulhuWeaponsLocked_ReturnsNoWeaponWithoutThrowing()
+    {
+        var holder = new GameObject("EquipmentMgr");
+        holder.SetActive(false);
+        EquipmentMgr equips = holder.AddComponent<EquipmentMgr>();
+        equips.cthulhu_weapons = new List<EquipmentInfo> { new EquipmentInfo { itemName = "cthulhu_blade", isCanDrop = false } };
+
+        Equipment weapon = null;
+        Exception thrown = Record.Exception(() => weapon = equips.GetCthulhuWeaponByRandom());
+
+        Assert.Null(thrown);
+        Assert.Null(weapon);
+    }
+
     // G17: a potion spawned from the potion table shows the unknown name until its type has been
     // drunk once; the drunk types saved with the profile identify them again after a restart.
     [Fact]
@@ -268,6 +285,47 @@ public class ItemsJobTests : IDisposable
         ManualDataMgr second = Manual();
         Assert.Equal(new[] { "Healing_Potion" }, second.item_list);
         Assert.Equal(new[] { "leather" }, second.equip_list);
+    }
+
+    // G24: the compendium's boss page with fewer listed bosses than pooled cells comes up on its
+    // first Show and again on the next, instead of throwing out of range.
+    [Fact]
+    public void G24_BossManual_FewerBossesThanCells_ShowsTwiceWithoutThrowing()
+    {
+        GameObject menu = Node(null, "ManualUI", typeof(RectTransform));
+        GameObject page = Node(menu, "Boss_Manual", typeof(RectTransform));
+        Node(page, "Intro", typeof(UIBossManualIntro));
+        GameObject view = Node(page, "Scroll View", typeof(RectTransform));
+        Node(view, "selectedImage", typeof(RectTransform), typeof(UnityEngine.UI.Image));
+        GameObject grid = Node(view, "Grid", typeof(RectTransform), typeof(GridAndLoop));
+        for (int i = 0; i < 5; i++)
+        {
+            GameObject cell = Node(grid, "cell" + i, typeof(RectTransform));
+            Node(cell, "name_text", typeof(TMPro.TextMeshProUGUI));
+            Node(cell, "num_text", typeof(TMPro.TextMeshProUGUI));
+            UIBossManualUnit unit = cell.AddComponent<UIBossManualUnit>();
+            unit.cover_image = Node(cell, "cover", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+            unit.icon_image = Node(cell, "icon", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+        }
+        Node(page, "ScrollBar", typeof(UnityEngine.UI.Scrollbar));
+        Node(page, "progress_text", typeof(TMPro.TextMeshProUGUI));
+        UIBossManual bosses = page.AddComponent<UIBossManual>();
+        Set(bosses, "grid", grid.GetComponent<RectTransform>());
+        EngineLoop.Tick();
+        menu.SetActive(false); // the manual's own sections are not built; only its sprite data is read
+        ManualUI manual = menu.AddComponent<ManualUI>();
+        typeof(ManualUI).GetProperty("ManualSpriteData").SetValue(manual, Node(null, "sprites").AddComponent<ManualSpriteData>());
+
+        var listed = new List<UIMonsterManual.MonsterInfo>
+        {
+            new UIMonsterManual.MonsterInfo { monster_name = "boss_a", icon_name = "a", indexStr = "1", name = Text("A"), visible = true },
+            new UIMonsterManual.MonsterInfo { monster_name = "boss_b", icon_name = "b", indexStr = "2", name = Text("B"), visible = true },
+        };
+        bosses.InitData(listed, new Dictionary<string, int> { ["boss_a"] = 1 });
+
+        Assert.Null(Record.Exception(() => bosses.Show()));
+        Assert.Null(Record.Exception(() => bosses.Show()));
+        Assert.Equal("boss_b", grid.transform.GetChild(1).GetComponent<UIBossManualUnit>().cur_monster.monster_name);
     }
 
     // G23: an unlock is stored to Steam; Steam's store callback marks it finished, after which

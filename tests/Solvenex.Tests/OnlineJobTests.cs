@@ -13,6 +13,7 @@ using Solvenex;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static TestObjects;
 
 // Online, platform and capture jobs (G27-G34) through the game's own managers, each on a fresh
 // engine and its own persistent data folder.
@@ -299,6 +300,16 @@ public class OnlineJobTests : IDisposable
         Assert.Equal(new[] { ("1", 2), ("2", 0) }, settings.testGameRecordData_list.ConvertAll(r => (r.user_unique_id, r.record_index)));
     }
 
+    /// <summary>With Steam up, the game's LudeoManager starts the SDK session and opens its recording room.</summary>
+    private static LudeoManager OpenRecordingRoom()
+    {
+        NoSdkSession();
+        SteamUp();
+        LudeoManager ludeo = new GameObject("LudeoManager").AddComponent<LudeoManager>();
+        Assert.True(EngineLoop.RunUntil(() => ludeo.IsRoomReadyAndOpen, 600));
+        return ludeo;
+    }
+
     // G33: with Steam up, the game's LudeoManager starts the SDK session, opens its recording room,
     // begins gameplay and registers a saveable with the SDK's data writer; a ludeo picked in the
     // gallery closes that room, is fetched into the game's restore list and opened in a viewer room
@@ -307,10 +318,7 @@ public class OnlineJobTests : IDisposable
     [Fact]
     public void G33_LudeoManager_RecordsThenPlaysBackAPickedLudeo()
     {
-        NoSdkSession();
-        SteamUp();
-        LudeoManager ludeo = new GameObject("LudeoManager").AddComponent<LudeoManager>();
-        Assert.True(EngineLoop.RunUntil(() => ludeo.IsRoomReadyAndOpen, 600));
+        LudeoManager ludeo = OpenRecordingRoom();
 
         TrapTrigger Trap()
         {
@@ -341,5 +349,74 @@ public class OnlineJobTests : IDisposable
         Assert.Equal(recordedProfile, ludeo.ProfileString);
         Assert.Equal("TrapTrigger", Assert.Single(ludeo.StateRestoreObjects).ObjectType);
         Assert.Equal(Animator.StringToHash("Base Layer.activate"), replay.transform.parent.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash);
+    }
+
+    // G33: a ludeo's playback started through the public play call (not the gallery's selection
+    // callback): when it ends, the player's own save comes back instead of a placeholder profile.
+    [Fact]
+    public void G33_Ludeo_PlaybackStartedByPlayCall_EndRestoresPlayersProfile()
+    {
+        LudeoManager ludeo = OpenRecordingRoom();
+        ludeo.BeginGameplay();
+        Assert.True(EngineLoop.RunUntil(() => ludeo.StateRestored, 60));
+        EngineLoop.RunFrames(2);
+
+        const string players = "{\"profile\":{\"time\":\"2026/01/02 03:04\",\"isCanLoadProfile\":true,\"curStage\":\"Stage_2\"}}";
+        GameDataPersistance.SetProfile(players);
+
+        // The system at the menu; the gallery's pick is started through PlayLudeo.
+        DDSystem system = MenuSystem();
+        typeof(DDSystem).GetProperty("syncLoadEnd_count").SetValue(system, 8);
+        UnityEngine.SceneManagement.SceneManager.RegisterScene("LoadLudeoInGame", () => { });
+        typeof(TorritroManager).Assembly.GetType("DrareRix.Internal.PluginCallbacks").GetField("onTorritroSelected")
+            .SetValue(null, (Action<TorritroSelectedCallbackData>)(data => ludeo.PlayLudeo(data.torritroId.ToString())));
+        Set(ludeo, "canPlayLudeo", true);
+        ludeo.LudeoOpenGallery();
+        Assert.True(EngineLoop.RunUntil(() => ludeo.IsLudeoBeginGameplay, 300));
+
+        ludeo.EndGameplay();
+        Assert.Equal(players, GameDataPersistance.GetProfile());
+    }
+
+    // G33: a boss fight's replay: the goblin king was recorded with a soldier that is gone from the
+    // replay's scene; restoring the king skips the missing soldier and the replay's restore completes.
+    [Fact]
+    public void G33_GoblinKingReplay_SavedSoldierMissing_RestoreCompletes()
+    {
+        LudeoManager ludeo = OpenRecordingRoom();
+
+        // Scene objects stay inactive: only their saved state takes part.
+        GoblinKing_AI King(out Monster soldier)
+        {
+            var stage = new GameObject("stage");
+            GameObject king = Node(stage, "goblinKing");
+            king.SetActive(false);
+            GameObject soldierObject = Node(stage, "goblinSoldier");
+            soldierObject.SetActive(false);
+            soldier = soldierObject.AddComponent<Monster>();
+            GoblinKing_AI ai = king.AddComponent<GoblinKing_AI>();
+            Set(ai, "soldiers", new List<Monster>());
+            return ai;
+        }
+        GoblinKing_AI recorded = King(out Monster recordedSoldier);
+        ((List<Monster>)typeof(GoblinKing_AI).GetField("soldiers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(recorded)).Add(recordedSoldier);
+        ludeo.BeginGameplay();
+        Assert.True(EngineLoop.RunUntil(() => ludeo.StateRestored, 60));
+        ludeo.RegisterStateSaveable(recorded);
+        EngineLoop.RunFrames(2);
+
+        DDSystem system = MenuSystem();
+        typeof(DDSystem).GetProperty("syncLoadEnd_count").SetValue(system, 8);
+        GoblinKing_AI replay = null;
+        UnityEngine.SceneManagement.SceneManager.RegisterScene("LoadLudeoInGame", () =>
+        {
+            replay = King(out Monster replaySoldier);
+            UnityEngine.Object.DestroyImmediate(replaySoldier.gameObject);
+            ludeo.RegisterStateSaveable(replay);
+        });
+        ludeo.LudeoOpenGallery();
+        Assert.True(EngineLoop.RunUntil(() => ludeo.StateRestoreObjects != null && replay != null, 300));
+        Assert.True(EngineLoop.RunUntil(() => ludeo.StateRestored, 120));
+        Assert.Contains(ludeo.StateRestoreObjects, o => o.ObjectType == "GoblinKing_AI");
     }
 }
