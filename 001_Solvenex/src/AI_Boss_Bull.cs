@@ -241,7 +241,7 @@ namespace Solvenex
                 {
                     // The bull wakes when a hero comes within 11 units in x, or once it has taken
                     // any damage.
-                    if (Mathf.Abs(hero.transform.position.x - transform.position.x) < 11)
+                    if (hero != null && Mathf.Abs(hero.transform.position.x - transform.position.x) < 11)
                     {
                         _state = BullState.Battle;
                         _stateTimer = UnityEngine.Random.Range(3f, 10f);

@@ -438,14 +438,14 @@ namespace Solvenex
             {
                 foreach (Hero player in ddSystem.heros)
                 {
-                    if (Mathf.Abs(player.transform.position.x - this.transform.position.x) < 12.0f)
+                    if (player != null && Mathf.Abs(player.transform.position.x - this.transform.position.x) < 12.0f)
                     {
                         m_state = DeathLordState.Rest;
                         DiscoverTarget(player.transform);
                         break;
                     }
                 }
-                if(monster.propertiesInspector.CurrentHp < monster.propertiesInspector.maxHp)
+                if(ddSystem.heros[0] != null && monster.propertiesInspector.CurrentHp < monster.propertiesInspector.maxHp)
                 {
                     DiscoverTarget(ddSystem.heros[0].transform);
                     m_state = DeathLordState.Rest;

@@ -232,7 +232,7 @@ namespace Solvenex
                 {
                     // Any hero within 13 units horizontally, or any damage taken, starts the
                     // fight.
-                    if(Mathf.Abs(ddSystem.heros[i].transform.position.x - transform.position.x) < 13f)
+                    if(ddSystem.heros[i] != null && Mathf.Abs(ddSystem.heros[i].transform.position.x - transform.position.x) < 13f)
                     {
                         m_state = Evil_Hunter_State.Battle;
                         // The first battle phase lasts 3..10 s; later ones last 3..5 s.

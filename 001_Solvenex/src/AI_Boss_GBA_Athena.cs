@@ -238,7 +238,7 @@ namespace Solvenex
                 // Heroes within 30 units on x, or any damage taken, wake the boss into Battle.
                 foreach (var hero in _ddSystem.heros)
                 {
-                    if (Mathf.Abs(hero.transform.position.x - transform.position.x) < 30)
+                    if (hero != null && Mathf.Abs(hero.transform.position.x - transform.position.x) < 30)
                     {
                         _state = GBA_Athena_State.Battle;
                         _state_timer = Random.Range(3f, 10f);
@@ -436,7 +436,7 @@ namespace Solvenex
                 _attack0_timer -= Time.deltaTime;
                 return;
             }
-            if (!_monsterAnim.isCanAtk())
+            if (!_monsterAnim.isCanAtk() || _attack_target_list.Count == 0)
             {
                 return;
             }
@@ -455,8 +455,7 @@ namespace Solvenex
             {
                 return;
             }
-            // Random.Range with int bounds excludes the maximum. An empty target list would make
-            // the index lookup throw.
+            // Random.Range with int bounds excludes the maximum; an empty target list returned above.
             int rnd = Random.Range(0, _attack_target_list.Count);
             Creature e = _attack_target_list[rnd];
             if (e == null || !e.IsAlive)
@@ -660,7 +659,7 @@ namespace Solvenex
                 _attack1_timer -= Time.deltaTime;
                 return;
             }
-            if (!_monsterAnim.isCanAtk())
+            if (!_monsterAnim.isCanAtk() || _attack_target_list.Count == 0)
             {
                 return;
             }

@@ -209,7 +209,7 @@ namespace Solvenex
         {
             foreach (Hero hero in _ddSystem.heros)
             {
-                if (Mathf.Abs(hero.transform.position.x - base.transform.position.x) < 30)
+                if (hero != null && Mathf.Abs(hero.transform.position.x - base.transform.position.x) < 30)
                 {
                     _state = GBA_BloodWolf_State.Battle;
                     _state_timer = UnityEngine.Random.Range(3f, 10f);

@@ -189,7 +189,7 @@ namespace Solvenex
                     // to 10 seconds.
                     foreach (var h in this._ddSystem.heros)
                     {
-                        if (Mathf.Abs(h.transform.position.x - this.transform.position.x) < 20)
+                        if (h != null && Mathf.Abs(h.transform.position.x - this.transform.position.x) < 20)
                         {
                             this._state = GoblinFort_State.Battle;
                             this._state_timer = Random.Range(3f, 10f);

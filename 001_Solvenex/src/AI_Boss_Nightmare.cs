@@ -207,7 +207,7 @@ namespace Solvenex
             {
                 foreach (var _hero in _ddSystem.heros)
                 {
-                    if (Mathf.Abs(_hero.transform.position.x - transform.position.x) < 12f)
+                    if (_hero != null && Mathf.Abs(_hero.transform.position.x - transform.position.x) < 12f)
                     {
                         this._state = Nightmare_State.Battle;
                         this._state_timer = UnityEngine.Random.Range(3f, 10f);

@@ -166,7 +166,7 @@ namespace Solvenex {
             if (_state == PigKing_State.Ready) {
                 // 侦测是否需要开启已经别的玩家打
                 foreach (Hero hero_item in _ddSystem.heros) {
-                    if (Mathf.Abs (hero_item.transform.position.x - transform.position.x) < 12f) {
+                    if (hero_item != null && Mathf.Abs (hero_item.transform.position.x - transform.position.x) < 12f) {
                         _state = PigKing_State.Battle;
                         _state_timer = Random.Range (7f, 15f);
                         break;
@@ -353,7 +353,7 @@ namespace Solvenex {
                 _attack0_timer -= Time.deltaTime;
                 return;
             }
-            if (!_monsterAnim.isCanAtk())
+            if (!_monsterAnim.isCanAtk() || _attack_target_list.Count == 0)
                 return;
 
             // 寻找相应的目标
@@ -387,7 +387,7 @@ namespace Solvenex {
                 _attack1_timer -= Time.deltaTime;
                 return;
             }
-            if (!_monsterAnim.isCanAtk())
+            if (!_monsterAnim.isCanAtk() || _attack_target_list.Count == 0)
                 return;
 
             // 寻找相应的目标

@@ -188,7 +188,7 @@ namespace Solvenex
                 {
                     // Any hero within 12 units horizontally wakes the boss into a 3–10 second
                     // Battle.
-                    if (Mathf.Abs(item.transform.position.x - transform.position.x) < 12f)
+                    if (item != null && Mathf.Abs(item.transform.position.x - transform.position.x) < 12f)
                     {
                         _state = PigKing_State.Battle;
                         _state_timer = Random.Range(3f, 10f);
@@ -380,7 +380,7 @@ namespace Solvenex
                 _attack0_timer -= Time.deltaTime;
                 return;
             }
-            if (!_monsterAnim.isCanAtk())
+            if (!_monsterAnim.isCanAtk() || _attack_target_list.Count == 0)
             {
                 return;
             }
@@ -434,7 +434,7 @@ namespace Solvenex
                 _attack1_timer -= Time.deltaTime;
                 return;
             }
-            if (!_monsterAnim.isCanAtk())
+            if (!_monsterAnim.isCanAtk() || _attack_target_list.Count == 0)
             {
                 return;
             }
@@ -511,7 +511,7 @@ namespace Solvenex
                 _run_timer -= Time.deltaTime;
                 return;
             }
-            if (!_monsterAnim.isCanAtk())
+            if (!_monsterAnim.isCanAtk() || _attack_target_list.Count == 0)
             {
                 return;
             }

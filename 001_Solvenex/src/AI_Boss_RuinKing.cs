@@ -214,7 +214,7 @@ namespace Solvenex{
 		    {
 			    foreach (var hero in _ddSystem.heros)
 			    {
-				    if(Mathf.Abs(hero.transform.position.x - transform.position.x) < 12f)
+				    if(hero != null && Mathf.Abs(hero.transform.position.x - transform.position.x) < 12f)
 				    {
 					    _state = RuinKing_State.Battle;
 					    _state_timer = UnityEngine.Random.Range(3f, 10f);
