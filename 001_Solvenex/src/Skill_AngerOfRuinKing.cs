@@ -12,6 +12,7 @@ namespace Solvenex
 		public GameObject lighting_prefab;
 		public float damage_factor;
 		private HeroBase hero;
+		private bool isRestored;
 
 		protected override void Start()
 		{
@@ -42,7 +43,9 @@ namespace Solvenex
 			animator.Play("ruin_skill_net_madKingAnger_Buff_action");
 			animator.Update( 0 );
 
-			StartCoroutine( CastExplosionOuter_Process() );
+			// A restored skill has already cast its strikes.
+			if (!isRestored)
+				StartCoroutine( CastExplosionOuter_Process() );
 		}
 
 		private IEnumerator DelayDisableDamageObject()
@@ -82,6 +85,21 @@ namespace Solvenex
 			}
 			// Cleanup only begins after all six strikes have spawned.
 			destroy_timer = 1.0f;
+		}
+
+		public override void PreRestoreState(TorritroStateObjectRestore saveDict)
+		{
+			// Set before the base call, which runs InitExtraObj again.
+			isRestored = true;
+			base.PreRestoreState(saveDict);
+		}
+
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
+		{
+			base.RestoreState(saveDict);
+			// A skill saved mid-cast never reaches the end of its cast, so its removal is scheduled here.
+			if (destroy_timer <= 0)
+				destroy_timer = 1.0f;
 		}
 	}
 }

@@ -10,6 +10,8 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 
 	private int atk_damage;
 
+	private bool isRestored;
+
 	public string explosion_effect_name;
 
 	protected override void Start()
@@ -31,7 +33,9 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 		{
 			atk_damage = 35;
 		}
-		StartCoroutine(CastExplosion());
+		// A restored skill has already cast its explosions.
+		if (!isRestored)
+			StartCoroutine(CastExplosion());
 		Transform transform = base.transform.Find("noumenon");
 		DamageInfo component2 = transform.Find("damageObject").GetComponent<DamageInfo>();
 		// The object's own collider hits for 10% more than each burst. For example, 30 becomes 33.
@@ -87,9 +91,19 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 		saveDict.SetAttribute("atk_damage", atk_damage);
 	}
 
+	public override void PreRestoreState(TorritroStateObjectRestore saveDict)
+	{
+		// Set before the base call, which runs InitExtraObj again.
+		isRestored = true;
+		base.PreRestoreState(saveDict);
+	}
+
 	public override void RestoreState(TorritroStateObjectRestore saveDict)
 	{
 		base.RestoreState(saveDict);
+		// A skill saved mid-cast never reaches the end of its cast, so its removal is scheduled here.
+		if (destroy_timer <= 0)
+			destroy_timer = 1f;
 		saveDict.TryGetAttribute("damage_factor", out damage_factor);
 		saveDict.TryGetAttribute("explosion_effect_name", out string attributeTo);
 		explosion_effect_name = ND.Utility.ParseFromLudeoNull(attributeTo);

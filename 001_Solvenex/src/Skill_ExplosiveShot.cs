@@ -15,6 +15,7 @@ namespace Solvenex
         public float atk_damage_factor;
         private string explosion_effect_name = "fire_explode_effect";
         private int atk_damage;
+        private bool isRestored;
         protected override void Start()
         {
             base.Start();
@@ -27,7 +28,9 @@ namespace Solvenex
             // Damage is fixed from the owner's attack at start, so later attack changes do not
             // affect blasts already queued.
             atk_damage = (int)(creature.propertiesInspector.attack * atk_damage_factor);
-            StartCoroutine(StartExplosion());
+            // A restored skill has already cast its blasts.
+            if (!isRestored)
+                StartCoroutine(StartExplosion());
         }
 
         IEnumerator StartExplosion()
@@ -64,9 +67,19 @@ namespace Solvenex
             saveDict.SetAttribute("explosion_effect_name", ND.Utility.ParseToLudeoNull(explosion_effect_name));
         }
 
+        public override void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
+        {
+            // Set before the base call, which runs InitExtraObj again.
+            isRestored = true;
+            base.PreRestoreState(saveDict);
+        }
+
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
+            // A skill saved mid-cast never reaches the end of its cast, so its removal is scheduled here.
+            if (destroy_timer <= 0)
+                destroy_timer = 1f;
             saveDict.TryGetAttribute("explosion_num", out explosion_num);
             saveDict.TryGetAttribute("atk_damage_factor", out atk_damage_factor);
             saveDict.TryGetAttribute("atk_damage", out atk_damage);

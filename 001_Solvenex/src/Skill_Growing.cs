@@ -16,6 +16,7 @@ namespace Solvenex
         /// </summary>
         public float recover_percent;
         public GameObject effect_prefab;
+        private bool isRestored;
 
         protected override void Start()
         {
@@ -26,7 +27,8 @@ namespace Solvenex
         {
             base.InitExtraObj();
        
-            if (owner_net != null)
+            // A restored skill has already healed the heroes.
+            if (owner_net != null && !isRestored)
             {
                 // In PVP only the owner is healed; otherwise every hero in ddSystem.heros is.
                 if (ddSystem.pvpMgr.getIsPVPMode)
@@ -90,6 +92,13 @@ namespace Solvenex
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("recover_percent", recover_percent);
+        }
+
+        public override void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
+        {
+            // Set before the base call, which runs InitExtraObj again.
+            isRestored = true;
+            base.PreRestoreState(saveDict);
         }
 
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)

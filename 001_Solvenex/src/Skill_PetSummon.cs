@@ -17,6 +17,7 @@ namespace Solvenex
         public GameObject quakeWave_prefab;
         private int atk_damage;
         private bool isOver = false;
+        private bool isRestored;
         protected override void Start()
         {
             base.Start();
@@ -27,7 +28,9 @@ namespace Solvenex
             base.InitExtraObj();
             Creature creature = this.owner_net.GetComponent<Creature>();
             atk_damage = (int)(creature.propertiesInspector.attack * atk_damage_factor);
-            CastSummonPet(transform.position + new Vector3(3 * this.getDir(),0,0), this.getDir());
+            // A restored skill has already summoned its pet and wave.
+            if (!isRestored)
+                CastSummonPet(transform.position + new Vector3(3 * this.getDir(),0,0), this.getDir());
         }
 
         protected override void Update()
@@ -95,9 +98,19 @@ namespace Solvenex
             saveDict.SetAttribute("isOver", isOver);
         }
 
+        public override void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
+        {
+            // Set before the base call, which runs InitExtraObj again.
+            isRestored = true;
+            base.PreRestoreState(saveDict);
+        }
+
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
+            // A skill saved mid-cast never reaches the end of its cast, so its removal is scheduled here.
+            if (destroy_timer <= 0)
+                destroy_timer = 1;
             saveDict.TryGetAttribute("atk_damage_factor", out atk_damage_factor);
             saveDict.TryGetAttribute("atk_damage", out atk_damage);
             saveDict.TryGetAttribute("isOver", out isOver);

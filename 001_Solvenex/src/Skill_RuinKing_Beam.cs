@@ -9,6 +9,7 @@ namespace Solvenex
     {
         public GameObject beam_prefab;
         public int damage;
+        private bool isRestored;
 
         protected override void Start()
         {
@@ -19,7 +20,9 @@ namespace Solvenex
         {
             base.InitExtraObj();
 
-            StartCoroutine(CreateBeam_Process());
+            // A restored skill has already cast its beams.
+            if (!isRestored)
+                StartCoroutine(CreateBeam_Process());
         }
 
         private IEnumerator CreateBeam_Process()
@@ -45,6 +48,21 @@ namespace Solvenex
             }
 
             destroy_timer = 1.0f;
+        }
+
+        public override void PreRestoreState(TorritroStateObjectRestore saveDict)
+        {
+            // Set before the base call, which runs InitExtraObj again.
+            isRestored = true;
+            base.PreRestoreState(saveDict);
+        }
+
+        public override void RestoreState(TorritroStateObjectRestore saveDict)
+        {
+            base.RestoreState(saveDict);
+            // A skill saved mid-cast never reaches the end of its cast, so its removal is scheduled here.
+            if (destroy_timer <= 0)
+                destroy_timer = 1.0f;
         }
     }
 }

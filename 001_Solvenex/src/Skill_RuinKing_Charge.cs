@@ -9,6 +9,7 @@ namespace Solvenex
 	{
 		public GameObject effect_prefab;
 		public int damage;
+		private bool isRestored;
 
 		protected override void Start()
 		{
@@ -19,7 +20,9 @@ namespace Solvenex
 		{
 			base.InitExtraObj();
 
-			StartCoroutine( CreateSword_Process() );
+			// A restored skill has already cast its hits.
+			if (!isRestored)
+				StartCoroutine( CreateSword_Process() );
 		}
 
 		/// <summary>
@@ -98,6 +101,21 @@ namespace Solvenex
 			// A last wait after the sixth hit before the object removes itself.
 			yield return new WaitForSeconds(0.11f);
 			destroy_timer = 1.0f;
+		}
+
+		public override void PreRestoreState(TorritroStateObjectRestore saveDict)
+		{
+			// Set before the base call, which runs InitExtraObj again.
+			isRestored = true;
+			base.PreRestoreState(saveDict);
+		}
+
+		public override void RestoreState(TorritroStateObjectRestore saveDict)
+		{
+			base.RestoreState(saveDict);
+			// A skill saved mid-cast never reaches the end of its cast, so its removal is scheduled here.
+			if (destroy_timer <= 0)
+				destroy_timer = 1.0f;
 		}
 	}
 }

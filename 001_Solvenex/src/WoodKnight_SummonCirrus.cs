@@ -15,6 +15,7 @@ namespace Solvenex
         public int m_damage = 20;
         private float _imprison_timer = 0;
         [SerializeField] private bool _is_Buff;
+        private bool isRestored;
 
         protected override void Start()
         {
@@ -25,8 +26,8 @@ namespace Solvenex
         protected override void InitExtraObj()
         {
             base.InitExtraObj();
-            // Buff variants do nothing beyond the base setup.
-            if (_is_Buff) return;
+            // Buff variants and restored summons, which have already cast, do nothing beyond the base setup.
+            if (_is_Buff || isRestored) return;
             Transform monster_layer = ddSystem.stageCtrl.cur_stage.monster_layer;
             if (SceneManagerHelper.ActiveSceneName.Contains("boss"))
             {
@@ -223,6 +224,13 @@ namespace Solvenex
                 }
             }
             yield return new WaitForEndOfFrame();
+        }
+
+        public override void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
+        {
+            // Set before the base call, which runs InitExtraObj again.
+            isRestored = true;
+            base.PreRestoreState(saveDict);
         }
 
     }
