@@ -18,7 +18,6 @@ namespace Solvenex
         private int type;
         private float atk_up;
         private float def_up;
-        private bool isRestored;
 
         Transform _noumenon;
         Transform noumenon{
@@ -203,13 +202,6 @@ namespace Solvenex
             saveDict.SetAttribute("type", type);
             saveDict.SetAttribute("atk_up", atk_up);
             saveDict.SetAttribute("def_up", def_up);
-        }
-
-        public override void PreRestoreState(TorritroStateObjectRestore saveDict)
-        {
-            // Set before the base call, which runs InitExtraObj again.
-            isRestored = true;
-            base.PreRestoreState(saveDict);
         }
 
         /// <summary>

@@ -22,8 +22,6 @@ public class EvilOldOne : ExtraObjInNet
 
 	public bool isPassive;
 
-	private bool isRestored;
-
 	protected override void Start()
 	{
 		base.Start();
@@ -161,13 +159,6 @@ public class EvilOldOne : ExtraObjInNet
 		saveDict.SetAttribute("duration_timer", duration_timer);
 		saveDict.SetAttribute("cast_timer", cast_timer);
 		saveDict.SetAttribute("atk_damage", atk_damage);
-	}
-
-	public override void PreRestoreState(TorritroStateObjectRestore saveDict)
-	{
-		// Set before the base call, which runs InitExtraObj again.
-		isRestored = true;
-		base.PreRestoreState(saveDict);
 	}
 
 	public override void RestoreState(TorritroStateObjectRestore saveDict)

@@ -58,6 +58,9 @@ namespace Solvenex
         private bool isCanInit = false;
         private bool isInitOver = false;
         public bool IsInitOver { get { return isInitOver; } }
+        // Set while a saved state is restored: InitExtraObj runs again then, and a one-time cast
+        // that the saved object already made is not started again.
+        protected bool isRestored;
         protected int m_seed;
         protected override void Start()
         {
@@ -230,6 +233,7 @@ namespace Solvenex
                     owner_net = DDSystem.Instance.stageCtrl.cur_stage.monster_layer.GetChild(siblingIndex).GetComponent<PhotonView>();
                 }
             }
+            isRestored = true;
             InitExtraObj();
         }
 

@@ -12,7 +12,6 @@ namespace Solvenex
 		public GameObject lighting_prefab;
 		public float damage_factor;
 		private HeroBase hero;
-		private bool isRestored;
 
 		protected override void Start()
 		{
@@ -85,13 +84,6 @@ namespace Solvenex
 			}
 			// Cleanup only begins after all six strikes have spawned.
 			destroy_timer = 1.0f;
-		}
-
-		public override void PreRestoreState(TorritroStateObjectRestore saveDict)
-		{
-			// Set before the base call, which runs InitExtraObj again.
-			isRestored = true;
-			base.PreRestoreState(saveDict);
 		}
 
 		public override void RestoreState(TorritroStateObjectRestore saveDict)

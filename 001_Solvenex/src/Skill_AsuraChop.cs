@@ -15,7 +15,6 @@ public class Skill_AsuraChop : ExtraObjInNet
     private bool isOver;
     private float duration_timer;
     private string buff_weapon;
-    private bool isRestored;
 
     public float duration;
     public float cast_offset;
@@ -126,13 +125,6 @@ public class Skill_AsuraChop : ExtraObjInNet
         saveDict.SetAttribute("isOver", isOver);
         saveDict.SetAttribute("duration_timer", duration_timer);
 
-    }
-
-    public override void PreRestoreState(TorritroStateObjectRestore saveDict)
-    {
-        // Set before the base call, which runs InitExtraObj again.
-        isRestored = true;
-        base.PreRestoreState(saveDict);
     }
 
     public override void RestoreState(TorritroStateObjectRestore saveDict)

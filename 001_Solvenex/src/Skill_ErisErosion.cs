@@ -20,8 +20,6 @@ public class Skill_ErisErosion : ExtraObjInNet
 
 	private int trigger_counter;
 
-	private bool isRestored;
-
 	protected override void InitExtraObj()
 	{
 		base.InitExtraObj();
@@ -147,13 +145,6 @@ public class Skill_ErisErosion : ExtraObjInNet
 		saveDict.SetAttribute("trigger_interval", trigger_interval);
 		saveDict.SetAttribute("trigger_timer", trigger_timer);
 		saveDict.SetAttribute("trigger_counter", trigger_counter);
-	}
-
-	public override void PreRestoreState(TorritroStateObjectRestore saveDict)
-	{
-		// Set before the base call, which runs InitExtraObj again.
-		isRestored = true;
-		base.PreRestoreState(saveDict);
 	}
 
 	public override void RestoreState(TorritroStateObjectRestore saveDict)

@@ -10,8 +10,6 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 
 	private int atk_damage;
 
-	private bool isRestored;
-
 	public string explosion_effect_name;
 
 	protected override void Start()
@@ -89,13 +87,6 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 		saveDict.SetAttribute("damage_factor", damage_factor);
 		saveDict.SetAttribute("explosion_effect_name", ND.Utility.ParseToLudeoNull(explosion_effect_name));
 		saveDict.SetAttribute("atk_damage", atk_damage);
-	}
-
-	public override void PreRestoreState(TorritroStateObjectRestore saveDict)
-	{
-		// Set before the base call, which runs InitExtraObj again.
-		isRestored = true;
-		base.PreRestoreState(saveDict);
 	}
 
 	public override void RestoreState(TorritroStateObjectRestore saveDict)

@@ -15,7 +15,6 @@ namespace Solvenex
         public float atk_damage_factor;
         private string explosion_effect_name = "fire_explode_effect";
         private int atk_damage;
-        private bool isRestored;
         protected override void Start()
         {
             base.Start();
@@ -65,13 +64,6 @@ namespace Solvenex
             saveDict.SetAttribute("atk_damage", atk_damage);
 
             saveDict.SetAttribute("explosion_effect_name", ND.Utility.ParseToLudeoNull(explosion_effect_name));
-        }
-
-        public override void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
-        {
-            // Set before the base call, which runs InitExtraObj again.
-            isRestored = true;
-            base.PreRestoreState(saveDict);
         }
 
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)

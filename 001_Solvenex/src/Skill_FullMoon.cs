@@ -14,7 +14,6 @@ namespace Solvenex
     public class Skill_FullMoon : ExtraObjInNet
     {
         public int success_percent; // 变身成功率
-        private bool isRestored;
 
         protected override void Start()
         {
@@ -90,13 +89,6 @@ namespace Solvenex
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("success_percent", success_percent);
-        }
-        
-        public override void PreRestoreState(TorritroStateObjectRestore saveDict)
-        {
-            // Set before the base call, which runs InitExtraObj again.
-            isRestored = true;
-            base.PreRestoreState(saveDict);
         }
 
         public override void RestoreState(TorritroStateObjectRestore saveDict)

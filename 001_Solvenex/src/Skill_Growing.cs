@@ -16,7 +16,6 @@ namespace Solvenex
         /// </summary>
         public float recover_percent;
         public GameObject effect_prefab;
-        private bool isRestored;
 
         protected override void Start()
         {
@@ -92,13 +91,6 @@ namespace Solvenex
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("recover_percent", recover_percent);
-        }
-
-        public override void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
-        {
-            // Set before the base call, which runs InitExtraObj again.
-            isRestored = true;
-            base.PreRestoreState(saveDict);
         }
 
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)

@@ -17,7 +17,6 @@ namespace Solvenex
         public GameObject quakeWave_prefab;
         private int atk_damage;
         private bool isOver = false;
-        private bool isRestored;
         protected override void Start()
         {
             base.Start();
@@ -96,13 +95,6 @@ namespace Solvenex
             saveDict.SetAttribute("atk_damage_factor", atk_damage_factor);
             saveDict.SetAttribute("atk_damage", atk_damage);
             saveDict.SetAttribute("isOver", isOver);
-        }
-
-        public override void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
-        {
-            // Set before the base call, which runs InitExtraObj again.
-            isRestored = true;
-            base.PreRestoreState(saveDict);
         }
 
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)

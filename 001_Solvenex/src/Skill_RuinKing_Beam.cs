@@ -9,7 +9,6 @@ namespace Solvenex
     {
         public GameObject beam_prefab;
         public int damage;
-        private bool isRestored;
 
         protected override void Start()
         {
@@ -48,13 +47,6 @@ namespace Solvenex
             }
 
             destroy_timer = 1.0f;
-        }
-
-        public override void PreRestoreState(TorritroStateObjectRestore saveDict)
-        {
-            // Set before the base call, which runs InitExtraObj again.
-            isRestored = true;
-            base.PreRestoreState(saveDict);
         }
 
         public override void RestoreState(TorritroStateObjectRestore saveDict)

@@ -9,7 +9,6 @@ namespace Solvenex
 	{
 		public GameObject effect_prefab;
 		public int damage;
-		private bool isRestored;
 
 		protected override void Start()
 		{
@@ -101,13 +100,6 @@ namespace Solvenex
 			// A last wait after the sixth hit before the object removes itself.
 			yield return new WaitForSeconds(0.11f);
 			destroy_timer = 1.0f;
-		}
-
-		public override void PreRestoreState(TorritroStateObjectRestore saveDict)
-		{
-			// Set before the base call, which runs InitExtraObj again.
-			isRestored = true;
-			base.PreRestoreState(saveDict);
 		}
 
 		public override void RestoreState(TorritroStateObjectRestore saveDict)

@@ -15,7 +15,6 @@ namespace Solvenex
         public int m_damage = 20;
         private float _imprison_timer = 0;
         [SerializeField] private bool _is_Buff;
-        private bool isRestored;
 
         protected override void Start()
         {
@@ -224,13 +223,6 @@ namespace Solvenex
                 }
             }
             yield return new WaitForEndOfFrame();
-        }
-
-        public override void PreRestoreState(DrareRix.TorritroStateObjectRestore saveDict)
-        {
-            // Set before the base call, which runs InitExtraObj again.
-            isRestored = true;
-            base.PreRestoreState(saveDict);
         }
 
     }
