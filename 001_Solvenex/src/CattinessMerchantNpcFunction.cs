@@ -168,7 +168,7 @@ namespace Solvenex
                     {
                         // This is only a local pre-check for the dialog; BuyItem rechecks the
                         // money on the master.
-                        if (this.ddSystem.bagMgr.GetBagSystem(this.focus_hero.NetId).GetMoney() < GetPrice())
+                        if (this.ddSystem.bagMgr.GetBagSystem(this.focus_hero.NetId).GetMoney() < GetPrice(this.focus_hero))
                         {
                             this.m_currentState = TalkingState.NotEnoughMoneyTalk;
                         }
@@ -287,7 +287,7 @@ namespace Solvenex
                 this.isHadChoiceDialog = true;
                 if (this.npc.dialogBox.isTalkingEnd)
                 {
-                    int price = GetPrice();
+                    int price = GetPrice(this.focus_hero);
                     string str = price.ToString();
                     if (focus_hero.vip_card != null)
                     {
@@ -456,15 +456,7 @@ namespace Solvenex
             BagSystem bagSystem = this.ddSystem.bagMgr.GetBagSystem(hero_id);
             Hero hero = component.GetComponent<Hero>();
             int money = bagSystem.GetMoney();
-            int price = this.itemKindPrice;
-            if (!DailyTaskMgr.Instance.CheckDailyTask(DailyTaskMgr.DailyTaskType.KindMerchant))
-            {
-                price = m_itemPriceList[Mathf.Min(PriceIndex, m_itemPriceList.Count - 1)];
-                if (hero.vip_card != null)
-                {
-                    price = hero.vip_card.Discount(price);
-                }
-            }
+            int price = GetPrice(hero);
 
             if (price <= money)
             {
@@ -520,7 +512,7 @@ namespace Solvenex
             }
         }
 
-        private int GetPrice()
+        private int GetPrice(Hero buyer)
         {
             // The daily KindMerchant task overrides the price list and the VIP discount.
             if (DailyTaskMgr.Instance.CheckDailyTask(DailyTaskMgr.DailyTaskType.KindMerchant))
@@ -537,9 +529,9 @@ namespace Solvenex
             {
                 result = m_itemPriceList[PriceIndex];
             }
-            if (focus_hero != null && focus_hero.vip_card != null)
+            if (buyer != null && buyer.vip_card != null)
             {
-                result = focus_hero.vip_card.Discount(result);
+                result = buyer.vip_card.Discount(result);
             }
             return result;
         }

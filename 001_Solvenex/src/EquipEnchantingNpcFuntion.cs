@@ -148,7 +148,7 @@ namespace Solvenex
                     {
                         // This money check runs locally for the dialog only. The master repeats
                         // the check in EnchantEquipCheck before charging.
-                        if (ddSystem.bagMgr.GetBagSystem(focus_hero.NetId).GetMoney() < GetPrice())
+                        if (ddSystem.bagMgr.GetBagSystem(focus_hero.NetId).GetMoney() < GetPrice(focus_hero))
                         {
                             m_currentState = TalkingState.NotEnoughMoneyTalk;
                         }
@@ -275,7 +275,7 @@ namespace Solvenex
                 if (null == npc.dialogBox || npc.dialogBox.isTalkingEnd)
                 {
                     // {0} in the offer line is the current price, with any discount applied.
-                    npc.Talking(string.Format(m_enchantDiaolog[GameSettingMgr.singleton.language], GetPrice()), false, focus_hero.isUseJoystick, isNeedTurn);
+                    npc.Talking(string.Format(m_enchantDiaolog[GameSettingMgr.singleton.language], GetPrice(focus_hero)), false, focus_hero.isUseJoystick, isNeedTurn);
                 }
                 else
                 {
@@ -422,11 +422,7 @@ namespace Solvenex
         {
             Hero h = PhotonView.Find(hero_id).GetComponent<Hero>();
             int money = ddSystem.bagMgr.GetBagSystem(hero_id).GetMoney();
-            int price = m_priceList[Mathf.Min(PriceIndex, m_priceList.Count - 1)];
-            if (h.vip_card != null)
-            {
-                price = h.vip_card.Discount(price);
-            }
+            int price = GetPrice(h);
             if (price <= money)
             {
                 if (h.gold_tooth != null)
@@ -473,7 +469,7 @@ namespace Solvenex
         /// An index past the list end keeps the last price. For example, with prices {100, 200,
         /// 400} and index 5 the price is 400. An empty list throws.
         /// </summary>
-        private int GetPrice()
+        private int GetPrice(Hero buyer)
         {
             int result = 0;
             if (PriceIndex >= m_priceList.Count)
@@ -485,11 +481,10 @@ namespace Solvenex
                 result = m_priceList[PriceIndex];
             }
 
-            // The VIP discount applies only when there is a focused hero; EnchantEquipCheck
-            // applies the paying hero's discount itself.
-            if (focus_hero != null && focus_hero.vip_card != null)
+            // The paying hero's VIP card, if any, discounts the price.
+            if (buyer != null && buyer.vip_card != null)
             {
-                result = focus_hero.vip_card.Discount(result);
+                result = buyer.vip_card.Discount(result);
             }
             return result;
         }

@@ -156,7 +156,7 @@ namespace Solvenex
                     if (m_confirm)
                     {
                         int money = ddSystem.bagMgr.GetBagSystem(focus_hero.NetId).GetMoney();
-                        if (money < GetPrice())
+                        if (money < GetPrice(focus_hero))
                         {
                             m_currentState = TalkingState.NotEnoughMoneyTalk;
                         }
@@ -269,7 +269,7 @@ namespace Solvenex
                 isHadChoiceDialog = true;
                 if (null == npc.dialogBox || npc.dialogBox.isTalkingEnd)
                 {
-                    int price = GetPrice();
+                    int price = GetPrice(focus_hero);
                     string text = price.ToString();
                     // With a VIP card the already discounted price is shown in green with the
                     // percentage off. Example: discount_percent 80 shows "(-20%)".
@@ -415,12 +415,7 @@ namespace Solvenex
             }
             Hero component = PhotonView.Find(hero_id).GetComponent<Hero>();
             int money = ddSystem.bagMgr.GetBagSystem(component.NetId).GetMoney();
-            int stageLevel = (int)ddSystem.stageCtrl.level;
-            int price = priceBase * (stageLevel + 1) + PriceIndex * priceBase * stageLevel;
-            if (component.vip_card != null)
-            {
-                price = component.vip_card.Discount(price);
-            }
+            int price = GetPrice(component);
             // The price is checked again here on the master, independently of the check made in
             // Talking on the talking client.
             if (price <= money)
@@ -448,7 +443,7 @@ namespace Solvenex
                 int num3 = UnityEngine.Random.Range(0, 10);
             }
         }
-        private int GetPrice()
+        private int GetPrice(Hero buyer)
         {
             int num = (int)ddSystem.stageCtrl.level;
             // Price grows linearly with both stage level and purchase count. Example with
@@ -456,11 +451,10 @@ namespace Solvenex
             // 70. At level 0 the second term vanishes, so the price stays at priceBase no matter
             // how many buys.
             int num2 = priceBase * (num + 1) + PriceIndex * priceBase * num;
-            // The VIP discount is applied only when a focused hero exists; Interaction applies
-            // the buying hero's discount itself.
-            if (focus_hero != null && focus_hero.vip_card != null)
+            // The buying hero's VIP card, if any, discounts the price.
+            if (buyer != null && buyer.vip_card != null)
             {
-                num2 = focus_hero.vip_card.Discount(num2);
+                num2 = buyer.vip_card.Discount(num2);
             }
             return num2;
         }
