@@ -11,8 +11,7 @@ namespace Solvenex
         public int addAttack;
         public int addCritical;
         private bool isBuffAdded = false;
-        private object buffOwner;
-        private Action removeBuff;
+        private Hero buffOwner;
 
         protected override void PickUp()
         {
@@ -70,27 +69,14 @@ namespace Solvenex
         /// </summary>
         void ChangeBuffState(bool isAdd)
         {
-            if (!isAdd)
-            {
-                removeBuff();
-                removeBuff = null;
-                buffOwner = null;
-                isBuffAdded = false;
-                return;
-            }
-            var owner = props.Owner;
-            buffOwner = owner;
-            removeBuff = () =>
-            {
-                owner.Attribute.Attack -= addAttack;
-                owner.Attribute.Critical -= addCritical;
-                owner.PickUpRectfyProper();
-            };
+            // The bonus is taken back from the hero who got it, even once the item changed hands.
+            Hero owner = isAdd ? props.Owner : buffOwner;
+            buffOwner = isAdd ? owner : null;
             int v = isAdd ? 1 : -1;
-            props.Owner.Attribute.Attack += addAttack * v;
-            props.Owner.Attribute.Critical += addCritical * v;
+            owner.Attribute.Attack += addAttack * v;
+            owner.Attribute.Critical += addCritical * v;
             isBuffAdded = isAdd;
-            props.Owner.PickUpRectfyProper();
+            owner.PickUpRectfyProper();
         }
     }
 
