@@ -299,6 +299,17 @@ public class EOSAuthorization : MonoBehaviour, PlayEveryWare.EpicOnlineServices.
         }
     }
 
+    // Adds Platform.Epic only once, so a second successful connect login keeps the single Epic
+    // platform.
+    private static void AddEpicPlatform()
+    {
+        if (!PlatformManager.PlatformInterfaces.ContainsKey(Platform.Epic))
+        {
+            PlatformManager.PlatformInterfaces.Add(Platform.Epic, new EpicPlatform());
+        }
+        Debug.Log("Add Epic cross platform");
+    }
+
     /// <summary>
     /// onConnectLoginCallback is used only after a new connect user is created; direct success or
     /// failure never calls it.
@@ -313,13 +324,7 @@ public class EOSAuthorization : MonoBehaviour, PlayEveryWare.EpicOnlineServices.
             {
                 case Result.Success:
                     Debug.Log("Connect Login Success");
-                    // Adds Platform.Epic only once, so a second successful connect login keeps the
-                    // single Epic platform.
-                    if (!PlatformManager.PlatformInterfaces.ContainsKey(Platform.Epic))
-                    {
-                        PlatformManager.PlatformInterfaces.Add(Platform.Epic, new EpicPlatform());
-                    }
-                    Debug.Log("Add Epic cross platform");
+                    AddEpicPlatform();
                     break;
                 case Result.InvalidUser:
                     EOSManager.Instance.CreateConnectUserWithContinuanceToken(connectLoginCallbackInfo.ContinuanceToken, createUserCallbackInfo =>
@@ -331,11 +336,7 @@ public class EOSAuthorization : MonoBehaviour, PlayEveryWare.EpicOnlineServices.
                         {
                             if (retryCallbackInfo.ResultCode == Result.Success)
                             {
-                                if (!PlatformManager.PlatformInterfaces.ContainsKey(Platform.Epic))
-                                {
-                                    PlatformManager.PlatformInterfaces.Add(Platform.Epic, new EpicPlatform());
-                                }
-                                Debug.Log("Add Epic cross platform");
+                                AddEpicPlatform();
                             }
                             onConnectLoginCallback?.Invoke(retryCallbackInfo);
                         });
