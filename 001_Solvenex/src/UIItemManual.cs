@@ -98,7 +98,7 @@ namespace Solvenex
                 manualMenu = transform.parent.GetComponent<ManualUI>();
             }
             //找到背包内所有的道具关键字
-            if (item_list != null)//个人确认并收集的所有道具
+            if (collected_item_list != null)//个人确认并收集的所有道具
             {
                 this.itemPickup_list = new List<string>(collected_item_list);
             }
@@ -126,7 +126,7 @@ namespace Solvenex
                 }
                 // Hidden items that are not collected are dropped, so max_item_num counts only the
                 // entries the player can browse.
-                if (newItemInfo.visible || collected_item_list.Contains(newItemInfo.itemName))//隐藏-永久可见-已收集的不隐藏
+                if (newItemInfo.visible || (collected_item_list != null && collected_item_list.Contains(newItemInfo.itemName)))//隐藏-永久可见-已收集的不隐藏
                 {
                     this.item_list.Add(newItemInfo);
                 }
