@@ -29,7 +29,8 @@ namespace Solvenex
         {
             // This is only the starting guess. The public SetMonster overwrites it with the list
             // index whenever the scrolling grid recycles this row.
-            real_index = transform.GetSiblingIndex();
+            if (cur_monster == null)
+                real_index = transform.GetSiblingIndex();
             name_text = transform.Find("name_text").GetComponent<TextMeshProUGUI>();
             num_text = transform.Find("num_text").GetComponent<TextMeshProUGUI>();
         }
