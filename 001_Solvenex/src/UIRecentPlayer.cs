@@ -24,7 +24,14 @@ namespace Solvenex
         public void Show()
         {
             uiGameLobby = transform.parent.GetComponent<UIGameLobby>();
-            // Rebuilt on every Show. Units from an earlier Show are not destroyed here.
+            // Rebuilt on every Show. Units from an earlier Show are destroyed first.
+            if (recentPlayer_list != null)
+            {
+                foreach (var unit in recentPlayer_list)
+                {
+                    if (unit != null) Destroy(unit.gameObject);
+                }
+            }
             recentPlayer_list = new List<RecentPlayerUnit>();
             gameObject.SetActive(true);
             gameObject.transform.localPosition = Vector3.zero;
