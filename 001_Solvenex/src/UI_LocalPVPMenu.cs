@@ -147,7 +147,7 @@ namespace Solvenex
             }
         }
         /// <summary>
-        /// Only index 0, local PVE, acts on confirm; the other indices do nothing here.
+        /// Index 0, local PVE, and the last entry, back to main menu, act on confirm; the other indices do nothing here.
         /// </summary>
         private void Confirm()
         {
@@ -158,6 +158,10 @@ namespace Solvenex
                 ddSystem.audioMgr.playSoundEffect(AudioCategory.click_button.ToString(), false);
 
                 StartLocalPVE();
+            }
+            else if (current_index == menu_count - 1)
+            {
+                BackToMainMenu();
             }
         }
         private void StartLocalPVE()
