@@ -187,8 +187,9 @@ public class UI_PVPGameOver : MonoBehaviour, Observer
         yield return new WaitForSeconds(0.5f);
         AudioListener.volume = 1;
         ddSystem.audioMgr.SetAllSoundEffectIsMute(false);
-        // Only the master client loads the next scene; other clients follow through Photon.
-        if (PhotonNetwork.IsMasterClient)
+        // Only the master client loads the next match scene; other clients follow through Photon.
+        // Returning to the main menu is a local choice, so any client loads it.
+        if (PhotonNetwork.IsMasterClient || scene == SceneChange.LoadScene.MainMenu)
         {
             UIMgr.Instance.sceneChange.ChangeSceneOnServer(scene);
         }
