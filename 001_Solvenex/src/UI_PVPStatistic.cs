@@ -12,7 +12,7 @@ namespace Solvenex
     /// End-of-round scoreboard. It shows every player slot, animates round points, syncs the end of
     /// the animation through the master, and then offers continue or back to menu.
     /// </summary>
-    public class UI_PVPStatistic : MonoBehaviour, Observer
+    public class UI_PVPStatistic : MonoBehaviour, Observer, IInRoomCallbacks
     {
         private TextMeshProUGUI statistic_text;
         public List<UI_PVPPersonalStatistic> personalStatistic_list;
@@ -46,6 +46,8 @@ namespace Solvenex
             // The menu count is cached once, and Left/Right wrap within it.
             menu_count = menuList.Count;
             ResetMenu();
+
+            PhotonNetwork.AddCallbackTarget(this);
         }
 
         /// <summary>
@@ -190,6 +192,21 @@ namespace Solvenex
 
             }
         }
+
+        public void OnPlayerLeftRoom(Player otherPlayer)
+        {
+            // When the remaining players have all reported already, the lower threshold is met now.
+            if (PhotonNetwork.IsMasterClient && showAnimOverNum > 0 && showAnimOverNum == PhotonNetwork.PlayerList.Length)
+            {
+                showAnimOverNum--;
+                ShowAnimOverCallBack(null);
+            }
+        }
+
+        public void OnPlayerEnteredRoom(Player newPlayer) { }
+        public void OnRoomPropertiesUpdate(ExitGames.Client.Photon.Hashtable propertiesThatChanged) { }
+        public void OnPlayerPropertiesUpdate(Player targetPlayer, ExitGames.Client.Photon.Hashtable changedProps) { }
+        public void OnMasterClientSwitched(Player newMasterClient) { }
 
         //Revice on client
         private void AnimOverCallBack(UICallMethodEventMessage evet)
@@ -373,6 +390,10 @@ namespace Solvenex
 
         private void BackToMenu()
         {
+            if (isHadContiunes)
+            {
+                return;
+            }
             isBackToMenu = true;
             isCanInput = false;
 
@@ -431,6 +452,7 @@ namespace Solvenex
 
         void OnDestroy()
         {
+            PhotonNetwork.RemoveCallbackTarget(this);
             ClearSelfFromSub();
         }
     }
