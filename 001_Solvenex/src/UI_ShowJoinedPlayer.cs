@@ -345,6 +345,10 @@ namespace Solvenex
             }
 
 
+            if (ddSystem == null)
+            {
+                ddSystem = GameObject.Find("system").GetComponent<DDSystem>();
+            }
             Transform cur_tran = change_face_tips.Find("key_image_1");
             if (cur_tran != null)
             {
