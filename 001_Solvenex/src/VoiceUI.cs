@@ -186,16 +186,13 @@ namespace Solvenex
         }
 
         /// <summary>
-        /// Unsubscribes from the same events the object subscribed to for its current role.
+        /// Unsubscribes from the events subscribed in Start and from those of the sound role.
         /// </summary>
         private void OnDestroy()
         {
-            if (isMicCtrl)
-            {
-                VoiceChatMgr.Instance.OnRecordMic -= OnRecordMic;
-                VoiceChatMgr.Instance.OnMicOpen -= OpenOrClose;
-            }
-            else
+            VoiceChatMgr.Instance.OnRecordMic -= OnRecordMic;
+            VoiceChatMgr.Instance.OnMicOpen -= OpenOrClose;
+            if (!isMicCtrl)
             {
                 VoiceChatMgr.Instance.OnReceiveVoice -= OnReceiveVoice;
             }
