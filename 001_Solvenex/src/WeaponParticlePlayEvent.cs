@@ -11,7 +11,9 @@ public class WeaponParticlePlayEvent : MonoBehaviour {
 	public GameObject weapon_particle;
 	// Use this for initialization
 	void Start () {
-		particle_System_list = new List<ParticleSystem> ();
+		if (particle_System_list == null) {
+			particle_System_list = new List<ParticleSystem> ();
+		}
 	}
     public int AddWeaponParticleSystem(ParticleSystem ps)
     {
@@ -28,7 +30,10 @@ public class WeaponParticlePlayEvent : MonoBehaviour {
 
     public void clear_PS_List()
     {
-        particle_System_list.Clear();
+        if (particle_System_list != null)
+        {
+            particle_System_list.Clear();
+        }
     }
 
 	[DoNotRename]
