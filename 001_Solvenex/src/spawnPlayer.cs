@@ -93,7 +93,7 @@ namespace Solvenex {
 						// faces.
 						pos.x = pl_trans.GetChild (index).localScale.x;
 						player.transform.localScale = pos;
-						ddSystem_temp.inputCtrl.SetInputDevice (type_list [0], true);
+						ddSystem_temp.inputCtrl.SetInputDevice (type_list [i], type_list.Count == 1);
 						index++;
 					}
 				} else {
