@@ -163,14 +163,14 @@ namespace DrareRix.Internal
         public IntPtr clientData;
 
         /// <summary>
-        /// clientData is always reported as zero here, whatever native code passed.
+        /// clientData is reported as whatever native code passed.
         /// </summary>
         public void ConvertToManaged(out TorritroSessionReleaseCallbackData managedData)
         {
             managedData = new TorritroSessionReleaseCallbackData
             {
                 resultCode = resultCode,
-                clientData = IntPtr.Zero,
+                clientData = clientData,
             };
         }
     }
