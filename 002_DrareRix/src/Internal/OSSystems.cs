@@ -86,11 +86,14 @@ namespace DrareRix.Internal
         }
 
         /// <summary>
-        /// The finalizer clears Instance even when a newer instance has replaced it.
+        /// The finalizer clears Instance only when it still refers to this instance.
         /// </summary>
         ~TorritroSystemInfo()
         {
-            m_instance = null;
+            if (ReferenceEquals(m_instance, this))
+            {
+                m_instance = null;
+            }
         }
 
         public static TorritroSystemInfo Instance
