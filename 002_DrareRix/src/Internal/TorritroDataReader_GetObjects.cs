@@ -195,14 +195,14 @@ namespace DrareRix.Internal
         /// </summary>
         internal static bool SetCurrentObjectContext(uint objectId)
         {
-            // Same object: nothing is re-entered. A component that is still entered stays entered.
+            // Same object: nothing is re-entered. A component that is still entered is left, so the
+            // object's own attributes are read.
             if (m_currentObjectId == objectId)
             {
-                return true;
+                return LeaveCurrentComponent();
             }
             else
             {
-                m_currentComponent = null;
                 return SetObjectContext(objectId);
             }
         }
@@ -223,8 +223,8 @@ namespace DrareRix.Internal
                 }
             }
 
-            // The object switch clears nothing here, so SetComponentContext may leave a component
-            // from the previous object before entering the new one.
+            // SetObjectContext leaves any component of the previous object before the switch, so
+            // SetComponentContext only enters the new one.
             return SetObjectContext(objectId) && SetComponentContext(componentName);
         }
 
@@ -232,6 +232,11 @@ namespace DrareRix.Internal
         {
             // Leaves the previous object only if one was entered (id > 0). A failed leave aborts
             // before the new object is entered.
+            if (!LeaveCurrentComponent())
+            {
+                return false;
+            }
+
             if (m_currentObjectId > 0 && m_torritroDataReaderWrapper.LeaveObject() == false)
             {
                 TorritroLogManager.LogError(string.Format("{0} Failed to leave objectId {1}!", LOG_PREFIX, objectId));
@@ -247,6 +252,23 @@ namespace DrareRix.Internal
             // Updated only after a successful enter, so a failure keeps the old id.
             m_currentObjectId = objectId;
 
+            return true;
+        }
+
+        /// <summary>
+        /// Leaves the entered component, if any, so the entered object itself is the context.
+        /// </summary>
+        private static bool LeaveCurrentComponent()
+        {
+            if (m_currentObjectId > 0 && !string.IsNullOrEmpty(m_currentComponent))
+            {
+                if (m_torritroDataReaderWrapper.LeaveComponent() == false)
+                {
+                    TorritroLogManager.LogError(LOG_PREFIX + " Failed to leave component " + m_currentComponent + "!");
+                    return false;
+                }
+            }
+            m_currentComponent = null;
             return true;
         }
 
