@@ -107,7 +107,7 @@ namespace DrareRix.Internal
         }
 
         /// <summary>
-        /// EnterObject and LeaveObject bracket the binding. On either early return, LeaveObject is
+        /// EnterObject and LeaveObject bracket the binding. If entering fails, LeaveObject is
         /// not called.
         /// </summary>
         public static TorritroDataWriter_InternalDefs.TorritroBool SetPlayerBinding(TorritroStateObject torritroStateObject, string playerId)
@@ -121,6 +121,7 @@ namespace DrareRix.Internal
             if (!m_dataWriterWrapper.SetPlayerBinding(playerId))
             {
                 TorritroLogManager.LogError($"{LOG_PREFIX} Failed to set player binding {playerId}!");
+                m_dataWriterWrapper.LeaveObject();
                 return TorritroDataWriter_InternalDefs.TorritroBool.TORRITRO_FALSE;
             }
 
