@@ -39,8 +39,10 @@ namespace DrareRix.Internal
             where T : unmanaged
         {
             // If clientData is we can not proceed!
-            IntPtr intPtr = (IntPtr)(&clientData);//pin memory here
-            // The address of a parameter is never zero, so this branch does not run for any
+            GCHandle memHandle = GCHandle.Alloc(clientData, GCHandleType.Pinned);
+            MemoryHandles.Add(memHandle);
+            IntPtr intPtr = memHandle.AddrOfPinnedObject();//pin memory here
+            // The address of pinned data is never zero, so this branch does not run for any
             // argument.
             if (intPtr == IntPtr.Zero)
             {
