@@ -486,20 +486,27 @@ namespace DrareRix.Internal
     [MonoPInvokeCallback(typeof(TorritroSessionReleaseCallback))]
     private static void HandleTorritroSessionReleaseDone(ref TorritroSessionReleaseCallbackParams nativeOutParams)
     {
-      // This callback has no try/catch, unlike the other handlers, so an exception from conversion
-      // or the game callback goes back to the native caller.
-      TorritroLogManager.LogVerbose("[TorritroSession] ReleaseSession callback.");
-      TorritroSessionReleaseCallbackData managedData;
-      nativeOutParams.ConvertToManaged(out managedData);
-      TorritroLogManager.LogVerbose($"{LOG_PREFIX} ReleaseSession result: {managedData.resultCode}");
+      // Like the other handlers, an exception from conversion or the game callback is logged here
+      // and does not go back to the native caller.
+      try
+      {
+        TorritroLogManager.LogVerbose("[TorritroSession] ReleaseSession callback.");
+        TorritroSessionReleaseCallbackData managedData;
+        nativeOutParams.ConvertToManaged(out managedData);
+        TorritroLogManager.LogVerbose($"{LOG_PREFIX} ReleaseSession result: {managedData.resultCode}");
 
-      if (PluginCallbacks.onTorritroSessionRelease != null)
-      {
-        PluginCallbacks.onTorritroSessionRelease(managedData);
+        if (PluginCallbacks.onTorritroSessionRelease != null)
+        {
+          PluginCallbacks.onTorritroSessionRelease(managedData);
+        }
+        else
+        {
+          TorritroLogManager.LogWarning("[Release] onTorritroSessionRelease callback already cleared.");
+        }
       }
-      else
+      catch (Exception ex)
       {
-        TorritroLogManager.LogWarning("[Release] onTorritroSessionRelease callback already cleared.");
+        TorritroLogManager.LogError($"{LOG_PREFIX} @HandleTorritroSessionReleaseDone, exception: {ex}");
       }
     }
 
