@@ -61,7 +61,14 @@ namespace DrareRix.MediaCapture
 
             // This runs whether the new service is the video capture or the dummy. It needs
             // m_allocatedVideoCapture, which only the branch with core video disabled allocates,
-            // so with core video enabled this is reached with a null field.
+            // so with core video enabled the result is reported directly.
+            if (m_allocatedVideoCapture == null)
+            {
+                m_systemData.captureStatus = CaptureStatus.InitSuccess;
+                onCaptureStatusUpdateDone(m_systemData.captureStatus, isOn);
+                return;
+            }
+
             m_allocatedVideoCapture.UpdateConfiguration(
                 onComplete: () =>
             {
