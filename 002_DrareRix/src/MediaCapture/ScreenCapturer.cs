@@ -136,14 +136,14 @@ namespace DrareRix.MediaCapture
         {
             int attempt = 0;
             // Small arbitrary delay to stop conflicts when initializing recorder
-            await Task.Delay(1000);
+            await Task.Delay(1000).ConfigureAwait(false);
             // With the defaults this gives up after 60 failed attempts, each waiting 1000 ms and
             // then up to 60000 ms for the pipe.
             while (attempt < Configuration.Network.MaxReconnectionAttempts)
             {
                 try
                 {
-                    await Task.Delay(Configuration.Network.WaitBetweenConnectionTries, CancellationTokenSource.Token);
+                    await Task.Delay(Configuration.Network.WaitBetweenConnectionTries, CancellationTokenSource.Token).ConfigureAwait(false);
                     MessageStream.Connect(Configuration.Network.PipeConnectionTimeout);
                     TorritroLogManager.LogInfo($"{LOG_PREFIX} connected to video service!");
 
@@ -229,6 +229,7 @@ namespace DrareRix.MediaCapture
             if (image == null)
             {
                 TorritroLogManager.LogVerbose($"{LOG_PREFIX} Image pool is full. Skipping frame.");
+                RenderTexture.ReleaseTemporary(targetRenderTexture);
                 // When all pooled buffers are out the frame is dropped, but the frame number has
                 // already advanced, so the receiver sees a gap.
                 return;
