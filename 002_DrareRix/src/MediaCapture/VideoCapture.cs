@@ -2,6 +2,7 @@ using FendaRo.ComLib.Configuration;
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using DrareRix.Internal;
 
@@ -64,7 +65,7 @@ namespace DrareRix.MediaCapture
             string videoServiceExePath = GetServiceExePath();
             string VIDEO_SERVICE_CONFIGURATION = JsonUtility.ToJson(VideoServiceConfiguration);
             // Surround the JSON in double quotes, and of course any double quote in the content needs to be escaped
-            string jsonDoubleQuoted = "\"" + VIDEO_SERVICE_CONFIGURATION.Replace("\"", "\\\"") + "\"";
+            string jsonDoubleQuoted = "\"" + Regex.Replace(VIDEO_SERVICE_CONFIGURATION, @"(\\*)""", m => m.Groups[1].Value + m.Groups[1].Value + "\\\"") + "\"";
             string args = $"-hidewindow";
 
             if (!IsDebugMode)
@@ -95,6 +96,7 @@ namespace DrareRix.MediaCapture
         {
             TorritroLogManager.LogInfo($"{LOG_PREFIX} Sending VideoMessageType.UpdateConfig!");
             m_onVideoConfigUpdated = onComplete;
+            VideoServiceConfiguration.Video.CaptureDuration = m_systemData.torritroSessionVideoData.maxHighlightDuration;
 
             ScreenCapturer.SendMessageImmediate(new FendaRo.VideoMessage()
             {
