@@ -94,12 +94,12 @@ namespace DrareRix
         }
 
         /// <summary>
-        /// The finalizer also clears the static instance; it cannot run while the static field
-        /// still refers to this object.
+        /// The finalizer also clears the static instance if it still refers to this object; it
+        /// leaves a newer instance in place.
         /// </summary>
         ~SystemData()
         {
-            Deinit();
+            System.Threading.Interlocked.CompareExchange(ref m_instance, null, this);
         }
 
     }
