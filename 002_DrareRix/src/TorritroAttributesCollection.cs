@@ -501,8 +501,14 @@ namespace DrareRix
         /// <returns>   True if it exists, false if not. </returns>
         public bool IsAttributeExists(string name, out TorritroDataType typeOfAttribute)
         {
-            // No context is set first, so this answers for whichever object and component the
-            // shared reader last selected.
+            typeOfAttribute = default;
+
+            // The context is selected first, so this answers for this object and component.
+            if (!TorritroDataReader_GetObjects.SetCurrentObjectAndComponentContext(m_objectId, m_compName))
+            {
+                return false;
+            }
+
             return TorritroDataReader_GetObjects.IsAttributeExists(name, out typeOfAttribute);
         }
     }
