@@ -81,7 +81,17 @@ namespace DrareRix
         public void SetAttribute(string name, Quaternion value) => m_torritroAttributesSet.m_vector4Attributes.Add(name, new FixedVector4(value));
         public void SetAttribute(string name, string value) => m_torritroAttributesSet.m_stringAttributes.Add(name, value);
 
-        public bool BindPlayer(string playerId) => TorritroDataWriter.SetPlayerBinding(this, playerId);
+        public bool BindPlayer(string playerId)
+        {
+            bool bound = TorritroDataWriter.SetPlayerBinding(this, playerId);
+            if (bound)
+            {
+                int count = m_gamePlayerIds?.Length ?? 0;
+                System.Array.Resize(ref m_gamePlayerIds, count + 1);
+                m_gamePlayerIds[count] = playerId;
+            }
+            return bound;
+        }
 
         private void ValidateStringOrThrow(string componentName)
         {
