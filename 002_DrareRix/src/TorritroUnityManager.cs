@@ -68,10 +68,14 @@ namespace DrareRix
             m_mediaCaptureService.UpdateFrames(Time.unscaledDeltaTime);
         }
 
-        private void OnDestory()
+        private void OnDestroy()
         {
-            TorritroLogManager.LogInfo("[UNITY_HOOK] OnDestory");
-            DeInit();
+            TorritroLogManager.LogInfo("[UNITY_HOOK] OnDestroy");
+            Application.wantsToQuit -= OnWantsToQuit;
+            if (m_instance == this)
+            {
+                DeInit();
+            }
         }
 
         internal void SetTorritroManager(TorritroManager torritroManager, SystemData systemData)
@@ -138,8 +142,9 @@ namespace DrareRix
                 if (!Application.isEditor && this != null)
                 {
                     TorritroLogManager.LogInfo("[UNITY_HOOK] OnWantsToQuit - Quitting after a while.");
+                    TorritroManager torritroManager = m_torritroManager;
                     DeInit();
-                    QuitProcess.WaitAndQuitAfterAWhile(m_torritroManager, 60);
+                    QuitProcess.WaitAndQuitAfterAWhile(torritroManager, 60);
                 }
                 else
                 {
