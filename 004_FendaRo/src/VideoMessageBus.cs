@@ -116,8 +116,10 @@ namespace FendaRo
         /// </summary>
         public async Task PropagateExceptions(CancellationToken token)
         {
-            ExceptionMonitor = new TaskCompletionSource(token);
-            await ExceptionMonitor.Task;
+            var monitor = new TaskCompletionSource();
+            ExceptionMonitor = monitor;
+            using (token.Register(() => monitor.TrySetCanceled(token)))
+                await monitor.Task;
         }
 
         /// <summary>
