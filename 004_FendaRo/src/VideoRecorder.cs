@@ -57,7 +57,7 @@ namespace FendaRo
                 // the whole recording.
                 autoMaintainTask = Task.Factory.StartNew(() => MaintainSegmentFiles(RecordingSessionManager.RecordingSessionId,
                     RecordingCancellationSource.Token), RecordingCancellationSource.Token,
-                    TaskCreationOptions.LongRunning, TaskScheduler.Default);
+                    TaskCreationOptions.LongRunning, TaskScheduler.Default).Unwrap();
                 try
                 {
                     // Blocks until StopCapture releases it, so a new ffmpeg process waits for the
@@ -73,9 +73,9 @@ namespace FendaRo
             finally
             {
                 // Waiting here makes StartCapture finish only after the trimming loop sees
-                // cancellation; that loop ends with TaskCanceledException from Task.Delay, which
-                // propagates.
-                await autoMaintainTask;
+                // cancellation; that loop ends with TaskCanceledException from Task.Delay, which is
+                // its normal end, while its other exceptions propagate.
+                try { await autoMaintainTask; } catch (OperationCanceledException) { }
             }
         }
 
