@@ -50,8 +50,9 @@ namespace FendaRo
                     await NamePipesHandler.WaitForClientConnection(token);
                     Serilog.Log.Information("Client connected.");
 
-                    var messageProcessing = ProcessClientMessages(token);
-                    var exceptionProcessing = ProcessClientExceptions(token);
+                    using var sessionCts = CancellationTokenSource.CreateLinkedTokenSource(token);
+                    var messageProcessing = ProcessClientMessages(sessionCts.Token);
+                    var exceptionProcessing = ProcessClientExceptions(sessionCts.Token);
                     // Disarmed while a client is connected so an active session is never shut
                     // down.
                     this.InactivityTimer.Change(-1, -1);
@@ -59,6 +60,7 @@ namespace FendaRo
                     // Returns when either the message reader or the exception monitor ends, and
                     // the client is then dropped.
                     await Task.WhenAny(exceptionProcessing, messageProcessing);
+                    sessionCts.Cancel();
                 }
                 catch (OperationCanceledException)
                 {
