@@ -81,7 +81,7 @@ namespace FendaRo
                 return Environment.ExpandEnvironmentVariables(path.Replace("%localappdata%low",
                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
                     StringComparison.OrdinalIgnoreCase)).Replace(@"\", "/");
-            return Environment.ExpandEnvironmentVariables(path).Replace(@"/", @"\\");
+            return Environment.ExpandEnvironmentVariables(path).Replace(@"/", @"\");
         }
 
         private string CombinePaths(params string[] paths)
