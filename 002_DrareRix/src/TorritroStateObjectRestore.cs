@@ -125,11 +125,14 @@ namespace DrareRix
         }
 
         /// <summary>
-        /// Unlike TryGetAttribute, this does not set the current object context, so it answers for
-        /// whichever object the reader was last pointed at.
+        /// Like TryGetAttribute, this first points the shared reader at this object's id, so it
+        /// answers for this object.
         /// </summary>
         public bool IsAttributeExists(string name, out TorritroDataType torritroDataTypeOfAttribute)
         {
+            torritroDataTypeOfAttribute = default;
+            if (!Internal.TorritroDataReader_GetObjects.SetCurrentObjectContext(m_objectId))
+                return false;
             return Internal.TorritroDataReader_GetObjects.IsAttributeExists(name, out torritroDataTypeOfAttribute);
         }
 
