@@ -397,4 +397,56 @@ public class SdkRuleTests
         Assert.True(c.TryGetAttribute("s", out string cs) && cs == "inner");
         Assert.True(c.TryGetAttribute("q", out Quaternion cq) && cq.z == rotation.z);
     }
+
+    [Fact]
+    public void Restore_SwitchingBetweenObjectsAndComponents_ReadsEachOnesOwnAttributes()
+    {
+        using var s = new Session();
+        var room = s.OpenRoom(new TorritroOpenRoomData("room-1"));
+        s.AddPlayer(room, "p1").Begin(d => { });
+        room.CreateStateObject("A", out var a);
+        room.CreateStateObject("B", out var b);
+        a.CreateOrGetStateComponent("C", out var ac); ac.SetAttribute("x", 1);
+        b.CreateOrGetStateComponent("C", out var bc); bc.SetAttribute("x", 2);
+        b.SetAttribute("hp", 3);
+        Host.Frames(1);
+
+        s.ReadNewestRecording().GetStateObjects(out var records);
+        var ra = records.Single(r => r.ObjectType == "A");
+        var rb = records.Single(r => r.ObjectType == "B");
+        ra.GetAllComponents(out var aComponents);
+        rb.GetAllComponents(out var bComponents);
+        Assert.True(aComponents["C"].TryGetAttribute("x", out int ax) && ax == 1);
+        Assert.True(bComponents["C"].TryGetAttribute("x", out int bx) && bx == 2); // another object's component
+        Assert.True(rb.TryGetAttribute("hp", out int hp) && hp == 3); // the object after its own component
+        Assert.False(ra.TryGetAttribute("hp", out int _));
+        Assert.True(rb.IsAttributeExists("hp", out _)); // asked after the reader was on A
+        Assert.True(aComponents["C"].IsAttributeExists("x", out _));
+    }
+
+    [Fact]
+    public void BindPlayer_Refused_LaterAttributesAreStillWritten()
+    {
+        using var s = new Session();
+        var room = s.OpenRoom(new TorritroOpenRoomData("room-1"));
+        s.AddPlayer(room, "p1").Begin(d => { });
+        room.CreateStateObject("Hero", out var hero);
+        Assert.False(hero.BindPlayer(null));
+        hero.SetAttribute("hp", 3);
+        Host.Frames(1);
+
+        s.ReadNewestRecording().GetStateObjects(out var records);
+        Assert.True(records[0].TryGetAttribute("hp", out int hp) && hp == 3);
+    }
+
+    [Fact]
+    public void UnityManager_Destroyed_TearsTheSdkDown_SoANewSessionStarts()
+    {
+        new Session();
+        UnityEngine.Object.Destroy(TorritroUnityManager.Instance.gameObject);
+        Host.Frames(2);
+        Assert.Null(TorritroUnityManager.Instance);
+        using var again = new Session();
+        Assert.Equal(TorritroResult.Success, again.InitDone.Value.resultCode);
+    }
 }
