@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using DrareRix;
@@ -34,8 +35,7 @@ public class OnlineJobTests : IDisposable
         if (PhotonNetwork.IsConnected) { PhotonNetwork.Disconnect(); EngineLoop.RunFrames(2); }
         typeof(DDSystem).GetProperty("Instance").SetValue(null, null);
         typeof(GameSettingMgr).GetField("m_singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        EngineLoop.Reset();
-        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+        EndGame(pvpSystem);
     }
 
     /// <summary>Sets serialized fields as the scene file would, before the component wakes.</summary>
@@ -131,6 +131,97 @@ public class OnlineJobTests : IDisposable
         Assert.Equal(1, pvp.GetTeamScore(Creature.TeamType.Team_1));
         pvp.EndGame();
         Assert.Equal(0, pvp.GetTeamScore(Creature.TeamType.Team_2));
+    }
+
+    private DDSystem pvpSystem;
+
+    /// <summary>
+    /// A PVP match's scene: the system with the managers a match ends through, the text table, the RPC receiver and
+    /// the UI root holding the scene cover and the given panel (under the layer, if one is given).
+    /// </summary>
+    private DDSystem PvpMatch(GameObject panel, string layer = null)
+    {
+        Node(null, "CheatChecker", typeof(CheatChecker));
+        var texts = new GameObject("texts");
+        texts.SetActive(false);
+        NpcDialogCtrl dialogs = texts.AddComponent<NpcDialogCtrl>();
+        dialogs.bag_full_dialog = dialogs.can_take_dialog = dialogs.had_item_dialog = new List<DictionaryOfGameLanguageAndString> { Text("") };
+        texts.SetActive(true);
+        pvpSystem = SteamGame("OnlineJobTests", ("SingleSystem", typeof(InputMapping)), ("SingleSystem", typeof(InputController)),
+            ("SingleSystem", typeof(GameStageCtrl)), ("AudioMgr", typeof(AudioMgr)), ("PVPMgr", typeof(PVPMgr)),
+            ("AchievementMgr", typeof(AchievementMgr)), ("PotionMgr", typeof(PotionMgr)), ("BagMgr", typeof(BagMgr)), ("PropsMgr", typeof(PropsMgr)),
+            ("EquipmentMgr", typeof(EquipmentMgr)), ("DailyTaskMgr", typeof(DailyTaskMgr)), ("GameDataMgr/ProfileMgr", typeof(ProfileMgr)));
+        pvpSystem.StopAllCoroutines(); // its managers are in place; none to load
+        pvpSystem.gameObject.AddComponent<PhotonView>();
+        Texts();
+        Node(null, "UIMessageRpcReceiver", typeof(PhotonView), typeof(UIMessageRpcReceiver));
+        var ui = new GameObject("UI_Root");
+        ui.SetActive(false);
+        ui.AddComponent<RectTransform>();
+        Node(ui, "EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+        GameObject cover = NodeAt(ui, "Forward_Canvas/SceneChangeAnim", typeof(Animator), typeof(SceneChange));
+        Node(cover, "TipsText", typeof(TextMeshProUGUI));
+        panel.transform.SetParent(layer == null ? ui.transform : NodeAt(ui, layer).transform);
+        ui.AddComponent<UIMgr>();
+        ui.SetActive(true);
+        EngineLoop.RunFrames(2);
+        return pvpSystem;
+    }
+
+    /// <summary>Another player in the room (the stand-in's players are made by its server).</summary>
+    private static Player OtherPlayer(int actorNumber)
+    {
+        var player = (Player)Activator.CreateInstance(typeof(Player), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { actorNumber, false }, null);
+        PhotonNetwork.CurrentRoom.Players[actorNumber] = player;
+        return player;
+    }
+
+    // G27: on the PVP game-over screen a client that is not the room's master picks back to the main menu; its
+    // main menu loads within a second.
+    [Fact]
+    public void G27_PvpGameOver_NonMasterBackToMenu_LoadsMainMenu()
+    {
+        var menu = new GameObject("PVPGameOverMenu");
+        UI_PVPGameOver over = menu.AddComponent<UI_PVPGameOver>();
+        over.menuList = new[] { "continue", "back" }.Select(n => Node(Node(menu, n, typeof(TextMeshProUGUI)), "selected")).ToList();
+        PvpMatch(menu, "Menu_Canvas");
+        new GameObject("PunGameLobbyCtrl").AddComponent<PunGameLobbyCtrl>();
+        PunGameLobbyCtrl.ConnectedMaster = () => PhotonNetwork.CreateRoom("room-g27", new RoomOptions
+        {
+            CustomRoomProperties = new ExitGames.Client.Photon.Hashtable { { PunGameLobbyCtrl.mode_str, 1 } },
+        });
+        PunGameLobbyCtrl.ConnectToRegion("eu");
+        Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InRoom, 30));
+        typeof(Room).GetProperty("MasterClientId").SetValue(PhotonNetwork.CurrentRoom, OtherPlayer(2).ActorNumber);
+        UnityEngine.SceneManagement.SceneManager.RegisterScene("MainMenu", null);
+
+        over.MenuClick(1);
+
+        Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu", 90));
+    }
+
+    // G27: the master waits for every player's end-of-round scoreboard; when the one player yet to report leaves,
+    // the master sends the end of the scoreboard and the next round's scene change starts.
+    [Fact]
+    public void G27_PvpScoreboard_LastPlayerYetToReportLeaves_NextRoundStarts()
+    {
+        var board = new GameObject("PVP_StatisticsUI");
+        UI_PVPStatistic statistic = board.AddComponent<UI_PVPStatistic>();
+        Node(board, "statistic_text", typeof(TextMeshProUGUI));
+        statistic.menuList = new[] { "continue", "back" }.Select(n => Node(Node(board, n, typeof(TextMeshProUGUI)), "selected")).ToList();
+        PhotonNetwork.OfflineMode = true;
+        PhotonNetwork.CreateRoom("room-g27");
+        Player other = OtherPlayer(2);
+        DDSystem system = PvpMatch(board);
+
+        var animOver = new UICallMethodEventMessage { method_name = "ShowAnimOverCallBack", receiver_name = "UI_Root/PVP_StatisticsUI" };
+        UIMessageRpcReceiver.Instance.photonView.RPC("RpcUICallMethodEvent", RpcTarget.MasterClient, animOver);
+        Assert.False(system.IsSceneCover);
+        PhotonNetwork.CurrentRoom.Players.Remove(other.ActorNumber);
+        typeof(PhotonNetwork).Assembly.GetType("Photon.Realtime.PhotonCallbacks").GetMethod("Each", BindingFlags.NonPublic | BindingFlags.Static)
+            .MakeGenericMethod(typeof(IInRoomCallbacks)).Invoke(null, new object[] { (Action<IInRoomCallbacks>)(t => t.OnPlayerLeftRoom(other)) });
+
+        Assert.True(system.IsSceneCover);
     }
 
     // G29: online, the game's Photon lobby controller reports the created room and the join; its

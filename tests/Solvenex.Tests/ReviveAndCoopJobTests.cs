@@ -199,4 +199,55 @@ public class ReviveAndCoopJobTests : IDisposable
         Assert.Equal(new[] { ControllerType.KeyBoard, ControllerType.Controller_1 }, GameSettingMgr.singleton.type_list);
         Assert.True(system.IsSceneCover);
     }
+
+    // G28: on the local mode menu, clicking the last entry (back to the main menu) covers the screen for the main
+    // menu.
+    [Fact]
+    public void LocalModeMenu_LastEntry_GoesBackToMainMenu()
+    {
+        GameObject pvp = Node(null, "PVPMenu");
+        UI_LocalPVPMenu menu = pvp.AddComponent<UI_LocalPVPMenu>();
+        menu.menu_list = new[] { "pve", "pvp", "back" }.Select(n => Node(Node(pvp, n, typeof(TMPro.TextMeshProUGUI)), "selected")).ToList();
+        menu.mode_name_text = Node(pvp, "name", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
+        menu.mode_intro_text = Node(pvp, "intro", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
+        GameObject cover = Node(null, "SceneChangeAnim", typeof(Animator), typeof(SceneChange));
+        Node(cover, "TipsText", typeof(TMPro.TextMeshProUGUI));
+        UiRoot(("Forward_Canvas", cover));
+        EngineLoop.RunFrames(2);
+
+        menu.OnMenuClick(2);
+
+        Assert.True(system.IsSceneCover);
+    }
+
+    // G28: a co-op seat filled before its first frame (before its Start) still shows the joined player's avatar
+    // and the change-face key hint.
+    [Fact]
+    public void CoopSeat_FilledBeforeItsFirstFrame_ShowsAvatar()
+    {
+        List<InControl.Key> keys = Enum.GetValues<InControl.Key>().ToList();
+        Set(system.inputMapping, "keyBoard_list", keys);
+        Set(system.inputMapping, "keyBoardInfo_list", keys.Select(k => new KeyBoardInfo { name = k.ToString() }).ToList());
+        Set(system.inputMapping, "joystick_list", new List<InControl.InputControlType>());
+        Set(system.inputMapping, "joystickSprite_list", new List<Sprite>());
+        EngineLoop.RunFrames(2);
+        GameObject avatar = Resources.CreatePrefab("avatar");
+        avatar.AddComponent<Animator>();
+        avatar.AddComponent<HumanAppearance>();
+        GameObject seat = Node(null, "seat", typeof(UI_ShowJoinedPlayer));
+        UI_ShowJoinedPlayer ui = seat.GetComponent<UI_ShowJoinedPlayer>();
+        Node(seat, "name", typeof(TMPro.TextMeshProUGUI));
+        (ui.join_tips, ui.change_face_tips) = (Node(seat, "join").transform, Node(seat, "face").transform);
+        Node(ui.join_tips.gameObject, "tips_3", typeof(TMPro.TextMeshProUGUI));
+        Node(ui.change_face_tips.gameObject, "tips_3", typeof(TMPro.TextMeshProUGUI));
+        GameObject key = Node(ui.change_face_tips.gameObject, "key_image_1", typeof(UnityEngine.UI.Image), typeof(KeySpriteUI));
+        key.GetComponent<KeySpriteUI>().key_image = key.GetComponent<UnityEngine.UI.Image>();
+        Node(key, "key_name", typeof(TMPro.TextMeshProUGUI));
+        (ui.player_parent, ui.UI_character_prefab) = (Node(seat, "avatar").transform, avatar);
+
+        ui.ShowPlayer(7, true);
+
+        Assert.Equal(1, ui.player_parent.childCount);
+        Assert.NotNull(ui.player_parent.GetChild(0).GetComponent<HumanAppearance>());
+    }
 }
