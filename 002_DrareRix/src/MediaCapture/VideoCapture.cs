@@ -43,7 +43,10 @@ namespace DrareRix.MediaCapture
 
         ~VideoCapture()
         {
-            m_instance = null;
+            if (ReferenceEquals(m_instance, this))
+            {
+                m_instance = null;
+            }
         }
 
         public void Initialize(SystemData systemData, string videoDirectory, Action<CaptureStatus> onCaptureStatusUpdate)
