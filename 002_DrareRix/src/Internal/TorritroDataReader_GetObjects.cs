@@ -275,9 +275,8 @@ namespace DrareRix.Internal
         private static bool SetComponentContext(string componentName)
         {
             // A null or empty current component means nothing has to be left first.
-            if (!string.IsNullOrEmpty(m_currentComponent) && m_torritroDataReaderWrapper.LeaveComponent() == false)
+            if (!LeaveCurrentComponent())
             {
-                TorritroLogManager.LogError(LOG_PREFIX + " Failed to leave component " + componentName + "!");
                 return false;
             }
 
