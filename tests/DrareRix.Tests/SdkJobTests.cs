@@ -154,7 +154,7 @@ internal sealed class Session : IDisposable
 public class SdkJobTests
 {
     [Fact]
-    public void S1_InitSession_LoadsSettingsActivatesAndReportsInitDone()
+    public void InitSession_LoadsSettingsActivatesAndReportsInitDone()
     {
         using var s = new Session();
         Assert.Equal(TorritroResult.Success, s.InitDone.Value.resultCode);
@@ -165,7 +165,7 @@ public class SdkJobTests
     }
 
     [Fact]
-    public void S2_Room_OpensAddsAndRemovesAPlayerAndCloses()
+    public void Room_OpensAddsAndRemovesAPlayerAndCloses()
     {
         using var s = new Session();
         var room = s.OpenRoom(new TorritroOpenRoomData("room-1"));
@@ -193,7 +193,7 @@ public class SdkJobTests
 
 #pragma warning disable CS0618 // MarkHighlight is obsolete but still public
     [Fact]
-    public void S3_GameplaySession_BeginSendActionHighlightEndAndAbort()
+    public void GameplaySession_BeginSendActionHighlightEndAndAbort()
     {
         using var s = new Session();
         var gameplay = s.AddPlayer(s.OpenRoom(new TorritroOpenRoomData("room-1")), "p1");
@@ -216,7 +216,7 @@ public class SdkJobTests
 #pragma warning restore CS0618
 
     [Fact]
-    public void S4_StateObjects_WrittenThroughTheDataWriterOnTick()
+    public void StateObjects_WrittenThroughTheDataWriterOnTick()
     {
         using var s = new Session();
         var room = s.OpenRoom(new TorritroOpenRoomData("room-1"));
@@ -243,7 +243,7 @@ public class SdkJobTests
     }
 
     [Fact]
-    public void S5_Recording_ReadBackByIdAndRestored()
+    public void Recording_ReadBackByIdAndRestored()
     {
         using var s = new Session();
         var room = s.OpenRoom(new TorritroOpenRoomData("room-1"));
@@ -267,7 +267,7 @@ public class SdkJobTests
     }
 
     [Fact]
-    public void S6_Notifications_ReachTheGamesCallbacks()
+    public void Notifications_ReachTheGamesCallbacks()
     {
         using var s = new Session();
         s.AddPlayer(s.OpenRoom(new TorritroOpenRoomData("room-1")), "p1").Begin(d => { });
@@ -282,7 +282,7 @@ public class SdkJobTests
 
 #pragma warning disable CS0618
     [Fact]
-    public void S7_MediaCapture_StartsTheVideoService_SendsFrames_AndTheServiceRecords()
+    public void MediaCapture_StartsTheVideoService_SendsFrames_AndTheServiceRecords()
     {
         string data = Path.Combine(Path.GetTempPath(), "drarerix-s7-" + Guid.NewGuid().ToString("N"));
         Session.Configure = () =>
@@ -310,10 +310,10 @@ public class SdkJobTests
     }
 #pragma warning restore CS0618
 
-    // S8: asked to look for a launcher, the SDK probes each one it knows, finds none present and
-    // goes on without one, where S1's settings skip the probe.
+    // Asked to look for a launcher, the SDK probes each one it knows, finds none present and
+    // goes on without one, where the init settings skip the probe.
     [Fact]
-    public void S8_NoLauncherPresent_RunsWithoutOne()
+    public void NoLauncherPresent_RunsWithoutOne()
     {
         Session.Configure = () => Host.Settings.runWithoutLauncher = false;
         TextWriter console = Console.Out;

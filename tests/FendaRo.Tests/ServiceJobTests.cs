@@ -18,7 +18,7 @@ namespace FendaRo.Tests;
 public class ServiceJobTests
 {
     [Fact]
-    public void V1_StartsFromJsonMakesFoldersAndLog_AndStopsWhenNoClientConnects()
+    public void StartsFromJsonMakesFoldersAndLog_AndStopsWhenNoClientConnects()
     {
         var s = new Service(connectionTimeout: 1);
         Assert.True(s.Stopped(15));
@@ -28,7 +28,7 @@ public class ServiceJobTests
     }
 
     [Fact]
-    public async Task V2_ReadsAClientToItsEnd_ThenWaitsAgainAndStopsOnInactivity()
+    public async Task ReadsAClientToItsEnd_ThenWaitsAgainAndStopsOnInactivity()
     {
         var s = new Service();
         await s.Connect();
@@ -41,7 +41,7 @@ public class ServiceJobTests
     }
 
     [Fact]
-    public async Task V3_StartCaptureRecordsFramesIntoSegments_StopCaptureEndsFfmpeg()
+    public async Task StartCaptureRecordsFramesIntoSegments_StopCaptureEndsFfmpeg()
     {
         var s = new Service();
         using var image = s.ImagePipe(0);
@@ -59,7 +59,7 @@ public class ServiceJobTests
     }
 
     [Fact]
-    public async Task V4_V5_HighlightIsCutUploadedAndReported_ToTheUrlAndTokenOfUpdateConfig()
+    public async Task HighlightIsCutUploadedAndReported_ToTheUrlAndTokenOfUpdateConfig()
     {
         using var http = new Http();
         var s = new Service(statusUrl: http.Url + "status");
@@ -87,7 +87,7 @@ public class ServiceJobTests
     }
 
     [Fact]
-    public async Task V6_OldSegmentsAreTrimmed_OldSessionIsCleaned_AndShutdownEmptiesVideos()
+    public async Task OldSegmentsAreTrimmed_OldSessionIsCleaned_AndShutdownEmptiesVideos()
     {
         var s = new Service(keepSeconds: 2);
         using var first = s.ImagePipe(0);
@@ -110,7 +110,7 @@ public class ServiceJobTests
     }
 
     [Fact]
-    public async Task V7_ShutdownMessageStopsTheServiceWhileAClientIsConnected()
+    public async Task ShutdownMessageStopsTheServiceWhileAClientIsConnected()
     {
         var s = new Service(connectionTimeout: 60);
         await s.Connect();

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using Xunit;
 using static TestObjects;
 
-// Bag, shop and coin jobs (G15, G18, G19) through the game's own calls, with the HUD the bag
+// Bag, shop and coin jobs through the game's own calls, with the HUD the bag
 // refreshes: the UI root, the game canvas and the hero's status card with its bag cells.
 public class BagAndShopJobTests : IDisposable
 {
@@ -128,10 +128,10 @@ public class BagAndShopJobTests : IDisposable
         return item;
     }
 
-    // G15: picked-up supplies of one kind stack in one bag slot whose cell shows the count; the
+    // Picked-up supplies of one kind stack in one bag slot whose cell shows the count; the
     // selection moves to the other slot, and taking one away lowers the count.
     [Fact]
-    public void G15_PickedUpSuppliesStackInBag_CellShowsCount()
+    public void PickedUpSuppliesStackInBag_CellShowsCount()
     {
         DDSystem dd = Game(("BagMgr", typeof(BagMgr)), ("AudioMgr", typeof(AudioMgr)), ("DailyTaskMgr", typeof(DailyTaskMgr)));
         Hero hero = Adventurer(dd);
@@ -152,11 +152,11 @@ public class BagAndShopJobTests : IDisposable
         Assert.Equal(1, (int)bag.item_stack["Apple"]);
     }
 
-    // G15: using the bag's only potion through the bag manager (as the hero's use key does)
+    // Using the bag's only potion through the bag manager (as the hero's use key does)
     // drinks it: the slot empties, its kind counts as identified, and it counts toward the
     // potion achievement.
     [Fact]
-    public void G15_UsingLastPotion_EmptiesBag_IdentifiesKindAndCountsAchievement()
+    public void UsingLastPotion_EmptiesBag_IdentifiesKindAndCountsAchievement()
     {
         UITextCtrl texts = new GameObject("UI_Ctrl").AddComponent<UITextCtrl>();
         texts.unknow_potion = texts.unknow_potion_effect_str = Text("???");
@@ -182,11 +182,11 @@ public class BagAndShopJobTests : IDisposable
         Assert.Equal(drunk + 1, PlayerPrefs.GetInt(AchievementType.Potion_Addict + "_progress"));
     }
 
-    // G19: buying a shop item through the hero's pick-up call charges its price from the bag's
+    // Buying a shop item through the hero's pick-up call charges its price from the bag's
     // money (the status card shows the rest, a "-$" pop-up floats) and puts it in the bag; an item
     // the hero can't afford stays on sale.
     [Fact]
-    public void G19_ShopPurchase_ChargesPriceIntoBag_TooDearStaysForSale()
+    public void ShopPurchase_ChargesPriceIntoBag_TooDearStaysForSale()
     {
         DDSystem dd = Game(("BagMgr", typeof(BagMgr)), ("AudioMgr", typeof(AudioMgr)), ("DailyTaskMgr", typeof(DailyTaskMgr)),
             ("EffectsMgr", typeof(EffectsMgr)), ("SingleSystem", typeof(GameStageCtrl)));
@@ -210,11 +210,11 @@ public class BagAndShopJobTests : IDisposable
         Assert.Single(bag.item_list);
     }
 
-    // G19: the enchanting NPC charges its current price from the hero's bag (with the money
+    // The enchanting NPC charges its current price from the hero's bag (with the money
     // pop-up), enchants the hero's weapon from the enchant pool and saves its next price step
     // in the mid-run profile; at the higher price the hero can no longer pay and nothing happens.
     [Fact]
-    public void G19_EnchantingNpc_ChargesStepPrice_EnchantsWeapon()
+    public void EnchantingNpc_ChargesStepPrice_EnchantsWeapon()
     {
         new GameObject("UI_Ctrl").AddComponent<UITextCtrl>().def_str = Text("DEF");
         DDSystem dd = Game(("BagMgr", typeof(BagMgr)), ("EffectsMgr", typeof(EffectsMgr)), ("SingleSystem", typeof(GameStageCtrl)),
@@ -247,10 +247,10 @@ public class BagAndShopJobTests : IDisposable
         Assert.Equal(20, dd.bagMgr.GetBagSystem(hero.NetId).GetMoney());
     }
 
-    // G18: a coin the hero picks up goes into the bag's money (shown on the status card), the run
+    // A coin the hero picks up goes into the bag's money (shown on the status card), the run
     // statistics and the coffer achievement, and its flight to the card starts.
     [Fact]
-    public void G18_CoinPickup_FillsMoneyStatsAndAchievement()
+    public void CoinPickup_FillsMoneyStatsAndAchievement()
     {
         DDSystem dd = Game(("BagMgr", typeof(BagMgr)), ("AudioMgr", typeof(AudioMgr)), ("DailyTaskMgr", typeof(DailyTaskMgr)),
             ("EffectsMgr", typeof(EffectsMgr)), ("CoinMgr", typeof(CoinMgr)), ("AchievementMgr", typeof(AchievementMgr)));
@@ -269,11 +269,11 @@ public class BagAndShopJobTests : IDisposable
         Assert.NotNull(UIMgr.Instance.gameUICanvas.GetComponentInChildren<GetMoneyAnim>());
     }
 
-    // G18: a wooden chest the hero opens drops its coins (made from the coin prefab and thrown
+    // A wooden chest the hero opens drops its coins (made from the coin prefab and thrown
     // onto the stage), counts toward the treasure achievement and is kept as opened in the
     // mid-run profile; opening it again drops nothing.
     [Fact]
-    public void G18_ChestOpened_DropsCoinsOnce_RecordsOpenedState()
+    public void ChestOpened_DropsCoinsOnce_RecordsOpenedState()
     {
         DDSystem dd = Game(("BagMgr", typeof(BagMgr)), ("DailyTaskMgr", typeof(DailyTaskMgr)), ("CoinMgr", typeof(CoinMgr)),
             ("AchievementMgr", typeof(AchievementMgr)), ("PVPMgr", typeof(PVPMgr)), ("GameDataMgr", typeof(GameDataMgr)),

@@ -13,8 +13,8 @@ using UnityEngine.EventSystems;
 using Xunit;
 using static TestObjects;
 
-// Game jobs G13 damage and debuffs, G21 death and pause, G12 hero skills, G14 monster AI, G26 difficulty and new
-// game+, G10 story, G11 stage progression: each test builds a fresh engine with the "system" object and only the
+// Game jobs damage and debuffs, death and pause, hero skills, monster AI, difficulty and new
+// game+, story, stage progression: each test builds a fresh engine with the "system" object and only the
 // managers and objects the path reaches, in an offline Photon room, on its own persistent data folder.
 public class CombatJobTests : IDisposable
 {
@@ -140,7 +140,7 @@ public class CombatJobTests : IDisposable
         return creature;
     }
 
-    // G13: a bleeding debuff hangs under the creature's body, deals its damage each interval and ends after its
+    // A bleeding debuff hangs under the creature's body, deals its damage each interval and ends after its
     // duration.
     [Fact]
     public void Bleeding_TicksDamageEachIntervalAndEndsAfterDuration()
@@ -159,7 +159,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal(100 - 3 * 5, dummy.propertiesInspector.CurrentHp);
     }
 
-    // G13: the same debuff again refreshes the running one instead of adding a second; a third bleeding on a
+    // The same debuff again refreshes the running one instead of adding a second; a third bleeding on a
     // creature that is no common monster bursts for 50 and ends it.
     [Fact]
     public void Bleeding_ReappliedRefreshesThenBurstsOnThirdStack()
@@ -180,7 +180,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal(hp - 50, dummy.propertiesInspector.CurrentHp);
     }
 
-    // G13: a creature resistant to a debuff takes its damage once and sheds it at once.
+    // A creature resistant to a debuff takes its damage once and sheds it at once.
     [Fact]
     public void ResistantCreature_TakesOneHitAndShedsDebuff()
     {
@@ -196,7 +196,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal(96, dummy.propertiesInspector.CurrentHp);
     }
 
-    // G13: freezing slows the creature's movement by 0.3 for its duration and gives the speed back when it ends.
+    // Freezing slows the creature's movement by 0.3 for its duration and gives the speed back when it ends.
     [Fact]
     public void Freezing_SlowsMovementUntilItEnds()
     {
@@ -210,7 +210,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal(1f, dummy.moveSpeed_factor, 3);
     }
 
-    // G13: a water balloon stopped by a wall bursts as it does on the ground: its damage drops to 70% and carries
+    // A water balloon stopped by a wall bursts as it does on the ground: its damage drops to 70% and carries
     // the balloon's debuff.
     [Fact]
     public void WaterBalloon_BurstOnWall_CutsDamageAndCarriesDebuff()
@@ -231,7 +231,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal(Debuff.DebuffType.Poisoned, damage.debuff_obj.debuffType);
     }
 
-    // G13: two heroes stand in a berserker totem and leave it one right after the other: 2 s later both have lost
+    // Two heroes stand in a berserker totem and leave it one right after the other: 2 s later both have lost
     // the totem's damage bonus.
     [Fact]
     public void BerserkerTotem_TwoHeroesLeave_BothLoseTheBonus()
@@ -260,7 +260,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal((1f, 1f), (first.moveSpeed_factor, second.moveSpeed_factor));
     }
 
-    // G13: the hit that raises the Shield of Revenge counts its full damage once, so the explosion after the 9 s
+    // The hit that raises the Shield of Revenge counts its full damage once, so the explosion after the 9 s
     // shield deals explode_damage_percent (2) times that hit.
     [Fact]
     public void ShieldOfRevenge_HitThatRaisesShield_CountsOnceInExplosion()
@@ -295,7 +295,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal(1f, hero.damage_factor);
     }
 
-    // G21: the pause menu freezes game time and hands input to the menu; resuming gives back the time scale the
+    // The pause menu freezes game time and hands input to the menu; resuming gives back the time scale the
     // game ran at (here a slow-motion 0.5) and the game's input.
     [Fact]
     public void PauseMenu_FreezesTimeAndResumeRestoresIt()
@@ -333,7 +333,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal(InputController.InputLayer.GAME, system.inputCtrl.inputLayer);
     }
 
-    // G21: a creature that dies sheds its running debuffs, which stop hurting it.
+    // A creature that dies sheds its running debuffs, which stop hurting it.
     [Fact]
     public void Death_ClearsRunningDebuffs()
     {
@@ -348,7 +348,7 @@ public class CombatJobTests : IDisposable
         Assert.False(dummy.IsHadDebuff(Debuff.DebuffType.Bleeding));
     }
 
-    // G12: a hero's skill starts charged; using it (the skill clip's event) empties the meter and it charges back
+    // A hero's skill starts charged; using it (the skill clip's event) empties the meter and it charges back
     // over its base time, twice as fast with a cooldown factor of 2, before it can be used again.
     [Fact]
     public void HeroSkill_UsedEmptiesChargeThatRefillsOverCooldown()
@@ -370,7 +370,7 @@ public class CombatJobTests : IDisposable
         Assert.True(hero.Skill.IsCanUsed);
     }
 
-    // G12: a skill charged by battle fills only in the 2 s after the hero was last hit (or hit something).
+    // A skill charged by battle fills only in the 2 s after the hero was last hit (or hit something).
     [Fact]
     public void HeroSkill_BattleChargeFillsOnlyInCombat()
     {
@@ -384,7 +384,7 @@ public class CombatJobTests : IDisposable
         Assert.InRange(hero.Skill.CurChargeValue, 1.95f, 2.05f);
     }
 
-    // G14: a monster leaves a nearby hero alone until it has been hurt, then takes the nearest hero as its target.
+    // A monster leaves a nearby hero alone until it has been hurt, then takes the nearest hero as its target.
     [Fact]
     public void MonsterAI_TargetsNearestHeroOnceHurt()
     {
@@ -405,7 +405,7 @@ public class CombatJobTests : IDisposable
         Assert.Same(near.transform, ai.getAttackTarget());
     }
 
-    // G14: a boss hit-box part comes up after the boss already lost 400 of 1000 health: the boss keeps 600, and
+    // A boss hit-box part comes up after the boss already lost 400 of 1000 health: the boss keeps 600, and
     // the part shows it.
     [Fact]
     public void DeathSpiritPart_ActivatedAfterBossLostHealth_DoesNotApplyPastDamageAgain()
@@ -426,7 +426,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal(600, part.propertiesInspector.CurrentHp);
     }
 
-    // G14/G33: a magic bullet in flight whose optional particle systems are not assigned is saved for the capture
+    // A magic bullet in flight whose optional particle systems are not assigned is saved for the capture
     // snapshot: the save completes.
     [Fact]
     public void MagicBullet_SaveWithoutParticleSystems_WritesState()
@@ -444,7 +444,7 @@ public class CombatJobTests : IDisposable
         Assert.Null(thrown);
     }
 
-    // G14: a fire wolf missile salvo with a single missile prefab fires all its shots and then removes itself,
+    // A fire wolf missile salvo with a single missile prefab fires all its shots and then removes itself,
     // instead of throwing on the second pick from an emptied pool.
     [Fact]
     public void FireWolfMissile_OnePrefabSeveralShots_FiresAllAndEnds()
@@ -475,7 +475,7 @@ public class CombatJobTests : IDisposable
         Assert.True(skill == null);
     }
 
-    // G26: a monster spawned on Nightmare has 1.35x the health and 1.6x the attack it has on Normal (a common
+    // A monster spawned on Nightmare has 1.35x the health and 1.6x the attack it has on Normal (a common
     // monster in round 1: 0.8x health, 0.9x attack, then 0.85x health and +2).
     [Fact]
     public void NightmareMode_ScalesSpawnedMonsterHealthAndAttack()
@@ -491,7 +491,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal(14, nightmare.propertiesInspector.attack);
     }
 
-    // G26: finishing a round (the final secret room's round-up) starts new game+: the records move to the next
+    // Finishing a round (the final secret room's round-up) starts new game+: the records move to the next
     // round, and only from then on does a switch to Nightmare stay in them.
     [Fact]
     public void RoundUp_StartsNewGamePlusWhereNightmareSticks()
@@ -508,7 +508,7 @@ public class CombatJobTests : IDisposable
         Assert.Equal(GameDifficultyMode.DifficultyMode.Nightmare, system.gameDataMgr.GetGameMode());
     }
 
-    // G10: a story line spoken by a character types out in its dialog box letter by letter (marked words in
+    // A story line spoken by a character types out in its dialog box letter by letter (marked words in
     // their colour), then the box hides 2.5 s after the line is complete.
     [Fact]
     public void StoryLine_TypesOutInDialogBoxThenHides()
@@ -535,7 +535,7 @@ public class CombatJobTests : IDisposable
         Assert.True(npc.dialogBox.isCanReuse);
     }
 
-    // G11: on a level 1 stage with two exits, one exit becomes a side room and the other a stage, each drawn from
+    // On a level 1 stage with two exits, one exit becomes a side room and the other a stage, each drawn from
     // the Stages_List entries for the side the player will enter by.
     [Fact]
     public void NextStage_ExitsDrawRoomAndStageFromStagesList()
@@ -554,7 +554,7 @@ public class CombatJobTests : IDisposable
         Assert.Contains(stage.exit_ways[1 - room].to_scene_name, (List<object>)lists["level_1_scenes_" + entry[1 - room]]);
     }
 
-    // G11/G26: the last stage of level 1 leads down into a goblin boss; from the second round (new game+) the
+    // The last stage of level 1 leads down into a goblin boss; from the second round (new game+) the
     // goblin fortress (or its festival variant) joins the draw.
     [Fact]
     public void LastStageOfLevel_LeadsToGoblinBoss_FortressFromSecondRound()

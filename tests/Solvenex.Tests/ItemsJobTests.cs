@@ -11,7 +11,7 @@ using UnityEngine;
 using Xunit;
 using static TestObjects;
 
-// Item, economy and meta-progress jobs (G15-G25) through the game's own managers, each on a fresh
+// Item, economy and meta-progress jobs through the game's own managers, each on a fresh
 // engine and its own persistent data folder.
 public class ItemsJobTests : IDisposable
 {
@@ -27,10 +27,10 @@ public class ItemsJobTests : IDisposable
 
     private DDSystem Game(params (string name, Type type)[] managers) => system = SteamGame("ItemsJobTests", managers);
 
-    // G16: an armour's rare attribute is rolled from its sync seed through the attribute pools,
+    // An armour's rare attribute is rolled from its sync seed through the attribute pools,
     // so two copies with one seed roll alike; enchanting adds the enchant pool's attribute.
     [Fact]
-    public void G16_EquipmentRollsFromSeed_AndEnchantAddsAttribute()
+    public void EquipmentRollsFromSeed_AndEnchantAddsAttribute()
     {
         DDSystem dd = Game(("AttributesMgr", typeof(AttributesMgr)));
         Equipment.EquipAttribute Attr(Equipment.EquipAttributeType t, int v) => new Equipment.EquipAttribute { type = t, value = v };
@@ -55,10 +55,10 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(17, first[3]);
     }
 
-    // G16: the one-arm bandit rolls the Cthulhu award while every Cthulhu weapon is still locked:
+    // The one-arm bandit rolls the Cthulhu award while every Cthulhu weapon is still locked:
     // no weapon is spawned and the roll goes on (null award) instead of throwing.
     [Fact]
-    public void G16_CthulhuAward_AllCthulhuWeaponsLocked_ReturnsNoWeaponWithoutThrowing()
+    public void CthulhuAward_AllCthulhuWeaponsLocked_ReturnsNoWeaponWithoutThrowing()
     {
         var holder = new GameObject("EquipmentMgr");
         holder.SetActive(false);
@@ -72,10 +72,10 @@ public class ItemsJobTests : IDisposable
         Assert.Null(weapon);
     }
 
-    // G17: a potion spawned from the potion table shows the unknown name until its type has been
+    // A potion spawned from the potion table shows the unknown name until its type has been
     // drunk once; the drunk types saved with the profile identify them again after a restart.
     [Fact]
-    public void G17_PotionIdentifiedOnceDrunk_AndRestoredFromSavedList()
+    public void PotionIdentifiedOnceDrunk_AndRestoredFromSavedList()
     {
         new GameObject("UI_Ctrl").AddComponent<UITextCtrl>().unknow_potion = Text("???");
         DDSystem dd = Game(("PotionMgr", typeof(PotionMgr)));
@@ -103,10 +103,10 @@ public class ItemsJobTests : IDisposable
         Assert.Equal("Healing Potion", potion.GetItemName());
     }
 
-    // G18: a picked-up soul goes into each hero's bag, the run statistics and the soul-reaper
+    // A picked-up soul goes into each hero's bag, the run statistics and the soul-reaper
     // achievement; the bag keeps souls within 0..1023 when adding and spending.
     [Fact]
-    public void G18_SoulPickup_FillsBagStatsAndAchievement_BagClampsSouls()
+    public void SoulPickup_FillsBagStatsAndAchievement_BagClampsSouls()
     {
         var texts = new GameObject("texts");
         texts.SetActive(false);
@@ -144,11 +144,11 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(0, bag.GetSoul());
     }
 
-    // G20: a record's talent tree loads from the save; learning a talent charges its soul cost
+    // A record's talent tree loads from the save; learning a talent charges its soul cost
     // and raises the total level (which counts toward the treasure-hunter achievement), so each
     // next cost grows by the per-level ratio; refunding the saved tree gives back all that was paid.
     [Fact]
-    public void G20_TalentLevelUp_ChargesRisingCosts_RefundReturnsThem()
+    public void TalentLevelUp_ChargesRisingCosts_RefundReturnsThem()
     {
         Game(("AchievementMgr", typeof(AchievementMgr)));
         var record = new GameObject("record").AddComponent<RecordMgr>();
@@ -177,10 +177,10 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(40, genius.RecoverGeniusToSoul(genius.GetGeniusData()));
     }
 
-    // G22: counters kept for a hero's statistics row survive the mid-run profile save and load
+    // Counters kept for a hero's statistics row survive the mid-run profile save and load
     // (MiniJSON), and the results screen's row string and clock read them back.
     [Fact]
-    public void G22_RunStatistics_SurviveProfileSaveAndFeedResultsRow()
+    public void RunStatistics_SurviveProfileSaveAndFeedResultsRow()
     {
         PhotonNetwork.OfflineMode = true;
         PhotonNetwork.CreateRoom("items");
@@ -204,10 +204,10 @@ public class ItemsJobTests : IDisposable
         Assert.Equal("01:02:05", stats.GetTotalTimeString());
     }
 
-    // G23: achievement progress saved by the game reaches the Steam stats once it meets the
+    // Achievement progress saved by the game reaches the Steam stats once it meets the
     // target the platform start-up wrote, and not before.
     [Fact]
-    public void G23_AchievementProgress_ReachesSteamStatAtTarget()
+    public void AchievementProgress_ReachesSteamStatAtTarget()
     {
         SteamUserStats.SetStat("Potion_Addict_progress", 0);
         DDSystem dd = Game(("AchievementMgr", typeof(AchievementMgr)));
@@ -222,10 +222,10 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(100, after);
     }
 
-    // G25: today's stored challenge combination turns its rules on when the run starts, and
+    // Today's stored challenge combination turns its rules on when the run starts, and
     // stopping the challenge turns every rule off.
     [Fact]
-    public void G25_DailyChallenge_TodaysRulesOnUntilStopped()
+    public void DailyChallenge_TodaysRulesOnUntilStopped()
     {
         PlayerPrefs.SetString("DailyTaskIndex", DateTime.Now.ToShortDateString() + ":0");
         Game(("DailyTaskMgr", typeof(DailyTaskMgr)));
@@ -240,10 +240,10 @@ public class ItemsJobTests : IDisposable
         Assert.False(daily.CheckDailyTask(DailyTaskMgr.DailyTaskType.KindMerchant));
     }
 
-    // G24: the compendium keeps what was picked up through a save and a restart; on loading it
+    // The compendium keeps what was picked up through a save and a restart; on loading it
     // keeps only names that have a compendium entry.
     [Fact]
-    public void G24_CompendiumEntriesPersistAndUnknownNamesDrop()
+    public void CompendiumEntriesPersistAndUnknownNamesDrop()
     {
         GameDataPersistance.LoadData();
         DDSystem dd = Game(("AchievementMgr", typeof(AchievementMgr)));
@@ -287,10 +287,10 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(new[] { "leather" }, second.equip_list);
     }
 
-    // G24: the compendium's boss page with fewer listed bosses than pooled cells comes up on its
+    // The compendium's boss page with fewer listed bosses than pooled cells comes up on its
     // first Show and again on the next, instead of throwing out of range.
     [Fact]
-    public void G24_BossManual_FewerBossesThanCells_ShowsTwiceWithoutThrowing()
+    public void BossManual_FewerBossesThanCells_ShowsTwiceWithoutThrowing()
     {
         GameObject menu = Node(null, "ManualUI", typeof(RectTransform));
         GameObject page = Node(menu, "Boss_Manual", typeof(RectTransform));
@@ -328,10 +328,10 @@ public class ItemsJobTests : IDisposable
         Assert.Equal("boss_b", grid.transform.GetChild(1).GetComponent<UIBossManualUnit>().cur_monster.monster_name);
     }
 
-    // G23: an unlock is stored to Steam; Steam's store callback marks it finished, after which
+    // An unlock is stored to Steam; Steam's store callback marks it finished, after which
     // its progress is no longer counted.
     [Fact]
-    public void G23_UnlockedAchievement_MarkedFinished_StopsCounting()
+    public void UnlockedAchievement_MarkedFinished_StopsCounting()
     {
         DDSystem dd = Game(("AchievementMgr", typeof(AchievementMgr)));
         EngineLoop.RunFrames(1);
@@ -344,9 +344,9 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(0, PlayerPrefs.GetInt("Gambler_progress"));
     }
 
-    // G25: a combination stored on another day is replaced by a fresh draw stored under today.
+    // A combination stored on another day is replaced by a fresh draw stored under today.
     [Fact]
-    public void G25_DailyChallenge_StoredOnAnotherDay_IsDrawnAgainForToday()
+    public void DailyChallenge_StoredOnAnotherDay_IsDrawnAgainForToday()
     {
         PlayerPrefs.SetString("DailyTaskIndex", "not-today:3");
         Game(("DailyTaskMgr", typeof(DailyTaskMgr)));
@@ -355,9 +355,9 @@ public class ItemsJobTests : IDisposable
         Assert.StartsWith(DateTime.Now.ToShortDateString() + ":", PlayerPrefs.GetString("DailyTaskIndex"));
     }
 
-    // G18/G21: dying keeps souls by the talent's recover percentage, never below its minimum.
+    // Dying keeps souls by the talent's recover percentage, never below its minimum.
     [Fact]
-    public void G18_DeathSoulLoss_ByPercentWithMinimum()
+    public void DeathSoulLoss_ByPercentWithMinimum()
     {
         GeniusMgr genius = new GameObject("GeniusMgr").AddComponent<GeniusMgr>();
         genius.SoulNum = 50;

@@ -30,7 +30,7 @@ public class LibraryJoinTests : IDisposable
         Directory.Delete(Application.persistentDataPath, true);
     }
 
-    // G5/G7: a fresh install loads the comma-less default settings and the default record through
+    // A fresh install loads the comma-less default settings and the default record through
     // MiniJSON; what the game writes back reads back the same, also after a reload from disk.
     [Fact]
     public void MiniJson_ReadsGameDefaultsAndReadsBackWhatGameWrites()
@@ -66,7 +66,7 @@ public class LibraryJoinTests : IDisposable
         Assert.Equal(0L, ((Dictionary<string, object>)first["genius"])["level"]);
     }
 
-    // G29: in an offline room the pedestal's own RPC reaches its [PunRPC] method on this client.
+    // In an offline room the pedestal's own RPC reaches its [PunRPC] method on this client.
     [Fact]
     public void Photon_OfflineRoom_DeliversRpcToLocalPunRpcMethod()
     {
@@ -82,7 +82,7 @@ public class LibraryJoinTests : IDisposable
         Assert.Equal(Animator.StringToHash("Base Layer.fall"), animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
     }
 
-    // G32: the Steam lobby's DLC gate answers not owned; only the test's own call flips it.
+    // The Steam lobby's DLC gate answers not owned; only the test's own call flips it.
     [Fact]
     public void SteamDlcGate_NotOwnedUntilTestMarksIt()
     {

@@ -16,7 +16,7 @@ using UnityEngine;
 using Xunit;
 using static TestObjects;
 
-// Online, platform and capture jobs (G27-G34) through the game's own managers, each on a fresh
+// Online, platform and capture jobs through the game's own managers, each on a fresh
 // engine and its own persistent data folder.
 public class OnlineJobTests : IDisposable
 {
@@ -111,10 +111,10 @@ public class OnlineJobTests : IDisposable
             }
     }
 
-    // G27: in a PVP series each round's winners (both teams on a tie) score a round; the series is
+    // In a PVP series each round's winners (both teams on a tie) score a round; the series is
     // over once a team has the wins needed, and that team takes it.
     [Fact]
-    public void G27_PvpSeries_EndsWhenATeamHasTheWinsNeeded()
+    public void PvpSeries_EndsWhenATeamHasTheWinsNeeded()
     {
         var modes = new List<PVPMode.PVPModeData>();
         foreach (GameMode m in Enum.GetValues<GameMode>()) modes.Add(new PVPMode.PVPModeData { allowed_player_num_list = new List<int> { 2 } });
@@ -176,10 +176,10 @@ public class OnlineJobTests : IDisposable
         return player;
     }
 
-    // G27: on the PVP game-over screen a client that is not the room's master picks back to the main menu; its
+    // On the PVP game-over screen a client that is not the room's master picks back to the main menu; its
     // main menu loads within a second.
     [Fact]
-    public void G27_PvpGameOver_NonMasterBackToMenu_LoadsMainMenu()
+    public void PvpGameOver_NonMasterBackToMenu_LoadsMainMenu()
     {
         var menu = new GameObject("PVPGameOverMenu");
         UI_PVPGameOver over = menu.AddComponent<UI_PVPGameOver>();
@@ -200,10 +200,10 @@ public class OnlineJobTests : IDisposable
         Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu", 90));
     }
 
-    // G27: the master waits for every player's end-of-round scoreboard; when the one player yet to report leaves,
+    // The master waits for every player's end-of-round scoreboard; when the one player yet to report leaves,
     // the master sends the end of the scoreboard and the next round's scene change starts.
     [Fact]
-    public void G27_PvpScoreboard_LastPlayerYetToReportLeaves_NextRoundStarts()
+    public void PvpScoreboard_LastPlayerYetToReportLeaves_NextRoundStarts()
     {
         var board = new GameObject("PVP_StatisticsUI");
         UI_PVPStatistic statistic = board.AddComponent<UI_PVPStatistic>();
@@ -224,11 +224,11 @@ public class OnlineJobTests : IDisposable
         Assert.True(system.IsSceneCover);
     }
 
-    // G29: online, the game's Photon lobby controller reports the created room and the join; its
+    // Online, the game's Photon lobby controller reports the created room and the join; its
     // join handler takes the room's name, privacy, region and mode and publishes the player's
     // Steam identity; leaving through the game clears the room info.
     [Fact]
-    public void G29_PunLobbyCtrl_CreatesAndJoinsPvpRoom_ThenLeaves()
+    public void PunLobbyCtrl_CreatesAndJoinsPvpRoom_ThenLeaves()
     {
         SteamUp();
         PunGameLobbyCtrl lobby = new GameObject("PunGameLobbyCtrl").AddComponent<PunGameLobbyCtrl>();
@@ -255,10 +255,10 @@ public class OnlineJobTests : IDisposable
         Assert.Equal("", lobby.pun_room_name);
     }
 
-    // G30: after a drop the master's offline snapshot (stage, heroes, players' records) goes out
+    // After a drop the master's offline snapshot (stage, heroes, players' records) goes out
     // as text and a client restores the same snapshot from it.
     [Fact]
-    public void G30_OfflineSnapshot_SentAsText_RestoresOnTheClient()
+    public void OfflineSnapshot_SentAsText_RestoresOnTheClient()
     {
         MenuSystem().damageValueMgr = new GameObject("DamageValueMgr").AddComponent<DamageValueMgr>();
         OffLineDataMgr data = OffLineDataMgr.singleton;
@@ -283,10 +283,10 @@ public class OnlineJobTests : IDisposable
         data.clearData();
     }
 
-    // G31: the player's own quick-chat phrases go through the platform's chat word filter before
+    // The player's own quick-chat phrases go through the platform's chat word filter before
     // they are stored; the stored list leads with the fixed first phrase.
     [Fact]
-    public void G31_QuickChatPhrases_FilteredThroughChatFilter_BeforeSaving()
+    public void QuickChatPhrases_FilteredThroughChatFilter_BeforeSaving()
     {
         SteamUp();
         EngineLoop.RunFrames(1); // the filter loads its lexicon in Start
@@ -310,11 +310,11 @@ public class OnlineJobTests : IDisposable
         GameDataPersistance.SaveDialogList("", false);
     }
 
-    // G31: joining a lobby opens the player's voice mic; the player counts as heard while the mic
+    // Joining a lobby opens the player's voice mic; the player counts as heard while the mic
     // sends at a volume above zero, and as silent once the volume is turned down to zero; closing
     // the mic then tells of no second stop.
     [Fact]
-    public void G31_Voice_JoiningLobbyOpensMic_MutedVolumeIsSilent()
+    public void Voice_JoiningLobbyOpensMic_MutedVolumeIsSilent()
     {
         PhotonNetwork.OfflineMode = true;
         PhotonNetwork.CreateRoom("voice");
@@ -339,10 +339,10 @@ public class OnlineJobTests : IDisposable
         Assert.Equal(new[] { "mic True", "heard True", "heard False", "mic False" }, events);
     }
 
-    // G32: a player Steam does not report logged on is refused at the online lobby: the scene cover
+    // A player Steam does not report logged on is refused at the online lobby: the scene cover
     // shows the connect error in red and no Photon connection is made.
     [Fact]
-    public void G32_SteamNotLoggedOn_OnlineLobbyShowsConnectError()
+    public void SteamNotLoggedOn_OnlineLobbyShowsConnectError()
     {
         SteamUp();
         Texts();
@@ -371,10 +371,10 @@ public class OnlineJobTests : IDisposable
         Assert.False(PhotonNetwork.IsConnected);
     }
 
-    // G34: the developer test-settings panel puts its game type, mode, players and controllers into
+    // The developer test-settings panel puts its game type, mode, players and controllers into
     // the game's settings and makes one test record per player, numbered from "1".
     [Fact]
-    public void G34_TestSettingsPanel_AppliesItsChoicesToTheGameSettings()
+    public void TestSettingsPanel_AppliesItsChoicesToTheGameSettings()
     {
         TestGameSetting panel = new GameObject("TestGameSetting").AddComponent<TestGameSetting>();
         panel.gameType = GameType.LocalMutilPlayer;
@@ -401,13 +401,13 @@ public class OnlineJobTests : IDisposable
         return ludeo;
     }
 
-    // G33: with Steam up, the game's LudeoManager starts the SDK session, opens its recording room,
+    // With Steam up, the game's LudeoManager starts the SDK session, opens its recording room,
     // begins gameplay and registers a saveable with the SDK's data writer; a ludeo picked in the
     // gallery closes that room, is fetched into the game's restore list and opened in a viewer room
     // while the playback scene loads; the game then restores the scene's saveable from it and
     // begins the replay's gameplay.
     [Fact]
-    public void G33_LudeoManager_RecordsThenPlaysBackAPickedLudeo()
+    public void LudeoManager_RecordsThenPlaysBackAPickedLudeo()
     {
         LudeoManager ludeo = OpenRecordingRoom();
 
@@ -442,10 +442,10 @@ public class OnlineJobTests : IDisposable
         Assert.Equal(Animator.StringToHash("Base Layer.activate"), replay.transform.parent.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash);
     }
 
-    // G33: a ludeo's playback started through the public play call (not the gallery's selection
+    // A ludeo's playback started through the public play call (not the gallery's selection
     // callback): when it ends, the player's own save comes back instead of a placeholder profile.
     [Fact]
-    public void G33_Ludeo_PlaybackStartedByPlayCall_EndRestoresPlayersProfile()
+    public void Ludeo_PlaybackStartedByPlayCall_EndRestoresPlayersProfile()
     {
         LudeoManager ludeo = OpenRecordingRoom();
         ludeo.BeginGameplay();
@@ -469,10 +469,10 @@ public class OnlineJobTests : IDisposable
         Assert.Equal(players, GameDataPersistance.GetProfile());
     }
 
-    // G33: a boss fight's replay: the goblin king was recorded with a soldier that is gone from the
+    // A boss fight's replay: the goblin king was recorded with a soldier that is gone from the
     // replay's scene; restoring the king skips the missing soldier and the replay's restore completes.
     [Fact]
-    public void G33_GoblinKingReplay_SavedSoldierMissing_RestoreCompletes()
+    public void GoblinKingReplay_SavedSoldierMissing_RestoreCompletes()
     {
         LudeoManager ludeo = OpenRecordingRoom();
 

@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 using static TestObjects;
 
-// Game jobs G21 revive and game over, G28 local co-op.
+// Game jobs revive and game over, local co-op.
 public class ReviveAndCoopJobTests : IDisposable
 {
     private readonly DDSystem system;
@@ -95,7 +95,7 @@ public class ReviveAndCoopJobTests : IDisposable
         return hero;
     }
 
-    // G21: a hero whose health runs out dies (its body stops taking hits); the game's revive (what the armlet of
+    // A hero whose health runs out dies (its body stops taking hits); the game's revive (what the armlet of
     // life and the final boss call) brings it back with the given share of its health.
     [Fact]
     public void DeadHero_RevivedWithShareOfHealth()
@@ -116,7 +116,7 @@ public class ReviveAndCoopJobTests : IDisposable
         Assert.True(hero.transform.Find("noumenon").GetComponent<Collider2D>().enabled);
     }
 
-    // G21: when every hero of the party is dead, the game-over menu ends the run: the game is marked over, the run
+    // When every hero of the party is dead, the game-over menu ends the run: the game is marked over, the run
     // is saved as the profile and input is taken from the game.
     [Fact]
     public void AllHeroesDead_GameOverSavesRunAndStopsInput()
@@ -139,7 +139,7 @@ public class ReviveAndCoopJobTests : IDisposable
         Assert.Contains("hunter-7", GameDataPersistance.GetProfile());
     }
 
-    // G21 rule: a dead hero whose revive is pending (the armlet of life clears isCanGameOver when it catches the
+    // A dead hero whose revive is pending (the armlet of life clears isCanGameOver when it catches the
     // death) holds off game over.
     [Fact]
     public void PendingRevive_HoldsOffGameOver()
@@ -156,7 +156,7 @@ public class ReviveAndCoopJobTests : IDisposable
         Assert.False(UIMgr.Instance.gameOverMenu.isGameOver);
     }
 
-    // G28: on the local co-op screen a keyboard player joins with its attack key and a pad player by its attack
+    // On the local co-op screen a keyboard player joins with its attack key and a pad player by its attack
     // button; starting the run seats two players, the keyboard and the first pad, and covers the screen for loading.
     [Fact]
     public void LocalCoop_SecondPlayerJoinsAndRunStartsForTwo()
@@ -200,7 +200,7 @@ public class ReviveAndCoopJobTests : IDisposable
         Assert.True(system.IsSceneCover);
     }
 
-    // G28: on the local mode menu, clicking the last entry (back to the main menu) covers the screen for the main
+    // On the local mode menu, clicking the last entry (back to the main menu) covers the screen for the main
     // menu.
     [Fact]
     public void LocalModeMenu_LastEntry_GoesBackToMainMenu()
@@ -220,7 +220,7 @@ public class ReviveAndCoopJobTests : IDisposable
         Assert.True(system.IsSceneCover);
     }
 
-    // G28: a co-op seat filled before its first frame (before its Start) still shows the joined player's avatar
+    // A co-op seat filled before its first frame (before its Start) still shows the joined player's avatar
     // and the change-face key hint.
     [Fact]
     public void CoopSeat_FilledBeforeItsFirstFrame_ShowsAvatar()

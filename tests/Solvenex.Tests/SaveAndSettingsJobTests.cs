@@ -12,7 +12,7 @@ using UnityEngine.EventSystems;
 using Xunit;
 using static TestObjects;
 
-// G4-G9: save slots, whole-save persistence, mid-run profile, settings, key bindings and localized
+// Save slots, whole-save persistence, mid-run profile, settings, key bindings and localized
 // text, each through the game's own managers on a fresh engine and its own persistent data folder.
 [Collection("LibraryJoin")]
 public class SaveAndSettingsJobTests : IDisposable
@@ -100,7 +100,7 @@ public class SaveAndSettingsJobTests : IDisposable
         return (Dictionary<string, object>)((List<object>)data["record"])[index];
     }
 
-    // G4: the first of two local players picks slot 3; its progress saves into that slot only,
+    // The first of two local players picks slot 3; its progress saves into that slot only,
     // reaches the disk, and deleting the slot puts the default record back on disk.
     [Fact]
     public void SaveSlot_PickedSlotSavesItsProgressAndDeleteResetsIt()
@@ -126,7 +126,7 @@ public class SaveAndSettingsJobTests : IDisposable
         Assert.Empty((List<object>)Slot(2)["unLockEquip"]);
     }
 
-    // G5: the whole save reaches game_save.sav and the Steam cloud; on the next start each slot is
+    // The whole save reaches game_save.sav and the Steam cloud; on the next start each slot is
     // taken from whichever side saved it last, and the record is stamped with the signed-in account.
     [Fact]
     public void WholeSave_NextStartTakesEachSlotFromTheNewerOfFileAndCloud()
@@ -148,7 +148,7 @@ public class SaveAndSettingsJobTests : IDisposable
         Assert.Equal(SteamUser.GetSteamID().GetAccountID().ToString(), ((Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetRecordData()))["playerID"]);
     }
 
-    // G5 rule: a local save stamped with another account takes no part in the merge, so even its
+    // A local save stamped with another account takes no part in the merge, so even its
     // newer slot gives way to the signed-in account's cloud record.
     [Fact]
     public void WholeSave_LocalSaveOfAnotherAccountGivesWayToTheCloud()
@@ -167,7 +167,7 @@ public class SaveAndSettingsJobTests : IDisposable
         Assert.Equal(4L, Slot(0)["gameRound"]);
     }
 
-    // G6: a mid-run save keeps the stage, seed and the stage's chest and NPC state, is offered for
+    // A mid-run save keeps the stage, seed and the stage's chest and NPC state, is offered for
     // Continue after a restart and reads back as LoadProfile reads it; entering another stage
     // forgets the chests and NPCs of the stage left. The saves made at game over and when an online
     // run ends (SaveProfile with no flag) are not offered for Continue.
@@ -201,7 +201,7 @@ public class SaveAndSettingsJobTests : IDisposable
         Assert.False((bool)Saved()["isCanLoadProfile"]);
     }
 
-    // G6: Continue after a restart (LoadProfile) spawns the hero and gives it back what the saved one
+    // Continue after a restart (LoadProfile) spawns the hero and gives it back what the saved one
     // held: its weapon (name, seed, enchant), the potion in its bag, base attack, HP and money, and
     // the drunk potions are identified again.
     [Fact]
@@ -303,7 +303,7 @@ public class SaveAndSettingsJobTests : IDisposable
         return hero;
     }
 
-    // G7: volume, resolution and language are saved, read back on the next start, and the saved
+    // Volume, resolution and language are saved, read back on the next start, and the saved
     // resolution is applied to the window when the resolution manager starts.
     [Fact]
     public void Settings_SavedResolutionAudioAndLanguageComeBackAndApply()
@@ -327,7 +327,7 @@ public class SaveAndSettingsJobTests : IDisposable
         Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
     }
 
-    // G8: a keyboard key rebound on the key settings page is saved, and after a restart the new
+    // A keyboard key rebound on the key settings page is saved, and after a restart the new
     // key, not the old one, triggers the action.
     [Fact]
     public void KeyRebinding_NewKeyTriggersTheActionAfterRestart()
@@ -353,7 +353,7 @@ public class SaveAndSettingsJobTests : IDisposable
         Input.SetKey(old, false);
     }
 
-    // G8 rule: loading saved bindings tops up slots 13 and 16 with their fixed codes only when they
+    // Loading saved bindings tops up slots 13 and 16 with their fixed codes only when they
     // are missing, so restarts and saves do not pile up copies.
     [Fact]
     public void KeyBindings_ReloadAddsFixedCodesOnlyWhenMissing()
@@ -373,7 +373,7 @@ public class SaveAndSettingsJobTests : IDisposable
         Assert.Equal(new[] { 25, 30, 28 }, last.inputMapping.key_mapping[16].bindings);
     }
 
-    // G9: a returning player's own language choice outlives a restart while the platform's language
+    // A returning player's own language choice outlives a restart while the platform's language
     // setting is unchanged, and the title builds its menu from that language's UI.
     [Fact]
     public void Language_PlayersChoiceSurvivesRestartAndPicksThatLanguagesMenu()
