@@ -20,8 +20,7 @@ namespace FendaRo
 
         public static PerformanceChecker New(string name, TimeSpan? maxTimeSpan = null)
         {
-            var instance = new PerformanceChecker(name, maxTimeSpan);
-            return instance;
+            return new PerformanceChecker(name, maxTimeSpan);
         }
 
         /// <summary>
@@ -35,8 +34,7 @@ namespace FendaRo
             var totalImeMills = timeSpan.TotalMilliseconds;
 
             if (MaxTimeSpan != null) {
-                var difference = finish - Start;
-                if (difference > MaxTimeSpan)
+                if (finish - Start > MaxTimeSpan)
                     Serilog.Log.Warning($"Performance ({Name}) check took longer than time specified: {totalImeMills} ms.");
             } else {
                 Serilog.Log.Information($"Performance ({Name}) check took: {totalImeMills} ms.");

@@ -128,7 +128,7 @@ namespace FendaRo
         /// </summary>
         public void EmptyAndStop()
         {
-            var reset = MessageQueueBlock.TryReceiveAll(out _);
+            _ = MessageQueueBlock.TryReceiveAll(out _);
             _ = MessageQueueBlock.Post(new VideoMessage { MessageType = VideoMessageType.StopCapture });
         }
 

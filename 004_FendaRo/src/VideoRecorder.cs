@@ -107,7 +107,7 @@ namespace FendaRo
                     // Copy did not work here, from processor it is a png If we set output to rawVideo don't compress to  mp4.
                     .WithVideoCodec(Configuration.Video.VideoCodec)
                     .WithSpeedPreset(Speed.UltraFast)
-                    .WithConstantRateFactor((int)Configuration.Video.ConstantRateFactor)
+                    .WithConstantRateFactor(Configuration.Video.ConstantRateFactor)
                     .UsingThreads(Configuration.Video.VideoProcessingThreadsCount)
                     .ForcePixelFormat(Configuration.Video.ImageFormat))
                 .CancellableThrough(token, 0).NotifyOnError(e => { Serilog.Log.Error(e); })
