@@ -55,7 +55,7 @@ namespace FendaRo
                     var exceptionProcessing = ProcessClientExceptions(sessionCts.Token);
                     // Disarmed while a client is connected so an active session is never shut
                     // down.
-                    this.InactivityTimer.Change(-1, -1);
+                    this.InactivityTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
                     // Returns when either the message reader or the exception monitor ends, and
                     // the client is then dropped.
