@@ -69,9 +69,9 @@ namespace DrareRix
         {
             get
             {
-                var r = m_isActivationCallbackWaiting;
+                var wasWaiting = m_isActivationCallbackWaiting;
                 m_isActivationCallbackWaiting = false;
-                return r;
+                return wasWaiting;
             }
             private set
             {

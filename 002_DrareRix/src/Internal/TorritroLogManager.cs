@@ -167,15 +167,15 @@ namespace DrareRix.Internal
 
             int length = 0;
 
-            byte* array = (byte*)ptrToMsg.ToPointer();// get pointer ze
+            byte* bytes = (byte*)ptrToMsg.ToPointer();// get pointer ze
 
             // Scans up to the NUL terminator. The native message must be NUL-terminated.
-            while (array[length] != 0)
+            while (bytes[length] != 0)
             {
                 length++; //find length ze
             }
 
-            msg = Encoding.UTF8.GetString(array, length); //convert to string ze
+            msg = Encoding.UTF8.GetString(bytes, length); //convert to string ze
 
             return msg;
         }

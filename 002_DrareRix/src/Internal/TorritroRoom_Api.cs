@@ -29,7 +29,7 @@ namespace DrareRix.Internal
     /// <summary>
     /// Cleanly closes the currently active room, resetting all players, releasing handlers, and setting Torritro state to 'None'.
     /// </summary>
-    public void CloseRoom(ITorritroRoomWrapper torritroTorritroWrapper, TorritroHRoom roomHandle, IntPtr clientDataIntPtr, Action<TorritroCloseRoomCallbackData> closeRoomCallback)
+    public void CloseRoom(ITorritroRoomWrapper torritroRoomWrapper, TorritroHRoom roomHandle, IntPtr clientDataIntPtr, Action<TorritroCloseRoomCallbackData> closeRoomCallback)
     {
       checked
       {
@@ -39,7 +39,7 @@ namespace DrareRix.Internal
 
         // HandleTorritroCloseRoomCallback is static because it is marked as a native callback; it
         // reaches the caller only through m_onCloseRoomDone, which must be set before this call.
-        torritroTorritroWrapper.CloseRoom(roomHandle, ref torritroRoomCloseParams, clientDataIntPtr, HandleTorritroCloseRoomCallback);
+        torritroRoomWrapper.CloseRoom(roomHandle, ref torritroRoomCloseParams, clientDataIntPtr, HandleTorritroCloseRoomCallback);
 
         // The state objects are cleared and the active room disposed right after the request is
         // sent, without waiting for the callback, so the game sees the room as gone even if the

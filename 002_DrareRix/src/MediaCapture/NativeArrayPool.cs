@@ -37,9 +37,9 @@ namespace DrareRix.MediaCapture
                 return null;
             }
 
-            if (m_free.TryTake(out NativeArray<T> array))
+            if (m_free.TryTake(out NativeArray<T> buffer))
             {
-                return array;
+                return buffer;
             }
 
             if (System.Threading.Interlocked.Increment(ref m_createdCount) <= m_maxCount)
@@ -51,23 +51,23 @@ namespace DrareRix.MediaCapture
             return null;
         }
 
-        public void Return(NativeArray<T> array)
+        public void Return(NativeArray<T> buffer)
         {
             if (m_disposed)
             {
-                array.Dispose();
+                buffer.Dispose();
                 return;
             }
 
-            m_free.Add(array);
+            m_free.Add(buffer);
         }
 
         public void Dispose()
         {
             m_disposed = true;
-            while (m_free.TryTake(out NativeArray<T> array))
+            while (m_free.TryTake(out NativeArray<T> buffer))
             {
-                array.Dispose();
+                buffer.Dispose();
             }
         }
     }

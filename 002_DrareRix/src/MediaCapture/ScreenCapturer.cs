@@ -395,7 +395,7 @@ namespace DrareRix.MediaCapture
             }
 
             MessageStreamHandler.WriteMessage(videoMessage)
-            .ContinueWith((t) =>
+            .ContinueWith((writeTask) =>
             {
                 // Runs on a thread-pool thread, not the main thread, whether or not the write
                 // succeeded.

@@ -69,13 +69,13 @@ namespace DrareRix.Torritro.Internal.Launchers.Nvidia
         {
             // Starts as a failure so that any exception lands in the final else branch and logs an
             // error. A missing DLL is logged only as a warning.
-            var gfnSuccess = NvidiaDefinitions.GfnRuntimeError.gfnInitFailure;
+            var gfnResult = NvidiaDefinitions.GfnRuntimeError.gfnInitFailure;
             var displayLanguage = NvidiaDefinitions.GetLanguage();
             var isDetected = false;
 
             try
             {
-                gfnSuccess = m_iInvidiaExtern.GfnInitializeRuntimeSdk(displayLanguage);
+                gfnResult = m_iInvidiaExtern.GfnInitializeRuntimeSdk(displayLanguage);
             }
             catch (DllNotFoundException e)
             {
@@ -89,23 +89,23 @@ namespace DrareRix.Torritro.Internal.Launchers.Nvidia
             {
                 // Only a full gfnSuccess counts as detection. Client-only and cloud-only success
                 // are logged but return false.
-                if (gfnSuccess == NvidiaDefinitions.GfnRuntimeError.gfnSuccess)
+                if (gfnResult == NvidiaDefinitions.GfnRuntimeError.gfnSuccess)
                 {
                     isDetected = true;
-                    TorritroLogManager.LogVerbose($"{LOG_PREFIX} @InitNvidiaSDK, result: {gfnSuccess}");
+                    TorritroLogManager.LogVerbose($"{LOG_PREFIX} @InitNvidiaSDK, result: {gfnResult}");
                 }
-                else if(gfnSuccess == NvidiaDefinitions.GfnRuntimeError.gfnInitSuccessClientOnly ||
-                    gfnSuccess == NvidiaDefinitions.GfnRuntimeError.gfnInitSuccessCloudOnly)
+                else if(gfnResult == NvidiaDefinitions.GfnRuntimeError.gfnInitSuccessClientOnly ||
+                    gfnResult == NvidiaDefinitions.GfnRuntimeError.gfnInitSuccessCloudOnly)
                 {
-                    TorritroLogManager.LogVerbose($"{LOG_PREFIX} @InitNvidiaSDK, result: {gfnSuccess}");
+                    TorritroLogManager.LogVerbose($"{LOG_PREFIX} @InitNvidiaSDK, result: {gfnResult}");
                 }
-                else if(gfnSuccess == NvidiaDefinitions.GfnRuntimeError.gfnTorritroDummy)
+                else if(gfnResult == NvidiaDefinitions.GfnRuntimeError.gfnTorritroDummy)
                 {
-                    TorritroLogManager.LogVerbose($"{LOG_PREFIX} @InitNvidiaSDK, result: {gfnSuccess}");
+                    TorritroLogManager.LogVerbose($"{LOG_PREFIX} @InitNvidiaSDK, result: {gfnResult}");
                 }
                 else
                 {
-                    TorritroLogManager.LogError($"{LOG_PREFIX} @InitNvidiaSDK, result: {gfnSuccess}");
+                    TorritroLogManager.LogError($"{LOG_PREFIX} @InitNvidiaSDK, result: {gfnResult}");
                 }
             }
 
