@@ -71,9 +71,8 @@ namespace DrareRix
             // any query.
             TorritroDataReader_GetObjects.SetDataReaderHandle(m_dataReaderHandle);
 
-            TorritroResult result = TorritroDataReader_GetObjects.GetInfo(ref inParams, out TorritroDataReaderInfo apiInfo);
             // If the info query fails, PlayerId and TorritroId stay null.
-            if (result == TorritroResult.Success)
+            if (TorritroDataReader_GetObjects.GetInfo(ref inParams, out TorritroDataReaderInfo apiInfo) == TorritroResult.Success)
             {
                 m_playerId = apiInfo.playerId;
                 m_torritroId = apiInfo.torritroId;
@@ -94,9 +93,7 @@ namespace DrareRix
             // handle.
             TorritroDataReader_GetObjects.SetDataReaderHandle(m_dataReaderHandle);
 
-            TorritroResult result = TorritroDataReader_GetObjects.GetStateObjects(m_dataReaderHandle, out torritroStateObjectRecords);
-
-            return result;
+            return TorritroDataReader_GetObjects.GetStateObjects(m_dataReaderHandle, out torritroStateObjectRecords);
         }
 
         protected virtual void Dispose(bool disposing)

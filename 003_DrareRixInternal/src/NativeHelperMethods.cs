@@ -39,34 +39,31 @@ namespace DrareRix.Internal
         {
             // In dummy mode every getter returns the same "DummyToken" text, so URL and id callers
             // get the token string too.
-            IntPtr value = m_isUseDummyCode ? GetDummyToken() : PLATFORM_GetAuthToken(sessionHandle);
-            return GetStringValueToReturn(value);
+            return GetStringValueToReturn(m_isUseDummyCode ? GetDummyToken() : PLATFORM_GetAuthToken(sessionHandle));
         }
 
         public string GetLastHighlightUrl(TorritroHSession sessionHandle)
         {
-            IntPtr value = m_isUseDummyCode ? GetDummyToken() : PLATFORM_GetLastHighlightUrl(sessionHandle);
-            return GetStringValueToReturn(value);
+            return GetStringValueToReturn(m_isUseDummyCode ? GetDummyToken() : PLATFORM_GetLastHighlightUrl(sessionHandle));
         }
 
         public string GetLastHighlightId(TorritroHSession sessionHandle)
         {
-            IntPtr value = m_isUseDummyCode ? GetDummyToken() : PLATFORM_GetLastHighlightId(sessionHandle);
-            return GetStringValueToReturn(value);
+            return GetStringValueToReturn(m_isUseDummyCode ? GetDummyToken() : PLATFORM_GetLastHighlightId(sessionHandle));
         }
 
         /// <summary>
         /// A zero pointer from native code becomes null rather than an empty string, so callers
         /// must handle null.
         /// </summary>
-        private string GetStringValueToReturn(IntPtr intPtr)
+        private string GetStringValueToReturn(IntPtr stringPtr)
         {
 
-            if (intPtr != IntPtr.Zero)
+            if (stringPtr != IntPtr.Zero)
             {
                 // Copies the ANSI bytes into a managed string; the native buffer is not freed
                 // here.
-                return Marshal.PtrToStringAnsi(intPtr);
+                return Marshal.PtrToStringAnsi(stringPtr);
             }
             return null;
         }

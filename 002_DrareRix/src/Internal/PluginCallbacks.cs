@@ -92,8 +92,7 @@ namespace DrareRix.Internal
 
             if (registeredNotifications.Contains(notificationId))
             {
-                string error = $"{LOG_PREFIX} notificationId {notificationId} was already registered.";
-                TorritroLogManager.LogWarning(error);
+                TorritroLogManager.LogWarning($"{LOG_PREFIX} notificationId {notificationId} was already registered.");
             }
             else
             {

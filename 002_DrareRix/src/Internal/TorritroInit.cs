@@ -56,8 +56,7 @@ namespace DrareRix.Internal
             }
             finally
             {
-                string logInitResultMessage = string.Format("{0} logInitResult = {1}", LOG_PREFIX, logInitResult);
-                TorritroLogManager.LogInfo(logInitResultMessage);
+                TorritroLogManager.LogInfo(string.Format("{0} logInitResult = {1}", LOG_PREFIX, logInitResult));
             }
  
             return InitResult;

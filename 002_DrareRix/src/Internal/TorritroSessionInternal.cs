@@ -83,11 +83,11 @@ namespace DrareRix.Internal
         currentBetaName = betaName
       };
 
-      var intPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(TorritroSteamAuthDetails)));
+      var authDetailsPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(TorritroSteamAuthDetails)));
       // fDeleteOld is false because the memory was just allocated and holds no earlier struct to
       // free.
-      Marshal.StructureToPtr(authDetails, intPtr, false);
-      return intPtr;
+      Marshal.StructureToPtr(authDetails, authDetailsPtr, false);
+      return authDetailsPtr;
     }
 
     [MonoPInvokeCallback(typeof(TorritroSessionActivateCallback))]
@@ -118,8 +118,7 @@ namespace DrareRix.Internal
       var torritroSessionOpenGalleryParams = TorritroSessionOpenGalleryParams.Default;
 
       // The result is only logged; the caller gets no indication of failure.
-      var result = torritroSessionWrapper.OpenGallery(sessionHandle, torritroSessionOpenGalleryParams);
-      if (result != TorritroResult.Success)
+      if (torritroSessionWrapper.OpenGallery(sessionHandle, torritroSessionOpenGalleryParams) != TorritroResult.Success)
       {
         TorritroLogManager.LogError("[TorritroSession] Failed to open gallery!");
       }

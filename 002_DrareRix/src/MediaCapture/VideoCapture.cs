@@ -60,15 +60,14 @@ namespace DrareRix.MediaCapture
             // Stop Video Recorder
             VideoRecorder?.StopProcess();
 
-            VideoConfigurationGenerator generator = new VideoConfigurationGenerator();
-            VideoServiceConfiguration = generator.GetConfiguration(systemData, videoDirectory, IsDebugMode);
+            VideoServiceConfiguration = new VideoConfigurationGenerator().GetConfiguration(systemData, videoDirectory, IsDebugMode);
             // We can run multiple instances of the application, the pipes should be unique!
             PostFixPipeNames(VideoServiceConfiguration, UniqueIdForInstance);
 
             string videoServiceExePath = GetServiceExePath();
-            string VIDEO_SERVICE_CONFIGURATION = JsonUtility.ToJson(VideoServiceConfiguration);
+            string configurationJson = JsonUtility.ToJson(VideoServiceConfiguration);
             // Surround the JSON in double quotes, and of course any double quote in the content needs to be escaped
-            string jsonDoubleQuoted = "\"" + Regex.Replace(VIDEO_SERVICE_CONFIGURATION, @"(\\*)""", m => m.Groups[1].Value + m.Groups[1].Value + "\\\"") + "\"";
+            string jsonDoubleQuoted = "\"" + Regex.Replace(configurationJson, @"(\\*)""", m => m.Groups[1].Value + m.Groups[1].Value + "\\\"") + "\"";
             string args = $"-hidewindow";
 
             if (!IsDebugMode)

@@ -26,8 +26,7 @@ namespace DrareRix.Torritro.Internal.Launchers
             {
                 // A provider that is not detected is simply dropped without Deinit, which matters
                 // for any provider that holds native state.
-                var result = TryDetectLauncher(systemData, launchableProviders[i]);
-                if (result)
+                if (TryDetectLauncher(systemData, launchableProviders[i]))
                 {
                     return true;
                 }
