@@ -33,7 +33,7 @@ namespace DrareRix
         /// <summary>
         /// The default API version is 1.
         /// </summary>
-        public static readonly TorritroInitializeParams Default = new TorritroInitializeParams(1);
+        public static readonly TorritroInitializeParams Default = new TorritroInitializeParams(Torritro_InternalDefs.TORRITRO_INITIALIZE_API_LATEST);
     }
 
     [StructLayout(LayoutKind.Sequential)]
