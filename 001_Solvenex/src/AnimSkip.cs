@@ -38,12 +38,12 @@ namespace Solvenex
 					this.transparentTimer = 0f;
 					this.isWait = true;
 				}
-				float num = Mathf.Cos(this.transparentTimer / this.transparentTime * 3.1415927f);
-				num = Mathf.Abs(num);
+				float alpha = Mathf.Cos(this.transparentTimer / this.transparentTime * Mathf.PI);
+				alpha = Mathf.Abs(alpha);
 				Color color = this.tips_text.color;
-				color.a = num;
+				color.a = alpha;
 				this.tips_text.color = color;
-				this.key_obj.GetComponent<KeySpriteUI>().SetAlpha(num);
+				this.key_obj.GetComponent<KeySpriteUI>().SetAlpha(alpha);
 			}
 			else
 			{

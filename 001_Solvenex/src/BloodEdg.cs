@@ -35,18 +35,18 @@ namespace Solvenex
 
 		private void Update()
 		{
-			bool flag = false;
+			bool hasOwnedHero = false;
 			// Nothing is drawn until at least one locally owned hero exists, which also keeps
 			// lowestHpHero from being null below.
 			foreach (Hero hero in this.ddSystem.heros)
 			{
 				if (!(hero == null) && hero.IsOwner)
 				{
-					flag = true;
+					hasOwnedHero = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!hasOwnedHero)
 			{
 				return;
 			}
@@ -54,28 +54,28 @@ namespace Solvenex
 			{
 				// With several owned heroes, the one with the lowest current HP drives the tint.
 				Hero lowestHpHero = null;
-				foreach (Hero hero2 in this.ddSystem.heros)
+				foreach (Hero hero in this.ddSystem.heros)
 				{
-					if (!(hero2 == null) && hero2.IsOwner)
+					if (!(hero == null) && hero.IsOwner)
 					{
 						if (lowestHpHero == null)
 						{
-							lowestHpHero = hero2;
+							lowestHpHero = hero;
 						}
-						else if (hero2.propertiesInspector.CurrentHp < lowestHpHero.propertiesInspector.CurrentHp)
+						else if (hero.propertiesInspector.CurrentHp < lowestHpHero.propertiesInspector.CurrentHp)
 						{
-							lowestHpHero = hero2;
+							lowestHpHero = hero;
 						}
 					}
 				}
 				// Integer HP is cast to float first; without the casts the division would truncate
 				// to 0 or 1.
-				float num = (float)lowestHpHero.propertiesInspector.CurrentHp / (float)lowestHpHero.propertiesInspector.maxHp;
-				if (num < 0.5f)
+				float hpRatio = (float)lowestHpHero.propertiesInspector.CurrentHp / (float)lowestHpHero.propertiesInspector.maxHp;
+				if (hpRatio < 0.5f)
 				{
 					// Alpha rises as HP falls. Example: ratio 0.25 gives cos(0.39) ≈ 0.92, times
 					// 180/255 ≈ 0.65. The cap is 180/255 ≈ 0.71 at zero HP.
-					this.startColor.a = Mathf.Cos(num * 3.1415927f / 2f) * (float)this.alphaMaxByHp / 255f;
+					this.startColor.a = Mathf.Cos(hpRatio * Mathf.PI / 2f) * (float)this.alphaMaxByHp / 255f;
 				}
 				else
 				{
@@ -86,7 +86,7 @@ namespace Solvenex
 					this.heartBeatTimer += Time.deltaTime;
 					// The heartbeat timer is never reset, so this sine wave runs forever with a
 					// period of 2 × heartBeatTime (1.02 s) and adds or removes up to 0.25 alpha.
-					this.startColor.a = this.startColor.a + this.heartBeatAddAlpha * Mathf.Sin(3.1415927f * this.heartBeatTimer / this.heartBeatTime);
+					this.startColor.a = this.startColor.a + this.heartBeatAddAlpha * Mathf.Sin(Mathf.PI * this.heartBeatTimer / this.heartBeatTime);
 				}
 				this.edgImage.color = this.startColor;
 			}
@@ -95,7 +95,7 @@ namespace Solvenex
 				this.blinkTimer += Time.deltaTime;
 				// The flash adds a red pulse on top of the base tint. Its alpha follows a half
 				// sine over blinkTime, peaking at 180/255 halfway through.
-				Color color = new Color(this.startColor.a / 2f, 0f, 0f, Mathf.Sin(this.blinkTimer / this.blinkTime * 3.1415927f) * (float)this.alphaMax / 255f) + this.startColor;
+				Color color = new Color(this.startColor.a / 2f, 0f, 0f, Mathf.Sin(this.blinkTimer / this.blinkTime * Mathf.PI) * (float)this.alphaMax / 255f) + this.startColor;
 				this.edgImage.color = color;
 				// Once blinkTime has passed, control returns to the health tint on the next frame.
 				if (this.blinkTimer >= this.blinkTime)
@@ -127,7 +127,7 @@ namespace Solvenex
 			for (;;)
 			{
 				blinkTimer += Time.deltaTime;
-				Color color = new Color(this.startColor.a / 2f, 0f, 0f, Mathf.Sin(blinkTimer / this.blinkTime * 3.1415927f) * (float)this.alphaMax / 255f) + this.startColor;
+				Color color = new Color(this.startColor.a / 2f, 0f, 0f, Mathf.Sin(blinkTimer / this.blinkTime * Mathf.PI) * (float)this.alphaMax / 255f) + this.startColor;
 				this.edgImage.color = color;
 				if (blinkTimer >= this.blinkTime)
 				{
