@@ -113,16 +113,16 @@ namespace Solvenex
 					if (i == 13)
 					{
 						if (!bindings_a.Contains((long)31))
-							bindings_a.Add((int)31);
+							bindings_a.Add(31);
 						if (!bindings_a.Contains((long)33))
-							bindings_a.Add((int)33);
+							bindings_a.Add(33);
 					}
 					if (i == 16)
 					{
 						if (!bindings_a.Contains((long)30))
-							bindings_a.Add((int)30);
+							bindings_a.Add(30);
 						if (!bindings_a.Contains((long)28))
-							bindings_a.Add((int)28);
+							bindings_a.Add(28);
 					}
 					// MiniJSON yields boxed numbers, so each one is converted to int before it
 					// goes into the binding.
