@@ -401,7 +401,7 @@ public class AI_Boss_Big_Head : BossAI
         // is negated, so the spread fires leftward.
         for (int i = -ini_bullet_number; i < ini_bullet_number + 1; i += 2)
         {
-            angle_list.Add(i * ((float)Mathf.PI / 180));
+            angle_list.Add(i * (Mathf.PI / 180));
         }
 
         List<float> speed_list = new List<float>();

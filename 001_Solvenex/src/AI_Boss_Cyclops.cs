@@ -944,23 +944,23 @@ namespace Solvenex
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("m_state", (int)m_state);
             saveDict.SetAttribute("m_state_timer", m_state_timer);
-            saveDict.SetAttribute("isBossDied", (bool)isBossDied);
-            saveDict.SetAttribute("isCallSoldierProb", (int)isCallSoldierProb);
+            saveDict.SetAttribute("isBossDied", isBossDied);
+            saveDict.SetAttribute("isCallSoldierProb", isCallSoldierProb);
 
-            saveDict.SetAttribute("reset_move_target_timer", (float)reset_move_target_timer);
+            saveDict.SetAttribute("reset_move_target_timer", reset_move_target_timer);
             saveDict.SetAttribute("move_type", (int)move_type);
-            saveDict.SetAttribute("move_type_timer", (float)move_type_timer);
+            saveDict.SetAttribute("move_type_timer", move_type_timer);
             // Stored as a Vector3 and narrowed back to a Vector2 on restore.
             saveDict.SetAttribute("move_2_p", (Vector3)move_2_p);
-            saveDict.SetAttribute("move_block_timer", (float)move_block_timer);
+            saveDict.SetAttribute("move_block_timer", move_block_timer);
 
-            saveDict.SetAttribute("cast_smash_timer", (float)cast_smash_timer);
-            saveDict.SetAttribute("cast_fist_timer", (float)cast_fist_timer);
-            saveDict.SetAttribute("cast_tread_timer", (float)cast_tread_timer);
-            saveDict.SetAttribute("max_soldier_num", (int)max_soldier_num);
-            saveDict.SetAttribute("cast_jumpAtk_timer", (float)cast_jumpAtk_timer);
+            saveDict.SetAttribute("cast_smash_timer", cast_smash_timer);
+            saveDict.SetAttribute("cast_fist_timer", cast_fist_timer);
+            saveDict.SetAttribute("cast_tread_timer", cast_tread_timer);
+            saveDict.SetAttribute("max_soldier_num", max_soldier_num);
+            saveDict.SetAttribute("cast_jumpAtk_timer", cast_jumpAtk_timer);
             
-            saveDict.SetAttribute("reset_target_list_timer", (float)reset_target_list_timer);
+            saveDict.SetAttribute("reset_target_list_timer", reset_target_list_timer);
             
         }
 

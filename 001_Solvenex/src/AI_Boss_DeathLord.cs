@@ -379,13 +379,13 @@ namespace Solvenex
         /// </summary>
         private void DiscoverTarget(Transform target)
         {
-            foreach (GameObject obj in monster_list)
+            foreach (GameObject minion in monster_list)
             {
-                if (null != obj)
+                if (null != minion)
                 {
-                    if (obj.activeInHierarchy)
+                    if (minion.activeInHierarchy)
                     {
-                        obj.GetComponent<MonsterAI>().setAttackTarget(target);
+                        minion.GetComponent<MonsterAI>().setAttackTarget(target);
                     }
                 }
             }

@@ -178,7 +178,7 @@ public class AI_Boss_DeathSpiritFinal_Head_Base : MonoBehaviour, IStateSaveable
             isCanAtk = false;
             return;
 		}
-		bool flag = false;
+		bool target_in_range = false;
 		// isCanAtk becomes true when any living target lies strictly inside the box between
 		// atk_range_LB and atk_range_RT.
 		for(int i = 0; i < main_body.attack_target_list.Count; i++)
@@ -192,11 +192,11 @@ public class AI_Boss_DeathSpiritFinal_Head_Base : MonoBehaviour, IStateSaveable
 			//检测是否在攻击范围内
 			if (atk_pos.x > atk_range_LB.position.x && atk_pos.x < atk_range_RT.position.x && atk_pos.y > atk_range_LB.position.y && atk_pos.y < atk_range_RT.position.y)
 			{
-				flag = true;
+				target_in_range = true;
 				break;
 			}
 		}
-		if (flag)
+		if (target_in_range)
 		{
 			isCanAtk = true;
 		}

@@ -129,11 +129,11 @@ namespace Solvenex
             // Grid stepping by 1 from LB_corner to RT_corner inclusive, e.g. corners (0,0) and
             // (2,1) give 3 x 2 = 6 points. Accumulated float steps can miss the far edge when
             // corners are not whole numbers.
-            for (float num = this.LB_corner.x; num <= this.RT_corner.x; num += 1f)
+            for (float gridX = this.LB_corner.x; gridX <= this.RT_corner.x; gridX += 1f)
             {
-                for (float num2 = this.LB_corner.y; num2 <= this.RT_corner.y; num2 += 1f)
+                for (float gridY = this.LB_corner.y; gridY <= this.RT_corner.y; gridY += 1f)
                 {
-                    this.move_points_list.Add(new Vector2(num, num2));
+                    this.move_points_list.Add(new Vector2(gridX, gridY));
                 }
             }
             this._cast_head_butt_interval = 8f;
@@ -299,10 +299,10 @@ namespace Solvenex
             // non-Creature children are skipped.
             for (int i = 0; i < this._ddSystem.stageCtrl.cur_stage.hero_layer.childCount; i++)
             {
-                Creature component = this._ddSystem.stageCtrl.cur_stage.hero_layer.GetChild(i).GetComponent<Creature>();
-                if (!(component == null) && component.IsAlive)
+                Creature hero = this._ddSystem.stageCtrl.cur_stage.hero_layer.GetChild(i).GetComponent<Creature>();
+                if (!(hero == null) && hero.IsAlive)
                 {
-                    this._attack_target_list.Add(component);
+                    this._attack_target_list.Add(hero);
                 }
             }
         }
@@ -320,8 +320,8 @@ namespace Solvenex
             {
                 if (this._reset_move_target_timer < 0f && this._move_target != null)
                 {
-                    Creature component = this._move_target.GetComponent<Creature>();
-                    if (component != null && !component.IsAlive)
+                    Creature targetCreature = this._move_target.GetComponent<Creature>();
+                    if (targetCreature != null && !targetCreature.IsAlive)
                     {
                         this._move_target = null;
                     }
@@ -370,15 +370,15 @@ namespace Solvenex
             {
                 this._move_block_timer -= Time.deltaTime;
             }
-            float num = MyMath.DistanceYHalf(this._move_target.position, base.transform.position);
-            float num2 = Mathf.Abs(this._move_target.position.x - base.transform.position.x);
-            float num3 = Mathf.Abs(this._move_target.position.y - base.transform.position.y);
+            float targetDist = MyMath.DistanceYHalf(this._move_target.position, base.transform.position);
+            float distX = Mathf.Abs(this._move_target.position.x - base.transform.position.x);
+            float distY = Mathf.Abs(this._move_target.position.y - base.transform.position.y);
             if (this._move_type == MoveType.None)
             {
                 // Go straight at the target only when it is far away and mostly level, e.g. dx 6,
                 // dy 2 qualifies (6 > 4 and 6 > 4). Otherwise there is a 30% chance to reposition
                 // and a 70% chance to back away.
-                if (num2 > num3 * 2f && num2 > 4f)
+                if (distX > distY * 2f && distX > 4f)
                 {
                     this._move_type = MoveType.Direct;
                     this._move_type_timer = UnityEngine.Random.Range(1f, 4f);
@@ -403,13 +403,13 @@ namespace Solvenex
                 {
                     return;
                 }
-                Vector2 normalized = (this._move_target.position - base.transform.position);
+                Vector2 velocity = (this._move_target.position - base.transform.position);
                 // y is weighted 4x before normalising, so the boss closes vertical gaps faster
                 // than the raw direction would.
-                normalized.y *= 4f;
-                normalized = normalized.normalized * this._monster.MoveSpeed;
-                this._monster.moveHandler.offset_x = normalized.x;
-                this._monster.moveHandler.offset_y = normalized.y;
+                velocity.y *= 4f;
+                velocity = velocity.normalized * this._monster.MoveSpeed;
+                this._monster.moveHandler.offset_x = velocity.x;
+                this._monster.moveHandler.offset_y = velocity.y;
                 if ((this._move_target.position.x - base.transform.position.x) * (float)this._monster.getDir() < 0f)
                 {
                     this._monster.moveHandler.needTurn = true;
@@ -417,7 +417,7 @@ namespace Solvenex
                 this._move_type_timer -= Time.deltaTime;
                 // The approach ends when its time runs out or when the boss is close and level. It
                 // then rests half the time, otherwise it picks a new mode next frame.
-                if (this._move_type_timer < 0f || (num < 2f && num3 < 0.2f))
+                if (this._move_type_timer < 0f || (targetDist < 2f && distY < 0.2f))
                 {
                     if (UnityEngine.Random.Range(0, 10) < 5)
                     {
@@ -436,14 +436,14 @@ namespace Solvenex
                 {
                     return;
                 }
-                Vector2 normalized2 = (this._move_target.position - base.transform.position);
+                Vector2 velocity = (this._move_target.position - base.transform.position);
                 // Away flips only x, so the boss backs off horizontally while still drifting
                 // toward the target's row (y weighted 3x), at 1.2x speed.
-                normalized2.x *= -1f;
-                normalized2.y *= 3f;
-                normalized2 = normalized2.normalized * this._monster.MoveSpeed * 1.2f;
-                this._monster.moveHandler.offset_x = normalized2.x;
-                this._monster.moveHandler.offset_y = normalized2.y;
+                velocity.x *= -1f;
+                velocity.y *= 3f;
+                velocity = velocity.normalized * this._monster.MoveSpeed * 1.2f;
+                this._monster.moveHandler.offset_x = velocity.x;
+                this._monster.moveHandler.offset_y = velocity.y;
                 if ((this._move_target.position.x - base.transform.position.x) * (float)this._monster.getDir() < 0f)
                 {
                     this._monster.moveHandler.needTurn = true;
@@ -463,11 +463,11 @@ namespace Solvenex
                 {
                     return;
                 }
-                Vector2 normalized3 = this._move_2_pos - (Vector2)base.transform.position;
-                normalized3.y *= 4f;
-                normalized3 = normalized3.normalized * this._monster.MoveSpeed * 1.2f;
-                this._monster.moveHandler.offset_x = normalized3.x;
-                this._monster.moveHandler.offset_y = normalized3.y;
+                Vector2 velocity = this._move_2_pos - (Vector2)base.transform.position;
+                velocity.y *= 4f;
+                velocity = velocity.normalized * this._monster.MoveSpeed * 1.2f;
+                this._monster.moveHandler.offset_x = velocity.x;
+                this._monster.moveHandler.offset_y = velocity.y;
                 // Facing still follows the move target, not the point being walked to, so the boss
                 // can walk sideways or backward while watching the hero.
                 if ((this._move_target.position.x - base.transform.position.x) * (float)this._monster.getDir() < 0f)
@@ -508,20 +508,20 @@ namespace Solvenex
                 {
                     return;
                 }
-                Vector2 normalized = (this._cast_head_butt_target.position - base.transform.position);
+                Vector2 toTarget = (this._cast_head_butt_target.position - base.transform.position);
                 // Steering stops once the target is 2 units or less ahead, or behind the facing
                 // direction, so the dash keeps its last direction rather than turning back.
-                if ((float)this._monster.getDir() * normalized.x <= 2f)
+                if ((float)this._monster.getDir() * toTarget.x <= 2f)
                 {
                     return;
                 }
                 // The vertical part is clamped to the horizontal size, so the dash is never
                 // steeper than 45 degrees, e.g. (1, 3) becomes (1, 1).
-                if (Mathf.Abs(normalized.x) < Mathf.Abs(normalized.y))
+                if (Mathf.Abs(toTarget.x) < Mathf.Abs(toTarget.y))
                 {
-                    normalized.y = Mathf.Abs(normalized.x) * (float)((normalized.y <= 0f) ? -1 : 1);
+                    toTarget.y = Mathf.Abs(toTarget.x) * (float)((toTarget.y <= 0f) ? -1 : 1);
                 }
-                this._monster.dash_dir = new Vector2(normalized.x, normalized.y).normalized;
+                this._monster.dash_dir = new Vector2(toTarget.x, toTarget.y).normalized;
                 if (this._sync_dash_info_flag)
                 {
                     this._sync_dash_info_flag = false;
@@ -545,16 +545,16 @@ namespace Solvenex
                 {
                     return;
                 }
-                Vector2 normalized2 = (this._cast_hard_blow_target.position - base.transform.position);
-                if ((float)this._monster.getDir() * normalized2.x <= 2f)
+                Vector2 toTarget = (this._cast_hard_blow_target.position - base.transform.position);
+                if ((float)this._monster.getDir() * toTarget.x <= 2f)
                 {
                     return;
                 }
-                if (Mathf.Abs(normalized2.x) < Mathf.Abs(normalized2.y))
+                if (Mathf.Abs(toTarget.x) < Mathf.Abs(toTarget.y))
                 {
-                    normalized2.y = Mathf.Abs(normalized2.x) * (float)((normalized2.y <= 0f) ? -1 : 1);
+                    toTarget.y = Mathf.Abs(toTarget.x) * (float)((toTarget.y <= 0f) ? -1 : 1);
                 }
-                this._monster.dash_dir = new Vector2(normalized2.x, normalized2.y).normalized;
+                this._monster.dash_dir = new Vector2(toTarget.x, toTarget.y).normalized;
                 if (this._sync_dash_info_flag)
                 {
                     this._sync_dash_info_flag = false;
@@ -573,16 +573,16 @@ namespace Solvenex
                 {
                     return;
                 }
-                Vector2 normalized3 = (this._cast_front_stab_target.position - base.transform.position);
-                if ((float)this._monster.getDir() * normalized3.x <= 2f)
+                Vector2 toTarget = (this._cast_front_stab_target.position - base.transform.position);
+                if ((float)this._monster.getDir() * toTarget.x <= 2f)
                 {
                     return;
                 }
-                if (Mathf.Abs(normalized3.x) < Mathf.Abs(normalized3.y))
+                if (Mathf.Abs(toTarget.x) < Mathf.Abs(toTarget.y))
                 {
-                    normalized3.y = Mathf.Abs(normalized3.x) * (float)((normalized3.y <= 0f) ? -1 : 1);
+                    toTarget.y = Mathf.Abs(toTarget.x) * (float)((toTarget.y <= 0f) ? -1 : 1);
                 }
-                this._monster.dash_dir = new Vector2(normalized3.x, normalized3.y).normalized;
+                this._monster.dash_dir = new Vector2(toTarget.x, toTarget.y).normalized;
                 if (this._sync_dash_info_flag)
                 {
                     this._sync_dash_info_flag = false;
@@ -599,34 +599,34 @@ namespace Solvenex
                 // Elapsed seconds into the skill state. The first slide runs from 0.66s to 1.16s
                 // toward the stored position. The second runs from 1.67s to 2.16s, after turning
                 // toward the target again.
-                float num = this._monsterAnim.cur_stateInfo.normalizedTime * this._monsterAnim.cur_stateInfo.length;
-                if (num > 0.66f && num < 1.16f)
+                float elapsed = this._monsterAnim.cur_stateInfo.normalizedTime * this._monsterAnim.cur_stateInfo.length;
+                if (elapsed > 0.66f && elapsed < 1.16f)
                 {
-                    Vector2 normalized4 = (this._cast_skill_target_pos - base.transform.position);
-                    if (normalized4.magnitude > 0.2f)
+                    Vector2 toAimPos = (this._cast_skill_target_pos - base.transform.position);
+                    if (toAimPos.magnitude > 0.2f)
                     {
-                        Vector2 normalized5 = normalized4.normalized * this._cast_skill_move_spd;
-                        this._monster.moveHandler.offset_x = normalized5.x;
-                        this._monster.moveHandler.offset_y = normalized5.y;
+                        Vector2 velocity = toAimPos.normalized * this._cast_skill_move_spd;
+                        this._monster.moveHandler.offset_x = velocity.x;
+                        this._monster.moveHandler.offset_y = velocity.y;
                         return;
                     }
                 }
-                else if (num > 1.67f && num < 2.16f)
+                else if (elapsed > 1.67f && elapsed < 2.16f)
                 {
                     // In the first part of the second window the boss re-faces the target and aims
                     // 3 units short of it on the side it is facing from.
-                    if (num > 1.67f && num < 1.8f)
+                    if (elapsed > 1.67f && elapsed < 1.8f)
                     {
                         this.TurnToTransform(this._cast_skill_target);
                         this._cast_skill_target_pos = this._cast_skill_target.position;
                         this._cast_skill_target_pos.x = this._cast_skill_target_pos.x - (float)this._monster.getDir() * 3f;
                     }
-                    Vector2 normalized6 = (this._cast_skill_target_pos - base.transform.position);
-                    if (normalized6.magnitude > 0.2f)
+                    Vector2 toAimPos = (this._cast_skill_target_pos - base.transform.position);
+                    if (toAimPos.magnitude > 0.2f)
                     {
-                        Vector2 normalized7 = normalized6.normalized * this._cast_skill_move_spd;
-                        this._monster.moveHandler.offset_x = normalized7.x;
-                        this._monster.moveHandler.offset_y = normalized7.y;
+                        Vector2 velocity = toAimPos.normalized * this._cast_skill_move_spd;
+                        this._monster.moveHandler.offset_x = velocity.x;
+                        this._monster.moveHandler.offset_y = velocity.y;
                         return;
                     }
                 }
@@ -634,7 +634,7 @@ namespace Solvenex
                 {
                     // Outside both windows the aim point is refreshed: the target itself before
                     // the first window, and 3 units short of the target afterwards.
-                    if (num < 0.66f)
+                    if (elapsed < 0.66f)
                     {
                         this._cast_skill_target_pos = this._cast_skill_target.position;
                         return;
@@ -676,10 +676,10 @@ namespace Solvenex
                 {
                     if (creature.IsAlive)
                     {
-                        float num = Mathf.Abs(creature.transform.position.x - base.transform.position.x);
-                        float num2 = Mathf.Abs(creature.transform.position.y - base.transform.position.y);
+                        float distX = Mathf.Abs(creature.transform.position.x - base.transform.position.x);
+                        float distY = Mathf.Abs(creature.transform.position.y - base.transform.position.y);
                         // Head butt needs the target 1 to 6 units away on x and within 0.4 on y.
-                        if (num > 1f && num < 6f && num2 < 0.4f)
+                        if (distX > 1f && distX < 6f && distY < 0.4f)
                         {
                             this.TurnToTransform(creature.transform);
                             this._cast_head_butt_timer = this._cast_head_butt_interval * UnityEngine.Random.Range(0.8f, 1.2f);
@@ -711,11 +711,11 @@ namespace Solvenex
                 {
                     if (creature.IsAlive)
                     {
-                        float num = Mathf.Abs(creature.transform.position.x - base.transform.position.x);
-                        float num2 = Mathf.Abs(creature.transform.position.y - base.transform.position.y);
+                        float distX = Mathf.Abs(creature.transform.position.x - base.transform.position.x);
+                        float distY = Mathf.Abs(creature.transform.position.y - base.transform.position.y);
                         // Quadra stab range is 1 to 4.5 on x, within 0.8 on y. It records a
                         // target, but attack1 has no steering in UpdateAttackingMove.
-                        if (num > 1f && num < 4.5f && num2 < 0.8f)
+                        if (distX > 1f && distX < 4.5f && distY < 0.8f)
                         {
                             this.TurnToTransform(creature.transform);
                             this._cast_quadra_stab_timer = this._cast_quadra_stab_interval * UnityEngine.Random.Range(0.8f, 1.2f);
@@ -747,10 +747,10 @@ namespace Solvenex
                 {
                     if (creature.IsAlive)
                     {
-                        float num = Mathf.Abs(creature.transform.position.x - base.transform.position.x);
-                        float num2 = Mathf.Abs(creature.transform.position.y - base.transform.position.y);
+                        float distX = Mathf.Abs(creature.transform.position.x - base.transform.position.x);
+                        float distY = Mathf.Abs(creature.transform.position.y - base.transform.position.y);
                         // Hard blow is the closest attack: under 3 on x, within 0.3 on y.
-                        if (num < 3f && num2 < 0.3f)
+                        if (distX < 3f && distY < 0.3f)
                         {
                             this.TurnToTransform(creature.transform);
                             this._cast_hard_blow_timer = this._cast_hard_blow_interval * UnityEngine.Random.Range(0.8f, 1.2f);
@@ -782,10 +782,10 @@ namespace Solvenex
                 {
                     if (creature.IsAlive)
                     {
-                        float num = Mathf.Abs(creature.transform.position.x - base.transform.position.x);
-                        float num2 = Mathf.Abs(creature.transform.position.y - base.transform.position.y);
+                        float distX = Mathf.Abs(creature.transform.position.x - base.transform.position.x);
+                        float distY = Mathf.Abs(creature.transform.position.y - base.transform.position.y);
                         // Front stab needs 2 to 5 on x, within 0.3 on y.
-                        if (num > 2f && num < 5f && num2 < 0.3f)
+                        if (distX > 2f && distX < 5f && distY < 0.3f)
                         {
                             this.TurnToTransform(creature.transform);
                             this._cast_front_stab_timer = this._cast_front_stab_interval * UnityEngine.Random.Range(0.8f, 1.2f);
@@ -817,11 +817,11 @@ namespace Solvenex
                 {
                     if (creature.IsAlive)
                     {
-                        float num = Mathf.Abs(creature.transform.position.x - base.transform.position.x);
-                        float num2 = Mathf.Abs(creature.transform.position.y - base.transform.position.y);
+                        float distX = Mathf.Abs(creature.transform.position.x - base.transform.position.x);
+                        float distY = Mathf.Abs(creature.transform.position.y - base.transform.position.y);
                         // The skill is the longest-range attack, 3.5 to 8 on x and within 1 on y.
                         // It is only checked in Rampage.
-                        if (num > 3.5f && num < 8f && num2 < 1f)
+                        if (distX > 3.5f && distX < 8f && distY < 1f)
                         {
                             this.TurnToTransform(creature.transform);
                             this._cast_skill_timer = this._cast_skill_interval * UnityEngine.Random.Range(0.8f, 1.2f);
@@ -855,14 +855,14 @@ namespace Solvenex
             Vector2 result = new Vector2((this.LB_corner.x + this.RT_corner.x) / 2f, (this.LB_corner.y + this.RT_corner.y) / 2f);
             for (int i = 0; i < 10; i++)
             {
-                Vector2 vector = this.move_points_list[UnityEngine.Random.Range(0, this.move_points_list.Count)];
-                float num = MyMath.DistanceYHalf(target.position, vector);
-                float num2 = MyMath.DistanceYHalf(base.transform.position, vector);
-                float num3 = Mathf.Abs(target.position.x - vector.x);
-                float num4 = Mathf.Abs(target.position.y - vector.y);
-                if (num < away_2_target_max && num > 4f && num2 > away_2_self_min && num3 > num4 * 2f)
+                Vector2 candidate = this.move_points_list[UnityEngine.Random.Range(0, this.move_points_list.Count)];
+                float distToTarget = MyMath.DistanceYHalf(target.position, candidate);
+                float distToSelf = MyMath.DistanceYHalf(base.transform.position, candidate);
+                float distX = Mathf.Abs(target.position.x - candidate.x);
+                float distY = Mathf.Abs(target.position.y - candidate.y);
+                if (distToTarget < away_2_target_max && distToTarget > 4f && distToSelf > away_2_self_min && distX > distY * 2f)
                 {
-                    return vector;
+                    return candidate;
                 }
             }
             return result;
@@ -908,9 +908,9 @@ namespace Solvenex
             saveDict.TryGetAttribute("_move_type", out move_type);
             this._move_type = (MoveType)move_type;
             saveDict.TryGetAttribute("_move_type_timer", out this._move_type_timer);
-            Vector3 vector;
-            saveDict.TryGetAttribute("_move_2_pos", out vector);
-            this._move_2_pos = vector;
+            Vector3 movePos;
+            saveDict.TryGetAttribute("_move_2_pos", out movePos);
+            this._move_2_pos = movePos;
             saveDict.TryGetAttribute("_move_block_timer", out this._move_block_timer);
             saveDict.TryGetAttribute("_cast_skill_target_pos", out this._cast_skill_target_pos);
             saveDict.TryGetAttribute("_sync_dash_info_flag", out this._sync_dash_info_flag);

@@ -1146,26 +1146,26 @@ namespace Solvenex
             saveDict.SetAttribute("_isBossDead", _isBossDead);
             // The enum is stored as its int value and cast back on restore.
             saveDict.SetAttribute("_state", (int)_state);
-            saveDict.SetAttribute("_state_timer", (float)_state_timer);
-            saveDict.SetAttribute("_isHadStartAnim", (bool)_isHadStartAnim);
-            saveDict.SetAttribute("_attack0_timer", (float)_attack0_timer);
-            saveDict.SetAttribute("_attack1_timer", (float)_attack1_timer);
-            saveDict.SetAttribute("_attack2_timer", (float)_attack2_timer);
-            saveDict.SetAttribute("_attack3_timer", (float)_attack3_timer);
-            saveDict.SetAttribute("_isPhase2", (bool)_isPhase2);
-            saveDict.SetAttribute("_weak_attack0_timer", (float)_weak_attack0_timer);
-            saveDict.SetAttribute("_weak_attack1_timer", (float)_weak_attack1_timer);
-            saveDict.SetAttribute("_weak_attack2_timer", (float)_weak_attack2_timer);
-            saveDict.SetAttribute("_weak_attack3_timer", (float)_weak_attack3_timer);
-            saveDict.SetAttribute("_reset_target_list_timer", (float)_reset_target_list_timer);
+            saveDict.SetAttribute("_state_timer", _state_timer);
+            saveDict.SetAttribute("_isHadStartAnim", _isHadStartAnim);
+            saveDict.SetAttribute("_attack0_timer", _attack0_timer);
+            saveDict.SetAttribute("_attack1_timer", _attack1_timer);
+            saveDict.SetAttribute("_attack2_timer", _attack2_timer);
+            saveDict.SetAttribute("_attack3_timer", _attack3_timer);
+            saveDict.SetAttribute("_isPhase2", _isPhase2);
+            saveDict.SetAttribute("_weak_attack0_timer", _weak_attack0_timer);
+            saveDict.SetAttribute("_weak_attack1_timer", _weak_attack1_timer);
+            saveDict.SetAttribute("_weak_attack2_timer", _weak_attack2_timer);
+            saveDict.SetAttribute("_weak_attack3_timer", _weak_attack3_timer);
+            saveDict.SetAttribute("_reset_target_list_timer", _reset_target_list_timer);
             // Vector2 values are stored as Vector3 with z = 0. The z is dropped on restore.
             saveDict.SetAttribute("_atk1_move_dir", (Vector3)_atk1_move_dir);
-            saveDict.SetAttribute("reset_move_target_timer", (float)reset_move_target_timer);
+            saveDict.SetAttribute("reset_move_target_timer", reset_move_target_timer);
             saveDict.SetAttribute("move_2_p", (Vector3)move_2_p);
-            saveDict.SetAttribute("isNeedResetMoveP", (bool)isNeedResetMoveP);
-            saveDict.SetAttribute("isMoveToP", (bool)isMoveToP);
-            saveDict.SetAttribute("isMoveAway", (bool)isMoveAway);
-            saveDict.SetAttribute("moveAway_timer", (float)moveAway_timer);
+            saveDict.SetAttribute("isNeedResetMoveP", isNeedResetMoveP);
+            saveDict.SetAttribute("isMoveToP", isMoveToP);
+            saveDict.SetAttribute("isMoveAway", isMoveAway);
+            saveDict.SetAttribute("moveAway_timer", moveAway_timer);
         }
 
         /// <summary>

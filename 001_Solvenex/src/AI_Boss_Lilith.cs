@@ -1328,10 +1328,10 @@ namespace Solvenex
                 {
                     // An existing target may switch to a random hero found within 6 units. When
                     // none is found, the current target stays.
-                    var transform1 = MyAI.getRandomTransformDiscovered(_ddSystem.stageCtrl.cur_stage.hero_layer, transform, 6);
-                    if (transform1 != null)
+                    var nearbyHero = MyAI.getRandomTransformDiscovered(_ddSystem.stageCtrl.cur_stage.hero_layer, transform, 6);
+                    if (nearbyHero != null)
                     {
-                        move_target = transform1;
+                        move_target = nearbyHero;
                     }
                 }
             }

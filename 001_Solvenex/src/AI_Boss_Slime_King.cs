@@ -23,11 +23,11 @@ namespace Solvenex
 			this.move_pos = new List<Vector3>();
 			// Grid of candidate move points from the LB corner to the RU corner, 1 unit apart in x
 			// and 0.5 in y. If LB exceeds RU on either axis the list stays empty.
-			for (float num = this.move_p_LB.x; num <= this.move_p_RU.x; num += 1f)
+			for (float gridX = this.move_p_LB.x; gridX <= this.move_p_RU.x; gridX += 1f)
 			{
-				for (float num2 = this.move_p_LB.y; num2 <= this.move_p_RU.y; num2 += 0.5f)
+				for (float gridY = this.move_p_LB.y; gridY <= this.move_p_RU.y; gridY += 0.5f)
 				{
-					this.move_pos.Add(new Vector3(num, num2, 0f));
+					this.move_pos.Add(new Vector3(gridX, gridY, 0f));
 				}
 			}
 			this.throwSlimeBall_interval = 5f;
@@ -64,10 +64,10 @@ namespace Solvenex
 		public override void StopPainting()
 		{
 			base.StopPainting();
-			GameObject gameObject = GameObject.Find("SlimeKing_break_Tank");
-			if (gameObject != null)
+			GameObject breakTank = GameObject.Find("SlimeKing_break_Tank");
+			if (breakTank != null)
 			{
-				gameObject.GetComponent<Slime_King_Break_Tank>().StopAnim();
+				breakTank.GetComponent<Slime_King_Break_Tank>().StopAnim();
 			}
 		}
 
@@ -220,10 +220,10 @@ namespace Solvenex
 		{
 			for (int i = 0; i < this.ddSystem.stageCtrl.cur_stage.monster_layer.childCount; i++)
 			{
-				MonsterAI component = this.ddSystem.stageCtrl.cur_stage.monster_layer.GetChild(i).GetComponent<MonsterAI>();
-				if (component != null)
+				MonsterAI monsterAI = this.ddSystem.stageCtrl.cur_stage.monster_layer.GetChild(i).GetComponent<MonsterAI>();
+				if (monsterAI != null)
 				{
-					component.enabled = false;
+					monsterAI.enabled = false;
 				}
 			}
 			yield return new WaitForSeconds(2f);
@@ -238,11 +238,11 @@ namespace Solvenex
 				yield return new WaitForEndOfFrame();
 				for (int f = 0; f < this.ddSystem.stageCtrl.cur_stage.monster_layer.childCount; f++)
 				{
-					Monster component2 = this.ddSystem.stageCtrl.cur_stage.monster_layer.GetChild(f).GetComponent<Monster>();
-					if (component2 != null && component2.IsAlive && !component2.m_isBoss)
+					Monster monster = this.ddSystem.stageCtrl.cur_stage.monster_layer.GetChild(f).GetComponent<Monster>();
+					if (monster != null && monster.IsAlive && !monster.m_isBoss)
 					{
-						component2.IsAlive = false;
-						component2.die();
+						monster.IsAlive = false;
+						monster.die();
 					}
 				}
 			}
@@ -263,22 +263,22 @@ namespace Solvenex
 		{
 			yield return new WaitForSeconds(2f);
 			this.isStart = true;
-			int num = this.ddSystem.heros.Count - 1;
-			if (num <= 0)
+			int extraPlayers = this.ddSystem.heros.Count - 1;
+			if (extraPlayers <= 0)
 			{
-				num = 0;
+				extraPlayers = 0;
 			}
-			float num2 = (float)num * 0.6f + 1f;
-			float num3 = (float)num * 0.3f + 1f;
-			MonsterData component = base.GetComponent<MonsterData>();
-			this.m_monsterBoss.propertiesInspector.maxHp = (int)((float)component.hp * num2);
+			float hpScale = (float)extraPlayers * 0.6f + 1f;
+			float statScale = (float)extraPlayers * 0.3f + 1f;
+			MonsterData monsterData = base.GetComponent<MonsterData>();
+			this.m_monsterBoss.propertiesInspector.maxHp = (int)((float)monsterData.hp * hpScale);
 			this.m_monsterBoss.propertiesInspector.CurrentHp = this.m_monsterBoss.propertiesInspector.maxHp;
-			this.m_monsterBoss.propertiesInspector.defence = (int)((float)component.defence * num3);
-			this.m_monsterBoss.propertiesInspector.attack = (int)((float)component.attack * num3);
+			this.m_monsterBoss.propertiesInspector.defence = (int)((float)monsterData.defence * statScale);
+			this.m_monsterBoss.propertiesInspector.attack = (int)((float)monsterData.attack * statScale);
 			if (this.m_monsterBoss.m_isHardValueAddUp)
 			{
-				float num4 = (float)num * 0.8f + 1f;
-				this.m_monsterBoss.m_beAttackedHardValueBase = (int)((float)this.m_monsterBoss.m_beAttackedHardValueBase * num4);
+				float hardValueScale = (float)extraPlayers * 0.8f + 1f;
+				this.m_monsterBoss.m_beAttackedHardValueBase = (int)((float)this.m_monsterBoss.m_beAttackedHardValueBase * hardValueScale);
 			}
 			this.m_monsterBoss.IsAlive = true;
 			yield break;
@@ -311,12 +311,12 @@ namespace Solvenex
 			{
 				// Doubling y before normalising biases movement toward vertical, to match the
 				// half-weighted y distance used for arrival.
-				Vector2 vector = this.move_2_pos - base.transform.position;
-				vector.y *= 2f;
-				vector = vector.normalized * this.m_monsterBoss.MoveSpeed;
-				this.m_monsterBoss.moveHandler.offset_x = vector.x;
-				this.m_monsterBoss.moveHandler.offset_y = vector.y;
-				if (vector.x * (float)this.m_monsterBoss.getDir() < 0f)
+				Vector2 velocity = this.move_2_pos - base.transform.position;
+				velocity.y *= 2f;
+				velocity = velocity.normalized * this.m_monsterBoss.MoveSpeed;
+				this.m_monsterBoss.moveHandler.offset_x = velocity.x;
+				this.m_monsterBoss.moveHandler.offset_y = velocity.y;
+				if (velocity.x * (float)this.m_monsterBoss.getDir() < 0f)
 				{
 					this.m_monsterBoss.moveHandler.needTurn = true;
 				}
@@ -342,21 +342,21 @@ namespace Solvenex
 				this.move_2_pos = this.move_pos[index];
 				return;
 			}
-			int num = 0;
-			while (num < 10)
+			int tries = 0;
+			while (tries < 10)
 			{
-				int index3 = UnityEngine.Random.Range(0, this.move_pos.Count);
-				if (MyMath.DistanceYHalf(this.move_target.position, this.move_pos[index3]) < dist)
+				int candidateIndex = UnityEngine.Random.Range(0, this.move_pos.Count);
+				if (MyMath.DistanceYHalf(this.move_target.position, this.move_pos[candidateIndex]) < dist)
 				{
-					this.move_2_pos = this.move_pos[index3];
+					this.move_2_pos = this.move_pos[candidateIndex];
 					break;
 				}
-				num++;
+				tries++;
 			}
-			if (num >= 10)
+			if (tries >= 10)
 			{
-				int index2 = UnityEngine.Random.Range(0, this.move_pos.Count);
-				this.move_2_pos = this.move_pos[index2];
+				int fallbackIndex = UnityEngine.Random.Range(0, this.move_pos.Count);
+				this.move_2_pos = this.move_pos[fallbackIndex];
 			}
 		}
 
@@ -399,39 +399,39 @@ namespace Solvenex
 			// Reseeding the global Random makes the angle, speed and spawn choices identical on
 			// every client. It also resets the sequence used by any other caller.
 			UnityEngine.Random.InitState(seed);
-			int num = 3;
-			int num2 = UnityEngine.Random.Range(12, 15);
+			int big_count = 3;
+			int small_count = UnityEngine.Random.Range(12, 15);
 			// Over 15 monsters on the layer, no big balls are thrown, which limits how many slimes
 			// can hatch.
 			if (this.ddSystem.stageCtrl.cur_stage.monster_layer.childCount > 15)
 			{
-				num = 0;
+				big_count = 0;
 			}
 			if (GameDifficultyMode.getSingleton().Mode == GameDifficultyMode.DifficultyMode.Nightmare)
 			{
-				num += UnityEngine.Random.Range(1, 3);
-				num2 += UnityEngine.Random.Range(3, 5);
+				big_count += UnityEngine.Random.Range(1, 3);
+				small_count += UnityEngine.Random.Range(3, 5);
 			}
 			// The angle count must exceed the number of balls because each ball removes one angle.
 			// With 14 balls, angles run -28..28 degrees in steps of 2, giving 29 entries.
-			int num3 = 28;
-			if (num3 < num + num2 + 1)
+			int angle_range = 28;
+			if (angle_range < big_count + small_count + 1)
 			{
-				num3 = num + num2 + 1;
+				angle_range = big_count + small_count + 1;
 			}
 			List<float> list_angle = new List<float>();
-			for (int i = -num3; i < num3 + 1; i += 2)
+			for (int i = -angle_range; i < angle_range + 1; i += 2)
 			{
 				list_angle.Add((float)i * 0.017453292f);
 			}
 			List<float> list_speed = new List<float>();
-			float num4 = 2.5f;
-			// Speeds run 2.5 to 5 in steps of 2.5/num3, giving about num3 + 1 entries, so there is
+			float speed = 2.5f;
+			// Speeds run 2.5 to 5 in steps of 2.5/angle_range, giving about angle_range + 1 entries, so there is
 			// one per ball.
-			while (num4 <= 5f)
+			while (speed <= 5f)
 			{
-				list_speed.Add(num4);
-				num4 += 2.5f / (float)num3;
+				list_speed.Add(speed);
+				speed += 2.5f / (float)angle_range;
 			}
 			List<Vector3> list_p = new List<Vector3>();
 			list_p.Add(new Vector3(base.transform.position.x + 2f * (float)this.m_monsterBoss.getDir(), 1f + base.transform.position.y));
@@ -451,7 +451,7 @@ namespace Solvenex
 			list_p.Add(new Vector3(base.transform.position.x - 1f * (float)this.m_monsterBoss.getDir(), 1f + base.transform.position.y));
 			list_p.Add(new Vector3(base.transform.position.x - 0.7f * (float)this.m_monsterBoss.getDir(), 0.2f + base.transform.position.y));
 			list_p.Add(new Vector3(base.transform.position.x - 0.4f * (float)this.m_monsterBoss.getDir(), 0.8f + base.transform.position.y));
-			for (int j = 0; j < num2 + num; j++)
+			for (int j = 0; j < small_count + big_count; j++)
 			{
 				int index = UnityEngine.Random.Range(0, list_angle.Count);
 				float f = list_angle[index];
@@ -460,27 +460,27 @@ namespace Solvenex
 				move_dir.x = Mathf.Cos(f);
 				move_dir.y = Mathf.Sin(f);
 				index = UnityEngine.Random.Range(0, list_speed.Count);
-				float num5 = list_speed[index];
+				float ball_speed = list_speed[index];
 				list_speed.RemoveAt(index);
 				// Steeper throws lose speed. The angle here is in radians, so the cut is at most
 				// about 0.03.
-				num5 -= Mathf.Abs(f) / 15f;
+				ball_speed -= Mathf.Abs(f) / 15f;
 				index = UnityEngine.Random.Range(0, list_p.Count);
 				Vector3 born_p = list_p[index];
 				// Spawn points behind the boss throw backwards, so the sign of the speed sets the
 				// direction.
 				if (born_p.x < base.transform.position.x)
 				{
-					num5 *= -1f;
+					ball_speed *= -1f;
 				}
-				// The first num2 balls are small and the remaining num are big.
-				if (j < num2)
+				// The first small_count balls are small and the remaining big_count are big.
+				if (j < small_count)
 				{
-					this.BornBullet(born_p, move_dir, num5, false);
+					this.BornBullet(born_p, move_dir, ball_speed, false);
 				}
 				else
 				{
-					this.BornBullet(born_p, move_dir, num5, true);
+					this.BornBullet(born_p, move_dir, ball_speed, true);
 				}
 			}
 			yield return new WaitForEndOfFrame();
@@ -489,42 +489,42 @@ namespace Solvenex
 
 		private void BornBullet(Vector3 born_p, Vector2 move_dir, float move_speed, bool isBigBullet)
 		{
-			GameObject gameObject = null;
+			GameObject bullet = null;
 			if (isBigBullet)
 			{
-				gameObject = UnityEngine.Object.Instantiate<GameObject>(this.boss_bullet_prefab);
+				bullet = UnityEngine.Object.Instantiate<GameObject>(this.boss_bullet_prefab);
 			}
 			else
 			{
-				gameObject = UnityEngine.Object.Instantiate<GameObject>(this.boss_bullet_s_prefab);
+				bullet = UnityEngine.Object.Instantiate<GameObject>(this.boss_bullet_s_prefab);
 			}
-			gameObject.transform.position = born_p;
-			gameObject.transform.parent = this.ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+			bullet.transform.position = born_p;
+			bullet.transform.parent = this.ddSystem.stageCtrl.cur_stage.temp_objs_layer;
 			if (move_speed > 0f)
 			{
-				gameObject.GetComponent<Entity>().changeDir(1);
+				bullet.GetComponent<Entity>().changeDir(1);
 			}
 			else
 			{
-				gameObject.GetComponent<Entity>().changeDir(-1);
+				bullet.GetComponent<Entity>().changeDir(-1);
 			}
-			DamageInfo component = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-			component.tag = "eDamage_collider";
+			DamageInfo damage_info = bullet.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			damage_info.tag = "eDamage_collider";
 			if (isBigBullet)
 			{
-				component.damage = (int)((float)this.m_monsterBoss.propertiesInspector.attack * 1f);
+				damage_info.damage = (int)((float)this.m_monsterBoss.propertiesInspector.attack * 1f);
 			}
 			else
 			{
-				component.damage = (int)((float)this.m_monsterBoss.propertiesInspector.attack * 0.85f);
+				damage_info.damage = (int)((float)this.m_monsterBoss.propertiesInspector.attack * 0.85f);
 			}
-			Anim_Throwing_Bullet component2 = gameObject.GetComponent<Anim_Throwing_Bullet>();
-			component2.move_dir = move_dir;
-			component2.speed = move_speed;
+			Anim_Throwing_Bullet throwing_bullet = bullet.GetComponent<Anim_Throwing_Bullet>();
+			throwing_bullet.move_dir = move_dir;
+			throwing_bullet.speed = move_speed;
 			// Only the master's copy is marked as the server object, so any hatching happens once.
-			component2.isServerObj = PhotonNetwork.IsMasterClient;
-			gameObject.AddComponent<FadeInObj>();
-			gameObject.GetComponent<FadeInObj>().fade_time = 0.3f;
+			throwing_bullet.isServerObj = PhotonNetwork.IsMasterClient;
+			bullet.AddComponent<FadeInObj>();
+			bullet.GetComponent<FadeInObj>().fade_time = 0.3f;
 		}
 
 		private void UpdateSlimeJump()
@@ -573,23 +573,22 @@ namespace Solvenex
 				{
 					break;
 				}
-				int num = loc_step;
-				loc_step = num - 1;
+				loc_step--;
 				UnityEngine.Random.InitState(seed + loc_step);
 				for (int i = 0; i < this.ddSystem.heros.Count; i++)
 				{
 					if (this.ddSystem.heros[i].IsAlive)
 					{
-						Vector3 vector = this.ddSystem.heros[i].transform.position;
-						vector.x += UnityEngine.Random.Range(-2f, 2f);
-						vector.y += UnityEngine.Random.Range(-0.5f, 0.5f);
+						Vector3 drop_pos = this.ddSystem.heros[i].transform.position;
+						drop_pos.x += UnityEngine.Random.Range(-2f, 2f);
+						drop_pos.y += UnityEngine.Random.Range(-0.5f, 0.5f);
 						// A drop landing close to the boss snaps onto the hero's own position, so
 						// stones never fall beside the boss.
-						if (Mathf.Abs(base.transform.position.x - vector.x) < 4f && Mathf.Abs(base.transform.position.y - vector.y) < 1.2f)
+						if (Mathf.Abs(base.transform.position.x - drop_pos.x) < 4f && Mathf.Abs(base.transform.position.y - drop_pos.y) < 1.2f)
 						{
-							vector = this.ddSystem.heros[i].transform.position;
+							drop_pos = this.ddSystem.heros[i].transform.position;
 						}
-						this.BornTrapStone(vector);
+						this.BornTrapStone(drop_pos);
 					}
 				}
 				yield return new WaitForSeconds(UnityEngine.Random.Range(0.2f, 1f));
@@ -599,11 +598,11 @@ namespace Solvenex
 
 		private void BornTrapStone(Vector3 born_p)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.trap_stone_prefab);
-			gameObject.transform.position = born_p;
-			gameObject.transform.parent = this.ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-			gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>().damage = (int)((float)this.m_monsterBoss.propertiesInspector.attack * 1.1f);
-			gameObject.GetComponent<HugeAxeTrap>().triggerTrap();
+			GameObject stone = UnityEngine.Object.Instantiate<GameObject>(this.trap_stone_prefab);
+			stone.transform.position = born_p;
+			stone.transform.parent = this.ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+			stone.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>().damage = (int)((float)this.m_monsterBoss.propertiesInspector.attack * 1.1f);
+			stone.GetComponent<HugeAxeTrap>().triggerTrap();
 		}
 
 		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)

@@ -21,10 +21,10 @@ namespace Solvenex
 		public override void StopPainting()
 		{
 			base.StopPainting();
-			GameObject gameObject = GameObject.Find("ThePuppy_Eat_GoblinKing");
-			if (gameObject != null)
+			GameObject eatGoblinKingObj = GameObject.Find("ThePuppy_Eat_GoblinKing");
+			if (eatGoblinKingObj != null)
 			{
-				gameObject.GetComponent<ThePuppyEatGoblinKing>().StopAnim();
+				eatGoblinKingObj.GetComponent<ThePuppyEatGoblinKing>().StopAnim();
 			}
 		}
 
@@ -143,19 +143,19 @@ namespace Solvenex
 					this.UpdateEatMeat();
 					return;
 				}
-				bool flag = true;
+				bool allHeroesNear = true;
 				for (int i = 0; i < this.ddSystem.heros.Count; i++)
 				{
 					if (this.ddSystem.heros[i].IsAlive && Mathf.Abs(this.ddSystem.heros[i].transform.position.x - base.transform.position.x) > 6f)
 					{
-						flag = false;
+						allHeroesNear = false;
 						this.m_state = AI_Boss_The_Puppy_XMAS.ThePuppyState.Dash;
 						this.m_state_timer = UnityEngine.Random.Range(4f, 6f);
 						this.attack_target = null;
 						break;
 					}
 				}
-				if (flag)
+				if (allHeroesNear)
 				{
 					this.m_state = AI_Boss_The_Puppy_XMAS.ThePuppyState.Battle;
 					this.attack_target = null;
@@ -228,9 +228,9 @@ namespace Solvenex
 				this.m_state_timer = 1f;
 				return;
 			}
-			float num = Mathf.Abs(this.attack_target.position.x - base.transform.position.x);
-			float num2 = Mathf.Abs(this.attack_target.position.y - base.transform.position.y);
-			float num3 = MyMath.DistanceYHalf(this.attack_target.position, base.transform.position);
+			float distX = Mathf.Abs(this.attack_target.position.x - base.transform.position.x);
+			float distY = Mathf.Abs(this.attack_target.position.y - base.transform.position.y);
+			float dist = MyMath.DistanceYHalf(this.attack_target.position, base.transform.position);
 			// The move-away branch runs opposite to the target in x, with x pushed 1 unit further
 			// from zero so the direction never goes vertical. The y part is doubled and the speed
 			// raised to 1.2x.
@@ -238,20 +238,20 @@ namespace Solvenex
 			{
 				if (this.monsterAnim.move())
 				{
-					Vector2 vector = this.attack_target.position - base.transform.position;
-					if (vector.x > 0f)
+					Vector2 velocity = this.attack_target.position - base.transform.position;
+					if (velocity.x > 0f)
 					{
-						vector.x += 1f;
+						velocity.x += 1f;
 					}
 					else
 					{
-						vector.x -= 1f;
+						velocity.x -= 1f;
 					}
-					vector.y *= 2f;
-					vector = vector.normalized * this.monster.MoveSpeed * 1.2f;
-					this.monster.moveHandler.offset_x = -vector.x;
-					this.monster.moveHandler.offset_y = vector.y;
-					if (vector.x * this.monster.getDir() < 0f)
+					velocity.y *= 2f;
+					velocity = velocity.normalized * this.monster.MoveSpeed * 1.2f;
+					this.monster.moveHandler.offset_x = -velocity.x;
+					this.monster.moveHandler.offset_y = velocity.y;
+					if (velocity.x * this.monster.getDir() < 0f)
 					{
 						this.monster.moveHandler.needTurn = true;
 					}
@@ -267,14 +267,14 @@ namespace Solvenex
 				Vector3 position = this.attack_target.position;
 				if (this.monsterAnim.move())
 				{
-					Vector2 vector2 = position - base.transform.position;
+					Vector2 velocity = position - base.transform.position;
 					// Y is weighted 4x before normalizing, so lining up on the hero's row comes
 					// before closing the x gap.
-					vector2.y *= 4f;
-					vector2 = vector2.normalized * this.monster.MoveSpeed;
-					this.monster.moveHandler.offset_x = vector2.x;
-					this.monster.moveHandler.offset_y = vector2.y;
-					if (vector2.x * this.monster.getDir() < 0f)
+					velocity.y *= 4f;
+					velocity = velocity.normalized * this.monster.MoveSpeed;
+					this.monster.moveHandler.offset_x = velocity.x;
+					this.monster.moveHandler.offset_y = velocity.y;
+					if (velocity.x * this.monster.getDir() < 0f)
 					{
 						this.monster.moveHandler.needTurn = true;
 					}
@@ -283,25 +283,25 @@ namespace Solvenex
 			// When the puppy is more above or below the hero than beside it, or closer than 1.5 in
 			// x, it backs off for 0.5 to 1.5 seconds. This keeps bites and breath, which need a
 			// row match, lined up.
-			if ((num < num2 * 2f || num < 1.5f) && !this.isBattleMoveAway)
+			if ((distX < distY * 2f || distX < 1.5f) && !this.isBattleMoveAway)
 			{
 				this.isBattleMoveAway = true;
 				this.battleMoveAway_timer = UnityEngine.Random.Range(0.5f, 1.5f);
 				return;
 			}
-			if (num3 < 2.5f)
+			if (dist < 2.5f)
 			{
 				// Out of a roll of 0 to 9: 0 to 2 rests if the puppy is side by side on the row,
 				// up to 5 starts a dash, and anything else backs off. So a failed rest roll also
 				// falls through to the dash check.
-				int num4 = UnityEngine.Random.Range(0, 10);
-				if (num4 < 3 && num > 1f && num2 < 0.5f)
+				int roll = UnityEngine.Random.Range(0, 10);
+				if (roll < 3 && distX > 1f && distY < 0.5f)
 				{
 					this.m_state = AI_Boss_The_Puppy_XMAS.ThePuppyState.Rest;
 					this.m_state_timer = UnityEngine.Random.Range(0.5f, 1.5f);
 					return;
 				}
-				if (num4 < 6)
+				if (roll < 6)
 				{
 					this.m_state = AI_Boss_The_Puppy_XMAS.ThePuppyState.Dash;
 					this.m_state_timer = UnityEngine.Random.Range(4f, 6f);
@@ -329,8 +329,8 @@ namespace Solvenex
 				Hero hero = this.ddSystem.heros[i];
 				if (hero.IsAlive)
 				{
-					float num = Mathf.Abs(hero.transform.position.x - base.transform.position.x);
-					if (Mathf.Abs(hero.transform.position.y - base.transform.position.y) < 0.5f && num < 3f)
+					float distX = Mathf.Abs(hero.transform.position.x - base.transform.position.x);
+					if (Mathf.Abs(hero.transform.position.y - base.transform.position.y) < 0.5f && distX < 3f)
 					{
 						// Each attack pushes the other attacks' timers up to at least 1 second, so
 						// two attacks never start back to back. The next bite waits 0.8 to 1.2
@@ -364,11 +364,11 @@ namespace Solvenex
 				Hero hero = this.ddSystem.heros[i];
 				if (hero.IsAlive)
 				{
-					float num = Mathf.Abs(hero.transform.position.x - base.transform.position.x);
+					float distX = Mathf.Abs(hero.transform.position.x - base.transform.position.x);
 					// The tail swipe only hits heroes behind the puppy. A negative product of the
 					// x offset and the facing means the hero is on the side opposite the way it
 					// faces.
-					if (Mathf.Abs(hero.transform.position.y - base.transform.position.y) < 0.4f && num < 2.5f && (hero.transform.position.x - base.transform.position.x) * (float)this.monster.getDir() < 0f)
+					if (Mathf.Abs(hero.transform.position.y - base.transform.position.y) < 0.4f && distX < 2.5f && (hero.transform.position.x - base.transform.position.x) * (float)this.monster.getDir() < 0f)
 					{
 						this.attack_trail_timer = this.attack_trail_interval * UnityEngine.Random.Range(0.8f, 1.2f);
 						if (this.attack_bite_timer < 1f)
@@ -398,8 +398,8 @@ namespace Solvenex
 				Hero hero = this.ddSystem.heros[i];
 				if (hero.IsAlive)
 				{
-					float num = Mathf.Abs(hero.transform.position.x - base.transform.position.x);
-					if (Mathf.Abs(hero.transform.position.y - base.transform.position.y) < 0.4f && num < 5f)
+					float distX = Mathf.Abs(hero.transform.position.x - base.transform.position.x);
+					if (Mathf.Abs(hero.transform.position.y - base.transform.position.y) < 0.4f && distX < 5f)
 					{
 						this.attack_breath_timer = this.attack_breath_interval * UnityEngine.Random.Range(0.8f, 1.2f);
 						if (this.attack_bite_timer < 1f)
@@ -422,17 +422,17 @@ namespace Solvenex
 			}
 			if (this.attack_target == null)
 			{
-				float num = 0f;
+				float farthestDist = 0f;
 				for (int i = 0; i < this.ddSystem.heros.Count; i++)
 				{
 					if (this.ddSystem.heros[i].IsAlive)
 					{
 						// The dash target is the farthest living hero, not the nearest. If every
 						// hero is dead the target stays null and nothing moves.
-						float num2 = MyMath.DistanceYHalf(this.ddSystem.heros[i].transform.position, base.transform.position);
-						if (num2 > num)
+						float dist = MyMath.DistanceYHalf(this.ddSystem.heros[i].transform.position, base.transform.position);
+						if (dist > farthestDist)
 						{
-							num = num2;
+							farthestDist = dist;
 							this.attack_target = this.ddSystem.heros[i].transform;
 						}
 					}
@@ -466,20 +466,20 @@ namespace Solvenex
 			{
 				if (this.monsterAnim.move())
 				{
-					Vector2 vector = this.attack_target.position - base.transform.position;
-					if (vector.x > 0f)
+					Vector2 velocity = this.attack_target.position - base.transform.position;
+					if (velocity.x > 0f)
 					{
-						vector.x += 1f;
+						velocity.x += 1f;
 					}
 					else
 					{
-						vector.x -= 1f;
+						velocity.x -= 1f;
 					}
-					vector.y *= 1.5f;
-					vector = vector.normalized * this.monster.MoveSpeed * 1.4f;
-					this.monster.moveHandler.offset_x = -vector.x;
-					this.monster.moveHandler.offset_y = vector.y;
-					if (vector.x * this.monster.getDir() < 0f)
+					velocity.y *= 1.5f;
+					velocity = velocity.normalized * this.monster.MoveSpeed * 1.4f;
+					this.monster.moveHandler.offset_x = -velocity.x;
+					this.monster.moveHandler.offset_y = velocity.y;
+					if (velocity.x * this.monster.getDir() < 0f)
 					{
 						this.monster.moveHandler.needTurn = true;
 					}
@@ -527,23 +527,23 @@ namespace Solvenex
 		{
 			if (this.attack_target != null)
 			{
-				Vector2 vector = this.attack_target.position - base.transform.position;
+				Vector2 toTarget = this.attack_target.position - base.transform.position;
 				// The dash attack fires early once the puppy has run over 1 second and the target
 				// is 1 to 5 units ahead on roughly the same row. The run timer drains twice as
 				// fast, or three times, while the target is behind or within 2 in x.
 				if (!this.monsterAnim.isNotInState("run"))
 				{
-					if (this.run_timer_add > 1f && vector.x * (float)this.monster.getDir() < 5f && vector.x * (float)this.monster.getDir() > 1f && Mathf.Abs(vector.y) < 1f)
+					if (this.run_timer_add > 1f && toTarget.x * (float)this.monster.getDir() < 5f && toTarget.x * (float)this.monster.getDir() > 1f && Mathf.Abs(toTarget.y) < 1f)
 					{
 						this.monsterAnim.dashAttack();
 						this.m_state = AI_Boss_The_Puppy_XMAS.ThePuppyState.Rest;
 						this.m_state_timer = UnityEngine.Random.Range(3f, 4f);
 					}
-					if (vector.x * (float)this.monster.getDir() < 0f)
+					if (toTarget.x * (float)this.monster.getDir() < 0f)
 					{
 						this.run_timer -= Time.deltaTime;
 					}
-					if (Mathf.Abs(vector.x) < 2f)
+					if (Mathf.Abs(toTarget.x) < 2f)
 					{
 						this.run_timer -= Time.deltaTime;
 					}
@@ -603,12 +603,12 @@ namespace Solvenex
 					Transform child = this.ddSystem.stageCtrl.cur_stage.item_layer.GetChild(i);
 					if (child != null)
 					{
-						Supply component = child.GetComponent<Supply>();
+						Supply supply = child.GetComponent<Supply>();
 						// Only unclaimed chicken or dumplings count, within 10 units (y-half
 						// distance) and more than 3 units away in x.
-						if (component != null && !component.isPickup && (component.supplyType == Supply.SupplyType.Chicken || component.supplyType == Supply.SupplyType.Dumpling) && MyMath.DistanceYHalf(component.transform.position, base.transform.position) < 10f && Mathf.Abs(component.transform.position.x - base.transform.position.x) > 3f)
+						if (supply != null && !supply.isPickup && (supply.supplyType == Supply.SupplyType.Chicken || supply.supplyType == Supply.SupplyType.Dumpling) && MyMath.DistanceYHalf(supply.transform.position, base.transform.position) < 10f && Mathf.Abs(supply.transform.position.x - base.transform.position.x) > 3f)
 						{
-							this.meat_transform = component.transform;
+							this.meat_transform = supply.transform;
 							break;
 						}
 					}
@@ -637,10 +637,10 @@ namespace Solvenex
 			}
 			if (this.monsterAnim.move())
 			{
-				Vector2 vector = this.meat_transform.position - base.transform.position;
-				vector = vector.normalized * this.monster.MoveSpeed;
-				this.monster.moveHandler.offset_x = vector.x;
-				this.monster.moveHandler.offset_y = vector.y * 3f;
+				Vector2 velocity = this.meat_transform.position - base.transform.position;
+				velocity = velocity.normalized * this.monster.MoveSpeed;
+				this.monster.moveHandler.offset_x = velocity.x;
+				this.monster.moveHandler.offset_y = velocity.y * 3f;
 				if (this.monster.moveHandler.offset_x * (float)this.monster.getDir() < 0f)
 				{
 					this.monster.moveHandler.needTurn = true;
@@ -661,12 +661,12 @@ namespace Solvenex
 			yield return new WaitForSeconds(1.5f);
 			if (this.meat_transform != null)
 			{
-				Supply component = this.meat_transform.GetComponent<Supply>();
+				Supply supply = this.meat_transform.GetComponent<Supply>();
 				// The meat is destroyed only if nobody picked it up during the 1.5 second delay.
 				// The achievement RPC is sent to everyone either way.
-				if (!component.isPickup && component.Owner == null)
+				if (!supply.isPickup && supply.Owner == null)
 				{
-					component.DestorySelf();
+					supply.DestorySelf();
 				}
 			}
 			base.photonView.RPC("RpcGainAchievement", RpcTarget.All, new object[0]);
@@ -689,12 +689,12 @@ namespace Solvenex
 
 		private void EvtBornEatBlood()
 		{
-			GameObject effectByName = this.ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
+			GameObject bloodEffect = this.ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
 			Vector3 position = base.transform.position;
 			position.x += UnityEngine.Random.Range(2.5f, 3.5f) * (float)this.monster.getDir();
 			position.y -= 0.05f;
-			effectByName.transform.position = position;
-			effectByName.transform.parent = this.ddSystem.stageCtrl.cur_stage.effect_layer;
+			bloodEffect.transform.position = position;
+			bloodEffect.transform.parent = this.ddSystem.stageCtrl.cur_stage.effect_layer;
 		}
 
 		private void turnToTransform(Transform t)
@@ -735,10 +735,10 @@ namespace Solvenex
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("isBossDie", out this.isBossDie);
-			int num;
-			saveDict.TryGetAttribute("m_state", out num);
-			// If the key is missing, num stays 0, which casts to Ready.
-			this.m_state = (AI_Boss_The_Puppy_XMAS.ThePuppyState)num;
+			int state;
+			saveDict.TryGetAttribute("m_state", out state);
+			// If the key is missing, state stays 0, which casts to Ready.
+			this.m_state = (AI_Boss_The_Puppy_XMAS.ThePuppyState)state;
 			saveDict.TryGetAttribute("m_state_timer", out this.m_state_timer);
 			saveDict.TryGetAttribute("reset_target_timer", out this.reset_target_timer);
 			saveDict.TryGetAttribute("isBattleMoveAway", out this.isBattleMoveAway);
@@ -750,9 +750,9 @@ namespace Solvenex
 			saveDict.TryGetAttribute("move_away_timer", out this.move_away_timer);
 			saveDict.TryGetAttribute("run_timer", out this.run_timer);
 			saveDict.TryGetAttribute("run_timer_add", out this.run_timer_add);
-			Vector3 vector;
-			saveDict.TryGetAttribute("run_dir", out vector);
-			this.run_dir = vector;
+			Vector3 runDir;
+			saveDict.TryGetAttribute("run_dir", out runDir);
+			this.run_dir = runDir;
 			saveDict.TryGetAttribute("_sync_dash_info_flag", out this._sync_dash_info_flag);
 			saveDict.TryGetAttribute("can_eat_timer", out this.can_eat_timer);
 			saveDict.TryGetAttribute("can_eat", out this.can_eat);

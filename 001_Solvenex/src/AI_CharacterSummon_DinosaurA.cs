@@ -239,9 +239,9 @@ namespace Solvenex
         {
         }
 
-        public void SetEatedMeatNum(int num)
+        public void SetEatedMeatNum(int meatCount)
         {
-            eatMeat_number = num;
+            eatMeat_number = meatCount;
         }
 
         IEnumerator delayToRevive()

@@ -74,21 +74,21 @@ namespace Solvenex
 
             // Every other shot, the toggle below allows a looser vertical alignment: under 1
             // instead of under 0.2.
-            bool flag = false;
+            bool isAligned = false;
 
             if (isScreenBullet && diff_y_abs < 1)
             {
-                flag = true;
+                isAligned = true;
             }
             else if (diff_y_abs < 0.2f)
             {
-                flag = true;
+                isAligned = true;
             }
 
 
             if (doAttack
                 && dist_2_target < monster.AttackDis
-                && flag
+                && isAligned
                 && diff_x_abs > 1.5f
                 && monsterAnim.isCanAtk())
             {
