@@ -211,12 +211,12 @@ namespace Solvenex
         {
             DamageInfo moster_damage = this.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
 
-            var obj = ddSystem.effectsMgr.getEffectByName("demon_power_explode");
-            obj.transform.position = born_pos;
-            DamageInfo obj_damage = obj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+            var explosion = ddSystem.effectsMgr.getEffectByName("demon_power_explode");
+            explosion.transform.position = born_pos;
+            DamageInfo explosion_damage = explosion.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             // Blasts copy the mage's own damage and use the enemy damage tag so they hit heroes.
-            obj_damage.damage = moster_damage.damage;
-            obj_damage.tag = "eDamage_collider";
+            explosion_damage.damage = moster_damage.damage;
+            explosion_damage.tag = "eDamage_collider";
         }
         #endregion
 

@@ -152,10 +152,10 @@ namespace Solvenex
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
-            int val;
-            // When a key is missing, val keeps 0 and the state falls back to Un_Active.
-            saveDict.TryGetAttribute("m_state", out val);
-            m_state = (GhostWoodState)val;
+            int savedState;
+            // When a key is missing, savedState keeps 0 and the state falls back to Un_Active.
+            saveDict.TryGetAttribute("m_state", out savedState);
+            m_state = (GhostWoodState)savedState;
             saveDict.TryGetAttribute("m_state_timer", out m_state_timer);
         }
     }

@@ -120,10 +120,10 @@ namespace Solvenex
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
-            int val;
-            // When the key is missing, val keeps 0 and is cast to whichever MoveType has value 0.
-            saveDict.TryGetAttribute("lastFrame_type", out val);
-            lastFrame_type = (MonsterAI.MonsterMoveType)val;
+            int savedMoveType;
+            // When the key is missing, savedMoveType keeps 0 and is cast to whichever MoveType has value 0.
+            saveDict.TryGetAttribute("lastFrame_type", out savedMoveType);
+            lastFrame_type = (MonsterAI.MonsterMoveType)savedMoveType;
         }
     }
 }

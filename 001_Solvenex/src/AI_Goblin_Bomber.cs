@@ -232,14 +232,14 @@ namespace Solvenex
         {
             // Spawns a separate bomb slightly below this goblin's damage point. It explodes after
             // 0.1 s with bomb_damage.
-            GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(base.GetComponent<Extra_DamageObject>().extra_damageObject);
-            Anim_Bomb component = gameObject.GetComponent<Anim_Bomb>();
-            component.transform.localPosition = this.transform.Find("noumenon/damageObject").position;
-            Vector3 localPosition = component.transform.localPosition;
+            GameObject bombObject = UnityEngine.Object.Instantiate<GameObject>(base.GetComponent<Extra_DamageObject>().extra_damageObject);
+            Anim_Bomb bomb = bombObject.GetComponent<Anim_Bomb>();
+            bomb.transform.localPosition = this.transform.Find("noumenon/damageObject").position;
+            Vector3 localPosition = bomb.transform.localPosition;
             localPosition.y -= 0.3f;
-            component.transform.localPosition = localPosition;
-            component.before_explode_time = 0.1f;
-            component.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>().damage = this.bomb_damage;
+            bomb.transform.localPosition = localPosition;
+            bomb.before_explode_time = 0.1f;
+            bomb.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>().damage = this.bomb_damage;
         }
 
         [PunRPC]

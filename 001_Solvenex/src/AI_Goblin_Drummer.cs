@@ -98,36 +98,34 @@ namespace Solvenex
 		[DoNotRename]
 		private void showPon(int dir)
 		{
-			GameObject effectByName = ddSystem.effectsMgr.getEffectByName("SE_Pon");
+			GameObject ponEffect = ddSystem.effectsMgr.getEffectByName("SE_Pon");
 			Vector3 localPosition = base.transform.localPosition;
 			localPosition.y -= 0.1f;
-			effectByName.transform.localPosition = localPosition;
-			for (int i = 0; i < effectByName.transform.childCount; i++)
+			ponEffect.transform.localPosition = localPosition;
+			for (int i = 0; i < ponEffect.transform.childCount; i++)
 			{
-				Transform child = effectByName.transform.GetChild(i);
-				Vector3 localPosition2 = child.localPosition;
-				localPosition2.y = 0.4f;
-				child.localPosition = localPosition2;
+				Transform child = ponEffect.transform.GetChild(i);
+				Vector3 childPos = child.localPosition;
+				childPos.y = 0.4f;
+				child.localPosition = childPos;
 			}
 			// dir is flipped by the monster's facing, so the effect points the same way relative
 			// to the drummer; 1 faces right, anything else faces left.
 			dir *= monster.getDir();
 			if (dir == 1)
 			{
-				Vector3 localScale = effectByName.transform.localScale;
+				Vector3 localScale = ponEffect.transform.localScale;
 				localScale.z = 1f;
-				effectByName.transform.localScale = localScale;
-				Quaternion localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
-				effectByName.transform.localRotation = localRotation;
-				effectByName.GetComponent<Entity>().changeDir(1);
+				ponEffect.transform.localScale = localScale;
+				ponEffect.transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
+				ponEffect.GetComponent<Entity>().changeDir(1);
 				return;
 			}
-			Vector3 localScale2 = effectByName.transform.localScale;
-			localScale2.z = -1f;
-			effectByName.transform.localScale = localScale2;
-			Quaternion localRotation2 = Quaternion.Euler(new Vector3(0f, 180f, 0f));
-			effectByName.transform.localRotation = localRotation2;
-			effectByName.GetComponent<Entity>().changeDir(-1);
+			Vector3 mirroredScale = ponEffect.transform.localScale;
+			mirroredScale.z = -1f;
+			ponEffect.transform.localScale = mirroredScale;
+			ponEffect.transform.localRotation = Quaternion.Euler(new Vector3(0f, 180f, 0f));
+			ponEffect.GetComponent<Entity>().changeDir(-1);
 		}
 
 		/// <summary>
@@ -149,17 +147,17 @@ namespace Solvenex
 				// "goblin" is buffed, apart from the drummer itself.
 				if (child.name.Contains("goblin") && child != base.transform)
 				{
-					Monster component = child.GetComponent<Monster>();
-					if (!inspired_goblins.Contains(component))
+					Monster goblin = child.GetComponent<Monster>();
+					if (!inspired_goblins.Contains(goblin))
 					{
 						// Move speed is multiplied by 1.3 and animation speed by 1.25;
 						// recoverNormal reverses these with /1.3 and *0.8, since 1.25 * 0.8 = 1.
-						component.moveSpeed_factor *= 1.3f;
-						inspired_goblins.Add(component);
-						component.multiplyAnimSpeedFactor(1.25f);
+						goblin.moveSpeed_factor *= 1.3f;
+						inspired_goblins.Add(goblin);
+						goblin.multiplyAnimSpeedFactor(1.25f);
 						// The effect is spawned on every client through an RPC, while the buff
 						// values are only changed here.
-						base.photonView.RPC("OnEventSetInspireEffect", Photon.Pun.RpcTarget.All, component.photonView.ViewID);
+						base.photonView.RPC("OnEventSetInspireEffect", Photon.Pun.RpcTarget.All, goblin.photonView.ViewID);
 					}
 				}
 			}
@@ -181,16 +179,16 @@ namespace Solvenex
 		/// </summary>
 		private void InspireEffect(Transform monsterTransform, bool showInspire = false)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(inspire_effect_prefab);
-			gameObject.transform.name = inspire_effect_prefab.transform.name;
-			gameObject.transform.parent = monsterTransform.Find("noumenon/body/head");
-			gameObject.transform.localPosition = new Vector3(0.2f, 0.75f, -0.25f);
-			gameObject.transform.localScale = inspire_effect_prefab.transform.localScale;
-			gameObject.transform.localRotation = inspire_effect_prefab.transform.localRotation;
+			GameObject inspireEffect = UnityEngine.Object.Instantiate(inspire_effect_prefab);
+			inspireEffect.transform.name = inspire_effect_prefab.transform.name;
+			inspireEffect.transform.parent = monsterTransform.Find("noumenon/body/head");
+			inspireEffect.transform.localPosition = new Vector3(0.2f, 0.75f, -0.25f);
+			inspireEffect.transform.localScale = inspire_effect_prefab.transform.localScale;
+			inspireEffect.transform.localRotation = inspire_effect_prefab.transform.localRotation;
 			if (showInspire)
 			{
-				Animator component = monsterTransform.Find("noumenon/body/head/buff_anger").GetComponent<Animator>();
-				component.Play(component.GetCurrentAnimatorStateInfo(0).fullPathHash, 0, 1f);
+				Animator buffAngerAnimator = monsterTransform.Find("noumenon/body/head/buff_anger").GetComponent<Animator>();
+				buffAngerAnimator.Play(buffAngerAnimator.GetCurrentAnimatorStateInfo(0).fullPathHash, 0, 1f);
 			}
 		}
 
@@ -213,19 +211,19 @@ namespace Solvenex
 			for (int i = 0; i < ddSystem.stageCtrl.cur_stage.monster_layer.childCount; i++)
 			{
 				Transform child = ddSystem.stageCtrl.cur_stage.monster_layer.GetChild(i);
-				if ((bool)child)
+				if (child)
 				{
 					// Finds buffed goblins by the effect object's name under the head, so the
 					// effect keeps the prefab's name when spawned.
-					Transform transform = child.Find("noumenon/body/head/" + inspire_effect_prefab.transform.name);
-					if ((bool)transform)
+					Transform effectTransform = child.Find("noumenon/body/head/" + inspire_effect_prefab.transform.name);
+					if (effectTransform)
 					{
-						UnityEngine.Object.Destroy(transform.gameObject);
-						Monster component = child.GetComponent<Monster>();
-						if (component.photonView.isActived)
+						UnityEngine.Object.Destroy(effectTransform.gameObject);
+						Monster goblin = child.GetComponent<Monster>();
+						if (goblin.photonView.isActived)
 						{
-							component.multiplyAnimSpeedFactor(0.8f);
-							component.moveSpeed_factor /= 1.3f;
+							goblin.multiplyAnimSpeedFactor(0.8f);
+							goblin.moveSpeed_factor /= 1.3f;
 						}
 					}
 				}
@@ -243,7 +241,7 @@ namespace Solvenex
 				for (int i = 0; i < inspired_goblins.Count; i++)
 				{
 					Monster monster = inspired_goblins[i];
-					if ((bool)monster)
+					if (monster)
 					{
 						// Goblins are saved by their sibling index in the monster layer, with the
 						// list position as the key.
@@ -259,8 +257,8 @@ namespace Solvenex
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("move_timer", out move_timer);
 			saveDict.TryGetAttribute("drumming_timer", out drumming_timer);
-			saveDict.TryGetAttribute("m_goblinDrummerState", out int value);
-			m_goblinDrummerState = (GoblinDrummerState)value;
+			saveDict.TryGetAttribute("m_goblinDrummerState", out int savedState);
+			m_goblinDrummerState = (GoblinDrummerState)savedState;
 			if (saveDict.CreateOrGetStateComponent("inspired_goblins", out TorritroStateComponentRestore stateComponent) == TorritroResult.Success)
 			{
 				Dictionary<string, int> attributes;
@@ -269,13 +267,13 @@ namespace Solvenex
 				{
 					// Restore assumes the monster layer has the same child order as when the state
 					// was saved.
-					Monster component = ddSystem.stageCtrl.cur_stage.monster_layer.transform.GetChild(item.Value).GetComponent<Monster>();
-					if ((bool)component)
+					Monster goblin = ddSystem.stageCtrl.cur_stage.monster_layer.transform.GetChild(item.Value).GetComponent<Monster>();
+					if (goblin)
 					{
 						// Only the effect and list entry are restored; speed factors are not
 						// multiplied again here.
-						InspireEffect(component.transform, showInspire: true);
-						inspired_goblins.Add(component);
+						InspireEffect(goblin.transform, showInspire: true);
+						inspired_goblins.Add(goblin);
 					}
 				}
 			}

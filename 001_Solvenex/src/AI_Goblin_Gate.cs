@@ -96,9 +96,9 @@ namespace Solvenex
 
             // The seed key is built from the name, sibling index, level and stage. Clients with
             // the same scene get the same seed, which keeps spawns reproducible.
-            string str = transform.name + "_" + transform.GetSiblingIndex().ToString() + "_" + ddSystem.stageCtrl.level.ToString()
+            string seedKey = transform.name + "_" + transform.GetSiblingIndex().ToString() + "_" + ddSystem.stageCtrl.level.ToString()
                 + "_" + ddSystem.stageCtrl.stageIndex.ToString();
-            random_seed = ddSystem.GetSyncSeed(str);
+            random_seed = ddSystem.GetSyncSeed(seedKey);
         }
 
         // Update is called once per frame
@@ -220,23 +220,23 @@ namespace Solvenex
                 UnityEngine.Random.InitState(random_seed);
             }
 
-            int a = UnityEngine.Random.Range(0, 100);
+            int roll = UnityEngine.Random.Range(0, 100);
             // After a berserker has spawned, draws only go up to 80, so no second berserker can
             // appear.
             if (isBornBerserker)
             {
-                a = UnityEngine.Random.Range(0, 80);
+                roll = UnityEngine.Random.Range(0, 80);
             }
             GameObject goblin = null;
-            if (a < 30)
+            if (roll < 30)
             {
                 goblin = goblin_rogue_prefab;
             }
-            else if (a < 60)
+            else if (roll < 60)
             {
                 goblin = goblin_shooter_prefab;
             }
-            else if(a<80)
+            else if(roll<80)
             {
                 goblin = goblin_mage_prefab;
             }else
@@ -298,13 +298,13 @@ namespace Solvenex
             {
                 return;
             }
-            SpriteRenderer component = transform.GetComponent<SpriteRenderer>();
-            if (null != component)
+            SpriteRenderer spriteRenderer = transform.GetComponent<SpriteRenderer>();
+            if (null != spriteRenderer)
             {
-                Color color = component.color;
+                Color color = spriteRenderer.color;
                 color.a = 0;
-                component.color = color;
-                monster_spriteRenderer_list[netId].Add(component);
+                spriteRenderer.color = color;
+                monster_spriteRenderer_list[netId].Add(spriteRenderer);
             }
             if (transform.childCount == 0)
             {

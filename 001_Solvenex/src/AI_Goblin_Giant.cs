@@ -42,12 +42,12 @@ namespace Solvenex
 			if (m_moveType == MonsterMoveType.None)
 			{
 				// 10% rest, 40% approach or back away, 50% circle the target.
-				int num = Random.Range(0, 10);
-				if (num == 0)
+				int roll = Random.Range(0, 10);
+				if (roll == 0)
 				{
 					beginRest(Random.Range(0.2f, 1.5f));
 				}
-				else if (num < 5)
+				else if (roll < 5)
 				{
 					if (diff_x_abs < 1.5f && diff_y_abs > 0.3f)
 					{

@@ -30,12 +30,12 @@ namespace Solvenex
 			if (m_moveType == MonsterMoveType.None)
 			{
 				// 10% rest, 10% circle to the far side, 80% circle on one side.
-				int num = Random.Range(0, 10);
-				if (num == 0)
+				int roll = Random.Range(0, 10);
+				if (roll == 0)
 				{
 					beginRest(Random.Range(0.5f, 1.5f));
 				}
-				else if (num == 1)
+				else if (roll == 1)
 				{
 					beginMoveAroundForTargetAnotherSide(5f, 6f, 0.2f);
 				}
@@ -53,17 +53,17 @@ namespace Solvenex
 		protected override void attack()
 		{
 			base.attack();
-			bool flag = false;
+			bool isInVerticalRange = false;
 			// The screen bullet allows 0.8 of vertical offset and the other shot only 0.2.
 			if (isScreenBullet && diff_y_abs < 0.8f)
 			{
-				flag = true;
+				isInVerticalRange = true;
 			}
 			else if (diff_y_abs < 0.2f)
 			{
-				flag = true;
+				isInVerticalRange = true;
 			}
-			if (!(dist_2_target >= monster.AttackDis) && flag && doAttack && monsterAnim.isCanAtk())
+			if (!(dist_2_target >= monster.AttackDis) && isInVerticalRange && doAttack && monsterAnim.isCanAtk())
 			{
 				doAttack = false;
 				monsterAnim.attack0();

@@ -48,12 +48,12 @@ namespace Solvenex
 			base.move();
 			if (m_moveType == MonsterMoveType.None)
 			{
-				int num = Random.Range(0, 10);
-				if (num == 0)
+				int roll = Random.Range(0, 10);
+				if (roll == 0)
 				{
 					beginRest(Random.Range(0.5f, 1.5f));
 				}
-				else if (num < 4)
+				else if (roll < 4)
 				{
 					beginMoveToTargetThreeWay(5f, 2.5f);
 				}

@@ -94,8 +94,8 @@ namespace Solvenex
 					isFirstMove = true;
 					return;
 				}
-				int num = Random.Range(0, 10);
-				if (num == 0)
+				int roll = Random.Range(0, 10);
+				if (roll == 0)
 				{
 					beginRest(Random.Range(0.5f, 1.5f));
 					return;
@@ -107,7 +107,7 @@ namespace Solvenex
 				}
 				if (diff_x_abs < 4f && diff_y_abs > 0.25f)
 				{
-					if (num < 5)
+					if (roll < 5)
 					{
 						beginMoveAwayForTarget(Random.Range(0.5f, 1f), Random.Range(7f, 8f), Random.Range(0f, 0.15f));
 					}

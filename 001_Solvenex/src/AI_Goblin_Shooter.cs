@@ -54,18 +54,18 @@ namespace Solvenex
 		protected override void attack()
 		{
 			base.attack();
-			bool flag = false;
+			bool isInVerticalRange = false;
 			// Screen bullet allows 1.0 of vertical offset, the other shot 0.2; the two kinds take
 			// turns.
 			if (isScreenBullet && diff_y_abs < 1f)
 			{
-				flag = true;
+				isInVerticalRange = true;
 			}
 			else if (diff_y_abs < 0.2f)
 			{
-				flag = true;
+				isInVerticalRange = true;
 			}
-			if (!(dist_2_target >= monster.AttackDis) && flag && doAttack && monsterAnim.isCanAtk())
+			if (!(dist_2_target >= monster.AttackDis) && isInVerticalRange && doAttack && monsterAnim.isCanAtk())
 			{
 				doAttack = false;
 				monsterAnim.attack0();

@@ -118,15 +118,15 @@ namespace Solvenex
 
 		private void RpcCirrusPos(Vector3 pos)
 		{
-			GameObject obj = Object.Instantiate(treeRoot_Obj);
-			obj.transform.position = pos;
-			obj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-			WoodKnight_Cirrus component = obj.GetComponent<WoodKnight_Cirrus>();
+			GameObject treeRoot = Object.Instantiate(treeRoot_Obj);
+			treeRoot.transform.position = pos;
+			treeRoot.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+			WoodKnight_Cirrus cirrus = treeRoot.GetComponent<WoodKnight_Cirrus>();
 			if (ddSystem.gameDataMgr.GetGameMode() == GameDifficultyMode.DifficultyMode.Nightmare)
 			{
 				// Nightmare mode multiplies the root's damage by 1.5 and truncates it, for example
 				// 15 becomes 22.
-				component.m_damage = (int)((float)component.m_damage * 1.5f);
+				cirrus.m_damage = (int)((float)cirrus.m_damage * 1.5f);
 			}
 			summon_cd = 7f;
 		}
@@ -143,8 +143,8 @@ namespace Solvenex
 		{
 			base.RestoreState(saveDict);
 			saveDict.TryGetAttribute("summon_cd", out summon_cd);
-			saveDict.TryGetAttribute("m_state", out int value);
-			m_state = (GrootState)value;
+			saveDict.TryGetAttribute("m_state", out int savedState);
+			m_state = (GrootState)savedState;
 			saveDict.TryGetAttribute("m_state_timer", out m_state_timer);
 		}
 

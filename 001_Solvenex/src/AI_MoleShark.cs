@@ -35,12 +35,12 @@ namespace Solvenex
 
 		private void SetClipY(Transform t, float y)
 		{
-			SpriteRenderer component = t.GetComponent<SpriteRenderer>();
-			if (component != null)
+			SpriteRenderer spriteRenderer = t.GetComponent<SpriteRenderer>();
+			if (spriteRenderer != null)
 			{
 				// Accessing .material makes a per-renderer material instance, so the clip line
 				// affects only this monster.
-				component.material.SetFloat("_Down_y", y);
+				spriteRenderer.material.SetFloat("_Down_y", y);
 			}
 			// Recursive, so every descendant sprite gets the same clip height.
 			for (int i = 0; i < t.childCount; i++)

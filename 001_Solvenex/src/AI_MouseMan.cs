@@ -147,10 +147,10 @@ namespace Solvenex
 				Vector2 normalized = (base.transform.position - this._target.position).normalized;
 				// Runs directly away from the target at three times MoveSpeed; total distance run
 				// is capped by _maxFrightenedMoveDis (8).
-				Vector2 vector = this._monster.MoveSpeed * normalized * 3f;
-				this._frightenedMoveDis += vector.magnitude * Time.deltaTime;
-				this._monster.moveHandler.offset_x = vector.x;
-				this._monster.moveHandler.offset_y = vector.y;
+				Vector2 fleeVelocity = this._monster.MoveSpeed * normalized * 3f;
+				this._frightenedMoveDis += fleeVelocity.magnitude * Time.deltaTime;
+				this._monster.moveHandler.offset_x = fleeVelocity.x;
+				this._monster.moveHandler.offset_y = fleeVelocity.y;
 				if (this._monster.moveHandler.offset_x * this._monster.getDir() < 0f)
 				{
 					this._monster.moveHandler.needTurn = true;

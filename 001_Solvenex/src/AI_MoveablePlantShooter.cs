@@ -108,10 +108,10 @@ namespace Solvenex
 				this.doAttack = false;
 				this.monsterAnim.attack0();
 				this.turnToTarget();
-				Extra_DamageObject component = base.GetComponent<Extra_DamageObject>();
-				component.fly_height = 0.85f;
-				component.MsgSetupIsFollowing(true);
-				component.MsgSetupAttackTarget(this.attack_target);
+				Extra_DamageObject extraDamageObject = base.GetComponent<Extra_DamageObject>();
+				extraDamageObject.fly_height = 0.85f;
+				extraDamageObject.MsgSetupIsFollowing(true);
+				extraDamageObject.MsgSetupAttackTarget(this.attack_target);
 			}
 		}
 

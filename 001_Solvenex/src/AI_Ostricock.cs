@@ -73,23 +73,23 @@ namespace Solvenex
 				AnimatorStateInfo currentAnimatorStateInfo = this.monsterAnim.animator.GetCurrentAnimatorStateInfo(0);
 				float normalizedTime = currentAnimatorStateInfo.normalizedTime;
 				// Three windows in the attack animation each map to 0..1, e.g. normalizedTime 0.15
-				// gives (0.15-0.05)/0.2 = 0.5; outside them num stays 0.
-				float num = 0f;
+				// gives (0.15-0.05)/0.2 = 0.5; outside them dashProgress stays 0.
+				float dashProgress = 0f;
 				if (normalizedTime > 0.05f && normalizedTime < 0.25f)
 				{
-					num = (normalizedTime - 0.05f) / 0.2f;
+					dashProgress = (normalizedTime - 0.05f) / 0.2f;
 				}
 				else if (normalizedTime > 0.3f && normalizedTime < 0.5f)
 				{
-					num = (normalizedTime - 0.3f) / 0.2f;
+					dashProgress = (normalizedTime - 0.3f) / 0.2f;
 				}
 				else if (normalizedTime > 0.55f && normalizedTime < 0.77f)
 				{
-					num = (normalizedTime - 0.55f) / 0.22f;
+					dashProgress = (normalizedTime - 0.55f) / 0.22f;
 				}
-				Vector3 vector = MyAI.dashX_sin_0_pi(this.monster.getDir(), 5f, num);
-				this.monster.moveHandler.offset_x = vector.x;
-				this.monster.moveHandler.offset_y = vector.y;
+				Vector3 dashOffset = MyAI.dashX_sin_0_pi(this.monster.getDir(), 5f, dashProgress);
+				this.monster.moveHandler.offset_x = dashOffset.x;
+				this.monster.moveHandler.offset_y = dashOffset.y;
 			}
 		}
 

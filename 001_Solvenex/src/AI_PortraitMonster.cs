@@ -30,18 +30,17 @@ namespace Solvenex
 				string initStr = base.transform.name + "_" + base.transform.GetSiblingIndex().ToString() + "_" + this.ddSystem.stageCtrl.level.ToString() + "_" + this.ddSystem.stageCtrl.stageIndex.ToString();
 				UnityEngine.Random.InitState(this.ddSystem.GetSyncSeed(initStr));
 			}
-			int num = UnityEngine.Random.Range(0, this.portraitSprties.Length);
+			int portraitIndex = UnityEngine.Random.Range(0, this.portraitSprties.Length);
 			// Indices at or past the sprite count mean decoration: about 40% with isMonsterRate
 			// 0.6.
 			if (UnityEngine.Random.value > this.isMonsterRate)
 			{
-				num += this.portraitSprties.Length;
+				portraitIndex += this.portraitSprties.Length;
 			}
-			int param = num;
 			DDSystem.FuncRpcInt funcRpc = new DDSystem.FuncRpcInt(this.RpcInitPortait);
 			this.ddSystem.CallRpcByViewID(RpcTarget.All, funcRpc, base.photonView.ViewID, new object[]
 			{
-				param
+				portraitIndex
 			});
 			if (GameSettingMgr.singleton.gameType == GameType.SingelPlayer)
 			{
@@ -55,13 +54,13 @@ namespace Solvenex
 			// the end of the frame, so the lines below still run.
 			if (param >= this.portraitSprties.Length)
 			{
-				SortingObj component = base.gameObject.GetComponent<SortingObj>();
-				BodyCollideDetector componentInChildren = this.monster.GetComponentInChildren<BodyCollideDetector>();
-				if (componentInChildren != null)
+				SortingObj sortingObj = base.gameObject.GetComponent<SortingObj>();
+				BodyCollideDetector bodyCollideDetector = this.monster.GetComponentInChildren<BodyCollideDetector>();
+				if (bodyCollideDetector != null)
 				{
-					UnityEngine.Object.Destroy(componentInChildren);
+					UnityEngine.Object.Destroy(bodyCollideDetector);
 				}
-				UnityEngine.Object.Destroy(component);
+				UnityEngine.Object.Destroy(sortingObj);
 				UnityEngine.Object.Destroy(this.monster.monsterData);
 				UnityEngine.Object.Destroy(this.monster);
 				UnityEngine.Object.Destroy(this.monsterAnim);
@@ -157,8 +156,8 @@ namespace Solvenex
 				if (normalizedTime > 0.265f && normalizedTime < 0.5f)
 				{
 					float x = (normalizedTime - 0.265f) / 0.235f;
-					Vector3 vector = MyAI.dashX_sin_0_pi(this.monster.getDir(), 15f, x);
-					this.monster.moveHandler.offset_x = vector.x;
+					Vector3 dashOffset = MyAI.dashX_sin_0_pi(this.monster.getDir(), 15f, x);
+					this.monster.moveHandler.offset_x = dashOffset.x;
 				}
 			}
 		}

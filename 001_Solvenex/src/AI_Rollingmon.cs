@@ -214,9 +214,9 @@ namespace Solvenex
                     }
                     else
                     {
-                        Vector3 pos1 = m_noumenon.localPosition;
-                        pos1.y = noumenon_height_origin;
-                        m_noumenon.localPosition = pos1;
+                        Vector3 noumenonPos = m_noumenon.localPosition;
+                        noumenonPos.y = noumenon_height_origin;
+                        m_noumenon.localPosition = noumenonPos;
                         isJumping = false;
                         monsterAnim.animator.Play("born");
                         doAttack = false;
@@ -299,9 +299,9 @@ namespace Solvenex
             isJumping = false;
             doAttack = false;
             m_moveType = MonsterMoveType.None;
-            Vector3 pos1 = m_noumenon.localPosition;
-            pos1.y = noumenon_height_origin;
-            m_noumenon.localPosition = pos1;
+            Vector3 noumenonPos = m_noumenon.localPosition;
+            noumenonPos.y = noumenon_height_origin;
+            m_noumenon.localPosition = noumenonPos;
         }
 
         public override void SetSaveState(TorritroStateObject saveDict)
@@ -321,20 +321,20 @@ namespace Solvenex
         public override void RestoreState(TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
-            Vector3 v3;
+            Vector3 savedVector;
             // Current values are used as defaults, so missing keys leave the fields unchanged.
-            v3 = m_noumenon.localPosition;
-            saveDict.TryGetAttribute("m_noumenon.localPosition", ref v3);
-            m_noumenon.localPosition = v3;
+            savedVector = m_noumenon.localPosition;
+            saveDict.TryGetAttribute("m_noumenon.localPosition", ref savedVector);
+            m_noumenon.localPosition = savedVector;
             saveDict.TryGetAttribute("isRolling", out isRolling);
-            v3 = (Vector3)rolling_dir;
-            saveDict.TryGetAttribute("rolling_dir", ref v3);
-            rolling_dir = v3;
+            savedVector = (Vector3)rolling_dir;
+            saveDict.TryGetAttribute("rolling_dir", ref savedVector);
+            rolling_dir = savedVector;
             saveDict.TryGetAttribute("rolling_timer", out rolling_timer);
             saveDict.TryGetAttribute("isJumping", out isJumping);
-            v3 = (Vector3)jumping_dir;
-            saveDict.TryGetAttribute("jumping_dir", ref v3);
-            jumping_dir = v3;
+            savedVector = (Vector3)jumping_dir;
+            saveDict.TryGetAttribute("jumping_dir", ref savedVector);
+            jumping_dir = savedVector;
             saveDict.TryGetAttribute("jumping_times", out jumping_times);
             saveDict.TryGetAttribute("jumping_once_timer", out jumping_once_timer);
         }

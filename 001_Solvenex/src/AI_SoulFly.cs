@@ -74,10 +74,10 @@ namespace Solvenex
                 }
                 else
                 {
-                    // r1 == 0 (1 in 10) rests first; the nearness check comes before r1 < 6, so
-                    // within 4 on x it always backs away regardless of r1.
-                    int r1 = Random.Range(0, 10);
-                    if (r1 == 0)
+                    // roll == 0 (1 in 10) rests first; the nearness check comes before roll < 6, so
+                    // within 4 on x it always backs away regardless of roll.
+                    int roll = Random.Range(0, 10);
+                    if (roll == 0)
                     {
                         beginRest(Random.Range(0.2f, 1.5f));
                     }
@@ -85,7 +85,7 @@ namespace Solvenex
                     {
                         beginMoveAwayTargetXAwayYNear(Random.Range(0.5f, 3f));
                     }
-                    else if (r1 < 6)
+                    else if (roll < 6)
                     {
                         beginMoveAroundForTargetOneSideAnotherWay(Random.Range(0.5f, 2f), 6, Random.Range(0, 0.1f));
                     }

@@ -48,8 +48,8 @@ namespace Solvenex
             if (prefab.name.Contains("tumour"))
             {
                 pos.x += 0.3f;
-                var spider2 = PunGameLobbyCtrl.InstantiateMasterObject(prefab.name, pos, Quaternion.identity);
-                spider2.transform.position = pos;
+                var secondSpider = PunGameLobbyCtrl.InstantiateMasterObject(prefab.name, pos, Quaternion.identity);
+                secondSpider.transform.position = pos;
                 pos.x -= 0.6f;
                 spider.transform.position = pos;
             }

@@ -34,8 +34,8 @@ namespace Solvenex
             if (m_moveType == MonsterMoveType.None)
             {
                 // 1 in 10 rests; otherwise it heads for the target with fixed arguments.
-                int r1 = Random.Range(0, 10);
-                if (r1 == 0)
+                int roll = Random.Range(0, 10);
+                if (roll == 0)
                 {
                     beginRest(Random.Range(0.2f, 1.5f));
                 }

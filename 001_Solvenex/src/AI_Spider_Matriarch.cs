@@ -98,10 +98,10 @@ namespace Solvenex
 
             // Egg spawns at the damageObject child, which must exist in the prefab hierarchy.
             Vector3 pos = transform.Find("noumenon/damageObject").position;
-            var obj = PunGameLobbyCtrl.InstantiateMasterObject(spider_egg_prefab.name, pos, Quaternion.identity);
-            obj.transform.position = pos;
+            var egg = PunGameLobbyCtrl.InstantiateMasterObject(spider_egg_prefab.name, pos, Quaternion.identity);
+            egg.transform.position = pos;
             // Starts the egg's born animation from frame 0 on the spawning client.
-            obj.GetComponent<Animator>().Play("born", 0, 0);
+            egg.GetComponent<Animator>().Play("born", 0, 0);
         }
 
         public override void SetSaveState(TorritroStateObject saveDict)

@@ -35,8 +35,8 @@ namespace Solvenex
             base.move();
             if (m_moveType == MonsterMoveType.None)
             {
-                int r1 = Random.Range(0, 10);
-                if (r1 == 0)
+                int roll = Random.Range(0, 10);
+                if (roll == 0)
                 {
                     beginRest(Random.Range(0.2f, 1.5f));
                 }

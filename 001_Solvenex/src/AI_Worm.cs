@@ -115,8 +115,8 @@ namespace Solvenex
             }
             for (int i = 0; i < t.childCount; i++)
             {
-                Transform t2 = t.GetChild(i);
-                setClipY(t2, y);
+                Transform child = t.GetChild(i);
+                setClipY(child, y);
             }
         }
         float spawnSmallStone_timer;

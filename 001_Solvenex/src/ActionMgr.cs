@@ -28,66 +28,64 @@ namespace Solvenex
             dual_sword_skills = new List<ActionInfo>();
             bow_skills = new List<ActionInfo>();
 
-            // The loop variable shadows the component's transform property, hence base.transform
-            // for the parent.
             for (int i = 0; i < transform.childCount; i++)
             {
-                Transform transform = base.transform.GetChild(i);
+                Transform skillGroup = base.transform.GetChild(i);
 
-                if (transform.name.Equals("TWO_HANDED_MELEE_Skills"))
+                if (skillGroup.name.Equals("TWO_HANDED_MELEE_Skills"))
                 {
-                    for (int j = 0; j < transform.childCount; j++)
+                    for (int j = 0; j < skillGroup.childCount; j++)
                     {
                         // A child without ActionInfo adds a null entry to the list.
-                        ActionInfo actionInfo = transform.GetChild(j).GetComponent<ActionInfo>();
+                        ActionInfo actionInfo = skillGroup.GetChild(j).GetComponent<ActionInfo>();
                         two_handed_skills.Add(actionInfo);
                     }
                 }
-                else if (transform.name.Equals("SINGLE_HANDED_MELEE_Skills"))
+                else if (skillGroup.name.Equals("SINGLE_HANDED_MELEE_Skills"))
                 {
-                    for (int j = 0; j < transform.childCount; j++)
+                    for (int j = 0; j < skillGroup.childCount; j++)
                     {
-                        ActionInfo actionInfo = transform.GetChild(j).GetComponent<ActionInfo>();
+                        ActionInfo actionInfo = skillGroup.GetChild(j).GetComponent<ActionInfo>();
                         single_handed_skills.Add(actionInfo);
                     }
                 }
-                else if (transform.name.Equals("STAFF_Skills"))
+                else if (skillGroup.name.Equals("STAFF_Skills"))
                 {
-                    for (int j = 0; j < transform.childCount; j++)
+                    for (int j = 0; j < skillGroup.childCount; j++)
                     {
-                        ActionInfo actionInfo = transform.GetChild(j).GetComponent<ActionInfo>();
+                        ActionInfo actionInfo = skillGroup.GetChild(j).GetComponent<ActionInfo>();
                         staff_skills.Add(actionInfo);
                     }
                 }
-                else if (transform.name.Equals("GUN_Skills"))
+                else if (skillGroup.name.Equals("GUN_Skills"))
                 {
-                    for (int j = 0; j < transform.childCount; j++)
+                    for (int j = 0; j < skillGroup.childCount; j++)
                     {
-                        ActionInfo actionInfo = transform.GetChild(j).GetComponent<ActionInfo>();
+                        ActionInfo actionInfo = skillGroup.GetChild(j).GetComponent<ActionInfo>();
                         gun_skills.Add(actionInfo);
                     }
                 }
-                else if (transform.name.Equals("SPEAR_Skills"))
+                else if (skillGroup.name.Equals("SPEAR_Skills"))
                 {
-                    for (int j = 0; j < transform.childCount; j++)
+                    for (int j = 0; j < skillGroup.childCount; j++)
                     {
-                        ActionInfo actionInfo = transform.GetChild(j).GetComponent<ActionInfo>();
+                        ActionInfo actionInfo = skillGroup.GetChild(j).GetComponent<ActionInfo>();
                         spear_skills.Add(actionInfo);
                     }
                 }
-                else if (transform.name.Equals("Dual_Sword_Skills"))
+                else if (skillGroup.name.Equals("Dual_Sword_Skills"))
                 {
-                    for (int j = 0; j < transform.childCount; j++)
+                    for (int j = 0; j < skillGroup.childCount; j++)
                     {
-                        ActionInfo actionInfo = transform.GetChild(j).GetComponent<ActionInfo>();
+                        ActionInfo actionInfo = skillGroup.GetChild(j).GetComponent<ActionInfo>();
                         dual_sword_skills.Add(actionInfo);
                     }
                 }
-                else if (transform.name.Equals("Bow_Skills"))
+                else if (skillGroup.name.Equals("Bow_Skills"))
                 {
-                    for (int j = 0; j < transform.childCount; j++)
+                    for (int j = 0; j < skillGroup.childCount; j++)
                     {
-                        ActionInfo actionInfo = transform.GetChild(j).GetComponent<ActionInfo>();
+                        ActionInfo actionInfo = skillGroup.GetChild(j).GetComponent<ActionInfo>();
                         bow_skills.Add(actionInfo);
                     }
                 }

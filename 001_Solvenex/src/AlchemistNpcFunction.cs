@@ -77,10 +77,10 @@ namespace Solvenex
             }
             else
             {
-                int num = int.Parse(givePostionDict[h].Split('_')[0], CultureInfo.InvariantCulture);
-                if (num > giveNum)
+                int storedGiveNum = int.Parse(givePostionDict[h].Split('_')[0], CultureInfo.InvariantCulture);
+                if (storedGiveNum > giveNum)
                 {
-                    giveNum = num;
+                    giveNum = storedGiveNum;
                 }
                 givePostionDict[h] = giveNum.ToString() + "_" + isPositive.ToString();
             }
@@ -116,9 +116,9 @@ namespace Solvenex
                     return;
                 }
                 string[] strArray = giveData.Split('_');
-                bool flag = bool.Parse(strArray[1]);
+                bool isPositive = bool.Parse(strArray[1]);
                 int potionCount = int.Parse(strArray[0], CultureInfo.InvariantCulture);
-                if (!flag)
+                if (!isPositive)
                 {
                     for (int i = 0; i < potionCount; i++)
                     {
@@ -131,20 +131,20 @@ namespace Solvenex
                             // its upper bound. Throws near straight down (-61 to -119) are slowed
                             // to 70% speed.
                             int rad = UnityEngine.Random.Range(-170, -10);
-                            float num = UnityEngine.Random.Range(2.5f, 5f);
+                            float speedX = UnityEngine.Random.Range(2.5f, 5f);
                             if ((rad < -60) && (rad > -120))
                             {
-                                num *= 0.7f;
+                                speedX *= 0.7f;
                             }
                             // 0.01745329 is pi/180, which converts degrees to radians; e.g. rad
                             // -45 at speed 4 gives a horizontal speed of about 2.83.
-                            float num4 = Mathf.Cos(((float)rad) * 0.01745329f) * num;
+                            float velocityX = Mathf.Cos(((float)rad) * 0.01745329f) * speedX;
                             // With min greater than max the int Range gives a value from -89 to
                             // -30, so the sine is always negative.
-                            int num5 = UnityEngine.Random.Range(-30, -90);
-                            float num2 = UnityEngine.Random.Range(2.5f, 4.2f);
-                            float num6 = Mathf.Sin(((float)num5) * 0.01745329f) * num2;
-                            entity.Drop(num4, num6, this.crucible.transform.position);
+                            int angleY = UnityEngine.Random.Range(-30, -90);
+                            float speedY = UnityEngine.Random.Range(2.5f, 4.2f);
+                            float velocityY = Mathf.Sin(((float)angleY) * 0.01745329f) * speedY;
+                            entity.Drop(velocityX, velocityY, this.crucible.transform.position);
                         }
                     }
                 }
@@ -162,17 +162,17 @@ namespace Solvenex
                             potion2.transform.localPosition = this.crucible.transform.position;
                             // Positive potions spread over a wider arc, -210 to 29 degrees, than
                             // random potions do.
-                            int num8 = UnityEngine.Random.Range(-210, 30);
-                            float num9 = UnityEngine.Random.Range(2.5f, 4.5f);
-                            if ((num8 < -60) && (num8 > -120))
+                            int angleX = UnityEngine.Random.Range(-210, 30);
+                            float speedX = UnityEngine.Random.Range(2.5f, 4.5f);
+                            if ((angleX < -60) && (angleX > -120))
                             {
-                                num9 *= 0.7f;
+                                speedX *= 0.7f;
                             }
-                            float num10 = Mathf.Cos(((float)num8) * 0.01745329f) * num9;
-                            int num11 = UnityEngine.Random.Range(-30, -90);
-                            float num12 = UnityEngine.Random.Range(2.5f, 3.5f);
-                            float num13 = Mathf.Sin(((float)num11) * 0.01745329f) * num12;
-                            entity2.Drop(num10, num13, this.crucible.transform.position);
+                            float velocityX = Mathf.Cos(((float)angleX) * 0.01745329f) * speedX;
+                            int angleY = UnityEngine.Random.Range(-30, -90);
+                            float speedY = UnityEngine.Random.Range(2.5f, 3.5f);
+                            float velocityY = Mathf.Sin(((float)angleY) * 0.01745329f) * speedY;
+                            entity2.Drop(velocityX, velocityY, this.crucible.transform.position);
                         }
                     }
                 }

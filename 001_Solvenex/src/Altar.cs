@@ -34,7 +34,7 @@ public class Altar : SceneItem
 	{
 		base.Start();
 		string parentName = "";
-		if ((bool)base.transform.parent)
+		if (base.transform.parent)
 		{
 			parentName = base.transform.parent.name;
 		}
@@ -46,12 +46,12 @@ public class Altar : SceneItem
 		if (GameSettingMgr.singleton.isLoadProfile && !ddSystem.profileMgr.profileHolder.GetCurStageChestState(base.transform.name))
 		{
 			isCanUsed = false;
-			GameObject gameObject = Object.Instantiate(use_effect_prefab);
-			gameObject.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
+			GameObject useEffect = Object.Instantiate(use_effect_prefab);
+			useEffect.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
 			Vector3 position = base.transform.position;
 			// The effect is placed slightly below the altar's position.
 			position.y -= 0.01f;
-			gameObject.transform.position = position;
+			useEffect.transform.position = position;
 		}
 	}
 
@@ -81,10 +81,10 @@ public class Altar : SceneItem
 	[PunRPC]
 	protected void OnEventInteraction(int playerId)
 	{
-		Hero component = PhotonView.Find(playerId).GetComponent<Hero>();
+		Hero hero = PhotonView.Find(playerId).GetComponent<Hero>();
 		// The HP check runs on every client in the RPC, so all clients reach the same outcome from
 		// the same health value.
-		if (component.propertiesInspector.CurrentHp >= cost_value)
+		if (hero.propertiesInspector.CurrentHp >= cost_value)
 		{
 			isCanUsed = false;
 			// Recorded in the profile so that, when a profile is loaded, Start shows this altar as
@@ -93,55 +93,55 @@ public class Altar : SceneItem
 			switch (alterType)
 			{
 			case AltarType.HpToAtk:
-				component.propertiesInspector.attack += transform_value;
+				hero.propertiesInspector.attack += transform_value;
 				// Both the inspector value and the hero's Attribute are raised; they are separate
 				// values and each must change.
-				component.Attribute.Attack += transform_value;
-				Debug.Log(component.propertiesInspector.attack);
+				hero.Attribute.Attack += transform_value;
+				Debug.Log(hero.propertiesInspector.attack);
 				break;
 			case AltarType.HpToDef:
-				component.propertiesInspector.defence += transform_value;
-				component.Attribute.Defence += transform_value;
+				hero.propertiesInspector.defence += transform_value;
+				hero.Attribute.Defence += transform_value;
 				break;
 			case AltarType.HpToCri:
-				component.propertiesInspector.critical += transform_value;
-				component.Attribute.Critical += transform_value;
+				hero.propertiesInspector.critical += transform_value;
+				hero.Attribute.Critical += transform_value;
 				break;
 			}
-			GameObject gameObject = Object.Instantiate(use_effect_prefab);
-			gameObject.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
+			GameObject useEffect = Object.Instantiate(use_effect_prefab);
+			useEffect.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
 			Vector3 position = base.transform.position;
 			position.y -= 0.01f;
-			gameObject.transform.position = position;
-			GameObject effectByName = ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
-			Vector3 position2 = component.transform.position;
-			position2.y -= 0.01f;
-			position2.x -= 0.5f;
-			effectByName.transform.position = position2;
-			GameObject effectByName2 = ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
-			position2 = component.transform.position;
-			position2.y -= 0.01f;
-			position2.x += 0.5f;
-			effectByName2.transform.position = position2;
-			GameObject effectByName3 = ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
-			position2 = component.transform.position;
-			position2.y -= 0.3f;
-			effectByName3.transform.position = position2;
-			GameObject effectByName4 = ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
-			position2 = component.transform.position;
-			position2.y -= 0.15f;
-			position2.x -= 0.25f;
-			effectByName4.transform.position = position2;
-			GameObject effectByName5 = ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
-			position2 = component.transform.position;
-			position2.y -= 0.15f;
-			position2.x += 0.25f;
-			effectByName5.transform.position = position2;
+			useEffect.transform.position = position;
+			GameObject bloodEffectLeft = ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
+			Vector3 bloodPos = hero.transform.position;
+			bloodPos.y -= 0.01f;
+			bloodPos.x -= 0.5f;
+			bloodEffectLeft.transform.position = bloodPos;
+			GameObject bloodEffectRight = ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
+			bloodPos = hero.transform.position;
+			bloodPos.y -= 0.01f;
+			bloodPos.x += 0.5f;
+			bloodEffectRight.transform.position = bloodPos;
+			GameObject bloodEffectBelow = ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
+			bloodPos = hero.transform.position;
+			bloodPos.y -= 0.3f;
+			bloodEffectBelow.transform.position = bloodPos;
+			GameObject bloodEffectLowerLeft = ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
+			bloodPos = hero.transform.position;
+			bloodPos.y -= 0.15f;
+			bloodPos.x -= 0.25f;
+			bloodEffectLowerLeft.transform.position = bloodPos;
+			GameObject bloodEffectLowerRight = ddSystem.effectsMgr.getEffectByName("blood_spread_effect");
+			bloodPos = hero.transform.position;
+			bloodPos.y -= 0.15f;
+			bloodPos.x += 0.25f;
+			bloodEffectLowerRight.transform.position = bloodPos;
 			// HP is taken after the stat gain; CurrentHp >= cost_value allows the hero to end at 0
 			// HP.
-			component.propertiesInspector.CurrentHp -= cost_value;
-			component.GetComponent<HeroAnim>().beAttacked(1);
-			if (component.IsOwner)
+			hero.propertiesInspector.CurrentHp -= cost_value;
+			hero.GetComponent<HeroAnim>().beAttacked(1);
+			if (hero.IsOwner)
 			{
 				// The achievement is counted only on the client that owns the hero.
 				ddSystem.achievementMgr.SaveAchievementDataInPrefs(AchievementType.Blood_Oath, 1);
@@ -152,7 +152,7 @@ public class Altar : SceneItem
 			// Undoes the early lock from Interaction so the hero can try again once they have
 			// enough HP.
 			isCanUsed = true;
-			component.Talking(cannot_use_dialog[GameSettingMgr.singleton.language], true, false, false);
+			hero.Talking(cannot_use_dialog[GameSettingMgr.singleton.language], true, false, false);
 		}
 	}
 

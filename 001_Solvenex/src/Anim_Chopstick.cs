@@ -102,9 +102,8 @@ public class Anim_Chopstick : FlyingObj
 			// at a time.
 			if (!is_stewDumpling)
 			{
-				float num = 0.23f;
 				// About a 23% chance per hit.
-				is_stewDumpling = Random.value < num;
+				is_stewDumpling = Random.value < 0.23f;
 				if (is_stewDumpling)
 				{
 					dumpling_sprite.SetActive(value: true);
@@ -143,10 +142,10 @@ public class Anim_Chopstick : FlyingObj
 				BornDumpling();
 			}
 			animator.CrossFade("hit", 0.1f);
-			Transform transform = base.transform.Find("noumenon");
-			DamageInfo component = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-			GameObject effectByName = ddSystem.effectsMgr.getEffectByName(component.attack_effect);
-			if (effectByName != null)
+			Transform noumenonTransform = base.transform.Find("noumenon");
+			DamageInfo damageInfo = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			GameObject hitEffect = ddSystem.effectsMgr.getEffectByName(damageInfo.attack_effect);
+			if (hitEffect != null)
 			{
 				Vector3 position = Vector3.zero;
 				position.x = base.transform.position.x;
@@ -160,16 +159,16 @@ public class Anim_Chopstick : FlyingObj
 					position.x += 0.5f;
 				}
 				position.y = base.transform.position.y;
-				effectByName.transform.position = position;
-				effectByName.GetComponent<Entity>().changeDir(m_ent.getDir());
+				hitEffect.transform.position = position;
+				hitEffect.GetComponent<Entity>().changeDir(m_ent.getDir());
 				// Children are placed at the body's height, which can differ from the root's
 				// height while falling.
-				Vector3 vector = position;
-				vector.y = transform.position.y;
-				for (int i = 0; i < effectByName.transform.childCount; i++)
+				Vector3 childPos = position;
+				childPos.y = noumenonTransform.position.y;
+				for (int i = 0; i < hitEffect.transform.childCount; i++)
 				{
-					Transform child = effectByName.transform.GetChild(i);
-					child.position = vector;
+					Transform child = hitEffect.transform.GetChild(i);
+					child.position = childPos;
 				}
 			}
 		}

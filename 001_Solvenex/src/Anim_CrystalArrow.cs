@@ -37,18 +37,18 @@ public class Anim_CrystalArrow : Anim_NormalArrow
 			return;
 		}
 		isCrystalExplode = true;
-		GameObject gameObject = Object.Instantiate(crystal_explosion_prefab);
-		gameObject.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+		GameObject explosion = Object.Instantiate(crystal_explosion_prefab);
+		explosion.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
 		Vector3 position = base.transform.position;
 		// Places the explosion half a unit ahead in the facing direction.
 		position.x += 0.5f * (float)m_ent.getDir();
-		gameObject.transform.position = position;
-		gameObject.GetComponent<Entity>().changeDir(m_ent.getDir());
-		DamageInfo component = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		DamageInfo component2 = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		explosion.transform.position = position;
+		explosion.GetComponent<Entity>().changeDir(m_ent.getDir());
+		DamageInfo arrowDamage = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		DamageInfo explosionDamage = explosion.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
 		// Truncates toward zero, e.g. damage 10 with factor 1.5 gives 15, and factor 0.25 gives 2.
-		component2.damage = (int)((float)component.damage * explosion_damage_factor);
-		component2.tag = component.tag;
+		explosionDamage.damage = (int)((float)arrowDamage.damage * explosion_damage_factor);
+		explosionDamage.tag = arrowDamage.tag;
 	}
 
 	public override void SetSaveState(TorritroStateObject saveDict)

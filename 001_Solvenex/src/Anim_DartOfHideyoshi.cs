@@ -100,23 +100,23 @@ public class Anim_DartOfHideyoshi : FlyingObj
 		if (null != animator)
 		{
 			animator.Play("hit");
-			GameObject gameObject = Object.Instantiate(hitEffect, ddSystem.stageCtrl.cur_stage.temp_objs_layer);
-			gameObject.transform.position = base.transform.position;
-			DamageInfo component = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			GameObject effect = Object.Instantiate(hitEffect, ddSystem.stageCtrl.cur_stage.temp_objs_layer);
+			effect.transform.position = base.transform.position;
+			DamageInfo dartDamage = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
 			// Sets the freezing debuff on the dart itself before the hit effect copies its damage
 			// value.
-			component.debuff_obj = DebuffInfo.GetDebuffInfoByType(DebuffType.Freezing, 0, 5f, 4f);
-			DamageInfo component2 = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-			component2.damage = component.damage;
+			dartDamage.debuff_obj = DebuffInfo.GetDebuffInfoByType(DebuffType.Freezing, 0, 5f, 4f);
+			DamageInfo effectDamage = effect.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			effectDamage.damage = dartDamage.damage;
 			// The effect's collider tag picks the side it damages: the player side when the
 			// owner's name contains "character", otherwise the enemy side.
 			if (owner != null && GetOwner().name.Contains("character"))
 			{
-				component2.transform.tag = "mDamage_collider";
+				effectDamage.transform.tag = "mDamage_collider";
 			}
 			else
 			{
-				component2.transform.tag = "eDamage_collider";
+				effectDamage.transform.tag = "eDamage_collider";
 			}
 		}
 	}

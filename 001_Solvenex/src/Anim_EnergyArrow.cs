@@ -21,14 +21,14 @@ public class Anim_EnergyArrow : Anim_PenetratingArrow
 		{
 			return;
 		}
-		GameObject effectByName = ddSystem.effectsMgr.getEffectByName(explosion_name);
-		effectByName.transform.position = base.transform.position;
-		effectByName.GetComponent<Entity>().changeDir(m_ent.getDir());
-		DamageInfo component = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		DamageInfo component2 = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		component2.tag = component.tag;
+		GameObject explosion = ddSystem.effectsMgr.getEffectByName(explosion_name);
+		explosion.transform.position = base.transform.position;
+		explosion.GetComponent<Entity>().changeDir(m_ent.getDir());
+		DamageInfo arrowDamage = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		DamageInfo explosionDamage = explosion.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		explosionDamage.tag = arrowDamage.tag;
 		// The explosion deals 120% of the arrow's damage, truncated, e.g. 7 becomes 8.
-		component2.damage = (int)((float)component.damage * 1.2f);
+		explosionDamage.damage = (int)((float)arrowDamage.damage * 1.2f);
 		if (isDestroyWhenHit)
 		{
 			// Detaches from the parent before Destroy, since Destroy only takes effect at the end
@@ -41,15 +41,15 @@ public class Anim_EnergyArrow : Anim_PenetratingArrow
 	protected override void attackCollided()
 	{
 		base.attackCollided();
-		GameObject effectByName = ddSystem.effectsMgr.getEffectByName(explosion_name);
+		GameObject explosion = ddSystem.effectsMgr.getEffectByName(explosion_name);
 		Vector3 position = base.transform.position;
 		position.x += (float)m_ent.getDir() * 0.5f;
-		effectByName.transform.position = position;
-		effectByName.GetComponent<Entity>().changeDir(m_ent.getDir());
-		DamageInfo component = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		DamageInfo component2 = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		component2.tag = component.tag;
-		component2.damage = (int)((float)component.damage * 1.2f);
+		explosion.transform.position = position;
+		explosion.GetComponent<Entity>().changeDir(m_ent.getDir());
+		DamageInfo arrowDamage = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		DamageInfo explosionDamage = explosion.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		explosionDamage.tag = arrowDamage.tag;
+		explosionDamage.damage = (int)((float)arrowDamage.damage * 1.2f);
 		if (isDestroyWhenHit)
 		{
 			base.transform.parent = null;

@@ -63,14 +63,14 @@ public class Anim_EvilBall : FlyingObj
 			}
 			else if (null != owner)
 			{
-				Vector2 vector = owner.transform.position - base.transform.position;
-				vector = vector.normalized * speed * Time.deltaTime;
+				Vector2 moveDelta = owner.transform.position - base.transform.position;
+				moveDelta = moveDelta.normalized * speed * Time.deltaTime;
 				Vector3 position = base.transform.position;
-				position.x += vector.x;
-				position.y += vector.y;
+				position.x += moveDelta.x;
+				position.y += moveDelta.y;
 				base.transform.position = position;
 				// Turns the sprite around when the movement opposes its facing.
-				if (vector.x * (float)m_ent.getDir() < 0f)
+				if (moveDelta.x * (float)m_ent.getDir() < 0f)
 				{
 					m_ent.changeDir(-m_ent.getDir());
 				}
@@ -107,19 +107,19 @@ public class Anim_EvilBall : FlyingObj
 
 	private void CastExplosion()
 	{
-		GameObject effectByName = ddSystem.effectsMgr.getEffectByName(explosion_prefab.name);
-		effectByName.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-		effectByName.transform.position = base.transform.position;
-		DamageInfo component = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		DamageInfo component2 = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		GameObject explosion = ddSystem.effectsMgr.getEffectByName(explosion_prefab.name);
+		explosion.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+		explosion.transform.position = base.transform.position;
+		DamageInfo explosionDamage = explosion.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		DamageInfo ballDamage = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
 		// The explosion deals 70% of the ball's damage, truncated.
-		component.damage = (int)((float)component2.damage * 0.7f);
-		component.tag = component2.tag;
-		Creature component3 = owner.GetComponent<Creature>();
-		if (component3 != null)
+		explosionDamage.damage = (int)((float)ballDamage.damage * 0.7f);
+		explosionDamage.tag = ballDamage.tag;
+		Creature ownerCreature = owner.GetComponent<Creature>();
+		if (ownerCreature != null)
 		{
 			// Team is copied only when the owner is a Creature.
-			component.attacker_team_type = component3.MyTeamType;
+			explosionDamage.attacker_team_type = ownerCreature.MyTeamType;
 		}
 		last_cast_pos = base.transform.position;
 	}

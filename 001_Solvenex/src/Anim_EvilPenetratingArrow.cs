@@ -33,15 +33,15 @@ public class Anim_EvilPenetratingArrow : Anim_PenetratingArrow
 
 	private void castExplosion()
 	{
-		GameObject effectByName = ddSystem.effectsMgr.getEffectByName(explosion_prefab.name);
-		effectByName.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-		effectByName.transform.position = base.transform.position;
-		DamageInfo component = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		DamageInfo component2 = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		GameObject explosion = ddSystem.effectsMgr.getEffectByName(explosion_prefab.name);
+		explosion.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+		explosion.transform.position = base.transform.position;
+		DamageInfo explosionDamage = explosion.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		DamageInfo arrowDamage = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
 		// Deals 80% of the arrow's damage, truncated, e.g. 9 becomes 7.
-		component.damage = (int)((float)component2.damage * 0.8f);
-		component.tag = component2.tag;
-		component.attacker_team_type = team_type;
+		explosionDamage.damage = (int)((float)arrowDamage.damage * 0.8f);
+		explosionDamage.tag = arrowDamage.tag;
+		explosionDamage.attacker_team_type = team_type;
 	}
 
 	public override void SetSaveState(TorritroStateObject saveDict)

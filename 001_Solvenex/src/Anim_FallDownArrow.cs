@@ -55,17 +55,17 @@ public class Anim_FallDownArrow : Anim_NormalArrow
 
 	private void Fly()
 	{
-		Vector3 vector = speed * Time.deltaTime * flyDir;
+		Vector3 moveDelta = speed * Time.deltaTime * flyDir;
 		Vector3 localPosition = base.transform.localPosition;
-		localPosition.x += vector.x;
-		localPosition.y += vector.y;
+		localPosition.x += moveDelta.x;
+		localPosition.y += moveDelta.y;
 		base.transform.localPosition = localPosition;
 		// Descent rate is speed·tan(angle)·0.9, e.g. speed 10 at −15° sinks about 2.41 units per
 		// second.
-		float num = speed * Mathf.Tan(fallDownAngle / 180f * (float)Mathf.PI) * 0.9f * Time.deltaTime;
-		Vector3 localPosition2 = noumenon.localPosition;
-		localPosition2.y += num;
-		noumenon.localPosition = localPosition2;
+		float fallDelta = speed * Mathf.Tan(fallDownAngle / 180f * Mathf.PI) * 0.9f * Time.deltaTime;
+		Vector3 noumenonPos = noumenon.localPosition;
+		noumenonPos.y += fallDelta;
+		noumenon.localPosition = noumenonPos;
 	}
 
 	protected override void attackCollided()

@@ -21,13 +21,13 @@ public class Anim_FireBallForXMASPuppy : Anim_PenetratingArrow
 		{
 			return;
 		}
-		GameObject effectByName = ddSystem.effectsMgr.getEffectByName(explosion_name);
-		effectByName.transform.position = base.transform.position;
-		effectByName.GetComponent<Entity>().changeDir(m_ent.getDir());
-		DamageInfo component = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		DamageInfo component2 = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		component2.tag = component.tag;
-		component2.damage = (int)((float)component.damage * 1.2f);
+		GameObject explosion = ddSystem.effectsMgr.getEffectByName(explosion_name);
+		explosion.transform.position = base.transform.position;
+		explosion.GetComponent<Entity>().changeDir(m_ent.getDir());
+		DamageInfo ballDamage = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		DamageInfo explosionDamage = explosion.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		explosionDamage.tag = ballDamage.tag;
+		explosionDamage.damage = (int)((float)ballDamage.damage * 1.2f);
 		if (isDestroyWhenHit)
 		{
 			// Spawns the present before Destroy, while the position is still valid.
@@ -40,15 +40,15 @@ public class Anim_FireBallForXMASPuppy : Anim_PenetratingArrow
 	protected override void attackCollided()
 	{
 		base.attackCollided();
-		GameObject effectByName = ddSystem.effectsMgr.getEffectByName(explosion_name);
+		GameObject explosion = ddSystem.effectsMgr.getEffectByName(explosion_name);
 		Vector3 position = base.transform.position;
 		position.x += (float)m_ent.getDir() * 0.5f;
-		effectByName.transform.position = position;
-		effectByName.GetComponent<Entity>().changeDir(m_ent.getDir());
-		DamageInfo component = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		DamageInfo component2 = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		component2.tag = component.tag;
-		component2.damage = (int)((float)component.damage * 1.2f);
+		explosion.transform.position = position;
+		explosion.GetComponent<Entity>().changeDir(m_ent.getDir());
+		DamageInfo ballDamage = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		DamageInfo explosionDamage = explosion.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		explosionDamage.tag = ballDamage.tag;
+		explosionDamage.damage = (int)((float)ballDamage.damage * 1.2f);
 		if (isDestroyWhenHit)
 		{
 			AnimEvt_BornPresent();
@@ -69,54 +69,54 @@ public class Anim_FireBallForXMASPuppy : Anim_PenetratingArrow
 		// Drop odds out of 100: boomerang, dagger and two apples 25 each; magic orb, the two
 		// pendants, scarecrow doll, slime bomb and spell book 3 each; summon skull 4; weird blood
 		// 3.
-		int num = Random.Range(0, 100);
-		if (num < 25)
+		int roll = Random.Range(0, 100);
+		if (roll < 25)
 		{
 			DDSystem.Instance.itemDropSys.props_dropSys.GetActivePropsByType(position, ActiveCategory.Boomerang);
 			return;
 		}
-		if (num < 50)
+		if (roll < 50)
 		{
 			DDSystem.Instance.itemDropSys.props_dropSys.GetActivePropsByType(position, ActiveCategory.Dagger);
 			return;
 		}
-		if (num < 75)
+		if (roll < 75)
 		{
 			DDSystem.Instance.itemDropSys.supply_dropSys.GetSupplyApple(position);
 			DDSystem.Instance.itemDropSys.supply_dropSys.GetSupplyApple(position);
 			return;
 		}
-		if (num < 78)
+		if (roll < 78)
 		{
 			DDSystem.Instance.itemDropSys.props_dropSys.GetActivePropsByType(position, ActiveCategory.MagicOrb);
 			return;
 		}
-		if (num < 81)
+		if (roll < 81)
 		{
 			DDSystem.Instance.itemDropSys.props_dropSys.GetActivePropsByType(position, ActiveCategory.MagicPendantTypeA);
 			return;
 		}
-		if (num < 84)
+		if (roll < 84)
 		{
 			DDSystem.Instance.itemDropSys.props_dropSys.GetActivePropsByType(position, ActiveCategory.MagicPendantTypeB);
 			return;
 		}
-		if (num < 87)
+		if (roll < 87)
 		{
 			DDSystem.Instance.itemDropSys.props_dropSys.GetActivePropsByType(position, ActiveCategory.ScareCrowDoll);
 			return;
 		}
-		if (num < 90)
+		if (roll < 90)
 		{
 			DDSystem.Instance.itemDropSys.props_dropSys.GetActivePropsByType(position, ActiveCategory.SlimeBomb);
 			return;
 		}
-		if (num < 93)
+		if (roll < 93)
 		{
 			DDSystem.Instance.itemDropSys.props_dropSys.GetActivePropsByType(position, ActiveCategory.SpellBook);
 			return;
 		}
-		if (num < 97)
+		if (roll < 97)
 		{
 			DDSystem.Instance.itemDropSys.props_dropSys.GetActivePropsByType(position, ActiveCategory.SummonSkull);
 			return;

@@ -96,13 +96,13 @@ namespace Solvenex
         {
             if (isServerObj)
             {
-                EntityToken a = new EntityToken();
+                EntityToken slimeToken = new EntityToken();
                 // The owner's view id is passed as instantiation data for the slime.
-                a.sync_view_id = this.owner.GetComponent<PhotonView>().ViewID;
+                slimeToken.sync_view_id = this.owner.GetComponent<PhotonView>().ViewID;
 
                 Vector3 tmp_pos = transform.position;
                 tmp_pos.y += 0.02f;
-                GameObject tmpobj = PunGameLobbyCtrl.InstantiateMasterObject(this.slime_prefab.name, tmp_pos, Quaternion.identity, 0, a.data);
+                GameObject tmpobj = PunGameLobbyCtrl.InstantiateMasterObject(this.slime_prefab.name, tmp_pos, Quaternion.identity, 0, slimeToken.data);
                 tmpobj.transform.position = tmp_pos;
                 tmpobj.GetComponent<Entity>().changeDir(m_ent.getDir());
             }
@@ -120,22 +120,22 @@ namespace Solvenex
             // at slope 0.4.
             for (int i = 0; i < 4; i++)
             {
-                GameObject obj = GameObject.Instantiate(this.smallBullet_prefab);
-                obj.transform.position = this.transform.position;
-                obj.transform.parent = this.ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+                GameObject smallBullet = GameObject.Instantiate(this.smallBullet_prefab);
+                smallBullet.transform.position = this.transform.position;
+                smallBullet.transform.parent = this.ddSystem.stageCtrl.cur_stage.temp_objs_layer;
                 if (i < 2)
                 {
-                    obj.GetComponent<Entity>().changeDir(1);
+                    smallBullet.GetComponent<Entity>().changeDir(1);
                 }
                 else
                 {
-                    obj.GetComponent<Entity>().changeDir(-1);
+                    smallBullet.GetComponent<Entity>().changeDir(-1);
                 }
-                DamageInfo smallDmg = obj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+                DamageInfo smallDmg = smallBullet.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
                 smallDmg.tag = "mDamage_collider";
                 // Small bullets deal 70% of their prefab damage, truncated.
                 smallDmg.damage = (int)(smallDmg.damage * 0.7f);
-                Anim_Throwing_Bullet small_Throwing_bullet = obj.GetComponent<Anim_Throwing_Bullet>();
+                Anim_Throwing_Bullet small_Throwing_bullet = smallBullet.GetComponent<Anim_Throwing_Bullet>();
                 if (i == 0)
                 {
                     small_Throwing_bullet.move_dir = (new Vector2(1, 0.4f)).normalized;
@@ -154,8 +154,8 @@ namespace Solvenex
                 }
                 small_Throwing_bullet.speed = 2;
                 small_Throwing_bullet.isServerObj = this.isServerObj;
-                obj.AddComponent<FadeInObj>();
-                obj.GetComponent<FadeInObj>().fade_time = 0.3f;
+                smallBullet.AddComponent<FadeInObj>();
+                smallBullet.GetComponent<FadeInObj>().fade_time = 0.3f;
             }
         }
 

@@ -50,10 +50,10 @@ namespace Solvenex
             //从已经死掉的bean里面 重新利用
             for (int i = 0; i < animSpeedBean_list.Count; i++)
             {
-                AnimSpeedBean b = animSpeedBean_list[i];
-                if (b.can_reuse)
+                AnimSpeedBean candidate = animSpeedBean_list[i];
+                if (candidate.can_reuse)
                 {
-                    bean = b;
+                    bean = candidate;
                 }
             }
 
@@ -83,40 +83,40 @@ namespace Solvenex
 
             for (int i = 0; i < animSpeedBean_list.Count; i++)
             {
-                AnimSpeedBean b = animSpeedBean_list[i];
-                if (b.can_reuse)
+                AnimSpeedBean cur_bean = animSpeedBean_list[i];
+                if (cur_bean.can_reuse)
                 {
                     continue;
                 }
 
                 // A destroyed animator counts as finished.
-                if (b.animator == null) //animator为null 角色死亡的话 释放掉bean
+                if (cur_bean.animator == null) //animator为null 角色死亡的话 释放掉bean
                 {
-                    notReuse_bean = b;
+                    notReuse_bean = cur_bean;
                     continue;
                 }
 
-                b.timer += Time.deltaTime;
+                cur_bean.timer += Time.deltaTime;
 
-                if (b.timer >= b.duration)
+                if (cur_bean.timer >= cur_bean.duration)
                 {
-                    notReuse_bean = b;
-                    b.animator.speed = b.endSpeed; //设置成百分百
+                    notReuse_bean = cur_bean;
+                    cur_bean.animator.speed = cur_bean.endSpeed; //设置成百分百
                     continue;
                 }
 
                 //播放的比例
-                float playScale = b.timer / b.duration;
+                float playScale = cur_bean.timer / cur_bean.duration;
 
                 //值覆盖
-                if (b.calculateMethod == CalculateMethod.One_Minus_Cos_0_0x5pi)
+                if (cur_bean.calculateMethod == CalculateMethod.One_Minus_Cos_0_0x5pi)
                 {
                     // Eases from initSpeed to endSpeed along 1 - cos; for example 1 to 2 at half
                     // time gives about 1.29.
-                    float speed0 = (b.endSpeed - b.initSpeed) * (1 - Mathf.Cos(playScale * 0.5f * Mathf.PI)) + b.initSpeed;
-                    b.animator.speed = speed0;
+                    float speed0 = (cur_bean.endSpeed - cur_bean.initSpeed) * (1 - Mathf.Cos(playScale * 0.5f * Mathf.PI)) + cur_bean.initSpeed;
+                    cur_bean.animator.speed = speed0;
                 }
-                else if (b.calculateMethod == CalculateMethod.Late_Climb)
+                else if (cur_bean.calculateMethod == CalculateMethod.Late_Climb)
                 {
                     float speed0 = 0;
                     
@@ -124,18 +124,18 @@ namespace Solvenex
                     // half.
                     if (playScale < 0.5f)
                     {
-                        speed0 = b.initSpeed;
+                        speed0 = cur_bean.initSpeed;
                     }
                     else
                     {
-                        speed0 = (b.endSpeed - b.initSpeed) * (1 - Mathf.Cos( (playScale - 0.5f) / 0.5f * 0.5f * Mathf.PI)) + b.initSpeed;
+                        speed0 = (cur_bean.endSpeed - cur_bean.initSpeed) * (1 - Mathf.Cos( (playScale - 0.5f) / 0.5f * 0.5f * Mathf.PI)) + cur_bean.initSpeed;
                     }
                     
-                    b.animator.speed = speed0;
+                    cur_bean.animator.speed = speed0;
                 }
                 else
                 {
-                    Debug.LogError("no implementation for CalculateMethod : " + b.calculateMethod.ToString());
+                    Debug.LogError("no implementation for CalculateMethod : " + cur_bean.calculateMethod.ToString());
                 }
             }
 

@@ -8,10 +8,10 @@ namespace Solvenex
 
 		private void Start()
 		{
-			Transform transform = base.transform.Find("noumenon/damageObject");
-			if (transform != null)
+			Transform damageObject = base.transform.Find("noumenon/damageObject");
+			if (damageObject != null)
 			{
-				DamageInfo damageInfo = transform.GetComponent<DamageInfo>();
+				DamageInfo damageInfo = damageObject.GetComponent<DamageInfo>();
 				if (damageInfo != null)
 				{
 					// The cast truncates toward zero, so a factor of 1.5 on damage 7 gives 10.

@@ -87,10 +87,10 @@ namespace Solvenex
                 yield break;
             }
             if (bkgMusic_source == null) {
-                GameObject obj = new GameObject();
-                obj.transform.parent = this.transform;
-                obj.AddComponent<AudioSource>();
-                bkgMusic_source = obj.GetComponent<AudioSource>();
+                GameObject musicObject = new GameObject();
+                musicObject.transform.parent = this.transform;
+                musicObject.AddComponent<AudioSource>();
+                bkgMusic_source = musicObject.GetComponent<AudioSource>();
                 // Background music keeps playing when AudioListener is paused, unlike effects that
                 // pass ignorePause false.
                 bkgMusic_source.ignoreListenerPause = true;
@@ -238,10 +238,10 @@ namespace Solvenex
             }
 
             if (source == null) {
-                GameObject obj = new GameObject();
-                obj.AddComponent<AudioSource>();
-                obj.transform.parent = this.transform;
-                source = obj.GetComponent<AudioSource>();
+                GameObject sourceObject = new GameObject();
+                sourceObject.AddComponent<AudioSource>();
+                sourceObject.transform.parent = this.transform;
+                source = sourceObject.GetComponent<AudioSource>();
                 source.mute = isSoundEffectMute;
                 sources.Add(source);
             }

@@ -428,14 +428,14 @@ namespace Solvenex
             // child count times.
             for (int i = 0; i < childCount; i++)
             {
-                Transform obj = dd.stageCtrl.cur_stage.props_layer.GetChild(index);
-                if (obj != null)
+                Transform prop = dd.stageCtrl.cur_stage.props_layer.GetChild(index);
+                if (prop != null)
                 {
                     Hero h = null;
-                    Item item = obj.GetComponent<Item>();
+                    Item item = prop.GetComponent<Item>();
                     if (item == null)
                     {
-                        GhostArmourBase ghost = obj.GetComponent<GhostArmourBase>();
+                        GhostArmourBase ghost = prop.GetComponent<GhostArmourBase>();
                         if (ghost != null)
                         {
                             h = ghost.owner;
@@ -454,8 +454,8 @@ namespace Solvenex
                         continue;
                     }
 
-                    obj.parent = temp_props_layer;
-                    propsList.Add(obj);
+                    prop.parent = temp_props_layer;
+                    propsList.Add(prop);
                 }
             }
 
@@ -465,15 +465,15 @@ namespace Solvenex
             // index only advances when a ScareCrow is skipped and stays in place.
             for (int i = 0; i < childCount; i++)
             {
-                Transform obj = dd.stageCtrl.cur_stage.hero_layer.GetChild(index);
-                if (obj != null)
+                Transform teammate = dd.stageCtrl.cur_stage.hero_layer.GetChild(index);
+                if (teammate != null)
                 {
                     // ScareCrow objects stay in the old stage; every other child of hero_layer is
                     // carried over.
-                    if (obj.GetComponent<ScareCrow>() == null)
+                    if (teammate.GetComponent<ScareCrow>() == null)
                     {
-                        obj.parent = temp_teammate_layer;
-                        teammateList.Add(obj);
+                        teammate.parent = temp_teammate_layer;
+                        teammateList.Add(teammate);
                     }
                     else
                     {
@@ -495,16 +495,16 @@ namespace Solvenex
             int propsCount = propsList.Count;
             for (int i = 0; i < propsCount; i++)
             {
-                Transform obj = propsList[i];
+                Transform prop = propsList[i];
                 // Every stored prop is moved into the new stage's props_layer first, so ownerless
                 // ones are placed there too but keep their old position.
-                obj.parent = dd.stageCtrl.cur_stage.props_layer;
+                prop.parent = dd.stageCtrl.cur_stage.props_layer;
 
                 Hero h = null;
-                Item item = obj.GetComponent<Item>();
+                Item item = prop.GetComponent<Item>();
                 if (item == null)
                 {
-                    GhostArmourBase ghost = obj.GetComponent<GhostArmourBase>();
+                    GhostArmourBase ghost = prop.GetComponent<GhostArmourBase>();
                     if (ghost != null)
                     {
                         h = ghost.owner;
@@ -542,25 +542,25 @@ namespace Solvenex
                             posInv.y -= 1.5f;
                             break;
                     }
-                    obj.position = wayIn.transform.position + posInv;
+                    prop.position = wayIn.transform.position + posInv;
                 }
                 else
                 {
-                    obj.position = dd.stageCtrl.cur_stage.lasted_activated_stageWay.transform.position;
+                    prop.position = dd.stageCtrl.cur_stage.lasted_activated_stageWay.transform.position;
                 }
             }
 
             int heroCount = teammateList.Count;
             for (int i = 0; i < heroCount; i++)
             {
-                Transform obj = teammateList[i];
+                Transform teammate = teammateList[i];
                 //添加这个判断是因为判断的物体有时会意外被释放掉
-                if (null == obj)
+                if (null == teammate)
                 {
                     continue;
                 }
 
-                obj.parent = dd.stageCtrl.cur_stage.hero_layer;
+                teammate.parent = dd.stageCtrl.cur_stage.hero_layer;
 
                 if (dd.stageCtrl.cur_stage.lasted_activated_stageWay == null)
                 {
@@ -581,14 +581,14 @@ namespace Solvenex
                             posInv.y -= 1.3f;
                             break;
                     }
-                    obj.position = wayIn.transform.position + posInv;
+                    teammate.position = wayIn.transform.position + posInv;
                 }
                 else
                 {
-                    obj.position = dd.stageCtrl.cur_stage.lasted_activated_stageWay.transform.position;
+                    teammate.position = dd.stageCtrl.cur_stage.lasted_activated_stageWay.transform.position;
                 }
 
-                Entity e = obj.GetComponent<Entity>();
+                Entity e = teammate.GetComponent<Entity>();
                 if (e != null)
                 {
                     // Companions turn to face the same way as the first hero in dd.heros, so that
@@ -611,14 +611,14 @@ namespace Solvenex
                     // skipped ScareCrow children advance index.
                     for (int i = 0; i < heroCount; i++)
                     {
-                        Transform obj = stage.hero_layer.GetChild(index);
+                        Transform teammate = stage.hero_layer.GetChild(index);
                         //添加这个判断是因为lambda关卡结束后！会存在未知怪物有问题。
-                        if (obj.GetComponent<ScareCrow>() != null)
+                        if (teammate.GetComponent<ScareCrow>() != null)
                         {
                             index++;
                             continue;
                         }
-                        obj.parent = dd.stageCtrl.cur_stage.hero_layer;
+                        teammate.parent = dd.stageCtrl.cur_stage.hero_layer;
 
                         if (dd.stageCtrl.cur_stage.lasted_activated_stageWay == null)
                         {
@@ -639,14 +639,14 @@ namespace Solvenex
                                     posInv.y -= 1.3f;
                                     break;
                             }
-                            obj.position = wayIn.transform.position + posInv;
+                            teammate.position = wayIn.transform.position + posInv;
                         }
                         else
                         {
-                            obj.position = dd.stageCtrl.cur_stage.lasted_activated_stageWay.transform.position;
+                            teammate.position = dd.stageCtrl.cur_stage.lasted_activated_stageWay.transform.position;
                         }
 
-                        Entity e = obj.GetComponent<Entity>();
+                        Entity e = teammate.GetComponent<Entity>();
                         if (e != null)
                         {
                             e.changeDir(dd.heros[0].getDir());

@@ -106,7 +106,7 @@ namespace Solvenex
         {
             // Cells are refilled starting from the one that belongs in slot 0. During a move the
             // current index is stale, so the start is shifted one cell in the direction of travel.
-            int num = list.Count;
+            int itemCount = list.Count;
             int temp = PrePreIndex;
             if (next_move)
             {
@@ -125,7 +125,7 @@ namespace Solvenex
             }
             ResetItemList();
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < itemCount; i++)
             {
                 if (null == list[i])
                 {
@@ -393,8 +393,8 @@ namespace Solvenex
         {
             ResetItemList_Other();
 
-            int num = list.Count;
-            for (int i = 0; i < num; i++)
+            int itemCount = list.Count;
+            for (int i = 0; i < itemCount; i++)
             {
                 if (null == list[i])
                 {

@@ -60,9 +60,8 @@ namespace Solvenex
 
 			public void GetSpriteRenderAndColor_Hero(Transform root)
 			{
-				SpriteRenderer[] componentsInChildren = root.GetComponentsInChildren<SpriteRenderer>();
-				SpriteRenderer[] array = componentsInChildren;
-				foreach (SpriteRenderer spriteRenderer in array)
+				SpriteRenderer[] childRenderers = root.GetComponentsInChildren<SpriteRenderer>();
+				foreach (SpriteRenderer spriteRenderer in childRenderers)
 				{
 					// A body with alpha below 0.3 leaves both lists empty, so later restores
 					// change nothing.
@@ -71,22 +70,20 @@ namespace Solvenex
 						return;
 					}
 				}
-				for (int j = 0; j < componentsInChildren.Length; j++)
+				for (int j = 0; j < childRenderers.Length; j++)
 				{
-					SpriteRenderer spriteRenderer2 = componentsInChildren[j];
-					if (!spriteRenderer2.transform.name.Contains("effect") && !spriteRenderer2.transform.name.Contains("Effect") && !spriteRenderer2.transform.name.Contains("shadow") && !spriteRenderer2.transform.name.Contains("dialog") && !spriteRenderer2.transform.name.Contains("UI"))
+					SpriteRenderer childRenderer = childRenderers[j];
+					if (!childRenderer.transform.name.Contains("effect") && !childRenderer.transform.name.Contains("Effect") && !childRenderer.transform.name.Contains("shadow") && !childRenderer.transform.name.Contains("dialog") && !childRenderer.transform.name.Contains("UI"))
 					{
-						renderer_list.Add(spriteRenderer2);
-						original_color_list.Add(spriteRenderer2.color);
+						renderer_list.Add(childRenderer);
+						original_color_list.Add(childRenderer.color);
 					}
 				}
 			}
 
 			private void getSpriteRendererAndColor(Transform root)
 			{
-				SpriteRenderer[] componentsInChildren = root.GetComponentsInChildren<SpriteRenderer>();
-				SpriteRenderer[] array = componentsInChildren;
-				foreach (SpriteRenderer spriteRenderer in array)
+				foreach (SpriteRenderer spriteRenderer in root.GetComponentsInChildren<SpriteRenderer>())
 				{
 					// Unlike the hero filter, this one also skips renderers named exactly "hair"
 					// or "faceFeature", and any name containing "halo".
@@ -105,10 +102,10 @@ namespace Solvenex
 					SpriteRenderer spriteRenderer = renderer_list[i];
 					// Blends linearly from to_color at timer 0 to the original at timer ==
 					// duration. With a duration of 0.1, a timer of 0.05 gives the halfway colour.
-					Color color2 = (original_color_list[i] - to_color) * (timer / duration) + to_color;
+					Color blendedColor = (original_color_list[i] - to_color) * (timer / duration) + to_color;
 					if (null != spriteRenderer)
 					{
-						spriteRenderer.color = color2;
+						spriteRenderer.color = blendedColor;
 					}
 				}
 			}
@@ -199,7 +196,7 @@ namespace Solvenex
 			UpdateBeAttackedColor();
 			if (bean_list.Count > 100)
 			{
-				Debug.LogError((object)"BeAttackedColorSystem :  too much obj!!! May be there is a Bug!");
+				Debug.LogError("BeAttackedColorSystem :  too much obj!!! May be there is a Bug!");
 			}
 		}
 
@@ -250,10 +247,10 @@ namespace Solvenex
 			}
 			for (int j = 0; j < bean_list.Count; j++)
 			{
-				BeAttackedColorBean beAttackedColorBean2 = bean_list[j];
-				if (beAttackedColorBean2.can_reuse)
+				BeAttackedColorBean candidate = bean_list[j];
+				if (candidate.can_reuse)
 				{
-					beAttackedColorBean = beAttackedColorBean2;
+					beAttackedColorBean = candidate;
 					break;
 				}
 			}
@@ -266,10 +263,10 @@ namespace Solvenex
 			// than a temporary alpha.
 			if (transform.name.Contains("character"))
 			{
-				HeroBase component = transform.GetComponent<HeroBase>();
-				if (component != null && component.ColorBean != null)
+				HeroBase heroBase = transform.GetComponent<HeroBase>();
+				if (heroBase != null && heroBase.ColorBean != null)
 				{
-					component.ColorBean.RecoverSpriteRendererColor_Hero();
+					heroBase.ColorBean.RecoverSpriteRendererColor_Hero();
 				}
 			}
 			beAttackedColorBean.init(transform, to_color, duration);

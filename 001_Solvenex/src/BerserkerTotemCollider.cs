@@ -116,27 +116,27 @@ namespace Solvenex
 
                 // The instance is created on every call, even when this hero already has one
                 // tracked under its NetId.
-                GameObject obj1 = GameObject.Instantiate(inspire_effect_prefab);
+                GameObject inspireEffect = GameObject.Instantiate(inspire_effect_prefab);
                 if (!inspire_effect_obj.ContainsKey(other.NetId))
                 {
-                    inspire_effect_obj.Add(other.NetId, obj1);
-                    obj1.transform.name = inspire_effect_prefab.transform.name;
-                    obj1.transform.parent = _creature.tip;
-                    obj1.transform.localPosition = new Vector3(0, 0.3f, -0.1f);
-                    obj1.transform.localScale = inspire_effect_prefab.transform.localScale;
-                    obj1.transform.localRotation = inspire_effect_prefab.transform.localRotation;
+                    inspire_effect_obj.Add(other.NetId, inspireEffect);
+                    inspireEffect.transform.name = inspire_effect_prefab.transform.name;
+                    inspireEffect.transform.parent = _creature.tip;
+                    inspireEffect.transform.localPosition = new Vector3(0, 0.3f, -0.1f);
+                    inspireEffect.transform.localScale = inspire_effect_prefab.transform.localScale;
+                    inspireEffect.transform.localRotation = inspire_effect_prefab.transform.localRotation;
                 }
 
 
-                GameObject obj2 = GameObject.Instantiate(inspire_halo_prefab);
+                GameObject inspireHalo = GameObject.Instantiate(inspire_halo_prefab);
                 if (!inspire_halo_obj.ContainsKey(other.NetId))
                 {
-                    inspire_halo_obj.Add(other.NetId, obj2);
-                    obj2.transform.name = inspire_halo_prefab.transform.name;
-                    obj2.transform.parent = _creature.transform;
-                    obj2.transform.localPosition = new Vector3(0, 0.16f, 0.1f);
-                    obj2.transform.localScale = inspire_halo_prefab.transform.localScale;
-                    obj2.transform.localRotation = inspire_halo_prefab.transform.localRotation;
+                    inspire_halo_obj.Add(other.NetId, inspireHalo);
+                    inspireHalo.transform.name = inspire_halo_prefab.transform.name;
+                    inspireHalo.transform.parent = _creature.transform;
+                    inspireHalo.transform.localPosition = new Vector3(0, 0.16f, 0.1f);
+                    inspireHalo.transform.localScale = inspire_halo_prefab.transform.localScale;
+                    inspireHalo.transform.localRotation = inspire_halo_prefab.transform.localRotation;
                 }
             }
         }

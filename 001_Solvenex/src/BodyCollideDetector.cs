@@ -202,32 +202,32 @@ namespace Solvenex
 			// be hit.
 			if (!ignoreInvincible)
 			{
-				BoxCollider2D component = base.transform.GetComponent<BoxCollider2D>();
-				if (component == null)
+				BoxCollider2D bodyCollider = base.transform.GetComponent<BoxCollider2D>();
+				if (bodyCollider == null)
 				{
 					return false;
 				}
-				if (!component.isActiveAndEnabled)
+				if (!bodyCollider.isActiveAndEnabled)
 				{
 					return false;
 				}
 			}
-			DamageInfo component2 = attacker.GetComponent<DamageInfo>();
-			if (component2 == null)
+			DamageInfo damageInfo = attacker.GetComponent<DamageInfo>();
+			if (damageInfo == null)
 			{
 				return false;
 			}
 			// Forced attacks mark the DamageInfo so the hit can apply without trigger contact.
-			component2.isForceAttack = true;
-			Collider2D component3 = attacker.GetComponent<Collider2D>();
-			if (component3 == null)
+			damageInfo.isForceAttack = true;
+			Collider2D attackerCollider = attacker.GetComponent<Collider2D>();
+			if (attackerCollider == null)
 			{
 				return false;
 			}
-			bool result = this.BeAttacked(component3);
-			if (this.other_damage_list.Contains(component3))
+			bool result = this.BeAttacked(attackerCollider);
+			if (this.other_damage_list.Contains(attackerCollider))
 			{
-				this.other_damage_list.Remove(component3);
+				this.other_damage_list.Remove(attackerCollider);
 				this.other_damage_list.Remove(null);
 			}
 			return result;
@@ -235,125 +235,125 @@ namespace Solvenex
 
 		private bool BeAttacked(Collider2D other)
 		{
-			Entity component = other.transform.parent.parent.GetComponent<Entity>();
+			Entity parentEntity = other.transform.parent.parent.GetComponent<Entity>();
 			Transform parent = other.transform.parent.parent;
-			DamageInfo component2 = other.gameObject.GetComponent<DamageInfo>();
+			DamageInfo damageInfo = other.gameObject.GetComponent<DamageInfo>();
 			if (!this.checkIsCanEffectMoreThanOnce(other))
 			{
 				return false;
 			}
-			if (component2 == null)
+			if (damageInfo == null)
 			{
 				return true;
 			}
-			if (this.IsAttacked(parent, component2.damage_width))
+			if (this.IsAttacked(parent, damageInfo.damage_width))
 			{
-				this.lastAtk_actionName = component2.action_name;
+				this.lastAtk_actionName = damageInfo.action_name;
 				this.lastAtk_collide = other;
 				this.lastAtk_timer = 0f;
-				float x = other.bounds.extents.x;
-				float num = other.bounds.center.x;
-				int num2 = 1;
-				if (component != null)
+				float hitHalfWidth = other.bounds.extents.x;
+				float hitCenterX = other.bounds.center.x;
+				int attackerDir = 1;
+				if (parentEntity != null)
 				{
-					num2 = parent.GetComponent<Entity>().getDir();
+					attackerDir = parent.GetComponent<Entity>().getDir();
 				}
 				// The hit point is shifted 0.2 units against the attacker's facing, so a collider
 				// centred on the target leans toward the attacker's side when the side is decided
 				// below.
-				num -= 0.2f * (float)num2;
-				float x2 = this.creature.transform.localPosition.x;
-				float num3 = Mathf.Abs(component2.back_dis);
-				if (component2.atk_dir == ActionInfo.AttackDir.Both || component2.atk_dir == ActionInfo.AttackDir.None)
+				hitCenterX -= 0.2f * (float)attackerDir;
+				float targetX = this.creature.transform.localPosition.x;
+				float backDis = Mathf.Abs(damageInfo.back_dis);
+				if (damageInfo.atk_dir == ActionInfo.AttackDir.Both || damageInfo.atk_dir == ActionInfo.AttackDir.None)
 				{
 					// If the shifted hit centre lies within the collider's half-width of the
 					// target, the target counts as overlapped and knockback follows the attacker's
 					// facing; otherwise it pushes away from the hit centre.
-					if (Mathf.Abs(num - x2) <= x)
+					if (Mathf.Abs(hitCenterX - targetX) <= hitHalfWidth)
 					{
-						if (num2 > 0)
+						if (attackerDir > 0)
 						{
-							component2.back_dis = num3;
+							damageInfo.back_dis = backDis;
 						}
 						else
 						{
-							component2.back_dis = -num3;
+							damageInfo.back_dis = -backDis;
 						}
 					}
-					else if (num > x2)
+					else if (hitCenterX > targetX)
 					{
-						component2.back_dis = -num3;
+						damageInfo.back_dis = -backDis;
 					}
 					else
 					{
-						component2.back_dis = num3;
+						damageInfo.back_dis = backDis;
 					}
 				}
-				else if (component2.atk_dir == ActionInfo.AttackDir.Front)
+				else if (damageInfo.atk_dir == ActionInfo.AttackDir.Front)
 				{
-					component2.back_dis = num3 * (float)num2;
+					damageInfo.back_dis = backDis * (float)attackerDir;
 				}
-				else if (component2.atk_dir == ActionInfo.AttackDir.Back)
+				else if (damageInfo.atk_dir == ActionInfo.AttackDir.Back)
 				{
-					component2.back_dis = num3 * (float)(-(float)num2);
+					damageInfo.back_dis = backDis * -(float)attackerDir;
 				}
-				int num4 = Random.Range(0, 100);
+				int critRoll = Random.Range(0, 100);
 				bool isCritial = false;
-				if (num4 < component2.critical)
+				if (critRoll < damageInfo.critical)
 				{
 					isCritial = true;
 				}
-				int num5 = 0;
-				num5 = component2.damage - (int)this.creature.propertiesInspector.defence;
+				int realDamage = 0;
+				realDamage = damageInfo.damage - (int)this.creature.propertiesInspector.defence;
 				if (isCritial)
 				{
-					num5 = (int)((float)num5 * 1.5f);
+					realDamage = (int)((float)realDamage * 1.5f);
 				}
 				// Damage has a floor of a tenth of the raw damage plus one, so high defence never
 				// cancels a hit. Example: damage 45, defence 60 gives -15, floored to 45/10+1 = 5,
 				// then scaled by damage_factor.
-				int num6 = component2.damage / 10 + 1;
-				if (num5 < num6)
+				int minDamage = damageInfo.damage / 10 + 1;
+				if (realDamage < minDamage)
 				{
-					num5 = num6;
+					realDamage = minDamage;
 				}
-				num5 = (int)(this.creature.damage_factor * (float)num5);
-				this.attackInfo.origin_damage = component2.damage;
-				this.attackInfo.hard_value = component2.hard_value;
+				realDamage = (int)(this.creature.damage_factor * (float)realDamage);
+				this.attackInfo.origin_damage = damageInfo.damage;
+				this.attackInfo.hard_value = damageInfo.hard_value;
 				this.attackInfo.isCritial = isCritial;
 				this.attackInfo.attacker = parent;
 				this.attackInfo.injurer = this.creature.transform;
-				this.attackInfo.isIgnoreProtect = component2.isIgnoreProtect;
+				this.attackInfo.isIgnoreProtect = damageInfo.isIgnoreProtect;
 				// Decides whether this client applies the hit for real. Player-type attackers with
 				// a ping of 150 or less resolve their own hits; above that the target's owner
 				// takes over, and from 500 up only a Hero owner does. Any other attacker is
 				// resolved by the target's owner.
 				bool isCanBeAttacked = false;
-				PhotonView component3 = this.attackInfo.attacker.GetComponent<PhotonView>();
-				if (component3 != null)
+				PhotonView attackerView = this.attackInfo.attacker.GetComponent<PhotonView>();
+				if (attackerView != null)
 				{
-					Entity component4 = component3.GetComponent<Entity>();
-					if (component4 != null && (component4 is Hero || component4 is CharacterAnimal || component4 is CharacterDemon))
+					Entity attackerEntity = attackerView.GetComponent<Entity>();
+					if (attackerEntity != null && (attackerEntity is Hero || attackerEntity is CharacterAnimal || attackerEntity is CharacterDemon))
 					{
-						if (component3.IsMine)
+						if (attackerView.IsMine)
 						{
-							if (component4.SelfPing <= 150)
+							if (attackerEntity.SelfPing <= 150)
 							{
 								isCanBeAttacked = true;
 							}
-							else if (component4.SelfPing > 150 && component4.SelfPing < 500 && this.creature.IsOwner)
+							else if (attackerEntity.SelfPing > 150 && attackerEntity.SelfPing < 500 && this.creature.IsOwner)
 							{
 								isCanBeAttacked = true;
 							}
 						}
 						else if (this.creature is Hero && this.creature.IsOwner)
 						{
-							if (component4.SelfPing > 150)
+							if (attackerEntity.SelfPing > 150)
 							{
 								isCanBeAttacked = true;
 							}
 						}
-						else if (this.creature.IsOwner && component4.SelfPing > 150 && component4.SelfPing < 500)
+						else if (this.creature.IsOwner && attackerEntity.SelfPing > 150 && attackerEntity.SelfPing < 500)
 						{
 							isCanBeAttacked = true;
 						}
@@ -374,11 +374,11 @@ namespace Solvenex
 					isCanBeAttacked = true;
 				}
 				this.attackInfo.isCanBeAttacked = isCanBeAttacked;
-				this.attackInfo.real_damage = num5;
-				this.attackInfo.action_name = component2.action_name;
+				this.attackInfo.real_damage = realDamage;
+				this.attackInfo.action_name = damageInfo.action_name;
 				// The knockback sign chosen above is the only source of the reported attack
 				// direction.
-				this.attackInfo.attack_dir = ((component2.back_dis > 0f) ? DIR.RIGHT : DIR.LEFT);
+				this.attackInfo.attack_dir = ((damageInfo.back_dis > 0f) ? DIR.RIGHT : DIR.LEFT);
 				this.attackInfo.isFlyingObj = false;
 				// Projectiles and networked extra objects report their owner as attacker so credit
 				// and debuffs go to whoever launched them; the collider's grandparent is used only
@@ -403,9 +403,9 @@ namespace Solvenex
 						this.attackInfo.attacker = parent;
 					}
 				}
-				else if (component2.creature != null)
+				else if (damageInfo.creature != null)
 				{
-					this.attackInfo.attacker = component2.creature;
+					this.attackInfo.attacker = damageInfo.creature;
 				}
 				else
 				{
@@ -422,7 +422,7 @@ namespace Solvenex
 					}
 					if (this.attackInfo.isCritial)
 					{
-						if (component2.back_dis > 0f)
+						if (damageInfo.back_dis > 0f)
 						{
 							this.ShowEffect(other, "SE_Ctital", 1f);
 						}
@@ -433,13 +433,13 @@ namespace Solvenex
 					}
 					else if (other.attachedRigidbody != null)
 					{
-						Hero component5 = other.attachedRigidbody.GetComponent<Hero>();
-						if (component5 != null && component5.Weapon != null && (component5.Weapon.category == Equipment.EquipCategory.SINGLE_HANDED_MELEE || component5.Weapon.category == Equipment.EquipCategory.TWO_HANDED_MELEE || component5.Weapon.category == Equipment.EquipCategory.SPEAR))
+						Hero attackerHero = other.attachedRigidbody.GetComponent<Hero>();
+						if (attackerHero != null && attackerHero.Weapon != null && (attackerHero.Weapon.category == Equipment.EquipCategory.SINGLE_HANDED_MELEE || attackerHero.Weapon.category == Equipment.EquipCategory.TWO_HANDED_MELEE || attackerHero.Weapon.category == Equipment.EquipCategory.SPEAR))
 						{
-							int num7 = Random.Range(0, 100);
-							if (num7 < 15)
+							int effectRoll = Random.Range(0, 100);
+							if (effectRoll < 15)
 							{
-								if (component2.back_dis > 0f)
+								if (damageInfo.back_dis > 0f)
 								{
 									this.ShowEffect(other, "SE_Clank", 1f);
 								}
@@ -448,9 +448,9 @@ namespace Solvenex
 									this.ShowEffect(other, "SE_Clank", -1f);
 								}
 							}
-							else if (num7 < 30)
+							else if (effectRoll < 30)
 							{
-								if (component2.back_dis > 0f)
+								if (damageInfo.back_dis > 0f)
 								{
 									this.ShowEffect(other, "SE_Crack", 1f);
 								}
@@ -466,9 +466,9 @@ namespace Solvenex
 				{
 					if (this.m_monster.transform.name.Contains("Goblin_Fortress"))
 					{
-						AI_Boss_GoblinFortress component6 = this.m_monster.GetComponent<AI_Boss_GoblinFortress>();
-						AI_Boss_GoblinFortress_NewYear component7 = this.m_monster.GetComponent<AI_Boss_GoblinFortress_NewYear>();
-						if (component6 != null)
+						AI_Boss_GoblinFortress fortress = this.m_monster.GetComponent<AI_Boss_GoblinFortress>();
+						AI_Boss_GoblinFortress_NewYear fortressNewYear = this.m_monster.GetComponent<AI_Boss_GoblinFortress_NewYear>();
+						if (fortress != null)
 						{
 							// special_beAtkEffect is cleared on every hit against this boss, so
 							// the shield effect only shows while the armour is still up.
@@ -489,8 +489,8 @@ namespace Solvenex
 							}
 							else
 							{
-								component6.isAchieveBlasterAchievement = false;
-								if (component6.isArmorBreak)
+								fortress.isAchieveBlasterAchievement = false;
+								if (fortress.isArmorBreak)
 								{
 									this.creature.damage_factor = 1f;
 								}
@@ -501,7 +501,7 @@ namespace Solvenex
 								}
 							}
 						}
-						if (component7 != null)
+						if (fortressNewYear != null)
 						{
 							this.special_beAtkEffect = "";
 							if (parent.name.Contains("mortarBomb"))
@@ -514,8 +514,8 @@ namespace Solvenex
 							}
 							else
 							{
-								component7.isAchieveBlasterAchievement = false;
-								if (component7.isArmorBreak)
+								fortressNewYear.isAchieveBlasterAchievement = false;
+								if (fortressNewYear.isArmorBreak)
 								{
 									this.creature.damage_factor = 1f;
 								}
@@ -538,24 +538,24 @@ namespace Solvenex
 				}
 				// creature.BeAttacked may change the damage, so its return value replaces the
 				// local figure used for hard value, the RPC and the debuff check.
-				num5 = this.creature.BeAttacked(this.attackInfo, component2.back_dis, isCanBeAttacked);
+				realDamage = this.creature.BeAttacked(this.attackInfo, damageInfo.back_dis, isCanBeAttacked);
 				if (isCanBeAttacked)
 				{
-					Vector3 attackDir = this.GetAttackDir(parent, component2.back_dis);
-					this.creature.HardValueHandle(this.attackInfo.hard_value, component2.back_dis, attackDir, component2.fell_dowm_dis, num5, component2.fell_down_height);
+					Vector3 attackDir = this.GetAttackDir(parent, damageInfo.back_dis);
+					this.creature.HardValueHandle(this.attackInfo.hard_value, damageInfo.back_dis, attackDir, damageInfo.fell_dowm_dis, realDamage, damageInfo.fell_down_height);
 					// Short keys keep the RPC payload small; receivers must read the same keys, so
 					// rename them on both sides together.
 					Dictionary<string, object> dictionary = new Dictionary<string, object>();
-					dictionary.Add("a_d", num5);
+					dictionary.Add("a_d", realDamage);
 					dictionary.Add("a_c", this.attackInfo.isCritial);
 					dictionary.Add("a_h", this.attackInfo.hard_value);
-					dictionary.Add("a_b", component2.back_dis);
-					dictionary.Add("a_f_d", component2.fell_dowm_dis);
-					dictionary.Add("a_f_h", component2.fell_down_height);
+					dictionary.Add("a_b", damageInfo.back_dis);
+					dictionary.Add("a_f_d", damageInfo.fell_dowm_dis);
+					dictionary.Add("a_f_h", damageInfo.fell_down_height);
 					dictionary.Add("a_f_x", attackDir.x);
 					dictionary.Add("a_f_y", attackDir.y);
-					dictionary.Add("a_e", component2.attack_effect);
-					dictionary.Add("a_e_d", component2.attack_effect_addtion);
+					dictionary.Add("a_e", damageInfo.attack_effect);
+					dictionary.Add("a_e_d", damageInfo.attack_effect_addtion);
 					dictionary.Add("b_a", this.creature.IsBeAttacked);
 					dictionary.Add("i_a", this.creature.IsAlive);
 					string json = Json.Serialize(dictionary);
@@ -564,24 +564,24 @@ namespace Solvenex
 						json
 					});
 				}
-				else if (component3 != null)
+				else if (attackerView != null)
 				{
-					Entity component8 = component3.GetComponent<Entity>();
-					if (component8 != null && (component8 is Hero || component8 is CharacterAnimal || component8 is CharacterDemon) && component3.IsMine)
+					Entity attackerEntity = attackerView.GetComponent<Entity>();
+					if (attackerEntity != null && (attackerEntity is Hero || attackerEntity is CharacterAnimal || attackerEntity is CharacterDemon) && attackerView.IsMine)
 					{
-						this.creature.BeAttackedLie(this.attackInfo, component2.back_dis);
+						this.creature.BeAttackedLie(this.attackInfo, damageInfo.back_dis);
 					}
 				}
 				parent.SendMessage("attackCollided", SendMessageOptions.DontRequireReceiver);
-				this.creature.SendMessage("CreatureBeAttacked", (component2.back_dis > 0f) ? 1 : -1, SendMessageOptions.DontRequireReceiver);
-				this.creature.SendMessage("CreatureBeAttackedHardValue", component2.hard_value, SendMessageOptions.DontRequireReceiver);
-				if (!string.IsNullOrEmpty(component2.attack_effect))
+				this.creature.SendMessage("CreatureBeAttacked", (damageInfo.back_dis > 0f) ? 1 : -1, SendMessageOptions.DontRequireReceiver);
+				this.creature.SendMessage("CreatureBeAttackedHardValue", damageInfo.hard_value, SendMessageOptions.DontRequireReceiver);
+				if (!string.IsNullOrEmpty(damageInfo.attack_effect))
 				{
-					this.ShowEffect(other, component2.attack_effect, (component2.back_dis > 0f) ? 1 : -1);
+					this.ShowEffect(other, damageInfo.attack_effect, (damageInfo.back_dis > 0f) ? 1 : -1);
 				}
-				if (!string.IsNullOrEmpty(component2.attack_effect_addtion))
+				if (!string.IsNullOrEmpty(damageInfo.attack_effect_addtion))
 				{
-					this.ShowEffect(other, component2.attack_effect_addtion, (component2.back_dis > 0f) ? 1 : -1);
+					this.ShowEffect(other, damageInfo.attack_effect_addtion, (damageInfo.back_dis > 0f) ? 1 : -1);
 				}
 				if (this.creature.MyCreateureType == Creature.CreatureType.Enemy)
 				{
@@ -598,26 +598,26 @@ namespace Solvenex
 				}
 				if (this.creature.MyCreateureType == Creature.CreatureType.Player)
 				{
-					Hero component9 = base.GetComponent<Collider2D>().attachedRigidbody.GetComponent<Hero>();
-					if (component9 != null && other.attachedRigidbody != null && other.attachedRigidbody.transform.name.Contains("spider_tumour_grume") && component2.action_name.Equals("attack0") && component9 != null)
+					Hero hero = base.GetComponent<Collider2D>().attachedRigidbody.GetComponent<Hero>();
+					if (hero != null && other.attachedRigidbody != null && other.attachedRigidbody.transform.name.Contains("spider_tumour_grume") && damageInfo.action_name.Equals("attack0") && hero != null)
 					{
-						component9.becomeCocoon();
+						hero.becomeCocoon();
 					}
 					// A wearer of the IronCaliga treasure ignores the debuff of attacks coming
 					// from objects whose names start with "sting".
-					if (component9 != null && this.ddSystem.bagMgr.GetBagSystem(component9.NetId).GetTreasureByType(Props.TreasureCategory.IronCaliga) != null)
+					if (hero != null && this.ddSystem.bagMgr.GetBagSystem(hero.NetId).GetTreasureByType(Props.TreasureCategory.IronCaliga) != null)
 					{
 						if (other.transform.parent.parent.name.StartsWith("sting"))
 						{
-							component2.debuff_obj = null;
+							damageInfo.debuff_obj = null;
 						}
 					}
 				}
 				// A debuff is only applied when the final damage is above zero and the target is
 				// still alive.
-				if (component2.debuff_obj != null && this.creature.IsAlive && num5 > 0)
+				if (damageInfo.debuff_obj != null && this.creature.IsAlive && realDamage > 0)
 				{
-					Debuff.DebuffInfo debuff_obj = component2.debuff_obj;
+					Debuff.DebuffInfo debuff_obj = damageInfo.debuff_obj;
 					this.creature.GetDebuff(debuff_obj.debuffType, debuff_obj.damage, debuff_obj.duration_time, debuff_obj.interval, this.attackInfo.attacker);
 				}
 				return true;
@@ -636,77 +636,77 @@ namespace Solvenex
 				return;
 			}
 			Transform parent = other.transform.parent;
-			Monster component = parent.GetComponent<Monster>();
-			if (null == component)
+			Monster flyMonster = parent.GetComponent<Monster>();
+			if (null == flyMonster)
 			{
 				return;
 			}
-			if (component.IsFellDown && this.IsAttackedByFlyMon(parent, component.BodySize.z))
+			if (flyMonster.IsFellDown && this.IsAttackedByFlyMon(parent, flyMonster.BodySize.z))
 			{
 				this.ShowEffect(other, "beHit", 1f);
 				Vector3 center = other.bounds.center;
-				Vector3 center2 = base.GetComponent<BoxCollider2D>().bounds.center;
-				Vector3 rhs = new Vector3((center.x + center2.x) / 2f, (center.y + center2.y) / 2f, 0f);
-				rhs -= this.creature.transform.localPosition;
+				Vector3 bodyCenter = base.GetComponent<BoxCollider2D>().bounds.center;
+				Vector3 hitPos = new Vector3((center.x + bodyCenter.x) / 2f, (center.y + bodyCenter.y) / 2f, 0f);
+				hitPos -= this.creature.transform.localPosition;
 				Vector3 attackDirFromEntity = this.GetAttackDirFromEntity(parent);
-				(this.creature as Monster).BeAttackedByFlyingEntity(component.AttackByWallDamge, attackDirFromEntity, rhs);
-				rhs = center - parent.localPosition;
-				component.AttackedOther((int)((attackDirFromEntity.x <= 0f) ? -1 : 1), rhs);
+				(this.creature as Monster).BeAttackedByFlyingEntity(flyMonster.AttackByWallDamge, attackDirFromEntity, hitPos);
+				hitPos = center - parent.localPosition;
+				flyMonster.AttackedOther((attackDirFromEntity.x <= 0f) ? -1 : 1, hitPos);
 			}
 		}
 
 		private bool IsAttacked(Transform other, float attackWidth)
 		{
-			float num = this.creature.transform.localPosition.y;
-			Transform transform = this.creature.transform.Find("shadow");
-			if (transform != null)
+			float targetY = this.creature.transform.localPosition.y;
+			Transform targetShadow = this.creature.transform.Find("shadow");
+			if (targetShadow != null)
 			{
-				BoxCollider2D component = transform.GetComponent<BoxCollider2D>();
-				if (component != null)
+				BoxCollider2D targetShadowCollider = targetShadow.GetComponent<BoxCollider2D>();
+				if (targetShadowCollider != null)
 				{
-					num = component.bounds.center.y;
+					targetY = targetShadowCollider.bounds.center.y;
 				}
 			}
-			float num2 = this.creature.BodySize.z / 2f;
-			float num3 = other.position.y;
-			Transform transform2 = other.Find("shadow");
+			float halfBodyDepth = this.creature.BodySize.z / 2f;
+			float attackerY = other.position.y;
+			Transform attackerShadow = other.Find("shadow");
 			// Breakable entities use their transform position instead of the shadow centre.
-			if (transform2 != null && other.GetComponent<BreakableEntity>() == null)
+			if (attackerShadow != null && other.GetComponent<BreakableEntity>() == null)
 			{
-				BoxCollider2D component2 = transform2.GetComponent<BoxCollider2D>();
-				if (component2 != null)
+				BoxCollider2D attackerShadowCollider = attackerShadow.GetComponent<BoxCollider2D>();
+				if (attackerShadowCollider != null)
 				{
-					num3 = component2.bounds.center.y;
+					attackerY = attackerShadowCollider.bounds.center.y;
 				}
 			}
 			// Vertical overlap check on the ground plane: the target's body depth, centred on its
 			// shadow, must meet the attack band of attackWidth around the attacker's shadow.
-			return num + num2 >= num3 - attackWidth / 2f && num - num2 <= num3 + attackWidth / 2f;
+			return targetY + halfBodyDepth >= attackerY - attackWidth / 2f && targetY - halfBodyDepth <= attackerY + attackWidth / 2f;
 		}
 
 		private bool IsAttackedByFlyMon(Transform other, float attackWidth)
 		{
-			Entity component = other.GetComponent<Entity>();
+			Entity flyEntity = other.GetComponent<Entity>();
 			Vector3 localPosition = this.creature.transform.localPosition;
-			float num = this.creature.BodySize.z * 0.5f;
-			float num2 = this.creature.BodySize.x * 0.3f;
-			Vector3 localPosition2 = component.transform.localPosition;
+			float halfBodyDepth = this.creature.BodySize.z * 0.5f;
+			float frontEdgeOffset = this.creature.BodySize.x * 0.3f;
+			Vector3 flyPos = flyEntity.transform.localPosition;
 			Vector3 right = other.right;
 			right.x *= -1f;
 			// The flying monster must overlap in depth and must not already have passed the
 			// target's front edge, which is 30% of the target's body width.
-			if (localPosition.y + num < localPosition2.y - attackWidth / 2f || localPosition.y - num > localPosition2.y + attackWidth / 2f)
+			if (localPosition.y + halfBodyDepth < flyPos.y - attackWidth / 2f || localPosition.y - halfBodyDepth > flyPos.y + attackWidth / 2f)
 			{
 				return false;
 			}
 			if (right.x < 0f)
 			{
-				if (localPosition2.x <= localPosition.x - num2)
+				if (flyPos.x <= localPosition.x - frontEdgeOffset)
 				{
 					return false;
 				}
 			}
-			else if (localPosition2.x >= localPosition.x + num2)
+			else if (flyPos.x >= localPosition.x + frontEdgeOffset)
 			{
 				return false;
 			}
@@ -716,67 +716,67 @@ namespace Solvenex
 		private Vector3 GetAttackDir(Transform other, float backDis)
 		{
 			Vector3 localPosition = this.creature.transform.localPosition;
-			Vector3 localPosition2 = other.localPosition;
-			Vector3 vector = localPosition - localPosition2;
-			float num = Vector3.Angle(vector, other.right);
+			Vector3 attackerPos = other.localPosition;
+			Vector3 dir = localPosition - attackerPos;
+			float angle = Vector3.Angle(dir, other.right);
 			// Hits roughly perpendicular to the attacker's facing become a flat horizontal push;
 			// angles between fellDownAngle and 45 degrees keep an upward part with a fixed x:y
 			// ratio of 2.15.
-			if (num > 45f && num < 135f)
+			if (angle > 45f && angle < 135f)
 			{
-				vector = new Vector3(1f, 0f, 0f);
+				dir = new Vector3(1f, 0f, 0f);
 			}
-			else if (num > (float)this.fellDownAngle && num < (float)(180 - this.fellDownAngle))
+			else if (angle > (float)this.fellDownAngle && angle < (float)(180 - this.fellDownAngle))
 			{
-				vector = new Vector3(2.15f * vector.y, vector.y, 0f);
+				dir = new Vector3(2.15f * dir.y, dir.y, 0f);
 			}
 			else
 			{
-				vector.z = 0f;
+				dir.z = 0f;
 			}
 			// Once the target is more than 30% of its body width away horizontally, the push is
 			// always flat.
-			if (Mathf.Abs(localPosition.x - localPosition2.x) > this.creature.BodySize.x * 0.3f)
+			if (Mathf.Abs(localPosition.x - attackerPos.x) > this.creature.BodySize.x * 0.3f)
 			{
-				vector = new Vector3(1f, 0f, 0f);
+				dir = new Vector3(1f, 0f, 0f);
 			}
 			// The x sign always follows the knockback side, whatever the geometry gave.
 			if (backDis > 0f)
 			{
-				vector.x = Mathf.Abs(vector.x);
+				dir.x = Mathf.Abs(dir.x);
 			}
 			else
 			{
-				vector.x = -1f * Mathf.Abs(vector.x);
+				dir.x = -1f * Mathf.Abs(dir.x);
 			}
-			return Vector3.Normalize(vector);
+			return Vector3.Normalize(dir);
 		}
 
 		private Vector3 GetAttackDirFromEntity(Transform other)
 		{
 			Vector3 localPosition = this.creature.transform.localPosition;
-			Vector3 localPosition2 = other.localPosition;
-			Vector3 vector = localPosition - localPosition2;
+			Vector3 otherPos = other.localPosition;
+			Vector3 dir = localPosition - otherPos;
 			Vector3 right = other.right;
 			right.x *= -1f;
-			float num = Vector3.Angle(vector, right);
-			if (num > (float)this.fellDownAngle && num < (float)(180 - this.fellDownAngle))
+			float angle = Vector3.Angle(dir, right);
+			if (angle > (float)this.fellDownAngle && angle < (float)(180 - this.fellDownAngle))
 			{
-				vector = new Vector3(2.15f * vector.y, vector.y, 0f);
+				dir = new Vector3(2.15f * dir.y, dir.y, 0f);
 			}
 			else
 			{
-				vector.z = 0f;
+				dir.z = 0f;
 			}
 			if (right.x < 0f)
 			{
-				vector.x = -1f * Mathf.Abs(vector.x);
+				dir.x = -1f * Mathf.Abs(dir.x);
 			}
 			else
 			{
-				vector.x = Mathf.Abs(vector.x);
+				dir.x = Mathf.Abs(dir.x);
 			}
-			return Vector3.Normalize(vector);
+			return Vector3.Normalize(dir);
 		}
 
 		private void ShowEffect(Collider2D other, string effectName, float dir = 1f)
@@ -788,8 +788,8 @@ namespace Solvenex
 			{
 				if (this.creature.transform.name.Contains("character"))
 				{
-					HeroBase component = this.creature.GetComponent<HeroBase>();
-					if (component != null && component.Weapon != null && (component.Weapon.category == Equipment.EquipCategory.SINGLE_HANDED_MELEE && component.isDefenseByShield) && dir * component.getDir() < 0f)
+					HeroBase heroBase = this.creature.GetComponent<HeroBase>();
+					if (heroBase != null && heroBase.Weapon != null && (heroBase.Weapon.category == Equipment.EquipCategory.SINGLE_HANDED_MELEE && heroBase.isDefenseByShield) && dir * heroBase.getDir() < 0f)
 					{
 						effectName = this.special_beAtkEffect;
 					}
@@ -816,49 +816,49 @@ namespace Solvenex
 			{
 				return;
 			}
-			Vector3 vector;
+			Vector3 effectPos;
 			// Big targets place the effect at the attacker's collider edge. Others place it just
 			// in front of this body, about a tenth of its height above the centre.
 			if (this.isBigBoy)
 			{
-				vector = entity.transform.position;
-				vector.y -= 0.02f;
-				vector.x = other.bounds.center.x + (float)entity.getDir() * other.bounds.size.x * 0.5f;
+				effectPos = entity.transform.position;
+				effectPos.y -= 0.02f;
+				effectPos.x = other.bounds.center.x + (float)entity.getDir() * other.bounds.size.x * 0.5f;
 			}
 			else
 			{
-				vector = Vector3.zero;
-				vector.x = base.transform.parent.position.x;
-				vector.x -= (float)entity.getDir() * 0.15f;
-				vector.y = base.transform.parent.position.y;
-				vector.y -= 0.1f;
+				effectPos = Vector3.zero;
+				effectPos.x = base.transform.parent.position.x;
+				effectPos.x -= (float)entity.getDir() * 0.15f;
+				effectPos.y = base.transform.parent.position.y;
+				effectPos.y -= 0.1f;
 			}
-			GameObject effectByName = this.ddSystem.effectsMgr.getEffectByName(effectName, vector, 3);
+			GameObject effect = this.ddSystem.effectsMgr.getEffectByName(effectName, effectPos, 3);
 			if (this.isBigBoy)
 			{
-				effectByName.transform.position = vector;
-				Vector3 zero = Vector3.zero;
-				zero.y = other.bounds.size.y * 0.6f;
-				for (int i = 0; i < effectByName.transform.childCount; i++)
+				effect.transform.position = effectPos;
+				Vector3 childLocalPos = Vector3.zero;
+				childLocalPos.y = other.bounds.size.y * 0.6f;
+				for (int i = 0; i < effect.transform.childCount; i++)
 				{
-					Transform child = effectByName.transform.GetChild(i);
+					Transform child = effect.transform.GetChild(i);
 					if (!child.name.Equals("shadow"))
 					{
-						child.localPosition = zero;
+						child.localPosition = childLocalPos;
 					}
 				}
 			}
 			else
 			{
-				effectByName.transform.position = vector;
-				Vector3 position = vector;
-				position.y = this.m_body_collider.bounds.center.y + this.m_body_collider.bounds.size.y / 10f;
-				for (int j = 0; j < effectByName.transform.childCount; j++)
+				effect.transform.position = effectPos;
+				Vector3 childPos = effectPos;
+				childPos.y = this.m_body_collider.bounds.center.y + this.m_body_collider.bounds.size.y / 10f;
+				for (int j = 0; j < effect.transform.childCount; j++)
 				{
-					Transform child2 = effectByName.transform.GetChild(j);
-					if (!child2.name.Equals("shadow"))
+					Transform child = effect.transform.GetChild(j);
+					if (!child.name.Equals("shadow"))
 					{
-						child2.position = position;
+						child.position = childPos;
 					}
 				}
 			}
@@ -866,20 +866,18 @@ namespace Solvenex
 			// tells its Entity the new direction.
 			if (dir == 1f)
 			{
-				Vector3 localScale = effectByName.transform.localScale;
+				Vector3 localScale = effect.transform.localScale;
 				localScale.z = 1f;
-				effectByName.transform.localScale = localScale;
-				Quaternion localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
-				effectByName.transform.localRotation = localRotation;
-				effectByName.GetComponent<Entity>().changeDir(1);
+				effect.transform.localScale = localScale;
+				effect.transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
+				effect.GetComponent<Entity>().changeDir(1);
 				return;
 			}
-			Vector3 localScale2 = effectByName.transform.localScale;
-			localScale2.z = -1f;
-			effectByName.transform.localScale = localScale2;
-			Quaternion localRotation2 = Quaternion.Euler(new Vector3(0f, 180f, 0f));
-			effectByName.transform.localRotation = localRotation2;
-			effectByName.GetComponent<Entity>().changeDir(-1);
+			Vector3 mirroredScale = effect.transform.localScale;
+			mirroredScale.z = -1f;
+			effect.transform.localScale = mirroredScale;
+			effect.transform.localRotation = Quaternion.Euler(new Vector3(0f, 180f, 0f));
+			effect.GetComponent<Entity>().changeDir(-1);
 		}
 
 		private bool checkIsCanEffectMoreThanOnce(Collider2D other)
@@ -893,20 +891,20 @@ namespace Solvenex
 				{
 					return true;
 				}
-				DamageInfo component = other.GetComponent<DamageInfo>();
-				if (component == null)
+				DamageInfo damageInfo = other.GetComponent<DamageInfo>();
+				if (damageInfo == null)
 				{
 					return false;
 				}
-				if (component.action_name == null)
+				if (damageInfo.action_name == null)
 				{
 					return true;
 				}
-				if (component != null && component.action_name != null && component.action_name.Equals(this.lastAtk_actionName) && !component.isEffectMoreThanOnce)
+				if (damageInfo != null && damageInfo.action_name != null && damageInfo.action_name.Equals(this.lastAtk_actionName) && !damageInfo.isEffectMoreThanOnce)
 				{
 					return false;
 				}
-				if (this.lastAtk_timer < 0.1f && component != null && component.action_name != null && component.action_name.Equals(this.lastAtk_actionName))
+				if (this.lastAtk_timer < 0.1f && damageInfo != null && damageInfo.action_name != null && damageInfo.action_name.Equals(this.lastAtk_actionName))
 				{
 					return false;
 				}

@@ -108,9 +108,9 @@ namespace Solvenex
             m_Animator.Play(SKILLC_HASH, 0, 0f);
         }
 
-        void InitLoopTimes(int num)
+        void InitLoopTimes(int loopTimes)
         {
-            skill_loop_times = num;
+            skill_loop_times = loopTimes;
         }
 
         public override void SetSaveState(TorritroStateObject saveDict)

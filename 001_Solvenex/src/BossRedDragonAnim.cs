@@ -59,9 +59,9 @@ namespace Solvenex
             InitLoopTimes(5);
         }
 
-        private void InitLoopTimes(int num)
+        private void InitLoopTimes(int loopTimes)
         {
-            skill_loop_times = num;
+            skill_loop_times = loopTimes;
         }
     }
 }

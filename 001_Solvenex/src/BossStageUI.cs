@@ -66,16 +66,16 @@ namespace Solvenex
 
 		public void ReShowBossStatus()
 		{
-			bool flag = false;
+			bool isAnyBossAlive = false;
 			// Status bars come back only if at least one boss is still alive.
 			foreach (Monster monster in this.boss_list)
 			{
 				if (monster.IsAlive)
 				{
-					flag = true;
+					isAnyBossAlive = true;
 				}
 			}
-			if (flag)
+			if (isAnyBossAlive)
 			{
 				UIMgr.Instance.bossUICtrl.SetBossStatus(this.boss_list, this.boss_portrait_list, this.boss_portrait_pos_list);
 				UIMgr.Instance.bossUICtrl.ShowBossStatus();

@@ -76,8 +76,8 @@ namespace Solvenex
 			{
 				// Shakes the dialog with up to a 7-unit random offset each frame. After the timer
 				// ends it is hidden and returned to its origin.
-				Vector3 b = UnityEngine.Random.insideUnitCircle * 7f;
-				this.dialog_bg.localPosition = this.origin_pos + b;
+				Vector3 shakeOffset = UnityEngine.Random.insideUnitCircle * 7f;
+				this.dialog_bg.localPosition = this.origin_pos + shakeOffset;
 			}
 			else
 			{

@@ -24,30 +24,30 @@ namespace Solvenex
 		{
 			UIMgr.Instance.gameUI.Hide();
 			UIMgr.Instance.bloodEdg.Hide();
-			Image component = this.boss_intro.GetComponent<Image>();
-			component.sprite = intro;
-			component.SetNativeSize();
-			Image component2 = this.boss_painting.GetComponent<Image>();
-			component2.sprite = painting;
-			component2.SetNativeSize();
+			Image introImage = this.boss_intro.GetComponent<Image>();
+			introImage.sprite = intro;
+			introImage.SetNativeSize();
+			Image paintingImage = this.boss_painting.GetComponent<Image>();
+			paintingImage.sprite = painting;
+			paintingImage.SetNativeSize();
 		}
 
 		public void SetBossStatus(List<Monster> boss, Sprite portrait, Vector2 portrait_pos)
 		{
-			GameObject original = null;
+			GameObject statusPrefab = null;
 			// Two bosses use BossStatus_1, three use BossStatus_2, and any other count uses
 			// BossStatus.
 			if (boss.Count == 2)
 			{
-				original = (Resources.Load("UI/Game/BossStatus_1") as GameObject);
+				statusPrefab = (Resources.Load("UI/Game/BossStatus_1") as GameObject);
 			}
 			else if (boss.Count == 3)
 			{
-				original = (Resources.Load("UI/Game/BossStatus_2") as GameObject);
+				statusPrefab = (Resources.Load("UI/Game/BossStatus_2") as GameObject);
 			}
 			else
 			{
-				original = (Resources.Load("UI/Game/BossStatus") as GameObject);
+				statusPrefab = (Resources.Load("UI/Game/BossStatus") as GameObject);
 			}
 			// An existing panel is reused only when its boss count matches; otherwise it is
 			// destroyed so the matching prefab layout is created.
@@ -58,8 +58,7 @@ namespace Solvenex
 			}
 			if (this.bossStatus == null)
 			{
-				BossStatusUI component = UnityEngine.Object.Instantiate<GameObject>(original).GetComponent<BossStatusUI>();
-				this.bossStatus = component;
+				this.bossStatus = UnityEngine.Object.Instantiate<GameObject>(statusPrefab).GetComponent<BossStatusUI>();
 			}
 			this.bossStatus.SetBossStatus(boss, portrait, portrait_pos);
 			// Parented after SetBossStatus and then rescaled to 0.9, since reparenting keeps the

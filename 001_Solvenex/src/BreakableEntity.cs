@@ -196,8 +196,7 @@ namespace Solvenex
             if (isHasPun)
             {
                 Vector3 scale = transform.localScale;
-                Quaternion quaternion = Quaternion.Euler(new Vector3(0, 0, 0));
-                transform.localRotation = quaternion;
+                transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
                 if (scale.z < 0)
                 {
                     scale.z = 1f;
@@ -283,23 +282,23 @@ namespace Solvenex
         {
             if (m_isCanBreaken)
             {
-                var val = new DamageValue.DamageValueInfo();
+                var damageValueInfo = new DamageValue.DamageValueInfo();
                 if (m_NoumenonTransform != null)
                 {
-                    val.offset = m_NoumenonTransform.GetComponent<BoxCollider2D>().bounds.center - transform.position;
+                    damageValueInfo.offset = m_NoumenonTransform.GetComponent<BoxCollider2D>().bounds.center - transform.position;
                 }
                 else
                 {
-                    val.offset = damge_pos;
+                    damageValueInfo.offset = damge_pos;
                 }
-                val.offset.x += (val.dir > 0) ? random_pos : -random_pos;
+                damageValueInfo.offset.x += (damageValueInfo.dir > 0) ? random_pos : -random_pos;
                 if (other_entity.localPosition.x > transform.localPosition.x)
                 {
-                    val.dir = -1;
+                    damageValueInfo.dir = -1;
                 }
                 else
                 {
-                    val.dir = 1;
+                    damageValueInfo.dir = 1;
                 }
                 int damage = damageInfo.damage;
                 // critical is a percent chance. A crit multiplies damage by 1.5 and truncates, so
@@ -307,10 +306,10 @@ namespace Solvenex
                 if (UnityEngine.Random.Range(0, 100) < damageInfo.critical)
                 {
                     damage = (int)(damage * 1.5f);
-                    val.isCritial = true;
+                    damageValueInfo.isCritial = true;
                 }
                 // Shown as a negative number because it is damage taken.
-                ddSystem.damageValueMgr.GetDamageValue().Init(-damage, transform, val, 0, -1);
+                ddSystem.damageValueMgr.GetDamageValue().Init(-damage, transform, damageValueInfo, 0, -1);
                 m_blood -= damage;
                 // m_blood can go below zero. The IsBreak check stops later hits from breaking it
                 // again; they only shake it.
@@ -318,7 +317,7 @@ namespace Solvenex
                 {
                     // Lets the attacker reset its facing before the break direction is used.
                     other_entity.SendMessage("needResetDir", SendMessageOptions.DontRequireReceiver);
-                    Break(val.dir, damageInfo.hard_value, damageInfo);
+                    Break(damageValueInfo.dir, damageInfo.hard_value, damageInfo);
                 }
                 else
                 {
@@ -329,24 +328,24 @@ namespace Solvenex
                 {
                     // The int overload of Random.Range excludes the max, so this gives 0 or 1 and
                     // each of the two sounds plays about half the time.
-                    var result = UnityEngine.Random.Range(0, 2);
-                    if (result == 0)
+                    var soundRoll = UnityEngine.Random.Range(0, 2);
+                    if (soundRoll == 0)
                     {
                         ddSystem.audioMgr.playSoundEffect(AudioCategory.hit_woods_1.ToString());
                     }
-                    else if (result == 1)
+                    else if (soundRoll == 1)
                     {
                         ddSystem.audioMgr.playSoundEffect(AudioCategory.hit_woods_2.ToString());
                     }
                 }
                 else if (breakableMaterial == BreakableMaterial.Bones)
                 {
-                    var result = UnityEngine.Random.Range(0, 2);
-                    if (result == 0)
+                    var soundRoll = UnityEngine.Random.Range(0, 2);
+                    if (soundRoll == 0)
                     {
                         ddSystem.audioMgr.playSoundEffect(AudioCategory.hit_bones_1.ToString());
                     }
-                    else if (result == 1)
+                    else if (soundRoll == 1)
                     {
                         ddSystem.audioMgr.playSoundEffect(AudioCategory.hit_bones_2.ToString());
                     }
@@ -660,14 +659,14 @@ namespace Solvenex
                         // 1.5..2, hardValue 2 gives 3..3.7, hardValue 4 or more gives 3..6.
                         xSpeed = UnityEngine.Random.Range(Mathf.Min(hardValue * 1.5f, 3f), Mathf.Min((hardValue - 1) * 1.7f + 2f, 6f)) * xDir;
                     }
-                    Vector3 v3 = new Vector3(xSpeed, rowRnd, depthSpeed);
+                    Vector3 fragmentVelocity = new Vector3(xSpeed, rowRnd, depthSpeed);
 
                     var pf = ddSystem.fragmentMgr.GetFragment(fragment.name);
                     if (pf != null)
                     {
                         pf.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
                         pf.transform.position = bornPos;
-                        pf.Init(speed, v3, rowRnd < 0);
+                        pf.Init(speed, fragmentVelocity, rowRnd < 0);
                     }
 
                     // Yields after every other spawned fragment, spreading the spawning over
@@ -809,11 +808,11 @@ namespace Solvenex
         {
             if (m_isCanBreaken)
             {
-                var val = new DamageValue.DamageValueInfo();
-                val.offset = damage_pos;
-                val.dir = dir;
+                var damageValueInfo = new DamageValue.DamageValueInfo();
+                damageValueInfo.offset = damage_pos;
+                damageValueInfo.dir = dir;
 
-                ddSystem.damageValueMgr.GetDamageValue().Init(-AttackByWallDamage, transform, val, 0, -1);
+                ddSystem.damageValueMgr.GetDamageValue().Init(-AttackByWallDamage, transform, damageValueInfo, 0, -1);
                 m_blood -= AttackByWallDamage;
                 // No IsBreak check here. A second break is stopped inside OnEventBreak.
                 if (m_blood <= 0)

@@ -63,11 +63,11 @@ namespace Solvenex
             // that share the seed stay in step tick after tick.
             Random.State oldState = Random.state;
             Random.InitState(Sync_Seed);
-            float num = Random.Range(0.8f, 1.8f);
+            float nextInterval = Random.Range(0.8f, 1.8f);
             // The range stays one short of the int limits at each end.
             Sync_Seed = Random.Range(-2147483647, 2147483646); //int.MinValue+1, int.MaxValue-1
             Random.state = oldState;
-            takeEffect_interval = num;
+            takeEffect_interval = nextInterval;
             Owner.GetComponent<HeroAnim>().beAttacked(1);
             ShowEffect();
             if (null != Owner && Owner.IsOwner)

@@ -288,14 +288,14 @@ namespace Solvenex
                 if (this.npc.dialogBox.isTalkingEnd)
                 {
                     int price = GetPrice(this.focus_hero);
-                    string str = price.ToString();
+                    string priceText = price.ToString();
                     if (focus_hero.vip_card != null)
                     {
                         // vip_card.discount_percent is the share of the price still paid; e.g. 80
                         // is shown as "(-20%)".
-                        str = "<color=green>" + price.ToString() + "(-" + (100 - focus_hero.vip_card.discount_percent) + "%)</color>";
+                        priceText = "<color=green>" + price.ToString() + "(-" + (100 - focus_hero.vip_card.discount_percent) + "%)</color>";
                     }
-                    this.npc.Talking(string.Format(this.m_choiceDiaolog[GameSettingMgr.singleton.language], str),
+                    this.npc.Talking(string.Format(this.m_choiceDiaolog[GameSettingMgr.singleton.language], priceText),
                     false, focus_hero.isUseJoystick, isNeedTurn);
                 }
                 else
@@ -314,7 +314,7 @@ namespace Solvenex
 
         private void ShowChoiceDialog()
         {
-            Vector3 vector;
+            Vector3 screenPos;
             Vector3 position;
 
 
@@ -340,8 +340,8 @@ namespace Solvenex
             this.SelectChange();
             // Converts the NPC's world tip position into UI camera space so the choice box hangs
             // over the NPC.
-            vector = Camera.main.WorldToScreenPoint(this.npc.tip.position);
-            position = UIMgr.Instance.uiCamera.ScreenToWorldPoint(vector);
+            screenPos = Camera.main.WorldToScreenPoint(this.npc.tip.position);
+            position = UIMgr.Instance.uiCamera.ScreenToWorldPoint(screenPos);
             position.z = 0f;
             this.dialogBoxSelection.transform.position = position;
             base.npc.EndTalking();
@@ -452,9 +452,9 @@ namespace Solvenex
             {
                 return;
             }
-            Photon.Pun.PhotonView component = Photon.Pun.PhotonView.Find(hero_id);
+            Photon.Pun.PhotonView heroView = Photon.Pun.PhotonView.Find(hero_id);
             BagSystem bagSystem = this.ddSystem.bagMgr.GetBagSystem(hero_id);
-            Hero hero = component.GetComponent<Hero>();
+            Hero hero = heroView.GetComponent<Hero>();
             int money = bagSystem.GetMoney();
             int price = GetPrice(hero);
 
@@ -472,7 +472,7 @@ namespace Solvenex
                     }
                 }
                 // The deduction is sent to the hero owner's client, where the bag's money lives.
-                component.RPC("RpcAddMoney", component.Owner, new object[] {
+                heroView.RPC("RpcAddMoney", heroView.Owner, new object[] {
                     -price,
                     true});
                 // PriceIndex rises even when the item was free, so the next purchase still costs
@@ -482,25 +482,25 @@ namespace Solvenex
                 // A weighted roll over the six drop weights. With the defaults the total is 170:
                 // potion 0-19, supply 20-39, common 40-69, treasure 70-99, equipment 100-149 and
                 // active props 150-169.
-                int num = ((((this.drop_potion_prob + this.drop_supply_prob) + this.drop_passive_common_prob) + this.drop_passive_treature_prob) + this.drop_equip_prob) + this.drop_active_props_prob;
-                int num2 = UnityEngine.Random.Range(0, num);
-                if (num2 < this.drop_potion_prob)
+                int totalWeight = ((((this.drop_potion_prob + this.drop_supply_prob) + this.drop_passive_common_prob) + this.drop_passive_treature_prob) + this.drop_equip_prob) + this.drop_active_props_prob;
+                int dropRoll = UnityEngine.Random.Range(0, totalWeight);
+                if (dropRoll < this.drop_potion_prob)
                 {
                     this.ddSystem.itemDropSys.potion_dropSys.GetPotion(transform.position);
                 }
-                else if (num2 < (this.drop_potion_prob + this.drop_supply_prob))
+                else if (dropRoll < (this.drop_potion_prob + this.drop_supply_prob))
                 {
                     this.ddSystem.itemDropSys.supply_dropSys.GetSupply(base.transform.position);
                 }
-                else if (num2 < ((this.drop_potion_prob + this.drop_supply_prob) + this.drop_passive_common_prob))
+                else if (dropRoll < ((this.drop_potion_prob + this.drop_supply_prob) + this.drop_passive_common_prob))
                 {
                     this.ddSystem.itemDropSys.props_dropSys.GetCommonProps(base.transform.position, item_condition);
                 }
-                else if (num2 < (((this.drop_potion_prob + this.drop_supply_prob) + this.drop_passive_common_prob) + this.drop_passive_treature_prob))
+                else if (dropRoll < (((this.drop_potion_prob + this.drop_supply_prob) + this.drop_passive_common_prob) + this.drop_passive_treature_prob))
                 {
                     this.ddSystem.itemDropSys.props_dropSys.GetTreasureProps(base.transform.position, item_condition);
                 }
-                else if (num2 < ((((this.drop_potion_prob + this.drop_supply_prob) + this.drop_passive_common_prob) + this.drop_passive_treature_prob) + this.drop_equip_prob))
+                else if (dropRoll < ((((this.drop_potion_prob + this.drop_supply_prob) + this.drop_passive_common_prob) + this.drop_passive_treature_prob) + this.drop_equip_prob))
                 {
                     this.ddSystem.itemDropSys.equip_dropSys.GetAllEquipment(base.transform.position, item_condition);
                 }
@@ -519,21 +519,21 @@ namespace Solvenex
             {
                 return this.itemKindPrice;
             }
-            int result;
+            int price;
             // Past the end of the list the last price repeats. An empty list throws.
             if (PriceIndex >= m_itemPriceList.Count)
             {
-                result = m_itemPriceList[m_itemPriceList.Count - 1];
+                price = m_itemPriceList[m_itemPriceList.Count - 1];
             }
             else
             {
-                result = m_itemPriceList[PriceIndex];
+                price = m_itemPriceList[PriceIndex];
             }
             if (buyer != null && buyer.vip_card != null)
             {
-                result = buyer.vip_card.Discount(result);
+                price = buyer.vip_card.Discount(price);
             }
-            return result;
+            return price;
         }
     }
 

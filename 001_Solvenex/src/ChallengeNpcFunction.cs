@@ -390,13 +390,13 @@ namespace Solvenex
 
             if (null == challengeIntroUI)
             {
-                GameObject obj = GameObject.Instantiate(Resources.Load("UI/Challenge/ChallengeIntroUI_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
-                obj.transform.SetParent(UIMgr.Instance.dialog_layer);
-                obj.transform.localScale = Vector3.one;
-                obj.transform.localPosition = Vector3.zero;
+                GameObject introUIObject = GameObject.Instantiate(Resources.Load("UI/Challenge/ChallengeIntroUI_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
+                introUIObject.transform.SetParent(UIMgr.Instance.dialog_layer);
+                introUIObject.transform.localScale = Vector3.one;
+                introUIObject.transform.localPosition = Vector3.zero;
                 // Sibling index 0 places the window behind the other dialog-layer children.
-                obj.transform.SetSiblingIndex(0);
-                challengeIntroUI = obj.GetComponent<NpcChallengeIntroUI>();
+                introUIObject.transform.SetSiblingIndex(0);
+                challengeIntroUI = introUIObject.GetComponent<NpcChallengeIntroUI>();
                 challengeIntroUI.talker = this.gameObject;
             }
 

@@ -26,43 +26,43 @@ namespace Solvenex
 			{
 				this.icon_image.enabled = false;
 				Rect rect = reward.icon.rect;
-				float num = 1f;
+				float iconScale = 1f;
 				// Scales down by the longer side so the item fits in 60 units. Example: a 120×90
-				// rect gives num = 0.5.
+				// rect gives iconScale = 0.5.
 				if (rect.width > (float)this.iconMaxSize && rect.height > (float)this.iconMaxSize)
 				{
 					if (rect.width > rect.height)
 					{
-						num = (float)this.iconMaxSize / rect.width;
+						iconScale = (float)this.iconMaxSize / rect.width;
 					}
 					else
 					{
-						num = (float)this.iconMaxSize / rect.height;
+						iconScale = (float)this.iconMaxSize / rect.height;
 					}
 				}
 				else if (rect.width > (float)this.iconMaxSize)
 				{
-					num = (float)this.iconMaxSize / rect.width;
+					iconScale = (float)this.iconMaxSize / rect.width;
 				}
 				else if (rect.height > (float)this.iconMaxSize)
 				{
-					num = (float)this.iconMaxSize / rect.height;
+					iconScale = (float)this.iconMaxSize / rect.height;
 				}
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Resources.Load(reward.item_name) as GameObject);
-				GameObjectProcessor.ChangeObjectLayer(gameObject, "UI", "UI", this.material, 9);
-				gameObject.transform.parent = this.icon_transform;
-				gameObject.transform.localPosition = new Vector3(0f, 0f, -1f);
-				// The base scale of 80 is multiplied by num, so an oversized rect ends up at most
+				GameObject itemObject = UnityEngine.Object.Instantiate<GameObject>(Resources.Load(reward.item_name) as GameObject);
+				GameObjectProcessor.ChangeObjectLayer(itemObject, "UI", "UI", this.material, 9);
+				itemObject.transform.parent = this.icon_transform;
+				itemObject.transform.localPosition = new Vector3(0f, 0f, -1f);
+				// The base scale of 80 is multiplied by iconScale, so an oversized rect ends up at most
 				// 80 × 60 / longer side.
-				gameObject.transform.localScale = new Vector3(num * 80f, num * 80f, 1f);
+				itemObject.transform.localScale = new Vector3(iconScale * 80f, iconScale * 80f, 1f);
 				// PUN components are removed first, then every remaining MonoBehaviour in the
 				// hierarchy, so the spawned copy is inert display only.
-				MonoBehaviourPun[] components = gameObject.GetComponents<MonoBehaviourPun>();
+				MonoBehaviourPun[] components = itemObject.GetComponents<MonoBehaviourPun>();
 				for (int i = 0; i < components.Length; i++)
 				{
 					UnityEngine.Object.Destroy(components[i]);
 				}
-				MonoBehaviour[] componentsInChildren = gameObject.GetComponentsInChildren<MonoBehaviour>();
+				MonoBehaviour[] componentsInChildren = itemObject.GetComponentsInChildren<MonoBehaviour>();
 				for (int i = 0; i < componentsInChildren.Length; i++)
 				{
 					UnityEngine.Object.Destroy(componentsInChildren[i]);
@@ -71,26 +71,26 @@ namespace Solvenex
 			else
 			{
 				this.icon_image.enabled = true;
-				Rect rect2 = reward.icon.rect;
-				if (rect2.width > (float)this.iconMaxSize && rect2.height > (float)this.iconMaxSize)
+				Rect rect = reward.icon.rect;
+				if (rect.width > (float)this.iconMaxSize && rect.height > (float)this.iconMaxSize)
 				{
-					if (rect2.width > rect2.height)
+					if (rect.width > rect.height)
 					{
 						// Keeps the aspect ratio. Example: 120×90 becomes 60×45.
-						this.icon_image.rectTransform.sizeDelta = new Vector2((float)this.iconMaxSize, rect2.height * (float)this.iconMaxSize / rect2.width);
+						this.icon_image.rectTransform.sizeDelta = new Vector2((float)this.iconMaxSize, rect.height * (float)this.iconMaxSize / rect.width);
 					}
 					else
 					{
-						this.icon_image.rectTransform.sizeDelta = new Vector2(rect2.width * (float)this.iconMaxSize / rect2.height, (float)this.iconMaxSize);
+						this.icon_image.rectTransform.sizeDelta = new Vector2(rect.width * (float)this.iconMaxSize / rect.height, (float)this.iconMaxSize);
 					}
 				}
-				else if (rect2.width > (float)this.iconMaxSize)
+				else if (rect.width > (float)this.iconMaxSize)
 				{
-					this.icon_image.rectTransform.sizeDelta = new Vector2((float)this.iconMaxSize, rect2.height * (float)this.iconMaxSize / rect2.width);
+					this.icon_image.rectTransform.sizeDelta = new Vector2((float)this.iconMaxSize, rect.height * (float)this.iconMaxSize / rect.width);
 				}
-				else if (rect2.height > (float)this.iconMaxSize)
+				else if (rect.height > (float)this.iconMaxSize)
 				{
-					this.icon_image.rectTransform.sizeDelta = new Vector2(rect2.width * (float)this.iconMaxSize / rect2.height, (float)this.iconMaxSize);
+					this.icon_image.rectTransform.sizeDelta = new Vector2(rect.width * (float)this.iconMaxSize / rect.height, (float)this.iconMaxSize);
 				}
 				else
 				{

@@ -73,24 +73,24 @@ public class ChallengeTipsUI : MonoBehaviour
 		}
 		else if (localTaskList.Count == 2)
 		{
-			DailyTaskMgr.DailyTaskInfo dailyTaskInfo2 = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[0]];
-			icon_1_icon.sprite = dailyTaskInfo2.icon;
+			DailyTaskMgr.DailyTaskInfo firstTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[0]];
+			icon_1_icon.sprite = firstTask.icon;
 			icon_1_icon.SetNativeSize();
-			DailyTaskMgr.DailyTaskInfo dailyTaskInfo3 = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[1]];
-			icon_2_icon.sprite = dailyTaskInfo3.icon;
+			DailyTaskMgr.DailyTaskInfo secondTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[1]];
+			icon_2_icon.sprite = secondTask.icon;
 			icon_2_icon.SetNativeSize();
 			icon_3.gameObject.SetActive(false);
 		}
 		else
 		{
-			DailyTaskMgr.DailyTaskInfo dailyTaskInfo4 = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[0]];
-			icon_1_icon.sprite = dailyTaskInfo4.icon;
+			DailyTaskMgr.DailyTaskInfo firstTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[0]];
+			icon_1_icon.sprite = firstTask.icon;
 			icon_1_icon.SetNativeSize();
-			DailyTaskMgr.DailyTaskInfo dailyTaskInfo5 = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[1]];
-			icon_2_icon.sprite = dailyTaskInfo5.icon;
+			DailyTaskMgr.DailyTaskInfo secondTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[1]];
+			icon_2_icon.sprite = secondTask.icon;
 			icon_2_icon.SetNativeSize();
-			DailyTaskMgr.DailyTaskInfo dailyTaskInfo6 = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[2]];
-			icon_3_icon.sprite = dailyTaskInfo6.icon;
+			DailyTaskMgr.DailyTaskInfo thirdTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[2]];
+			icon_3_icon.sprite = thirdTask.icon;
 			icon_3_icon.SetNativeSize();
 		}
 		intro.gameObject.SetActive(false);

@@ -46,9 +46,9 @@ namespace Solvenex
         /// Recurses over every descendant, including inactive ones, because it walks transform
         /// children rather than searching for components.
         /// </summary>
-        public void ChangeFontOnNormal(GameObject obj)
+        public void ChangeFontOnNormal(GameObject root)
         {
-            Text ui_text = obj.GetComponent<Text>();
+            Text ui_text = root.GetComponent<Text>();
 
             // Text that also carries UILanguageText is left alone and keeps its own font and size.
             if (ui_text != null && ui_text.GetComponent<UILanguageText>() == null)
@@ -58,7 +58,7 @@ namespace Solvenex
                 ui_text.fontSize =  Mathf.FloorToInt( ui_text.fontSize * font_size_scale );
             }
 
-            foreach (Transform child in obj.transform)
+            foreach (Transform child in root.transform)
             {
                 ChangeFontOnNormal(child.gameObject);
             }

@@ -28,10 +28,10 @@ namespace Solvenex
             ddSystem.ResetSkipConfirmNum();
             UIMgr.Instance.gameUI.Hide();
             //clear dialogs
-            var num = UIMgr.Instance.dialog_layer.childCount;
+            var dialogCount = UIMgr.Instance.dialog_layer.childCount;
             // Destroy is deferred until the end of the frame, so the child indices stay valid
             // during this loop.
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < dialogCount; i++)
             {
                 Destroy(UIMgr.Instance.dialog_layer.GetChild(i).gameObject);
             }

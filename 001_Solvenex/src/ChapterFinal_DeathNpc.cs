@@ -26,7 +26,7 @@ namespace Solvenex
       while (timer < 4.0f)
       {
         // Alpha goes from 0 to 1 in 1.5 s and keeps rising past 1 until 4 s.
-        setMonsterAlpha(transform, (float)timer / 1.5f);
+        setMonsterAlpha(transform, timer / 1.5f);
         timer += Time.deltaTime;
         yield return new WaitForFixedUpdate();
       }
@@ -77,7 +77,7 @@ namespace Solvenex
 				ball.transform.name=ball.transform.name.Replace ("(Clone)", "");
 
 				// RequireReceiver logs an error if the prefab has no MsgSetupAttackTarget handler.
-				ball.BroadcastMessage("MsgSetupAttackTarget", ddSystem.heros[(int)i].NetId, SendMessageOptions.RequireReceiver); // void MsgSetupAttackTarget(int targetNetId)
+				ball.BroadcastMessage("MsgSetupAttackTarget", ddSystem.heros[i].NetId, SendMessageOptions.RequireReceiver); // void MsgSetupAttackTarget(int targetNetId)
 
 				ball.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
 
@@ -98,7 +98,7 @@ namespace Solvenex
       float timer = 4f;
       while (timer >= 0f)
       {
-        setMonsterAlpha(transform, (float)timer / 1.5f);
+        setMonsterAlpha(transform, timer / 1.5f);
         timer -=  Time.deltaTime;
         yield return new WaitForFixedUpdate();
       }

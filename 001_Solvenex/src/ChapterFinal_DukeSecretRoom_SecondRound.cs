@@ -72,18 +72,18 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
                     return false;
                 if (!this.ddSystem.equipMgr.IsUnLock("Challenger Golden Armor"))
                 {
-                    GameObject original = Resources.Load<GameObject>("UnlockAnim");
-                    GameObject gameObject = Object.Instantiate(original);
+                    GameObject unlockAnimPrefab = Resources.Load<GameObject>("UnlockAnim");
+                    GameObject unlockAnim = Object.Instantiate(unlockAnimPrefab);
                     Vector3 localPosition = DDSystem.MainCamera.transform.localPosition;
                     // The unlock animation is placed 10 units in front of the camera along z.
                     localPosition.z += 10f;
-                    gameObject.transform.localPosition = localPosition;
-                    List<Equipment> list = new List<Equipment>();
-                    list.Add(this.ddSystem.equipMgr.getEquipmentCloneAndInit("Challenger Armor"));
-                    list.Add(this.ddSystem.equipMgr.getEquipmentCloneAndInit("Challenger Golden Armor"));
-                    gameObject.GetComponent<UnLockItemEvent>().Show(null, list);
-                    gameObject.GetComponent<Animator>().Play("unlock");
-                    this.ddSystem.equipMgr.UnLockEquipAndSave(list);
+                    unlockAnim.transform.localPosition = localPosition;
+                    List<Equipment> unlockedEquips = new List<Equipment>();
+                    unlockedEquips.Add(this.ddSystem.equipMgr.getEquipmentCloneAndInit("Challenger Armor"));
+                    unlockedEquips.Add(this.ddSystem.equipMgr.getEquipmentCloneAndInit("Challenger Golden Armor"));
+                    unlockAnim.GetComponent<UnLockItemEvent>().Show(null, unlockedEquips);
+                    unlockAnim.GetComponent<Animator>().Play("unlock");
+                    this.ddSystem.equipMgr.UnLockEquipAndSave(unlockedEquips);
                     return true;
                 }
                 return false;
@@ -134,10 +134,10 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
         private IEnumerator DelaySceneChange()
         {
             yield return new WaitForSeconds(1f);
-            GameObject gameObject = GameObject.Find("energyBall");
-            if (gameObject != null)
+            GameObject energyBall = GameObject.Find("energyBall");
+            if (energyBall != null)
             {
-                Object.Destroy(gameObject);
+                Object.Destroy(energyBall);
             }
             // Game round 3 goes to the statistics screen. Any other round goes to the ending
             // cutscene.
@@ -223,23 +223,23 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
             foreach (Hero hero in this.ddSystem.heros)
             {
                 hero.ToIdleState();
-                GameObject original = Object.Instantiate<GameObject>(this.astonish_tip_prefab);
-                GameObjectProcessor.ChangeObjectSortingLayer(original, "Effect", null, -1);
-                original.transform.name = original.transform.name.Replace("(Clone)", "");
-                original.transform.parent = hero.tip;
-                original.transform.localPosition = Vector3.zero;
-                original.GetComponent<Animator>().Play("dialogBox_appear");
+                GameObject astonishTip = Object.Instantiate<GameObject>(this.astonish_tip_prefab);
+                GameObjectProcessor.ChangeObjectSortingLayer(astonishTip, "Effect", null, -1);
+                astonishTip.transform.name = astonishTip.transform.name.Replace("(Clone)", "");
+                astonishTip.transform.parent = hero.tip;
+                astonishTip.transform.localPosition = Vector3.zero;
+                astonishTip.GetComponent<Animator>().Play("dialogBox_appear");
             }
             yield return new WaitForSeconds(0.5f);
             // Three rounds, 0.5 s apart, with no wait after the last one. In each round, every
             // locally owned hero turns with an 80% chance.
             for (int i = 0; i <= 2; i++)
             {
-                foreach (Hero hero2 in this.ddSystem.heros)
+                foreach (Hero hero in this.ddSystem.heros)
                 {
-                    if (hero2.IsOwner && Random.Range(0, 100) < 80)
+                    if (hero.IsOwner && Random.Range(0, 100) < 80)
                     {
-                        hero2.moveHandler.needTurn = true;
+                        hero.moveHandler.needTurn = true;
                     }
                 }
                 if (i == 2)
@@ -247,22 +247,22 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
                 yield return new WaitForSeconds(0.5f);
             }
             yield return new WaitForSeconds(0.5f);
-            foreach (Hero hero3 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
-                (hero3.tip.transform.Find(this.astonish_tip_prefab.name)).gameObject.GetComponent<Animator>().CrossFade("dialogBox_disappear", 0.1f);
-                hero3.changeDir(1);
+                (hero.tip.transform.Find(this.astonish_tip_prefab.name)).gameObject.GetComponent<Animator>().CrossFade("dialogBox_disappear", 0.1f);
+                hero.changeDir(1);
             }
             yield return new WaitForSeconds(3.5f);
-            foreach (Hero hero4 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
-                (hero4.tip.transform.Find(this.astonish_tip_prefab.name)).gameObject.GetComponent<Animator>().Play("dialogBox_appear", 0, 0f);
+                (hero.tip.transform.Find(this.astonish_tip_prefab.name)).gameObject.GetComponent<Animator>().Play("dialogBox_appear", 0, 0f);
             }
             yield return new WaitForSeconds(1f);
-            foreach (Hero hero5 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
-                HeroAnim component = hero5.GetComponent<HeroAnim>();
-                component.animator.speed = 0.7f;
-                component.move();
+                HeroAnim heroAnim = hero.GetComponent<HeroAnim>();
+                heroAnim.animator.speed = 0.7f;
+                heroAnim.move();
             }
             float moveBack_timer = 0f;
             while (moveBack_timer <= 1f)
@@ -270,19 +270,19 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
                 moveBack_timer += Time.deltaTime;
                 foreach (Hero movingHero in this.ddSystem.heros)
                 {
-                    Transform transform = movingHero.transform;
-                    Vector3 localPosition = transform.localPosition;
+                    Transform heroTransform = movingHero.transform;
+                    Vector3 localPosition = heroTransform.localPosition;
                     // Steps back 0.7 units per second for about 1 s.
                     localPosition.x -= 0.7f * Time.deltaTime;
-                    transform.localPosition = localPosition;
+                    heroTransform.localPosition = localPosition;
                 }
                 yield return new WaitForEndOfFrame();
             }
-            foreach (Hero hero6 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
-                hero6.GetComponent<HeroAnim>().animator.speed = 1f;
-                (hero6.tip.transform.Find(this.astonish_tip_prefab.name)).gameObject.GetComponent<Animator>().CrossFade("dialogBox_disappear", 0.1f);
-                hero6.ToIdleState();
+                hero.GetComponent<HeroAnim>().animator.speed = 1f;
+                (hero.tip.transform.Find(this.astonish_tip_prefab.name)).gameObject.GetComponent<Animator>().CrossFade("dialogBox_disappear", 0.1f);
+                hero.ToIdleState();
             }
             yield return new WaitForSeconds(0.5f);
             Hero hero_1 = this.ddSystem.heros[0];
@@ -301,8 +301,7 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
                     yield return new WaitForSeconds(3.5f);
                     hero_1.EndTalking();
                 }
-                int num = dialog_index;
-                dialog_index = num + 1;
+                dialog_index++;
             }
             // The third death line is followed by the attack animation and the heroes' surprise.
             // The hero's reply comes after that.
@@ -311,15 +310,15 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
             this.npc_death.EndTalking();
             this.npc_death.GetComponent<Animator>().CrossFade("attack0", 0f);
             yield return new WaitForSeconds(4f);
-            foreach (Hero hero7 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
-                (hero7.tip.transform.Find(this.astonish_tip_prefab.name)).gameObject.GetComponent<Animator>().Play("dialogBox_appear", 0, 0f);
+                (hero.tip.transform.Find(this.astonish_tip_prefab.name)).gameObject.GetComponent<Animator>().Play("dialogBox_appear", 0, 0f);
             }
             yield return new WaitForSeconds(1f);
-            foreach (Hero hero8 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
-                (hero8.tip.transform.Find(this.astonish_tip_prefab.name)).gameObject.GetComponent<Animator>().CrossFade("dialogBox_disappear", 0.1f);
-                hero8.ToIdleState();
+                (hero.tip.transform.Find(this.astonish_tip_prefab.name)).gameObject.GetComponent<Animator>().CrossFade("dialogBox_disappear", 0.1f);
+                hero.ToIdleState();
             }
             yield return new WaitForSeconds(0.5f);
             if (this.hero_dialog.Count > dialog_index)
@@ -327,8 +326,7 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
                 hero_1.Talking(this.hero_dialog[dialog_index][GameSettingMgr.singleton.language], true, false, false);
                 yield return new WaitForSeconds(3.5f);
             }
-            int num2 = dialog_index;
-            dialog_index = num2 + 1;
+            dialog_index++;
             // hero_1's previous line ends only here, so the reply at index 2 stays on screen until
             // the next death line. If this loop does not run, that reply is never ended.
             while (dialog_index < this.death_dialog.Count)
@@ -343,24 +341,23 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
                     yield return new WaitForSeconds(3.5f);
                     hero_1.EndTalking();
                 }
-                num2 = dialog_index;
-                dialog_index = num2 + 1;
+                dialog_index++;
             }
             yield return new WaitForSeconds(0.5f);
-            foreach (Hero hero9 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
                 // The weapon is dropped before EmptyHand clears it. The "die" state is then
                 // swapped to the controlled clip, so crossfading to "die" later plays that clip.
-                this.DropItem(hero9.Weapon, hero9);
-                hero9.EmptyHand();
-                hero9.GetComponent<HeroAnim>().ChangeStateClip("die", this.becontrol_anim_clip);
+                this.DropItem(hero.Weapon, hero);
+                hero.EmptyHand();
+                hero.GetComponent<HeroAnim>().ChangeStateClip("die", this.becontrol_anim_clip);
             }
             yield return new WaitForSeconds(0.5f);
-            foreach (Hero hero10 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
-                HeroAnim component2 = hero10.GetComponent<HeroAnim>();
-                component2.animator.speed = 0.5f;
-                component2.move();
+                HeroAnim heroAnim = hero.GetComponent<HeroAnim>();
+                heroAnim.animator.speed = 0.5f;
+                heroAnim.move();
             }
             float moveForward_timer = 0f;
             while (moveForward_timer <= 2.5f)
@@ -368,31 +365,31 @@ public class ChapterFinal_DukeSecretRoom_SecondRound : MonoBehaviourPun
                 moveForward_timer += Time.deltaTime;
                 foreach (Hero walkingHero in this.ddSystem.heros)
                 {
-                    Transform transform2 = walkingHero.transform;
-                    Vector3 localPosition2 = transform2.localPosition;
+                    Transform heroTransform = walkingHero.transform;
+                    Vector3 localPosition = heroTransform.localPosition;
                     // Walks forward 0.8 units per second for about 2.5 s, roughly 2 units.
-                    localPosition2.x += 0.8f * Time.deltaTime;
-                    transform2.localPosition = localPosition2;
+                    localPosition.x += 0.8f * Time.deltaTime;
+                    heroTransform.localPosition = localPosition;
                 }
                 yield return new WaitForEndOfFrame();
             }
-            foreach (Hero hero11 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
-                hero11.ToIdleState();
+                hero.ToIdleState();
             }
             yield return new WaitForSeconds(0.5f);
-            foreach (Hero hero12 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
-                hero12.GetComponent<HeroAnim>().animator.CrossFade("die", 0.1f);
+                hero.GetComponent<HeroAnim>().animator.CrossFade("die", 0.1f);
             }
             yield return new WaitForSeconds(2.5f);
             this.ddSystem.camCtrl.GetComponent<CameraEffectCtrl>().blurCamera(true);
             yield return new WaitForSeconds(1f);
-            foreach (Hero hero13 in this.ddSystem.heros)
+            foreach (Hero hero in this.ddSystem.heros)
             {
                 // Heroes are moved under the system object so they survive destroying the stage
                 // list.
-                hero13.transform.parent = this.ddSystem.transform;
+                hero.transform.parent = this.ddSystem.transform;
             }
             // Waits an extra 2 s only while the unlock animation is shown.
             if (this.UnlockChallengeEquip())

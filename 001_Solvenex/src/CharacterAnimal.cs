@@ -386,7 +386,7 @@ namespace Solvenex
             base.SetSaveState(saveDict);
             // The keys here must match those read in RestoreState one for one.
             saveDict.SetAttribute("animType", (int)animType);
-            saveDict.SetAttribute("Yoyo_attack_timer", (float)Yoyo_attack_timer);
+            saveDict.SetAttribute("Yoyo_attack_timer", Yoyo_attack_timer);
             saveDict.SetAttribute("Yoyo_interval", Yoyo_interval);
             saveDict.SetAttribute("yoyo_attack_interval", yoyo_attack_interval);
             saveDict.SetAttribute("isPressedJump", isPressedJump);

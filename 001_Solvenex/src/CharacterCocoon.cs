@@ -232,7 +232,7 @@ namespace Solvenex
         public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
-            if ((bool)animator)
+            if (animator)
             {
                 saveDict.SetAttribute("animFullPathHash", animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
                 saveDict.SetAttribute("normalizedTime", animator.GetCurrentAnimatorStateInfo(0).normalizedTime);
@@ -247,31 +247,31 @@ namespace Solvenex
         public override void RestoreState(DrareRix.TorritroStateObjectRestore saveDict)
         {
             base.RestoreState(saveDict);
-            if ((bool)animator)
+            if (animator)
             {
-                int value = 0;
-                float value2 = 0f;
-                bool value3 = false;
-                saveDict.TryGetAttribute("animFullPathHash", out value);
-                saveDict.TryGetAttribute("normalizedTime", out value2);
-                saveDict.TryGetAttribute("loop", out value3);
-                if (value2 > 1f)
+                int animFullPathHash = 0;
+                float normalizedTime = 0f;
+                bool loop = false;
+                saveDict.TryGetAttribute("animFullPathHash", out animFullPathHash);
+                saveDict.TryGetAttribute("normalizedTime", out normalizedTime);
+                saveDict.TryGetAttribute("loop", out loop);
+                if (normalizedTime > 1f)
                 {
                     // Any saved time above 1 is restored as the state's last frame.
-                    animator.Play(value, 0, 1f);
+                    animator.Play(animFullPathHash, 0, 1f);
                 }
                 else
                 {
-                    if (value3)
+                    if (loop)
                     {
-                        value2 %= 1f;
+                        normalizedTime %= 1f;
                     }
-                    animator.Play(value, 0, value2);
+                    animator.Play(animFullPathHash, 0, normalizedTime);
                 }
             }
             saveDict.TryGetAttribute("recover_times", out recover_times);
-            saveDict.TryGetAttribute("dir", out int value4);
-            dir = (DIR)value4;
+            saveDict.TryGetAttribute("dir", out int savedDir);
+            dir = (DIR)savedDir;
             saveDict.TryGetAttribute("isBegin", out isBegin);
             // isEnd is restored but CocoonCtr is not called again, so the hint object and the hero
             // state are not rebuilt.

@@ -125,10 +125,10 @@ namespace Solvenex
 				}
 
 				animator.CrossFade("open", 0.1f);				
-				PhotonView photonView = PhotonView.Find(playerId);
-				Hero component = photonView.GetComponent<Hero>();
+				PhotonView playerView = PhotonView.Find(playerId);
+				Hero hero = playerView.GetComponent<Hero>();
 				//金碗效果
-				if (component.isHadWeathltyPotion)
+				if (hero.isHadWeathltyPotion)
 				{
 					// The doubling lands before ChangeItemNum scales coins, so for example 3 coins
 					// become 6, then 6+2*(d-1).
@@ -164,13 +164,13 @@ namespace Solvenex
 			}
 			if (supply_num > 0)
 			{
-				int num = (int)(Mathf.Ceil((float)supply_num * 0.33f));
-				supply_num += num * (DDSystem.GameDifficulty - 1);
+				int bonus = (int)(Mathf.Ceil((float)supply_num * 0.33f));
+				supply_num += bonus * (DDSystem.GameDifficulty - 1);
 			}
 			if (coin_num > 0 && isDropCoin)
 			{
-				int num = (int)(Mathf.Ceil((float)coin_num * 0.33f));
-				coin_num += num * (DDSystem.GameDifficulty - 1);
+				int bonus = (int)(Mathf.Ceil((float)coin_num * 0.33f));
+				coin_num += bonus * (DDSystem.GameDifficulty - 1);
 			}
 			// 如果是常规宝箱道具降低 3 个（且不掉落持续性装备）
 			if (chestType == ChestType.Wooden || chestType == ChestType.Silver || chestType == ChestType.Golden)
@@ -407,23 +407,23 @@ namespace Solvenex
 			{
 				if (UnityEngine.Random.Range(0, 100) < this.drop_passive_treasure_prob)
 				{
-					Props props2;
+					Props props;
 					if (!isPVPMode)
 					{
                         // 从随机池随机掉出物品，选择道具的时候需要增加一个筛选，
                         // 传入一个数组，里面是默认的出现条件
                         // 再掉落的时候检测一下条件是不是符合，不符合随机一个角色的默认出现条件
                         
-						props2 = ddSystem.propsMgr.GetPassPropsByConditonRandom(Props.PassiveType.Treasure,appear_condition);
+						props = ddSystem.propsMgr.GetPassPropsByConditonRandom(Props.PassiveType.Treasure,appear_condition);
 					}
 					else
 					{
-						props2 = ddSystem.pvpMgr.pvpMode.GetPassPropsByConditonRandom(Props.PassiveType.Treasure);
+						props = ddSystem.pvpMgr.pvpMode.GetPassPropsByConditonRandom(Props.PassiveType.Treasure);
 					}
 
-					if (null != props2)
+					if (null != props)
 					{
-						item_list.Add(props2);
+						item_list.Add(props);
 					}
 				}
 			}
@@ -512,16 +512,16 @@ namespace Solvenex
 			// 如果没有任何物品被掉出，则产生一个补给
 			if (item_list.Count == 0)
 			{
-				Supply supply2;
+				Supply supply;
 				if (!isPVPMode)
 				{
-					supply2 = ddSystem.supplyMgr.getSupplyColneByRandom();
+					supply = ddSystem.supplyMgr.getSupplyColneByRandom();
 				}
 				else
 				{
-					supply2 = ddSystem.pvpMgr.pvpMode.getSupplyColneByRandom();
+					supply = ddSystem.pvpMgr.pvpMode.getSupplyColneByRandom();
 				}
-				item_list.Add(supply2);
+				item_list.Add(supply);
 			}
 
 			if (chestType == ChestType.Wooden)
@@ -534,76 +534,76 @@ namespace Solvenex
 				// supply and one coin. This is a single top-up and does not guarantee the count.
 				if (item_list.Count < 3)
 				{
-					Supply supply3;
+					Supply supply;
 					if (!isPVPMode)
 					{
-						supply3 = ddSystem.supplyMgr.getSupplyColneByRandom();
+						supply = ddSystem.supplyMgr.getSupplyColneByRandom();
 					}
 					else
 					{
-						supply3 = ddSystem.pvpMgr.pvpMode.getSupplyColneByRandom();
+						supply = ddSystem.pvpMgr.pvpMode.getSupplyColneByRandom();
 					}
-					item_list.Add(supply3);
-					Coin coin2;
+					item_list.Add(supply);
+					Coin coin;
 					if (!isPVPMode)
 					{
-						coin2 = ddSystem.coinMgr.getCoinCloneByRandom();
+						coin = ddSystem.coinMgr.getCoinCloneByRandom();
 					}
 					else
 					{
-						coin2 = ddSystem.pvpMgr.pvpMode.GetCoinCloneByRandom();
+						coin = ddSystem.pvpMgr.pvpMode.GetCoinCloneByRandom();
 					}
-					item_list.Add(coin2);
+					item_list.Add(coin);
 				}
 			}
 			else if (chestType == ChestType.Golden)
 			{
 				if (item_list.Count < 5)
 				{
-					Supply supply4;
+					Supply supply;
 					if (!isPVPMode)
 					{
-						supply4 = ddSystem.supplyMgr.getSupplyColneByRandom();
+						supply = ddSystem.supplyMgr.getSupplyColneByRandom();
 					}
 					else
 					{
-						supply4 = ddSystem.pvpMgr.pvpMode.getSupplyColneByRandom();
+						supply = ddSystem.pvpMgr.pvpMode.getSupplyColneByRandom();
 					}
-					item_list.Add(supply4);
-					Coin coin3;
+					item_list.Add(supply);
+					Coin coin;
 					if (!isPVPMode)
 					{
-						coin3 = ddSystem.coinMgr.getCoinCloneByRandom();
+						coin = ddSystem.coinMgr.getCoinCloneByRandom();
 					}
 					else
 					{
-						coin3 = ddSystem.pvpMgr.pvpMode.GetCoinCloneByRandom();
+						coin = ddSystem.pvpMgr.pvpMode.GetCoinCloneByRandom();
 					}
-					item_list.Add(coin3);
+					item_list.Add(coin);
 				}
 			}
 			else if (chestType == ChestType.Great_Golden && item_list.Count < 6)
 			{
-				Supply supply5;
+				Supply supply;
 				if (!isPVPMode)
 				{
-					supply5 = ddSystem.supplyMgr.getSupplyColneByRandom();
+					supply = ddSystem.supplyMgr.getSupplyColneByRandom();
 				}
 				else
 				{
-					supply5 = ddSystem.pvpMgr.pvpMode.getSupplyColneByRandom();
+					supply = ddSystem.pvpMgr.pvpMode.getSupplyColneByRandom();
 				}
-				item_list.Add(supply5);
-				Coin coin4;
+				item_list.Add(supply);
+				Coin coin;
 				if (!isPVPMode)
 				{
-					coin4 = ddSystem.coinMgr.getCoinCloneByRandom();
+					coin = ddSystem.coinMgr.getCoinCloneByRandom();
 				}
 				else
 				{
-					coin4 = ddSystem.pvpMgr.pvpMode.GetCoinCloneByRandom();
+					coin = ddSystem.pvpMgr.pvpMode.GetCoinCloneByRandom();
 				}
-				item_list.Add(coin4);
+				item_list.Add(coin);
 			}
 			// Set only after the list is complete, so UpdateDropThings never drains a partial
 			// list.
@@ -627,8 +627,8 @@ namespace Solvenex
 				// Each item launches after a random 0.05-0.2 s delay.
 				this.drop_timer = UnityEngine.Random.Range(0.05f, 0.2f);
 				// 随机选取一个待掉落的物品
-				int num = UnityEngine.Random.Range(0, this.item_list.Count);
-				Item item = item_list[num];
+				int dropIndex = UnityEngine.Random.Range(0, this.item_list.Count);
+				Item item = item_list[dropIndex];
 				if (null == item)
 				{
 					// A null entry is never removed, so the drain stops on it.
@@ -638,26 +638,26 @@ namespace Solvenex
 				item.gameObject.SetActive(true);
                 // 设置物品的位置
 				item.ResetSyncPosTimer = 2f;
-				DropEntity component = item.GetComponent<DropEntity>();
+				DropEntity dropEntity = item.GetComponent<DropEntity>();
 				item.transform.localPosition = this.transform.position;
 				// The angle is in -180..0 degrees, so items scatter into the lower half-circle.
 				// Near straight down (-60..-120) the distance is cut to 70%: 4 becomes 2.8.
-				int num2 = UnityEngine.Random.Range(-180, 0);
-				float num3 = UnityEngine.Random.Range(2.5f, 6f);
+				int angle = UnityEngine.Random.Range(-180, 0);
+				float distance = UnityEngine.Random.Range(2.5f, 6f);
 				// 60 ~ 120度的情况下降低掉落的距离。
-				if (num2 < -60 && num2 > -120)
+				if (angle < -60 && angle > -120)
 				{
-					num3 *= 0.7f;
+					distance *= 0.7f;
 				}
 				// 0.017453292 is pi/180, which converts degrees to radians.
-				float x = Mathf.Cos((float)num2 * 0.017453292f) * num3;
-				float y = Mathf.Sin((float)num2 * 0.017453292f) * num3;
+				float x = Mathf.Cos((float)angle * 0.017453292f) * distance;
+				float y = Mathf.Sin((float)angle * 0.017453292f) * distance;
 				// 将阴影碰撞体打开
 				item.transform.Find("shadow").GetComponent<BoxCollider2D>().enabled = true;
 				// 将这个道具从待生成列表中移除
 				this.item_list.Remove(item);
 				// 进行初始化速度和方向
-				component.Drop(x, y, this.transform.position);
+				dropEntity.Drop(x, y, this.transform.position);
 			}
 		}
 

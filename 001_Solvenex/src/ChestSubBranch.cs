@@ -16,10 +16,10 @@ namespace Solvenex
 			if (isOpened == false)
 			{
 				animator.CrossFade("open", 0.1f);
-				PhotonView photonView = PhotonView.Find(playerId);
-				Hero component = photonView.GetComponent<Hero>();
+				PhotonView playerView = PhotonView.Find(playerId);
+				Hero hero = playerView.GetComponent<Hero>();
 				//金碗效果
-				if (component.isHadWeathltyPotion)
+				if (hero.isHadWeathltyPotion)
 				{
 					coin_num *= 2;
 				}
@@ -67,57 +67,57 @@ namespace Solvenex
 				{
 					if (rand_num < drop_equip_prob * 0.5)
 					{
-						Equipment v;
+						Equipment equipment;
 						if (!isPVPMode)
 						{
 							// 选择道具的时候需要增加一个筛选，
                             // 传入一个数组，里面是默认的出现条件
                             // 再掉落的时候检测一下条件是不是符合，不符合随机一个角色的默认出现条件
                             
-							v = ddSystem.equipMgr.GetEquipmentByConditionRandom(Equipment.EquipType.ARMOR, appear_condition);
+							equipment = ddSystem.equipMgr.GetEquipmentByConditionRandom(Equipment.EquipType.ARMOR, appear_condition);
 						}
 						else
 						{
-							v = ddSystem.pvpMgr.pvpMode.GetEquipmentByConditionRandom(Equipment.EquipType.ARMOR);
+							equipment = ddSystem.pvpMgr.pvpMode.GetEquipmentByConditionRandom(Equipment.EquipType.ARMOR);
 						}
-						item_list.Add(v);
+						item_list.Add(equipment);
 					}
 					else
 					{
-						Equipment v;
+						Equipment equipment;
 						if (!isPVPMode)
 						{
                             // 选择道具的时候需要增加一个筛选，
                             // 传入一个数组，里面是默认的出现条件
                             // 再掉落的时候检测一下条件是不是符合，不符合随机一个角色的默认出现条件
                             
-							v = ddSystem.equipMgr.GetEquipmentByConditionRandom(Equipment.EquipType.WEAPON, appear_condition);
+							equipment = ddSystem.equipMgr.GetEquipmentByConditionRandom(Equipment.EquipType.WEAPON, appear_condition);
 						}
 						else
 						{
-							v = ddSystem.pvpMgr.pvpMode.GetEquipmentByConditionRandom(Equipment.EquipType.WEAPON);
+							equipment = ddSystem.pvpMgr.pvpMode.GetEquipmentByConditionRandom(Equipment.EquipType.WEAPON);
 						}
 
-						item_list.Add(v);
+						item_list.Add(equipment);
 					}
 				}
 				else
 				{
-					Props v2;
+					Props props;
 					if (!isPVPMode)
 					{
 						// 选择道具的时候需要增加一个筛选，
                         // 传入一个数组，里面是默认的出现条件
                         // 再掉落的时候检测一下条件是不是符合，不符合随机一个角色的默认出现条件
                         
-						v2 = ddSystem.propsMgr.GetPassPropsByConditonRandom(Props.PassiveType.Treasure,appear_condition);
+						props = ddSystem.propsMgr.GetPassPropsByConditonRandom(Props.PassiveType.Treasure,appear_condition);
 					}
 					else
 					{
-						v2 = ddSystem.pvpMgr.pvpMode.GetPassPropsByConditonRandom(Props.PassiveType.Treasure);
+						props = ddSystem.pvpMgr.pvpMode.GetPassPropsByConditonRandom(Props.PassiveType.Treasure);
 					}
 
-					item_list.Add(v2);
+					item_list.Add(props);
 				}
 			}
 
@@ -127,17 +127,17 @@ namespace Solvenex
 				rand_num = UnityEngine.Random.Range(0, 100);
 				if (rand_num < basic_item_drop_prob)
 				{
-					Supply v3;
+					Supply supply;
 					if (!isPVPMode)
 					{
-						v3 = ddSystem.supplyMgr.getSupplyColneByRandom();
+						supply = ddSystem.supplyMgr.getSupplyColneByRandom();
 					}
 					else
 					{
-						v3 = ddSystem.pvpMgr.pvpMode.getSupplyColneByRandom();
+						supply = ddSystem.pvpMgr.pvpMode.getSupplyColneByRandom();
 					}
 
-					item_list.Add(v3);
+					item_list.Add(supply);
 				}
 			}
 
@@ -147,18 +147,18 @@ namespace Solvenex
 				rand_num = UnityEngine.Random.Range(0, 100);
 				if (rand_num < basic_item_drop_prob)
 				{
-					Coin v4;
+					Coin coin;
 					if (!isPVPMode)
 					{
                         // 从随机池随机掉出物品
                         
-						v4 = ddSystem.coinMgr.getCoinCloneByRandomProb();
+						coin = ddSystem.coinMgr.getCoinCloneByRandomProb();
 					}
 					else
 					{
-						v4 = ddSystem.pvpMgr.pvpMode.GetCoinCloneByRandom();
+						coin = ddSystem.pvpMgr.pvpMode.GetCoinCloneByRandom();
 					}
-					item_list.Add(v4);
+					item_list.Add(coin);
 				}
 			}
 

@@ -21,8 +21,8 @@ namespace Solvenex{
             }
             Vector3 pos = owner_net.transform.position;
             pos.y -= 0.2f;
-            var obj = GameObject.Instantiate(present_prefab);
-            obj.transform.position = pos;
+            var present = GameObject.Instantiate(present_prefab);
+            present.transform.position = pos;
         }
     }
 }

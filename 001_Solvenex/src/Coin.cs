@@ -114,11 +114,11 @@ namespace Solvenex
                     GetMoneyAnim getMoneyAnim = ddSystem.coinMgr.GetMoneyAnimObj();
                     // Projects from world space through the main camera to screen space, then back
                     // through the UI camera, placing the UI coin over the world coin.
-                    Vector3 pos2 = DDSystem.MainCamera.WorldToScreenPoint(transform.localPosition);
-                    Vector3 pos3 = UIMgr.Instance.uiCamera.ScreenToWorldPoint(pos2);
+                    Vector3 screenPos = DDSystem.MainCamera.WorldToScreenPoint(transform.localPosition);
+                    Vector3 uiPos = UIMgr.Instance.uiCamera.ScreenToWorldPoint(screenPos);
                     getMoneyAnim.isGetBefore = isGetBefore;
                     getMoneyAnim.transform.SetParent(UIMgr.Instance.gameUICanvas.transform);
-                    getMoneyAnim.transform.position = pos3;
+                    getMoneyAnim.transform.position = uiPos;
                     getMoneyAnim.transform.localScale = Vector3.one;
                     getMoneyAnim.transform.SetAsFirstSibling();
                     getMoneyAnim.SetImage(value, owner);

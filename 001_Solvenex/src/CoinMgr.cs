@@ -84,9 +84,9 @@ namespace Solvenex
         }
 
         /// <summary>
-        /// Returns an empty list when no entry has that name or num is zero or below.
+        /// Returns an empty list when no entry has that name or count is zero or below.
         /// </summary>
-        public List<Item> GetAllCoinByName(string item_name, int num)
+        public List<Item> GetAllCoinByName(string item_name, int count)
         {
             List<Item> list = new List<Item>();
             CoinInfo info = null;
@@ -100,7 +100,7 @@ namespace Solvenex
             }
             if (info != null)
             {
-                for (int ii = 0; ii < num; ii++)
+                for (int ii = 0; ii < count; ii++)
                 {
                     Coin c = getCoinCloneByType(info.type);
                     list.Add(c);

@@ -298,7 +298,7 @@ namespace Solvenex
                 }
             }
             m_isCalculHardValue = false;
-            if ((bool)m_NoumenonTransform.GetComponent<Collider2D>())
+            if (m_NoumenonTransform.GetComponent<Collider2D>())
             {
                 m_NoumenonTransform.GetComponent<Collider2D>().enabled = false;
             }
@@ -1451,8 +1451,7 @@ namespace Solvenex
                 Vector3 localScale = effect.transform.localScale;
                 localScale.z = 1;
                 effect.transform.localScale = localScale;
-                Quaternion quat = Quaternion.Euler(new Vector3(0, 0, 0));
-                effect.transform.localRotation = quat;
+                effect.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
                 if (effect.GetComponent<Entity>())
                 {
                     effect.GetComponent<Entity>().changeDir(1);
@@ -1464,8 +1463,7 @@ namespace Solvenex
                 Vector3 localScale = effect.transform.localScale;
                 localScale.z = -1;
                 effect.transform.localScale = localScale;
-                Quaternion quat = Quaternion.Euler(new Vector3(0, 180, 0));
-                effect.transform.localRotation = quat;
+                effect.transform.localRotation = Quaternion.Euler(new Vector3(0, 180, 0));
 
                 if (effect.GetComponent<Entity>())
                 {
@@ -2136,9 +2134,9 @@ namespace Solvenex
             }
         }
 
-        protected void ShowFog(int num, Vector3 pos)
+        protected void ShowFog(int count, Vector3 pos)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 float offsetX = UnityEngine.Random.Range(-0.8f, 0.8f);
                 float offsetY = UnityEngine.Random.Range(-0.3f, 0.2f);
@@ -2328,13 +2326,13 @@ namespace Solvenex
             }
             AnimatorSpeedFactor = AnimatorSpeedFactor * multiply;
         }
-        public void divideByAnimSpeedFactor(float num)
+        public void divideByAnimSpeedFactor(float divisor)
         {
             if (!IsOwner)
             {
                 return;
             }
-            AnimatorSpeedFactor = AnimatorSpeedFactor / num;
+            AnimatorSpeedFactor = AnimatorSpeedFactor / divisor;
         }
 
         public float AttackDis
