@@ -89,15 +89,15 @@ namespace Solvenex
 		void moveElf()
 		{
 			Vector2 trance = Vector2.zero;
-			float a = MyMath.DistanceYHalf(props.Owner.transform.position,transform.position);
+			float owner_dis = MyMath.DistanceYHalf(props.Owner.transform.position,transform.position);
 			//移动位移
-			if ( a < 1) //与玩家在1米以内
+			if ( owner_dis < 1) //与玩家在1米以内
 			{
 				//与玩家距离越近反方向速度越快 略过
 				Vector2 reverse = props.Owner.transform.position - transform.position;
 				reverse = reverse.normalized;
-				trance.x -= reverse.x * (1f - a) * 2f;
-				trance.y -= reverse.y * (1f - a) * 2f;
+				trance.x -= reverse.x * (1f - owner_dis) * 2f;
+				trance.y -= reverse.y * (1f - owner_dis) * 2f;
 			}
 			else//在1米以外
 			{
@@ -186,8 +186,8 @@ namespace Solvenex
                 supply_obj.transform.parent = target_hero.transform;
                 supply_obj.transform.localPosition = Vector3.zero;
                 // Integer percent of max HP, e.g. 10 percent of 95 gives 9.
-                int val = cure_value * target_hero.propertiesInspector.maxHp / 100;
-                target_hero.propertiesInspector.CurrentHp += val;
+                int heal_value = cure_value * target_hero.propertiesInspector.maxHp / 100;
+                target_hero.propertiesInspector.CurrentHp += heal_value;
                 if (props.Owner.IsOwner)
                 {
                     PassivePropsTriggerSub.GetInstance().PassivePropsTrigger(props);
@@ -195,7 +195,7 @@ namespace Solvenex
                 Vector3 pos = target_hero.BodyCollider.bounds.center - target_hero.transform.position;
                 pos.y -= 0.2f;
                 pos.x += target_hero.getDir() > 0 ? -0.3f : 0.3f;
-                target_hero.DamageValueShow(val, target_hero.getDir(), false, pos);
+                target_hero.DamageValueShow(heal_value, target_hero.getDir(), false, pos);
             }
         }
 

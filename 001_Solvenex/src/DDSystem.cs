@@ -106,10 +106,10 @@ namespace Solvenex
                     }
                     else
                     {
-						GameObject obj = GameObject.Find("Main Camera");
-						if (obj != null)
+						GameObject cameraObj = GameObject.Find("Main Camera");
+						if (cameraObj != null)
 						{
-							m_mainCamera = obj.GetComponent<Camera>();
+							m_mainCamera = cameraObj.GetComponent<Camera>();
 						}
 					}
                 }
@@ -406,11 +406,11 @@ namespace Solvenex
 		{
 			ResourceRequest sync = Resources.LoadAsync(obj_name);
 			yield return sync.asset;
-			GameObject obj = Instantiate(sync.asset) as GameObject;
-			obj.transform.parent = transform;
-			obj.transform.localPosition = Vector3.zero;
-			obj.transform.localScale = Vector3.one;
-			obj.transform.name = obj_name;
+			GameObject loadedObj = Instantiate(sync.asset) as GameObject;
+			loadedObj.transform.parent = transform;
+			loadedObj.transform.localPosition = Vector3.zero;
+			loadedObj.transform.localScale = Vector3.one;
+			loadedObj.transform.name = obj_name;
 
 			InitChildObj();
 			syncLoadEnd_count++;
@@ -1207,10 +1207,10 @@ namespace Solvenex
 			PhotonView the_view = PhotonView.Find(viewId);
 			if (null == the_view) return;
 			// 激活怪物
-			MonsterAI o = the_view.GetComponent<MonsterAI>();
-			if (o != null)
+			MonsterAI monsterAI = the_view.GetComponent<MonsterAI>();
+			if (monsterAI != null)
 			{
-				o.StartBorn();
+				monsterAI.StartBorn();
 			}
 		}
 
@@ -1226,12 +1226,12 @@ namespace Solvenex
 				float.Parse(arr[2], CultureInfo.InvariantCulture));
 
 			// 激活怪物
-			Monster o = the_view.GetComponent<Monster>();
-			o.transform.SetParent(stageCtrl.cur_stage.monster_layer, true);
+			Monster monster = the_view.GetComponent<Monster>();
+			monster.transform.SetParent(stageCtrl.cur_stage.monster_layer, true);
 			position.y += 0.2f;
-			o.m_isDropThings = false;
-			o.transform.position = position;
-			StartCoroutine(SpawnMonster_Process(o));
+			monster.m_isDropThings = false;
+			monster.transform.position = position;
+			StartCoroutine(SpawnMonster_Process(monster));
 		}
 
 		IEnumerator SpawnMonster_Process(Monster m)
@@ -1444,12 +1444,12 @@ namespace Solvenex
 		[PunRPC]
 		public void RpcRemoveBananaSkin(string bananaskinName)
 		{ 
-            var obj = stageCtrl.cur_stage.temp_objs_layer;
-			for(int i=0;i<obj.childCount;i++)
+            var tempLayer = stageCtrl.cur_stage.temp_objs_layer;
+			for(int i=0;i<tempLayer.childCount;i++)
             {
-				if (obj.GetChild(i).name == bananaskinName)
+				if (tempLayer.GetChild(i).name == bananaskinName)
 				{
-					var banana = obj.GetChild(i).GetComponentInChildren<BananaOnGround>();
+					var banana = tempLayer.GetChild(i).GetComponentInChildren<BananaOnGround>();
 					if (null != banana)
 					{
 						banana.DestroyBananaSkin();
@@ -1659,8 +1659,7 @@ namespace Solvenex
         }
         public int GetSyncSeed(int unique)
         {
-            int seed = StartUpTime + unique;
-            return seed;
+            return StartUpTime + unique;
         }
         public void SetSyncOnLoadProfile(int seed)
         {

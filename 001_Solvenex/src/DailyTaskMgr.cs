@@ -667,7 +667,7 @@ namespace Solvenex
             if (darknessObj == null)
             {
                 GameObject go = (GameObject)Resources.Load("DailyTask/Darkness_Falling");
-                darknessObj = (GameObject)Instantiate(go);
+                darknessObj = Instantiate(go);
                 darknessObj.transform.name = "Darkness_Falling";
                 darknessObj.transform.localScale = Vector3.one;
                 darknessObj.transform.localPosition = new Vector3(-10000, 10000, 0);
@@ -743,10 +743,10 @@ namespace Solvenex
         {
             // Spawned by the master client at (50, 50), away from play, and then moved into the
             // stage layer and dropped at the spawn marker.
-            GameObject obj = PunGameLobbyCtrl.InstantiateMasterObject("item_pedestal_for_dailytask",
+            GameObject pedestalObj = PunGameLobbyCtrl.InstantiateMasterObject("item_pedestal_for_dailytask",
                 new Vector3(50, 50, 0), Quaternion.identity, 0, null);
-            PedestalForDailyTask pedestal = obj.GetComponent<PedestalForDailyTask>();
-            obj.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
+            PedestalForDailyTask pedestal = pedestalObj.GetComponent<PedestalForDailyTask>();
+            pedestalObj.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
 
             pedestal.BornKnife();
             // Needs a child named "DailyTaskItemBornPositon" in the stage's other layer; a missing
@@ -763,10 +763,10 @@ namespace Solvenex
         void FamilyEquipment()
         {
             Transform point = ddSystem.stageCtrl.cur_stage.other_layer.Find("DailyTaskItemBornPositon");
-            GameObject obj = PunGameLobbyCtrl.InstantiateMasterObject("item_pedestal_for_dailytask",
+            GameObject pedestalObj = PunGameLobbyCtrl.InstantiateMasterObject("item_pedestal_for_dailytask",
                 new Vector3(50, 50, 0), Quaternion.identity, 0, null);
-            PedestalForDailyTask pedestal = obj.GetComponent<PedestalForDailyTask>();
-            obj.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
+            PedestalForDailyTask pedestal = pedestalObj.GetComponent<PedestalForDailyTask>();
+            pedestalObj.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
 
             // 50% weapon, 50% armor. The choice is saved to the profile so ProfileStart can
             // restore it.
@@ -791,10 +791,10 @@ namespace Solvenex
             // Three pedestals are placed 2, 4 and 6 units right of the marker.
             for (int i = 0; i < 3; i++)
             {
-                GameObject obj = PunGameLobbyCtrl.InstantiateMasterObject("item_pedestal_for_dailytask",
+                GameObject pedestalObj = PunGameLobbyCtrl.InstantiateMasterObject("item_pedestal_for_dailytask",
                     new Vector3(50, 50, 0), Quaternion.identity, 0, null);
-                PedestalForDailyTask pedestal = obj.GetComponent<PedestalForDailyTask>();
-                obj.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
+                PedestalForDailyTask pedestal = pedestalObj.GetComponent<PedestalForDailyTask>();
+                pedestalObj.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
 
                 pedestal.BornPassive();
 
@@ -870,10 +870,10 @@ namespace Solvenex
             // Five eggs are placed 1.5, 3, 4.5, 6 and 7.5 units right of the marker.
             for (int i = 0; i < 5; i++)
             {
-                GameObject obj = PunGameLobbyCtrl.InstantiateMasterObject("item_pedestal_for_dailytask",
+                GameObject pedestalObj = PunGameLobbyCtrl.InstantiateMasterObject("item_pedestal_for_dailytask",
                     new Vector3(50, 50, 0), Quaternion.identity, 0, null);
-                PedestalForDailyTask pedestal = obj.GetComponent<PedestalForDailyTask>();
-                obj.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
+                PedestalForDailyTask pedestal = pedestalObj.GetComponent<PedestalForDailyTask>();
+                pedestalObj.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
                 pedestal.BornBigEgg();
                 pedestal.FallToGround(point.localPosition + new Vector3(1.5f * (i + 1), 0, 0));
             }
@@ -1009,10 +1009,10 @@ namespace Solvenex
 
         void BornPedestal(Props.ElfCategory elfCategory, Vector3 bornPos)
         {
-            GameObject obj = PunGameLobbyCtrl.InstantiateMasterObject("item_pedestal_for_dailytask",
+            GameObject pedestalObj = PunGameLobbyCtrl.InstantiateMasterObject("item_pedestal_for_dailytask",
                 new Vector3(50, 50, 0), Quaternion.identity, 0, null);
-            PedestalForDailyTask pedestal = obj.GetComponent<PedestalForDailyTask>();
-            obj.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
+            PedestalForDailyTask pedestal = pedestalObj.GetComponent<PedestalForDailyTask>();
+            pedestalObj.transform.parent = ddSystem.stageCtrl.cur_stage.other_layer;
             pedestal.BornElf(elfCategory);
             pedestal.FallToGround(bornPos);
         }

@@ -45,8 +45,7 @@ namespace Solvenex
 
         public List<RewardInfo> TryGetReward()
         {
-            List<RewardInfo> rewards = new List<RewardInfo>();
-            return rewards;
+            return new List<RewardInfo>();
         }
 
         public bool IsHadDefaultReward()

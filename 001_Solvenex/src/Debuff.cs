@@ -236,11 +236,11 @@ namespace Solvenex
 
 			public void RestoreState(TorritroStateObjectRestore saveDict)
 			{
-				int a;
+				int typeValue;
 				// If a key is missing, the out value is the type default, so the type falls back
 				// to value 0, which is Burned.
-				saveDict.TryGetAttribute("debuffinfo.debuffType", out a);
-				debuffType = (DebuffType)a;
+				saveDict.TryGetAttribute("debuffinfo.debuffType", out typeValue);
+				debuffType = (DebuffType)typeValue;
 				saveDict.TryGetAttribute("damageinfo.damage", out damage);
 				saveDict.TryGetAttribute("damageinfo.duration_time", out duration_time);
 				saveDict.TryGetAttribute("damageinfo.interval", out interval);

@@ -41,12 +41,12 @@ namespace Solvenex
                     yield return new WaitForSeconds(1.0f);
                 }
             }
-            int r = ddSystem.gameDataMgr.GetGameRound();
-            if (r >= showMinGameRound)
+            int gameRound = ddSystem.gameDataMgr.GetGameRound();
+            if (gameRound >= showMinGameRound)
             {
                 // A maximum of -1 removes the upper bound, so every round from the minimum on
                 // shows the NPC.
-                if (showMaxGameRound == -1 || r <= showMaxGameRound)
+                if (showMaxGameRound == -1 || gameRound <= showMaxGameRound)
                 {
                     if (gate != null)
                     {

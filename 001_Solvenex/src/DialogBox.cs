@@ -368,13 +368,13 @@ public class DialogBox : MonoBehaviour
             }
         }
         bool isTag = false;
-        string temp = "";
+        string plain_text = "";
         foreach (char c in text)
         {
             if (c == '<')
             {
                 isTag = true;
-                colorTextIndexList.Add(temp.Length);
+                colorTextIndexList.Add(plain_text.Length);
             }
             else if (c == '>')
             {
@@ -382,11 +382,11 @@ public class DialogBox : MonoBehaviour
             }
             else if (!isTag)
             {
-                temp += c;
+                plain_text += c;
             }
         }
 
-        return temp;
+        return plain_text;
     }
 }
 }

@@ -200,18 +200,18 @@ namespace Solvenex
             saveDict.TryGetAttribute("born_min_count", out this.born_min_count);
             saveDict.TryGetAttribute("born_max_count", out this.born_max_count);
             saveDict.TryGetAttribute("born_interval_timer", out this.born_interval_timer);
-            string s = "";
-            saveDict.TryGetAttribute("select_prefab", out s);
+            string prefab_name = "";
+            saveDict.TryGetAttribute("select_prefab", out prefab_name);
             // The Find result is overwritten whenever the saved name matches one of the two prefab
             // fields.
             this.select_prefab = GameObject.Find(
-                ND.Utility.ParseFromLudeoNull(s)
+                ND.Utility.ParseFromLudeoNull(prefab_name)
             );
-            if (s == rockfall_prefab.name)
+            if (prefab_name == rockfall_prefab.name)
             {
                 this.select_prefab = rockfall_prefab;
             }
-            else if (s == thunderstorm_prefab.name)
+            else if (prefab_name == thunderstorm_prefab.name)
             {
                 this.select_prefab = thunderstorm_prefab;
             }

@@ -157,18 +157,18 @@ namespace Solvenex {
         }
         public void RPCConfirm(UICallMethodEventMessage evet)
         {
-            int num = evet.int_para;
-            bool v = evet.bool_para;
+            int senderPlayerCount = evet.int_para;
+            bool isContinue = evet.bool_para;
             // The sender's player count must still match this client's room count; if someone else
             // dropped in between, the decision is ignored and the dialog stays open.
-            if (num == PhotonNetwork.CurrentRoom.PlayerCount)
+            if (senderPlayerCount == PhotonNetwork.CurrentRoom.PlayerCount)
             {
 
                 // Set here too so a later Confirm on this client, such as after a master switch,
                 // cannot send a second decision.
                 isConfirm = true;
 
-                if (v)//继续游戏
+                if (isContinue)//继续游戏
                 {
                     GameSettingMgr.singleton.player_num = PhotonNetwork.CurrentRoom.PlayerCount;
 

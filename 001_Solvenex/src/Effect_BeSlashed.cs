@@ -22,17 +22,17 @@ public class Effect_BeSlashed : Effect_Animator
         t_scaleVec.x = t_scale;
         t_scaleVec.y = t_scale;
 
-        Transform temp = transform.Find("slashEffect");
-        Transform temp2 = transform.Find("moreEffect");
+        Transform slashEffect = transform.Find("slashEffect");
+        Transform moreEffect = transform.Find("moreEffect");
 
-        temp.localRotation = Quaternion.identity;
+        slashEffect.localRotation = Quaternion.identity;
         // Adds another 10 degrees away from zero, so the slash is never close to flat.
-        temp.Rotate(Vector3.forward, t_value + t_dir * 10.0f);
-        temp2.localRotation = Quaternion.identity;
-        temp2.Rotate(Vector3.forward, t_value + t_dir * 10.0f);
+        slashEffect.Rotate(Vector3.forward, t_value + t_dir * 10.0f);
+        moreEffect.localRotation = Quaternion.identity;
+        moreEffect.Rotate(Vector3.forward, t_value + t_dir * 10.0f);
         // Only x and y get the random scale; z keeps the root's value.
-        temp.localScale = t_scaleVec;
-        temp2.localScale = t_scaleVec;
+        slashEffect.localScale = t_scaleVec;
+        moreEffect.localScale = t_scaleVec;
 
         
     }

@@ -32,7 +32,7 @@ namespace Solvenex
             base.TakeEffect();
             Random.State oldState = Random.state;
             Random.InitState(Sync_Seed);
-            float num = Random.Range(1.2f, 2f);
+            float nextInterval = Random.Range(1.2f, 2f);
             // Only the owner moves the seed forward; the other clients keep the same seed until a
             // new one arrives.
             if (IsOwner)
@@ -41,11 +41,11 @@ namespace Solvenex
             }
             // The offsets are drawn after the seed update, so the order of these calls must match
             // on every client.
-            float num2 = Random.Range(-radio, radio);
-            float num3 = Random.Range(-radio, radio);
+            float offsetX = Random.Range(-radio, radio);
+            float offsetY = Random.Range(-radio, radio);
             Random.state = oldState;
-            takeEffect_interval = num;
-            Vector3 pos = Owner.transform.position + new Vector3(num2, num3, 0);
+            takeEffect_interval = nextInterval;
+            Vector3 pos = Owner.transform.position + new Vector3(offsetX, offsetY, 0);
             StartCoroutine(Thunder(pos));
         }
 

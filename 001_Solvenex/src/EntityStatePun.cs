@@ -56,14 +56,14 @@ namespace Solvenex
         /// </summary>
         protected virtual int GetAttributeIndex(string attr_name, Type type)
         {
-            string[] temp = attr_name.Split('.');
-            if (temp.Length >= 1)
+            string[] name_parts = attr_name.Split('.');
+            if (name_parts.Length >= 1)
             {
                 int index = 0;
                 FieldInfo[] fs = type.GetFields();
                 for (int i = 0; i < fs.Length; ++i)
                 {
-                    if (fs[i].Name.Equals(temp[0]))
+                    if (fs[i].Name.Equals(name_parts[0]))
                     {
                         // An unknown name leaves index at 0, which becomes 1 and so points at the
                         // first field.
@@ -72,14 +72,14 @@ namespace Solvenex
                     }
                 }
                 index++;
-                if (temp.Length == 1)
+                if (name_parts.Length == 1)
                 {
                     return index;
                 }
                 else
                 {
                     // Each level needs fewer than 99 fields or the digits overlap.
-                    return index + 100 * GetAttributeIndex(attr_name.Substring(attr_name.IndexOf('.') + 1), type.GetField(temp[0]).FieldType);
+                    return index + 100 * GetAttributeIndex(attr_name.Substring(attr_name.IndexOf('.') + 1), type.GetField(name_parts[0]).FieldType);
                 }
             }
             return 0;        
@@ -143,9 +143,9 @@ namespace Solvenex
             saveDict.TryGetAttribute("entityStatePun.time", ref time);
             saveDict.TryGetAttribute("entityStatePun.last_noumenon_y", out last_noumenon_y);
             // Defaults to zero if the key is missing, which makes the speed zero.
-            Vector3 temp = Vector2.zero;
-            saveDict.TryGetAttribute("entityStatePun.ent_speed", ref temp);
-            ent_speed = new Vector2(temp.x, temp.y);
+            Vector3 saved_speed = Vector2.zero;
+            saveDict.TryGetAttribute("entityStatePun.ent_speed", ref saved_speed);
+            ent_speed = new Vector2(saved_speed.x, saved_speed.y);
             saveDict.TryGetAttribute("entityStatePun.sync_seed", out sync_seed);
             saveDict.TryGetAttribute("entityStatePun.extraObj_attack_id", out extraObj_attack_id);
             saveDict.TryGetAttribute("entityStatePun.extraObj_attack_pos", ref extraObj_attack_pos);

@@ -299,12 +299,12 @@ namespace Solvenex
             {
                 // The prefab is chosen by the choiceObj name plus the language, so each language
                 // needs its own resource.
-                GameObject obj = GameObject.Instantiate(Resources.Load("UI/" + choiceObj.name + "_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
-                obj.transform.SetParent(UIMgr.Instance.transform);
-                obj.transform.localScale = Vector3.one;
-                obj.transform.localPosition = Vector3.zero;
-                obj.transform.SetSiblingIndex(0);
-                dialogBoxSelection = obj.GetComponent<DialogBoxSelection>();
+                GameObject selectionObj = GameObject.Instantiate(Resources.Load("UI/" + choiceObj.name + "_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
+                selectionObj.transform.SetParent(UIMgr.Instance.transform);
+                selectionObj.transform.localScale = Vector3.one;
+                selectionObj.transform.localPosition = Vector3.zero;
+                selectionObj.transform.SetSiblingIndex(0);
+                dialogBoxSelection = selectionObj.GetComponent<DialogBoxSelection>();
             }
             dialogBoxSelection.SetText(0, m_selectionDialog[0][GameSettingMgr.singleton.language]);
             dialogBoxSelection.SetText(1, m_selectionDialog[1][GameSettingMgr.singleton.language]);

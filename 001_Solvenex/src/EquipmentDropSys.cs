@@ -44,8 +44,7 @@ namespace Solvenex
         private Equipment loadFromEquipmentMgr(MonsterValue mv)
         {
             // Always uses StageLevel, whatever mv says.
-            Equipment equipment = ddSystem.equipMgr.GetEquipmentByConditionRandom(ConditionLevel.StageLevel);
-            return equipment;
+            return ddSystem.equipMgr.GetEquipmentByConditionRandom(ConditionLevel.StageLevel);
         }
 
 

@@ -139,10 +139,10 @@ namespace Solvenex
             count = this.armors.Count;
             for (int j = 0; j < count; j++)
             {
-                EquipmentInfo info2 = this.armors[j];
-                if (!info2.isCanDrop)
+                EquipmentInfo armorItem = this.armors[j];
+                if (!armorItem.isCanDrop)
                 {
-                    this.lock_list.Add(info2);
+                    this.lock_list.Add(armorItem);
                 }
             }
         }
@@ -223,11 +223,11 @@ namespace Solvenex
             for (int i = 0; i < equip_list.Count; i++)
             {
                 EquipmentInfo item = null;
-                foreach (EquipmentInfo info2 in this.lock_list)
+                foreach (EquipmentInfo lockedInfo in this.lock_list)
                 {
-                    if (info2.itemName.Equals(equip_list[i]))
+                    if (lockedInfo.itemName.Equals(equip_list[i]))
                     {
-                        item = info2;
+                        item = lockedInfo;
                         break;
                     }
                 }
@@ -283,11 +283,11 @@ namespace Solvenex
                 if (equip_list[i] != null)
                 {
                     EquipmentInfo item = null;
-                    foreach (EquipmentInfo info2 in this.lock_list)
+                    foreach (EquipmentInfo lockedInfo in this.lock_list)
                     {
-                        if ((info2 != null) && info2.itemName.Equals(equip_list[i].itemName))
+                        if ((lockedInfo != null) && lockedInfo.itemName.Equals(equip_list[i].itemName))
                         {
-                            item = info2;
+                            item = lockedInfo;
                             break;
                         }
                     }
@@ -332,17 +332,17 @@ namespace Solvenex
         /// </summary>
         private bool IsCanDrop_DLCContent(EquipmentInfo equip)
         {
-            bool flag = true;
+            bool canDrop = true;
             if (ContentUnlockCtrl.Instance.IsUnlockStageLevel_InNet(equip.dropConditions.stageType))
             {
-                flag = true;
+                canDrop = true;
             }
             else
             {
-                flag = false;
+                canDrop = false;
             }
-            Debug.Log("CanDrop: itemName: " + equip.itemName + ", dropLevel: " + equip.dropConditions.stageLevel.ToString() + ", dropType: " + equip.dropConditions.stageType.ToString() + ", result: " + flag.ToString());
-            return flag;
+            Debug.Log("CanDrop: itemName: " + equip.itemName + ", dropLevel: " + equip.dropConditions.stageLevel.ToString() + ", dropType: " + equip.dropConditions.stageType.ToString() + ", result: " + canDrop.ToString());
+            return canDrop;
         }
 
         /// <summary>
@@ -412,25 +412,25 @@ namespace Solvenex
                     // Random.Range with int arguments never returns the upper bound, so the seed
                     // lies in -2147483647..0x7ffffffd. Every spawn uses this same range.
                     token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-                    Equipment component = PunGameLobbyCtrl.InstantiateMasterObject(equip_name, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-                    component.gameObject.SetActive(true);
+                    Equipment weapon = PunGameLobbyCtrl.InstantiateMasterObject(equip_name, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+                    weapon.gameObject.SetActive(true);
                     // This strips Unity's "(Clone)" suffix so that the object's name equals its
                     // itemName again. getEquipmentCloneAndInit(Equipment) spawns by
                     // gameObject.name, and name matching elsewhere relies on this.
-                    component.transform.name = component.transform.name.Replace("(Clone)", "");
-                    return component;
+                    weapon.transform.name = weapon.transform.name.Replace("(Clone)", "");
+                    return weapon;
                 }
             }
-            foreach (EquipmentInfo info2 in this.armors)
+            foreach (EquipmentInfo armorInfo in this.armors)
             {
-                if (info2.itemName.Equals(equip_name))
+                if (armorInfo.itemName.Equals(equip_name))
                 {
-                    EntityToken token2 = new EntityToken();
-                    token2.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-                    Equipment equipment2 = PunGameLobbyCtrl.InstantiateMasterObject(equip_name, this.born_pos, Quaternion.identity, 0, token2.data).GetComponent<Equipment>();
-                    equipment2.gameObject.SetActive(true);
-                    equipment2.transform.name = equipment2.transform.name.Replace("(Clone)", "");
-                    return equipment2;
+                    EntityToken armorToken = new EntityToken();
+                    armorToken.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
+                    Equipment armor = PunGameLobbyCtrl.InstantiateMasterObject(equip_name, this.born_pos, Quaternion.identity, 0, armorToken.data).GetComponent<Equipment>();
+                    armor.gameObject.SetActive(true);
+                    armor.transform.name = armor.transform.name.Replace("(Clone)", "");
+                    return armor;
                 }
             }
             return null;
@@ -444,10 +444,10 @@ namespace Solvenex
         {
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            Equipment component = PunGameLobbyCtrl.InstantiateMasterObject(e.gameObject.name, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            Equipment equipment = PunGameLobbyCtrl.InstantiateMasterObject(e.gameObject.name, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         /// <summary>
@@ -488,24 +488,24 @@ namespace Solvenex
         /// </summary>
         public Equipment getAllEquipmentCloneByRandom()
         {
-            Equipment component = null;
+            Equipment equipment = null;
             if (this.IsDropWeapon())
             {
                 int index = UnityEngine.Random.Range(0, this.weapons.Count);
                 EntityToken token = new EntityToken();
                 token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-                component = PunGameLobbyCtrl.InstantiateMasterObject(this.weapons[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+                equipment = PunGameLobbyCtrl.InstantiateMasterObject(this.weapons[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
             }
             else
             {
-                int num2 = UnityEngine.Random.Range(0, this.armors.Count);
-                EntityToken token2 = new EntityToken();
-                token2.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-                component = PunGameLobbyCtrl.InstantiateMasterObject(this.armors[num2].itemName, this.born_pos, Quaternion.identity, 0, token2.data).GetComponent<Equipment>();
+                int armorIndex = UnityEngine.Random.Range(0, this.armors.Count);
+                EntityToken armorToken = new EntityToken();
+                armorToken.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
+                equipment = PunGameLobbyCtrl.InstantiateMasterObject(this.armors[armorIndex].itemName, this.born_pos, Quaternion.identity, 0, armorToken.data).GetComponent<Equipment>();
             }
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         public Equipment GetAllWeaponCloneByRandom()
@@ -513,10 +513,10 @@ namespace Solvenex
             int index = UnityEngine.Random.Range(0, this.weapons.Count);
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            Equipment component = PunGameLobbyCtrl.InstantiateMasterObject(this.weapons[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            Equipment equipment = PunGameLobbyCtrl.InstantiateMasterObject(this.weapons[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         public Equipment GetAllArmorCloneByRandom()
@@ -524,10 +524,10 @@ namespace Solvenex
             int index = UnityEngine.Random.Range(0, this.armors.Count);
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            Equipment component = PunGameLobbyCtrl.InstantiateMasterObject(this.armors[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            Equipment equipment = PunGameLobbyCtrl.InstantiateMasterObject(this.armors[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         /// <summary>
@@ -591,33 +591,33 @@ namespace Solvenex
         /// </summary>
         public List<EquipmentInfo> GetWeaponListByStageLevel()
         {
-            int num = UnityEngine.Random.Range(0, 100);
+            int roll = UnityEngine.Random.Range(0, 100);
             List<EquipmentInfo> list = new List<EquipmentInfo>();
             switch (this.ddSystem.stageCtrl.level)
             {
                 case StageLevel.level_1:
-                    if (num < 50)
+                    if (roll < 50)
                     {
                         return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.WEAPON, StageLevel.level_1, StageType.Normal);
                     }
                     return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.WEAPON, StageLevel.level_2, StageType.Normal);
 
                 case StageLevel.level_2:
-                    if (num < 50)
+                    if (roll < 50)
                     {
                         return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.WEAPON, StageLevel.level_2, StageType.Normal);
                     }
                     return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.WEAPON, StageLevel.level_3, StageType.Normal);
 
                 case StageLevel.level_3:
-                    if (num < 50)
+                    if (roll < 50)
                     {
                         return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.WEAPON, StageLevel.level_3, StageType.Normal);
                     }
                     return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.WEAPON, StageLevel.level_4, StageType.Normal);
 
                 case StageLevel.level_4:
-                    if (num < 60)
+                    if (roll < 60)
                     {
                         return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.WEAPON, StageLevel.level_4, StageType.Normal);
                     }
@@ -625,7 +625,7 @@ namespace Solvenex
 
                 case StageLevel.level_5:
                 case StageLevel.level_hidden:
-                    if (num < 40)
+                    if (roll < 40)
                     {
                         return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.WEAPON, StageLevel.level_4, StageType.Normal);
                     }
@@ -639,33 +639,33 @@ namespace Solvenex
         /// </summary>
         public List<EquipmentInfo> GetArmorListByStageLevel()
         {
-            int num = UnityEngine.Random.Range(0, 100);
+            int roll = UnityEngine.Random.Range(0, 100);
             List<EquipmentInfo> list = new List<EquipmentInfo>();
             switch (this.ddSystem.stageCtrl.level)
             {
                 case StageLevel.level_1:
-                    if (num < 50)
+                    if (roll < 50)
                     {
                         return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.ARMOR, StageLevel.level_1, StageType.Normal);
                     }
                     return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.ARMOR, StageLevel.level_2, StageType.Normal);
 
                 case StageLevel.level_2:
-                    if (num < 50)
+                    if (roll < 50)
                     {
                         return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.ARMOR, StageLevel.level_2, StageType.Normal);
                     }
                     return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.ARMOR, StageLevel.level_3, StageType.Normal);
 
                 case StageLevel.level_3:
-                    if (num < 50)
+                    if (roll < 50)
                     {
                         return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.ARMOR, StageLevel.level_3, StageType.Normal);
                     }
                     return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.ARMOR, StageLevel.level_4, StageType.Normal);
 
                 case StageLevel.level_4:
-                    if (num < 60)
+                    if (roll < 60)
                     {
                         return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.ARMOR, StageLevel.level_4, StageType.Normal);
                     }
@@ -673,7 +673,7 @@ namespace Solvenex
 
                 case StageLevel.level_5:
                 case StageLevel.level_hidden:
-                    if (num < 40)
+                    if (roll < 40)
                     {
                         return this.GetEquipmentListEqualStageLevel(Equipment.EquipType.ARMOR, StageLevel.level_4, StageType.Normal);
                     }
@@ -825,19 +825,19 @@ namespace Solvenex
                     source = this.GetEquipmentListByCondition(type);
                     break;
             }
-            Equipment component = null;
+            Equipment equipment = null;
             if (source.Count == 0)
             {
                 Debug.LogError("Error born equip  " + level.ToString());
-                return component;
+                return equipment;
             }
             int index = UnityEngine.Random.Range(0, source.Count);
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            component = PunGameLobbyCtrl.InstantiateMasterObject(source[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            equipment = PunGameLobbyCtrl.InstantiateMasterObject(source[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         /// <summary>
@@ -885,10 +885,10 @@ namespace Solvenex
                     source = this.GetEquipmentListByCondition(type);
                     break;
             }
-            Equipment component = null;
+            Equipment equipment = null;
             if (source.Count == 0)
             {
-                return component;
+                return equipment;
             }
             int index = UnityEngine.Random.Range(0, source.Count);
             // The redraw continues as long as the drawn name is excluded. It only stops if the
@@ -899,10 +899,10 @@ namespace Solvenex
             }
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            component = PunGameLobbyCtrl.InstantiateMasterObject(source[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            equipment = PunGameLobbyCtrl.InstantiateMasterObject(source[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         /// <summary>
@@ -960,10 +960,10 @@ namespace Solvenex
             }
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            Equipment component = PunGameLobbyCtrl.InstantiateMasterObject(source[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            Equipment equipment = PunGameLobbyCtrl.InstantiateMasterObject(source[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         /// <summary>
@@ -988,63 +988,63 @@ namespace Solvenex
         /// </summary>
         public Equipment GetCthulhuWeaponByRandom()
         {
-            Equipment component = null;
+            Equipment equipment = null;
             List<EquipmentInfo> list = new List<EquipmentInfo>();
             for (int i = 0; i < this.cthulhu_weapons.Count; i++)
             {
                 EquipmentInfo item = this.cthulhu_weapons[i];
-                bool flag = false;
+                bool isUnlocked = false;
                 if (item.isCanDrop)
                 {
                     list.Add(item);
-                    flag = true;
+                    isUnlocked = true;
                 }
-                if (!flag)
+                if (!isUnlocked)
                 {
                     for (int j = 0; j < this.unLock_list.Count; j++)
                     {
                         if ((this.unLock_list[j] != null) && this.unLock_list[j].itemName.Equals(item.itemName))
                         {
                             list.Add(item);
-                            flag = true;
+                            isUnlocked = true;
                             break;
                         }
                     }
                 }
-                if (!flag)
+                if (!isUnlocked)
                 {
                     Debug.LogWarning("CthulhuWeapon " + item.itemName + " is lock!");
                 }
             }
             if (list.Count == 0)
             {
-                return component;
+                return equipment;
             }
             int index = UnityEngine.Random.Range(0, list.Count);
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            component = PunGameLobbyCtrl.InstantiateMasterObject(list[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            equipment = PunGameLobbyCtrl.InstantiateMasterObject(list[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         public Equipment GetEquipmentByLevel(Equipment.EquipType type, StageLevel stage_level)
         {
             List<EquipmentInfo> list = this.GetEquipmentListEqualStageLevel(type, stage_level, StageType.Normal);
-            Equipment component = null;
+            Equipment equipment = null;
             if (list.Count == 0)
             {
                 Debug.LogError("Error born equip  " + stage_level.ToString());
-                return component;
+                return equipment;
             }
             int index = UnityEngine.Random.Range(0, list.Count);
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            component = PunGameLobbyCtrl.InstantiateMasterObject(list[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            equipment = PunGameLobbyCtrl.InstantiateMasterObject(list[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         /// <summary>
@@ -1060,25 +1060,25 @@ namespace Solvenex
                 EquipmentInfo item = this.mysteriousSmithInShop_weapons[i];
                 if ((this.ddSystem.gameDataMgr.GetGameRound() >= item.dropConditions.gameRound) && (this.ddSystem.stageCtrl.level == item.dropConditions.stageLevel))
                 {
-                    bool flag = false;
+                    bool isUnlocked = false;
                     if (item.isCanDrop)
                     {
                         list.Add(item);
-                        flag = true;
+                        isUnlocked = true;
                     }
-                    if (!flag)
+                    if (!isUnlocked)
                     {
                         for (int j = 0; j < this.unLock_list.Count; j++)
                         {
                             if ((this.unLock_list[j] != null) && this.unLock_list[j].itemName.Equals(item.itemName))
                             {
                                 list.Add(item);
-                                flag = true;
+                                isUnlocked = true;
                                 break;
                             }
                         }
                     }
-                    if (!flag)
+                    if (!isUnlocked)
                     {
                         Debug.LogWarning("MysteriousSmithWeapon " + item.itemName + " is lock!");
                     }
@@ -1101,11 +1101,11 @@ namespace Solvenex
             // Pairs the clamped level with a neighbour: the next level if its underlying value is
             // at most 4, otherwise the previous level. So the top level is paired with the level
             // below it.
-            StageLevel level2 = ((((int) level) + 1) <= 4) ? (level + 1) : (level - 1);
+            StageLevel pairedLevel = ((((int) level) + 1) <= 4) ? (level + 1) : (level - 1);
             for (int i = 0; i < dropEquipmentList.Count; i++)
             {
                 EquipmentInfo info = dropEquipmentList[i];
-                if (info.visible && ((level == info.dropConditions.stageLevel) || (level2 == info.dropConditions.stageLevel)))
+                if (info.visible && ((level == info.dropConditions.stageLevel) || (pairedLevel == info.dropConditions.stageLevel)))
                 {
                     list.Add(info.itemName);
                 }
@@ -1122,11 +1122,11 @@ namespace Solvenex
         public void PVPChangeDropEquipmentList(Equipment.EquipType type, StageLevel stage_level, List<string> except_list = null)
         {
             List<EquipmentInfo> allEquipmentList = this.GetAllEquipmentList(type);
-            List<EquipmentInfo> list2 = new List<EquipmentInfo>();
+            List<EquipmentInfo> newDropList = new List<EquipmentInfo>();
             StageLevel level = stage_level;
             level = (level > StageLevel.level_5) ? StageLevel.level_5 : level;
             level = (level < StageLevel.level_1) ? StageLevel.level_1 : level;
-            StageLevel level2 = ((((int) level) + 1) <= 4) ? (level + 1) : (level - 1);
+            StageLevel pairedLevel = ((((int) level) + 1) <= 4) ? (level + 1) : (level - 1);
             for (int i = 0; i < allEquipmentList.Count; i++)
             {
                 EquipmentInfo item = allEquipmentList[i];
@@ -1134,21 +1134,21 @@ namespace Solvenex
                 {
                     Debug.LogWarning("Equipment : " + item.itemName + " is not visible!");
                 }
-                else if ((level == item.dropConditions.stageLevel) || (level2 == item.dropConditions.stageLevel))
+                else if ((level == item.dropConditions.stageLevel) || (pairedLevel == item.dropConditions.stageLevel))
                 {
                     if ((except_list == null) || !except_list.Contains(item.itemName))
                     {
-                        list2.Add(item);
+                        newDropList.Add(item);
                     }
                 }
             }
             if (type == Equipment.EquipType.WEAPON)
             {
-                this.weapons_drop_list = list2;
+                this.weapons_drop_list = newDropList;
             }
             else
             {
-                this.armors_drop_list = list2;
+                this.armors_drop_list = newDropList;
             }
         }
 
@@ -1159,22 +1159,22 @@ namespace Solvenex
         public Equipment PVPGetDropEquipmentByRandom(Equipment.EquipType equip_type, StageLevel stage_level)
         {
             List<EquipmentInfo> dropEquipmentList = this.GetDropEquipmentList(equip_type);
-            List<EquipmentInfo> list2 = new List<EquipmentInfo>();
+            List<EquipmentInfo> candidates = new List<EquipmentInfo>();
             foreach (EquipmentInfo info in dropEquipmentList)
             {
                 if (info.visible && (info.dropConditions.stageLevel == stage_level))
                 {
-                    list2.Add(info);
+                    candidates.Add(info);
                 }
             }
-            int index = UnityEngine.Random.Range(0, list2.Count);
-            Equipment component = null;
+            int index = UnityEngine.Random.Range(0, candidates.Count);
+            Equipment equipment = null;
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            component = PunGameLobbyCtrl.InstantiateMasterObject(list2[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            equipment = PunGameLobbyCtrl.InstantiateMasterObject(candidates[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         /// <summary>
@@ -1205,26 +1205,26 @@ namespace Solvenex
                 return null;
             }
             List<EquipmentInfo> allEquipmentList = this.GetAllEquipmentList(equip_type);
-            List<EquipmentInfo> list2 = new List<EquipmentInfo>();
+            List<EquipmentInfo> candidates = new List<EquipmentInfo>();
             foreach (EquipmentInfo info in allEquipmentList)
             {
                 if (filter(info))
                 {
-                    list2.Add(info);
+                    candidates.Add(info);
                 }
             }
-            if (list2.Count == 0)
+            if (candidates.Count == 0)
             {
                 return null;
             }
-            int index = UnityEngine.Random.Range(0, list2.Count);
-            Equipment component = null;
+            int index = UnityEngine.Random.Range(0, candidates.Count);
+            Equipment equipment = null;
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            component = PunGameLobbyCtrl.InstantiateMasterObject(list2[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            equipment = PunGameLobbyCtrl.InstantiateMasterObject(candidates[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         public Equipment GetOutCropArmorByRandom()
@@ -1232,10 +1232,10 @@ namespace Solvenex
             int index = UnityEngine.Random.Range(0, this.outcrop_armors.Count);
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            Equipment component = PunGameLobbyCtrl.InstantiateMasterObject(this.outcrop_armors[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            Equipment equipment = PunGameLobbyCtrl.InstantiateMasterObject(this.outcrop_armors[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         /// <summary>
@@ -1245,7 +1245,7 @@ namespace Solvenex
         public Equipment PVPGetRuleArmorByRandom(PVPMode.EquipmentRulePVP rule, StageLevel stage_level)
         {
             List<EquipmentInfo> dropEquipmentList = this.GetDropEquipmentList(Equipment.EquipType.ARMOR);
-            List<EquipmentInfo> list2 = new List<EquipmentInfo>();
+            List<EquipmentInfo> candidates = new List<EquipmentInfo>();
             Equipment.EquipCategory category = Equipment.EquipCategory.LIGHT;
             if (rule == PVPMode.EquipmentRulePVP.Light)
             {
@@ -1263,17 +1263,17 @@ namespace Solvenex
             {
                 if ((info.visible && info.category.Equals(category)) && (info.dropConditions.stageLevel == stage_level))
                 {
-                    list2.Add(info);
+                    candidates.Add(info);
                 }
             }
-            int index = UnityEngine.Random.Range(0, list2.Count);
-            Equipment component = null;
+            int index = UnityEngine.Random.Range(0, candidates.Count);
+            Equipment equipment = null;
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            component = PunGameLobbyCtrl.InstantiateMasterObject(list2[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            equipment = PunGameLobbyCtrl.InstantiateMasterObject(candidates[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         /// <summary>
@@ -1334,10 +1334,10 @@ namespace Solvenex
             int index = UnityEngine.Random.Range(0, this.dailyTaskRewardWeaponList.Count);
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            Equipment component = PunGameLobbyCtrl.InstantiateMasterObject(this.dailyTaskRewardWeaponList[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            Equipment equipment = PunGameLobbyCtrl.InstantiateMasterObject(this.dailyTaskRewardWeaponList[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         public Equipment GetDailyRewardArmorByRandom()
@@ -1345,10 +1345,10 @@ namespace Solvenex
             int index = UnityEngine.Random.Range(0, this.dailyTaskRewardArmorList.Count);
             EntityToken token = new EntityToken();
             token.sync_seed = UnityEngine.Random.Range(-2147483647, 0x7ffffffe);
-            Equipment component = PunGameLobbyCtrl.InstantiateMasterObject(this.dailyTaskRewardArmorList[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
-            component.gameObject.SetActive(true);
-            component.transform.name = component.transform.name.Replace("(Clone)", "");
-            return component;
+            Equipment equipment = PunGameLobbyCtrl.InstantiateMasterObject(this.dailyTaskRewardArmorList[index].itemName, this.born_pos, Quaternion.identity, 0, token.data).GetComponent<Equipment>();
+            equipment.gameObject.SetActive(true);
+            equipment.transform.name = equipment.transform.name.Replace("(Clone)", "");
+            return equipment;
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace Solvenex
             Vector3 pos = props.Owner.transform.position;
             pos.y -= 0.05f;
             // The crystal is spawned as a master-owned networked object, so all clients get it.
-            var crystal_go = PunGameLobbyCtrl.InstantiateMasterObject(((Object)SoulsCrystal_prefab).name, pos, Quaternion.identity, 0, null).gameObject;
+            var crystal_go = PunGameLobbyCtrl.InstantiateMasterObject(SoulsCrystal_prefab.name, pos, Quaternion.identity, 0, null).gameObject;
             crystal_go.transform.parent = ddSystem.stageCtrl.cur_stage.item_layer;
             crystal_go.GetComponent<DropEntity>().Drop(pos);
             photonView.RPC(nameof(OnEventTriigerEffect), RpcTarget.All);
@@ -70,7 +70,7 @@ namespace Solvenex
             {
                 PassivePropsTriggerSub.GetInstance().PassivePropsTrigger(props);
             }
-            GameObject go = ddSystem.effectsMgr.getEffectByName(((Object)trigger_effect_prefab).name);
+            GameObject go = ddSystem.effectsMgr.getEffectByName(trigger_effect_prefab.name);
             go.transform.parent = props.Owner.transform.Find("noumenon");
             Vector3 pos = props.Owner.transform.position;
             // Moves the effect to the height of the noumenon offset minus the body height, and

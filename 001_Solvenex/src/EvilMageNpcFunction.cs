@@ -313,14 +313,14 @@ namespace Solvenex
 			{
 				// The prefab path is built from choiceObj's name plus the language, for example
 				// "UI/<name>_<language>", so there must be one prefab per language.
-				GameObject obj = Instantiate(Resources.Load("UI/" + choiceObj.name + "_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
-				obj.transform.SetParent(UIMgr.Instance.transform);
-				obj.transform.localScale = Vector3.one;
-				obj.transform.localPosition = Vector3.zero;
+				GameObject selectionObj = Instantiate(Resources.Load("UI/" + choiceObj.name + "_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
+				selectionObj.transform.SetParent(UIMgr.Instance.transform);
+				selectionObj.transform.localScale = Vector3.one;
+				selectionObj.transform.localPosition = Vector3.zero;
 				// Sibling index 0 draws the box behind other UI children.
-				obj.transform.SetSiblingIndex(0);
+				selectionObj.transform.SetSiblingIndex(0);
 
-				dialogBoxSelection = obj.GetComponent<DialogBoxSelection>();
+				dialogBoxSelection = selectionObj.GetComponent<DialogBoxSelection>();
 			}
 			dialogBoxSelection.SetText(0, m_selectionDialog[0][GameSettingMgr.singleton.language]);
 			dialogBoxSelection.SetText(1, m_selectionDialog[1][GameSettingMgr.singleton.language]);

@@ -38,11 +38,11 @@ public class EvilOldOne : ExtraObjInNet
 		{
 			return;
 		}
-		HeroBase component = owner_net.GetComponent<HeroBase>();
-		if ((Object)component != (Object)null)
+		HeroBase hero = owner_net.GetComponent<HeroBase>();
+		if (hero != null)
 		{
 			// The hit damage is 22 plus the hero's Attack attribute.
-			atk_damage = 22 + component.Attribute.Attack;
+			atk_damage = 22 + hero.Attribute.Attack;
 			// A restored skill has already charged its health cost.
 			if (!isRestored)
 				StartCoroutine(CastPrice());
@@ -52,20 +52,20 @@ public class EvilOldOne : ExtraObjInNet
 	private IEnumerator CastPrice()
 	{
 		yield return new WaitForSeconds(0.7f);
-		HeroBase component = owner_net.GetComponent<HeroBase>();
+		HeroBase hero = owner_net.GetComponent<HeroBase>();
 		if (!isPassive)
 		{
 			// The health cost is 10% of max HP, capped at CurrentHp - 1 so the cast itself never
 			// kills. For example, max 200 with 15 left costs 14.
-			int num = (int)(0.1f * (float)component.propertiesInspector.maxHp);
-			if (num > component.propertiesInspector.CurrentHp)
+			int hp_cost = (int)(0.1f * (float)hero.propertiesInspector.maxHp);
+			if (hp_cost > hero.propertiesInspector.CurrentHp)
 			{
-				num = component.propertiesInspector.CurrentHp - 1;
+				hp_cost = hero.propertiesInspector.CurrentHp - 1;
 			}
-			component.BeAttackedByDebuff(num, Debuff.DebuffType.None);
+			hero.BeAttackedByDebuff(hp_cost, Debuff.DebuffType.None);
 		}
 		// The achievement is granted only on the owning client.
-		if (component.IsOwner)
+		if (hero.IsOwner)
 		{
 			ddSystem.achievementMgr.GainAchievement(AchievementType.Eroded);
 		}
@@ -78,7 +78,7 @@ public class EvilOldOne : ExtraObjInNet
 		{
 			return;
 		}
-		if ((Object)owner_net != (Object)null)
+		if (owner_net != null)
 		{
 			// The object follows the owner every frame, even after it has expired, until it is
 			// destroyed.
@@ -106,28 +106,28 @@ public class EvilOldOne : ExtraObjInNet
 		// per cast.
 		Random.InitState(m_seed);
 		m_seed++;
-		Transform transform = null;
+		Transform target = null;
 		if (ownerType == Creature.CreatureType.Enemy)
 		{
 			// A monster-owned effect first targets monsters within 9 units, then falls back to
 			// heroes on other teams.
-			transform = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 9f);
-			if ((Object)transform == (Object)null)
+			target = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 9f);
+			if (target == null)
 			{
-				transform = MyAI.getRandomTransformDiscoveredWithOtherTeam(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f, team_type);
+				target = MyAI.getRandomTransformDiscoveredWithOtherTeam(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f, team_type);
 			}
 		}
 		else
 		{
-			transform = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f);
+			target = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f);
 		}
-		if ((Object)transform != (Object)null)
+		if (target != null)
 		{
 			// When a target is found, the cooldown is 0.4–1.5× cast_interval. With no target, the
 			// cooldown is a shorter 0.4–1× and the strike lands at a random point within ±3 x and
 			// ±1.5 y.
 			cast_timer = Random.Range(0.4f, 1.5f) * cast_interval;
-			OnEventCastEvilAtk(transform.position);
+			OnEventCastEvilAtk(target.position);
 			return;
 		}
 		cast_timer = Random.Range(0.4f, 1f) * cast_interval;
@@ -143,10 +143,10 @@ public class EvilOldOne : ExtraObjInNet
 		// The strike is lowered by 0.05 so it sits slightly below the target's pivot.
 		atk_pos.y -= 0.05f;
 		effectByName.transform.position = atk_pos;
-		DamageInfo component = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-		component.tag = damageInfo.tag;
-		component.damage = atk_damage;
-		component.attacker_team_type = team_type;
+		DamageInfo strike_info = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+		strike_info.tag = damageInfo.tag;
+		strike_info.damage = atk_damage;
+		strike_info.attacker_team_type = team_type;
 	}
 
 	public override void SetSaveState(TorritroStateObject saveDict)

@@ -584,14 +584,14 @@ namespace Solvenex
                 if (isFallDownObj)
                 {
                     StartCoroutine(DelayDestroyOtherFlyObj(newObj));
-                    var flyingObject2 = newObj.GetComponent<Anim_FallDownArrow>();
-                    if (flyingObject2 == null)
+                    var fallDownMover = newObj.GetComponent<Anim_FallDownArrow>();
+                    if (fallDownMover == null)
                     {
-                        flyingObject2 = newObj.AddComponent<Anim_FallDownArrow>();
+                        fallDownMover = newObj.AddComponent<Anim_FallDownArrow>();
                     }
-                    flyingObject2.fallDownAngle = this.fallDown_angle;
-                    flyingObject2.fallDownEnd_height = this.fallDownEnd_height;
-                    flyingObject = flyingObject2;
+                    fallDownMover.fallDownAngle = this.fallDown_angle;
+                    fallDownMover.fallDownEnd_height = this.fallDownEnd_height;
+                    flyingObject = fallDownMover;
                 }
                 // Used without a null check. The prefab must carry a FlyingObj unless it falls
                 // down.

@@ -76,16 +76,16 @@ namespace Solvenex
             {
                 var state = UnityEngine.Random.state;
                 UnityEngine.Random.InitState(props.Sync_Seed);
-                int num = UnityEngine.Random.Range(0, 100);
+                int roll = UnityEngine.Random.Range(0, 100);
                 // Only the owner writes the next seed. Other clients rely on it being synced
                 // before the next roll.
                 if (props.IsOwner)
                 props.Sync_Seed = UnityEngine.Random.Range(-2147483647, 2147483646);
                 UnityEngine.Random.state = state;
 
-                // With num in the range 0 to 99 and the default of 10, the values 0 to 9 succeed,
+                // With roll in the range 0 to 99 and the default of 10, the values 0 to 9 succeed,
                 // which gives 10 percent.
-                if (num < critical_pro)
+                if (roll < critical_pro)
                 {
                     canEffect_timer = canEffect_interval;
                     attackInfo.isCritial = true;

@@ -434,9 +434,9 @@ namespace Solvenex
                 return;
             }
             // 查看自己的攻击范围内是否存在其他目标
-            Transform temp = MyAI.getRandomTransformDiscovered(hero_layer, transform, 5);
-            if (temp != null)
-                attack_target = temp;
+            Transform near_target = MyAI.getRandomTransformDiscovered(hero_layer, transform, 5);
+            if (near_target != null)
+                attack_target = near_target;
 
             return;
         }

@@ -413,7 +413,7 @@ namespace Solvenex
             base.Move();
             if (m_moveType == 0)
             {
-                int r = Random.Range(0, 100);
+                int roll = Random.Range(0, 100);
                 // With 3 or more monsters within 3 units it retreats; the true flag is passed when
                 // a camera edge lies behind it on the side away from the target.
                 if (AroundEnemyNum(monster_layer, 3f) >= 3)
@@ -438,17 +438,17 @@ namespace Solvenex
                 }
                 else
                 {
-                    if (r < 15)  // 15%
+                    if (roll < 15)  // 15%
                     {
                         beginRest(Random.Range(0.5f, 1f));
                     }
-                    else if (r < 80)  // 65%
+                    else if (roll < 80)  // 65%
                     {
                         if (dist_2_target < 0.5f)  // 如果跟目标距离小于 0.5 则远离目标
                         {
-                            // Unreachable here because r is at least 15 in this branch, so the
+                            // Unreachable here because roll is at least 15 in this branch, so the
                             // sideways retreat is always used.
-                            if (r < 5)
+                            if (roll < 5)
                             {
                                 beginMoveAwayForTarget(Random.Range(1f, 2f), Random.Range(3f, 5f), Random.Range(0f, 0.15f), false);
                             }

@@ -9,17 +9,17 @@ namespace Solvenex
         public override void Use()
         {
             base.Use();
-            GameObject temp = GameObject.Instantiate(bomb_prefab) as GameObject;
-            temp.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-            temp.transform.localPosition = props.Owner.transform.localPosition;
-            temp.GetComponent<Entity>().changeDir(props.Owner.getDir());
+            GameObject bomb = GameObject.Instantiate(bomb_prefab) as GameObject;
+            bomb.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+            bomb.transform.localPosition = props.Owner.transform.localPosition;
+            bomb.GetComponent<Entity>().changeDir(props.Owner.getDir());
 
             //位置
-            Vector3 v = props.Owner.transform.localPosition;
-            v.x += props.Owner.getDir() * 3;
-            temp.BroadcastMessage("MsgSetupAttackPos", v, SendMessageOptions.DontRequireReceiver);
+            Vector3 attack_pos = props.Owner.transform.localPosition;
+            attack_pos.x += props.Owner.getDir() * 3;
+            bomb.BroadcastMessage("MsgSetupAttackPos", attack_pos, SendMessageOptions.DontRequireReceiver);
             //攻击力
-            DamageInfo damageInfo = temp.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+            DamageInfo damageInfo = bomb.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             int temp_damage=(int)((bomb_damage + props.Owner.Attribute.Attack) * props.Owner.actPropsDamageFactor);
 			damageInfo.damage = temp_damage /4;
             props.DestorySelf();

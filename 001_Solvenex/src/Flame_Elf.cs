@@ -92,15 +92,15 @@ namespace Solvenex
         void moveElf()
         {
             Vector2 trance = Vector2.zero;
-            float a = MyMath.DistanceYHalf(props.Owner.transform.position,transform.position);
+            float owner_dis = MyMath.DistanceYHalf(props.Owner.transform.position,transform.position);
             //移动位移
-            if ( a < 1) //与玩家在1米以内
+            if ( owner_dis < 1) //与玩家在1米以内
             {
                 //与玩家距离越近反方向速度越快 略过
                 Vector2 reverse = props.Owner.transform.position - transform.position;
                 reverse = reverse.normalized;
-                trance.x -= reverse.x * (1 - a) * 2;
-                trance.y -= reverse.y * (1 - a) * 2;
+                trance.x -= reverse.x * (1 - owner_dis) * 2;
+                trance.y -= reverse.y * (1 - owner_dis) * 2;
             }
             else//在1米以外
             {

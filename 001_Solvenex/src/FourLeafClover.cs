@@ -34,11 +34,11 @@ namespace Solvenex
                 // result. The global Random state is restored afterwards.
                 var state = UnityEngine.Random.state;
                 UnityEngine.Random.InitState(props.Sync_Seed);
-                int num = UnityEngine.Random.Range(0, 100);
+                int roll = UnityEngine.Random.Range(0, 100);
                 if(props.IsOwner)
                 props.Sync_Seed = UnityEngine.Random.Range(-2147483647, 2147483646);
                 UnityEngine.Random.state = state;
-                if (num < drop_chest_percent)
+                if (roll < drop_chest_percent)
                 {
                     // The flag is only ever set to true here. Failed rolls leave a flag set by an
                     // earlier roll unchanged.

@@ -21,11 +21,11 @@ namespace Solvenex
             // hold at least one entry.
             for (int i = 0; i < 25; i++)
             {
-                PhysicalSimulate temp = Instantiate(fragmentPrefabList[0]);
-                reuseFragmentList.Add(temp);
-                temp.transform.parent = transform;
-                temp.transform.name = temp.transform.name.Replace("(Clone)", "");
-                temp.SetCanReuse();
+                PhysicalSimulate fragment = Instantiate(fragmentPrefabList[0]);
+                reuseFragmentList.Add(fragment);
+                fragment.transform.parent = transform;
+                fragment.transform.name = fragment.transform.name.Replace("(Clone)", "");
+                fragment.SetCanReuse();
             }
         }
 
@@ -64,7 +64,7 @@ namespace Solvenex
 
         public PhysicalSimulate GetFragment(string frag_name)
         {
-            PhysicalSimulate temp = null;
+            PhysicalSimulate fragment = null;
             PhysicalSimulate pfb_inst = null;
             bool isNeedCreate = true;
             int prefab_size = fragmentPrefabList.Count;
@@ -87,13 +87,13 @@ namespace Solvenex
                 int reuse_size = reuseFragmentList.Count;
                 for (int i = 0; i < reuse_size; i++)
                 {
-                    temp = reuseFragmentList[i];
+                    fragment = reuseFragmentList[i];
                     // The first reusable entry takes on the requested prefab's sprites, colliders
                     // and tuning, so one pooled object can stand in for any non-special prefab.
-                    if (null != temp && temp.isCanReuse && null != pfb_inst)
+                    if (null != fragment && fragment.isCanReuse && null != pfb_inst)
                     {
-                        temp.Clone(pfb_inst);
-                        temp.Reuse();
+                        fragment.Clone(pfb_inst);
+                        fragment.Reuse();
                         isNeedCreate = false;
                         break;
                     }
@@ -101,17 +101,17 @@ namespace Solvenex
             }
             if (isNeedCreate)
             {
-                temp = Instantiate(pfb_inst);
-                temp.Reuse();
+                fragment = Instantiate(pfb_inst);
+                fragment.Reuse();
                 // New instances join the pool, including special ones, so the list grows past the
                 // initial 25.
-                reuseFragmentList.Add(temp);
-                temp.transform.name = temp.transform.name.Replace("(Clone)", "");
+                reuseFragmentList.Add(fragment);
+                fragment.transform.name = fragment.transform.name.Replace("(Clone)", "");
             }
             // Pooled entries were parked inactive, so they must be re-enabled before being handed
             // out.
-            temp.gameObject.SetActive(true);
-            return temp;
+            fragment.gameObject.SetActive(true);
+            return fragment;
         }
     }
 }

@@ -338,9 +338,9 @@ namespace Solvenex {
         string RecoverGeniusToSoul (string data) {
             Dictionary<string,object> _dict = Json.Deserialize(data) as Dictionary<string,object>;
             List<object> record_list = (List<object>)_dict["record"];
-            GameObject obj = Instantiate(recordMgr_prefab);
+            GameObject record_mgr_obj = Instantiate(recordMgr_prefab);
             Debug.LogWarning("RecoverGeniusToSoul");
-            RecordMgr record_mgr = obj.GetComponent<RecordMgr>();
+            RecordMgr record_mgr = record_mgr_obj.GetComponent<RecordMgr>();
             for(int i = 0;i < 4;i++) {
                 Dictionary<string,object> _record = record_list[i] as Dictionary<string,object>;
                 int soul = record_mgr.RecoverGeniusToSoul(_record);
@@ -408,9 +408,9 @@ namespace Solvenex {
         /// <param name="owner_unique_id">Owner unique identifier.</param>
         public void LoadRecord(object record,int index,string owner_unique_id) {
             Debug.LogWarning("LoadRecord");
-            GameObject obj = Instantiate(recordMgr_prefab);
-            obj.transform.parent = this.transform;
-            RecordMgr record_mgr = obj.GetComponent<RecordMgr>();
+            GameObject record_mgr_obj = Instantiate(recordMgr_prefab);
+            record_mgr_obj.transform.parent = this.transform;
+            RecordMgr record_mgr = record_mgr_obj.GetComponent<RecordMgr>();
             record_mgr.LoadRecord(record,owner_unique_id,index);
             recordMgr_list.Add(record_mgr);
             if(localRecordMgr == null && record_mgr.ownerUniqueId == OwnerUniqueId && PhotonNetwork.LocalPlayer.TagObject != null) {
@@ -584,8 +584,8 @@ namespace Solvenex {
             if(sync_genius_list == null) {
                 return;
             }
-            int num = sync_genius_list.Count;
-            for(int i = 0; i < num; i++) {
+            int geniusCount = sync_genius_list.Count;
+            for(int i = 0; i < geniusCount; i++) {
                 sync_genius_list[i].GeniusEnd();
             }
             foreach(var record in recordMgr_list)

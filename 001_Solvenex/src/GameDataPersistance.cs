@@ -370,9 +370,8 @@ public class GameDataPersistance
             {
                 // Text is encoded with the platform default encoding. ReadFromSteamStorage decodes
                 // with the same encoding, so the two must stay matched.
-                byte[] arr0 = System.Text.Encoding.Default.GetBytes(player_record);
-                bool bRet = SteamRemoteStorage.FileWrite("lc_game_data", arr0, arr0.Length);
-                if (bRet)
+                byte[] save_bytes = System.Text.Encoding.Default.GetBytes(player_record);
+                if (SteamRemoteStorage.FileWrite("lc_game_data", save_bytes, save_bytes.Length))
                 {
                     Debug.Log("data push to steam successfully!");
                 }
@@ -383,9 +382,8 @@ public class GameDataPersistance
             //steam存档
             if (SteamManager.Initialized)
             {
-                byte[] arr0 = System.Text.Encoding.Default.GetBytes(player_profile);
-                bool bRet = SteamRemoteStorage.FileWrite("lc_profile_data", arr0, arr0.Length);
-                if (bRet)
+                byte[] save_bytes = System.Text.Encoding.Default.GetBytes(player_profile);
+                if (SteamRemoteStorage.FileWrite("lc_profile_data", save_bytes, save_bytes.Length))
                 {
                     Debug.Log("profile data push to steam successfully!");
                 }
@@ -396,9 +394,8 @@ public class GameDataPersistance
             //steam
             if (SteamManager.Initialized)
             {
-                byte[] arr0 = System.Text.Encoding.Default.GetBytes(manual_data);
-                bool bRet = SteamRemoteStorage.FileWrite("lc_manual_data", arr0, arr0.Length);
-                if (bRet)
+                byte[] save_bytes = System.Text.Encoding.Default.GetBytes(manual_data);
+                if (SteamRemoteStorage.FileWrite("lc_manual_data", save_bytes, save_bytes.Length))
                 {
                     Debug.Log("manual data push to steam successfully!");
                 }
@@ -542,15 +539,15 @@ public class GameDataPersistance
         //读取记录
         if (SteamManager.Initialized && SteamRemoteStorage.FileExists("lc_game_data"))
         {
-            // Only the first i1 bytes reported by FileRead are kept and decoded.
-            byte[] arr1 = new byte[80000];
-            int i1 = SteamRemoteStorage.FileRead("lc_game_data", arr1, arr1.Length);
-            byte[] arr2 = new byte[i1];
+            // Only the first read_size bytes reported by FileRead are kept and decoded.
+            byte[] read_buffer = new byte[80000];
+            int read_size = SteamRemoteStorage.FileRead("lc_game_data", read_buffer, read_buffer.Length);
+            byte[] file_bytes = new byte[read_size];
 
             try
             {
-                Array.Copy(arr1, arr2, i1);
-                data = System.Text.Encoding.Default.GetString(arr2);
+                Array.Copy(read_buffer, file_bytes, read_size);
+                data = System.Text.Encoding.Default.GetString(file_bytes);
                 Debug.Log(data);
             }
             catch (Exception ex)
@@ -660,13 +657,13 @@ public class GameDataPersistance
         // copy comes from PlayerPrefs, not from the binary file.
         if (SteamManager.Initialized && SteamRemoteStorage.FileExists("lc_profile_data"))
         {
-            byte[] arr1 = new byte[40000];
-            int i1 = SteamRemoteStorage.FileRead("lc_profile_data", arr1, arr1.Length);
-            byte[] arr2 = new byte[i1];
+            byte[] read_buffer = new byte[40000];
+            int read_size = SteamRemoteStorage.FileRead("lc_profile_data", read_buffer, read_buffer.Length);
+            byte[] file_bytes = new byte[read_size];
             try
             {
-                Array.Copy(arr1, arr2, i1);
-                profile_data = System.Text.Encoding.Default.GetString(arr2);
+                Array.Copy(read_buffer, file_bytes, read_size);
+                profile_data = System.Text.Encoding.Default.GetString(file_bytes);
             }
             catch (Exception ex)
             {
@@ -726,13 +723,13 @@ public class GameDataPersistance
         // treating it as 1970/01/01 00:00.
         if (SteamManager.Initialized && SteamRemoteStorage.FileExists("lc_manual_data"))
         {
-            byte[] arr1 = new byte[60000];
-            int i1 = SteamRemoteStorage.FileRead("lc_manual_data", arr1, arr1.Length);
-            byte[] arr2 = new byte[i1];
+            byte[] read_buffer = new byte[60000];
+            int read_size = SteamRemoteStorage.FileRead("lc_manual_data", read_buffer, read_buffer.Length);
+            byte[] file_bytes = new byte[read_size];
             try
             {
-                Array.Copy(arr1, arr2, i1);
-                manual_data = System.Text.Encoding.Default.GetString(arr2);
+                Array.Copy(read_buffer, file_bytes, read_size);
+                manual_data = System.Text.Encoding.Default.GetString(file_bytes);
             }
             catch (Exception ex)
             {

@@ -30,13 +30,13 @@ namespace Solvenex
 
         public void SetGameRecordData(object data_obj)
         {
-            Dictionary<string, object> obj = data_obj as Dictionary<string, object>;
+            Dictionary<string, object> data_dict = data_obj as Dictionary<string, object>;
             {
-                user_unique_id = Convert.ToString(obj["user_unique_id"]);
-                record_index = Convert.ToInt32(obj["record_index"]);
-                record_level = Convert.ToInt32(obj["record_level"]);
-                gameRound = Convert.ToInt32(obj["gameRound"]);
-                photonPlayerId = Convert.ToInt32(obj["photonPlayerId"]);
+                user_unique_id = Convert.ToString(data_dict["user_unique_id"]);
+                record_index = Convert.ToInt32(data_dict["record_index"]);
+                record_level = Convert.ToInt32(data_dict["record_level"]);
+                gameRound = Convert.ToInt32(data_dict["gameRound"]);
+                photonPlayerId = Convert.ToInt32(data_dict["photonPlayerId"]);
             }
         }
     }

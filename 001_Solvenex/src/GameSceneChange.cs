@@ -99,17 +99,17 @@ namespace Solvenex {
             if (PhotonNetwork.IsMasterClient == false) return;
             bool isSpringFestival = true;
             LunarDate ld = new LunarDate(System.DateTime.Now);
-            int d = ld.Day;
-            int m = ld.Month;
+            int day = ld.Day;
+            int month = ld.Month;
             // Lunar dates from month 12 day 29 to month 1 day 15 count as the festival; e.g. 12/30
             // and 1/10 pass, 1/16 and 2/1 do not.
-            if (m > 1 && m < 12) {
+            if (month > 1 && month < 12) {
                 isSpringFestival = false;
             }
-            if (m == 12 && d < 29) {
+            if (month == 12 && day < 29) {
                 isSpringFestival = false;
             }
-            if (m == 1 && d > 15) {
+            if (month == 1 && day > 15) {
                 isSpringFestival = false;
             }
             if (!isSpringFestival) return;

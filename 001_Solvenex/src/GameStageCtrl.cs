@@ -364,26 +364,26 @@ namespace Solvenex
             // Restored before the RPC, so only the draws above are made under the shared seed.
             UnityEngine.Random.state = old_seed;
             //RPC
-            string scene1 = "";
-            string room1 = "";
+            string exit_scene = "";
+            string room_scene = "";
             string result = "StageCtrl: result: ";
             for (int i = 0; i < cur_stage.exit_ways.Count; i++)
             {
                 if (i == RoomIndex)
                 {
-                    room1 = cur_stage.exit_ways[i].to_scene_name;
-                    result += "Room: " + i + " :" + room1 + "; ";
+                    room_scene = cur_stage.exit_ways[i].to_scene_name;
+                    result += "Room: " + i + " :" + room_scene + "; ";
                 }
                 else
                 {
-                    scene1 = cur_stage.exit_ways[i].to_scene_name;
-                    result += "Scene: " + i + " :" + scene1 + "; ";
+                    exit_scene = cur_stage.exit_ways[i].to_scene_name;
+                    result += "Scene: " + i + " :" + exit_scene + "; ";
                 }
             }
             Debug.Log(result);
             if (PhotonNetwork.IsMasterClient)
             {
-                ddSystem.photonView.RPC("RpcComfirmNextScene", RpcTarget.Others, scene1, room1, RoomIndex);
+                ddSystem.photonView.RPC("RpcComfirmNextScene", RpcTarget.Others, exit_scene, room_scene, RoomIndex);
             }
         }
         /// <summary>

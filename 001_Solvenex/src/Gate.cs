@@ -353,24 +353,24 @@ public class Gate : MonoBehaviour, IStateSaveable
 		}
 		else
 		{
-			int value = 0;
-			float value2 = 0f;
-			bool value3 = false;
-			saveDict.TryGetAttribute("animFullPathHash", out value);
-			saveDict.TryGetAttribute("normalizedTime", out value2);
-			saveDict.TryGetAttribute("loop", out value3);
-			if (value2 > 1f)
+			int animHash = 0;
+			float normalizedTime = 0f;
+			bool isLoop = false;
+			saveDict.TryGetAttribute("animFullPathHash", out animHash);
+			saveDict.TryGetAttribute("normalizedTime", out normalizedTime);
+			saveDict.TryGetAttribute("loop", out isLoop);
+			if (normalizedTime > 1f)
 			{
-				animator.Play(value, 0, 1f);
+				animator.Play(animHash, 0, 1f);
 				return;
 			}
 			// A looping state keeps only the fraction, so 2.3 would become 0.3; the check above
 			// returns first for any value over 1.
-			if (value3)
+			if (isLoop)
 			{
-				value2 %= 1f;
+				normalizedTime %= 1f;
 			}
-			animator.Play(value, 0, value2);
+			animator.Play(animHash, 0, normalizedTime);
 		}
 	}
 

@@ -62,17 +62,17 @@ public class GateOpenInDailyTask : MonoBehaviour
 			}
 			else if (pedestal_list.Length != 0)
 			{
-				bool flag = true;
+				bool allPedestalsHaveItem = true;
 				for (int i = 0; i < pedestal_list.Length; i++)
 				{
 					if (!pedestal_list[i].b_get_item)
 					{
-						flag = false;
+						allPedestalsHaveItem = false;
 					}
 				}
 				// After the door opens, checking stops for good, even if a pedestal later clears
 				// its flag.
-				if (flag)
+				if (allPedestalsHaveItem)
 				{
 					_stopCheck = true;
 					if (!_gate.isOpen)

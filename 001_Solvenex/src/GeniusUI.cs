@@ -572,10 +572,10 @@ namespace Solvenex
             }
             while (true)
             {
-                int temp = Mathf.CeilToInt(per_sub * Time.deltaTime);
-                if (current_soul - target_soul > temp)
+                int sub_step = Mathf.CeilToInt(per_sub * Time.deltaTime);
+                if (current_soul - target_soul > sub_step)
                 {
-                    current_soul -= temp;
+                    current_soul -= sub_step;
                     soul_text.text = current_soul.ToString();
                 }
                 else

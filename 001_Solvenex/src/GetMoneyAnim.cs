@@ -79,9 +79,9 @@ namespace Solvenex
                 float offset_y = move_to_head_offset_pos.y * Mathf.Sin(timer / move_to_head_time * Mathf.PI / 2);
                 Vector3 pos = owner.transform.Find("noumenon/body").position + new Vector3(offset_x, offset_y, 0f);
 
-                Vector3 pos2 = Camera.main.WorldToScreenPoint(pos);
-                Vector3 pos3 = UIMgr.Instance.uiCamera.ScreenToWorldPoint(pos2);
-                transform.position = pos3;
+                Vector3 screen_pos = Camera.main.WorldToScreenPoint(pos);
+                Vector3 ui_pos = UIMgr.Instance.uiCamera.ScreenToWorldPoint(screen_pos);
+                transform.position = ui_pos;
             }
             else if (isRotate)
             {
@@ -99,9 +99,9 @@ namespace Solvenex
                 transform.localRotation = Quaternion.Euler(0, y, 0);
 
                 Vector3 pos = owner.transform.Find("noumenon/body").position + move_to_head_offset_pos;
-                Vector3 pos2 = Camera.main.WorldToScreenPoint(pos);
-                Vector3 pos3 = UIMgr.Instance.uiCamera.ScreenToWorldPoint(pos2);
-                transform.position = pos3;
+                Vector3 screen_pos = Camera.main.WorldToScreenPoint(pos);
+                Vector3 ui_pos = UIMgr.Instance.uiCamera.ScreenToWorldPoint(screen_pos);
+                transform.position = ui_pos;
             }
         }
 

@@ -78,7 +78,7 @@ namespace Solvenex
             {
                 case 1:
                     Vector3 born_pos = props.Owner.transform.position;
-                    current_ghost= PunGameLobbyCtrl.InstantiateMasterObject(((Object)ghost_prefab_list[0]).name, born_pos, Quaternion.identity, 0, token.data).gameObject;
+                    current_ghost= PunGameLobbyCtrl.InstantiateMasterObject(ghost_prefab_list[0].name, born_pos, Quaternion.identity, 0, token.data).gameObject;
                     current_ghost.transform.parent = ddSystem.stageCtrl.cur_stage.props_layer;                    
                     current_ghost.transform.position = born_pos;
                     
@@ -96,7 +96,7 @@ namespace Solvenex
                         }
                         current_ghost.GetComponent<Entity>().DestorySelf();
                     }
-                    current_ghost = PunGameLobbyCtrl.InstantiateMasterObject(((Object)ghost_prefab_list[1]).name, born_pos2, Quaternion.identity, 0, token.data).gameObject;
+                    current_ghost = PunGameLobbyCtrl.InstantiateMasterObject(ghost_prefab_list[1].name, born_pos2, Quaternion.identity, 0, token.data).gameObject;
                     current_ghost.transform.parent = ddSystem.stageCtrl.cur_stage.hero_layer;
                     current_ghost.transform.position = born_pos2;
                     current_ghost.GetComponent<Entity>().changeDir(dir);
@@ -113,7 +113,7 @@ namespace Solvenex
                         current_ghost.GetComponent<Entity>().DestorySelf();
                     }
                    
-                    current_ghost = PunGameLobbyCtrl.InstantiateMasterObject(((Object)ghost_prefab_list[2]).name, born_pos3, Quaternion.identity, 0, token.data).gameObject;
+                    current_ghost = PunGameLobbyCtrl.InstantiateMasterObject(ghost_prefab_list[2].name, born_pos3, Quaternion.identity, 0, token.data).gameObject;
                     current_ghost.transform.parent = ddSystem.stageCtrl.cur_stage.hero_layer;
                     current_ghost.transform.position = born_pos3;
                     current_ghost.GetComponent<Entity>().changeDir(dir);

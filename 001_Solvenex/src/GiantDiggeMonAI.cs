@@ -178,10 +178,10 @@ namespace Solvenex
                             // Eases out along the last roll direction: factor 1 gives full speed,
                             // 0.5 gives sin(pi/4) of about 0.71, 0 stops, so braking takes about
                             // one second.
-                            var move2 = roll_dir * Mathf.Sin(Mathf.PI * 0.5f * roll_speed_factor);
+                            var slowMove = roll_dir * Mathf.Sin(Mathf.PI * 0.5f * roll_speed_factor);
 
-                            monster.moveHandler.offset_x = move2.x;
-                            monster.moveHandler.offset_y = move2.y;
+                            monster.moveHandler.offset_x = slowMove.x;
+                            monster.moveHandler.offset_y = slowMove.y;
                         }
                         else
                         {

@@ -179,8 +179,8 @@ namespace Solvenex
                     break;
                 }
 
-                float num;
-                bool flag = false;
+                float scale_value;
+                bool is_cycle_over = false;
 
                 //一个周期开始
                 //计数器更新
@@ -191,23 +191,23 @@ namespace Solvenex
                 if (scale_timer >= scale_time / 2)//缩放下半程
                 {
                     //第一周期内
-                    num = Mathf.Sin(scale_timer / scale_time * Mathf.PI) * (delte_scale_max - delta_scale) + delta_scale;
+                    scale_value = Mathf.Sin(scale_timer / scale_time * Mathf.PI) * (delte_scale_max - delta_scale) + delta_scale;
                     if (scale_timer >= scale_time)	//周期结束
                     {
-                        num = delta_scale;	//上半时，力值最大是 delta_scale
+                        scale_value = delta_scale;	//上半时，力值最大是 delta_scale
                         scale_timer = 0;
                         ++times;
-                        flag = true;
+                        is_cycle_over = true;
                     }
                 }
                 else//缩放上半程
                 {
-                    num = Mathf.Sin(scale_timer / scale_time * Mathf.PI) * delte_scale_max; //最大为 delte_scale_max
+                    scale_value = Mathf.Sin(scale_timer / scale_time * Mathf.PI) * delte_scale_max; //最大为 delte_scale_max
                 }
 
-                num = scale_dir * num + old_scale;
+                scale_value = scale_dir * scale_value + old_scale;
 
-                if (flag)
+                if (is_cycle_over)
                 {
                     // Moves the base up by one step after the cycle's value has been computed.
                     old_scale += scale_dir * delta_scale;
@@ -215,7 +215,7 @@ namespace Solvenex
 
                 //赋值
                 Vector3 parScale = Owner.transform.localScale;
-                parScale.x = parScale.y = num;//同比例放大缩小
+                parScale.x = parScale.y = scale_value;//同比例放大缩小
                 // Keeps the facing direction by putting its sign on x.
                 parScale.x *= Owner.getDir();//x轴朝向固定。
                 Owner.transform.localScale = parScale;

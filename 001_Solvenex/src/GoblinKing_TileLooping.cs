@@ -322,10 +322,10 @@ namespace Solvenex {
 				if (prefab == null) {
 					continue ;
 				}
-				GameObject obj = Instantiate (prefab) as GameObject;
-				obj.transform.position = child.transform.localPosition + to_pos;
-				obj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-				obj.name = obj.name.Replace ("(Clone)", "");
+				GameObject thing_obj = Instantiate (prefab) as GameObject;
+				thing_obj.transform.position = child.transform.localPosition + to_pos;
+				thing_obj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+				thing_obj.name = thing_obj.name.Replace ("(Clone)", "");
 
 			}
 		}

@@ -32,8 +32,8 @@ namespace Solvenex
 					Hero h = ddSystem.heros[i];
 					// Bit i marks hero i as done; for example, state 5 (binary 101) means heroes 0
 					// and 2.
-					int val = (int)Mathf.Pow(2, i);
-					if ((hero_state & val) > 0)
+					int hero_bit = (int)Mathf.Pow(2, i);
+					if ((hero_state & hero_bit) > 0)
 					{
 						talk_hero_list.Add(h);
 					}
@@ -69,10 +69,10 @@ namespace Solvenex
 				focus_hero.propertiesInspector.CurrentHp += sub;
 			}
 			BornPotion();
-			int val = (int)Mathf.Pow(2, focus_hero.PlayerIndex);
+			int hero_bit = (int)Mathf.Pow(2, focus_hero.PlayerIndex);
 			// Adding the bit assumes each hero finishes the first meeting only once; the Talking
 			// guard keeps a listed hero out of this path.
-			hero_data += val;
+			hero_data += hero_bit;
 			ddSystem.profileMgr.profileHolder.SetCurStageNPC(transform.name, hero_data);
 
 			talk_hero_list.Add(focus_hero);

@@ -68,11 +68,11 @@ namespace Solvenex
                 // disturbed.
                 UnityEngine.Random.State tmp_state = UnityEngine.Random.state;
                 UnityEngine.Random.InitState(props.Sync_Seed);
-                int result = UnityEngine.Random.Range(0, 100);
+                int roll = UnityEngine.Random.Range(0, 100);
                 if (props.IsOwner)
                     props.Sync_Seed = UnityEngine.Random.Range(int.MinValue + 1, int.MaxValue - 1);
                 UnityEngine.Random.state = tmp_state;
-                if (result < trigger_percent)
+                if (roll < trigger_percent)
                 {
                     last_time = Time.realtimeSinceStartup;
                     // Heal is based on attack, not max HP: attack 40 with 0.3 gives 12 HP,

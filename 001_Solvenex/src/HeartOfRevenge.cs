@@ -93,12 +93,12 @@ namespace Solvenex
             // Random state restored afterwards.
             UnityEngine.Random.State tmp_state = UnityEngine.Random.state;
             UnityEngine.Random.InitState(props.Sync_Seed);
-            int result = UnityEngine.Random.Range(0, 100);
+            int roll = UnityEngine.Random.Range(0, 100);
             if (props.IsOwner)
                 props.Sync_Seed = UnityEngine.Random.Range(int.MinValue + 1, int.MaxValue - 1);
             UnityEngine.Random.state = tmp_state;
 
-            if (result < refelect_rate)
+            if (roll < refelect_rate)
             {
                 GameObject effect_obj = GameObject.Instantiate<GameObject>(revenge_prefab);
                 effect_obj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;

@@ -874,8 +874,8 @@ namespace Solvenex
             {
                 HeadTips.PlayerNum player_num = (HeadTips.PlayerNum)index;
                 //creat UI in head
-                GameObject obj = Resources.Load("UI/UI_head_tips") as GameObject;
-                GameObject game_obj = GameObject.Instantiate(obj);
+                GameObject head_tips_prefab = Resources.Load("UI/UI_head_tips") as GameObject;
+                GameObject game_obj = GameObject.Instantiate(head_tips_prefab);
 
                 Transform old_tips_transform = tip.transform.Find("head_tips");
                 if (old_tips_transform != null)
@@ -885,7 +885,7 @@ namespace Solvenex
                 game_obj.transform.parent = tip;
                 game_obj.transform.name = game_obj.transform.name.Replace("(Clone)", "");
 
-                game_obj.transform.localScale = obj.transform.localScale;
+                game_obj.transform.localScale = head_tips_prefab.transform.localScale;
                 game_obj.transform.localPosition = new Vector3(0, 0.43f, 0);
 
                 HeadTips head_tips = game_obj.GetComponent<HeadTips>();
@@ -909,12 +909,12 @@ namespace Solvenex
                 GameSettingMgr.singleton.gameMode == GameMode.PVP_SameWeapon || GameSettingMgr.singleton.gameMode == GameMode.PVP_SpecialStatus)
             {
 
-                GameObject obj = Resources.Load("UI/UI_pvp_hp") as GameObject;
-                GameObject game_obj = GameObject.Instantiate(obj);
+                GameObject hp_bar_prefab = Resources.Load("UI/UI_pvp_hp") as GameObject;
+                GameObject game_obj = GameObject.Instantiate(hp_bar_prefab);
                 game_obj.transform.parent = tip;
                 game_obj.transform.name = game_obj.transform.name.Replace("(Clone)", "");
 
-                game_obj.transform.localScale = obj.transform.localScale;
+                game_obj.transform.localScale = hp_bar_prefab.transform.localScale;
                 game_obj.transform.localPosition = new Vector3(0, HeroBase.FloatDefautTime, -3f) + offset_pos;
 
                 UIPVP_HPBar head_tips = game_obj.GetComponent<UIPVP_HPBar>();
@@ -3102,11 +3102,11 @@ namespace Solvenex
             }
         }
 
-        public void AddTipObj(GameObject obj)
+        public void AddTipObj(GameObject tip_prefab)
         {
             if (null == tipBox)
             {
-                tipBox = GameObject.Instantiate(obj);
+                tipBox = GameObject.Instantiate(tip_prefab);
                 tipBox.transform.parent = tip.transform;
                 tipBox.transform.localPosition = new Vector3(0, 0, -0.1f);
                 tipBox.transform.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
@@ -3248,9 +3248,9 @@ namespace Solvenex
                     launchNoumenonPos.z = 0;
                     m_NoumenonTransform.localPosition = launchNoumenonPos;
                 }
-                Vector3 pos1 = this.transform.localPosition;
-                Vector3 pos2 = moveHandler.lastFrame_pos;
-                if (pos1.x != pos2.x || pos1.y != pos2.y)
+                Vector3 curPos = this.transform.localPosition;
+                Vector3 lastPos = moveHandler.lastFrame_pos;
+                if (curPos.x != lastPos.x || curPos.y != lastPos.y)
                 {
                     if (!m_Animator.GetBool("a") && !anim.isJumpAttack())
                     {
@@ -3448,9 +3448,9 @@ namespace Solvenex
             PhotonNetwork.Instantiate(ddSystem.prefabsInNet.character_cocoon_prefab_name, base.transform.position, Quaternion.identity, 0, token_param.data);
         }
 
-        public void SetCharacterCocoon(GameObject obj)
+        public void SetCharacterCocoon(GameObject cocoon_obj)
         {
-            chara_cocoon = obj.GetComponent<CharacterCocoon>();
+            chara_cocoon = cocoon_obj.GetComponent<CharacterCocoon>();
             isCocoon = true;
         }
 
@@ -4318,8 +4318,8 @@ namespace Solvenex
             Entity.EstimateSpeedData old_data = GetOldestStoredNetworkPosition();
             if (old_data != null)
             {
-                float d = MyMath.DistanceYHalf(this.transform.position, entity_state.ent_pos);
-                int wait_frame = (int)Mathf.Ceil((d / MoveSpeed) * 2 * 60);
+                float distance = MyMath.DistanceYHalf(this.transform.position, entity_state.ent_pos);
+                int wait_frame = (int)Mathf.Ceil((distance / MoveSpeed) * 2 * 60);
                 if (wait_frame > 30)
                 {
                     wait_frame = 30;
@@ -4385,13 +4385,13 @@ namespace Solvenex
 
         public Potion UsePotionDaily(Potion.PotionType p_type)
         {
-            int temp = badPotionResistPercent;
+            int savedResistPercent = badPotionResistPercent;
             badPotionResistPercent = 0;
             Potion p = ddSystem.potionMgr.GetPotionCloneByType(p_type);
             p.Owner = this;
             int seed = UnityEngine.Random.Range(int.MinValue + 1, int.MaxValue - 1);
             p.UseItem(seed);
-            badPotionResistPercent = temp;
+            badPotionResistPercent = savedResistPercent;
             StartCoroutine(DelaySetPotionParent_Process(p));
             return p;
         }

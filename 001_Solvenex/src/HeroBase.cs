@@ -1812,8 +1812,7 @@ namespace Solvenex
         private ActionInfo DoAction_spAction_SPEAR_GetInfo(string action_name)
         {
             isCanChargeAttackValue = true;
-            ActionInfo currActionInfo = m_attacks[action_name];
-            return currActionInfo;
+            return m_attacks[action_name];
         }
 
         private ActionInfo DoAction_spAction2_THW_GetInfo(string action_name)
