@@ -215,7 +215,7 @@ namespace Solvenex
 
             curLoopEffect = ddSystem.effectsMgr.getEffectByName("effect_invisibleCloak_activeLoop");
             curLoopEffect.transform.SetParent(props.Owner.NoumenonTransform);
-            ((Component) curLoopEffect.transform).SetLocalScaleX(props.Owner.getDir());
+            curLoopEffect.transform.SetLocalScaleX(props.Owner.getDir());
             curLoopEffect.transform.position = props.Owner.transform.position;
         }
 
@@ -223,7 +223,7 @@ namespace Solvenex
         {
             curBornEffect = ddSystem.effectsMgr.getEffectByName("effect_invisibleCloak_activateBurst");
             curBornEffect.transform.SetParent(props.Owner.NoumenonTransform);
-            ((Component) curBornEffect.transform).SetLocalScaleX(props.Owner.getDir());
+            curBornEffect.transform.SetLocalScaleX(props.Owner.getDir());
             curBornEffect.transform.position = props.Owner.transform.position;
         }
 

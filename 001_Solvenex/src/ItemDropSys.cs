@@ -64,32 +64,32 @@ namespace Solvenex
         }
 
 
-        public List<Item> GetItemByName(string item_name, int num)
+        public List<Item> GetItemByName(string item_name, int count)
         {
             List<Item> list_result = new List<Item>();
 
-            list_result = ddSystem.propsMgr.GetAllPropsByName(item_name, num);
+            list_result = ddSystem.propsMgr.GetAllPropsByName(item_name, count);
 
             //在道具中没找到,继续找药水
             if (list_result.Count == 0)
             {
-                list_result = ddSystem.potionMgr.GetAllPotionByName(item_name, num);
+                list_result = ddSystem.potionMgr.GetAllPotionByName(item_name, count);
             }
 
             if (list_result.Count == 0)
             {
-                list_result = ddSystem.supplyMgr.GetAllSupplyByName(item_name, num);
+                list_result = ddSystem.supplyMgr.GetAllSupplyByName(item_name, count);
             }
 
 
             if (list_result.Count == 0)
             {
-                list_result = ddSystem.coinMgr.GetAllCoinByName(item_name, num);
+                list_result = ddSystem.coinMgr.GetAllCoinByName(item_name, count);
             }
 
             if (list_result.Count == 0)
             {
-                // Equipment yields at most one clone, whatever num is.
+                // Equipment yields at most one clone, whatever count is.
                 Item i = ddSystem.equipMgr.getEquipmentCloneAndInit(item_name);
                 if (i != null)
                 {

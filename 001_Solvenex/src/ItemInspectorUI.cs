@@ -261,10 +261,10 @@ namespace Solvenex
             for (; slot <= bag_item_count; slot++)
             {
                 Item i = bag_system.item_list[slot - 1];
-                int num = bag_system.item_stack.ContainsKey(i.itemName) ? bag_system.item_stack[i.itemName] : 1;
+                int stack_count = bag_system.item_stack.ContainsKey(i.itemName) ? bag_system.item_stack[i.itemName] : 1;
                 UIItemUnit item_unit = item_list.GetChild(slot).GetComponent<UIItemUnit>();
                 item_unit.broadcast_obj = base.gameObject;
-                item_unit.SetItem(i, num);
+                item_unit.SetItem(i, stack_count);
             }
 
             // Slots past the last item are cleared, so they do not keep showing items that were

@@ -32,15 +32,15 @@ namespace Solvenex
 		/// </summary>
 		private void Init()
 		{
-			if ((Object) action_text == (Object) null)
+			if (action_text == null)
 			{
 				action_text = transform.Find("action_name").GetComponent<TextMeshProUGUI>();
 			}
-			if ((Object) key_image == (Object) null)
+			if (key_image == null)
 			{
 				key_image = transform.Find("key_image").GetComponent<Image>();
 			}
-			if ((Object) key_text == (Object) null)
+			if (key_text == null)
 			{
 				key_text = transform.Find("key_image/key_name").GetComponent<TextMeshProUGUI>();
 			}
@@ -64,9 +64,9 @@ namespace Solvenex
 				}
 				// Alpha runs from 1.2 down to 0.2 at the half-cycle and back up; at 0.5 s of 2 s
 				// it is |cos(π/4)|+0.2 ≈ 0.91, so the label never fully vanishes.
-				var num = 1f * Mathf.Abs(Mathf.Cos(transparentTimer / transparentTime * Mathf.PI)) + 0.2f;
+				var alpha = 1f * Mathf.Abs(Mathf.Cos(transparentTimer / transparentTime * Mathf.PI)) + 0.2f;
 				var color = action_text.color;
-				color.a = num;
+				color.a = alpha;
 				action_text.color = color;
 			}
 			else
@@ -84,7 +84,7 @@ namespace Solvenex
 		{
 			Init();
 			// A missing sprite hides both key image and key label; the action label stays shown.
-			if ((Object) keyBoardInfo.sprite == (Object) null)
+			if (keyBoardInfo.sprite == null)
 			{
 				key_image.enabled = false;
 				key_text.enabled = false;
@@ -100,7 +100,7 @@ namespace Solvenex
 		public void SetInfo(Sprite sprite)
 		{
 			Init();
-			if ((Object) sprite == (Object) null)
+			if (sprite == null)
 			{
 				key_image.enabled = false;
 				key_text.enabled = false;

@@ -16,7 +16,7 @@ namespace Solvenex
 
 		private void Start()
 		{
-			if ((Object) key_text == (Object) null)
+			if (key_text == null)
 			{
 				key_text = transform.Find("key_name").GetComponent<TextMeshProUGUI>();
 			}
@@ -27,11 +27,11 @@ namespace Solvenex
 		/// </summary>
 		public void SetInfo(KeyBoardInfo keyBoardInfo)
 		{
-			if ((Object) key_text == (Object) null)
+			if (key_text == null)
 			{
 				key_text = transform.Find("key_name").GetComponent<TextMeshProUGUI>();
 			}
-			if ((Object) keyBoardInfo.sprite == (Object) null)
+			if (keyBoardInfo.sprite == null)
 			{
 				key_image.enabled = false;
 				key_text.enabled = false;
@@ -47,11 +47,11 @@ namespace Solvenex
 
 		public void SetInfo(Sprite sprite)
 		{
-			if ((Object) key_text == (Object) null)
+			if (key_text == null)
 			{
 				key_text = transform.Find("key_name").GetComponent<TextMeshProUGUI>();
 			}
-			if ((Object) sprite == (Object) null)
+			if (sprite == null)
 			{
 				key_image.enabled = false;
 				key_text.enabled = false;

@@ -31,11 +31,11 @@ namespace Solvenex
 		/// </summary>
 		public void ShowInMenu(bool isUseJoystick, bool isShowEffect)
 		{
-			if ((Object) ddSystem == (Object) null)
+			if (ddSystem == null)
 			{
 				ddSystem = GameObject.Find("system").GetComponent<DDSystem>();
 			}
-			if ((Object) tips_text == (Object) null)
+			if (tips_text == null)
 			{
 				tips_text = transform.Find("tips_text").GetComponent<TextMeshProUGUI>();
 			}
@@ -60,11 +60,11 @@ namespace Solvenex
 
 		public void ShowInGame(bool isUseJoystick, bool isShowEffect)
 		{
-			if ((Object) ddSystem == (Object) null)
+			if (ddSystem == null)
 			{
 				ddSystem = GameObject.Find("system").GetComponent<DDSystem>();
 			}
-			if ((Object) tips_text == (Object) null)
+			if (tips_text == null)
 			{
 				tips_text = transform.Find("tips_text").GetComponent<TextMeshProUGUI>();
 			}
@@ -88,7 +88,7 @@ namespace Solvenex
 		{
 			transparentTimer = 0f;
 			isShowEffect = false;
-			if ((Object) tips_text != (Object) null)
+			if (tips_text != null)
 			{
 				var color = tips_text.color;
 				color.a = 1f;
@@ -115,12 +115,12 @@ namespace Solvenex
 				}
 				// Alpha goes 1 → 0 → 1 over one second, fully vanishing at the half-cycle, unlike
 				// KeyInfoUI.
-				var num = Mathf.Cos(transparentTimer / transparentTime * Mathf.PI);
-				num = Mathf.Abs(num);
+				var alpha = Mathf.Cos(transparentTimer / transparentTime * Mathf.PI);
+				alpha = Mathf.Abs(alpha);
 				var color = tips_text.color;
-				color.a = num;
+				color.a = alpha;
 				tips_text.color = color;
-				keySpriteUI.SetAlpha(num);
+				keySpriteUI.SetAlpha(alpha);
 				return;
 			}
 

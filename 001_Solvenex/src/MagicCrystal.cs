@@ -39,12 +39,12 @@ namespace Solvenex
 			bullet_damage = damage;
 			if (owner_net != null)
 			{
-				HeroBase component = owner_net.GetComponent<HeroBase>();
-				if (component != null)
+				HeroBase ownerHero = owner_net.GetComponent<HeroBase>();
+				if (ownerHero != null)
 				{
 					// Damage = (damage + hero attack) × actPropsDamageFactor; for example (20 +
 					// 30) × 1.2 = 60.
-					bullet_damage = (int)(((float)damage + (float)component.Attribute.Attack) * component.actPropsDamageFactor);
+					bullet_damage = (int)(((float)damage + (float)ownerHero.Attribute.Attack) * ownerHero.actPropsDamageFactor);
 				}
 			}
 		}
@@ -80,51 +80,51 @@ namespace Solvenex
 			// random targets and intervals.
 			UnityEngine.Random.InitState(m_seed);
 			m_seed++;
-			Transform transform = null;
+			Transform target = null;
 			if (ownerType == Creature.CreatureType.Player)
 			{
 				// Hero crystals aim at monsters within 8.5 first, then at heroes of another team
 				// within 9.
-				transform = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 8.5f);
-				if (transform == null)
+				target = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 8.5f);
+				if (target == null)
 				{
-					transform = MyAI.getRandomTransformDiscoveredWithOtherTeam(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f, team_type);
+					target = MyAI.getRandomTransformDiscoveredWithOtherTeam(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f, team_type);
 				}
 			}
 			else
 			{
-				transform = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f);
+				target = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f);
 			}
 			// With no target in range the timer stays at or below zero, so the search is tried
 			// again next frame.
-			if (transform != null)
+			if (target != null)
 			{
 				// Next shot comes after 80 to 120 percent of cast_interval.
 				cast_timer = UnityEngine.Random.Range(0.8f, 1.2f) * cast_interval;
-				OnEventCastBullet(transform.position, bullet_damage);
+				OnEventCastBullet(target.position, bullet_damage);
 			}
 		}
 
 		private void OnEventCastBullet(Vector3 atk_pos, int b_damage)
 		{
-			GameObject gameObject = Object.Instantiate(bullet_prefab);
-			gameObject.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-			gameObject.transform.position = base.transform.position;
-			Anim_MagicCrystal_Bullet component = gameObject.GetComponent<Anim_MagicCrystal_Bullet>();
-			component.SendMessage("MsgSetupAttackPos", atk_pos);
-			component.born_height = born_bullet_height;
+			GameObject bulletObj = Object.Instantiate(bullet_prefab);
+			bulletObj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+			bulletObj.transform.position = base.transform.position;
+			Anim_MagicCrystal_Bullet bulletAnim = bulletObj.GetComponent<Anim_MagicCrystal_Bullet>();
+			bulletAnim.SendMessage("MsgSetupAttackPos", atk_pos);
+			bulletAnim.born_height = born_bullet_height;
 			if (atk_pos.x > base.transform.position.x)
 			{
-				gameObject.GetComponent<Entity>().changeDir(1);
+				bulletObj.GetComponent<Entity>().changeDir(1);
 			}
 			else
 			{
-				gameObject.GetComponent<Entity>().changeDir(-1);
+				bulletObj.GetComponent<Entity>().changeDir(-1);
 			}
-			DamageInfo component2 = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-			component2.tag = damageInfo.tag;
-			component2.damage = b_damage;
-			component2.attacker_team_type = team_type;
+			DamageInfo bulletDamageInfo = bulletObj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			bulletDamageInfo.tag = damageInfo.tag;
+			bulletDamageInfo.damage = b_damage;
+			bulletDamageInfo.attacker_team_type = team_type;
 			Debug.LogWarning(team_type);
 		}
 

@@ -38,10 +38,10 @@ namespace Solvenex
 			explode_damage = 35;
 			if (owner_net != null)
 			{
-				HeroBase component = owner_net.GetComponent<HeroBase>();
-				if (component != null)
+				HeroBase ownerHero = owner_net.GetComponent<HeroBase>();
+				if (ownerHero != null)
 				{
-					explode_damage = 25 + component.Attribute.Attack;
+					explode_damage = 25 + ownerHero.Attribute.Attack;
 				}
 			}
 		}
@@ -71,35 +71,35 @@ namespace Solvenex
 			// clients.
 			UnityEngine.Random.InitState(m_seed);
 			m_seed++;
-			Transform transform = null;
-			transform = ((ownerType != Creature.CreatureType.Player) ? MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f) : MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 8.5f));
-			if (transform != null)
+			Transform target = null;
+			target = ((ownerType != Creature.CreatureType.Player) ? MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f) : MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 8.5f));
+			if (target != null)
 			{
 				cast_timer = UnityEngine.Random.Range(0.8f, 1.2f) * cast_interval;
-				OnEventCastBullet(transform.position);
+				OnEventCastBullet(target.position);
 			}
 		}
 
 		private void OnEventCastBullet(Vector3 atk_pos)
 		{
-			GameObject gameObject = Object.Instantiate(cast_bullet_prefab);
-			gameObject.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-			gameObject.transform.position = base.transform.position;
-			Anim_DemonOrb_Bullet component = gameObject.GetComponent<Anim_DemonOrb_Bullet>();
-			component.SendMessage("MsgSetupAttackPos", atk_pos);
-			component.born_height = bullet_born_height;
+			GameObject bulletObj = Object.Instantiate(cast_bullet_prefab);
+			bulletObj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+			bulletObj.transform.position = base.transform.position;
+			Anim_DemonOrb_Bullet bulletAnim = bulletObj.GetComponent<Anim_DemonOrb_Bullet>();
+			bulletAnim.SendMessage("MsgSetupAttackPos", atk_pos);
+			bulletAnim.born_height = bullet_born_height;
 			if (atk_pos.x > base.transform.position.x)
 			{
-				gameObject.GetComponent<Entity>().changeDir(1);
+				bulletObj.GetComponent<Entity>().changeDir(1);
 			}
 			else
 			{
-				gameObject.GetComponent<Entity>().changeDir(-1);
+				bulletObj.GetComponent<Entity>().changeDir(-1);
 			}
-			DamageInfo component2 = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-			component2.tag = damageInfo.tag;
-			component2.damage = explode_damage;
-			component2.attacker_team_type = team_type;
+			DamageInfo bulletDamageInfo = bulletObj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			bulletDamageInfo.tag = damageInfo.tag;
+			bulletDamageInfo.damage = explode_damage;
+			bulletDamageInfo.attacker_team_type = team_type;
 		}
 
 		public override void SetSaveState(DrareRix.TorritroStateObject saveDict)

@@ -316,9 +316,9 @@ namespace Solvenex
 			}
 
 		}
-		private int GetDiscountDropSoulNum(int num)
+		private int GetDiscountDropSoulNum(int soulCount)
 		{
-			return num;
+			return soulCount;
 		}
 
 		/// <summary>
@@ -1360,20 +1360,20 @@ namespace Solvenex
 			bomb.transform.localPosition = pos;
 		}
 
-		public void BornSmallStone(Vector3 pos, int num, float stone_speed)
+		public void BornSmallStone(Vector3 pos, int count, float stone_speed)
 		{
 			if (!IsOwner)
 			{
 				return;
 			}
 
-			photonView.RPC("RpcBornSmallStone", RpcTarget.All, pos, num, stone_speed);
+			photonView.RPC("RpcBornSmallStone", RpcTarget.All, pos, count, stone_speed);
 		}
 
 		[PunRPC]
-		protected void RpcBornSmallStone(Vector3 pos, int num, float stone_speed)
+		protected void RpcBornSmallStone(Vector3 pos, int count, float stone_speed)
 		{
-			for (int i = 0; i < num; ++i)
+			for (int i = 0; i < count; ++i)
 			{
 				GameObject bomb = ddSystem.effectsMgr.getEffectByName("smallStoneEffect");
 				SmallStoneEffect smallStone = bomb.GetComponent<SmallStoneEffect>();

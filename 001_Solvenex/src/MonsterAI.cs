@@ -589,13 +589,13 @@ namespace Solvenex {
             }
             if (null != this.findpath_path && this.findpath_path.Count > 0) {
                 this.monsterAnim.move();
-                Vector2 v = this.findpath_path[0];
+                Vector2 waypoint = this.findpath_path[0];
                 // A waypoint is removed once the monster is within 0.2 of it. The step this frame
                 // still heads to the removed point.
-                if (MyMath.Distance(base.transform.position, v) < 0.2f) {
-                    this.findpath_path.Remove(v);
+                if (MyMath.Distance(base.transform.position, waypoint) < 0.2f) {
+                    this.findpath_path.Remove(waypoint);
                 }
-                Vector2 moveDiff = (v - (Vector2)base.transform.position).normalized * this.monster.MoveSpeed;
+                Vector2 moveDiff = (waypoint - (Vector2)base.transform.position).normalized * this.monster.MoveSpeed;
                 this.monster.moveHandler.offset_x += moveDiff.x;
                 this.monster.moveHandler.offset_y += moveDiff.y;
                 if (this.diff_x * (float)this.monster.getDir() < 0f) {

@@ -36,11 +36,11 @@ namespace Solvenex
 			// Walks backwards so removing an entry does not skip the next one. A touched collider
 			// that was destroyed or deactivated never raises an exit, so it is dropped here and
 			// the entity is told to recompute its blocked directions.
-			for (int num = touchEntityList.Count - 1; num >= 0; num--)
+			for (int i = touchEntityList.Count - 1; i >= 0; i--)
 			{
-				if (touchEntityList[num] == null || !touchEntityList[num].gameObject.activeSelf || (touchEntityList[num].attachedRigidbody != null && !touchEntityList[num].attachedRigidbody.gameObject.activeSelf))
+				if (touchEntityList[i] == null || !touchEntityList[i].gameObject.activeSelf || (touchEntityList[i].attachedRigidbody != null && !touchEntityList[i].attachedRigidbody.gameObject.activeSelf))
 				{
-					touchEntityList.Remove(touchEntityList[num]);
+					touchEntityList.Remove(touchEntityList[i]);
 					if (entity != null)
 					{
 						entity.SendMessage("needResetDir");
@@ -85,23 +85,23 @@ namespace Solvenex
 				return;
 			}
 			Vector3 center = GetComponent<Collider2D>().bounds.center;
-			Vector3 center2 = other.bounds.center;
+			Vector3 otherCenter = other.bounds.center;
 			Vector3 extents = other.bounds.extents;
-			bool flag = true;
+			bool isBlocking = true;
 			if (entity is Creature && !((Creature)entity).IsFellDown)
 			{
 				// A standing creature whose body is at least 1.5 high passes over narrow obstacles
 				// (half-width under 1). It is not blocked and remembers that it flew.
 				if (other.gameObject.CompareTag("move_collider") && extents.x < 1f && entity.NoumenonTransform.localPosition.y >= 1.5f)
 				{
-					flag = false;
+					isBlocking = false;
 					isHadFly = true;
 					entity.SendMessage("needResetDir");
 				}
 				else if (entity.NoumenonTransform.localPosition.y < 0.5f && isHadFly)
 				{
 					isHadFly = false;
-					if (IsCanResetPos(center, center2, extents * 0.3f))
+					if (IsCanResetPos(center, otherCenter, extents * 0.3f))
 					{
 						isResetPos = true;
 					}
@@ -109,102 +109,102 @@ namespace Solvenex
 			}
 			// Inset along the obstacle's width, at most 0.3. For example, a half-width of 1 gives
 			// min(0.93, 0.3) = 0.3, so the inset half-width is 0.7.
-			float num = Mathf.Min(extents.x * 0.93f, 0.3f);
-			Vector3 vector = new Vector2(extents.x - num, extents.y);
+			float inset = Mathf.Min(extents.x * 0.93f, 0.3f);
+			Vector3 insetExtents = new Vector2(extents.x - inset, extents.y);
 			// Atan of a ratio gives a slope angle in radians within ±π/2. The vertical case below
 			// uses ±90, which lies outside that range, so straight above or below always compares
 			// past every threshold.
-			Vector2 vector2 = new Vector2(Mathf.Atan(extents.y / vector.x), Mathf.Atan(extents.y / (0f - vector.x)));
-			Vector2 vector3 = new Vector2(Mathf.Atan(vector.y / extents.x), Mathf.Atan(vector.y / (0f - extents.x)));
-			float num2 = 0f;
-			num2 = ((!(center.x - center2.x == 0f)) ? Mathf.Atan((center.y - center2.y) / (center.x - center2.x)) : ((!(center.y - center2.y > 0f)) ? (-90f) : 90f));
+			Vector2 insetCornerAngles = new Vector2(Mathf.Atan(extents.y / insetExtents.x), Mathf.Atan(extents.y / (0f - insetExtents.x)));
+			Vector2 cornerAngles = new Vector2(Mathf.Atan(insetExtents.y / extents.x), Mathf.Atan(insetExtents.y / (0f - extents.x)));
+			float angle = 0f;
+			angle = ((!(center.x - otherCenter.x == 0f)) ? Mathf.Atan((center.y - otherCenter.y) / (center.x - otherCenter.x)) : ((!(center.y - otherCenter.y > 0f)) ? (-90f) : 90f));
 			// DIR.LEFT is only a default. Every branch below overwrites it.
-			DIR dIR = DIR.LEFT;
+			DIR blockedDir = DIR.LEFT;
 			// Self is right of the obstacle. A steep angle means self is above or below it,
 			// otherwise it is blocked on its left. The second range check overrides the result
 			// with LEFT when the angle is near horizontal.
-			if (center.x > center2.x)
+			if (center.x > otherCenter.x)
 			{
-				if (num2 > vector3.x)
+				if (angle > cornerAngles.x)
 				{
-					dIR = DIR.DOWN;
-					if (flag)
+					blockedDir = DIR.DOWN;
+					if (isBlocking)
 					{
 						entity.SendMessage("unableMoveDir", DIR.DOWN);
 					}
 				}
-				else if (num2 < vector3.y)
+				else if (angle < cornerAngles.y)
 				{
-					dIR = DIR.UP;
-					if (flag)
+					blockedDir = DIR.UP;
+					if (isBlocking)
 					{
 						entity.SendMessage("unableMoveDir", DIR.UP);
 					}
 				}
 				else
 				{
-					dIR = DIR.LEFT;
-					if (flag)
+					blockedDir = DIR.LEFT;
+					if (isBlocking)
 					{
 						entity.SendMessage("unableMoveDir", DIR.LEFT);
 					}
 				}
-				if (num2 <= vector2.x && num2 >= vector2.y)
+				if (angle <= insetCornerAngles.x && angle >= insetCornerAngles.y)
 				{
-					dIR = DIR.LEFT;
-					if (flag)
+					blockedDir = DIR.LEFT;
+					if (isBlocking)
 					{
 						entity.SendMessage("unableMoveDir", DIR.LEFT);
 					}
 				}
 			}
-			else if (center.x < center2.x)
+			else if (center.x < otherCenter.x)
 			{
-				if (num2 < vector3.y)
+				if (angle < cornerAngles.y)
 				{
-					dIR = DIR.DOWN;
-					if (flag)
+					blockedDir = DIR.DOWN;
+					if (isBlocking)
 					{
 						entity.SendMessage("unableMoveDir", DIR.DOWN);
 					}
 				}
-				else if (num2 > vector3.x)
+				else if (angle > cornerAngles.x)
 				{
-					dIR = DIR.UP;
-					if (flag)
+					blockedDir = DIR.UP;
+					if (isBlocking)
 					{
 						entity.SendMessage("unableMoveDir", DIR.UP);
 					}
 				}
 				else
 				{
-					dIR = DIR.RIGHT;
-					if (flag)
+					blockedDir = DIR.RIGHT;
+					if (isBlocking)
 					{
 						entity.SendMessage("unableMoveDir", DIR.RIGHT);
 					}
 				}
-				if (num2 <= vector2.x && num2 >= vector2.y)
+				if (angle <= insetCornerAngles.x && angle >= insetCornerAngles.y)
 				{
-					dIR = DIR.RIGHT;
-					if (flag)
+					blockedDir = DIR.RIGHT;
+					if (isBlocking)
 					{
 						entity.SendMessage("unableMoveDir", DIR.RIGHT);
 					}
 				}
 			}
-			else if (center.y > center2.y)
+			else if (center.y > otherCenter.y)
 			{
-				dIR = DIR.DOWN;
-				if (flag)
+				blockedDir = DIR.DOWN;
+				if (isBlocking)
 				{
 					entity.SendMessage("unableMoveDir", DIR.DOWN);
 				}
 			}
 			else
 			{
-				dIR = DIR.UP;
-				if (flag)
+				blockedDir = DIR.UP;
+				if (isBlocking)
 				{
 					entity.SendMessage("unableMoveDir", DIR.UP);
 				}
@@ -218,18 +218,18 @@ namespace Solvenex
 					isResetPos = false;
 				}
 				Vector3 position = entity.transform.position;
-				if (other.gameObject.CompareTag("move_collider") || dIR == DIR.LEFT || dIR == DIR.RIGHT)
+				if (other.gameObject.CompareTag("move_collider") || blockedDir == DIR.LEFT || blockedDir == DIR.RIGHT)
 				{
-					if (center.x > center2.x && center.x < center2.x + extents.x)
+					if (center.x > otherCenter.x && center.x < otherCenter.x + extents.x)
 					{
 						// The entity is moved a quarter body width past the obstacle edge, and
 						// only if its centre lies within that edge half.
-						position.x = center2.x + extents.x + entity.BodySize.x / 4f;
+						position.x = otherCenter.x + extents.x + entity.BodySize.x / 4f;
 						entity.transform.position = position;
 					}
-					else if (center.x < center2.x && center.x > center2.x - extents.x)
+					else if (center.x < otherCenter.x && center.x > otherCenter.x - extents.x)
 					{
-						position.x = center2.x - extents.x - entity.BodySize.x / 4f;
+						position.x = otherCenter.x - extents.x - entity.BodySize.x / 4f;
 						entity.transform.position = position;
 					}
 				}
@@ -240,42 +240,42 @@ namespace Solvenex
 				return;
 			}
 			isFocusReset = false;
-			Vector3 position2 = entity.transform.position;
-			if (dIR == DIR.LEFT || dIR == DIR.RIGHT)
+			Vector3 resetPosition = entity.transform.position;
+			if (blockedDir == DIR.LEFT || blockedDir == DIR.RIGHT)
 			{
 				// The margin is a quarter of BodySize: x on the horizontal axis, z on the vertical
 				// axis.
-				if (center.x > center2.x && center.x < center2.x + extents.x + entity.BodySize.x / 4f)
+				if (center.x > otherCenter.x && center.x < otherCenter.x + extents.x + entity.BodySize.x / 4f)
 				{
-					position2.x = center2.x + extents.x + entity.BodySize.x / 4f;
-					entity.transform.position = position2;
+					resetPosition.x = otherCenter.x + extents.x + entity.BodySize.x / 4f;
+					entity.transform.position = resetPosition;
 				}
-				else if (center.x < center2.x && center.x > center2.x - extents.x - entity.BodySize.x / 4f)
+				else if (center.x < otherCenter.x && center.x > otherCenter.x - extents.x - entity.BodySize.x / 4f)
 				{
-					position2.x = center2.x - extents.x - entity.BodySize.x / 4f;
-					entity.transform.position = position2;
+					resetPosition.x = otherCenter.x - extents.x - entity.BodySize.x / 4f;
+					entity.transform.position = resetPosition;
 				}
 			}
-			else if (dIR == DIR.UP || dIR == DIR.DOWN)
+			else if (blockedDir == DIR.UP || blockedDir == DIR.DOWN)
 			{
-				if (center.y > center2.y && center.y < center2.y + extents.y + entity.BodySize.z / 4f)
+				if (center.y > otherCenter.y && center.y < otherCenter.y + extents.y + entity.BodySize.z / 4f)
 				{
-					position2.y = center2.y + extents.y + entity.BodySize.z / 4f;
-					entity.transform.position = position2;
+					resetPosition.y = otherCenter.y + extents.y + entity.BodySize.z / 4f;
+					entity.transform.position = resetPosition;
 				}
-				else if (center.y < center2.y && center.y > center2.y - extents.y - entity.BodySize.z / 4f)
+				else if (center.y < otherCenter.y && center.y > otherCenter.y - extents.y - entity.BodySize.z / 4f)
 				{
-					position2.y = center2.y - extents.y - entity.BodySize.z / 4f;
-					entity.transform.position = position2;
+					resetPosition.y = otherCenter.y - extents.y - entity.BodySize.z / 4f;
+					entity.transform.position = resetPosition;
 				}
 			}
 		}
 
 		private bool IsCanResetPos(Vector3 self_pos, Vector3 other_pos, Vector3 other_halfSize)
 		{
-			Vector3 vector = other_pos - other_halfSize;
-			Vector3 vector2 = other_pos + other_halfSize;
-			if (self_pos.x > vector.x && self_pos.x < vector2.x && self_pos.y > vector.y && self_pos.y < vector2.y)
+			Vector3 minCorner = other_pos - other_halfSize;
+			Vector3 maxCorner = other_pos + other_halfSize;
+			if (self_pos.x > minCorner.x && self_pos.x < maxCorner.x && self_pos.y > minCorner.y && self_pos.y < maxCorner.y)
 			{
 				return true;
 			}

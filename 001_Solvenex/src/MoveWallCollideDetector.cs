@@ -23,11 +23,11 @@ namespace Solvenex
 		{
 			// Iterates in reverse so that removal is safe. Destroyed or deactivated walls raise no
 			// exit event.
-			for (int num = touchWallList.Count - 1; num >= 0; num--)
+			for (int i = touchWallList.Count - 1; i >= 0; i--)
 			{
-				if (touchWallList[num] == null || !touchWallList[num].gameObject.activeSelf || (touchWallList[num].attachedRigidbody != null && !touchWallList[num].attachedRigidbody.gameObject.activeSelf))
+				if (touchWallList[i] == null || !touchWallList[i].gameObject.activeSelf || (touchWallList[i].attachedRigidbody != null && !touchWallList[i].attachedRigidbody.gameObject.activeSelf))
 				{
-					touchWallList.Remove(touchWallList[num]);
+					touchWallList.Remove(touchWallList[i]);
 					if (creature != null)
 					{
 						creature.SendMessage("needResetDir", SendMessageOptions.DontRequireReceiver);
@@ -51,69 +51,69 @@ namespace Solvenex
 				return;
 			}
 			Vector3 center = GetComponent<Collider2D>().bounds.center;
-			Vector3 center2 = other.bounds.center;
+			Vector3 otherCenter = other.bounds.center;
 			Vector3 extents = other.bounds.extents;
-			float num = Mathf.Min(extents.x * 0.93f, 0.3f);
-			Vector3 vector = new Vector2(extents.x - num, extents.y);
-			Vector2 vector2 = new Vector2(Mathf.Atan(extents.y / vector.x), Mathf.Atan(extents.y / (0f - vector.x)));
-			Vector2 vector3 = new Vector2(Mathf.Atan(vector.y / extents.x), Mathf.Atan(vector.y / (0f - extents.x)));
-			float num2 = 0f;
-			num2 = ((!(center.x - center2.x == 0f)) ? Mathf.Atan((center.y - center2.y) / (center.x - center2.x)) : ((!(center.y - center2.y > 0f)) ? (-90f) : 90f));
-			DIR dIR;
-			if (center.x > center2.x)
+			float inset = Mathf.Min(extents.x * 0.93f, 0.3f);
+			Vector3 insetExtents = new Vector2(extents.x - inset, extents.y);
+			Vector2 insetCornerAngles = new Vector2(Mathf.Atan(extents.y / insetExtents.x), Mathf.Atan(extents.y / (0f - insetExtents.x)));
+			Vector2 cornerAngles = new Vector2(Mathf.Atan(insetExtents.y / extents.x), Mathf.Atan(insetExtents.y / (0f - extents.x)));
+			float angle = 0f;
+			angle = ((!(center.x - otherCenter.x == 0f)) ? Mathf.Atan((center.y - otherCenter.y) / (center.x - otherCenter.x)) : ((!(center.y - otherCenter.y > 0f)) ? (-90f) : 90f));
+			DIR blockedDir;
+			if (center.x > otherCenter.x)
 			{
-				if (num2 > vector3.x)
+				if (angle > cornerAngles.x)
 				{
-					dIR = DIR.DOWN;
+					blockedDir = DIR.DOWN;
 					creature.SendMessage("unableMoveDir", DIR.DOWN);
 				}
-				else if (num2 < vector3.y)
+				else if (angle < cornerAngles.y)
 				{
-					dIR = DIR.UP;
+					blockedDir = DIR.UP;
 					creature.SendMessage("unableMoveDir", DIR.UP);
 				}
 				else
 				{
-					dIR = DIR.LEFT;
+					blockedDir = DIR.LEFT;
 					creature.SendMessage("unableMoveDir", DIR.LEFT);
 				}
-				if (num2 <= vector2.x && num2 >= vector2.y)
+				if (angle <= insetCornerAngles.x && angle >= insetCornerAngles.y)
 				{
-					dIR = DIR.LEFT;
+					blockedDir = DIR.LEFT;
 					creature.SendMessage("unableMoveDir", DIR.LEFT);
 				}
 			}
-			else if (center.x < center2.x)
+			else if (center.x < otherCenter.x)
 			{
-				if (num2 < vector3.y)
+				if (angle < cornerAngles.y)
 				{
-					dIR = DIR.DOWN;
+					blockedDir = DIR.DOWN;
 					creature.SendMessage("unableMoveDir", DIR.DOWN);
 				}
-				else if (num2 > vector3.x)
+				else if (angle > cornerAngles.x)
 				{
-					dIR = DIR.UP;
+					blockedDir = DIR.UP;
 					creature.SendMessage("unableMoveDir", DIR.UP);
 				}
 				else
 				{
-					dIR = DIR.RIGHT;
+					blockedDir = DIR.RIGHT;
 					creature.SendMessage("unableMoveDir", DIR.RIGHT);
 				}
-				if (num2 <= vector2.x && num2 >= vector2.y)
+				if (angle <= insetCornerAngles.x && angle >= insetCornerAngles.y)
 				{
-					dIR = DIR.RIGHT;
+					blockedDir = DIR.RIGHT;
 					creature.SendMessage("unableMoveDir", DIR.RIGHT);
 				}
 			}
-			else if (center.y > center2.y)
+			else if (center.y > otherCenter.y)
 			{
-				dIR = DIR.DOWN;
+				blockedDir = DIR.DOWN;
 				creature.SendMessage("unableMoveDir", DIR.DOWN);
 			}
 			else
 			{
-				dIR = DIR.UP;
+				blockedDir = DIR.UP;
 				creature.SendMessage("unableMoveDir", DIR.UP);
 			}
 			Creature component = creature.GetComponent<Creature>();
@@ -122,21 +122,21 @@ namespace Solvenex
 			// The clamp applies only when the facing direction (getDir sign) points into the wall.
 			// The creature is held half a body width outside the wall edge, so it can always walk
 			// away.
-			switch (dIR)
+			switch (blockedDir)
 			{
 			case DIR.RIGHT:
 				if (dir > 0)
 				{
-					float num3 = center2.x - extents.x - component.BodySize.x / 2f;
-					position.x = ((position.x > num3) ? num3 : position.x);
+					float maxX = otherCenter.x - extents.x - component.BodySize.x / 2f;
+					position.x = ((position.x > maxX) ? maxX : position.x);
 					creature.transform.position = position;
 				}
 				break;
 			case DIR.LEFT:
 				if (dir < 0)
 				{
-					float num4 = center2.x + extents.x + component.BodySize.x / 2f;
-					position.x = ((position.x < num4) ? num4 : position.x);
+					float minX = otherCenter.x + extents.x + component.BodySize.x / 2f;
+					position.x = ((position.x < minX) ? minX : position.x);
 					creature.transform.position = position;
 				}
 				break;

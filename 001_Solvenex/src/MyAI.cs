@@ -578,7 +578,7 @@ namespace Solvenex
             Vector3 t_target_pos = target.localPosition;
             // angle is a fraction of pi; the default 0.17 gives about ±0.53 rad (±30°) from the
             // horizontal.
-            float _angle = ((float)Mathf.PI) * UnityEngine.Random.Range(-1 * angle, angle);
+            float _angle = Mathf.PI * UnityEngine.Random.Range(-1 * angle, angle);
             // Radius is drawn from [distAround/2, distAround], e.g. distAround 3 gives 1.5 to 3
             // units from the target.
             float tmpDistance = UnityEngine.Random.Range(distAround / 2, distAround);
@@ -598,7 +598,7 @@ namespace Solvenex
         {
             Vector3 ret = Vector3.zero;
             Vector3 t_target_pos = target.localPosition;
-            float _angle = ((float)Mathf.PI) * UnityEngine.Random.Range(-1 * angle, angle);
+            float _angle = Mathf.PI * UnityEngine.Random.Range(-1 * angle, angle);
             float tmpDistance = UnityEngine.Random.Range(distAround / 2, distAround);
             // The +1 moves the point one unit further out along x; it is added before the sign
             // flip, so the extra unit is on the same side.
@@ -620,7 +620,7 @@ namespace Solvenex
             Vector3 t_target_pos = target.localPosition;
             // The angle is non-negative here, so the y offset is set only by the sign flip below:
             // toward own vertically.
-            float _angle = ((float)Mathf.PI) * UnityEngine.Random.Range(0, angle);
+            float _angle = Mathf.PI * UnityEngine.Random.Range(0, angle);
             float tmpDistance = UnityEngine.Random.Range(distAround / 2, distAround);
             ret.x = Mathf.Cos(_angle) * tmpDistance+1f;
             ret.y = Mathf.Sin(_angle) * tmpDistance;
@@ -640,7 +640,7 @@ namespace Solvenex
         {
             Vector3 ret = Vector3.zero;
             Vector3 t_target_pos = target.localPosition;
-            float _angle = ((float)Mathf.PI) * UnityEngine.Random.Range(0, angle);
+            float _angle = Mathf.PI * UnityEngine.Random.Range(0, angle);
             float tmpDistance = UnityEngine.Random.Range(distAround / 2, distAround);
             ret.x = Mathf.Cos(_angle) * tmpDistance+1f;
             ret.y = Mathf.Sin(_angle) * tmpDistance;
@@ -836,7 +836,7 @@ namespace Solvenex
                     {
                         // y follows a sine ease over the first four points (sin of 0.125π up to
                         // 0.5π), so it reaches dif_y by point 4.
-                        tmp.y = dif_y * Mathf.Sin((float)Mathf.PI / 2 * (i / 4f));
+                        tmp.y = dif_y * Mathf.Sin(Mathf.PI / 2 * (i / 4f));
                     }
                     else
                     {

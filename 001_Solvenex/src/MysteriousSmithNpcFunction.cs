@@ -82,8 +82,7 @@ namespace Solvenex
             base.Start();
             // When the WeaponMaster daily task applies, the smith is moved 1000 units up so he
             // sits out of reach instead of being disabled.
-            bool flag = DailyTaskMgr.Instance.CheckDailyTask(DailyTaskMgr.DailyTaskType.WeaponMaster);
-            if (flag)
+            if (DailyTaskMgr.Instance.CheckDailyTask(DailyTaskMgr.DailyTaskType.WeaponMaster))
             {
                 Vector3 localPosition = base.transform.localPosition;
                 localPosition.y += 1000f;
@@ -301,13 +300,13 @@ namespace Solvenex
             {
                 // The prefab is loaded per language by the name of choiceObj plus the language
                 // suffix; a missing resource makes Instantiate fail.
-                GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load("UI/" + choiceObj.name + "_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
-                gameObject.transform.SetParent(UIMgr.Instance.transform);
-                gameObject.transform.localScale = Vector3.one;
-                gameObject.transform.localPosition = Vector3.zero;
+                GameObject selectionObj = UnityEngine.Object.Instantiate(Resources.Load("UI/" + choiceObj.name + "_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
+                selectionObj.transform.SetParent(UIMgr.Instance.transform);
+                selectionObj.transform.localScale = Vector3.one;
+                selectionObj.transform.localPosition = Vector3.zero;
                 // Sibling index 0 draws the selection behind the other UI children.
-                gameObject.transform.SetSiblingIndex(0);
-                dialogBoxSelection = gameObject.GetComponent<DialogBoxSelection>();
+                selectionObj.transform.SetSiblingIndex(0);
+                dialogBoxSelection = selectionObj.GetComponent<DialogBoxSelection>();
             }
             // m_selectionDialog needs at least two entries: index 0 is the buy answer and index 1
             // the refuse answer, matching m_confirm true and false.
@@ -317,9 +316,9 @@ namespace Solvenex
             // This converts the world tip position to screen space and then into the UI camera's
             // world space, so the box follows the NPC's head.
             Vector3 position = Camera.main.WorldToScreenPoint(npc.tip.position);
-            Vector3 position2 = UIMgr.Instance.uiCamera.ScreenToWorldPoint(position);
-            position2.z = 0f;
-            dialogBoxSelection.transform.position = position2;
+            Vector3 uiPos = UIMgr.Instance.uiCamera.ScreenToWorldPoint(position);
+            uiPos.z = 0f;
+            dialogBoxSelection.transform.position = uiPos;
             // The speech box is hidden while the selection is up.
             npc.EndTalking();
         }
@@ -413,31 +412,30 @@ namespace Solvenex
             {
                 return;
             }
-            Hero component = PhotonView.Find(hero_id).GetComponent<Hero>();
-            int money = ddSystem.bagMgr.GetBagSystem(component.NetId).GetMoney();
-            int price = GetPrice(component);
+            Hero buyer = PhotonView.Find(hero_id).GetComponent<Hero>();
+            int money = ddSystem.bagMgr.GetBagSystem(buyer.NetId).GetMoney();
+            int price = GetPrice(buyer);
             // The price is checked again here on the master, independently of the check made in
             // Talking on the talking client.
             if (price <= money)
             {
-                if (component.gold_tooth != null)
+                if (buyer.gold_tooth != null)
                 {
                     // The free purchase needs the hero above 10% of max HP. Example: maxHp 250
                     // gives 25, so CurrentHp must be at least 26.
-                    int num = (int)((float)component.propertiesInspector.maxHp * 0.1f);
-                    if (component.propertiesInspector.CurrentHp > num && component.gold_tooth.CanFreeToGet_NPC())
+                    int minHp = (int)((float)buyer.propertiesInspector.maxHp * 0.1f);
+                    if (buyer.propertiesInspector.CurrentHp > minHp && buyer.gold_tooth.CanFreeToGet_NPC())
                     {
                         price = 0;
-                        component.gold_tooth.TakeEffects();
+                        buyer.gold_tooth.TakeEffects();
                     }
                 }
                 // The charge is sent as a negative amount to the hero's owning client, where the
                 // bag money lives.
-                component.photonView.RPC("RpcAddMoney", component.photonView.Owner, -price, true);
+                buyer.photonView.RPC("RpcAddMoney", buyer.photonView.Owner, -price, true);
 				// The price index is bumped and saved under this object's stage-qualified name, so
 				// a reloaded profile restores the same next price.
-				int num2 = PriceIndex;
-                PriceIndex = num2 + 1;
+				PriceIndex = PriceIndex + 1;
 				ddSystem.profileMgr.profileHolder.SetCurStageNPC(base.transform.name, PriceIndex);
                 ddSystem.itemDropSys.equip_dropSys.GetEquipment(Equipment.EquipType.WEAPON, base.transform.position, ConditionLevel.StageLevel);
                 int num3 = UnityEngine.Random.Range(0, 10);
@@ -445,18 +443,18 @@ namespace Solvenex
         }
         private int GetPrice(Hero buyer)
         {
-            int num = (int)ddSystem.stageCtrl.level;
+            int stageLevel = (int)ddSystem.stageCtrl.level;
             // Price grows linearly with both stage level and purchase count. Example with
             // priceBase 10 and level 2: first buy 10*3 + 0 = 30, second 10*3 + 1*10*2 = 50, third
             // 70. At level 0 the second term vanishes, so the price stays at priceBase no matter
             // how many buys.
-            int num2 = priceBase * (num + 1) + PriceIndex * priceBase * num;
+            int price = priceBase * (stageLevel + 1) + PriceIndex * priceBase * stageLevel;
             // The buying hero's VIP card, if any, discounts the price.
             if (buyer != null && buyer.vip_card != null)
             {
-                num2 = buyer.vip_card.Discount(num2);
+                price = buyer.vip_card.Discount(price);
             }
-            return num2;
+            return price;
         }
     }
     public class Npc : MonoBehaviourPun
@@ -525,10 +523,10 @@ namespace Solvenex
         protected virtual void Start()
         {
             tip = base.transform.Find("noumenon/dialogBox");
-            GameObject gameObject = GameObject.Find("system");
-            if (gameObject != null)
+            GameObject systemObj = GameObject.Find("system");
+            if (systemObj != null)
             {
-                ddSystem = gameObject.GetComponent<DDSystem>();
+                ddSystem = systemObj.GetComponent<DDSystem>();
             }
             MoveSpeed = 1f;
             StartCoroutine(ReleaseNpcCageEmpty());
@@ -540,10 +538,10 @@ namespace Solvenex
             // get their detection and movement turned on.
             if (!name.Contains("npc_ceil_") && cage_obj == null)
             {
-                Transform transform = base.transform.Find("detection");
-                if (transform != null)
+                Transform detection = base.transform.Find("detection");
+                if (detection != null)
                 {
-                    transform.gameObject.SetActive(true);
+                    detection.gameObject.SetActive(true);
                 }
                 NpcMoveAI npcMoveAI = GetComponent<NpcMoveAI>();
                 if (npcMoveAI != null)
@@ -578,9 +576,9 @@ namespace Solvenex
                 }
                 else
                 {
-                    Vector3 localScale2 = tipBox.transform.localScale;
-                    localScale2.z = 1f;
-                    tipBox.transform.localScale = localScale2;
+                    Vector3 localScale = tipBox.transform.localScale;
+                    localScale.z = 1f;
+                    tipBox.transform.localScale = localScale;
                     tipBox.transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, 0f));
                 }
             }
@@ -629,12 +627,11 @@ namespace Solvenex
                 SpriteRenderer[] componentsInChildren = tipBox.GetComponentsInChildren<SpriteRenderer>();
                 // Only renderers on the "Entity" layer take the tip's sorting order, so the tip
                 // draws level with the NPC.
-                int num = SortingLayer.NameToID("Entity");
+                int entityLayerId = SortingLayer.NameToID("Entity");
                 int sortingOrder = tip.GetComponent<SpriteRenderer>().sortingOrder;
-                SpriteRenderer[] array = componentsInChildren;
-                foreach (SpriteRenderer spriteRenderer in array)
+                foreach (SpriteRenderer spriteRenderer in componentsInChildren)
                 {
-                    if (spriteRenderer.sortingLayerID == num)
+                    if (spriteRenderer.sortingLayerID == entityLayerId)
                     {
                         spriteRenderer.sortingOrder = sortingOrder;
                     }
@@ -662,13 +659,13 @@ namespace Solvenex
                 }
                 if (dialogBox == null)
                 {
-                    string text = GameSettingMgr.singleton.language.ToString();
-                    GameObject gameObject = UnityEngine.Object.Instantiate((GameObject)UnityEngine.Resources.Load("UI/DialogBox_" + text));
-                    gameObject.transform.SetParent(UIMgr.Instance.dialog_layer);
+                    string languageName = GameSettingMgr.singleton.language.ToString();
+                    GameObject dialogBoxObj = UnityEngine.Object.Instantiate((GameObject)UnityEngine.Resources.Load("UI/DialogBox_" + languageName));
+                    dialogBoxObj.transform.SetParent(UIMgr.Instance.dialog_layer);
                     // "(Clone)" is stripped so the instance keeps the prefab name.
-                    gameObject.transform.name = gameObject.transform.name.Replace("(Clone)", "");
-                    gameObject.transform.localScale = Vector3.one;
-                    dialogBox = gameObject.GetComponent<DialogBox>();
+                    dialogBoxObj.transform.name = dialogBoxObj.transform.name.Replace("(Clone)", "");
+                    dialogBoxObj.transform.localScale = Vector3.one;
+                    dialogBox = dialogBoxObj.GetComponent<DialogBox>();
                 }
                 // The dialog box takes the NPC sprite's order, so overlapping NPCs keep their
                 // boxes in the same stacking.

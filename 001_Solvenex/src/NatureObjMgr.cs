@@ -11,12 +11,12 @@ public class NatureObjMgr : MonoBehaviour
 	/// </summary>
 	public string[] getNatureObjPrefabNames()
 	{
-		string[] array = new string[this.NatureObjPrefabs.Length];
-		for (int i = 0; i < array.Length; i++)
+		string[] names = new string[this.NatureObjPrefabs.Length];
+		for (int i = 0; i < names.Length; i++)
 		{
-			array[i] = this.NatureObjPrefabs[i].name;
+			names[i] = this.NatureObjPrefabs[i].name;
 		}
-		return array;
+		return names;
 	}
 
 	/// <summary>
@@ -28,11 +28,11 @@ public class NatureObjMgr : MonoBehaviour
 		{
 			if (this.NatureObjPrefabs[i].name.Equals(prefab_name))
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.NatureObjPrefabs[i]);
+				GameObject natureObj = UnityEngine.Object.Instantiate<GameObject>(this.NatureObjPrefabs[i]);
 				// Stripping the "(Clone)" suffix keeps the instance name equal to the prefab name,
 				// so later name lookups still match.
-				gameObject.name = gameObject.name.Replace("(Clone)", "");
-				return gameObject;
+				natureObj.name = natureObj.name.Replace("(Clone)", "");
+				return natureObj;
 			}
 		}
 		return null;

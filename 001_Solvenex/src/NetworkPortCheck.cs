@@ -31,20 +31,17 @@ namespace Solvenex
 			IPEndPoint[] activeUdpListeners = iPGlobalProperties.GetActiveUdpListeners();
 			TcpConnectionInformation[] activeTcpConnections = iPGlobalProperties.GetActiveTcpConnections();
 			IList list = new ArrayList();
-			IPEndPoint[] array = activeTcpListeners;
-			foreach (IPEndPoint iPEndPoint in array)
+			foreach (IPEndPoint endPoint in activeTcpListeners)
 			{
-				list.Add(iPEndPoint.Port);
+				list.Add(endPoint.Port);
 			}
-			array = activeUdpListeners;
-			foreach (IPEndPoint iPEndPoint2 in array)
+			foreach (IPEndPoint endPoint in activeUdpListeners)
 			{
-				list.Add(iPEndPoint2.Port);
+				list.Add(endPoint.Port);
 			}
-			TcpConnectionInformation[] array2 = activeTcpConnections;
-			foreach (TcpConnectionInformation tcpConnectionInformation in array2)
+			foreach (TcpConnectionInformation connection in activeTcpConnections)
 			{
-				list.Add(tcpConnectionInformation.LocalEndPoint.Port);
+				list.Add(connection.LocalEndPoint.Port);
 			}
 			return list;
 		}

@@ -65,9 +65,9 @@ namespace Solvenex
 			// indexes 0 to 2 and so needs at least three entries.
 			if (localTaskList.Count == 1)
 			{
-				DailyTaskMgr.DailyTaskInfo dailyTaskInfo = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[0]];
-				this.intro_1_icon.sprite = dailyTaskInfo.icon;
-				this.intro_1_text.text = dailyTaskInfo.intro[GameSettingMgr.singleton.language];
+				DailyTaskMgr.DailyTaskInfo firstTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[0]];
+				this.intro_1_icon.sprite = firstTask.icon;
+				this.intro_1_text.text = firstTask.intro[GameSettingMgr.singleton.language];
 				// Rows are only ever deactivated here, never reactivated, so after a longer list
 				// follows a shorter one the hidden rows stay hidden.
 				this.intro_2.gameObject.SetActive(false);
@@ -75,25 +75,25 @@ namespace Solvenex
 			}
 			else if (localTaskList.Count == 2)
 			{
-				DailyTaskMgr.DailyTaskInfo dailyTaskInfo2 = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[0]];
-				this.intro_1_icon.sprite = dailyTaskInfo2.icon;
-				this.intro_1_text.text = dailyTaskInfo2.intro[GameSettingMgr.singleton.language];
-				DailyTaskMgr.DailyTaskInfo dailyTaskInfo3 = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[1]];
-				this.intro_2_icon.sprite = dailyTaskInfo3.icon;
-				this.intro_2_text.text = dailyTaskInfo3.intro[GameSettingMgr.singleton.language];
+				DailyTaskMgr.DailyTaskInfo firstTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[0]];
+				this.intro_1_icon.sprite = firstTask.icon;
+				this.intro_1_text.text = firstTask.intro[GameSettingMgr.singleton.language];
+				DailyTaskMgr.DailyTaskInfo secondTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[1]];
+				this.intro_2_icon.sprite = secondTask.icon;
+				this.intro_2_text.text = secondTask.intro[GameSettingMgr.singleton.language];
 				this.intro_3.gameObject.SetActive(false);
 			}
 			else
 			{
-				DailyTaskMgr.DailyTaskInfo dailyTaskInfo4 = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[0]];
-				this.intro_1_icon.sprite = dailyTaskInfo4.icon;
-				this.intro_1_text.text = dailyTaskInfo4.intro[GameSettingMgr.singleton.language];
-				DailyTaskMgr.DailyTaskInfo dailyTaskInfo5 = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[1]];
-				this.intro_2_icon.sprite = dailyTaskInfo5.icon;
-				this.intro_2_text.text = dailyTaskInfo5.intro[GameSettingMgr.singleton.language];
-				DailyTaskMgr.DailyTaskInfo dailyTaskInfo6 = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[2]];
-				this.intro_3_icon.sprite = dailyTaskInfo6.icon;
-				this.intro_3_text.text = dailyTaskInfo6.intro[GameSettingMgr.singleton.language];
+				DailyTaskMgr.DailyTaskInfo firstTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[0]];
+				this.intro_1_icon.sprite = firstTask.icon;
+				this.intro_1_text.text = firstTask.intro[GameSettingMgr.singleton.language];
+				DailyTaskMgr.DailyTaskInfo secondTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[1]];
+				this.intro_2_icon.sprite = secondTask.icon;
+				this.intro_2_text.text = secondTask.intro[GameSettingMgr.singleton.language];
+				DailyTaskMgr.DailyTaskInfo thirdTask = DailyTaskMgr.Instance.dailyTaskInfoList[localTaskList[2]];
+				this.intro_3_icon.sprite = thirdTask.icon;
+				this.intro_3_text.text = thirdTask.intro[GameSettingMgr.singleton.language];
 			}
 		}
 

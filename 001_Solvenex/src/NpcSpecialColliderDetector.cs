@@ -50,22 +50,22 @@ namespace Solvenex
 		{
 			if (npc_func.IsCanDetect() && other.gameObject.CompareTag("hero_shadow"))
 			{
-				Hero component = other.attachedRigidbody.GetComponent<Hero>();
+				Hero hero = other.attachedRigidbody.GetComponent<Hero>();
 				// A hero already focused on an item is left alone so one focus target wins.
-				if (component.FocusItemOnGround != null || component.FocusSceneItem != null)
+				if (hero.FocusItemOnGround != null || hero.FocusSceneItem != null)
 				{
 					return;
 				}
-				if (component.FocusNpc == null && !component.m_isTalking)
+				if (hero.FocusNpc == null && !hero.m_isTalking)
 				{
 					npc_func.detectPlayer();
-					component.FocusNpc = npc;
-					focus_list.Add(component);
+					hero.FocusNpc = npc;
+					focus_list.Add(hero);
 					// The greeting plays only the first time any hero meets this NPC.
 					if (!npc_func.m_isMeet)
 					{
 						npc_func.FirstMeetting();
-						component.FocusNpc = npc;
+						hero.FocusNpc = npc;
 					}
 				}
 			}
@@ -75,29 +75,29 @@ namespace Solvenex
 		{
 			if (npc_func.IsCanDetect() && other.gameObject.CompareTag("hero_shadow"))
 			{
-				Hero component = other.attachedRigidbody.GetComponent<Hero>();
-				if (component.FocusItemOnGround != null || component.FocusSceneItem != null)
+				Hero hero = other.attachedRigidbody.GetComponent<Hero>();
+				if (hero.FocusItemOnGround != null || hero.FocusSceneItem != null)
 				{
 					return;
 				}
 				// The hero being talked to keeps being faced; the NPC turns when the hero is on
 				// its back side.
-				if (npc_func.focus_hero == component)
+				if (npc_func.focus_hero == hero)
 				{
-					if ((component.transform.position.x - npc.transform.position.x) * (float)npc.entity.getDir() < 0f)
+					if ((hero.transform.position.x - npc.transform.position.x) * (float)npc.entity.getDir() < 0f)
 					{
 						npc.entity.moveHandler.needTurn = true;
 					}
 				}
-				else if (component.FocusNpc == null && !component.m_isTalking)
+				else if (hero.FocusNpc == null && !hero.m_isTalking)
 				{
 					npc_func.detectPlayer();
-					component.FocusNpc = npc;
-					focus_list.Add(component);
+					hero.FocusNpc = npc;
+					focus_list.Add(hero);
 					if (!npc_func.m_isMeet)
 					{
 						npc_func.FirstMeetting();
-						component.FocusNpc = npc;
+						hero.FocusNpc = npc;
 					}
 				}
 			}
@@ -107,20 +107,20 @@ namespace Solvenex
 		{
 			if (other.gameObject.CompareTag("hero_shadow"))
 			{
-				Hero component = other.attachedRigidbody.GetComponent<Hero>();
+				Hero hero = other.attachedRigidbody.GetComponent<Hero>();
 				// Only a hero focused on this NPC is removed; the NPC returns to normal once no
 				// hero focuses it.
-				if (component.FocusNpc == npc)
+				if (hero.FocusNpc == npc)
 				{
-					focus_list.Remove(component);
+					focus_list.Remove(hero);
 					if (focus_list.Count == 0)//没人关注了，恢复正常 
 					{
 						npc_func.recoverNormal();
 					}
-					component.EndTalk2NPC();
-					component.FocusNpc = null;
+					hero.EndTalk2NPC();
+					hero.FocusNpc = null;
 				}
-				if (npc_func.focus_hero == component)
+				if (npc_func.focus_hero == hero)
 				{
 					npc_func.EndTalking();
 				}

@@ -19,10 +19,10 @@ public class Object_TwoPlayer : MonoBehaviour
 			{
 				// An Entity is removed through its own DestorySelf; a plain object is just
 				// destroyed.
-				Entity component = base.GetComponent<Entity>();
-				if (component != null)
+				Entity entity = base.GetComponent<Entity>();
+				if (entity != null)
 				{
-					component.DestorySelf();
+					entity.DestorySelf();
 				}
 				else
 				{
@@ -32,10 +32,10 @@ public class Object_TwoPlayer : MonoBehaviour
 		}
 		else if (GameDifficultyMode.getSingleton().Mode == GameDifficultyMode.DifficultyMode.Nightmare && this.ddSystem.stageCtrl.level == StageLevel.level_hidden && this.ddSystem.heros.Count < 2)
 		{
-			Entity component2 = base.GetComponent<Entity>();
-			if (component2 != null)
+			Entity entity = base.GetComponent<Entity>();
+			if (entity != null)
 			{
-				component2.DestorySelf();
+				entity.DestorySelf();
 			}
 			else
 			{

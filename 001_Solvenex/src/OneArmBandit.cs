@@ -249,8 +249,8 @@ namespace Solvenex
                 awardType = AwardType.Money;
                 
                 int rate = UnityEngine.Random.Range(0, money_reback_rate.Count);
-                int num = Mathf.CeilToInt(GetPrice() * money_reback_rate[rate]);
-                for (var i = 0; i < num; ++i)
+                int coin_count = Mathf.CeilToInt(GetPrice() * money_reback_rate[rate]);
+                for (var i = 0; i < coin_count; ++i)
                 {
                     Item item = ddSystem.coinMgr.getCoinCloneByType(Coin.CoinType.COIN);
                     item_list.Add(item);
@@ -483,9 +483,9 @@ namespace Solvenex
                     var child = ddSystem.stageCtrl.cur_stage.hero_layer.GetChild(i);
                     if (child != null && child.name.Contains("scarecrow"))
                     {
-                        var pos_2 = child.position;
-                        pos_2.y -= 0.1f;
-                        effect.transform.position = pos_2;
+                        var scarecrowPos = child.position;
+                        scarecrowPos.y -= 0.1f;
+                        effect.transform.position = scarecrowPos;
                     }
                 }
             }

@@ -916,14 +916,14 @@ namespace Solvenex
             int idx = 0;
             // Snapshots are taken because both lists are rewritten while being read. For example,
             // seats [-1, 3, -1, 8] become [3, 8, -1, -1].
-            var li1 = new List<int>(controller_index_list);
-            var li2 = new List<int>(GameSettingMgr.singleton.player_seed_list);
-            for (int i = 0; i < li1.Count; i++)
+            var oldControllers = new List<int>(controller_index_list);
+            var oldSeeds = new List<int>(GameSettingMgr.singleton.player_seed_list);
+            for (int i = 0; i < oldControllers.Count; i++)
             {
-                if (li1[i] != -1)
+                if (oldControllers[i] != -1)
                 {
                     controller_index_list[i] = -1;
-                    controller_index_list[idx] = li1[i];
+                    controller_index_list[idx] = oldControllers[i];
                     player_list[i].HidePlayer();
                     // The moved player is shown with its own seed, read before that seed is
                     // overwritten below.
@@ -931,7 +931,7 @@ namespace Solvenex
                     // The vacated seat gets a fresh seed. When a player stays in place (i == idx),
                     // the next line restores the original seed.
                     GameSettingMgr.singleton.player_seed_list[i] = UnityEngine.Random.Range(-2147483647, 2147483646);
-                    GameSettingMgr.singleton.player_seed_list[idx] = li2[i];
+                    GameSettingMgr.singleton.player_seed_list[idx] = oldSeeds[i];
                     ++idx;
                 }
             }

@@ -48,76 +48,76 @@ namespace Solvenex
 			// Only the "shadow" collider of a creature with a rigidbody is pushed.
 			if (other.attachedRigidbody != null && other.transform.name.Equals("shadow"))
 			{
-				Creature component = other.attachedRigidbody.GetComponent<Creature>();
-				if (component != null)
+				Creature creature = other.attachedRigidbody.GetComponent<Creature>();
+				if (creature != null)
 				{
 					Vector3 center = base.GetComponent<Collider2D>().bounds.center;
 					Vector3 extents = base.GetComponent<Collider2D>().bounds.extents;
-					Vector3 center2 = other.bounds.center;
+					Vector3 otherCenter = other.bounds.center;
 					// These are the corner angles of the box, in radians. They are compared with
 					// the angle of the other creature's centre to choose which face it is pushing
 					// through.
-					Vector2 vector = new Vector2(Mathf.Atan(extents.y / extents.x), Mathf.Atan(extents.y / -extents.x));
-					float num;
-					if (center.x - center2.x == 0f)
+					Vector2 cornerAngles = new Vector2(Mathf.Atan(extents.y / extents.x), Mathf.Atan(extents.y / -extents.x));
+					float angle;
+					if (center.x - otherCenter.x == 0f)
 					{
-						if (center2.y - center.y > 0f)
+						if (otherCenter.y - center.y > 0f)
 						{
-							num = 90f;
+							angle = 90f;
 						}
 						else
 						{
-							num = -90f;
+							angle = -90f;
 						}
 					}
 					else
 					{
-						num = Mathf.Atan((center2.y - center.y) / (center2.x - center.x));
+						angle = Mathf.Atan((otherCenter.y - center.y) / (otherCenter.x - center.x));
 					}
 					// Push strength grows with how far the centres sit from the box edges and is
 					// scaled per frame.
-					float num2 = 0.5f;
-					num2 += Mathf.Abs(extents.x - Mathf.Abs(center.x - center2.x)) * 2f;
-					num2 += Mathf.Abs(extents.y - Mathf.Abs(center.y - center2.y)) * 2f;
-					num2 = num2 * 10f * Time.deltaTime;
-					if (center2.x > center.x)
+					float pushSpeed = 0.5f;
+					pushSpeed += Mathf.Abs(extents.x - Mathf.Abs(center.x - otherCenter.x)) * 2f;
+					pushSpeed += Mathf.Abs(extents.y - Mathf.Abs(center.y - otherCenter.y)) * 2f;
+					pushSpeed = pushSpeed * 10f * Time.deltaTime;
+					if (otherCenter.x > center.x)
 					{
-						if (num > vector.x)
+						if (angle > cornerAngles.x)
 						{
-							component.moveHandler.offset_y = num2;
+							creature.moveHandler.offset_y = pushSpeed;
 							return;
 						}
-						if (num < vector.y)
+						if (angle < cornerAngles.y)
 						{
-							component.moveHandler.offset_y = -num2;
+							creature.moveHandler.offset_y = -pushSpeed;
 							return;
 						}
-						component.moveHandler.offset_x = num2 * 2f;
+						creature.moveHandler.offset_x = pushSpeed * 2f;
 						return;
 					}
-					else if (center2.x < center.x)
+					else if (otherCenter.x < center.x)
 					{
-						if (num < vector.y)
+						if (angle < cornerAngles.y)
 						{
-							component.moveHandler.offset_y = num2;
+							creature.moveHandler.offset_y = pushSpeed;
 							return;
 						}
-						if (num > vector.x)
+						if (angle > cornerAngles.x)
 						{
-							component.moveHandler.offset_y = -num2;
+							creature.moveHandler.offset_y = -pushSpeed;
 							return;
 						}
-						component.moveHandler.offset_x = -num2 * 2f;
+						creature.moveHandler.offset_x = -pushSpeed * 2f;
 						return;
 					}
 					else
 					{
-						if (center2.y > center.y)
+						if (otherCenter.y > center.y)
 						{
-							component.moveHandler.offset_y = num2;
+							creature.moveHandler.offset_y = pushSpeed;
 							return;
 						}
-						component.moveHandler.offset_y = -num2;
+						creature.moveHandler.offset_y = -pushSpeed;
 						return;
 					}
 				}

@@ -143,10 +143,10 @@ namespace Solvenex {
         private void PlayBgm() {
             int rndBgmIndex = UnityEngine.Random.Range(0, 5);
             int pre_bgm_index = PlayerPrefs.GetInt("PVP_BGM_Index", 0);
-            int num = 5;
+            int rerollsLeft = 5;
             // Post-decrement with >= gives up to seven rerolls, counting the Range call above as
             // one; if every roll matches the stored index the repeat is kept.
-            while (num-- >= 0) {
+            while (rerollsLeft-- >= 0) {
                 rndBgmIndex = UnityEngine.Random.Range(0, 5);
                 if (rndBgmIndex != pre_bgm_index) {
                     break;

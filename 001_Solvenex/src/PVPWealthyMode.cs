@@ -171,8 +171,8 @@ namespace Solvenex
 
             // The upper bound is exclusive: with player_num 4 this gives 2 or 3 creatures. With
             // player_num 2 the range (2, 2) returns 2.
-            int num = Random.Range(2, GameSettingMgr.singleton.player_num);
-            List<Vector3> treasurePos = positionDataMgr.GetPositonGeneral(num, PVP_PositionDataMgr.PVPPositionType.Treasure);
+            int creatureCount = Random.Range(2, GameSettingMgr.singleton.player_num);
+            List<Vector3> treasurePos = positionDataMgr.GetPositonGeneral(creatureCount, PVP_PositionDataMgr.PVPPositionType.Treasure);
             if (null == treasurePos)
             {
                 Debug.LogError("treasure pos is empty");
@@ -195,9 +195,9 @@ namespace Solvenex
                 return;
             }
 
-            // This loops to num rather than to treasurePos.Count, so it relies on the position
-            // list holding at least num entries.
-            for (int i = 0; i < num; i++)
+            // This loops to creatureCount rather than to treasurePos.Count, so it relies on the position
+            // list holding at least creatureCount entries.
+            for (int i = 0; i < creatureCount; i++)
             {
                 // A fresh seed for each creature drives its random duration inside
                 // RpcBornGodOfWealthy.

@@ -16,8 +16,7 @@ namespace Solvenex {
             if(!PhotonNetwork.IsMasterClient) return;
             List<int> t_hide_num = new List<int>();
             for(int i = 0; i < hide_num; i++){
-                int num = Random.Range(0, hide_list.Count);
-                t_hide_num.Add(num);
+                t_hide_num.Add(Random.Range(0, hide_list.Count));
             }
 
             // 显示装备

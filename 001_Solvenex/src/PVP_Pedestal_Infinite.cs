@@ -80,22 +80,22 @@ namespace Solvenex
                     //补充道具
                     isBorning = true;
                     // With itemNum 9 and a stack of 6, pickups are requested until the stack
-                    // reaches 9, so 3 more are taken. num caps the total at 8 whatever the stack
+                    // reaches 9, so 3 more are taken. pickups_left caps the total at 8 whatever the stack
                     // size.
-                    int num = itemNum - 1;
+                    int pickups_left = itemNum - 1;
                     int current_num = (int)ddSystem.bagMgr.GetBagSystem(cur_props_show.Owner.NetId).item_stack[cur_props_show.itemName];
                     for (int i = 0; i < props_list.Count; i++)
                     {
-                        if (current_num < 9 && num > 0 && props_list[i] != null && false == props_list[i].isPickup)
+                        if (current_num < 9 && pickups_left > 0 && props_list[i] != null && false == props_list[i].isPickup)
                         {
-                            num--;
+                            pickups_left--;
                             current_num++;
                             if (null != cur_props_show.Owner)
                             {
                                 cur_props_show.Owner.photonView.RPC("RpcOwnerPickUp", Photon.Pun.RpcTarget.MasterClient, props_list[i].NetId);
                             }
                         }
-                        if (current_num >= 9 || num <= 0)
+                        if (current_num >= 9 || pickups_left <= 0)
                         {
                             break;
                         }
@@ -111,19 +111,19 @@ namespace Solvenex
                     cur_props_show.transform.localPosition = new Vector3(0, -0.05f, 0);
                 }
             }
-            // Picks the last unpicked entry in the list as the new shown item. flag stops the loop
+            // Picks the last unpicked entry in the list as the new shown item. isSearching stops the loop
             // from choosing more than one.
             if (cur_props_show == null || cur_props_show.isPickup)
             {
-                bool flag = true;
+                bool isSearching = true;
                 for (int i = props_list.Count - 1; i >= 0; i--)
                 {
-                    if (flag && props_list[i] != null && false == props_list[i].isPickup)
+                    if (isSearching && props_list[i] != null && false == props_list[i].isPickup)
                     {
                         props_list[i].transform.parent = transform.Find("noumenon");
                         cur_props_show = props_list[i];
                         isBorning = false;
-                        flag = false;
+                        isSearching = false;
                         // Only reveals after the first one get the delayed reveal with the effect.
                         // The first reveal and non-delay pedestals use a 1 second delay.
                         if (isDelayBornItem && isInit)

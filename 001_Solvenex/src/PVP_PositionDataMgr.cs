@@ -132,11 +132,11 @@ namespace Solvenex
         }
 
         /// <summary>
-        /// Returns null when the type has no list or no children, and all positions when num is
-        /// larger than the child count. Otherwise it returns num distinct random positions; num
+        /// Returns null when the type has no list or no children, and all positions when count is
+        /// larger than the child count. Otherwise it returns count distinct random positions; count
         /// equal to the count returns them all in shuffled order.
         /// </summary>
-        public List<Vector3> GetPositonGeneral(int num, PVPPositionType posType)
+        public List<Vector3> GetPositonGeneral(int count, PVPPositionType posType)
 		{
             Transform t = GetTransformByType(posType);
             
@@ -147,7 +147,7 @@ namespace Solvenex
             }
             else
 			{
-                if (num > t.childCount)
+                if (count > t.childCount)
 				{
                     for (int i = 0; i < t.childCount; ++i)
 					{
@@ -157,7 +157,7 @@ namespace Solvenex
 				}
 
                 List<int> findIndex = new List<int>();
-                for (int i = 0; i < num; ++i)
+                for (int i = 0; i < count; ++i)
 				{
                     int index = Random.Range(0, t.childCount);
                     while (findIndex.Contains(index))

@@ -161,11 +161,11 @@ namespace Solvenex
 			entity.ResetSyncPosTimer = 0.2f;
 			entity.SyncPosLerpFactor_Increasing_Duration = flyTime * 0.8f;
 			entity.ExtrapolatedPosition_Duration = flyTime * 0.4f;
-			Animator component = GetComponent<Animator>();
+			Animator animator = GetComponent<Animator>();
 			m_isFellDown = true;
 			flyTimer = 0f;
 			touchWall = false;
-			component.SetInteger("isDead", 0);
+			animator.SetInteger("isDead", 0);
 			GetComponent<Animator>().CrossFade("fellDown", 0.1f);
 		}
 
@@ -188,18 +188,18 @@ namespace Solvenex
 				}
 				if (IsCanFly() || ddSystem.pvpMgr.getIsPVPMode && ddSystem.pvpMgr.pvpMode.destroyItemAtFlying)
 				{
-					float num;
+					float height;
 					// The rise arcs from the start height; the descent arcs back down to body
 					// height, so landing meets the ground.
 					if (flyTimer <= flyTime * 0.5f)
 					{
-						num = Mathf.Sin(flyTimer / flyTime * (float)Math.PI) * flyHeight + startFellDownDeltaY;
+						height = Mathf.Sin(flyTimer / flyTime * (float)Math.PI) * flyHeight + startFellDownDeltaY;
 					}
 					else
 					{
-						num = Mathf.Sin(flyTimer / flyTime * (float)Math.PI) * (flyHeight + startFellDownDeltaY - bodyHeight) + bodyHeight;
+						height = Mathf.Sin(flyTimer / flyTime * (float)Math.PI) * (flyHeight + startFellDownDeltaY - bodyHeight) + bodyHeight;
 					}
-					localPosition.y = num;
+					localPosition.y = height;
 					entity.NoumenonTransform.localPosition = localPosition;
 					temp_flySpeed -= fly_a * deltaTime;
 					// Deceleration stops at 65% of launch speed so the knock keeps carrying to the
@@ -208,15 +208,15 @@ namespace Solvenex
 					{
 						temp_flySpeed = flySpeed * 0.65f;
 					}
-					Vector3 vector = flyDir * temp_flySpeed;
+					Vector3 velocity = flyDir * temp_flySpeed;
 					if (flyType != FlyType.Vertical)
 					{
 						// Horizontal speed is capped at 7 in flight direction for non-vertical
 						// flights.
-						vector.x = (Mathf.Abs(vector.x) < 7f) ? vector.x : (7f * flyDir.x);
+						velocity.x = (Mathf.Abs(velocity.x) < 7f) ? velocity.x : (7f * flyDir.x);
 					}
-					entity.moveHandler.offset_x += vector.x;
-					entity.moveHandler.offset_y += vector.y;
+					entity.moveHandler.offset_x += velocity.x;
+					entity.moveHandler.offset_y += velocity.y;
 				}
 				else if (!touchWall)
 				{
@@ -264,9 +264,9 @@ namespace Solvenex
 			isLastFlyEndInertia = false;
 			// Slide length follows flight distance, clamped: distance 1 gives 0.9 and floatTime
 			// 0.3; distance 3 gives 2 and floatTime about 0.67.
-			float num = Mathf.Clamp(m_flyDis * 0.7f, 0.9f, 2f);
+			float slideDistance = Mathf.Clamp(m_flyDis * 0.7f, 0.9f, 2f);
 			temp_flySpeed = Mathf.Clamp(temp_flySpeed * 0.8f, 1f, 4.2f);
-			floatTime = num / 0.9f * 0.3f;
+			floatTime = slideDistance / 0.9f * 0.3f;
 			entity.ResetSyncPosTimer = floatTime;
 			entity.SyncPosLerpFactor_Increasing_Duration = floatTime;
 		}
@@ -295,8 +295,7 @@ namespace Solvenex
 					LastFlyEndInertia_timer = 0f;
 					return;
 				}
-				float num = Mathf.Sin(floatTimer / floatTime * (float)Math.PI) * floatHeight + bodyHeight;
-				localPosition.y = num;
+				localPosition.y = Mathf.Sin(floatTimer / floatTime * (float)Math.PI) * floatHeight + bodyHeight;
 				entity.NoumenonTransform.localPosition = localPosition;
 				if (IsCanFly())
 				{
@@ -307,9 +306,9 @@ namespace Solvenex
 					{
 						temp_flySpeed = 0.5f;
 					}
-					Vector3 vector = temp_flySpeed * flyDir;
-					entity.moveHandler.offset_x += vector.x;
-					entity.moveHandler.offset_y += vector.y;
+					Vector3 velocity = temp_flySpeed * flyDir;
+					entity.moveHandler.offset_x += velocity.x;
+					entity.moveHandler.offset_y += velocity.y;
 					return;
 				}
 			}
@@ -329,9 +328,9 @@ namespace Solvenex
 				}
 				if (IsCanFly())
 				{
-					Vector3 vector2 = temp_flySpeed * flyDir;
-					entity.moveHandler.offset_x += vector2.x;
-					entity.moveHandler.offset_y += vector2.y;
+					Vector3 velocity = temp_flySpeed * flyDir;
+					entity.moveHandler.offset_x += velocity.x;
+					entity.moveHandler.offset_y += velocity.y;
 				}
 			}
 		}
@@ -343,18 +342,18 @@ namespace Solvenex
             GetComponent<Animator>().SetInteger("isDead", 2);//死亡
 		}
 
-        protected void ShowFog(int num, Vector3 pos)
+        protected void ShowFog(int count, Vector3 pos)
         {
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 // Each puff spawns at the NPC's position and is then moved to a random spot around
                 // pos.
                 GameObject effectByName = ddSystem.effectsMgr.getEffectByName("JumpOnGroundEffect", base.transform.localPosition, 5);
-                float num2 = UnityEngine.Random.Range(-0.8f, 0.8f);
-                float num3 = UnityEngine.Random.Range(-0.3f, 0.2f);
+                float offsetX = UnityEngine.Random.Range(-0.8f, 0.8f);
+                float offsetY = UnityEngine.Random.Range(-0.3f, 0.2f);
                 Vector3 localPosition = pos;
-                localPosition.x += num2;
-                localPosition.y += num3;
+                localPosition.x += offsetX;
+                localPosition.y += offsetY;
                 effectByName.transform.localPosition = localPosition;
             }
         }

@@ -17,7 +17,7 @@ namespace Solvenex {
             base.DrinkPotion(seed);
             // Poison per tick is a percent of max HP; e.g. damage 3 with 500 max HP gives 15.
             Owner.GetDebuff(Debuff.DebuffType.Poisoned, Mathf.RoundToInt(damage * Owner.propertiesInspector.maxHp / 100), duration, 1);
-            Owner.GetComponent<HeroAnim>().beAttacked((int)0);
+            Owner.GetComponent<HeroAnim>().beAttacked(0);
 
         }
         [OPS.Obfuscator.Attribute.DoNotRenameAttribute]

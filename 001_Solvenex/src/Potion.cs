@@ -320,7 +320,7 @@ namespace Solvenex {
                     case PotionType.Fart_Machine:
                     case PotionType.Blind_Potion:
                     case PotionType.Rum:
-                        Owner.GetComponent<HeroAnim>().beAttacked((int)0);
+                        Owner.GetComponent<HeroAnim>().beAttacked(0);
                         break;
                     default:
                         break;

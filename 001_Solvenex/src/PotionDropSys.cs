@@ -78,8 +78,8 @@ namespace Solvenex
                 max = -(max - 90);
             }
             float radis = UnityEngine.Random.Range(1f, 3f);
-            float init_speed_x = (float)(radis * Mathf.Cos(max * Mathf.Deg2Rad));
-            float init_speed_y = (float)(radis * Mathf.Sin(max * Mathf.Deg2Rad));
+            float init_speed_x = radis * Mathf.Cos(max * Mathf.Deg2Rad);
+            float init_speed_y = radis * Mathf.Sin(max * Mathf.Deg2Rad);
             dropCtrl.Drop(init_speed_x, init_speed_y, pos);
         }
     }

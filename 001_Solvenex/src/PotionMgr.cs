@@ -150,7 +150,7 @@ namespace Solvenex
             }
             return null;
         }
-        public List<Item> GetAllPotionByName(string item_name, int num)
+        public List<Item> GetAllPotionByName(string item_name, int count)
         {
             List<Item> list = new List<Item>();
             PotionInfo info = null;
@@ -164,7 +164,7 @@ namespace Solvenex
             }
             if (info != null)
             {
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < count; i++)
                 {
                     var data = new EntityToken();
                     data.sync_seed = UnityEngine.Random.Range(int.MinValue + 1, int.MaxValue - 1);

@@ -313,8 +313,7 @@ namespace Solvenex
         {
             // Post-increment moves the cursor forward. Calling past the end of the list throws, so
             // callers check IsEndFirstMeetDialog first.
-            string str = m_firstMeetDialog[m_firstMeetIndex++][GameSettingMgr.singleton.language];
-            return str;
+            return m_firstMeetDialog[m_firstMeetIndex++][GameSettingMgr.singleton.language];
         }
         public bool IsEndFirstMeetDialog()
         {
@@ -335,8 +334,7 @@ namespace Solvenex
 
         public string NextSecondDialogSentence()
         {
-            string str = second_times_dialog[m_secondTimeDialogIndex++][GameSettingMgr.singleton.language];
-            return str;
+            return second_times_dialog[m_secondTimeDialogIndex++][GameSettingMgr.singleton.language];
         }
         public bool IsEndSecondDialog()
         {
@@ -352,8 +350,7 @@ namespace Solvenex
         }
         public string NextThirdDialogSentence()
         {
-            string str = third_times_dialog[m_thirdTimeDialogIndex++][GameSettingMgr.singleton.language];
-            return str;
+            return third_times_dialog[m_thirdTimeDialogIndex++][GameSettingMgr.singleton.language];
         }
         public bool IsEndThirdDialog()
         {

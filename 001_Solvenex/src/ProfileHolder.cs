@@ -1302,12 +1302,12 @@ namespace Solvenex
             }
             
             //typeList
-            var temp2 = data["type_list"] as List<object>;
+            var typeObjects = data["type_list"] as List<object>;
             if (type_list == null)
                 type_list = new List<ControllerType>();
             else
                 type_list.Clear();
-            foreach (object inputType in temp2)
+            foreach (object inputType in typeObjects)
             {
                 // Controller types travel as ints and are cast back without a range check, so an
                 // unknown number becomes an undefined enum value.

@@ -293,23 +293,23 @@ namespace Solvenex
         }
 
         //增加一次掉落
-        public void DropPassProp(string p_name, int num = 1)
+        public void DropPassProp(string p_name, int count = 1)
         {
             if (drop_dict.ContainsKey(p_name))
             {
-                drop_dict[p_name] += num;
+                drop_dict[p_name] += count;
                 return;
             }
 
             if (p_name.Contains("Magic Scabbard"))
             {
-                drop_dict.Add("Magic Scabbard of Ice", num);
-                drop_dict.Add("Magic Scabbard of Fire", num);
-                drop_dict.Add("Magic Scabbard of Poison", num);
-                drop_dict.Add("Magic Scabbard of Electric", num);
+                drop_dict.Add("Magic Scabbard of Ice", count);
+                drop_dict.Add("Magic Scabbard of Fire", count);
+                drop_dict.Add("Magic Scabbard of Poison", count);
+                drop_dict.Add("Magic Scabbard of Electric", count);
                 return;
             }
-            drop_dict.Add(p_name, num);
+            drop_dict.Add(p_name, count);
 
         }
 
@@ -317,24 +317,24 @@ namespace Solvenex
         /// Same counting rules as DropPassProp, but it writes to the per-stage dictionary. Every
         /// spawn method in this class records here rather than in drop_dict.
         /// </summary>
-        void DropPassPropTemp(string p_name, int num = 1)
+        void DropPassPropTemp(string p_name, int count = 1)
         {
             if (temp_drop_dict.ContainsKey(p_name))
             {
-                temp_drop_dict[p_name] += num;
+                temp_drop_dict[p_name] += count;
                 return;
             }
 
             if (p_name.Contains("Magic Scabbard"))
             {
-                temp_drop_dict.Add("Magic Scabbard of Ice", num);
-                temp_drop_dict.Add("Magic Scabbard of Fire", num);
-                temp_drop_dict.Add("Magic Scabbard of Poison", num);
-                temp_drop_dict.Add("Magic Scabbard of Electric", num);
+                temp_drop_dict.Add("Magic Scabbard of Ice", count);
+                temp_drop_dict.Add("Magic Scabbard of Fire", count);
+                temp_drop_dict.Add("Magic Scabbard of Poison", count);
+                temp_drop_dict.Add("Magic Scabbard of Electric", count);
                 return;
             }
 
-            temp_drop_dict.Add(p_name, num);
+            temp_drop_dict.Add(p_name, count);
         }
 
         //清除掉落数据
@@ -346,14 +346,14 @@ namespace Solvenex
         /// <summary>
         /// Only names already in drop_dict are touched. A name that is absent is not added.
         /// </summary>
-        public void AddDropPropsNumByName(string item_name, int num)
+        public void AddDropPropsNumByName(string item_name, int count)
         {
 
             if (drop_dict.ContainsKey(item_name))
             {
-                if (drop_dict[item_name] + num >= 0)
+                if (drop_dict[item_name] + count >= 0)
                 {
-                    drop_dict[item_name] += num;
+                    drop_dict[item_name] += count;
                     return;
                 }
                 else
@@ -1041,8 +1041,8 @@ namespace Solvenex
 
             if (temp_info != null)
             {
-                int num = temp_info.drop_num;
-                for (int i = 0; i < num; i++)
+                int dropCount = temp_info.drop_num;
+                for (int i = 0; i < dropCount; i++)
                 {
                     EntityToken token = new EntityToken();
                     token.sync_seed = UnityEngine.Random.Range(Int32.MinValue + 1, Int32.MaxValue - 1);
@@ -1180,8 +1180,8 @@ namespace Solvenex
 
             if (tempInfo != null)
             {
-                int num = tempInfo.drop_num;
-                for (int i = 0; i < num; i++)
+                int dropCount = tempInfo.drop_num;
+                for (int i = 0; i < dropCount; i++)
                 {
                     EntityToken token = new EntityToken();
                     token.sync_seed = UnityEngine.Random.Range(Int32.MinValue + 1, Int32.MaxValue - 1);
@@ -1203,10 +1203,10 @@ namespace Solvenex
 
         /// <summary>
         /// The search order is active tiers 1 to 5, then elf, common and treasure, and the first
-        /// name match wins. All num copies are spawned regardless of locks or caps. Only passive
-        /// items are counted toward the per-stage cap, all num of them at once.
+        /// name match wins. All count copies are spawned regardless of locks or caps. Only passive
+        /// items are counted toward the per-stage cap, all count of them at once.
         /// </summary>
-        public List<Item> GetAllPropsByName(string item_name, int num = 1)
+        public List<Item> GetAllPropsByName(string item_name, int count = 1)
         {
             bool find = false;
 
@@ -1310,9 +1310,9 @@ namespace Solvenex
             {
                 if (tempInfo.props_type == PropsType.Passive)
                 {
-                    DropPassPropTemp(tempInfo.itemName, num);
+                    DropPassPropTemp(tempInfo.itemName, count);
                 }
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < count; i++)
                 {
 
                     EntityToken token = new EntityToken();

@@ -11,10 +11,10 @@ namespace Solvenex
         [DoNotRenameAttribute]
         public void PickupProps()
         {
-            GameObject gameObject = GameObject.Instantiate(instantiate_prefab);
+            GameObject instance = GameObject.Instantiate(instantiate_prefab);
             // Unity appends "(Clone)" to instantiated objects; stripping it keeps the instance
             // named exactly like the prefab.
-            gameObject.transform.name = gameObject.transform.name.Replace("(Clone)", "");
+            instance.transform.name = instance.transform.name.Replace("(Clone)", "");
         }
     }
 }

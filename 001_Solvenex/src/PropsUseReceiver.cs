@@ -11,9 +11,9 @@ namespace Solvenex
         [DoNotRenameAttribute]
         public void UseProps()
         {
-            GameObject gameObject = GameObject.Instantiate(instantiate_prefab);
+            GameObject instance = GameObject.Instantiate(instantiate_prefab);
             // Strips Unity's "(Clone)" suffix so the instance carries the prefab's own name.
-            gameObject.transform.name = gameObject.transform.name.Replace("(Clone)", "");
+            instance.transform.name = instance.transform.name.Replace("(Clone)", "");
         }
     }
 }

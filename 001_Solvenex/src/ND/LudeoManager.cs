@@ -344,7 +344,7 @@ namespace ND
 			}
 			// Captures whether gameplay actually started, since only then must the session be
 			// ended.
-			bool flag = this.StateRestored;
+			bool wasStateRestored = this.StateRestored;
             StateRestored = false;
 			stateRestoreObjects = null;
 
@@ -367,7 +367,7 @@ namespace ND
 			// Creators end the session so it is recorded; viewers of a played ludeo abort it.
 			if (this._isCreator)
 			{
-                StartCoroutine(EndGameplayRoutine(flag));
+                StartCoroutine(EndGameplayRoutine(wasStateRestored));
 			}
 			else
 			{
@@ -683,9 +683,9 @@ namespace ND
 
 		private void ClearStateSaveables()
 		{
-			foreach (KeyValuePair<IStateSaveable, TorritroStateObject> keyValuePair in this._stateObjects)
+			foreach (KeyValuePair<IStateSaveable, TorritroStateObject> entry in this._stateObjects)
 			{
-				keyValuePair.Value.DestroyStateObject();
+				entry.Value.DestroyStateObject();
 			}
 			this._stateObjects.Clear();
 			this._stateSaveableList.Clear();
@@ -706,13 +706,13 @@ namespace ND
 					restores.Add(new KeyValuePair<IStateSaveable, TorritroStateObjectRestore>(stateSaveable, restore));
 				}
 			}
-			foreach (KeyValuePair<IStateSaveable, TorritroStateObjectRestore> keyValuePair in restores)
+			foreach (KeyValuePair<IStateSaveable, TorritroStateObjectRestore> entry in restores)
 			{
-				keyValuePair.Key.PreRestoreState(keyValuePair.Value);
+				entry.Key.PreRestoreState(entry.Value);
 			}
-			foreach (KeyValuePair<IStateSaveable, TorritroStateObjectRestore> keyValuePair in restores)
+			foreach (KeyValuePair<IStateSaveable, TorritroStateObjectRestore> entry in restores)
 			{
-				keyValuePair.Key.RestoreState(keyValuePair.Value);
+				entry.Key.RestoreState(entry.Value);
 			}
 			StateRestored = true;
 		}

@@ -51,18 +51,18 @@ namespace ND {
         /// Turns a vector into a dictionary with keys "x", "y" and "z" so it can be stored in saved
         /// state; ParseObject reads it back.
         /// </summary>
-        public static Dictionary<string, object> SerializeVector3(this Vector3 vector3) {
+        public static Dictionary<string, object> SerializeVector3(this Vector3 vector) {
             var dict = new Dictionary<string, object>();
-            dict.Add("x", vector3.x);
-            dict.Add("y", vector3.y);
-            dict.Add("z", vector3.z);
+            dict.Add("x", vector.x);
+            dict.Add("y", vector.y);
+            dict.Add("z", vector.z);
             return dict;
         }
 
-        public static Dictionary<string, object> SerializeVector2(this Vector2 vector3) {
+        public static Dictionary<string, object> SerializeVector2(this Vector2 vector) {
             var dict = new Dictionary<string, object>();
-            dict.Add("x", vector3.x);
-            dict.Add("y", vector3.y);
+            dict.Add("x", vector.x);
+            dict.Add("y", vector.y);
             return dict;
         }
 
