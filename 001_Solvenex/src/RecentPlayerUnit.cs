@@ -78,7 +78,7 @@ namespace Solvenex
                 timer += Time.deltaTime;
                 // Pulses scale between 1 and 1.15 with a one-second period, since |sin(πt)|
                 // repeats every 1 s.
-                float scale = Mathf.Abs((float)(Mathf.Sin(timer * Mathf.PI) * 0.15f)) + 1;
+                float scale = Mathf.Abs(Mathf.Sin(timer * Mathf.PI) * 0.15f) + 1;
                 invite_img.transform.localScale = new Vector3(scale, scale, 1);
                 yield return new WaitForEndOfFrame();
             }

@@ -619,18 +619,18 @@ namespace Solvenex
                     ReconnectFail();
                     yield break;
                 }
-                object obj = null;
+                object parsedRecord = null;
                 string record_data;
                 if (gameRecordDataDict.TryGetValue(data.user_unique_id, out record_data))
                 {
-                    obj = Json.Deserialize(gameRecordDataDict[data.user_unique_id]);
+                    parsedRecord = Json.Deserialize(gameRecordDataDict[data.user_unique_id]);
                 }
-                if (obj == null)
+                if (parsedRecord == null)
                 {
                     ReconnectFail();
                     yield break;
                 }
-                ddSystem.gameDataMgr.LoadRecordReconnect(obj, data.record_index, data.user_unique_id);
+                ddSystem.gameDataMgr.LoadRecordReconnect(parsedRecord, data.record_index, data.user_unique_id);
             }
         }
 

@@ -180,9 +180,9 @@ public class RecordMgr : MonoBehaviour
 		}
 		else
 		{
-			List<object> list = dictionary["unLockEquip"] as List<object>;
+			List<object> rawEquipList = dictionary["unLockEquip"] as List<object>;
 			unLockEquipList = new List<string>();
-			foreach (object item in list)
+			foreach (object item in rawEquipList)
 			{
 				if (item != null)
 				{
@@ -205,13 +205,13 @@ public class RecordMgr : MonoBehaviour
 		}
 		else
 		{
-			List<object> list2 = dictionary["unLockProps"] as List<object>;
+			List<object> rawPropsList = dictionary["unLockProps"] as List<object>;
 			unLockPropsList = new List<string>();
-			foreach (object item2 in list2)
+			foreach (object item in rawPropsList)
 			{
-				if (item2 != null)
+				if (item != null)
 				{
-					unLockPropsList.Add(item2.ToString());
+					unLockPropsList.Add(item.ToString());
 				}
 			}
 		}
@@ -239,15 +239,15 @@ public class RecordMgr : MonoBehaviour
 			{
 				unLockEntity = new List<string>();
 			}
-			List<object> list3 = dictionary["unLockEntity"] as List<object>;
-			foreach (object item3 in list3)
+			List<object> rawEntityList = dictionary["unLockEntity"] as List<object>;
+			foreach (object item in rawEntityList)
 			{
-				if (item3 != null)
+				if (item != null)
 				{
-					string text = item3.ToString();
-					if (!unLockEntity.Contains(text))
+					string entityName = item.ToString();
+					if (!unLockEntity.Contains(entityName))
 					{
-						unLockEntity.Add(text);
+						unLockEntity.Add(entityName);
 					}
 				}
 			}

@@ -30,23 +30,23 @@ namespace Solvenex
 			{
 				if (other.transform.name.Equals("shadow"))
 				{
-					BreakableEntity component = other.transform.parent.GetComponent<BreakableEntity>();
+					BreakableEntity breakable = other.transform.parent.GetComponent<BreakableEntity>();
 					// Breakables that are creatures are never smashed here.
-					if (!(component != null) || component.m_isCreature)
+					if (!(breakable != null) || breakable.m_isCreature)
 					{
 						return;
 					}
-					BreakableEntityCollideDetector component2 = component.transform.Find("noumenon").GetComponent<BreakableEntityCollideDetector>();
-					if (component2 == null)
+					BreakableEntityCollideDetector breakableDetector = breakable.transform.Find("noumenon").GetComponent<BreakableEntityCollideDetector>();
+					if (breakableDetector == null)
 					{
-						Debug.LogWarning("other breakable entity collide detector is null :  " + component.transform.name);
+						Debug.LogWarning("other breakable entity collide detector is null :  " + breakable.transform.name);
 						return;
 					}
 					// Blood is zeroed first, so that the forwarded hit from the rider's damage
 					// collider finishes the object.
-					component.m_blood = 0;
+					breakable.m_blood = 0;
 					damageInfo.GetComponent<Collider2D>().enabled = true;
-					component2.BroadcastMessage("OnTriggerEnter2D", damageInfo.GetComponent<Collider2D>());
+					breakableDetector.BroadcastMessage("OnTriggerEnter2D", damageInfo.GetComponent<Collider2D>());
 					ddSystem.camCtrl.Shake();
 					ddSystem.joystickCtrl.ShakeJoystick(0.3f);
 				}
@@ -65,25 +65,25 @@ namespace Solvenex
 						position.y -= 0.05f;
 						effectByName.transform.position = position;
 					}
-					// Six debris and dust effects are spawned. The dust offset adds to position2,
+					// Six debris and dust effects are spawned. The dust offset adds to debrisPos,
 					// so the jitter of each iteration carries into the stone position of that same
 					// pass only.
 					for (int i = 0; i < 6; i++)
 					{
-						Vector3 position2 = my_creature.transform.position;
+						Vector3 debrisPos = my_creature.transform.position;
 						GameObject effectByName2 = ddSystem.effectsMgr.getEffectByName("smallStoneEffect");
 						if (effectByName2 != null)
 						{
-							position2.x += (float)my_creature.getDir() * 0.8f;
-							effectByName2.transform.position = position2;
+							debrisPos.x += (float)my_creature.getDir() * 0.8f;
+							effectByName2.transform.position = debrisPos;
 							effectByName2.GetComponent<SmallStoneEffect>().SetupStone(2f);
 						}
 						GameObject effectByName3 = ddSystem.effectsMgr.getEffectByName("runningEffect", base.transform.localPosition, 5);
 						if (effectByName3 != null)
 						{
-							position2.x += Random.Range(-0.5f, 0.5f);
-							position2.y += Random.Range(-0.2f, 0.2f);
-							effectByName3.transform.position = position2;
+							debrisPos.x += Random.Range(-0.5f, 0.5f);
+							debrisPos.y += Random.Range(-0.2f, 0.2f);
+							effectByName3.transform.position = debrisPos;
 						}
 					}
 				}

@@ -25,7 +25,7 @@ namespace Solvenex
 		private void Start()
 		{
 			ddSystem = GameObject.Find("system").GetComponent<DDSystem>();
-			if ((Object) sendMsgObj == (Object) null)
+			if (sendMsgObj == null)
 			{
 				sendMsgObj = transform.parent;
 			}
@@ -124,18 +124,18 @@ namespace Solvenex
 
 		private void Confirm()
 		{
-			bool c = false;
+			bool isYes = false;
 			if (current_index == 0)
 			{
-				c = false;
+				isYes = false;
 			}
 			else
 			{				
-				c = true;
+				isYes = true;
 			}
 			Hide();
 			// Hide runs first, so the box is already inactive when receivers handle ChoiceEnd.
-			sendMsgObj.BroadcastMessage("ChoiceEnd", c);
+			sendMsgObj.BroadcastMessage("ChoiceEnd", isYes);
 		}
 
 		public void Show(bool isCanInput = true)

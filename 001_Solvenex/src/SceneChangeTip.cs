@@ -137,8 +137,7 @@ namespace Solvenex
         public void RPCConfirm(UICallMethodEventMessage evet)
         {
             ready_num++;
-            var c = evet.bool_para;
-            bool_list.Add(c);
+            bool_list.Add(evet.bool_para);
             // Decides once votes reach the number of players asked who are still in the room; also
             // checked every frame so a player leaving mid-vote is noticed.
             CheckVotes();
@@ -168,9 +167,9 @@ namespace Solvenex
 
             // Any single no blocks the move; an empty list would allow it.
             var isChange = true;
-            foreach (var b in bool_list)
+            foreach (var vote in bool_list)
             {
-                if (!b)
+                if (!vote)
                 {
                     isChange = false;
                 }
@@ -247,8 +246,7 @@ namespace Solvenex
             {
                 case ObEventType.ButtomWasPressed:
                     {
-                        var m = ((InputListeningData) obEvent.obj).input_key;
-                        HandleInput(m);
+                        HandleInput(((InputListeningData) obEvent.obj).input_key);
                         break;
                     }
             }

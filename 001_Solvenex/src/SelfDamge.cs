@@ -8,10 +8,10 @@ public class SelfDamge : FlyingObj
 	protected override void Start()
 	{
 		base.Start();
-		if ((Object)owner != (Object)null)
+		if (owner != null)
 		{
 			HeroBase component = owner.GetComponent<HeroBase>();
-			if ((Object)component != (Object)null)
+			if (component != null)
 			{
 				// The health cost applies only when the owner is a hero.
 				StartCoroutine(CastPrice(component));
@@ -23,11 +23,11 @@ public class SelfDamge : FlyingObj
 	{
 		yield return new WaitForSeconds(0.2f);
 		// This costs 10% of max HP after 0.2 s, capped at CurrentHp - 1 so the hero survives.
-		int num = (int)(0.1f * (float)hero.propertiesInspector.maxHp);
-		if (num > hero.propertiesInspector.CurrentHp)
+		int hpCost = (int)(0.1f * (float)hero.propertiesInspector.maxHp);
+		if (hpCost > hero.propertiesInspector.CurrentHp)
 		{
-			num = hero.propertiesInspector.CurrentHp - 1;
+			hpCost = hero.propertiesInspector.CurrentHp - 1;
 		}
-		hero.BeAttackedByDebuff(num, Debuff.DebuffType.None);
+		hero.BeAttackedByDebuff(hpCost, Debuff.DebuffType.None);
 	}
 }

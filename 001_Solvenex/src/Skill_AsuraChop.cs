@@ -103,13 +103,13 @@ public class Skill_AsuraChop : ExtraObjInNet
 
     protected void OnEventBornLightning(Vector2 pos ,int damage)
     {
-        GameObject obj = ddSystem.effectsMgr.getEffectByName(lightning_prefab.name);
+        GameObject lightning = ddSystem.effectsMgr.getEffectByName(lightning_prefab.name);
 
-        obj.transform.position = pos;
+        lightning.transform.position = pos;
 
-        obj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+        lightning.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
 
-        var d = obj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+        var d = lightning.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
 
         d.damage = damage;
 

@@ -44,7 +44,7 @@ public class Skill_ElementCharge : ExtraObjInNet
 		// While the charge lasts, the chosen element is reapplied whenever the hero has a left- or
 		// right-hand imbue but is not currently imbued. The check runs even on the frame the
 		// duration ends.
-		if (!hero.IsImbueElement && ((Object)hero.weaponImbue_lHand != (Object)null || (Object)hero.weaponImbue_rHand != (Object)null))
+		if (!hero.IsImbueElement && (hero.weaponImbue_lHand != null || hero.weaponImbue_rHand != null))
 		{
 			hero.imbueWeapon(chargeType);
 		}

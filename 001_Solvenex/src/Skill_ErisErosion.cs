@@ -32,7 +32,7 @@ public class Skill_ErisErosion : ExtraObjInNet
 			return;
 		}
 		HeroBase component = owner_net.GetComponent<HeroBase>();
-		if ((Object)component != (Object)null)
+		if (component != null)
 		{
 			// Damage is 30 plus Attack. A non-hero owner keeps a flat 30 and pays no health.
 			atk_damage = 30 + component.Attribute.Attack;
@@ -47,12 +47,12 @@ public class Skill_ErisErosion : ExtraObjInNet
 		yield return new WaitForSeconds(0.7f);
 		HeroBase component = owner_net.GetComponent<HeroBase>();
 		// The health cost is 10% of max HP, capped at CurrentHp - 1 so the cast never kills.
-		int num = (int)(0.1f * (float)component.propertiesInspector.maxHp);
-		if (num > component.propertiesInspector.CurrentHp)
+		int hpCost = (int)(0.1f * (float)component.propertiesInspector.maxHp);
+		if (hpCost > component.propertiesInspector.CurrentHp)
 		{
-			num = component.propertiesInspector.CurrentHp - 1;
+			hpCost = component.propertiesInspector.CurrentHp - 1;
 		}
-		component.BeAttackedByDebuff(num, Debuff.DebuffType.None);
+		component.BeAttackedByDebuff(hpCost, Debuff.DebuffType.None);
 	}
 
 	protected override void Update()
@@ -62,7 +62,7 @@ public class Skill_ErisErosion : ExtraObjInNet
 		{
 			return;
 		}
-		if ((Object)owner_net != (Object)null)
+		if (owner_net != null)
 		{
 			Vector3 position = owner_net.transform.position;
 			position.y -= 0.02f;
@@ -89,7 +89,7 @@ public class Skill_ErisErosion : ExtraObjInNet
 		// The random picks here are not reseeded, so they are not reproducible on replay the way
 		// EvilOldOne's casts are.
 		transform = ((ownerType != Creature.CreatureType.Enemy) ? MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f) : MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 9f));
-		if ((Object)transform == (Object)null)
+		if (transform == null)
 		{
 			v = base.transform.position;
 			v.x += Random.Range(-4f, 4f);

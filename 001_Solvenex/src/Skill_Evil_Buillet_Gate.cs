@@ -80,9 +80,9 @@ public class Skill_Evil_Buillet_Gate : ExtraObjInNet
 			// replays. The seed increments per bullet, so consecutive angles differ, and it is
 			// saved so a resumed session continues the same sequence.
 			Random.InitState(bullet_seed);
-			int num = Random.Range(0, 360);
-			zero.x = Mathf.Cos((float)Mathf.PI / 180f * (float)num) * component.speed;
-			zero.y = Mathf.Sin((float)Mathf.PI / 180f * (float)num) * component.speed;
+			int angle = Random.Range(0, 360);
+			zero.x = Mathf.Cos(Mathf.PI / 180f * (float)angle) * component.speed;
+			zero.y = Mathf.Sin(Mathf.PI / 180f * (float)angle) * component.speed;
 			component.SetSpeedVec(zero);
 			// The bullet faces right when moving right. A purely vertical shot (x == 0) faces
 			// left.
@@ -94,11 +94,11 @@ public class Skill_Evil_Buillet_Gate : ExtraObjInNet
 			{
 				gameObject.GetComponent<Entity>().changeDir(-1);
 			}
-			DamageInfo component2 = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-			component2.damage = damageInfo.damage;
-			component2.tag = damageInfo.tag;
-			component2.hard_value = 7;
-			component2.attacker_team_type = team_type;
+			DamageInfo bulletDamageInfo = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			bulletDamageInfo.damage = damageInfo.damage;
+			bulletDamageInfo.tag = damageInfo.tag;
+			bulletDamageInfo.hard_value = 7;
+			bulletDamageInfo.attacker_team_type = team_type;
 			gameObject.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
 			bullet_seed++;
 		}

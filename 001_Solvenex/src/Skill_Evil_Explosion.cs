@@ -20,12 +20,12 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 	protected override void InitExtraObj()
 	{
 		base.InitExtraObj();
-		Creature component = owner_net.GetComponent<Creature>();
-		if ((Object)component != (Object)null)
+		Creature ownerCreature = owner_net.GetComponent<Creature>();
+		if (ownerCreature != null)
 		{
 			// Damage scales with the creature's attack. For example, a factor of 1.5 with attack
 			// 20 gives 30. Owners that are not creatures fall back to a flat 35.
-			atk_damage = (int)(damage_factor * (float)component.propertiesInspector.attack);
+			atk_damage = (int)(damage_factor * (float)ownerCreature.propertiesInspector.attack);
 		}
 		else
 		{
@@ -35,10 +35,10 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 		if (!isRestored)
 			StartCoroutine(CastExplosion());
 		Transform transform = base.transform.Find("noumenon");
-		DamageInfo component2 = transform.Find("damageObject").GetComponent<DamageInfo>();
+		DamageInfo bodyDamageInfo = transform.Find("damageObject").GetComponent<DamageInfo>();
 		// The object's own collider hits for 10% more than each burst. For example, 30 becomes 33.
-		component2.damage = (int)((float)atk_damage * 1.1f);
-		component2.attacker_team_type = team_type;
+		bodyDamageInfo.damage = (int)((float)atk_damage * 1.1f);
+		bodyDamageInfo.attacker_team_type = team_type;
 	}
 
 	private IEnumerator CastExplosion()
@@ -47,22 +47,22 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 		// There are six points around the owner: 2 units ahead, two diagonals ahead at ±0.5 y, two
 		// diagonals behind, and 2 units behind. The first three face forward and the last three
 		// face back.
-		Vector3[] array = new Vector3[6];
-		array[0] = new Vector3(2 * dir, 0f) + owner_net.transform.position;
-		array[1] = new Vector3(0.8f * (float)dir, 0.5f) + owner_net.transform.position;
-		array[2] = new Vector3(0.8f * (float)dir, -0.5f) + owner_net.transform.position;
-		array[3] = new Vector3((float)(-dir) * 0.8f, 0.5f) + owner_net.transform.position;
-		array[4] = new Vector3((float)(-dir) * 0.8f, -0.5f) + owner_net.transform.position;
-		array[5] = new Vector3((float)(-2 * dir), 0f) + owner_net.transform.position;
+		Vector3[] burstPositions = new Vector3[6];
+		burstPositions[0] = new Vector3(2 * dir, 0f) + owner_net.transform.position;
+		burstPositions[1] = new Vector3(0.8f * (float)dir, 0.5f) + owner_net.transform.position;
+		burstPositions[2] = new Vector3(0.8f * (float)dir, -0.5f) + owner_net.transform.position;
+		burstPositions[3] = new Vector3((float)(-dir) * 0.8f, 0.5f) + owner_net.transform.position;
+		burstPositions[4] = new Vector3((float)(-dir) * 0.8f, -0.5f) + owner_net.transform.position;
+		burstPositions[5] = new Vector3((float)(-2 * dir), 0f) + owner_net.transform.position;
 		for (int i = 0; i < 6; i++)
 		{
 			GameObject effectByName = ddSystem.effectsMgr.getEffectByName(explosion_effect_name);
-			effectByName.transform.position = array[i];
-			DamageInfo component = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-			DamageInfo component2 = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
-			component.damage = atk_damage;
-			component.tag = component2.tag;
-			component.attacker_team_type = team_type;
+			effectByName.transform.position = burstPositions[i];
+			DamageInfo burstDamageInfo = effectByName.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			DamageInfo ownDamageInfo = base.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			burstDamageInfo.damage = atk_damage;
+			burstDamageInfo.tag = ownDamageInfo.tag;
+			burstDamageInfo.attacker_team_type = team_type;
 			if (i < 3)
 			{
 				effectByName.GetComponent<Entity>().changeDir(dir);

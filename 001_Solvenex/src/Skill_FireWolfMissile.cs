@@ -87,31 +87,31 @@ namespace Solvenex
 		private void CreateMissile(GameObject prefab, int tempSeed)
 		{
 			Transform root = getOwner();
-			var obj = GameObject.Instantiate(prefab);
-			obj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+			var missile = GameObject.Instantiate(prefab);
+			missile.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
 			// startOffset is multiplied by the facing sign, mirroring the offset horizontally.
-			obj.transform.position = root.position + startOffset * creature.getDir();
+			missile.transform.position = root.position + startOffset * creature.getDir();
 			if (isPlayer)
 			{
 				// The tag decides which side the missile damages: mDamage for player-owned,
 				// eDamage otherwise.
-				obj.transform.Find("noumenon/damageObject").tag = "mDamage_collider";
+				missile.transform.Find("noumenon/damageObject").tag = "mDamage_collider";
 			}
 			else
 			{
-				obj.transform.Find("noumenon/damageObject").tag = "eDamage_collider";
+				missile.transform.Find("noumenon/damageObject").tag = "eDamage_collider";
 			}
 
-			Anim_FireWolfMissile tempComponent = obj.GetComponent<Anim_FireWolfMissile>();
+			Anim_FireWolfMissile tempComponent = missile.GetComponent<Anim_FireWolfMissile>();
 			tempComponent.seed = tempSeed;
 			tempComponent.explodeTime = explodeTime;
             tempComponent.isPlayer = isPlayer;
             tempComponent.discoverDis = discoverDis;
             tempComponent.creature = creature;
-            Vector3 localScale = obj.transform.localScale;
+            Vector3 localScale = missile.transform.localScale;
             localScale.x = creature.getDir(); // 朝向
-            obj.transform.localScale = localScale;
-            DamageInfo di = obj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+            missile.transform.localScale = localScale;
+            DamageInfo di = missile.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             // Truncated toward zero, e.g. attack 15 times 1.5 gives 22.
             di.damage = (int)(creature.propertiesInspector.attack * damage_factor);
             di.attacker_team_type = team_type;
@@ -145,18 +145,18 @@ namespace Solvenex
 				for (int i = missile_prefab.Count - 1; i >= 0; i--)
 				{
 					var prefab = missile_prefab[i];
-					bool flag = false;
+					bool isSaved = false;
 					foreach (var keyValuePair in outValue)
 					{
 						var v = keyValuePair.Value;
 						if (prefab.name == v)
 						{
-							flag = true;
+							isSaved = true;
 							break;
 						}
 					}
 
-					if (!flag)
+					if (!isSaved)
 					{
 						missile_prefab.Remove(prefab);
 					}

@@ -52,8 +52,8 @@ namespace Solvenex
             {
                 // Targets march outward in the facing direction: with getDir() = 1, bomb i lands
                 // at x offset 3 + i, so 3, 4, 5, 6, 7 for five shots.
-                Vector3 vector = base.transform.position + new Vector3(getDir() * 3 + getDir() * i, -0.2f);
-                BornBomb(vector);
+                Vector3 targetPos = base.transform.position + new Vector3(getDir() * 3 + getDir() * i, -0.2f);
+                BornBomb(targetPos);
                 spawnedCount++;
                 yield return new WaitForSeconds(shootInterval);
             }
@@ -66,13 +66,13 @@ namespace Solvenex
 
         private void BornBomb(Vector3 pos)
         {
-            GameObject obj = UnityEngine.Object.Instantiate(bomb_prefab, ddSystem.stageCtrl.cur_stage.temp_objs_layer);
+            GameObject bomb = UnityEngine.Object.Instantiate(bomb_prefab, ddSystem.stageCtrl.cur_stage.temp_objs_layer);
             // Every bomb launches from the same muzzle offset near the caster; only its target
             // position differs.
-            obj.transform.position = base.transform.position + new Vector3((float)getDir() * 0.23f, -0.48f);
-            obj.GetComponent<Anim_MortarBomb>().SetTargetPos(pos);
-            obj.transform.Find("noumenon/damageObject").tag = "mDamage_collider";
-            DamageInfo component = obj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+            bomb.transform.position = base.transform.position + new Vector3((float)getDir() * 0.23f, -0.48f);
+            bomb.GetComponent<Anim_MortarBomb>().SetTargetPos(pos);
+            bomb.transform.Find("noumenon/damageObject").tag = "mDamage_collider";
+            DamageInfo component = bomb.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             component.damage = damageValue;
             component.hard_value = 30;
         }

@@ -51,10 +51,10 @@ namespace Solvenex
             _particleSystem.Stop();
             // A coin flip mirrors the effect horizontally half the time, purely for visual
             // variety.
-            bool flag = UnityEngine.Random.value > 0.5f;
+            bool isMirrored = UnityEngine.Random.value > 0.5f;
             GameObject gameObject = UnityEngine.Object.Instantiate(_sakuraExecuteEffect, _ddSystem.stageCtrl.cur_stage.temp_objs_layer);
             gameObject.transform.position = base.transform.position;
-            if (flag)
+            if (isMirrored)
             {
                 gameObject.transform.SetLocalScaleX(-1f);
             }
@@ -81,10 +81,10 @@ namespace Solvenex
         {
             yield return new WaitForSeconds(delayTime);
             _particleSystem.Stop();
-            bool flag = UnityEngine.Random.value > 0.5f;
+            bool isMirrored = UnityEngine.Random.value > 0.5f;
             GameObject gameObject = UnityEngine.Object.Instantiate(_sakuraExecuteEffect, _ddSystem.stageCtrl.cur_stage.temp_objs_layer);
             gameObject.transform.position = base.transform.position;
-            if (flag)
+            if (isMirrored)
             {
                 gameObject.transform.SetLocalScaleX(-1f);
             }

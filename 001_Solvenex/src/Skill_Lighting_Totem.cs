@@ -76,7 +76,7 @@ namespace Solvenex
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("loop_times", loop_times);
-            if ((bool)_animator)
+            if (_animator)
             {
                 saveDict.SetAttribute("animFullPathHash", _animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
                 saveDict.SetAttribute("normalizedTime", _animator.GetCurrentAnimatorStateInfo(0).normalizedTime);
@@ -88,28 +88,28 @@ namespace Solvenex
         {
             base.RestoreState(saveDict);
             saveDict.TryGetAttribute("loop_times", out loop_times);
-            if ((bool)_animator)
+            if (_animator)
             {
-                int value = 0;
-                float value2 = 0f;
-                bool value3 = false;
-                saveDict.TryGetAttribute("animFullPathHash", out value);
-                saveDict.TryGetAttribute("normalizedTime", out value2);
-                saveDict.TryGetAttribute("loop", out value3);
+                int stateHash = 0;
+                float normalizedTime = 0f;
+                bool isLoop = false;
+                saveDict.TryGetAttribute("animFullPathHash", out stateHash);
+                saveDict.TryGetAttribute("normalizedTime", out normalizedTime);
+                saveDict.TryGetAttribute("loop", out isLoop);
                 // A saved time above 1 means a finished non-looping state, or a looping one
                 // several cycles in; either way it is restored clamped to its final frame.
-                if (value2 > 1f)
+                if (normalizedTime > 1f)
                 {
-                    _animator.Play(value, 0, 1f);
+                    _animator.Play(stateHash, 0, 1f);
                     return;
                 }
                 // This wrap is only reached for times of 1 or less, so it only turns exactly 1.0
                 // into 0.
-                if (value3)
+                if (isLoop)
                 {
-                    value2 %= 1f;
+                    normalizedTime %= 1f;
                 }
-                _animator.Play(value, 0, value2);
+                _animator.Play(stateHash, 0, normalizedTime);
             }
         }
     }

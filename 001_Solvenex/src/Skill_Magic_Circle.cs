@@ -110,12 +110,12 @@ namespace Solvenex
 			}
 			// Heal = caster attack × attack_factor + target current HP × hp_factor; for example 50
 			// × 0.4 + 200 × 0.1 = 40.
-			int num = (int)((float)creature.propertiesInspector.attack * attack_factor + componentInParent.propertiesInspector.CurrentHp * hp_factor);
-			componentInParent.DamageValueShow(num);
+			int healAmount = (int)((float)creature.propertiesInspector.attack * attack_factor + componentInParent.propertiesInspector.CurrentHp * hp_factor);
+			componentInParent.DamageValueShow(healAmount);
 			// Every client shows the number, but only the owning client changes HP.
 			if (componentInParent.IsOwner)
 			{
-				componentInParent.propertiesInspector.CurrentHp += num;
+				componentInParent.propertiesInspector.CurrentHp += healAmount;
 			}
 		}
 

@@ -81,12 +81,12 @@ namespace Solvenex
         {
             // 让同一 x 的物体显示在最前
             pos.y -= 0.01f;
-            GameObject obj = Instantiate(summon_prefab);
-            obj.transform.position = pos;
-            obj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-            obj.GetComponent<Entity>().changeDir(dir);
+            GameObject summoned = Instantiate(summon_prefab);
+            summoned.transform.position = pos;
+            summoned.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+            summoned.GetComponent<Entity>().changeDir(dir);
 
-            DamageInfo dm = obj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+            DamageInfo dm = summoned.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             dm.damage = atk_damage;
             dm.attacker_team_type = team_type;
             // Poison strength is a fifth of the hit damage, using integer division. Example: 60
@@ -98,7 +98,7 @@ namespace Solvenex
                 dm.creature = damageSourceInfo.owner;
             }
 
-            HugeAxeTrap ht = obj.GetComponent<HugeAxeTrap>();
+            HugeAxeTrap ht = summoned.GetComponent<HugeAxeTrap>();
             ht.triggerTrap();
         }
 

@@ -41,30 +41,30 @@ namespace Solvenex
 				List<Transform> enemyTransformList = _collider.GetEnemyTransformList();
 				for (int i = 0; i < enemyTransformList.Count; i++)
 				{
-					Creature component = enemyTransformList[i].GetComponent<Creature>();
-					if (component != null)
+					Creature enemyCreature = enemyTransformList[i].GetComponent<Creature>();
+					if (enemyCreature != null)
 					{
-						component.GetDebuff(Debuff.DebuffType.Petrochemical, damageInfo.damage, _duration);
+						enemyCreature.GetDebuff(Debuff.DebuffType.Petrochemical, damageInfo.damage, _duration);
 					}
 				}
 				List<Transform> heroTransformList = _collider.GetHeroTransformList();
 				for (int j = 0; j < heroTransformList.Count; j++)
 				{
-					Creature component2 = heroTransformList[j].GetComponent<Creature>();
+					Creature heroCreature = heroTransformList[j].GetComponent<Creature>();
 					// The caster is skipped here and handled only by the roll below.
-					if (!(component2 == null) && !(component2.transform == owner_net.transform))
+					if (!(heroCreature == null) && !(heroCreature.transform == owner_net.transform))
 					{
-						component2.GetDebuff(Debuff.DebuffType.Petrochemical, damageInfo.damage, _duration / 2f);
+						heroCreature.GetDebuff(Debuff.DebuffType.Petrochemical, damageInfo.damage, _duration / 2f);
 					}
 				}
 				// With _succeed_percent at 90, a roll from 0 to 99 of 90 or more petrifies the
 				// caster, which is a 10% chance.
 				if (UnityEngine.Random.Range(0, 100) >= _succeed_percent)
 				{
-					Creature component3 = owner_net.GetComponent<Creature>();
-					if (component3 != null)
+					Creature ownerCreature = owner_net.GetComponent<Creature>();
+					if (ownerCreature != null)
 					{
-						component3.GetDebuff(Debuff.DebuffType.Petrochemical, damageInfo.damage, _duration / 2f);
+						ownerCreature.GetDebuff(Debuff.DebuffType.Petrochemical, damageInfo.damage, _duration / 2f);
 					}
 				}
 			}

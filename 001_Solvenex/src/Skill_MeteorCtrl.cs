@@ -76,16 +76,16 @@ namespace Solvenex
 					destroy_timer = 1f;
 					return;
 				}
-				Vector3 vector = meteor_pos_list[0];
+				Vector3 meteorPos = meteor_pos_list[0];
 				// Each tick uses the front position; when the list is empty the controller ends.
 				meteor_pos_list.RemoveAt(0);
 				if (Random.Range(0, 100) < meteor_huge_percent)
 				{
-					OnEventCastMeteor(vector, isHuge: true);
+					OnEventCastMeteor(meteorPos, isHuge: true);
 				}
 				else
 				{
-					OnEventCastMeteor(vector, isHuge: false);
+					OnEventCastMeteor(meteorPos, isHuge: false);
 				}
 				if (meteor_pos_list.Count == 0)
 				{
@@ -100,10 +100,10 @@ namespace Solvenex
 			// Meteors land 1 to 9 units ahead in the facing direction, with the vertical offset
 			// switching sign on each meteor.
 			int target_dir = getDir();
-			int num = 1;
+			int y_sign = 1;
 			if (Random.Range(0, 2) == 0)
 			{
-				num = -1;
+				y_sign = -1;
 			}
 			BoxCollider2D[] componentsInChildren = ddSystem.stageCtrl.cur_stage.GetComponentsInChildren<BoxCollider2D>();
 			List<BoxCollider2D> list = new List<BoxCollider2D>();
@@ -123,23 +123,23 @@ namespace Solvenex
 				{
 					Vector3 cast_pos = pos;
 					cast_pos.x += Random.Range(1f, 9f) * (float)target_dir;
-					cast_pos.y += Random.Range(0.2f, 1.5f) * (float)num;
-					bool flag = true;
+					cast_pos.y += Random.Range(0.2f, 1.5f) * (float)y_sign;
+					bool is_far_enough = true;
 					for (int k = 0; k < meteor_pos_list.Count; k++)
 					{
 						if (MyMath.Distance(cast_pos, meteor_pos_list[k]) < meteor_min_interval)
 						{
-							flag = false;
+							is_far_enough = false;
 							break;
 						}
 					}
-					if (flag)
+					if (is_far_enough)
 					{
 						pos = cast_pos;
 						break;
 					}
 				}
-				num *= -1;
+				y_sign *= -1;
 				meteor_pos_list.Add(pos);
 			}
 		}

@@ -79,28 +79,28 @@ namespace Solvenex
                     m_seed++;
                     // The next crystal is due in 0.3 to 0.8 seconds.
                     cast_timer = UnityEngine.Random.Range(0.3f, 0.8f);
-                    Vector3 vector = skill_hero_pos;
+                    Vector3 crystalPos = skill_hero_pos;
                     if (hero_dir > 0)
                     {
-                        vector.x += UnityEngine.Random.Range(lb_corner.x, rt_corner.x);
-                        vector.y += UnityEngine.Random.Range(lb_corner.y, rt_corner.y);
+                        crystalPos.x += UnityEngine.Random.Range(lb_corner.x, rt_corner.x);
+                        crystalPos.y += UnityEngine.Random.Range(lb_corner.y, rt_corner.y);
                     }
                     else
                     {
                         // Facing left mirrors the spawn box: x spans from -rt_corner.x to
                         // lb_corner.x.
-                        vector.x += UnityEngine.Random.Range(0f - rt_corner.x, lb_corner.x);
-                        vector.y += UnityEngine.Random.Range(lb_corner.y, rt_corner.y);
+                        crystalPos.x += UnityEngine.Random.Range(0f - rt_corner.x, lb_corner.x);
+                        crystalPos.y += UnityEngine.Random.Range(lb_corner.y, rt_corner.y);
                     }
 
                     // Each crystal faces away from the caster's centre.
-                    if (vector.x > skill_hero_pos.x)
+                    if (crystalPos.x > skill_hero_pos.x)
                     {
-                        OnEventCastCrystal(vector, 1);
+                        OnEventCastCrystal(crystalPos, 1);
                     }
                     else
                     {
-                        OnEventCastCrystal(vector, -1);
+                        OnEventCastCrystal(crystalPos, -1);
                     }
                 }
             }
@@ -108,11 +108,11 @@ namespace Solvenex
 
         private void OnEventCastCrystal(Vector3 born_pos, int dir)
         {
-            GameObject obj = Instantiate(holyArrow_prefab);
-            obj.transform.position = born_pos;
-            obj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-            obj.GetComponent<Entity>().changeDir(dir);
-            DamageInfo componentInChildren = obj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+            GameObject crystal = Instantiate(holyArrow_prefab);
+            crystal.transform.position = born_pos;
+            crystal.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+            crystal.GetComponent<Entity>().changeDir(dir);
+            DamageInfo componentInChildren = crystal.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             componentInChildren.damage = atk_damage;
             // Copies the skill's own damage tag so the crystal hits what the skill hits.
             componentInChildren.tag = transform.Find("noumenon/damageObject").tag;

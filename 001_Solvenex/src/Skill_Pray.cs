@@ -23,18 +23,18 @@ namespace Solvenex
             {
                 Creature component = owner_net.GetComponent<Creature>();
                 // Truncated to int, e.g. maxHp 250 * 0.15 = 37.5 heals 37.
-                int num = (int)((float)component.propertiesInspector.maxHp * recover_percent);
+                int healAmount = (int)((float)component.propertiesInspector.maxHp * recover_percent);
                 GameObject effectByName = ddSystem.effectsMgr.getEffectByName("getSupplyEffect");
                 effectByName.transform.parent = component.transform;
                 effectByName.transform.localPosition = Vector3.zero;
                 ddSystem.audioMgr.playSoundEffect(AudioCategory.pickup_supply.ToString());
                 // Effect, sound and the number popup play on every client.
-                component.DamageValueShow(num);
+                component.DamageValueShow(healAmount);
                 // Only the owning client changes HP, so the heal is applied once rather than once
                 // per client.
                 if (component.IsOwner)
                 {
-                    component.propertiesInspector.CurrentHp += num;
+                    component.propertiesInspector.CurrentHp += healAmount;
                 }
             }
 

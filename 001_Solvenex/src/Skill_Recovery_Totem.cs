@@ -37,7 +37,7 @@ namespace Solvenex
         public override void SetSaveState(DrareRix.TorritroStateObject saveDict)
         {
             base.SetSaveState(saveDict);
-            if ((bool)_animator)
+            if (_animator)
             {
                 saveDict.SetAttribute("animFullPathHash", _animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
                 saveDict.SetAttribute("normalizedTime", _animator.GetCurrentAnimatorStateInfo(0).normalizedTime);
@@ -51,26 +51,26 @@ namespace Solvenex
             base.RestoreState(saveDict);
             // Animator state is restored before loop_times; the order does not matter because
             // neither read depends on the other.
-            if ((bool)_animator)
+            if (_animator)
             {
-                int value = 0;
-                float value2 = 0f;
-                bool value3 = false;
-                saveDict.TryGetAttribute("animFullPathHash", out value);
-                saveDict.TryGetAttribute("normalizedTime", out value2);
-                saveDict.TryGetAttribute("loop", out value3);
+                int stateHash = 0;
+                float normalizedTime = 0f;
+                bool isLoop = false;
+                saveDict.TryGetAttribute("animFullPathHash", out stateHash);
+                saveDict.TryGetAttribute("normalizedTime", out normalizedTime);
+                saveDict.TryGetAttribute("loop", out isLoop);
                 // Any saved time above 1 is restored as the last frame of the state.
-                if (value2 > 1f)
+                if (normalizedTime > 1f)
                 {
-                    _animator.Play(value, 0, 1f);
+                    _animator.Play(stateHash, 0, 1f);
                 }
                 else
                 {
-                    if (value3)
+                    if (isLoop)
                     {
-                        value2 %= 1f;
+                        normalizedTime %= 1f;
                     }
-                    _animator.Play(value, 0, value2);
+                    _animator.Play(stateHash, 0, normalizedTime);
                 }
             }
             saveDict.TryGetAttribute("loop_times", out loop_times);

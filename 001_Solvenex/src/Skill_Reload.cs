@@ -133,9 +133,9 @@ namespace Solvenex
 
             // Follows the hero's body bob: the offset of its noumenon above BodyHeight is added to
             // the starting height.
-            float num = hero.NoumenonTransform.localPosition.y - hero.BodyHeight;
+            float bobOffset = hero.NoumenonTransform.localPosition.y - hero.BodyHeight;
             Vector3 localPosition = transform.Find("noumenon").localPosition;
-            localPosition.y = m_origin_height + num;
+            localPosition.y = m_origin_height + bobOffset;
             transform.Find("noumenon").localPosition = localPosition;
             if (!isOver)
             {

@@ -152,9 +152,9 @@ namespace Solvenex
                 transform.position = position;
             }
 
-            float num = hero.NoumenonTransform.localPosition.y - hero.BodyHeight;
+            float bobOffset = hero.NoumenonTransform.localPosition.y - hero.BodyHeight;
             Vector3 localPosition = transform.Find("noumenon").localPosition;
-            localPosition.y = m_origin_height + num;
+            localPosition.y = m_origin_height + bobOffset;
             transform.Find("noumenon").localPosition = localPosition;
             if (!isOver)
             {

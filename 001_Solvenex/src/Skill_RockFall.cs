@@ -142,15 +142,15 @@ namespace Solvenex
         {
             // Shifted 0.01 down before spawning.
             pos.y -= 0.01f;
-            GameObject obj = GameObject.Instantiate(rock_prefab);
-            obj.transform.position = pos;
-            obj.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-            obj.GetComponent<Entity>().changeDir( dir );
-            DamageInfo damageInfo = obj.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+            GameObject rock = GameObject.Instantiate(rock_prefab);
+            rock.transform.position = pos;
+            rock.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+            rock.GetComponent<Entity>().changeDir( dir );
+            DamageInfo damageInfo = rock.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             damageInfo.damage = atk_damage;
             damageInfo.attacker_team_type = team_type;
 
-            obj.GetComponent<HugeAxeTrap>().triggerTrap();
+            rock.GetComponent<HugeAxeTrap>().triggerTrap();
         }
 
         public override void SetSaveState( TorritroStateObject saveDict )

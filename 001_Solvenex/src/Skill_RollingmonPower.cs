@@ -38,8 +38,7 @@ public class Skill_RollingmonPower : ExtraObjInNet, Observer
 		base.InitExtraObj();
 		hero = owner_net.GetComponent<HeroBase>();
 		base.transform.position = hero.transform.position;
-		ParticleSystem[] array = skill_effects;
-		foreach (ParticleSystem particleSystem in array)
+		foreach (ParticleSystem particleSystem in skill_effects)
 		{
 			particleSystem.gameObject.SetActive(value: true);
 			particleSystem.Play();
@@ -101,7 +100,7 @@ public class Skill_RollingmonPower : ExtraObjInNet, Observer
 	{
 		// Effects only show once the timer has started, and only while an owner and OwnerHero
 		// exist.
-		if (!(duration_timer <= 0f) && !((Object)owner_net == (Object)null) && !((Object)OwnerHero == (Object)null) && obEvent.type == ObEventType.CharacterAttack)
+		if (!(duration_timer <= 0f) && !(owner_net == null) && !(OwnerHero == null) && obEvent.type == ObEventType.CharacterAttack)
 		{
 			AttackInfo attackInfo = (AttackInfo)obEvent.obj;
 			ShowEffect(attackInfo.injurer);
@@ -150,7 +149,7 @@ public class Skill_RollingmonPower : ExtraObjInNet, Observer
 	/// </summary>
 	private void Over()
 	{
-		if ((Object)hero == (Object)null)
+		if (hero == null)
 		{
 			return;
 		}
@@ -189,7 +188,7 @@ public class Skill_RollingmonPower : ExtraObjInNet, Observer
 		// both cases.
 		if (!isOver)
 		{
-			if ((Object)hero == (Object)null)
+			if (hero == null)
 			{
 				return;
 			}

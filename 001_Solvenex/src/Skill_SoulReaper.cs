@@ -82,8 +82,8 @@ namespace Solvenex
                     {
                         // Drops 2 to soul_drop_when_kill souls; with the default 3 that is 2 or 3,
                         // and values below 2 always give 2.
-                        int num = UnityEngine.Random.Range(2, soul_drop_when_kill + 1);
-                        for (int i = 0; i < num; i++)
+                        int soulCount = UnityEngine.Random.Range(2, soul_drop_when_kill + 1);
+                        for (int i = 0; i < soulCount; i++)
                         {
                             Soul soul = ddSystem.soulMgr.GetSoul();
                             soul.transform.position = monsterValue.position;

@@ -83,7 +83,7 @@ namespace Solvenex
         {
             base.SetSaveState(saveDict);
             saveDict.SetAttribute("timer", timer);
-            if ((bool)anim)
+            if (anim)
             {
                 saveDict.SetAttribute("animFullPathHash", anim.GetCurrentAnimatorStateInfo(0).fullPathHash);
                 saveDict.SetAttribute("normalizedTime", anim.GetCurrentAnimatorStateInfo(0).normalizedTime);
@@ -98,26 +98,26 @@ namespace Solvenex
             saveDict.TryGetAttribute("timer", out timer);
             // isEnd comes back from the save, but an End() coroutine is not started again here.
             saveDict.TryGetAttribute("isEnd", out isEnd);
-            if ((bool)anim)
+            if (anim)
             {
-                int value = 0;
-                float value2 = 0f;
-                bool value3 = false;
-                saveDict.TryGetAttribute("animFullPathHash", out value);
-                saveDict.TryGetAttribute("normalizedTime", out value2);
-                saveDict.TryGetAttribute("loop", out value3);
-                if (value2 > 1f)
+                int stateHash = 0;
+                float normalizedTime = 0f;
+                bool isLoop = false;
+                saveDict.TryGetAttribute("animFullPathHash", out stateHash);
+                saveDict.TryGetAttribute("normalizedTime", out normalizedTime);
+                saveDict.TryGetAttribute("loop", out isLoop);
+                if (normalizedTime > 1f)
                 {
-                    anim.Play(value, 0, 1f);
+                    anim.Play(stateHash, 0, 1f);
                     // Returning here still leaves timer and isEnd restored, because they were read
                     // above.
                     return;
                 }
-                if (value3)
+                if (isLoop)
                 {
-                    value2 %= 1f;
+                    normalizedTime %= 1f;
                 }
-                anim.Play(value, 0, value2);
+                anim.Play(stateHash, 0, normalizedTime);
             }
         }
     }

@@ -52,24 +52,24 @@ namespace Solvenex
             {
                 return;
             }
-            // rnd is in 0..999, so num is in [0, 0.999]; each quarter maps to totem_list[0..3],
+            // rnd is in 0..999, so roll is in [0, 0.999]; each quarter maps to totem_list[0..3],
             // e.g. rnd 612 gives 0.612 and index 2.
-            float num = (float)rnd / 1000f;
-            if (num >= 0f && num < 0.25f)
+            float roll = (float)rnd / 1000f;
+            if (roll >= 0f && roll < 0.25f)
             {
                 if (totem_list[0] != null)
                 {
                     PunGameLobbyCtrl.InstantiateMasterObject(totem_list[0].name, base.transform.position, Quaternion.identity, 0);
                 }
             }
-            else if (num >= 0.25f && num < 0.5f)
+            else if (roll >= 0.25f && roll < 0.5f)
             {
                 if (totem_list[1] != null)
                 {
                     PunGameLobbyCtrl.InstantiateMasterObject(totem_list[1].name, base.transform.position, Quaternion.identity, 0);
                 }
             }
-            else if (num >= 0.5f && num < 0.75f)
+            else if (roll >= 0.5f && roll < 0.75f)
             {
                 if (totem_list[2] != null)
                 {

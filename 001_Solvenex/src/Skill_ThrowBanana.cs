@@ -106,14 +106,14 @@ namespace Solvenex
                     temp_x = -Random.Range(-2, temp_x_get) * owner.getDir();
                 }
 
-                Vector3 force2 = new Vector3(temp_x, 0.8f, temp_z);
+                Vector3 throwForce = new Vector3(temp_x, 0.8f, temp_z);
                 //生成香蕉
                 GameObject new_banana = ddSystem.fragmentMgr.GetFragment(banana_prefab.name).gameObject;
                 // Seed and index in the name make each banana's name the same on every client.
                 new_banana.name = new_banana.name + "_" + m_seed.ToString() + throw_index.ToString();
                 new_banana.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
                 new_banana.transform.localPosition = born_pos;
-                new_banana.GetComponent<PhysicalSimulate>().Init(force, force2, false);
+                new_banana.GetComponent<PhysicalSimulate>().Init(force, throwForce, false);
 
             }
             Random.state = m_state;

@@ -30,15 +30,15 @@ namespace Solvenex
 			gameObject.transform.position = base.transform.position;
 			gameObject.transform.parent = this.ddSystem.stageCtrl.cur_stage.monster_layer;
 			gameObject.GetComponent<Entity>().changeDir(base.GetComponent<Entity>().getDir());
-			MonsterAI component = gameObject.GetComponent<MonsterAI>();
-			component.IsDiscover = true;
+			MonsterAI slimeAI = gameObject.GetComponent<MonsterAI>();
+			slimeAI.IsDiscover = true;
 			// The new slime targets a random hero and already counts as having spotted them. It
 			// drops no souls or items, so hatching cannot be farmed.
 			int index = UnityEngine.Random.Range(0, this.ddSystem.heros.Count);
-			component.setAttackTarget(this.ddSystem.heros[index].transform);
-			Monster component2 = gameObject.GetComponent<Monster>();
-			component2.m_isDropThings = false;
-			component2.m_dropSoulNum = 0;
+			slimeAI.setAttackTarget(this.ddSystem.heros[index].transform);
+			Monster slimeMonster = gameObject.GetComponent<Monster>();
+			slimeMonster.m_isDropThings = false;
+			slimeMonster.m_dropSoulNum = 0;
 			gameObject.AddComponent<FadeInObj>();
 			gameObject.GetComponent<FadeInObj>().fade_time = 0.3f;
 		}

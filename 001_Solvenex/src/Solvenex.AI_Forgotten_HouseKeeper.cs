@@ -182,9 +182,9 @@ namespace Solvenex
             beginRest(Random.Range(2f, 3f));
         }
 
-        void RpcSyncRandomSeed(int num)
+        void RpcSyncRandomSeed(int seed)
         {
-            randomSeed = num;
+            randomSeed = seed;
         }
 
         void CreateLightning()

@@ -21,8 +21,8 @@ namespace Solvenex
                 }
                 // This is a percentage of max HP: 15 of 100 gives 15, which is at or below 20, so
                 // the monster's HP is set to 0.
-                float num = (float)monsterInfo.propertiesInspector.CurrentHp / (float)monsterInfo.propertiesInspector.maxHp * 100f;
-                if (num <= (float)trigger_hp_percent)
+                float hpPercent = (float)monsterInfo.propertiesInspector.CurrentHp / (float)monsterInfo.propertiesInspector.maxHp * 100f;
+                if (hpPercent <= (float)trigger_hp_percent)
                 {
                     monsterInfo.propertiesInspector.CurrentHp = 0;
                     Debug.LogWarning("Cutter!!!");

@@ -23,8 +23,7 @@ namespace Solvenex
             {
                 isEndFirstMeetDialog = true;
             }
-            string str = m_firstMeetDialog[m_firstMeetIndex++][GameSettingMgr.singleton.language];
-            return str;
+            return m_firstMeetDialog[m_firstMeetIndex++][GameSettingMgr.singleton.language];
         }
         public bool IsEndFirstMeetDialog()
         {

@@ -128,18 +128,18 @@ namespace Solvenex {
             PersonalStatisticsData data;
             foreach (var kv in deserialized) {
                 data = Instance.GetStatisticsPersonalData(kv.Key);
-                foreach (var item2 in kv.Value) {
-                    if (item2.Key == "totalDamage") {
-                        data.total_damage = item2.Value;
+                foreach (var entry in kv.Value) {
+                    if (entry.Key == "totalDamage") {
+                        data.total_damage = entry.Value;
                     }
-                    else if (item2.Key == "killNum") {
-                        data.kill_player_num = item2.Value;
+                    else if (entry.Key == "killNum") {
+                        data.kill_player_num = entry.Value;
                     }
-                    else if (item2.Key == "receivedDamage") {
-                        data.received_damage = item2.Value;
+                    else if (entry.Key == "receivedDamage") {
+                        data.received_damage = entry.Value;
                     }
-                    else if (item2.Key == "beKillNum") {
-                        data.beKilled_num = item2.Value;
+                    else if (entry.Key == "beKillNum") {
+                        data.beKilled_num = entry.Value;
                     }
                 }
             }
@@ -620,9 +620,9 @@ namespace Solvenex {
                 Dictionary<string, object> defeat_monster_dic_res = (Dictionary<string, object>)res["defeat_monster_dic"];
                 foreach (var item in defeat_monster_dic_res) {
                     string name = item.Key;
-                    int num = System.Convert.ToInt32(item.Value);
+                    int defeatCount = System.Convert.ToInt32(item.Value);
                     // Add throws on a duplicate monster name in the saved data.
-                    defeat_monster_dic.Add(name, num);
+                    defeat_monster_dic.Add(name, defeatCount);
                 }
 
                 weapon = (string)res["weapon"];

@@ -54,7 +54,7 @@ namespace Solvenex
 				{
 					drudgery_alpha.Add(1f);
 				}
-				if ((bool)goblin_king)
+				if (goblin_king)
 				{
 					StartCoroutine("StartAnimProcess");
 				}
@@ -158,10 +158,10 @@ namespace Solvenex
 					{
 						Vector2 _dir = goblin_gate.position - drudgery_list[n].transform.position;
 						_dir = _dir.normalized;
-						Vector3 position2 = drudgery_list[n].transform.position;
-						position2.x += _dir.x * 5f * Time.deltaTime;
-						position2.y += _dir.y * 5f * Time.deltaTime;
-						drudgery_list[n].transform.position = position2;
+						Vector3 goblinPos = drudgery_list[n].transform.position;
+						goblinPos.x += _dir.x * 5f * Time.deltaTime;
+						goblinPos.y += _dir.y * 5f * Time.deltaTime;
+						drudgery_list[n].transform.position = goblinPos;
 						if (MyMath.Distance(goblin_gate.position, drudgery_list[n].transform.position) < 0.1f)
 						{
 							// This is a local call, not an RPC, so arrivals are recorded only on
@@ -177,9 +177,9 @@ namespace Solvenex
 			// The list is cleared before the goblins are destroyed, so LateUpdate stops fading
 			// them.
 			arrive_goblin_list.Clear();
-			for (int num = 0; num < drudgery_list.Count; num++)
+			for (int i = 0; i < drudgery_list.Count; i++)
 			{
-				drudgery_list[num].GetComponent<Entity>().DestorySelf();
+				drudgery_list[i].GetComponent<Entity>().DestorySelf();
 			}
 		}
 
@@ -259,20 +259,20 @@ namespace Solvenex
 			}
 			for (int i = 0; i < arrive_goblin_list.Count; i++)
 			{
-				int num = arrive_goblin_list[i];
-				Transform transform = drudgery_list[num];
-				float num2 = drudgery_alpha[num];
+				int goblinIndex = arrive_goblin_list[i];
+				Transform transform = drudgery_list[goblinIndex];
+				float alpha = drudgery_alpha[goblinIndex];
 				// Alpha drops by 3 per second, so a goblin fades from 1 to 0 in about 0.33 s, and
 				// the value is clamped at 0.
-				num2 -= 3f * Time.deltaTime;
-				if (num2 < 0f)
+				alpha -= 3f * Time.deltaTime;
+				if (alpha < 0f)
 				{
-					num2 = 0f;
+					alpha = 0f;
 				}
-				drudgery_alpha[num] = num2;
+				drudgery_alpha[goblinIndex] = alpha;
 				if (transform != null)
 				{
-					setSpriteRendererAlpha(transform.transform, num2);
+					setSpriteRendererAlpha(transform.transform, alpha);
 				}
 			}
 		}

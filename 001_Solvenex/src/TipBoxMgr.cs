@@ -71,11 +71,11 @@ namespace Solvenex
             {
                 Vector3 pos = new Vector3(0, -391, 0);
 
-                GameObject obj = Instantiate(Resources.Load(path + "TipBoxRight_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
-                obj.transform.SetParent(transform);
-                obj.transform.localPosition = new Vector3(-5000, 0, 0);
-                obj.transform.localScale = Vector3.one;
-                TipBox tipBox = obj.GetComponent<TipBox>();
+                GameObject tipBoxObj = Instantiate(Resources.Load(path + "TipBoxRight_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
+                tipBoxObj.transform.SetParent(transform);
+                tipBoxObj.transform.localPosition = new Vector3(-5000, 0, 0);
+                tipBoxObj.transform.localScale = Vector3.one;
+                TipBox tipBox = tipBoxObj.GetComponent<TipBox>();
                 tipBox_list.Add(tipBox);
 
                 pos_list.Add(pos);
@@ -115,12 +115,12 @@ namespace Solvenex
 
                     for (int i = 0; i < GameSettingMgr.singleton.player_num; i++)
                     {
-                        GameObject obj = Instantiate(Resources.Load(path + "TipBox_PVP_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
-                        obj.transform.SetParent(transform);
-                        obj.transform.localPosition = new Vector3(-5000, 0, 0);
-                        obj.transform.localScale = Vector3.one;
+                        GameObject tipBoxObj = Instantiate(Resources.Load(path + "TipBox_PVP_" + GameSettingMgr.singleton.language.ToString()) as GameObject);
+                        tipBoxObj.transform.SetParent(transform);
+                        tipBoxObj.transform.localPosition = new Vector3(-5000, 0, 0);
+                        tipBoxObj.transform.localScale = Vector3.one;
 
-                        TipBox tipBox = obj.GetComponent<TipBox>();
+                        TipBox tipBox = tipBoxObj.GetComponent<TipBox>();
                         tipBox_list.Add(tipBox);
                     }
 

@@ -238,9 +238,9 @@ namespace Solvenex {
                 {
                     string language = GameSettingMgr.singleton.language.ToString();
                     // The cell prefab is loaded per language, by the language enum name.
-                    GameObject obj = Instantiate((GameObject)Resources.Load("UI/Game/passive_prop_" + language));
-                    obj.transform.SetParent(item_list);
-                    obj.transform.localScale = Vector3.one;
+                    GameObject cell = Instantiate((GameObject)Resources.Load("UI/Game/passive_prop_" + language));
+                    cell.transform.SetParent(item_list);
+                    cell.transform.localScale = Vector3.one;
                 }
             }else
             {

@@ -399,12 +399,12 @@ namespace Solvenex
                     .GetComponent<TextMeshProUGUI>();
             }
             // Clamped so the display never shows more collected than listed.
-            int num = itemPickup_list.Count;
-            if (num > equip_list.Count)
+            int collectedCount = itemPickup_list.Count;
+            if (collectedCount > equip_list.Count)
             {
-                num = equip_list.Count;
+                collectedCount = equip_list.Count;
             }
-            progress_text.text = num.ToString() + " / " + equip_list.Count.ToString();
+            progress_text.text = collectedCount.ToString() + " / " + equip_list.Count.ToString();
         }
 
         public void SetControl()

@@ -361,14 +361,14 @@ public class UI_PVPGameOver : MonoBehaviour, Observer
     /// Recursively destroys every MonoBehaviour on the object and its children; Destroy takes
     /// effect at the end of the frame.
     /// </summary>
-    private void DeleteAllMono(Transform obj)
+    private void DeleteAllMono(Transform root)
     {
-        MonoBehaviour[] monobehaviourList = obj.GetComponents<MonoBehaviour>();
+        MonoBehaviour[] monobehaviourList = root.GetComponents<MonoBehaviour>();
         for (int i = 0; i < monobehaviourList.Length; i++)
         {
             Destroy(monobehaviourList[i]);
         }
-        foreach (var i in obj)
+        foreach (var i in root)
         {
             DeleteAllMono((Transform)i);
         }

@@ -49,10 +49,10 @@ namespace Solvenex
 				if (m_timer < 0f)
 				{
 					animator.CrossFade("move", 0.1f);
-					Vector3 localScale2 = base.transform.localScale;
+					Vector3 flippedScale = base.transform.localScale;
 					// Negative x scale mirrors the sprite so it faces the walking direction.
-					localScale2.x = -1f;
-					base.transform.localScale = localScale2;
+					flippedScale.x = -1f;
+					base.transform.localScale = flippedScale;
 					state = 3;
 					m_timer = 6f;
 					return;
@@ -61,9 +61,9 @@ namespace Solvenex
 			else if (state == 3)
 			{
 				m_timer -= Time.deltaTime;
-				Vector3 localPosition2 = base.transform.localPosition;
-				localPosition2.x -= Time.deltaTime * 1f;
-				base.transform.localPosition = localPosition2;
+				Vector3 walkPos = base.transform.localPosition;
+				walkPos.x -= Time.deltaTime * 1f;
+				base.transform.localPosition = walkPos;
 				if (m_timer < 0f)
 				{
 					state = 4;

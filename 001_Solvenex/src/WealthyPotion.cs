@@ -53,8 +53,8 @@ namespace Solvenex
             OnEventGetMoneyEffect();
 
             yield return new WaitForSeconds(0.2f);
-            int num = UnityEngine.Random.Range(1, 3);
-            for (int i = 0; i < num; ++i)
+            int coinCount = UnityEngine.Random.Range(1, 3);
+            for (int i = 0; i < coinCount; ++i)
             {
                 if (godOfWeathObj != null)
                 {
