@@ -83,11 +83,10 @@ namespace Solvenex
                 // The int overload gives whole degrees from 0 to 359.
                 float ran_angle = Random.Range(0, 360);
                 float ran_length = Random.Range(0f, 8f);
-                // 0.017453292 converts degrees to radians.
-                born_position.x += ran_length * Mathf.Cos(0.017453292f * ran_angle);
+                born_position.x += ran_length * Mathf.Cos(Mathf.Deg2Rad * ran_angle);
                 // Dividing by 4 flattens the circle into an ellipse. For example, a length of 8 at
                 // 90° moves y by only +2.
-                born_position.y += ran_length * Mathf.Sin(0.017453292f * ran_angle) / 4;
+                born_position.y += ran_length * Mathf.Sin(Mathf.Deg2Rad * ran_angle) / 4;
             }
             GameObject lightning = ddSystem.effectsMgr.getEffectByName("lightning_evil");
             lightning.transform.position = born_position;

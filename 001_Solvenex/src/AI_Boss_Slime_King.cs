@@ -422,7 +422,7 @@ namespace Solvenex
 			List<float> list_angle = new List<float>();
 			for (int i = -angle_range; i < angle_range + 1; i += 2)
 			{
-				list_angle.Add((float)i * 0.017453292f);
+				list_angle.Add((float)i * Mathf.Deg2Rad);
 			}
 			List<float> list_speed = new List<float>();
 			float speed = 2.5f;

@@ -649,9 +649,8 @@ namespace Solvenex
 				{
 					distance *= 0.7f;
 				}
-				// 0.017453292 is pi/180, which converts degrees to radians.
-				float x = Mathf.Cos((float)angle * 0.017453292f) * distance;
-				float y = Mathf.Sin((float)angle * 0.017453292f) * distance;
+				float x = Mathf.Cos((float)angle * Mathf.Deg2Rad) * distance;
+				float y = Mathf.Sin((float)angle * Mathf.Deg2Rad) * distance;
 				// 将阴影碰撞体打开
 				item.transform.Find("shadow").GetComponent<BoxCollider2D>().enabled = true;
 				// 将这个道具从待生成列表中移除

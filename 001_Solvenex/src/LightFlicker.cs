@@ -49,15 +49,15 @@ public class LightFlicker : MonoBehaviour
 		// full span, the second gives max.
 		if (this.light_timer < this.interval / 2f)
 		{
-			float range = Mathf.Sin(3.1415927f * this.light_timer / this.interval) * (this.max_range - this.min_range) + this.min_range;
-			float intensity = Mathf.Sin(3.1415927f * this.light_timer / this.interval) * (this.max_intensity - this.min_intensity) + this.min_intensity;
+			float range = Mathf.Sin(Mathf.PI * this.light_timer / this.interval) * (this.max_range - this.min_range) + this.min_range;
+			float intensity = Mathf.Sin(Mathf.PI * this.light_timer / this.interval) * (this.max_intensity - this.min_intensity) + this.min_intensity;
 			this.light.range = range;
 			this.light.intensity = intensity;
 		}
 		else
 		{
-			float range = Mathf.Sin(1.5707964f + 3.1415927f * this.light_timer / this.interval) * (this.max_range - this.min_range) + this.max_range;
-			float intensity = Mathf.Sin(1.5707964f + 3.1415927f * this.light_timer / this.interval) * (this.max_intensity - this.min_intensity) + this.max_intensity;
+			float range = Mathf.Sin(1.5707964f + Mathf.PI * this.light_timer / this.interval) * (this.max_range - this.min_range) + this.max_range;
+			float intensity = Mathf.Sin(1.5707964f + Mathf.PI * this.light_timer / this.interval) * (this.max_intensity - this.min_intensity) + this.max_intensity;
 			this.light.range = range;
 			this.light.intensity = intensity;
 		}
