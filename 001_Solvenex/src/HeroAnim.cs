@@ -1293,7 +1293,7 @@ namespace Solvenex
 
         }
 
-        //1057  defence attack #4440  角色没有武器技能
+        // defence attack: 角色没有武器技能
         private void ChangeStateClip_Obsolete(string stateName, AnimationClip clip) {
             if (animator == null) {
                 animator = GetComponent<Animator>();
