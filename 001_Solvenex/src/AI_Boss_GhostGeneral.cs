@@ -291,9 +291,9 @@ namespace Solvenex
                     move_target = MyAI.getNearestTransform(ddSystem.stageCtrl.cur_stage.hero_layer, transform);
                 else
                 {
-                    Transform transform = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, this.transform, 6);
-                    if (transform != null)
-                        move_target = transform;
+                    Transform nearbyHero = MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, this.transform, 6);
+                    if (nearbyHero != null)
+                        move_target = nearbyHero;
                 }
             }
             if (move_target == null)

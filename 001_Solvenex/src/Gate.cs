@@ -136,10 +136,10 @@ public class Gate : MonoBehaviour, IStateSaveable
 	private IEnumerator SetCollideWallDelay()
 	{
 		yield return new WaitForSeconds(2f);
-		Transform transform = base.transform.Find("moveCollider");
-		if (transform != null)
+		Transform moveCollider = base.transform.Find("moveCollider");
+		if (moveCollider != null)
 		{
-			transform.tag = "wall";
+			moveCollider.tag = "wall";
 		}
 	}
 

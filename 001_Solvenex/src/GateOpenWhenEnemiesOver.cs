@@ -32,10 +32,10 @@ public class GateOpenWhenEnemiesOver : MonoBehaviour
 		gate = GetComponent<Gate>();
 		ddSystem = GameObject.Find("system").GetComponent<DDSystem>();
 		_possibleObj = ddSystem.stageCtrl.cur_stage.GetComponentInChildren<PossibleChoiceObject>();
-		GameObject gameObject = GameObject.Find("NormalSceneBornChest");
-		if (gameObject != null)
+		GameObject bornChestObj = GameObject.Find("NormalSceneBornChest");
+		if (bornChestObj != null)
 		{
-			normalSceneBornChest = gameObject.GetComponent<NormalSceneBornChest>();
+			normalSceneBornChest = bornChestObj.GetComponent<NormalSceneBornChest>();
 		}
 		StartCoroutine(BeginCheckDelay());
 	}

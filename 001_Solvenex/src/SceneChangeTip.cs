@@ -177,10 +177,10 @@ namespace Solvenex
 
             if (isChange && !string.IsNullOrEmpty(stageWayName))
             {
-                GameObject gameObject = GameObject.Find(stageWay_path + stageWayName);
-                if (gameObject != null)
+                GameObject stageWayObj = GameObject.Find(stageWay_path + stageWayName);
+                if (stageWayObj != null)
                 {
-                    gameObject.GetComponent<StageWay>().RpcToNextStage();
+                    stageWayObj.GetComponent<StageWay>().RpcToNextStage();
                 }
             }
         }

@@ -85,11 +85,11 @@ public class Skill_ErisErosion : ExtraObjInNet
 		// finisher that ends the skill. For example, 40 becomes 60.
 		trigger_counter++;
 		Vector3 v = Vector3.zero;
-		Transform transform = null;
+		Transform target = null;
 		// The random picks here are not reseeded, so they are not reproducible on replay the way
 		// EvilOldOne's casts are.
-		transform = ((ownerType != Creature.CreatureType.Enemy) ? MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f) : MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 9f));
-		if (transform == null)
+		target = ((ownerType != Creature.CreatureType.Enemy) ? MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.hero_layer, base.transform, 9f) : MyAI.getRandomTransformDiscovered(ddSystem.stageCtrl.cur_stage.monster_layer, base.transform, 9f));
+		if (target == null)
 		{
 			v = base.transform.position;
 			v.x += Random.Range(-4f, 4f);
@@ -97,7 +97,7 @@ public class Skill_ErisErosion : ExtraObjInNet
 		}
 		else
 		{
-			v = transform.position;
+			v = target.position;
 		}
 		DamageInfo component;
 		if (trigger_counter < 4)

@@ -66,15 +66,15 @@ public class Skill_Evil_Buillet_Gate : ExtraObjInNet
 		// Gates with this name fire nothing.
 		if (!base.gameObject.name.Contains("lilithStander_skill_door"))
 		{
-			GameObject gameObject = Object.Instantiate(bullet_prefab);
-			Anim_MagicBullet component = gameObject.GetComponent<Anim_MagicBullet>();
+			GameObject bullet = Object.Instantiate(bullet_prefab);
+			Anim_MagicBullet component = bullet.GetComponent<Anim_MagicBullet>();
 			// The prefab's speed is halved, and gravity and homing are switched off, so the bullet
 			// flies straight.
 			component.speed *= 0.5f;
 			component.y_a = 0f;
 			component.follow_max_angle = 0f;
 			component.seed = bullet_seed;
-			gameObject.transform.position = base.transform.position;
+			bullet.transform.position = base.transform.position;
 			Vector3 zero = Vector3.zero;
 			// Reseeding from bullet_seed makes each bullet's angle reproducible across clients and
 			// replays. The seed increments per bullet, so consecutive angles differ, and it is
@@ -88,18 +88,18 @@ public class Skill_Evil_Buillet_Gate : ExtraObjInNet
 			// left.
 			if (zero.x > 0f)
 			{
-				gameObject.GetComponent<Entity>().changeDir(1);
+				bullet.GetComponent<Entity>().changeDir(1);
 			}
 			else
 			{
-				gameObject.GetComponent<Entity>().changeDir(-1);
+				bullet.GetComponent<Entity>().changeDir(-1);
 			}
-			DamageInfo bulletDamageInfo = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			DamageInfo bulletDamageInfo = bullet.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
 			bulletDamageInfo.damage = damageInfo.damage;
 			bulletDamageInfo.tag = damageInfo.tag;
 			bulletDamageInfo.hard_value = 7;
 			bulletDamageInfo.attacker_team_type = team_type;
-			gameObject.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+			bullet.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
 			bullet_seed++;
 		}
 	}

@@ -34,8 +34,8 @@ public class Skill_Evil_Explosion : ExtraObjInNet
 		// A restored skill has already cast its explosions.
 		if (!isRestored)
 			StartCoroutine(CastExplosion());
-		Transform transform = base.transform.Find("noumenon");
-		DamageInfo bodyDamageInfo = transform.Find("damageObject").GetComponent<DamageInfo>();
+		Transform noumenonTransform = base.transform.Find("noumenon");
+		DamageInfo bodyDamageInfo = noumenonTransform.Find("damageObject").GetComponent<DamageInfo>();
 		// The object's own collider hits for 10% more than each burst. For example, 30 becomes 33.
 		bodyDamageInfo.damage = (int)((float)atk_damage * 1.1f);
 		bodyDamageInfo.attacker_team_type = team_type;

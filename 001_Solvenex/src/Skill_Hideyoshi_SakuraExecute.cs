@@ -52,13 +52,13 @@ namespace Solvenex
             // A coin flip mirrors the effect horizontally half the time, purely for visual
             // variety.
             bool isMirrored = UnityEngine.Random.value > 0.5f;
-            GameObject gameObject = UnityEngine.Object.Instantiate(_sakuraExecuteEffect, _ddSystem.stageCtrl.cur_stage.temp_objs_layer);
-            gameObject.transform.position = base.transform.position;
+            GameObject executeEffect = UnityEngine.Object.Instantiate(_sakuraExecuteEffect, _ddSystem.stageCtrl.cur_stage.temp_objs_layer);
+            executeEffect.transform.position = base.transform.position;
             if (isMirrored)
             {
-                gameObject.transform.SetLocalScaleX(-1f);
+                executeEffect.transform.SetLocalScaleX(-1f);
             }
-            DamageInfo component = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+            DamageInfo component = executeEffect.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             component.damage = 15;
             component.hard_value = 10;
             // The 2 second wait before destroying this object lets the spawned effect and the
@@ -82,13 +82,13 @@ namespace Solvenex
             yield return new WaitForSeconds(delayTime);
             _particleSystem.Stop();
             bool isMirrored = UnityEngine.Random.value > 0.5f;
-            GameObject gameObject = UnityEngine.Object.Instantiate(_sakuraExecuteEffect, _ddSystem.stageCtrl.cur_stage.temp_objs_layer);
-            gameObject.transform.position = base.transform.position;
+            GameObject executeEffect = UnityEngine.Object.Instantiate(_sakuraExecuteEffect, _ddSystem.stageCtrl.cur_stage.temp_objs_layer);
+            executeEffect.transform.position = base.transform.position;
             if (isMirrored)
             {
-                gameObject.transform.SetLocalScaleX(-1f);
+                executeEffect.transform.SetLocalScaleX(-1f);
             }
-            DamageInfo component = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+            DamageInfo component = executeEffect.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
             component.damage = _damage;
             component.hard_value = 10;
             yield return new WaitForSeconds(2f);

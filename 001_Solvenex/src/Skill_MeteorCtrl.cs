@@ -150,11 +150,11 @@ namespace Solvenex
 			// Spawned five units behind the target point along the facing, so the meteor travels
 			// forward onto it.
 			pos.x -= 5 * dir;
-			GameObject gameObject = null;
-			gameObject = ((!isHuge) ? ddSystem.effectsMgr.getEffectByName(meteor_prefab.name) : ddSystem.effectsMgr.getEffectByName(meteor_huge_prefab.name));
-			gameObject.GetComponent<Entity>().changeDir(dir);
-			gameObject.transform.position = pos;
-			DamageInfo component = gameObject.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+			GameObject meteor = null;
+			meteor = ((!isHuge) ? ddSystem.effectsMgr.getEffectByName(meteor_prefab.name) : ddSystem.effectsMgr.getEffectByName(meteor_huge_prefab.name));
+			meteor.GetComponent<Entity>().changeDir(dir);
+			meteor.transform.position = pos;
+			DamageInfo component = meteor.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
 			component.tag = damageInfo.tag;
 			component.damage = atk_damage;
 			component.attacker_team_type = team_type;

@@ -18,16 +18,16 @@ namespace Solvenex
         protected override void InitExtraObj()
         {
             base.InitExtraObj();
-            GameObject gameObject = Object.Instantiate(pigking_effect_prefab);
-            gameObject.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-            gameObject.transform.position = getOwner().position + new Vector3(0.5f * (float)getDir(), 0f, 0f);
+            GameObject fartEffect = Object.Instantiate(pigking_effect_prefab);
+            fartEffect.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+            fartEffect.transform.position = getOwner().position + new Vector3(0.5f * (float)getDir(), 0f, 0f);
             // The effect faces opposite the hero's direction.
-            gameObject.GetComponent<Entity>().changeDir(-OwnerHero.getDir());
+            fartEffect.GetComponent<Entity>().changeDir(-OwnerHero.getDir());
 
             // The spawned effect and its damage child are both tagged with the same damage
             // collider tag.
-            gameObject.transform.tag = "mDamage_collider";
-            gameObject.transform.Find("noumenon/damageObject").tag = "mDamage_collider";
+            fartEffect.transform.tag = "mDamage_collider";
+            fartEffect.transform.Find("noumenon/damageObject").tag = "mDamage_collider";
             destroy_timer = 1f;
         }
     }

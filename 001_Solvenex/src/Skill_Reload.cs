@@ -167,10 +167,10 @@ namespace Solvenex
 
             if (obEvent.type == ObEventType.CharacterDoActionEnd)
             {
-                Transform transform = (Transform)obEvent.obj;
+                Transform character = (Transform)obEvent.obj;
                 // The event is for any character; only one whose transform name matches the
                 // owner's counts.
-                if (!(transform != null) || !transform.name.Equals((owner_net.transform).name))
+                if (!(character != null) || !character.name.Equals((owner_net.transform).name))
                 {
                     return;
                 }

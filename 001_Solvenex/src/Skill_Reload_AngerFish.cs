@@ -190,8 +190,8 @@ namespace Solvenex
                 {
                     return;
                 }
-                Transform transform = (Transform)obEvent.obj;
-                if (!(transform != null) || !transform.name.Equals((owner_net.transform).name))
+                Transform character = (Transform)obEvent.obj;
+                if (!(character != null) || !character.name.Equals((owner_net.transform).name))
                 {
                     return;
                 }

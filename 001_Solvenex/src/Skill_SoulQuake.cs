@@ -12,10 +12,10 @@ namespace Solvenex
         {
             base.Start();
             damageInfo = noumenon.GetComponentInChildren<DamageInfo>();
-            Transform transform = base.transform.Find("shadow");
-            if (transform != null)
+            Transform shadowTransform = base.transform.Find("shadow");
+            if (shadowTransform != null)
             {
-                shadow_boxCollider = transform.GetComponent<BoxCollider2D>();
+                shadow_boxCollider = shadowTransform.GetComponent<BoxCollider2D>();
             }
             // Adds 20% with integer truncation: 50 becomes 60, 7 becomes 8, since 1.4 truncates to
             // 1.

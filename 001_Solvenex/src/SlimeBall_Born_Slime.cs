@@ -26,21 +26,21 @@ namespace Solvenex
 			{
 				return;
 			}
-			GameObject gameObject = PunGameLobbyCtrl.InstantiateMasterObject(this.slime_prefab.name, base.transform.position, Quaternion.identity, 0, null);
-			gameObject.transform.position = base.transform.position;
-			gameObject.transform.parent = this.ddSystem.stageCtrl.cur_stage.monster_layer;
-			gameObject.GetComponent<Entity>().changeDir(base.GetComponent<Entity>().getDir());
-			MonsterAI slimeAI = gameObject.GetComponent<MonsterAI>();
+			GameObject slime = PunGameLobbyCtrl.InstantiateMasterObject(this.slime_prefab.name, base.transform.position, Quaternion.identity, 0, null);
+			slime.transform.position = base.transform.position;
+			slime.transform.parent = this.ddSystem.stageCtrl.cur_stage.monster_layer;
+			slime.GetComponent<Entity>().changeDir(base.GetComponent<Entity>().getDir());
+			MonsterAI slimeAI = slime.GetComponent<MonsterAI>();
 			slimeAI.IsDiscover = true;
 			// The new slime targets a random hero and already counts as having spotted them. It
 			// drops no souls or items, so hatching cannot be farmed.
 			int index = UnityEngine.Random.Range(0, this.ddSystem.heros.Count);
 			slimeAI.setAttackTarget(this.ddSystem.heros[index].transform);
-			Monster slimeMonster = gameObject.GetComponent<Monster>();
+			Monster slimeMonster = slime.GetComponent<Monster>();
 			slimeMonster.m_isDropThings = false;
 			slimeMonster.m_dropSoulNum = 0;
-			gameObject.AddComponent<FadeInObj>();
-			gameObject.GetComponent<FadeInObj>().fade_time = 0.3f;
+			slime.AddComponent<FadeInObj>();
+			slime.GetComponent<FadeInObj>().fade_time = 0.3f;
 		}
 
 		public bool isBornSlime;

@@ -48,13 +48,13 @@ public class StaffAttackAAA_Bullet_Attachment : MonoBehaviour
 
         for (int j = 0; j < particles_transform_list.Count; j++)
         {
-            Transform transform = particles_transform_list[j];
+            Transform particle = particles_transform_list[j];
 
             /* 计算得到当前粒子特效与自身攻击子弹主体的位置差 */
-            Vector3 _spacing = transform.transform.position - base.transform.position;
+            Vector3 _spacing = particle.transform.position - base.transform.position;
             /* 微调粒子特效的y轴位置 */
             _spacing.y = start_height;
-            transform.transform.position = _spacing + base.transform.position;
+            particle.transform.position = _spacing + base.transform.position;
         }
 
         /* 伤害碰撞体依附远程攻击的粒子特效中心 */
@@ -81,12 +81,12 @@ public class StaffAttackAAA_Bullet_Attachment : MonoBehaviour
 
         for (int j = 0; j < particles_transform_list.Count; j++)
         {
-            Transform transform = particles_transform_list[j];
+            Transform particle = particles_transform_list[j];
 
             /* 根据其距离攻击主体的差值 微调其下落的位置 */
-            Vector3 _spacing = transform.transform.position - base.transform.position;
+            Vector3 _spacing = particle.transform.position - base.transform.position;
             _spacing.y += y_speed * Time.deltaTime;
-            transform.transform.position = _spacing + base.transform.position;
+            particle.transform.position = _spacing + base.transform.position;
 
             // The landing check needs a downward speed, so a particle that starts below ground
             // height still rises first.

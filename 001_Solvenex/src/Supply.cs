@@ -107,20 +107,20 @@ public class Supply : Item {
         float x = -UnityEngine.Random.Range(4f, 6f) * Owner.getDir();
         Vector3 velocity = new Vector3(x, 0.8f, z);
         
-        GameObject gameObject = ddSystem.fragmentMgr.GetFragment(remain_prefab.name).gameObject;
+        GameObject fragment = ddSystem.fragmentMgr.GetFragment(remain_prefab.name).gameObject;
 
-        if (gameObject != null)
+        if (fragment != null)
         {
             //修改名字，与主机保持一致
             if (supplyType == SupplyType.Banana)
             {
                 // The seed suffix gives each banana peel a name that is identical across clients,
                 // which the removal RPC looks up by name.
-                gameObject.name += "_" + seed.ToString();
+                fragment.name += "_" + seed.ToString();
             }
-            gameObject.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
-            gameObject.transform.localPosition = pos;
-            gameObject.GetComponent<PhysicalSimulate>().Init(localscale, velocity, false);
+            fragment.transform.parent = ddSystem.stageCtrl.cur_stage.temp_objs_layer;
+            fragment.transform.localPosition = pos;
+            fragment.GetComponent<PhysicalSimulate>().Init(localscale, velocity, false);
         }
         UnityEngine.Random.state = state;
 

@@ -260,7 +260,7 @@ namespace Solvenex
 			for (int i = 0; i < arrive_goblin_list.Count; i++)
 			{
 				int goblinIndex = arrive_goblin_list[i];
-				Transform transform = drudgery_list[goblinIndex];
+				Transform goblin = drudgery_list[goblinIndex];
 				float alpha = drudgery_alpha[goblinIndex];
 				// Alpha drops by 3 per second, so a goblin fades from 1 to 0 in about 0.33 s, and
 				// the value is clamped at 0.
@@ -270,9 +270,9 @@ namespace Solvenex
 					alpha = 0f;
 				}
 				drudgery_alpha[goblinIndex] = alpha;
-				if (transform != null)
+				if (goblin != null)
 				{
-					setSpriteRendererAlpha(transform.transform, alpha);
+					setSpriteRendererAlpha(goblin.transform, alpha);
 				}
 			}
 		}

@@ -86,11 +86,11 @@ namespace Solvenex
 
             for (int i = 0 ; i < items.Count ; i++)
             {
-                GameObject gameObject = new GameObject("itemUnlock");
-                gameObject.transform.SetParent(unlock_tran);
-                gameObject.transform.localScale = Vector3.one;
-                gameObject.transform.localPosition = new Vector3(start + i * Delta_x, Delta_x, -1);
-                SpriteRenderer sprite = gameObject.AddComponent<SpriteRenderer>();
+                GameObject itemIcon = new GameObject("itemUnlock");
+                itemIcon.transform.SetParent(unlock_tran);
+                itemIcon.transform.localScale = Vector3.one;
+                itemIcon.transform.localPosition = new Vector3(start + i * Delta_x, Delta_x, -1);
+                SpriteRenderer sprite = itemIcon.AddComponent<SpriteRenderer>();
                 sprite.sprite = items[i].icon;
                 sprite.sortingLayerName = "UI_Forward";
             }

@@ -90,16 +90,16 @@ namespace Solvenex
             int temp_obj_count = ddSystem.stageCtrl.cur_stage.temp_objs_layer.childCount;
             for(int index = 0; index < temp_obj_count; index++)
             {
-                Transform transform = ddSystem.stageCtrl.cur_stage.temp_objs_layer.GetChild(index);
-                if(transform.name.Contains("Bomb"))
+                Transform layerChild = ddSystem.stageCtrl.cur_stage.temp_objs_layer.GetChild(index);
+                if(layerChild.name.Contains("Bomb"))
                 {
                     continue;
                 }
                 // Destroys temporary objects ahead of a line 3.2 units left of the tank, except
                 // bombs, so the tank never appears to pass through them.
-                if(transform.localPosition.x > (this.transform.localPosition.x - 3.2f))
+                if(layerChild.localPosition.x > (this.transform.localPosition.x - 3.2f))
                 {
-                    Destroy(transform.gameObject);
+                    Destroy(layerChild.gameObject);
                 }
             }
 
