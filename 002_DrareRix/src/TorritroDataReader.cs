@@ -100,12 +100,12 @@ namespace DrareRix
         {
             if (disposing)
             {
-                // Object access is closed before the handle is released.
-                TorritroDataReader_GetObjects.TryDisposeCurrentObjectAccess();
-
-                // Resetting to Uninitialized makes a second dispose do nothing.
+                // Resetting to Uninitialized makes a second dispose do nothing, so a replaced reader
+                // leaves the shared object access of the live one alone.
                 if (m_dataReaderHandle != TorritroHDataReader.Uninitialized)
                 {
+                    // Object access is closed before the handle is released.
+                    TorritroDataReader_GetObjects.TryDisposeCurrentObjectAccess();
                     m_torritroDataReaderWrapper.DataReaderRelease(m_dataReaderHandle);
                     m_dataReaderHandle = TorritroHDataReader.Uninitialized;
                 }

@@ -17,8 +17,7 @@ namespace DrareRix
         // Public static class related
         const string LOG_PREFIX = "[TorritroSession]";
         /// <summary>
-        /// Static, so all sessions share one wrapper; disposing any session sets it to null for
-        /// every other instance.
+        /// Static, so all sessions share one wrapper; disposing a session leaves it to the others.
         /// </summary>
         static ITorritroSessionWrapper m_torritroSessionWrapper;
 
@@ -141,8 +140,7 @@ namespace DrareRix
         {
             if (!disposedValue)
             {
-                // Throws if the shared wrapper was already nulled, for example by disposing
-                // another session first; this session is then left undisposed.
+                // Throws if no wrapper was injected; this session is then left undisposed.
                 if (m_torritroSessionWrapper == null)
                 {
                     throw new InvalidOperationException($"{LOG_PREFIX} ITorritroSessionWrapper should not be null before sessionHandle is released!");
@@ -166,9 +164,6 @@ namespace DrareRix
 
                 disposedValue = true;
             }
-
-            // Runs on every call, even after the session was already disposed.
-            m_torritroSessionWrapper = null;
         }
 
         public void Dispose()

@@ -83,8 +83,7 @@ internal sealed class Session : IDisposable
     {
         Host.Reset();
         Configure?.Invoke();
-        // Disposing a session clears the wrapper shared by all sessions, so each test's session
-        // re-injects the core's wrappers (a game runs one session per process).
+        // Each test's session re-injects the core's wrappers (a game runs one session per process).
         var core = (DrareRix.UnityScripts.ITorritroCoreInterface)Resources.Load("TorritroCoreInterface");
         TorritroManager.InjectImplementation(core.GetTorritroInitWrapper(), core.GetTorritroSessionWrapper(), TorritroInitializeParams.Default);
         var callbacks = new TorritroManager.TorritroSessionCallbacks
@@ -437,6 +436,20 @@ public class SdkRuleTests
 
         s.ReadNewestRecording().GetStateObjects(out var records);
         Assert.True(records[0].TryGetAttribute("hp", out int hp) && hp == 3);
+    }
+
+    [Fact]
+    public void OtherSession_Disposed_LiveSessionKeepsWorking()
+    {
+        using var s = new Session();
+        var core = (DrareRix.UnityScripts.ITorritroCoreInterface)Resources.Load("TorritroCoreInterface");
+        Assert.Equal(TorritroResult.Success, TorritroSessionInternal.Create(core.GetTorritroSessionWrapper(), out var handle));
+        new TorritroSession(handle).Dispose();
+
+        TorritroGetTorritroCallbackData? got = null;
+        s.S.GetTorritro(Guid.NewGuid(), d => got = d);
+        Assert.True(Host.Until(() => got != null));
+        Assert.Equal(TorritroResult.NotFound, got.Value.resultCode);
     }
 
     [Fact]
