@@ -632,7 +632,13 @@ public class GameDataPersistance
         {
             //确保数据库中存储ID
             string tid = NetworkMgr.gameLobbyCtrl.UniqueId;
-            Dictionary<string, object> recordDic = Json.Deserialize(data) as Dictionary<string, object>;
+            // With no cloud record the local record is kept. Only an unreadable one, or one stamped
+            // with another account, is replaced by the defaults.
+            Dictionary<string, object> recordDic = Json.Deserialize(local_player_record) as Dictionary<string, object>;
+            if (recordDic == null || (recordDic.ContainsKey("playerID") && Convert.ToString(recordDic["playerID"]) != tid))
+            {
+                recordDic = Json.Deserialize(data) as Dictionary<string, object>;
+            }
             if (recordDic.ContainsKey("playerID"))
             {
                 recordDic["playerID"] = tid;

@@ -643,13 +643,13 @@ namespace Solvenex
             ddSystem.inputCtrl.IgnoreInput(true);
         }
         /// <summary>
-        /// Cancel path. It puts back the stored music and effect volumes, so slider previews are
-        /// undone. Hide then restores sound and mic values.
+        /// Cancel path. It puts back the stored music volume and the effect volume snapshotted by
+        /// Show or Save, so slider previews are undone. Hide then restores sound and mic values.
         /// </summary>
         void Exit()
         {
             ddSystem.audioMgr.SetBgMusicVolume(GameSettingMgr.singleton.bg_music_value);
-            ddSystem.audioMgr.SetSoundEffectVolume(GameSettingMgr.singleton.sound_value);
+            ddSystem.audioMgr.SetSoundEffectVolume(old_sound_value);
             ReturnContrlToParent();
             Hide();
         }

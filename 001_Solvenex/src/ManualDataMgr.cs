@@ -198,25 +198,26 @@ namespace Solvenex
             }
 
             // The rounds are cumulative. Round 2 credits one boss, round 3 credits three, and any
-            // round above 3 credits six. Each call adds 1 to a stored count or inserts the boss
-            // with a count of 1.
+            // round above 3 credits six. A boss is credited only when the manual does not hold it
+            // yet, so it is inserted with a count of 1 and a stored count is left as it is.
+            Action<string> creditBoss = name => { if (!boss_list.ContainsKey(name)) AddKilledBoss(name); };
             if (max_round == 2)
             {
-                AddKilledBoss("DemonTheLord_P2");
+                creditBoss("DemonTheLord_P2");
             }
             else if(max_round == 3)
             {
-                AddKilledBoss("DemonTheLord_P2");
-                AddKilledBoss("Evil_Earl_P3");
-                AddKilledBoss("npc_death");
+                creditBoss("DemonTheLord_P2");
+                creditBoss("Evil_Earl_P3");
+                creditBoss("npc_death");
             }else if (max_round > 3)
             {
-                AddKilledBoss("Beettarius_typeC");
-                AddKilledBoss("Beettarius_typeD");
-                AddKilledBoss("DemonTheLord_P2");
-                AddKilledBoss("Evil_Earl_P3");
-                AddKilledBoss("Evil_Hunter_P2");
-                AddKilledBoss("npc_death");
+                creditBoss("Beettarius_typeC");
+                creditBoss("Beettarius_typeD");
+                creditBoss("DemonTheLord_P2");
+                creditBoss("Evil_Earl_P3");
+                creditBoss("Evil_Hunter_P2");
+                creditBoss("npc_death");
             }
 
 

@@ -9,6 +9,7 @@ using Photon.Pun;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using static TestObjects;
 
@@ -165,6 +166,53 @@ public class SaveAndSettingsJobTests : IDisposable
         Restart();
 
         Assert.Equal(4L, Slot(0)["gameRound"]);
+    }
+
+    // A cloud that holds a profile but no record leaves the local save's progress in place.
+    [Fact]
+    public void WholeSave_CloudWithoutRecordKeepsTheLocalProgress()
+    {
+        var data = (Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetRecordData());
+        SetSlot(data, 1, "2030/01/02 10:00", 5);
+        GameDataPersistance.SetRecordData(Json.Serialize(data));
+        GameDataPersistance.SaveData();
+        File.Delete(Path.Combine(Application.persistentDataPath, "steam_remote", "lc_game_data"));
+
+        Restart();
+
+        Assert.Equal(5L, Slot(1)["gameRound"]);
+    }
+
+    // A record at round 2 credits the round-2 boss in the compendium once; later starts that
+    // save the compendium leave its count as it is.
+    [Fact]
+    public void Compendium_LaterRoundBossIsCreditedOnceOverRestarts()
+    {
+        var data = (Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetRecordData());
+        SetSlot(data, 0, "2030/01/02 10:00", 2);
+        GameDataPersistance.SetRecordData(Json.Serialize(data));
+        DDSystem sys = ItemSystem();
+        sys.supplyMgr.supplies = new List<SupplyInfo>();
+        sys.propsMgr.active_props_list = sys.propsMgr.passive_common_list = sys.propsMgr.passive_elf_list = sys.propsMgr.passive_treasure_list = new List<PropsInfo>();
+        ManualDataMgr Manual()
+        {
+            ManualDataMgr manual = Node(sys.gameObject, "SingleSystem", typeof(ManualDataMgr)).GetComponent<ManualDataMgr>();
+            manual.monster_manual_list = new List<UIMonsterManual.MonsterInfo>();
+            manual.boss_manual_list = new List<UIMonsterManual.MonsterInfo> { new UIMonsterManual.MonsterInfo { monster_name = "DemonTheLord_P2" } };
+            EngineLoop.RunFrames(1);
+            return manual;
+        }
+
+        for (int start = 0; start < 2; start++)
+        {
+            ManualDataMgr manual = Manual();
+            manual.SaveData();
+            GameDataPersistance.SaveData();
+            UnityEngine.Object.DestroyImmediate(manual.gameObject);
+            Restart();
+        }
+
+        Assert.Equal(1, Manual().boss_list["DemonTheLord_P2"]);
     }
 
     // A mid-run save keeps the stage, seed and the stage's chest and NPC state, is offered for
@@ -325,6 +373,50 @@ public class SaveAndSettingsJobTests : IDisposable
         new GameObject("ResolutionMgr").AddComponent<ResolutionMgr>();
         EngineLoop.RunFrames(10);
         Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
+    }
+
+    // Dragging the effect slider previews the volume on the effects playing; leaving the menu
+    // without saving puts the saved volume back on them.
+    [Fact]
+    public void Settings_ExitWithoutSavingPutsTheEffectVolumeBack()
+    {
+        DDSystem sys = BuildSystem();
+        AudioMgr audio = sys.audioMgr = Node(sys.gameObject, "AudioMgr", typeof(AudioMgr)).GetComponent<AudioMgr>();
+        (audio.clip_dict_keys, audio.clip_dict_values) = (new List<string> { "rain" }, new List<AudioClip> { new AudioClip { length = 5 } });
+        foreach (FieldInfo text in typeof(UITextCtrl).GetFields())
+            if (text.FieldType == typeof(DictionaryOfGameLanguageAndString)) text.SetValue(UITextCtrl.Instance, Text("text"));
+        Node(null, "VoiceChatMgr", typeof(VoiceChatMgr));
+        GameObject setting = Node(null, "Setting");
+        setting.AddComponent<SettingUI>().enabled = false;
+        GameObject menu = Node(setting, "gameSetting");
+        foreach (string path in new[] { "Music/Text", "Sound/Text", "Mic/Text", "Resolution/resolution_text" }) NodeAt(menu, path, typeof(TMPro.TextMeshProUGUI));
+        for (GameLanguage language = 0; language < GameLanguage.None; language++) NodeAt(menu, "Language/language_text_" + language, typeof(TMPro.TextMeshProUGUI));
+        GameSettingUI ui = menu.AddComponent<GameSettingUI>();
+        (ui.menu_list, ui.language_sprite, ui.resolution_name_list) = (new List<GameObject>(), new List<Sprite> { null, null }, new List<string> { "a", "b", "c", "d", "e", "f" });
+        foreach (SettingMenuCategory category in Enum.GetValues<SettingMenuCategory>())
+        {
+            GameObject row = Node(menu, category.ToString());
+            Node(row, "name", typeof(TMPro.TextMeshProUGUI), typeof(TextColorTransition));
+            Node(row, "L_image", typeof(Image));
+            Node(row, "R_image", typeof(Image));
+            ui.menu_list.Add(row);
+        }
+        (ui.music_slider, ui.sound_slider, ui.mic_slider) = (Node(menu, "music_slider", typeof(Slider)).GetComponent<Slider>(), Node(menu, "sound_slider", typeof(Slider)).GetComponent<Slider>(), Node(menu, "mic_slider", typeof(Slider)).GetComponent<Slider>());
+        ui.sound_slider.onValueChanged.AddListener(_ => ui.OnSoundValueChange());
+        foreach (string toggle in new[] { "openMic_toggle", "receiveVoice_toggle", "shake_toggle", "combo_toggle", "dialog_toggle", "crossplay_toggle", "vsync_toggle" })
+            Set(ui, toggle, Node(menu, toggle, typeof(Toggle)).GetComponent<Toggle>());
+        ui.delete_tips_obj = Node(menu, "delete_tips", typeof(SameKeyTips)).GetComponent<SameKeyTips>();
+        EngineLoop.Tick();
+        GameSettingMgr.singleton.sound_value = 0.5f;
+        audio.playSoundEffect("rain", true);
+        AudioSource rain = audio.GetComponentInChildren<AudioSource>();
+
+        ui.Show();
+        ui.sound_slider.value = 1f;
+        Assert.Equal(0.9f, rain.volume, 3);
+        ui.HandleInput(InputController.KeyType.EXIT);
+
+        Assert.Equal(0.45f, rain.volume, 3);
     }
 
     // A keyboard key rebound on the key settings page is saved, and after a restart the new
