@@ -210,7 +210,9 @@ namespace Solvenex
                 saveDict.SetAttribute("base_hp",base_hp);
                 saveDict.SetAttribute("sync_seed",sync_seed);
                 saveDict.SetAttribute("cd",cd);
-                weapon.SetSaveState(saveDict);
+                // Weapon and armor share this component, so the weapon's keys carry a "weapon."
+                // prefix; the armor keeps the plain keys.
+                weapon.SetSaveState(saveDict,"weapon.");
                 armor.SetSaveState(saveDict);
                 saveDict.SetAttribute("money",money);
                 saveDict.SetAttribute("soulNum",soulNum);
@@ -235,7 +237,7 @@ namespace Solvenex
                 saveDict.TryGetAttribute("base_hp",ref base_hp);
                 saveDict.TryGetAttribute("sync_seed",ref sync_seed);
                 saveDict.TryGetAttribute("cd",ref cd);
-                weapon.RestoreState(saveDict);
+                weapon.RestoreState(saveDict,"weapon.");
                 armor.RestoreState(saveDict);
                 saveDict.TryGetAttribute("money",ref money);
                 saveDict.TryGetAttribute("soulNum",ref soulNum);
@@ -434,12 +436,12 @@ namespace Solvenex
                 saveDict.SetAttribute("cur_cd",cur_cd);
             }
 
-            public void SetSaveState(TorritroStateComponent saveDict)
+            public void SetSaveState(TorritroStateComponent saveDict,string key_prefix = "")
             {
-                saveDict.SetAttribute("name",Utility.ParseToLudeoNull(name));
-                saveDict.SetAttribute("seed",seed);
-                saveDict.SetAttribute("enchant_attr_index",enchant_attr_index);
-                saveDict.SetAttribute("cur_cd",cur_cd);
+                saveDict.SetAttribute(key_prefix+"name",Utility.ParseToLudeoNull(name));
+                saveDict.SetAttribute(key_prefix+"seed",seed);
+                saveDict.SetAttribute(key_prefix+"enchant_attr_index",enchant_attr_index);
+                saveDict.SetAttribute(key_prefix+"cur_cd",cur_cd);
             }
 
             public void RestoreState(TorritroStateObjectRestore saveDict)
@@ -447,15 +449,15 @@ namespace Solvenex
                 
             }
             
-            public void RestoreState(TorritroStateComponentRestore saveDict)
+            public void RestoreState(TorritroStateComponentRestore saveDict,string key_prefix = "")
             {
                 string name;
-                saveDict.TryGetAttribute("name",out name);
+                saveDict.TryGetAttribute(key_prefix+"name",out name);
                 this.name = Utility.ParseFromLudeoNull(name);
                 
-                saveDict.TryGetAttribute("seed",ref seed);
-                saveDict.TryGetAttribute("enchant_attr_index",ref enchant_attr_index);
-                saveDict.TryGetAttribute("cur_cd",ref cur_cd);
+                saveDict.TryGetAttribute(key_prefix+"seed",ref seed);
+                saveDict.TryGetAttribute(key_prefix+"enchant_attr_index",ref enchant_attr_index);
+                saveDict.TryGetAttribute(key_prefix+"cur_cd",ref cur_cd);
                 Debug.Log("Equipment: "+name);
             }
             public object GetEquipData()

@@ -745,6 +745,7 @@ namespace Solvenex
             else
             {
                 rd = record_list[0];
+                offline_data = new GameRecordData();
             }
             Debug.LogWarning("RpcSendDataToAll  self_record : " + offline_data);
             string s = Json.Serialize(rd);

@@ -191,9 +191,9 @@ namespace Solvenex
         [OPS.Obfuscator.Attribute.DoNotRenameAttribute]
         public void ShowTips(Hero die_hero)
         {
+            Init();
             gameObject.SetActive(true);
             transform.SetSiblingIndex(UIMgr.Instance.reviveUIMgr.GetChildIndex(die_hero));
-            Init();
             HideRevive();
             beSaver = die_hero;
             if(beSaver == null){

@@ -218,13 +218,6 @@ namespace Solvenex
             {
                 compare_equip = h.Weapon;
             }
-            // With nothing equipped in that slot, the box is shown but its texts keep whatever
-            // values they had before.
-            if (compare_equip == null)
-            {
-                return;
-            }
-
             int hp_price = equip.getValueForAttrType(Equipment.EquipAttributeType.HP, false, true);
             int atk_price = equip.getValueForAttrType(Equipment.EquipAttributeType.ATTACK, false, true);
             int def_price = equip.getValueForAttrType(Equipment.EquipAttributeType.DEFENCE, false, true);
@@ -271,8 +264,7 @@ namespace Solvenex
                 speed_price += (h.GetArmorSpeed(equip) - h.GetArmorSpeed(compare_equip)) * 10;
             }
 
-            // Owner is cleared before the early UI work below, but it stays set if the method
-            // returned above.
+            // Owner is cleared before the early UI work below.
             equip.Owner = null;
 
             if (isNeedResetInfoSize)

@@ -20,16 +20,13 @@ namespace Solvenex
         private int menu_count;
 
         private DDSystem ddSystem;
-        List<string> mode_intro_str_list;
-        List<string> mode_name_str_list;
+        [SerializeField] List<string> mode_intro_str_list;
+        [SerializeField] List<string> mode_name_str_list;
         bool isOtherInput;
 
         // Start is called before the first frame update
         void Start()
         {
-            mode_intro_str_list = new List<string>();
-            mode_name_str_list = new List<string>();
-            
             ddSystem = GameObject.Find("system").GetComponent<DDSystem>();
             Show();
             // Controller bindings are applied after the end of the first frame.

@@ -55,6 +55,33 @@ public class ItemsJobTests : IDisposable
         Assert.Equal(17, first[3]);
     }
 
+    // A weapon looked at while the hero holds none: the tip's compare box shows the weapon's whole values
+    // as gains.
+    [Fact]
+    public void CompareBox_NothingEquippedInSlot_ShowsFullValues()
+    {
+        Game();
+        new GameObject("UI_Ctrl").AddComponent<UITextCtrl>();
+        GameObject box = Node(null, "TipBox");
+        foreach (string path in new[] { "intro", "name", "had_text", "CompareBox/Hp/content", "CompareBox/Atk/content", "CompareBox/Def/content", "CompareBox/Speed/content", "CompareBox/Critical/content", "CompareBox/CD/content" })
+            NodeAt(box, path, typeof(TMPro.TextMeshProUGUI));
+        NodeAt(box, "index_image", typeof(UnityEngine.UI.Image));
+        TipBox tip = box.AddComponent<TipBox>();
+        EngineLoop.RunFrames(1);
+        var heroObj = new GameObject("hero");
+        heroObj.SetActive(false);
+        Hero hero = heroObj.AddComponent<Hero>();
+        var swordObj = new GameObject("sword");
+        swordObj.SetActive(false);
+        Equipment sword = swordObj.AddComponent<Equipment>();
+        sword.type = Equipment.EquipType.WEAPON;
+        sword.basicAttributes = new List<Equipment.EquipAttribute> { new Equipment.EquipAttribute { type = Equipment.EquipAttributeType.ATTACK, value = 10 } };
+
+        tip.ShowCompareBox(hero, sword);
+
+        Assert.Equal("+10", box.transform.Find("CompareBox/Atk/content").GetComponent<TMPro.TextMeshProUGUI>().text);
+    }
+
     // The one-arm bandit rolls the Cthulhu award while every Cthulhu weapon is still locked:
     // no weapon is spawned and the roll goes on (null award) instead of throwing.
     [Fact]

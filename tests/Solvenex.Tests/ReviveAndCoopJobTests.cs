@@ -116,6 +116,28 @@ public class ReviveAndCoopJobTests : IDisposable
         Assert.True(hero.transform.Find("noumenon").GetComponent<Collider2D>().enabled);
     }
 
+    // In a party of two, a hero that dies gets its rescue pointer: its revive prompt comes up and stays up.
+    [Fact]
+    public void PartyHeroDies_RevivePromptShown()
+    {
+        GameObject prompt = Resources.CreatePrefab("UI/Game/ReviveUI");
+        NodeAt(prompt, "outline", typeof(SpriteOutline));
+        NodeAt(prompt, "tips_ui/arrow");
+        NodeAt(prompt, "saving_ui");
+        prompt.AddComponent<ReviveUI>();
+        UiRoot(("GameUI_Canvas", Node(null, "ReviveUIMgr", typeof(ReviveUIMgr))));
+        Hero hero = SpawnHero();
+        system.heros.Add(new GameObject("partner").AddComponent<Hero>());
+        UIMgr.Instance.reviveUIMgr.AddReviveUI(hero);
+        EngineLoop.RunFrames(2);
+
+        hero.propertiesInspector.CurrentHp = 0;
+        EngineLoop.RunFrames(3);
+
+        Assert.True(hero.IsDie);
+        Assert.True(UIMgr.Instance.reviveUIMgr.GetReviveUI(hero.name).gameObject.activeSelf);
+    }
+
     // When every hero of the party is dead, the game-over menu ends the run: the game is marked over, the run
     // is saved as the profile and input is taken from the game.
     [Fact]
@@ -220,6 +242,27 @@ public class ReviveAndCoopJobTests : IDisposable
         Assert.True(system.IsSceneCover);
     }
 
+    // The local mode menu made from its prefab, which holds the mode names and intros: on its first frame the
+    // entries read their mode names, the first mode's name and intro are shown, and the menu then listens for input.
+    [Fact]
+    public void LocalModeMenu_PrefabModeTexts_ShownAndInputListened()
+    {
+        UITextCtrl.Instance.back_to_menu_str = Text("Back");
+        GameObject prefab = Resources.CreatePrefab("PVPMenu");
+        UI_LocalPVPMenu template = prefab.AddComponent<UI_LocalPVPMenu>();
+        template.menu_list = new[] { "pve", "pvp", "back" }.Select(n => Node(Node(prefab, n, typeof(TMPro.TextMeshProUGUI)), "selected")).ToList();
+        template.mode_name_text = Node(prefab, "name", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
+        template.mode_intro_text = Node(prefab, "intro", typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>();
+        Set(template, "mode_name_str_list", new List<string> { "Co-op", "Arena" });
+        Set(template, "mode_intro_str_list", new List<string> { "Side by side", "Face to face" });
+        UI_LocalPVPMenu menu = UnityEngine.Object.Instantiate(template);
+        Transform pvp = menu.transform;
+
+        Assert.True(EngineLoop.RunUntil(() => system.inputCtrl.inputLayer == InputController.InputLayer.Listener, 120));
+        Assert.Equal(("Co-op", "Arena"), (pvp.Find("pve").GetComponent<TMPro.TextMeshProUGUI>().text, pvp.Find("pvp").GetComponent<TMPro.TextMeshProUGUI>().text));
+        Assert.Equal(("Co-op", "Side by side"), (menu.mode_name_text.text, menu.mode_intro_text.text));
+    }
+
     // A co-op seat filled before its first frame (before its Start) still shows the joined player's avatar
     // and the change-face key hint.
     [Fact]
@@ -249,5 +292,21 @@ public class ReviveAndCoopJobTests : IDisposable
 
         Assert.Equal(1, ui.player_parent.childCount);
         Assert.NotNull(ui.player_parent.GetChild(0).GetComponent<HumanAppearance>());
+    }
+
+    // A rejoining client whose id matches no shared record and whose own record pick is unset sends its first
+    // saved record; every client then holds that record (slot 0) as the player's, and the reconnect goes on.
+    [Fact]
+    public void Reconnect_NoSharedRecordForThisClient_SendsItsFirstRecord()
+    {
+        GameDataPersistance.SetRecordData("{\"record\":[{\"gameRound\":1}]}");
+        OffLineDataMgr.singleton.gameRecordDataList.Clear();
+        PhotonNetwork.LocalPlayer.TagObject = null;
+        ReconnectCtrl reconnect = Node(null, "ReconnectCtrl", typeof(PhotonView)).AddComponent<ReconnectCtrl>();
+        Set(reconnect, "gameRecordDataDict", new Dictionary<string, string>());
+
+        reconnect.photonView.RPC("RpcSendDataToAll", RpcTarget.All, "");
+
+        Assert.Equal(0, Assert.IsType<GameRecordData>(PhotonNetwork.LocalPlayer.TagObject).record_index);
     }
 }
