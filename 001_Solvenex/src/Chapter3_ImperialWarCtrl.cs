@@ -66,12 +66,13 @@ namespace Solvenex
                 npc_list[i].entity.IsChapterEntity = true;
                 npc_animator_list.Add(npc_list[i].GetComponent<Animator>());
             }
+            // Cleared before the poll starts, so a flag left from the previous scene cannot end it at once.
+            ddSystem.stageCtrl.ResetEveryClientsLoadSceneOverTag();
             this.StartCoroutine(StartAnim());
             // Keeps the stage object alive across the next scene load; the cutscene later moves
             // and renames it instead of destroying it.
             GameObject.DontDestroyOnLoad(currentStage.gameObject);
 
-            ddSystem.stageCtrl.ResetEveryClientsLoadSceneOverTag();
             // Local play has no other clients to report in, so the all-loaded flag is set after a
             // short delay; online, this client only reports itself.
             if (GameSettingMgr.singleton.gameType != GameType.OnlineMutilPlayer)

@@ -1518,6 +1518,20 @@ namespace Solvenex
 			base.photonView.RPC(nameof(RpcCallFunc), targets, allparams);
 		}
 
+		// The methods the game passes to CallRpcByViewID, and the Hotfix_Rpc slots: no other method is invoked by name.
+		private static readonly HashSet<string> rpcCallFuncNames = new HashSet<string>
+		{
+			"RpcDieToPhase2", "RpcChangeToPhase2", "RpcFallingRock", "syncInspiredFishmenList", "setAllInspireEffect", "RpcBlessing",
+			"RpcSpawnMonster", "RpcInitPortait", "OnEventCancelWallLeft", "RpcBornBomb", "RpcBornChargeFireBall", "RpcBornStone",
+			"RpcBornHeadAtkFireBall", "RpcBrokenShield", "RpcSyncRandomSeed", "CreateLightning_Event", "RpcUnlockWeapons", "RpcJump",
+			"Skill_Effect_Delegate", "SetFallDownObjAngle", "RpcSetIsGetBefore", "CreateSomething", "Rpc_SkillA", "RpcSkillBEffect",
+			"SendPositionData", "FallRock", "DoAnimation", "ChangeRollingParam", "MasterInformClientsToCreateRecorder",
+			"CreateRecorderOnClient", "RPC_CheckDLCContent", "RPC_CheckDLCContent_Test", "OnEventMissile", "RpcSHWSpAtk", "RpcBornEffect",
+			"RpcBornCreature", "RpcMoveToPos", "RpcMoveToPos_SkillB", "RpcCirrusPos", "SkillFireBall_Event", "RpcbornExtraDamageObj",
+			"RpcThiefMark", "RpcSwitchToMoveable", "RpcSkillAgain", "RpcAddShield", "Hotfix_Rpc_1", "Hotfix_Rpc_2", "Hotfix_Rpc_3",
+			"Hotfix_Rpc_4", "Hotfix_Rpc_5"
+		};
+
 		[PunRPC]
 		private void RpcCallFunc(params object[] parameters)
 		{
@@ -1545,7 +1559,7 @@ namespace Solvenex
 						continue;
 					MethodInfo method = monoCtrls[i].GetType().GetMethod(funcName,
 						  BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-					if (method == null)
+					if (method == null || !rpcCallFuncNames.Contains(method.Name))
 						continue;
 					var paramsLen = param.Length;
 					var paramInfos = method.GetParameters();

@@ -113,8 +113,8 @@ namespace Solvenex
         IEnumerator RpcDivneGrace_Process()
         {
             yield return new WaitForSeconds(0.5f);
-            // This uses unseeded Random.value, unlike the other skills, so clients may roll a
-            // different type.
+            // Seeded from m_seed, as the other skills are, so every client rolls the same type.
+            Random.InitState(m_seed);
             type = Random.value < 0.5f ? 0 : 1; // 随机 类型
 
             //添加buff的特效 到hero身上

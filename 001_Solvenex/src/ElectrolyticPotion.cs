@@ -33,16 +33,16 @@ namespace Solvenex
             Random.State oldState = Random.state;
             Random.InitState(Sync_Seed);
             float nextInterval = Random.Range(1.2f, 2f);
+            // The offsets are drawn before the owner's seed update, so every client draws them
+            // alike.
+            float offsetX = Random.Range(-radio, radio);
+            float offsetY = Random.Range(-radio, radio);
             // Only the owner moves the seed forward; the other clients keep the same seed until a
             // new one arrives.
             if (IsOwner)
             {
                 Sync_Seed = Random.Range(-2147483647, 2147483646);
             }
-            // The offsets are drawn after the seed update, so the order of these calls must match
-            // on every client.
-            float offsetX = Random.Range(-radio, radio);
-            float offsetY = Random.Range(-radio, radio);
             Random.state = oldState;
             takeEffect_interval = nextInterval;
             Vector3 pos = Owner.transform.position + new Vector3(offsetX, offsetY, 0);

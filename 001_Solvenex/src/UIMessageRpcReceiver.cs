@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Photon.Pun;
 using UnityEngine;
 namespace Solvenex
@@ -17,9 +18,20 @@ namespace Solvenex
             }
         }
 
+        // The UI callbacks the game sends through RpcUICallMethodEvent; no other method is called by name.
+        private static readonly HashSet<string> callableMethodNames = new HashSet<string>
+        {
+            "GeniusLevelUpNetCallback", "SacrificeNetCallback", "ContiunesCallBack", "GetStaticsData", "ReStartGameCallBack",
+            "BackToMainMenuCallBack", "ToFirstRoundOverCallBack", "RpcReadyStartGame", "RpcChangeFace", "RpcKickPlayer",
+            "OtherBackToMainMenuCallBack", "OtherExitGameCallBack", "RPCConfirm", "ShowAnimOverCallBack", "AnimOverCallBack",
+            "ShowStatisticsUICallBack", "OnEventReadyStartStageOneClient", "OnEventClientReceiveLagMsg"
+        };
+
         [PunRPC]
         protected void RpcUICallMethodEvent(UICallMethodEventMessage msg)
         {
+            if (!callableMethodNames.Contains(msg.method_name))
+                return;
             GameObject receiver_obj = GameObject.Find(msg.receiver_name);
             if (receiver_obj != null)
             {

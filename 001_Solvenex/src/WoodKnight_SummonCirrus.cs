@@ -119,8 +119,10 @@ namespace Solvenex
                     //按照随机数表选择怪物
                     var rngbackup = Random.state;
                     // Seeding from Sync_Seed and then restoring the saved state leaves the global
-                    // random sequence as it was; the owner also rolls the next seed here.
+                    // random sequence as it was; the boss is picked from Sync_Seed before the owner
+                    // rolls the next seed, so every client picks the same boss.
                     Random.InitState(Sync_Seed);
+                    int rng = Random.Range(0, boss_child.Count);
                     if (IsOwner)
                     {
                         Sync_Seed = Random.Range(-int.MaxValue, int.MaxValue - 1);
@@ -130,8 +132,6 @@ namespace Solvenex
                     {
                         return;
                     }
-                    // This pick uses the restored global random state, not Sync_Seed.
-                    int rng = Random.Range(0, boss_child.Count);
                     BossAI boss = boss_child[rng].GetComponent<BossAI>();
                     if (boss != null && boss.gameObject.activeSelf && boss.transform.position.y < 50)
                     {

@@ -224,6 +224,162 @@ public class OnlineJobTests : IDisposable
         Assert.True(system.IsSceneCover);
     }
 
+    /// <summary>A stage with the entity layers the game looks up.</summary>
+    private static GameStage Stage()
+    {
+        GameObject stage = Node(null, "stage");
+        foreach (string layer in new[] { "hero", "monster", "other", "item", "effect", "props", "temp_objs" }) NodeAt(stage, "entity/" + layer);
+        return stage.AddComponent<GameStage>();
+    }
+
+    /// <summary>The system object with the given managers (its resource loading stopped), playing a stage.</summary>
+    private DDSystem StageGame(params (string path, Type type)[] managers)
+    {
+        pvpSystem = SteamGame("OnlineJobTests", managers.Append(("SingleSystem", typeof(GameStageCtrl))).ToArray());
+        pvpSystem.StopAllCoroutines();
+        pvpSystem.stageCtrl.cur_stage = Stage();
+        EngineLoop.RunFrames(1);
+        return pvpSystem;
+    }
+
+    // An electrolytic potion ticks on the drinker's client and on another client holding the same synced
+    // seed; both drop the lightning at the same point.
+    [Fact]
+    public void ElectrolyticPotion_OwnerAndOtherClientWithOneSeed_DropLightningAlike()
+    {
+        DDSystem system = StageGame(("EffectsMgr", typeof(EffectsMgr)));
+        GameObject thunder = Resources.CreatePrefab("thunder");
+        NodeAt(thunder, "noumenon/damageObject", typeof(DamageInfo));
+        system.effectsMgr.effects_prefab = new List<GameObject> { thunder };
+        var heroObj = new GameObject("hero");
+        heroObj.SetActive(false);
+        Hero hero = heroObj.AddComponent<Hero>();
+        heroObj.SetActive(true); // woken, kept from its scene start-up
+        heroObj.SetActive(false);
+        Vector3 Lightning(bool drinker)
+        {
+            var potionObj = new GameObject("ElectrolyticPotion");
+            potionObj.SetActive(false);
+            if (!drinker) potionObj.AddComponent<PhotonView>(); // another client's copy: not its own
+            ElectrolyticPotion potion = potionObj.AddComponent<ElectrolyticPotion>();
+            potion.effectName = "";
+            potion.Owner = hero;
+            potionObj.SetActive(true);
+            potion.Sync_Seed = 20240607;
+            typeof(ElectrolyticPotion).GetMethod("TakeEffect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(potion, null);
+            GameObject bolt = null;
+            Assert.True(EngineLoop.RunUntil(() => (bolt = GameObject.Find("thunder")) != null, 60));
+            bolt.name = "struck";
+            return bolt.transform.position;
+        }
+
+        Assert.Equal(Lightning(true), Lightning(false));
+    }
+
+    // A divine grace cast reaches the caster's client and another client with the same synced seed; both
+    // roll the same buff (attack or defence), whatever each machine's own random sequence holds.
+    [Fact]
+    public void DivineGrace_TwoClientsWithOneSeed_RollTheSameBuff()
+    {
+        StageGame();
+        DivneGrace Cast()
+        {
+            var cast = new GameObject("DivneGrace");
+            cast.SetActive(false);
+            cast.AddComponent<PhotonView>().InstantiationData = new object[] { 777, -1, Creature.CreatureType.Player, Creature.TeamType.Team_1 };
+            NodeAt(cast, "noumenon/damageObject", typeof(DamageInfo));
+            DivneGrace grace = cast.AddComponent<DivneGrace>();
+            grace.cast_audio_name = "";
+            grace.duration = 5;
+            cast.SetActive(true);
+            return grace;
+        }
+        DivneGrace caster = Cast(), other = Cast();
+        UnityEngine.Random.InitState(4); // the machines' own random sequence, fixed so the run repeats
+        EngineLoop.RunFrames(40);
+
+        FieldInfo type = typeof(DivneGrace).GetField("type", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.Equal(type.GetValue(caster), type.GetValue(other));
+    }
+
+    // On a boss stage with two living bosses, the wood knight's vine summon reaches the summoner's client and
+    // another client with the same synced seed; both send the vines at the same boss.
+    [Fact]
+    public void WoodKnightVines_TwoBosses_EveryClientPicksTheSameBoss()
+    {
+        UnityEngine.SceneManagement.SceneManager.RegisterScene("level2_boss", null);
+        UnityEngine.SceneManagement.SceneManager.LoadScene("level2_boss");
+        EngineLoop.RunFrames(1);
+        Transform monsters = StageGame().stageCtrl.cur_stage.monster_layer;
+        var bosses = new List<Transform>();
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject boss = Node(monsters.gameObject, "boss" + i, typeof(PhotonView), typeof(Animator), typeof(MonsterData), typeof(Monster), typeof(MonsterAnim), typeof(BossAI));
+            NodeAt(boss, "noumenon/damageObject", typeof(DamageInfo));
+            boss.GetComponent<Monster>().m_isBoss = true;
+            boss.transform.position = new Vector3(3 * i, 0, 0);
+            bosses.Add(boss.transform);
+        }
+        GameObject vine = Resources.CreatePrefab("cirrus");
+        EngineLoop.RunFrames(1);
+        void Summon(bool summoner)
+        {
+            var summon = new GameObject("WoodKnight_SummonCirrus");
+            summon.SetActive(false);
+            if (!summoner) summon.AddComponent<PhotonView>().InstantiationData = new object[] { 4242, -1, Creature.CreatureType.Player, Creature.TeamType.Team_1 };
+            NodeAt(summon, "noumenon/damageObject", typeof(DamageInfo));
+            WoodKnight_SummonCirrus cirrus = summon.AddComponent<WoodKnight_SummonCirrus>();
+            Set(cirrus, "_cirrus", vine);
+            cirrus.cast_audio_name = "";
+            summon.SetActive(true);
+            cirrus.Sync_Seed = 4242; // the other client's copy takes it again from its instantiation data
+        }
+        Summon(true);
+        Summon(false);
+        UnityEngine.Random.InitState(2); // the machines' own random sequence, fixed so the run repeats
+        EngineLoop.RunFrames(1);
+
+        int[] vines = bosses.Select(b => Enumerable.Range(0, b.childCount).Count(i => b.GetChild(i).name.StartsWith("cirrus"))).ToArray();
+        Assert.Equal(2, vines.Max());
+        Assert.Equal(0, vines.Min());
+    }
+
+    // Local co-op enters the chapter-three battle with the previous scene's all-clients-loaded flag still set;
+    // the cutscene waits for this scene's own load report (half a second on in local play) before it starts.
+    [Fact]
+    public void Chapter3Cutscene_LoadedFlagLeftFromLastScene_WaitsForThisScenesLoad()
+    {
+        DDSystem system = PvpMatch(new GameObject("panel"));
+        system.damageValueMgr = Node(system.gameObject, "DamageValueMgr").AddComponent<DamageValueMgr>();
+        Camera.main.gameObject.AddComponent<CameraCtrl>();
+        Stage();
+        GameSettingMgr.singleton.gameType = GameType.LocalMutilPlayer;
+        system.stageCtrl.isEveryClientsLoadSceneOver = true;
+        T Actor<T>(params Type[] body) where T : Component
+        {
+            var actor = new GameObject(typeof(T).Name);
+            actor.SetActive(false);
+            foreach (Type t in body.Prepend(typeof(Animator))) actor.AddComponent(t);
+            T part = actor.AddComponent<T>();
+            actor.SetActive(true); // woken, kept from its scene start-up
+            actor.SetActive(false);
+            return part;
+        }
+        var scene = new GameObject("Chapter3_ImperialWar");
+        scene.SetActive(false);
+        Chapter3_ImperialWarCtrl ctrl = scene.AddComponent<Chapter3_ImperialWarCtrl>();
+        (ctrl.evil_earl, ctrl.monster_1) = (Actor<Creature>(), Actor<Creature>());
+        (ctrl.beettariusC, ctrl.beettariusD) = (Actor<Entity>().transform, Actor<Entity>().transform);
+        (ctrl.npc_leader, ctrl.defeated_leader) = (Actor<PaladinNpc>(typeof(Entity)), Actor<PaladinNpc>(typeof(Entity)));
+        ctrl.npc_list = new List<PaladinNpc>();
+        scene.SetActive(true);
+        TextMeshProUGUI tips = UIMgr.Instance.sceneChange.transform.Find("TipsText").GetComponent<TextMeshProUGUI>();
+
+        EngineLoop.RunFrames(6);
+        Assert.NotEqual("first_round_over_str", tips.text);
+        Assert.True(EngineLoop.RunUntil(() => tips.text == "first_round_over_str", 60));
+    }
+
     // Online, the game's Photon lobby controller reports the created room and the join; its
     // join handler takes the room's name, privacy, region and mode and publishes the player's
     // Steam identity; leaving through the game clears the room info.
