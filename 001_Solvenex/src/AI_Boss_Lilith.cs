@@ -541,6 +541,11 @@ namespace Solvenex
             {
                 return;
             }
+            // The list is empty until its first refresh and while no live hero is in the hero layer.
+            if (_attack_target_list.Count == 0)
+            {
+                return;
+            }
             // Random.Range with int arguments excludes the upper bound, so any list index can be
             // picked. One random hero is tried per frame.
             var index = UnityEngine.Random.Range(0, _attack_target_list.Count);
@@ -581,6 +586,10 @@ namespace Solvenex
                 return;
             }
             if (!_monsterAnim.isCanAtk() || !_standerMonsterAnim.isCanAtk())
+            {
+                return;
+            }
+            if (_attack_target_list.Count == 0)
             {
                 return;
             }

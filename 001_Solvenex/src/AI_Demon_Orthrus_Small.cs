@@ -86,7 +86,8 @@ namespace Solvenex
 
             if(false == isShapeChange)
             {
-                // Set once; the skill animation then keeps being requested each tick.
+                // Set when the tamer is dead and kept once the skill animation takes the request; a
+                // refused request is made again on the next tick.
                 if (null != tamter_anim && !tamter_anim.isNotInState("die"))
                 {
                     isShapeChange = true;
@@ -94,7 +95,7 @@ namespace Solvenex
 
                 if (isShapeChange)
                 {
-                   monsterAnim.skill();
+                   isShapeChange = monsterAnim.skill();
                 }
             }
             

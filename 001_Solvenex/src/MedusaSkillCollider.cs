@@ -35,11 +35,11 @@ namespace Solvenex
 			}
 			else if (other.gameObject.tag == "hero_shadow")
 			{
-				// hero_shadow entries also go into enemyTransformList.
+				// hero_shadow entries go into heroTransformList.
 				Transform tr = other.transform.parent;
 				if (tr.localScale.x * _skill_Medusa.transform.localScale.x < 0)
 				{
-					enemyTransformList.Add(tr);
+					heroTransformList.Add(tr);
 				}
 			}
 			

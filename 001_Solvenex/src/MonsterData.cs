@@ -197,9 +197,10 @@ namespace Solvenex
 
             public void RestoreState(TorritroStateComponentRestore saveDict)
             {
-                // Unlike the object overload, this path reads action and attack_effect without
-                // ParseFromLudeoNull.
+                // Like the object overload, action and attack_effect pass through
+                // ParseFromLudeoNull so an empty or null value survives the round trip.
                 saveDict.TryGetAttribute("actiondata.action", out action);
+                action = action.ParseFromLudeoNull();
                 // The ref overloads leave the field at its default when the key is absent.
                 saveDict.TryGetAttribute("actiondata.hardValue", ref hardValue);
                 saveDict.TryGetAttribute("actiondata.damage_factor", ref damage_factor);
@@ -208,6 +209,7 @@ namespace Solvenex
                 saveDict.TryGetAttribute("actiondata.fell_down_height", ref fell_down_height);
                 saveDict.TryGetAttribute("actiondata.damage_width", ref damage_width);
                 saveDict.TryGetAttribute("actiondata.attack_effect", out attack_effect);
+                attack_effect = attack_effect.ParseFromLudeoNull();
                 saveDict.TryGetAttribute("actiondata.isEffectMoreThanOnce", ref isEffectMoreThanOnce);
 
             }

@@ -33,13 +33,13 @@ namespace Solvenex
 			loop_times = 0;
 			_animator = GetComponent<Animator>();
 			transform.SetParent(ddSystem.stageCtrl.cur_stage.temp_objs_layer);
+			// loop_time_limits is counted in seconds here.
+			duration = loop_time_limits;
 			destroyCoroutine = StartCoroutine(DelayDestroy());
 		}
 
 		private IEnumerator DelayDestroy()
 		{
-			// loop_time_limits is counted in seconds here.
-			duration = loop_time_limits;
 			while (duration > 0.0f)
 			{
 				duration -= Time.deltaTime;
@@ -148,8 +148,7 @@ namespace Solvenex
 			}
 			// The old countdown is stopped before a new one starts, so only one DelayDestroy runs.
 			StopCoroutine(destroyCoroutine);
-			// DelayDestroy resets duration to loop_time_limits first, so the full countdown starts
-			// over.
+			// DelayDestroy counts down from the restored duration, so the countdown continues.
 			StartCoroutine(DelayDestroy());
 		}
 	}

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using DrareRix;
 using MiniJSON;
+using ND;
 using Photon.Pun;
 using Solvenex;
 using TMPro;
@@ -138,6 +139,52 @@ public class CombatJobTests : IDisposable
         creature.propertiesInspector.CurrentHp = hp;
         EngineLoop.Tick();
         return creature;
+    }
+
+    // A replay of the recorded objects: each is saved into an SDK recording as the capture does,
+    // the recording picked in the gallery is read, and each saved state is restored into its
+    // replay object; the session then ends.
+    private static void Replay(params (IStateSaveable recorded, IStateSaveable replay)[] objects)
+    {
+        MethodInfo noSdkSession = typeof(OnlineJobTests).GetMethod("NoSdkSession", BindingFlags.NonPublic | BindingFlags.Static);
+        noSdkSession.Invoke(null, null);
+        TorritroSession session = null;
+        Guid? picked = null;
+        TorritroManager.InitTorritroSession(new TorritroManager.TorritroSessionCallbacks
+        {
+            onInitSessionDone = d => session = d.torritroSession,
+            onTorritroSelected = d => picked = d.torritroId,
+            onRoomReadyCallback = d => { },
+            onConsentUpdateCallback = d => { },
+            pauseGameCallback = () => { },
+            resumeGameCallback = () => { },
+            returnToMainMenuCallback = () => { },
+        });
+        Assert.True(EngineLoop.RunUntil(() => session != null, 60));
+        TorritroRoom room = null;
+        session.OpenRoom(new TorritroOpenRoomData("combat"), d => room = d.torritroRoom);
+        Assert.True(EngineLoop.RunUntil(() => room != null, 60));
+        TorritroGameplaySession player = null;
+        room.AddGamePlayer(new TorritroRoomAddGamePlayerData("p1"), d => player = d.torritroGameplaySession);
+        Assert.True(EngineLoop.RunUntil(() => player != null, 60));
+        player.Begin(d => { });
+        var states = new List<TorritroStateObject>();
+        foreach (var (recorded, _) in objects)
+        {
+            room.CreateStateObject(recorded.GetType().Name, out TorritroStateObject state);
+            recorded.SetSaveState(state);
+            states.Add(state);
+        }
+        EngineLoop.Tick();
+        session.OpenGallery();
+        Assert.True(EngineLoop.RunUntil(() => picked != null, 60));
+        TorritroDataReader reader = null;
+        session.GetTorritro(picked.Value, d => reader = d.torritroDataReader);
+        Assert.True(EngineLoop.RunUntil(() => reader != null, 60));
+        reader.GetStateObjects(out TorritroStateObjectRestore[] saved);
+        for (int i = 0; i < objects.Length; i++) objects[i].replay.RestoreState(saved[i]);
+        states.ForEach(state => state.DestroyStateObject());
+        noSdkSession.Invoke(null, null);
     }
 
     // A bleeding debuff hangs under the creature's body, deals its damage each interval and ends after its
@@ -295,6 +342,39 @@ public class CombatJobTests : IDisposable
         Assert.Equal(1f, hero.damage_factor);
     }
 
+    // A medusa gaze that catches an ally hero facing it petrifies the ally for half the gaze's 7 s,
+    // as it does heroes, not for the full time it gives enemies.
+    [Fact]
+    public void MedusaGaze_FacingAllyHero_PetrifiedForHalfTime()
+    {
+        Stage();
+        DebuffPrefab<DebuffPetrochemical>("debuff_petrochemical_prefab");
+        Creature caster = Dummy(100), ally = Dummy(100);
+        GameObject skillObj = Node(null, "medusa");
+        skillObj.SetActive(false);
+        Node(Node(skillObj, "noumenon"), "damageObject", typeof(DamageInfo));
+        Skill_Medusa medusa = skillObj.AddComponent<Skill_Medusa>();
+        MedusaSkillCollider gaze = Node(skillObj, "gaze", typeof(MedusaSkillCollider)).GetComponent<MedusaSkillCollider>();
+        Set(medusa, "_collider", gaze);
+        Set(medusa, "_succeed_percent", 100f); // the caster is never caught
+        medusa.cast_audio_name = "";
+        medusa.MsgSetupOwner(caster.photonView.ViewID);
+        skillObj.SetActive(true);
+        GameObject shadow = Node(ally.gameObject, "shadow", typeof(BoxCollider2D));
+        shadow.tag = "hero_shadow";
+        ally.transform.localScale = new Vector3(-1f, 1f, 1f);
+        EngineLoop.Tick();
+
+        gaze.SendMessage("OnTriggerEnter2D", shadow.GetComponent<Collider2D>());
+        skillObj.SendMessage("TakeEffect");
+        EngineLoop.RunFrames(180);
+        DebuffPetrochemical stone = ally.GetComponentInChildren<DebuffPetrochemical>();
+        Assert.False(stone.isOver);
+        EngineLoop.RunFrames(60);
+
+        Assert.True(stone.isOver);
+    }
+
     // The pause menu freezes game time and hands input to the menu; resuming gives back the time scale the
     // game ran at (here a slow-motion 0.5) and the game's input.
     [Fact]
@@ -405,6 +485,58 @@ public class CombatJobTests : IDisposable
         Assert.Same(near.transform, ai.getAttackTarget());
     }
 
+    // Lilith starts fighting while the hero is not yet in the stage's hero layer, so she has no one
+    // to target: she keeps looking, and attacks the hero once he is in the layer and in her range.
+    [Fact]
+    public void Lilith_NoHeroInLayerYet_AttacksHeroWhoArrives()
+    {
+        GameStage stage = Stage(DIR.RIGHT);
+        GameObject body = Node(null, "hero", typeof(PhotonView), typeof(HumanAppearance), typeof(Animator));
+        Node(Node(body, "noumenon", typeof(BoxCollider2D)), "damageObject", typeof(DamageInfo));
+        Hero hero = body.AddComponent<Hero>();
+        EngineLoop.Tick();
+        hero.transform.SetParent(null); // not (yet) in the stage's hero layer
+        hero.transform.position = new Vector3(5f, 0f, 0f);
+        system.heros.Add(hero);
+        Monster stander = Goblin(), boss = Goblin();
+        AI_Boss_Lilith lilith = boss.gameObject.AddComponent<AI_Boss_Lilith>();
+        Set(lilith, "_standerPrefab", stander.gameObject);
+        EngineLoop.Tick();
+        foreach (Monster part in new[] { boss, stander }) part.GetComponent<Animator>().Play("idle"); // the intro has played
+        lilith.PaintingEnd();
+        EngineLoop.RunFrames(60 * 10);
+
+        hero.transform.SetParent(stage.hero_layer);
+        EngineLoop.RunFrames(90);
+
+        Assert.True(boss.GetComponent<MonsterAnim>().isAttacking());
+        lilith.ClearSelfFromSub();
+    }
+
+    // A small orthrus busy attacking when its tamer dies turns into the big one (its skill) once
+    // the attack is over.
+    [Fact]
+    public void SmallOrthrus_TamerDiesMidAttack_TransformsAfterTheAttack()
+    {
+        GameStage stage = Stage(DIR.RIGHT);
+        Creature hero = Dummy(100);
+        hero.transform.SetParent(stage.hero_layer);
+        hero.transform.position = new Vector3(8f, 0f, 0f);
+        Monster tamer = Goblin(), orthrus = Goblin(typeof(AI_Demon_Orthrus_Small));
+        Set(orthrus.GetComponent<AI_Demon_Orthrus_Small>(), "tamter_anim", tamer.GetComponent<MonsterAnim>()); // as Start takes it from its tamer
+        Animator animator = orthrus.GetComponent<Animator>();
+        animator.Play("idle");
+        EngineLoop.RunFrames(100); // past the AI's 1.3 s wake-up delay
+
+        animator.Play("attack0");
+        tamer.GetComponent<MonsterAnim>().die();
+        EngineLoop.RunFrames(5);
+        animator.Play("idle"); // the attack is over
+        EngineLoop.RunFrames(5);
+
+        Assert.Equal(Animator.StringToHash("Base Layer.skill"), animator.GetCurrentAnimatorStateInfo(0).fullPathHash);
+    }
+
     // A boss hit-box part comes up after the boss already lost 400 of 1000 health: the boss keeps 600, and
     // the part shows it.
     [Fact]
@@ -442,6 +574,44 @@ public class CombatJobTests : IDisposable
         ((IDisposable)save).Dispose();
 
         Assert.Null(thrown);
+    }
+
+    // A frozen puddle saved 2 s into its 5 s freeze and restored from the replay ends 3 s later,
+    // continuing the saved countdown instead of starting it over.
+    [Fact]
+    public void FrozenPuddle_RestoredFromReplay_ContinuesCountdown()
+    {
+        Stage();
+        Skill_Frozen_Puddle Puddle()
+        {
+            Skill_Frozen_Puddle puddle = Node(null, "frozen_puddle", typeof(Animator)).AddComponent<Skill_Frozen_Puddle>();
+            EngineLoop.Tick();
+            return puddle;
+        }
+        Skill_Frozen_Puddle recorded = Puddle();
+        EngineLoop.RunFrames(120);
+        Skill_Frozen_Puddle replay = Puddle();
+
+        Replay((recorded, replay));
+        EngineLoop.RunFrames(200);
+
+        Assert.Equal(Animator.StringToHash("Base Layer.end"), replay.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash);
+    }
+
+    // A monster attack saved with no hit effect and restored from the replay still has none: its
+    // hit keeps the damage object's effect instead of taking the save format's empty-string mark.
+    [Fact]
+    public void MonsterAttackWithoutEffect_RestoredFromReplay_HasNoEffect()
+    {
+        Monster recorded = Goblin(), replay = Goblin();
+        recorded.monsterData.Attack_Data.Add(new MonsterData.ActionData { action = "attack0" });
+        Replay((recorded.monsterData, replay.monsterData));
+        DamageInfo hit = replay.transform.Find("noumenon/damageObject").GetComponent<DamageInfo>();
+        hit.attack_effect = "beHit";
+
+        replay.RpcDoAttack("attack0");
+
+        Assert.Equal("beHit", hit.attack_effect);
     }
 
     // A fire wolf missile salvo with a single missile prefab fires all its shots and then removes itself,
