@@ -598,6 +598,27 @@ public class CombatJobTests : IDisposable
         Assert.Equal(Animator.StringToHash("Base Layer.end"), replay.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).fullPathHash);
     }
 
+    // A hero saved in a run's profile with a weapon and an armour comes back from the replay with
+    // both, each with its own name and enchantment.
+    [Fact]
+    public void ProfileHero_RestoredFromReplay_KeepsWeaponAndArmor()
+    {
+        var recorded = new ProfileHolder();
+        recorded.hero_list.Add(new ProfileHolder.HeroData
+        {
+            properties = new Creature.PropertiesInspector(),
+            item_dict = new Dictionary<string, int>(),
+            weapon = new ProfileHolder.EquipmentData { name = "sword", enchant_attr_index = 1 },
+            armor = new ProfileHolder.EquipmentData { name = "mail", enchant_attr_index = 2 },
+        });
+        var replay = new ProfileHolder();
+
+        Replay((recorded, replay));
+
+        ProfileHolder.HeroData hero = Assert.Single(replay.hero_list);
+        Assert.Equal(("sword", 1, "mail", 2), (hero.weapon.name, hero.weapon.enchant_attr_index, hero.armor.name, hero.armor.enchant_attr_index));
+    }
+
     // A monster attack saved with no hit effect and restored from the replay still has none: its
     // hit keeps the damage object's effect instead of taking the save format's empty-string mark.
     [Fact]
