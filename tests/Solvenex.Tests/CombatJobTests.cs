@@ -146,8 +146,7 @@ public class CombatJobTests : IDisposable
     // replay object; the session then ends.
     private static void Replay(params (IStateSaveable recorded, IStateSaveable replay)[] objects)
     {
-        MethodInfo noSdkSession = typeof(OnlineJobTests).GetMethod("NoSdkSession", BindingFlags.NonPublic | BindingFlags.Static);
-        noSdkSession.Invoke(null, null);
+        OnlineJobTests.NoSdkSession();
         TorritroSession session = null;
         Guid? picked = null;
         TorritroManager.InitTorritroSession(new TorritroManager.TorritroSessionCallbacks
@@ -184,7 +183,7 @@ public class CombatJobTests : IDisposable
         reader.GetStateObjects(out TorritroStateObjectRestore[] saved);
         for (int i = 0; i < objects.Length; i++) objects[i].replay.RestoreState(saved[i]);
         states.ForEach(state => state.DestroyStateObject());
-        noSdkSession.Invoke(null, null);
+        OnlineJobTests.NoSdkSession();
     }
 
     // A bleeding debuff hangs under the creature's body, deals its damage each interval and ends after its

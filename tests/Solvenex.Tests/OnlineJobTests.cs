@@ -68,15 +68,12 @@ public class OnlineJobTests : IDisposable
 
     /// <summary>
     /// The SDK runs one session per process: a session an earlier test's LudeoManager started is
-    /// shut down, and the session wrapper a shutdown clears is put back, as the SDK's tests do.
+    /// shut down.
     /// </summary>
-    private static void NoSdkSession()
+    internal static void NoSdkSession()
     {
-        const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
-        object manager = typeof(TorritroManager).GetProperty("Instance", Static).GetValue(null);
+        object manager = typeof(TorritroManager).GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         if (manager != null) typeof(TorritroManager).GetMethod("Shutdown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, null);
-        object wrapper = typeof(TorritroManager).GetField("m_torritroSessionWrapper", Static).GetValue(null);
-        typeof(TorritroSession).GetMethod("InjectImplementation", Static).Invoke(null, new[] { wrapper });
     }
 
     /// <summary>The boot scene's PlatformManager with Steam up: Steam lobby, word filter and platform entry.</summary>
