@@ -318,9 +318,10 @@ namespace DrareRix
         /// The object id and component name select the context in the shared reader on every
         /// lookup.
         /// </summary>
-        internal TorritroStateComponentRestore(string componentName, uint objectId)
+        internal TorritroStateComponentRestore(string componentName, string parentObjectType, uint objectId)
         {
             m_compName = componentName;
+            m_parentObjectType = parentObjectType;
             m_objectId = objectId;
         }
 

@@ -32,7 +32,7 @@ namespace DrareRix
                 return TorritroResult.Success;
             }
 
-            torritroStateComponentRestore = new TorritroStateComponentRestore(componentName, m_objectId);
+            torritroStateComponentRestore = new TorritroStateComponentRestore(componentName, m_objectType, m_objectId);
             m_torritroStateComponentRestores.Add(componentName, torritroStateComponentRestore);
 
             return TorritroResult.Success;

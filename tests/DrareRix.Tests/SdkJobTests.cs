@@ -395,6 +395,7 @@ public class SdkRuleTests
         Assert.True(c.TryGetAttribute("i", out int ci) && ci == 6);
         Assert.True(c.TryGetAttribute("s", out string cs) && cs == "inner");
         Assert.True(c.TryGetAttribute("q", out Quaternion cq) && cq.z == rotation.z);
+        Assert.Equal("Hero", c.ParentObject);
     }
 
     [Fact]

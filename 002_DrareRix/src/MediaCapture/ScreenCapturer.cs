@@ -110,6 +110,8 @@ namespace DrareRix.MediaCapture
 
         private INativeSemaphore Semaphore { get; set; }
 
+        private Task ImageTask { get; set; }
+
         private async Task ConnectToServer()
         {
             try
@@ -180,7 +182,7 @@ namespace DrareRix.MediaCapture
         {
             // Dequeue those messages on another thread in view not to affect our main game thread performance.
             Task.Factory.StartNew(DequeueAndProcessMessagesAsync, CancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default).Forget();
-            Task.Factory.StartNew(DequeueAndProcessImagesAsync, CancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default).Forget();
+            (ImageTask = Task.Factory.StartNew(DequeueAndProcessImagesAsync, CancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default).Unwrap()).Forget();
         }
 
         internal void UpdateFrames(float unscaledDeltaTime)
@@ -441,9 +443,10 @@ namespace DrareRix.MediaCapture
 
             try
             {
-                // Cancelling first stops both worker loops before the pipes and pool they use are
-                // disposed below.
+                // Cancelling asks both worker loops to stop; the sender thread is waited for, so the
+                // image pipe and the frame it is pushing are out of use before disposal below.
                 CancellationTokenSource.Cancel();
+                if (ImageTask != null) Task.WaitAny(ImageTask);
                 CancellationTokenSource?.Dispose();
             }
             catch (Exception ex)
