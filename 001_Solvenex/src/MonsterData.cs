@@ -103,8 +103,9 @@ namespace Solvenex
             // Every sub-component is treated as an ActionData, so no other components may be saved
             // under this object.
             saveDict.GetAllComponents(out Dictionary<string, TorritroStateComponentRestore> all_action_data);
-            // Restored attacks are appended, so any entries already in Attack_Data stay and the
-            // list grows by the saved count.
+            // The saved attacks replace those already in Attack_Data; the list is cleared in place,
+            // as Monster holds the same list.
+            Attack_Data.Clear();
             foreach (KeyValuePair<string, TorritroStateComponentRestore> pair in all_action_data)
             {
                 ActionData actionData = new ActionData();

@@ -51,9 +51,14 @@ namespace Solvenex
             UnityEngine.Random.InitState(Sync_Seed);
 
             OnEventGetMoneyEffect();
+            // Every seeded roll is drawn and the old state put back before the wait, so other code
+            // drawing during the wait neither changes the coin count nor is rewound; the owner still
+            // sends the next seed after the wait.
+            int coinCount = UnityEngine.Random.Range(1, 3);
+            int nextSeed = UnityEngine.Random.Range(int.MinValue + 1, int.MaxValue - 1);
+            UnityEngine.Random.state = old_state;
 
             yield return new WaitForSeconds(0.2f);
-            int coinCount = UnityEngine.Random.Range(1, 3);
             for (int i = 0; i < coinCount; ++i)
             {
                 if (godOfWeathObj != null)
@@ -67,9 +72,8 @@ namespace Solvenex
             }
             if (IsOwner)
             {
-                Sync_Seed = UnityEngine.Random.Range(int.MinValue + 1, int.MaxValue - 1);
+                Sync_Seed = nextSeed;
             }
-            UnityEngine.Random.state = old_state;
         }
         void OnEventGetMoneyEffect()
         {

@@ -634,6 +634,20 @@ public class CombatJobTests : IDisposable
         Assert.Equal("beHit", hit.attack_effect);
     }
 
+    // A monster already holding its configured attack gets the saved one in its place on restore,
+    // not a second copy.
+    [Fact]
+    public void MonsterAttacks_RestoredFromReplay_ReplaceConfiguredOnes()
+    {
+        Monster recorded = Goblin(), replay = Goblin();
+        recorded.monsterData.Attack_Data.Add(new MonsterData.ActionData { action = "attack0" });
+        replay.monsterData.Attack_Data.Add(new MonsterData.ActionData { action = "attack0" });
+
+        Replay((recorded.monsterData, replay.monsterData));
+
+        Assert.Equal("attack0", Assert.Single(replay.monsterData.Attack_Data).action);
+    }
+
     // A fire wolf missile salvo with a single missile prefab fires all its shots and then removes itself,
     // instead of throwing on the second pick from an emptied pool.
     [Fact]

@@ -382,6 +382,25 @@ public class ItemsJobTests : IDisposable
         Assert.StartsWith(DateTime.Now.ToShortDateString() + ":", PlayerPrefs.GetString("DailyTaskIndex"));
     }
 
+    // A wealthy potion's coin roll is drawn from its synced seed before its 0.2 s wait: other code
+    // drawing from the global generator during the wait goes on with its own sequence, not
+    // rewound afterwards.
+    [Fact]
+    public void WealthyPotionRoll_OtherDrawsDuringWait_KeepTheirSequence()
+    {
+        WealthyPotion potion = new GameObject("wealthy_potion").AddComponent<WealthyPotion>();
+        EngineLoop.Tick();
+        UnityEngine.Random.InitState(7);
+        float first = UnityEngine.Random.value, second = UnityEngine.Random.value;
+        UnityEngine.Random.InitState(7);
+
+        potion.StartCoroutine("DropMoney");
+        float during = UnityEngine.Random.value;
+        EngineLoop.RunFrames(30);
+
+        Assert.Equal((first, second), (during, UnityEngine.Random.value));
+    }
+
     // Dying keeps souls by the talent's recover percentage, never below its minimum.
     [Fact]
     public void DeathSoulLoss_ByPercentWithMinimum()
