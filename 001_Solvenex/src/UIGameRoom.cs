@@ -861,6 +861,7 @@ public class UIGameRoom : MonoBehaviourPunCallbacks, Observer
                 ShowTips(UITextCtrl.Instance.join_lobby_failed_str[GameSettingMgr.singleton.language], Color.red);
                 yield return new WaitForSeconds(2f);
                 BackToMainMenu();
+                yield break;
             }
             yield return new WaitForSeconds(0.1f);
         }
@@ -878,12 +879,13 @@ public class UIGameRoom : MonoBehaviourPunCallbacks, Observer
             
             while (!PhotonNetwork.InLobby)
             {
-                time -= 0.1f;
+                time -= Time.deltaTime;
                 if (time <= 0)
                 {
                     ShowTips(UITextCtrl.Instance.join_lobby_failed_str[GameSettingMgr.singleton.language], Color.red);
                     yield return new WaitForSeconds(2f);
                     BackToMainMenu();
+                    yield break;
                 }
                 yield return new WaitForEndOfFrame();
             }

@@ -221,6 +221,31 @@ public class OnlineJobTests : IDisposable
         Assert.True(system.IsSceneCover);
     }
 
+    // The game room goes back to the menu while Photon never gets connected: after the lobby wait times out
+    // the main menu's scene change is asked for once, not again every two seconds.
+    [Fact]
+    public void GameRoomBackToMenu_NeverConnected_CoversToMainMenuOnce()
+    {
+        var panel = new GameObject("GameRoomUI");
+        panel.SetActive(false);
+        UIGameRoom room = panel.AddComponent<UIGameRoom>();
+        room.menu_list = new List<GameObject>();
+        room.tips_obj = Node(panel, "tips_obj");
+        Node(room.tips_obj, "tips", typeof(TextMeshProUGUI));
+        Node(panel, "DialogList", typeof(DialogListCtrl)).SetActive(false);
+        room.kick_tips = Node(panel, "kick_tips", typeof(SameKeyTips)).GetComponent<SameKeyTips>();
+        room.kick_tips.gameObject.SetActive(false);
+        DDSystem system = PvpMatch(panel);
+        panel.SetActive(true);
+
+        typeof(UIGameRoom).GetMethod("BackToMenu", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(room, new object[] { "connect_error_str" });
+        Assert.True(EngineLoop.RunUntil(() => system.IsSceneCover, 60 * 11));
+        system.IsSceneCover = false; // cleared to see whether a second cover comes
+        EngineLoop.RunFrames(60 * 3);
+
+        Assert.False(system.IsSceneCover);
+    }
+
     /// <summary>A stage with the entity layers the game looks up.</summary>
     private static GameStage Stage()
     {
