@@ -842,7 +842,7 @@ namespace Solvenex
 
         /// <summary>
         /// Same as the overload without an exclusion list, but names in except_list are redrawn
-        /// until a non-excluded item comes up. This overload has no PVPLevel case; PVPLevel falls
+        /// while the pool still has a name not in it. This overload has no PVPLevel case; PVPLevel falls
         /// through to default. An empty pool returns null without logging.
         /// </summary>
         public Equipment GetEquipmentByConditionRandom(Equipment.EquipType type, List<string> except_list, ConditionLevel level = ConditionLevel.StageLevel)
@@ -891,9 +891,9 @@ namespace Solvenex
                 return equipment;
             }
             int index = UnityEngine.Random.Range(0, source.Count);
-            // The redraw continues as long as the drawn name is excluded. It only stops if the
-            // pool still has at least one name that is not in except_list.
-            while (except_list.Contains(source[index].itemName))
+            // The redraw continues as long as the drawn name is excluded and the pool still has a
+            // name that is not in except_list; when every name is excluded the first draw stands.
+            while (except_list.Contains(source[index].itemName) && source.Exists(e => !except_list.Contains(e.itemName)))
             {
                 index = UnityEngine.Random.Range(0, source.Count);
             }

@@ -579,9 +579,9 @@ public class GameDataPersistance
                 dtFormat.TimeSeparator = ":";
                 dtFormat.ShortDatePattern = @"yyyy/MM/dd";
                 dtFormat.ShortTimePattern = @"hh:mm";
-                // The loop walks the cloud list and indexes the local list by the same position,
-                // so both lists are expected to hold the same number of slots in the same order.
-                for (int i = 0; i < listServerRecord.Count; i++)
+                // The loop walks the cloud list and indexes the local list by the same position;
+                // cloud slots past the end of a shorter local list are kept from the cloud.
+                for (int i = 0; i < listServerRecord.Count && i < listLocalRecord.Count; i++)
                 {
                     Dictionary<string, object> tempServerSubDic = (Dictionary<string, object>)listServerRecord[i];
                     Dictionary<string, object> tempLocalSubDic = (Dictionary<string, object>)listLocalRecord[i];
@@ -626,6 +626,8 @@ public class GameDataPersistance
             catch (Exception ex)
             {
                 Debug.LogError("exception : " + ex.ToString());
+                // A failed merge keeps the local record rather than the raw cloud text.
+                data = string.Empty;
             }
         }
         else

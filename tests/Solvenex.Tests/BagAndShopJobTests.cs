@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using Photon.Pun;
 using Solvenex;
 using TMPro;
@@ -304,5 +305,25 @@ public class BagAndShopJobTests : IDisposable
         Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Coin>().Length);
         Assert.Equal(1, PlayerPrefs.GetInt(AchievementType.Smell_of_Treasure + "_progress"));
         Assert.False(dd.profileMgr.profileHolder.GetCurStageChestState(chest.name));
+    }
+
+    // When the exclusion list already holds every weapon of the pool (as the weapon-master
+    // daily task's list of weapons given grows), the draw still ends and makes one of them.
+    [Fact]
+    public void WeaponDraw_ExclusionOfWholePool_StillEnds()
+    {
+        new GameObject("UI_Ctrl").AddComponent<UITextCtrl>();
+        DDSystem dd = Game(("GameDataMgr", typeof(GameDataMgr)), ("EquipmentMgr", typeof(EquipmentMgr)));
+        var given = new List<string> { "sword", "axe" };
+        dd.equipMgr.weapons = given.ConvertAll(n => new EquipmentInfo { itemName = n, isCanDrop = true, dropConditions = new DropConditions() });
+        given.ForEach(n => { GameObject prefab = Resources.CreatePrefab(n); prefab.AddComponent<PhotonView>(); prefab.AddComponent<Equipment>(); });
+        EngineLoop.RunFrames(1);
+        PhotonNetwork.OfflineMode = true;
+        PhotonNetwork.CreateRoom("bag");
+
+        var draw = Task.Run(() => dd.equipMgr.GetEquipmentByConditionRandom(Equipment.EquipType.WEAPON, given, ConditionLevel.GameRound));
+
+        Assert.True(draw.Wait(5000));
+        Assert.Contains(draw.Result.name, given);
     }
 }

@@ -183,6 +183,29 @@ public class SaveAndSettingsJobTests : IDisposable
         Assert.Equal(5L, Slot(1)["gameRound"]);
     }
 
+    // A cloud record that is not an object, or a local record short of slots, still leaves the
+    // local progress in place; a slot only the cloud holds is taken from the cloud.
+    [Theory]
+    [InlineData(4, "[]")]
+    [InlineData(3, null)]
+    public void WholeSave_FailedOrShortMergeKeepsTheLocalProgress(int localSlots, string cloud)
+    {
+        var data = (Dictionary<string, object>)Json.Deserialize(GameDataPersistance.GetRecordData());
+        SetSlot(data, 3, "2030/01/01 10:00", 7);
+        cloud ??= Json.Serialize(data);
+        SetSlot(data, 1, "2030/01/02 10:00", 5);
+        ((List<object>)data["record"]).RemoveRange(localSlots, 4 - localSlots);
+        GameDataPersistance.SetRecordData(Json.Serialize(data));
+        GameDataPersistance.SaveData();
+        byte[] bytes = System.Text.Encoding.Default.GetBytes(cloud);
+        SteamRemoteStorage.FileWrite("lc_game_data", bytes, bytes.Length);
+
+        Restart();
+
+        Assert.Equal(5L, Slot(1)["gameRound"]);
+        Assert.Equal(7L, Slot(3)["gameRound"]);
+    }
+
     // A record at round 2 credits the round-2 boss in the compendium once; later starts that
     // save the compendium leave its count as it is.
     [Fact]
