@@ -89,9 +89,9 @@ public class SaveAndSettingsJobTests : IDisposable
     }
 
     /// <summary>What another machine signed in to the account left in the Steam cloud.</summary>
-    private static void PushToCloud(Dictionary<string, object> record)
+    private static void PushToCloud(string record)
     {
-        byte[] cloud = System.Text.Encoding.Default.GetBytes(Json.Serialize(record));
+        byte[] cloud = System.Text.Encoding.Default.GetBytes(record);
         SteamRemoteStorage.FileWrite("lc_game_data", cloud, cloud.Length);
     }
 
@@ -139,7 +139,7 @@ public class SaveAndSettingsJobTests : IDisposable
         // Another machine later pushed its record to the cloud: a newer slot 0, an older slot 1.
         SetSlot(data, 0, "2030/01/03 10:00", 7);
         SetSlot(data, 1, "2030/01/01 10:00", 2);
-        PushToCloud(data);
+        PushToCloud(Json.Serialize(data));
 
         Restart();
 
@@ -161,7 +161,7 @@ public class SaveAndSettingsJobTests : IDisposable
         GameDataPersistance.SaveData();
         data.Remove("playerID");
         SetSlot(data, 0, "2030/01/01 10:00", 4);
-        PushToCloud(data);
+        PushToCloud(Json.Serialize(data));
 
         Restart();
 
@@ -197,8 +197,7 @@ public class SaveAndSettingsJobTests : IDisposable
         ((List<object>)data["record"]).RemoveRange(localSlots, 4 - localSlots);
         GameDataPersistance.SetRecordData(Json.Serialize(data));
         GameDataPersistance.SaveData();
-        byte[] bytes = System.Text.Encoding.Default.GetBytes(cloud);
-        SteamRemoteStorage.FileWrite("lc_game_data", bytes, bytes.Length);
+        PushToCloud(cloud);
 
         Restart();
 
